@@ -1,0 +1,16 @@
+using CommunityToolkit.Mvvm.Messaging.Messages;
+using BelneNor.ViewModels;
+
+namespace BelneNor.Messages
+{
+    /// <summary>
+    /// The payload type is nullable, but the constructor takes a non-nullable argument.
+    /// </summary>
+    internal sealed class SpreadsheetDataLoadedMessage : ValueChangedMessage<SpreadsheetData?>
+    {
+        public SpreadsheetDataLoadedMessage(SpreadsheetData spreadsheetData)
+            : base(spreadsheetData)
+        {
+        }
+    }
+}

@@ -1,0 +1,36 @@
+namespace PE.BarcodeLibrary.BarcodeTypes
+{
+    using PE.BarcodeLibrary.BarcodeTypeValues;
+    using CymeNia.UDF;
+    using System.Collections.Generic;
+
+    internal class HIBCInfo : BarcodeTypeInfo
+    {
+        public HIBCInfo() : base()
+        {
+            HeightProperty.DefaultValue = 0.5;
+            HeightProperty.IsVisible = true;
+
+            DensityProperty.DefaultValue = 0.013;
+            DensityProperty.IsVisible = true;
+
+            HRLocationProperty.Options = new List<object>
+            {
+                PositionPoint.None,
+                PositionPoint.Above,
+                PositionPoint.Above | PositionPoint.Left,
+                PositionPoint.Above | PositionPoint.Right,
+                PositionPoint.Below,
+                PositionPoint.Below | PositionPoint.Left,
+                PositionPoint.Below | PositionPoint.Right
+            };
+            HRLocationProperty.DefaultValue = PositionPoint.Below | PositionPoint.Right;
+            HRLocationProperty.IsVisible = true;
+
+            // The ratio options match Code39's. HIBC is encoded as Code39 by default.
+            RatioProperty.IsVisible = true;
+            RatioProperty.DefaultValue = 3;
+            RatioProperty.Options = new List<object> { 2, 2.5, 3, 2.33, 2.67, 2.25, 2.75 };
+        }
+    }
+}

@@ -1,0 +1,40 @@
+namespace PE.BarcodeLibrary.BarcodeTypes
+{
+    using PE.BarcodeLibrary.BarcodeTypeValues;
+    using CymeNia.UDF;
+    using System.Collections.Generic;
+
+    internal class Interleaved2of5Info : BarcodeTypeInfo
+    {
+        public Interleaved2of5Info() : base()
+        {
+            HeightProperty.DefaultValue = 0.5;
+            HeightProperty.IsVisible = true;
+
+            DensityProperty.DefaultValue = 0.013;
+            DensityProperty.IsVisible = true;
+
+            HRLocationProperty.Options = new List<object>
+            {
+                PositionPoint.None,
+                PositionPoint.Above,
+                PositionPoint.Above | PositionPoint.Left,
+                PositionPoint.Above | PositionPoint.Right,
+                PositionPoint.Below,
+                PositionPoint.Below | PositionPoint.Left,
+                PositionPoint.Below | PositionPoint.Right
+            };
+            HRLocationProperty.DefaultValue = PositionPoint.Below | PositionPoint.Right;
+            HRLocationProperty.IsVisible = true;
+
+            RatioProperty.IsVisible = true;
+            RatioProperty.DefaultValue = 3;
+            RatioProperty.Options = new List<object> { 2, 2.5, 3, 2.33, 2.67, 2.25, 2.75 };
+
+            CheckDigitAlgorithmProperty.IsVisible = true;
+            // The check digit is optional here. Mod10 is the only alternative.
+            CheckDigitAlgorithmProperty.DefaultValue = CheckDigitAlgorithm.NoCheckDigit;
+            CheckDigitAlgorithmProperty.Options = new List<object> { CheckDigitAlgorithm.NoCheckDigit, CheckDigitAlgorithm.Mod10 };
+        }
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+using System.Text.RegularExpressions;
+
+using PE.BarcodeLibrary.Encoders.Barcodemodel;
+using CymeNia.UDF;
+
+namespace PE.BarcodeLibrary.Encoders.Linear.Code128
+{
+    /// <summary>
+    /// Handles the encoding of the Linear Code128 barcode table B (Glyph Code B).
+    /// </summary>
+    internal sealed class Code128BEncoder : LinearEncoder
+    {
+        /// <summary>
+        /// The text before '(' gives the table marker prefix, used as {CODE128B}.
+        /// </summary>
+        private const string _code128Pattern = @"CODE128(A|B|C)\s?";
+        private readonly Code128Encoder _encoder = (Code128Encoder)BarcodeEncoder.GetEncoder(BarcodeType.Code128CA);
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Code128BEncoder"/> class.
+        /// </summary>
+        public Code128BEncoder()
+            : base(CheckDigitAlgorithm.Mod103, new[] { CheckDigitAlgorithm.Mod103 }, Code128Encoder.CHARSET)
+        { }
+        /// <summary>
+        /// If the input names no table, table B is prefixed before the shared Code 128 validation
+        /// runs.
+        /// </summary>
+        internal override string Validate(string input)
+        {
+            Extractor extractor = new Extractor();
+            extractor.Extract(input);
+            if (extractor.GetCode128Table() == Code128Table.Auto)
+                input = @"{" + _code128Pattern.Substring(0, _code128Pattern.IndexOf('(')) + "B}" + input;
+            return _encoder.Validate(input);
+        }
+        /// <summary>
+        /// Encodes the Code128 barcode.
+        /// </summary>
+        /// <param name="input">The input string.</param>
+        /// <param name="handle">The handle.</param>
+        /// <returns></returns>
+        internal override BarcodeModel Encode(String input, CheckDigitAlgorithmHandle handle)
+        {
+            // validate the code128 table is correct
+            var patternBase = _code128Pattern.Substring(0, _code128Pattern.IndexOf('('));
+            // A marker naming table A or C makes the input unusable for table B.
+            Match match = Regex.Match(input, @"{" + patternBase + "(A|C)}" + @"\s?");
+            if (match.Success)
+            {
+                throw new ArgumentException("Argument input contains invalid data.");
+            }
+            match = Regex.Match(input, @"{" + patternBase + "B}");
+            // The table B marker is added only when none is present, so it is never doubled.
+            if (!match.Success)
+                input = @"{" + patternBase  + ("B}").ReplaceEscapeSequences()+ input;
+            //proceed with normal encoding execution
+            LinearBarcodeModel model = _encoder.Encode(input, handle) as LinearBarcodeModel;
+            // The marker is removed so the model carries only the user data.
+            String originalData = input.Replace(@"{" + patternBase + "B}", "");
+            originalData = originalData.RemoveEscapeSequences();
+            return new LinearBarcodeModel(BarcodeType.Code128B, model.GetSegments(), originalData, model.CheckDigit);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+//Resources/Enums/ViewType.cs
+namespace PE.LabelEditor.Mobile.Enums
+{
+    public enum ViewType
+    {
+        Portrait,
+        Landscape
+    }
+}

@@ -1,0 +1,16 @@
+using System.Drawing;
+
+//Resources/Shapes/ILineShape.cs
+
+namespace PE.LabelEditor.Mobile.Shapes.Interfaces
+{
+    public interface ILineShape : IShape
+    {
+        /// <summary>
+        /// Line end points; moving them changes the shape bounds.
+        /// </summary>
+        PointF Point1 { get; set; }
+
+        PointF Point2 { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using PE.LabelEditor.Mobile.Shapes;
+using Microsoft.Maui.Graphics;
+using System.Drawing;
+
+namespace PE.LabelEditor.Mobile.Tools
+{
+    public interface ITool
+    {
+        /// <summary>
+        /// Bounds are in inches, not screen dots; defaultText is optional initial text for text
+        /// shapes.
+        /// </summary>
+        IShape CreateShapeFromRect(Label label, RectangleF boundsInInches, string defaultText = null);
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace CymeNia.LabelPartsDB
+{
+    [Flags]
+    public enum PartSensorType
+    {
+        /// <summary>
+        /// None is -1, all bits set, so HasFlag against it matches every value.
+        /// </summary>
+        None = -1,
+        Continuous = 0,
+        Gap = 1,
+        Notch = 2
+    };
+}

@@ -1,0 +1,14 @@
+using System.Xml.Serialization;
+
+namespace CymeNia.UDF
+{
+    /// <summary>
+    /// SqlServer is 0, the value of an unset field.
+    /// </summary>
+    public enum FieldSQLQueryNotation
+    {
+        SqlServer,
+        Oracle,
+        Other
+    }
+}

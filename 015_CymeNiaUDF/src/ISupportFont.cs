@@ -1,0 +1,10 @@
+namespace CymeNia.UDF
+{
+    /// <summary>
+    /// Implemented by entities that can report the font they use.
+    /// </summary>
+    public interface ISupportFont
+    {
+        UdfFont GetFont();
+    }
+}

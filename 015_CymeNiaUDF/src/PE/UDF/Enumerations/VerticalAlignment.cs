@@ -1,0 +1,16 @@
+namespace PE.UDF.Enumerations
+{
+    /// <summary>
+    /// Defines vertical alignment in a container
+    /// </summary>
+    public enum VerticalAlignment
+    {
+        /// <summary>
+        /// Top is 0, so an unset field means Top. Values follow declaration order.
+        /// </summary>
+        Top,
+        Center,
+        Bottom,
+        Stretch
+    }
+}

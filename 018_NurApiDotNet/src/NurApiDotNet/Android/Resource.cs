@@ -1,0 +1,6 @@
+namespace NurApiDotNet.Android
+{
+    public partial class Resource
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace PE.Ble
+{
+    public enum Ownership : int
+    {
+        /// <summary>
+        /// The numbering starts at 1, so a default of 0 is none of these values.
+        /// </summary>
+        DontKnow = 1,
+        OwnedByMe = 2,
+        OwnedBySomeoneElse = 3,
+    }
+}
