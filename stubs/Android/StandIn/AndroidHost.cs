@@ -1,0 +1,44 @@
+// Stand-in only (no Android type): the settings of the stand-in phone and the process state its services share.
+// Each setting reads an environment variable once; tests and the launcher may also set it in code.
+namespace Android.StandIn
+{
+    public static class AndroidHost
+    {
+        static string Env(string name, string fallback) => Environment.GetEnvironmentVariable(name) is { Length: > 0 } v ? v : fallback;
+
+        /// <summary>BELNENOR_ANDROID_MANUFACTURER: Build.Manufacturer.</summary>
+        public static string Manufacturer { get; set; } = Env("BELNENOR_ANDROID_MANUFACTURER", "Google");
+
+        /// <summary>BELNENOR_ANDROID_MODEL: Build.Model.</summary>
+        public static string Model { get; set; } = Env("BELNENOR_ANDROID_MODEL", "Pixel 8");
+
+        /// <summary>BELNENOR_ANDROID_SDK: Build.VERSION.SdkInt (34 is Android 14).</summary>
+        public static int SdkInt { get; set; } = int.Parse(Env("BELNENOR_ANDROID_SDK", "34"));
+
+        public static string Release { get; set; } = "14";
+
+        public static string PackageName { get; set; } = Env("BELNENOR_ANDROID_PACKAGE", "com.belnenor.app");
+
+        public static string VersionName { get; set; } = "1.0";
+
+        public static long VersionCode { get; set; } = 1;
+
+        /// <summary>BELNENOR_ANDROID_DATA: the app's internal storage (FilesDir, CacheDir, shared preferences).</summary>
+        public static string DataDirectory { get; set; } = Env("BELNENOR_ANDROID_DATA",
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "BelneNor", "android"));
+
+        /// <summary>BELNENOR_ANDROID_EXTERNAL: app-specific external storage (GetExternalFilesDir).</summary>
+        public static string ExternalDirectory { get; set; } = Env("BELNENOR_ANDROID_EXTERNAL", null);
+
+        /// <summary>BELNENOR_ANDROID_LOCATION: whether location services are on ("false" turns them off).</summary>
+        public static bool LocationEnabled { get; set; } = Env("BELNENOR_ANDROID_LOCATION", "true") != "false";
+
+        /// <summary>Permissions the user has granted ("all" in BELNENOR_ANDROID_PERMISSIONS, the default, grants every one).</summary>
+        public static bool GrantAllPermissions { get; set; } = Env("BELNENOR_ANDROID_PERMISSIONS", "all") == "all";
+
+        /// <summary>The screen: width and height in pixels and density (1 = 160 dpi).</summary>
+        public static int ScreenWidthPixels { get; set; } = 1080;
+        public static int ScreenHeightPixels { get; set; } = 2400;
+        public static float ScreenDensity { get; set; } = 2.625f;
+    }
+}
