@@ -67,6 +67,10 @@ namespace Android.Content
             {
                 case BluetoothService: return new Android.Bluetooth.BluetoothManager();
                 case UsbService: return new Android.Hardware.Usb.UsbManager();
+                case WifiService: return new Android.Net.Wifi.WifiManager();
+                case ConnectivityService: return new Android.Net.ConnectivityManager();
+                case NsdService: return new Android.Net.Nsd.NsdManager();
+                case LocationService: return new Android.Locations.LocationManager();
                 default: return null;
             }
         }

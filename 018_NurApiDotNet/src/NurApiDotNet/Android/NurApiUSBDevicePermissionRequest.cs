@@ -1,5 +1,6 @@
 using Android.Content;
 using Android.Hardware.Usb;
+using SoltaLin.NurApi.Android;
 using System;
 
 namespace NurApiDotNet.Android

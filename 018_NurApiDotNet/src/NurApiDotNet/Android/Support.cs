@@ -1,5 +1,6 @@
 using System;
 using Android.Content;
+using SoltaLin.NurApi.Android;
 
 namespace NurApiDotNet.Android
 {
