@@ -36,6 +36,18 @@ namespace Android.Content
 
         public virtual ContentResolver ContentResolver => ContentResolver.Instance;
 
+        public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.Instance;
+
+        public virtual Android.Content.Res.AssetManager Assets => Android.Content.Res.AssetManager.Instance;
+
+        /// <summary>Starts an activity: the stand-in host records the intent (Android.StandIn.AndroidHost.StartedActivities).</summary>
+        public virtual void StartActivity(Intent intent) => Android.StandIn.AndroidHost.RecordStartedActivity(intent);
+
+        public virtual Android.Content.PM.Permission CheckSelfPermission(string permission) =>
+            Android.StandIn.AndroidHost.GrantAllPermissions ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied;
+
+        public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Get(name);
+
         public virtual Java.IO.File FilesDir => Dir(Path.Combine(Android.StandIn.AndroidHost.DataDirectory, "files"));
 
         public virtual Java.IO.File CacheDir => Dir(Path.Combine(Android.StandIn.AndroidHost.DataDirectory, "cache"));
@@ -71,6 +83,7 @@ namespace Android.Content
                 case ConnectivityService: return new Android.Net.ConnectivityManager();
                 case NsdService: return new Android.Net.Nsd.NsdManager();
                 case LocationService: return new Android.Locations.LocationManager();
+                case InputMethodService: return new Android.Views.InputMethods.InputMethodManager();
                 default: return null;
             }
         }

@@ -70,6 +70,7 @@ namespace Android.Content
         public Intent PutExtra(string name, int value) { _extras.PutInt(name, value); return this; }
         public Intent PutExtra(string name, long value) { _extras.PutLong(name, value); return this; }
         public Intent PutExtra(string name, Android.OS.IParcelable value) { _extras.PutObject(name, value); return this; }
+        public Intent PutExtra(string name, Java.IO.ISerializable value) { _extras.PutObject(name, value); return this; }
         public Intent PutExtra(string name, Android.OS.Bundle value) { _extras.PutBundle(name, value); return this; }
         public Intent PutExtras(Android.OS.Bundle extras) { _extras.PutAll(extras); return this; }
 

@@ -36,6 +36,41 @@ namespace Android.StandIn
         /// <summary>Permissions the user has granted ("all" in BELNENOR_ANDROID_PERMISSIONS, the default, grants every one).</summary>
         public static bool GrantAllPermissions { get; set; } = Env("BELNENOR_ANDROID_PERMISSIONS", "all") == "all";
 
+        static readonly List<Android.Content.Intent> s_started = new List<Android.Content.Intent>();
+
+        /// <summary>The intents of the activities the app started (settings panels, share sheets), newest last.</summary>
+        public static IReadOnlyList<Android.Content.Intent> StartedActivities
+        {
+            get
+            {
+                lock (s_started)
+                    return s_started.ToList();
+            }
+        }
+
+        /// <summary>
+        /// How the stand-in user answers an activity started for a result (turn Bluetooth on, a location settings
+        /// dialog): BELNENOR_ANDROID_USER=decline makes the user decline; by default the user agrees, and what was asked
+        /// for is then done (Bluetooth turns on).
+        /// </summary>
+        public static bool UserAgrees { get; set; } = Env("BELNENOR_ANDROID_USER", "agree") != "decline";
+
+        internal static bool AnswerActivityRequest(Android.Content.Intent intent)
+        {
+            if (!UserAgrees)
+                return false;
+            if (intent.Action == Android.Bluetooth.BluetoothAdapter.ActionRequestEnable)
+                BluetoothHost.Enabled = true;
+            return true;
+        }
+
+        internal static void RecordStartedActivity(Android.Content.Intent intent)
+        {
+            lock (s_started)
+                s_started.Add(intent);
+            Console.WriteLine($"I/ActivityManager: START {intent.Action ?? intent.Component}");
+        }
+
         /// <summary>The screen: width and height in pixels and density (1 = 160 dpi).</summary>
         public static int ScreenWidthPixels { get; set; } = 1080;
         public static int ScreenHeightPixels { get; set; } = 2400;

@@ -1,0 +1,8 @@
+// Stand-in for Mono.Android's Android.Content.PM.ScreenOrientation.
+namespace Android.Content.PM
+{
+    public enum ScreenOrientation
+    {
+        Unspecified = -1, Landscape = 0, Portrait = 1, User = 2, Behind = 3, Sensor = 4, Nosensor = 5, SensorLandscape = 6, SensorPortrait = 7, FullSensor = 10,
+    }
+}

@@ -1,0 +1,35 @@
+// Stand-in for Mono.Android's Android.Graphics.Color: an ARGB colour value.
+namespace Android.Graphics
+{
+    public struct Color
+    {
+        public Color(int argb)
+        {
+            A = (byte)(argb >> 24); R = (byte)(argb >> 16); G = (byte)(argb >> 8); B = (byte)argb;
+        }
+
+        public Color(byte r, byte g, byte b, byte a)
+        {
+            R = r; G = g; B = b; A = a;
+        }
+
+        public Color(int r, int g, int b, int a) : this((byte)r, (byte)g, (byte)b, (byte)a)
+        {
+        }
+
+        public byte A { get; set; }
+        public byte R { get; set; }
+        public byte G { get; set; }
+        public byte B { get; set; }
+
+        public static Color Transparent => new Color(0, 0, 0, 0);
+        public static Color Black => new Color(0, 0, 0, 255);
+        public static Color White => new Color(255, 255, 255, 255);
+
+        public static Color FromArgb(int a, int r, int g, int b) => new Color(r, g, b, a);
+
+        public int ToArgb() => (A << 24) | (R << 16) | (G << 8) | B;
+
+        internal SkiaSharp.SKColor ToSk() => new SkiaSharp.SKColor(R, G, B, A);
+    }
+}

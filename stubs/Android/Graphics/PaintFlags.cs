@@ -1,0 +1,9 @@
+// Stand-in for Mono.Android's Android.Graphics.PaintFlags.
+namespace Android.Graphics
+{
+    [Flags]
+    public enum PaintFlags
+    {
+        AntiAlias = 1, FilterBitmap = 2, Dither = 4, UnderlineText = 8, StrikeThruText = 16, FakeBoldText = 32,
+    }
+}
