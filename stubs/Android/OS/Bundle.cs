@@ -32,6 +32,7 @@ namespace Android.OS
         public void PutStringArray(string key, string[] value) => _values[key] = value;
         public void PutParcelable(string key, IParcelable value) => _values[key] = value;
         public void PutBundle(string key, Bundle value) => _values[key] = value;
+        public void PutStringArrayList(string key, IList<string> value) => _values[key] = value?.ToList();
         internal void PutObject(string key, object value) => _values[key] = value;
 
         T Get<T>(string key, T defaultValue) => key != null && _values.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
@@ -51,6 +52,7 @@ namespace Android.OS
         public byte[] GetByteArray(string key) => Get<byte[]>(key, null);
         public string[] GetStringArray(string key) => Get<string[]>(key, null);
         public Bundle GetBundle(string key) => Get<Bundle>(key, null);
+        public IList<string> GetStringArrayList(string key) => Get<List<string>>(key, null);
         public Java.Lang.Object GetParcelable(string key) => Get<Java.Lang.Object>(key, null);
         public Java.Lang.Object Get(string key) => Get<Java.Lang.Object>(key, null);
         internal object GetObject(string key) => key != null && _values.TryGetValue(key, out var v) ? v : null;
