@@ -12,7 +12,7 @@ namespace CloudFileProvider.UI.Mobile.Views;
 /// Folder browser that loads listings page by page, filters files by extension and keeps folders
 /// ahead of files in each loaded batch.
 /// </summary>
-public class FileBrowser : VerticalStackLayout
+public partial class FileBrowser : VerticalStackLayout
 {
 	private static readonly BindableProperty _filesProperty = BindableProperty.Create(nameof(Files), typeof(ObservableCollection<FileModel>), typeof(FileBrowser), null, BindingMode.OneWay);
 
@@ -102,6 +102,7 @@ public class FileBrowser : VerticalStackLayout
 
     public FileBrowser()
 	{
+        InitializeComponent();
         _spinnerService = Application.Current?.Handler?.MauiContext?.Services.GetService<SpinnerService>();
     }
 

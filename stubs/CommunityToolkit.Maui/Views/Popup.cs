@@ -1,0 +1,76 @@
+// Stand-in for CommunityToolkit.Maui (not served by any registry here): called members only.
+// Here a popup is shown as a modal page that holds it (see PopupPage).
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
+
+namespace CommunityToolkit.Maui.Views;
+
+public class Popup : ContentView
+{
+    public static readonly BindableProperty ColorProperty =
+        BindableProperty.Create(nameof(Color), typeof(Color), typeof(Popup), Colors.White);
+
+    public static readonly BindableProperty CanBeDismissedByTappingOutsideOfPopupProperty =
+        BindableProperty.Create(nameof(CanBeDismissedByTappingOutsideOfPopup), typeof(bool), typeof(Popup), true);
+
+    PopupPage? _page;
+    TaskCompletionSource<object?>? _result;
+
+    /// <summary>
+    /// Colour of the popup's background.
+    /// </summary>
+    public Color Color
+    {
+        get => (Color)GetValue(ColorProperty);
+        set => SetValue(ColorProperty, value);
+    }
+
+    /// <summary>
+    /// Whether a tap outside the popup (here: the back button) closes it.
+    /// </summary>
+    public bool CanBeDismissedByTappingOutsideOfPopup
+    {
+        get => (bool)GetValue(CanBeDismissedByTappingOutsideOfPopupProperty);
+        set => SetValue(CanBeDismissedByTappingOutsideOfPopupProperty, value);
+    }
+
+    /// <summary>
+    /// Closes the popup without waiting for it to go.
+    /// </summary>
+    public void Close(object? result = null)
+    {
+        _ = CloseAsync(result);
+    }
+
+    /// <summary>
+    /// Closes the popup; whoever awaits its showing gets <paramref name="result"/>.
+    /// </summary>
+    public async Task CloseAsync(object? result = null, CancellationToken token = default)
+    {
+        var page = _page;
+        if (page is null)
+        {
+            return;
+        }
+
+        _page = null;
+        if (page.Navigation.ModalStack.LastOrDefault() == page)
+        {
+            await page.Navigation.PopModalAsync(false);
+        }
+
+        page.Content = null;
+        _result?.TrySetResult(result);
+    }
+
+    internal async Task<object?> Show(Page over, CancellationToken token)
+    {
+        _result = new TaskCompletionSource<object?>();
+        _page = new PopupPage(this);
+        using (token.Register(() => _result.TrySetCanceled(token)))
+        {
+            await over.Navigation.PushModalAsync(_page, false);
+            return await _result.Task;
+        }
+    }
+}
