@@ -10,7 +10,7 @@ using PE.Ble;
 using PE.LabelEditor.Mobile.Renderers;
 using PE.PrinterServices;
 using PE.Renderers;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 using CymeNia.Logging;
 using CymeNia.LabelPartsDB;
 using System.Net.Http;

@@ -6,7 +6,7 @@ using Java.Security;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using PE.LabelEditor.Mobile.ExtensionMethods;
-using SharedCommonUtiltiies;
+using SharedCommonUtilities;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -26,6 +26,8 @@ namespace MultiLanguageDataAccessLayer
         Polish,
         Romanian,
         Russian,
-        Slovak
+        Slovak,
+        EnglishUni,
+        EnUs
     }
 }

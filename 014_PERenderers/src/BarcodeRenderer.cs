@@ -1,5 +1,5 @@
 using System;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.UDF;
 using CymeNia.Logging;

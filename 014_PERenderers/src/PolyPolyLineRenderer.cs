@@ -4,7 +4,7 @@ namespace PE.Renderers
     using System.Drawing;
     using PE.UDF.Enumerations;
     using CymeNia.Common;
-    using CymeNia.Common.DI;
+    using static CymeNia.Common.DI;
     using CymeNia.Common.ExtensionMethods;
     using CymeNia.UDF;
     using SharedCommonUtilities;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 
 namespace PE.Renderers
 {

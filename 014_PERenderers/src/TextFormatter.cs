@@ -1,7 +1,7 @@
 using System;
 using CymeNia.UDF;
 using PE.UDF.Enumerations;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 
 namespace PE.Renderers
 {

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using PE.PrinterServices;
 using CymeNia.Common;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 using CymeNia.Common.Framework;
 
 namespace PE.Ble

@@ -6,7 +6,7 @@ using PE.MonitoringEngine;
 using PE.PrinterServices;
 using PE.Printing;
 using CymeNia.Common;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 using CymeNia.Logging;
 
 namespace PE.Ble

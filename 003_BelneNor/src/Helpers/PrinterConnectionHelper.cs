@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using BelneNor.ExtensionMethods;
 using BelneNor.Pages;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 using CymeNia.LabelPartsDB;
 using PE.MonitoringEngine;
 using CymeNia.Logging;

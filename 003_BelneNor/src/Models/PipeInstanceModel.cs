@@ -10,7 +10,7 @@ using Microsoft.Maui.Graphics;
 using RectangleF = Microsoft.Maui.Graphics.Rect;
 using Pipemarkers.BuilderPDF.Pipemarkers;
 using Pipemarkers.BuilderPDF.Pipemarkers.Font;
-using SharedCommonUtiltiies.Common.ExtensionMethods;
+using SharedCommonUtilities.Common.ExtensionMethods;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics.Platform;
 using static Microsoft.Maui.ApplicationModel.Permissions;

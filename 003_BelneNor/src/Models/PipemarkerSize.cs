@@ -4,7 +4,7 @@ using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelPartsDB;
 using CymeNia.Rendering.Pipemarkers.UsPipemarker.Font;
 using CymeNia.UDF;
-using SharedCommonUtiltiies.Common.ExtensionMethods;
+using SharedCommonUtilities.Common.ExtensionMethods;
 using System;
 using System.Linq;
 using BelneNor.Resources.Localization.Resources;

@@ -56,7 +56,7 @@ using CymeNia.UDF.Databinding;
 using Pipemarkers = CymeNia.BuildUDF.Pipemarkers;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Controls.PlatformConfiguration.AndroidSpecific;
-using SharedCommonUtiltiies;
+using SharedCommonUtilities;
 using Image = Microsoft.Maui.Controls.Image;
 
 namespace BelneNor.Pages;

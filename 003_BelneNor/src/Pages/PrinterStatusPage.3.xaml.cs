@@ -7,7 +7,7 @@ using Microsoft.Maui.Controls;
 using CymeNia.Common.Interfaces;
 using CymeNia.Common.LabelEditorData;
 using CymeNia.Common.MonitoringEngine;
-using SharedCommonUtiltiies.DeviceType;
+using SharedCommonUtilities.DeviceType;
 using static CymeNia.Common.LabelEditorData.StatusData;
 
 namespace BelneNor.Pages;

@@ -14,7 +14,7 @@ using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Shapes;
 using PE.LabelEditor.Mobile.Tools;
 using CymeNia.UDF;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 using CymeNia.Logging;
 using System;
 using System.Collections.Generic;

@@ -16,7 +16,7 @@ using PE.LabelProperties.PropertyHolders;
 using PE.UDF.ExtensionMethods;
 using CymeNia;
 using CymeNia.BuildUDF;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 using CymeNia.UDF;
 using CymeNia.UDF.Entities;
 using CymeNia.UDF.ExtensionMethods;

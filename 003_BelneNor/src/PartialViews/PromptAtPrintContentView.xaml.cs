@@ -14,7 +14,7 @@ using PE.LabelEditor.Mobile.Shapes;
 using CymeNia.LabelPartsDB;
 using PE.Renderers;
 using CymeNia.Common;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 using CymeNia.DataValidation;
 using CymeNia.UDF;
 using Color = System.Drawing.Color;

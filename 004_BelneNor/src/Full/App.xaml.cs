@@ -8,7 +8,7 @@ using BelneNor.Services;
 using Microsoft.Maui.ApplicationModel;
 using PE.LabelEditor.Mobile;
 using CymeNia;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 using CymeNia.Logging;
 using System.Reflection;
 

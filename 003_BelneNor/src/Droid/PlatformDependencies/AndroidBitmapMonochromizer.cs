@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using PE.LabelEditor.Renderers.Droid;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 using CymeNia.UDF;
 using BitmapImage = PE.LabelEditor.Renderers.Droid.BitmapImage;
 using Rect = Android.Graphics.Rect;

@@ -9,7 +9,7 @@ using Android.Graphics;
 using CloudFileProvider.ServiceProxy;
 using CloudFileProvider.ServiceProxy.RequestObjects;
 using PE.Fonts;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 
 namespace BelneNor.Droid.PlatformDependencies
 {

@@ -1,4 +1,3 @@
-using PE.Logging;
 
 namespace PE.BarcodeLibrary.Encoders.Barcodemodel
 {

@@ -8,7 +8,7 @@ using PE.Renderers.Common;
 using PE.Resources;
 using PE.UDF.Enumerations;
 using CymeNia.Common;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.UDF;
 using SharedCommonUtilities;

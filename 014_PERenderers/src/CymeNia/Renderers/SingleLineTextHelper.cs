@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Linq;
 using PE.Renderers;
 using PE.UDF.Enumerations;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.Common.Framework;
 using CymeNia.UDF;

@@ -26,7 +26,7 @@ using PE.LabelProperties;
 using PE.PrinterServices;
 using PE.Renderers;
 using CymeNia.Common;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.Common.FontHelper;
 using CymeNia.LabelEditor.CommandHistory;

@@ -4,7 +4,7 @@ using Microsoft.Maui.Handlers;
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Shapes;
 using CymeNia.Common;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 using PE.Renderers;
 using PE.LabelEditor.Renderers.Droid;
 using SharedCommonUtilities;

@@ -12,7 +12,7 @@ using PE.LabelEditor.Renderers.Droid;
 using PE.LabelEditor.Mobile.Messages;
 using CommunityToolkit.Mvvm.Messaging;
 using CymeNia.Common;
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 
 namespace PE.LabelEditor.Mobile.Platforms.Android
 {
