@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using PE.MonitoringEngine.Protocol.BMP;
-using PE.MonitoringEngine.Protocol.utility;
 using CymeNia.Logging;
 using PE.MonitoringEngine.Protocol.PICL;
-using Protocol.PICL.PropertyUpdate;
 using System.Text;
 using CymeNia.Common.Framework;
 

@@ -1,0 +1,42 @@
+// Stand-in only (no real printer): one print job as the stand-in printer received it.
+namespace PrinterStandIn
+{
+    public sealed class PrintJob
+    {
+        /// <summary>The marker in front of each block of a JSON print job (the job header, then one block per page).</summary>
+        static readonly byte[] JsonPrintJobGuid = { 0x7F, 0x42, 0xEE, 0x41, 0xA9, 0x1D, 0x40, 0x90, 0x9B, 0xEC, 0xFF, 0x7A, 0x66, 0x14, 0xCC, 0x22 };
+
+        internal PrintJob(string channel, byte[] data)
+        {
+            Channel = channel;
+            Data = data;
+            ReceivedAt = DateTime.Now;
+        }
+
+        /// <summary>Where it came in: "tcp" (the print port) or "rfcomm" (the print stream of a Bluetooth link).</summary>
+        public string Channel { get; }
+
+        /// <summary>The bytes of the job, as sent.</summary>
+        public byte[] Data { get; }
+
+        public DateTime ReceivedAt { get; }
+
+        /// <summary>
+        /// The JSON blocks of a JSON print job (marker, 4-byte length, JSON), in order; empty for other print data.
+        /// </summary>
+        public IReadOnlyList<string> JsonBlocks()
+        {
+            var blocks = new List<string>();
+            var pos = 0;
+            while (pos + 20 <= Data.Length && Data.AsSpan(pos, 16).SequenceEqual(JsonPrintJobGuid))
+            {
+                var length = BitConverter.ToInt32(Data, pos + 16);
+                if (length < 0 || pos + 20 + length > Data.Length)
+                    break;
+                blocks.Add(System.Text.Encoding.UTF8.GetString(Data, pos + 20, length));
+                pos += 20 + length;
+            }
+            return blocks;
+        }
+    }
+}

@@ -1,0 +1,468 @@
+// Stand-in only (no real printer): a label printer on 127.0.0.1. Its status port answers what the monitoring
+// engine asks: PICL packets (16-byte marker, 4-byte length, JSON property requests; file requests), the same
+// packets inside the 10-byte segment headers of a Bluetooth link, and the BMP queries (firmware query, lock,
+// subscribe, properties query). Its print port keeps every job it receives (and a Bluetooth link's print stream).
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace PrinterStandIn
+{
+    public sealed class StandInPrinter : IDisposable
+    {
+        static readonly byte[] JsonGuid = { 0xB3, 0xEC, 0x09, 0x9A, 0x22, 0x92, 0x48, 0xFA, 0x83, 0xD0, 0x06, 0x84, 0x0B, 0xC9, 0x91, 0x02 };
+        static readonly byte[] FileTransferGuid = { 0xCD, 0xB4, 0x69, 0x80, 0x7F, 0xD5, 0x4C, 0xEB, 0x86, 0x32, 0x59, 0x13, 0x62, 0x61, 0x8B, 0x90 };
+
+        readonly List<PrinterProperty> _properties = new List<PrinterProperty>();
+        readonly List<PrintJob> _jobs = new List<PrintJob>();
+        readonly List<string> _requests = new List<string>();
+        readonly List<TcpClient> _clients = new List<TcpClient>();
+        TcpListener _statusListener;
+        TcpListener _printListener;
+        volatile bool _stopped;
+
+        public StandInPrinter()
+        {
+            DriverName = StandInPrinterSettings.DriverName;
+            var fw = PiclIds.FirmwareDriverComponent;
+            Set(fw, PiclIds.DriverName, DriverName, "Firmware Driver Name");
+            Set(fw, PiclIds.FirmwareVersion, StandInPrinterSettings.FirmwareVersion, "Firmware Version");
+            Set(fw, PiclIds.SerialNumber, StandInPrinterSettings.SerialNumber, "Printer Serial Number");
+            Set(fw, PiclIds.DotsPerInch, "300", "Dots Per Inch");
+            Set(fw, PiclIds.PostPrintAccessoryType, "0", "Post Print Accessory Type");
+            Set(fw, PiclIds.SubstratePartNumber, StandInPrinterSettings.SubstratePart, "Substrate Part Number");
+            Set(fw, PiclIds.SubstrateIsInvalid, "False", "Substrate Is Invalid");
+            Set(fw, PiclIds.RibbonColor, "0", "Ribbon Color");
+            Set(PiclIds.PrintSpoolerComponent, PiclIds.TotalJobsQueued, "0", "Total Jobs Queued");
+        }
+
+        public string DriverName { get; }
+
+        /// <summary>The status port it listens on (after Start).</summary>
+        public int Port { get; private set; }
+
+        /// <summary>The print port it listens on (after Start).</summary>
+        public int PrintPort { get; private set; }
+
+        /// <summary>Raised for each print job received.</summary>
+        public event EventHandler<PrintJob> JobReceived;
+
+        public IReadOnlyList<PrintJob> Jobs
+        {
+            get
+            {
+                lock (_jobs)
+                    return _jobs.ToList();
+            }
+        }
+
+        /// <summary>The JSON of every PICL request received, oldest first.</summary>
+        public IReadOnlyList<string> Requests
+        {
+            get
+            {
+                lock (_requests)
+                    return _requests.ToList();
+            }
+        }
+
+        /// <summary>Sets (or adds) a property the printer reports.</summary>
+        public void Set(string component, string guid, string value, string name = null)
+        {
+            lock (_properties)
+            {
+                var p = Find(component, guid);
+                if (p != null)
+                    p.Value = value;
+                else
+                    _properties.Add(new PrinterProperty(component, guid, value, name));
+            }
+        }
+
+        /// <summary>Listens on 127.0.0.1 at the ports of the settings (or the ones given).</summary>
+        public StandInPrinter Start(int? port = null, int? printPort = null)
+        {
+            _statusListener = new TcpListener(IPAddress.Loopback, port ?? StandInPrinterSettings.Port);
+            _printListener = new TcpListener(IPAddress.Loopback, printPort ?? StandInPrinterSettings.PrintPort);
+            _statusListener.Start();
+            _printListener.Start();
+            Port = ((IPEndPoint)_statusListener.LocalEndpoint).Port;
+            PrintPort = ((IPEndPoint)_printListener.LocalEndpoint).Port;
+            _ = AcceptLoop(_statusListener, ServeStatus);
+            _ = AcceptLoop(_printListener, ServePrint);
+            return this;
+        }
+
+        /// <summary>Waits until at least <paramref name="count"/> jobs have come in; false on timeout.</summary>
+        public bool WaitForJobs(int count, TimeSpan timeout)
+        {
+            var deadline = DateTime.UtcNow + timeout;
+            lock (_jobs)
+            {
+                while (_jobs.Count < count)
+                {
+                    var wait = deadline - DateTime.UtcNow;
+                    if (wait <= TimeSpan.Zero)
+                        return false;
+                    Monitor.Wait(_jobs, wait);
+                }
+                return true;
+            }
+        }
+
+        public void Dispose()
+        {
+            _stopped = true;
+            _statusListener?.Stop();
+            _printListener?.Stop();
+            lock (_clients)
+            {
+                foreach (var c in _clients)
+                    c.Dispose();
+                _clients.Clear();
+            }
+        }
+
+        async Task AcceptLoop(TcpListener listener, Action<NetworkStream> serve)
+        {
+            while (!_stopped)
+            {
+                TcpClient client;
+                try
+                {
+                    client = await listener.AcceptTcpClientAsync();
+                }
+                catch (Exception) when (_stopped)
+                {
+                    return;
+                }
+                catch (ObjectDisposedException)
+                {
+                    return;
+                }
+                lock (_clients)
+                    _clients.Add(client);
+                _ = Task.Factory.StartNew(() =>
+                {
+                    try
+                    {
+                        using (client)
+                            serve(client.GetStream());
+                    }
+                    catch (Exception) when (_stopped)
+                    {
+                    }
+                    catch (IOException)
+                    {
+                        // the app closed the link
+                    }
+                    catch (SocketException)
+                    {
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                    }
+                    finally
+                    {
+                        lock (_clients)
+                            _clients.Remove(client);
+                    }
+                }, TaskCreationOptions.LongRunning);
+            }
+        }
+
+        // ----- print port -----
+
+        void ServePrint(NetworkStream stream)
+        {
+            var data = new MemoryStream();
+            var buffer = new byte[81920];
+            var acknowledged = false;
+            int n;
+            while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
+            {
+                data.Write(buffer, 0, n);
+                // A job stored on the printer (store command "cV", name, NUL, JSON length, data length, JSON,
+                // data) is answered with one byte, 1, once all of it is in.
+                if (!acknowledged && StoredJobLength(data.GetBuffer(), (int)data.Length) is int total && data.Length >= total)
+                {
+                    stream.Write(new byte[] { 1 }, 0, 1);
+                    acknowledged = true;
+                }
+            }
+            if (data.Length > 0)
+                AddJob(new PrintJob("tcp", data.ToArray()));
+        }
+
+        static int? StoredJobLength(byte[] data, int length)
+        {
+            if (length < 2 || data[0] != 0x63 || data[1] != 0x56)
+                return null;
+            var nul = Array.IndexOf(data, (byte)0, 2, length - 2);
+            if (nul < 0 || nul + 9 > length)
+                return null;
+            var jsonLength = BitConverter.ToInt32(data, nul + 1);
+            var dataLength = BitConverter.ToInt32(data, nul + 5);
+            return nul + 9 + jsonLength + dataLength;
+        }
+
+        void AddJob(PrintJob job)
+        {
+            int count;
+            lock (_jobs)
+            {
+                _jobs.Add(job);
+                count = _jobs.Count;
+                Monitor.PulseAll(_jobs);
+            }
+            Set(PiclIds.PrintSpoolerComponent, PiclIds.TotalJobsQueued, count.ToString());
+            if (StandInPrinterSettings.JobDirectory is string dir)
+            {
+                Directory.CreateDirectory(dir);
+                File.WriteAllBytes(Path.Combine(dir, $"job-{DateTime.Now:yyyyMMdd-HHmmss}-{count:D4}.prn"), job.Data);
+            }
+            JobReceived?.Invoke(this, job);
+        }
+
+        // ----- status port -----
+
+        void ServeStatus(NetworkStream stream)
+        {
+            var writeLock = new object();
+            MemoryStream btPrintJob = null;
+            void Send(byte[] bytes)
+            {
+                lock (writeLock)
+                    stream.Write(bytes, 0, bytes.Length);
+            }
+
+            while (true)
+            {
+                var first = stream.ReadByte();
+                if (first < 0)
+                    return;
+                switch (first)
+                {
+                    case 0xB3:
+                    case 0xCD:
+                    {
+                        var packet = ReadPacket(stream, (byte)first);
+                        foreach (var reply in AnswerPicl(packet))
+                            Send(reply);
+                        break;
+                    }
+                    case 0x00:
+                    case 0x01:
+                    case 0x02:
+                    {
+                        // A Bluetooth link: segment header (type, stream, session, length, checksum).
+                        var header = new byte[10];
+                        header[0] = (byte)first;
+                        ReadExactly(stream, header, 1, 9);
+                        var streamId = header[1];
+                        var session = BitConverter.ToUInt16(header, 2);
+                        var length = BitConverter.ToInt32(header, 4);
+                        if (first == 0x00 && streamId == 1)
+                            btPrintJob = new MemoryStream();
+                        else if (first == 0x01 && streamId == 1 && btPrintJob != null)
+                        {
+                            AddJob(new PrintJob("rfcomm", btPrintJob.ToArray()));
+                            btPrintJob = null;
+                        }
+                        else if (first == 0x02)
+                        {
+                            var payload = new byte[length];
+                            ReadExactly(stream, payload, 0, length);
+                            if (streamId == 1)
+                                (btPrintJob ??= new MemoryStream()).Write(payload);
+                            else if (payload.Length >= 20)
+                                foreach (var reply in AnswerPicl(payload))
+                                    Send(Concat(SegmentHeader(2, 2, session, reply), reply));
+                        }
+                        break;
+                    }
+                    case 0x71:
+                        // BMP firmware query "qV": firmware version and driver name, NUL-padded to 20 bytes.
+                        stream.ReadByte();
+                        Send(Padded(Encoding.ASCII.GetBytes(Value(PiclIds.FirmwareVersion) + "," + DriverName), 20));
+                        break;
+                    case 0x1B:
+                    {
+                        var command = stream.ReadByte();
+                        if (command == 0x42)
+                        {
+                            // ESC B 02 00 00 00 xx 10: 0x17 locks the printer (answered with 20 bytes), 0x18 subscribes.
+                            var rest = new byte[6];
+                            ReadExactly(stream, rest, 0, 6);
+                            if (rest[4] == 0x17)
+                                Send(new byte[20]);
+                        }
+                        else if (command == 0x49)
+                        {
+                            // ESC I: the properties query.
+                            var part = Value(PiclIds.SubstratePartNumber);
+                            Send(BmpStatusBlock.Build(part, 0));
+                        }
+                        break;
+                    }
+                }
+            }
+        }
+
+        static byte[] ReadPacket(Stream stream, byte first)
+        {
+            var header = new byte[20];
+            header[0] = first;
+            ReadExactly(stream, header, 1, 19);
+            var length = BitConverter.ToInt32(header, 16);
+            var packet = new byte[20 + length];
+            Array.Copy(header, packet, 20);
+            ReadExactly(stream, packet, 20, length);
+            return packet;
+        }
+
+        static void ReadExactly(Stream stream, byte[] buffer, int offset, int count)
+        {
+            while (count > 0)
+            {
+                var n = stream.Read(buffer, offset, count);
+                if (n <= 0)
+                    throw new IOException("link closed");
+                offset += n;
+                count -= n;
+            }
+        }
+
+        IEnumerable<byte[]> AnswerPicl(byte[] packet)
+        {
+            var json = Encoding.UTF8.GetString(packet, 20, packet.Length - 20);
+            lock (_requests)
+                _requests.Add(json);
+            var request = JsonNode.Parse(json)?.AsObject();
+            if (request == null)
+                yield break;
+
+            if (packet.AsSpan(0, 16).SequenceEqual(FileTransferGuid))
+            {
+                yield return Frame(FileTransferGuid, AnswerFileRequest(request));
+                yield break;
+            }
+
+            var answers = new List<JsonObject>();
+            if (request["PropertySetRequests"] is JsonArray sets)
+            {
+                foreach (var s in sets)
+                {
+                    Set((string)s["Component"], (string)s["GUID"], (string)s["Value"]);
+                    answers.Add(Answer((string)s["Component"], (string)s["GUID"]));
+                }
+            }
+            foreach (var key in new[] { "PropertyGetRequests", "PropertySubscribeRequests" })
+                if (request[key] is JsonArray gets)
+                    foreach (var g in gets)
+                        answers.Add(Answer((string)g["Component"], (string)g["GUID"]));
+            if (request["SubscribeAllCurrentAndNewProperties"]?.GetValue<bool>() == true || request["GetAllProperties"]?.GetValue<bool>() == true)
+            {
+                lock (_properties)
+                    foreach (var p in _properties)
+                        answers.Add(Answer(p.Component, p.Guid));
+            }
+            if (answers.Count > 0)
+                yield return Frame(JsonGuid, new JsonObject { ["PropertyGetResponses"] = new JsonArray(answers.ToArray()) });
+        }
+
+        JsonObject Answer(string component, string guid)
+        {
+            PrinterProperty p;
+            lock (_properties)
+                p = Find(component, guid);
+            return new JsonObject
+            {
+                ["Component"] = component,
+                ["ComponentString"] = null,
+                ["GUID"] = guid,
+                ["GroupString"] = null,
+                ["NameString"] = p?.Name,
+                ["Status"] = p != null ? "Successful" : "Property Not Found",
+                ["Value"] = p?.Value,
+            };
+        }
+
+        static JsonObject AnswerFileRequest(JsonObject request)
+        {
+            // The stand-in keeps no files: directories are empty and files are not found.
+            if (request["DirectoryBrowseRequest"] is JsonObject browse)
+                return new JsonObject
+                {
+                    ["DirectoryBrowseResponse"] = new JsonObject
+                    {
+                        ["DirectoryFiles"] = new JsonArray(),
+                        ["Location"] = (string)browse["Location"],
+                        ["ServiceResult"] = "Successful",
+                    },
+                };
+            if (request["FileDeleteRequest"] is JsonObject delete)
+                return new JsonObject
+                {
+                    ["FileDeleteResponse"] = new JsonObject { ["FileName"] = (string)delete["FileName"], ["ServiceResult"] = "File Not Found" },
+                };
+            var upload = request["FileUploadRequest"] as JsonObject;
+            return new JsonObject
+            {
+                ["FileUploadResponse"] = new JsonObject
+                {
+                    ["FileName"] = (string)upload?["FileName"],
+                    ["FileSize"] = 0,
+                    ["HashType"] = null,
+                    ["LockFile"] = upload?["LockFile"]?.GetValue<bool>() ?? false,
+                    ["ServiceResult"] = "File Not Found",
+                },
+            };
+        }
+
+        PrinterProperty Find(string component, string guid) =>
+            _properties.FirstOrDefault(p => string.Equals(p.Component, component, StringComparison.OrdinalIgnoreCase)
+                                         && string.Equals(p.Guid, guid, StringComparison.OrdinalIgnoreCase));
+
+        string Value(string guid)
+        {
+            lock (_properties)
+                return Find(PiclIds.FirmwareDriverComponent, guid)?.Value ?? "";
+        }
+
+        static byte[] Frame(byte[] guid, JsonObject body)
+        {
+            var json = Encoding.UTF8.GetBytes(body.ToJsonString());
+            return Concat(guid, BitConverter.GetBytes(json.Length), json);
+        }
+
+        static byte[] SegmentHeader(byte type, byte streamId, ushort session, byte[] data)
+        {
+            ushort checksum = 0;
+            foreach (var b in data)
+                checksum += b;
+            return Concat(new[] { type, streamId }, BitConverter.GetBytes(session), BitConverter.GetBytes((uint)data.Length), BitConverter.GetBytes(checksum));
+        }
+
+        static byte[] Padded(byte[] bytes, int length)
+        {
+            var padded = new byte[Math.Max(length, bytes.Length)];
+            Array.Copy(bytes, padded, bytes.Length);
+            return padded;
+        }
+
+        static byte[] Concat(params byte[][] parts)
+        {
+            var all = new byte[parts.Sum(p => p.Length)];
+            var pos = 0;
+            foreach (var p in parts)
+            {
+                Array.Copy(p, 0, all, pos, p.Length);
+                pos += p.Length;
+            }
+            return all;
+        }
+    }
+}
