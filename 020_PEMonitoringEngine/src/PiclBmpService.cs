@@ -5,7 +5,7 @@ using System.IO;
 using System.Threading;
 using System.Linq;
 using System.Threading.Tasks;
-using PE.MonitoringEngine.Protocol.PICL.Constants;
+using static PE.MonitoringEngine.Protocol.PICL.Constants;
 using PE.MonitoringEngine.Protocol.BMP;
 using CymeNia.Logging;
 using Diag = System.Diagnostics;
@@ -692,15 +692,15 @@ namespace PE.MonitoringEngine {
                                     return;
                                 }
                                 var pList = new List<MonitoringEngine.Protocol.PICL.PICLProperty>();
-                                var pProperty = new MonitoringEngine.Protocol.PICL.PICLProperty("External Job Status", PICLComponentIds.PrintSpooler, property.GetPropertyNameId(), PICLPropertyIds.ExternalJobStatus, pollRequired: true);
+                                var pProperty = new MonitoringEngine.Protocol.PICL.PICLProperty("External Job Status", PICLComponentIds.PrintSpooler, property.GetPropertyNameId(), PICLPropertyIds.ExternalJobStatus, isBidiProperty: true);
                                 pList.Add(pProperty);
-                                pProperty = new MonitoringEngine.Protocol.PICL.PICLProperty("Job ID", PICLComponentIds.PrintSpooler, property.GetPropertyNameId(), PICLPropertyIds.JobId, pollRequired: true);
+                                pProperty = new MonitoringEngine.Protocol.PICL.PICLProperty("Job ID", PICLComponentIds.PrintSpooler, property.GetPropertyNameId(), PICLPropertyIds.JobId, isBidiProperty: true);
                                 pList.Add(pProperty);
-                                pProperty = new MonitoringEngine.Protocol.PICL.PICLProperty("Job Name", PICLComponentIds.PrintSpooler, property.GetPropertyNameId(), PICLPropertyIds.JobName, pollRequired: true);
+                                pProperty = new MonitoringEngine.Protocol.PICL.PICLProperty("Job Name", PICLComponentIds.PrintSpooler, property.GetPropertyNameId(), PICLPropertyIds.JobName, isBidiProperty: true);
                                 pList.Add(pProperty);
-                                pProperty = new MonitoringEngine.Protocol.PICL.PICLProperty("Job Time", PICLComponentIds.PrintSpooler, property.GetPropertyNameId(), PICLPropertyIds.JobTime, pollRequired: true);
+                                pProperty = new MonitoringEngine.Protocol.PICL.PICLProperty("Job Time", PICLComponentIds.PrintSpooler, property.GetPropertyNameId(), PICLPropertyIds.JobTime, isBidiProperty: true);
                                 pList.Add(pProperty);
-                                pProperty = new MonitoringEngine.Protocol.PICL.PICLProperty("Job Number of Pages", PICLComponentIds.PrintSpooler, property.GetPropertyNameId(), PICLPropertyIds.JobNumberOfPages, pollRequired: true);
+                                pProperty = new MonitoringEngine.Protocol.PICL.PICLProperty("Job Number of Pages", PICLComponentIds.PrintSpooler, property.GetPropertyNameId(), PICLPropertyIds.JobNumberOfPages, isBidiProperty: true);
                                 pList.Add(pProperty);
                                 // send a request to get all the properties listed above for this particular job
                                 _currentServiceSession.SendSubscriptionRequest(pList);

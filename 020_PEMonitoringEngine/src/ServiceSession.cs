@@ -754,7 +754,7 @@ namespace PE.MonitoringEngine
                         // An upload is read in chunks of at most 1024 bytes. For example, 2500
                         // bytes come in as 1024, 1024, then 452. When no upload is running,
                         // _uploadSize is 0 and 0 is passed.
-                        var dataToRead = _clientConnection.Read(isNewPacketFormat: false, maximumPacketToRead: _uploadSize >= 1024 ? 1024 : _uploadSize);
+                        var dataToRead = _clientConnection.Read(isNewPacketFormat: false, fileUploadSize: _uploadSize >= 1024 ? 1024 : _uploadSize);
                         if (dataToRead != null)
                         {
                             if (_uploadSize > 0)

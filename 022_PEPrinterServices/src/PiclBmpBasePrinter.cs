@@ -1,7 +1,7 @@
 using PE.MonitoringEngine;
 using PE.MonitoringEngine.Protocol;
 using PE.MonitoringEngine.Protocol.BMP;
-using PE.MonitoringEngine.Protocol.PICL.Constants;
+using static PE.MonitoringEngine.Protocol.PICL.Constants;
 using CymeNia.Common;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.Logging;

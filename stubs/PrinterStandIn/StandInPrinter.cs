@@ -33,6 +33,7 @@ namespace PrinterStandIn
             Set(fw, PiclIds.DotsPerInch, "300", "Dots Per Inch");
             Set(fw, PiclIds.PostPrintAccessoryType, "0", "Post Print Accessory Type");
             Set(fw, PiclIds.SubstratePartNumber, StandInPrinterSettings.SubstratePart, "Substrate Part Number");
+            Set(fw, PiclIds.SubstrateYNumber, StandInPrinterSettings.SubstrateYNumber, "Substrate Y Number");
             Set(fw, PiclIds.SubstrateIsInvalid, "False", "Substrate Is Invalid");
             Set(fw, PiclIds.RibbonColor, "0", "Ribbon Color");
             Set(PiclIds.PrintSpoolerComponent, PiclIds.TotalJobsQueued, "0", "Total Jobs Queued");
@@ -303,7 +304,8 @@ namespace PrinterStandIn
                         {
                             // ESC I: the properties query.
                             var part = Value(PiclIds.SubstratePartNumber);
-                            Send(BmpStatusBlock.Build(part, 0));
+                            int.TryParse(Value(PiclIds.SubstrateYNumber).TrimStart('Y', 'y'), out var yNumber);
+                            Send(BmpStatusBlock.Build(part, yNumber));
                         }
                         break;
                     }

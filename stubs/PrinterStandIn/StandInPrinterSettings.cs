@@ -24,6 +24,9 @@ namespace PrinterStandIn
         /// <summary>BELNENOR_PRINTER_PART: the part number of the labels loaded (empty: none reported).</summary>
         public static string SubstratePart { get; set; } = Env("BELNENOR_PRINTER_PART", "");
 
+        /// <summary>BELNENOR_PRINTER_YNUMBER: the Y number of the labels loaded (empty: none reported).</summary>
+        public static string SubstrateYNumber { get; set; } = Env("BELNENOR_PRINTER_YNUMBER", "");
+
         /// <summary>BELNENOR_PRINTER_JOBS: a folder where each print job received is also written as a file (none by default).</summary>
         public static string JobDirectory { get; set; } = Env("BELNENOR_PRINTER_JOBS", null);
     }

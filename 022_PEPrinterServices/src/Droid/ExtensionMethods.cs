@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;
 using Android.OS;
-using Android.Views.Accessibility;
 using Android.Views.InputMethods;
 using Java.Lang;
 using PE.MonitoringEngine;

@@ -4,7 +4,7 @@ using PE.MonitoringEngine;
 using PE.MonitoringEngine.Protocol;
 using PE.MonitoringEngine.Protocol.BMP;
 using CymeNia.Logging;
-using PE.MonitoringEngine.Protocol.PICL.Constants;
+using static PE.MonitoringEngine.Protocol.PICL.Constants;
 using System.Threading.Tasks;
 using System.IO;
 using System;
