@@ -2,6 +2,7 @@
 
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
+using Microsoft.Maui.Dispatching;
 
 namespace SkiaSharp.Views.Maui.Controls;
 
@@ -23,7 +24,7 @@ public class SKCanvasView : View
     /// </summary>
     public void InvalidateSurface()
     {
-        var dispatcher = Dispatcher;
+        var dispatcher = FindDispatcher();
         if (dispatcher is null)
         {
             Paint();
@@ -43,6 +44,19 @@ public class SKCanvasView : View
                 _paintPending = false;
             Paint();
         });
+    }
+
+    private IDispatcher? FindDispatcher()
+    {
+        try
+        {
+            return Dispatcher;
+        }
+        catch (InvalidOperationException)
+        {
+            // No UI thread and no app yet.
+            return null;
+        }
     }
 
     protected virtual void OnPaintSurface(SKPaintSurfaceEventArgs e) => PaintSurface?.Invoke(this, e);
