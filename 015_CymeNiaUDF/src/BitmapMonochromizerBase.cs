@@ -1,7 +1,6 @@
 using CymeNia.Common;
 using System.Drawing;
 using System.Threading;
-using ImageProcessing = global::ImageProcessing;
 
 namespace CymeNia.UDF
 {

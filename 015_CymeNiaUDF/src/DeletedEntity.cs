@@ -17,7 +17,7 @@ namespace CymeNia.UDF
         private EntityBase _labelEntity;
         private readonly string _originalFixedEntityValue;
 
-        public DeletedEntity(EntityBase labelEntity, Region region, int labelNumber, Guid? zoneId, int? lastLineOfOriginalText) 
+        public DeletedEntity(EntityBase labelEntity, Region region, int labelNumber, Guid? zoneId = null, int? lastLineOfOriginalText = null) 
         {
             _labelEntity = labelEntity;
             // The ID is kept so LabelEntity can be found again in the region if the held reference

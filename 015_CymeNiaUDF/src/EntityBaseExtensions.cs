@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using CymeNia.Common.ExtensionMethods;
-using CymeNia.Common.Extensions;
 using CymeNia.UDF.Extensions;
 
 namespace CymeNia.UDF

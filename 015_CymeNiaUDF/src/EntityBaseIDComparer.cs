@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using PE.Logging;
 using CymeNia.Common;
-using CymeNia.UDF.Security;
 using CymeNia.UDF.Extensions;
 
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Drawing;
-using PE.Common.Framework;
 
 namespace CymeNia.UDF
 {

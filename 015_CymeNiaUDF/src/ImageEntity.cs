@@ -1,4 +1,4 @@
-using CymeNia.Common.DI;
+using static CymeNia.Common.DI;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

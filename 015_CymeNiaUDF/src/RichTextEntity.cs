@@ -1,7 +1,6 @@
 using PE.UDF;
 using PE.UDF.Enumerations;
 using CymeNia.UDF.Enumerations;
-using CymeNia.Utilities;
 using System;
 using System.Diagnostics;
 using System.Drawing;
@@ -117,9 +116,9 @@ namespace CymeNia.UDF
                     if (m_weeding != value)
                     {
                         m_weeding = value;
-                        // Printing is tied to weeding here. A null weeding or WeedingType.None
+                        // Printing is tied to weeding here. A null weeding or WeedingType.NoWeeding
                         // turns m_canPrint off, and any other value turns it on.
-                        m_canPrint = m_weeding.HasValue ? m_weeding.Value != WeedingType.None : false;
+                        m_canPrint = m_weeding.HasValue ? m_weeding.Value != WeedingType.NoWeeding : false;
                         NotifyPropertyChanged("Weeding");
                     }
                 }

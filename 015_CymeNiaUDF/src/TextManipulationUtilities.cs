@@ -5,7 +5,6 @@ namespace CymeNia.UDF
     using System.Linq;
     using CymeNia.Common.Framework;
     using CymeNia.Common.Framework.ExtensionMethods;
-    using CymeNia.Common.Framework.ResourceUtilities;
 
     /// <summary>
     /// Utilities for manipulating text (for instance, converting horizontal text to vertical).

@@ -1,6 +1,4 @@
 using System;
-using Common.Exceptions;
-using PE.Common.UdfHelpers;
 using CymeNia.UDF.Extensions;
 using System.Collections.Generic;
 using System.Linq;

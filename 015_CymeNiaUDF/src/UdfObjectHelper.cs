@@ -1,13 +1,8 @@
 namespace CymeNia.UDF
 {
     using CymeNia.Common;
-    using CymeNia.Common.EventPublisher;
     using CymeNia.Common.Framework;
     using CymeNia.Logging;
-    using global::PE.UDF.Barcode.Common;
-    using global::PE.UDF.Enums;
-    using global::PE.UDF.AppliedData;
-    using global::PE.UDF.AppliedData.FormatAttributes;
     using System;
     using System.Collections.Generic;
     using System.Drawing;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using PE.UDF.Enumerations;
-using CymeNia.UDF.entities;
 namespace CymeNia.UDF
 {
     public class Wmf2UdfConvertor

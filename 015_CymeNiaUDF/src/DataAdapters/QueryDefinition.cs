@@ -12,8 +12,8 @@ namespace CymeNia.UDF.DataAdapters
     {
         public QueryDefinition()
         {
-            FilterCriteria = new List<CymeNia.UDF.Databinding.FilterCriteria>();
-            SortCriteria = new List<CymeNia.UDF.Databinding.SortCriteria>();
+            FilterCriteria = new List<FilterCriteria>();
+            SortCriteria = new List<SortCriteria>();
             ColumnNames = new List<string>();
         }
 

@@ -1,8 +1,6 @@
 using System.Drawing;
 using System;
 
-using CymeNia.DesignElements;
-using CymeNia.DesignElements.Text;
 
 namespace CymeNia.UDF.Databinding
 {

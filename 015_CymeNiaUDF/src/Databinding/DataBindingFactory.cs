@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.IO;
 using System.Reflection;
-using CymeNia.Common.Interfaces;
 using System.Xml.Linq;
 
 namespace CymeNia.UDF.Databinding

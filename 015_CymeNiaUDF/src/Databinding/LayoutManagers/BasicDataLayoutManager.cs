@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using CymeNia.Common;
-using CymeNia.UDF.Commands;
 using CymeNia.UDF.Extensions;
 
 namespace CymeNia.UDF.Databinding.LayoutManagers

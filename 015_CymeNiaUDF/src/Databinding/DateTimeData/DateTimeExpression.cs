@@ -1,0 +1,49 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace CymeNia.UDF.Databinding.DateTimeData
+{
+    /// <summary>
+    /// A date/time format made of tokens, read left to right.
+    /// </summary>
+    public class DateTimeExpression : IEnumerable<DateTimeToken>
+    {
+        public DateTimeExpression()
+        {
+            Tokens = new List<DateTimeToken>();
+        }
+
+        public List<DateTimeToken> Tokens { get; private set; }
+
+        /// <summary>
+        /// The text the expression shows: the values of its tokens one after the other.
+        /// </summary>
+        public string Value
+        {
+            get { return string.Concat(Tokens.Select(t => t.Value)); }
+        }
+
+        public void AddToken(DateTimeToken token)
+        {
+            Tokens.Add(token);
+        }
+
+        public DateTimeExpression Clone()
+        {
+            var expression = new DateTimeExpression();
+            expression.Tokens.AddRange(Tokens.Select(t => t.Clone()));
+            return expression;
+        }
+
+        public IEnumerator<DateTimeToken> GetEnumerator()
+        {
+            return Tokens.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+}

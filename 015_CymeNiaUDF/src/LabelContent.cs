@@ -1,0 +1,44 @@
+namespace CymeNia.UDF
+{
+    /// <summary>
+    /// One label of a region: its number and the entities that stand on it, back to front.
+    /// </summary>
+    public class LabelContent
+    {
+        public LabelContent(int labelNumber)
+        {
+            LabelNumber = labelNumber;
+            LabelEntities = new ContentEntityCollection(this);
+            LabelCopies = 1;
+        }
+
+        /// <summary>
+        /// Numbers start at 0 and follow the print order.
+        /// </summary>
+        public int LabelNumber { get; set; }
+
+        /// <summary>
+        /// Adding an entity here puts the label into the entity's contents; removing takes it out.
+        /// </summary>
+        public EntityCollection LabelEntities { get; }
+
+        /// <summary>
+        /// A length in inches that replaces the part's label length for this label, or null.
+        /// </summary>
+        public double? OverrideLabelLength { get; set; }
+
+        /// <summary>
+        /// How many times the label is printed.
+        /// </summary>
+        public int LabelCopies { get; set; }
+
+        /// <summary>
+        /// Moves the entity to the back of the label, where it is drawn first.
+        /// </summary>
+        public void DropEntityToBack(EntityBase entity)
+        {
+            if (LabelEntities.Contains(entity))
+                LabelEntities.SetIndexToItem(0, entity);
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using System.Drawing;
+
+namespace CymeNia.Common.ExtensionMethods;
+
+/// <summary>
+/// Geometry of label rectangles. Label coordinates are inches; dots are the device independent
+/// units the renderers and fonts work in, 96 to the inch.
+/// </summary>
+public static class RectangleFExtensions
+{
+    private const double DotsPerInch = 96.0;
+
+    public static RectangleF InchesToDots(this RectangleF rect)
+    {
+        return new RectangleF((float)(rect.X * DotsPerInch), (float)(rect.Y * DotsPerInch),
+            (float)(rect.Width * DotsPerInch), (float)(rect.Height * DotsPerInch));
+    }
+
+    public static PointF GetCenter(this RectangleF rect)
+    {
+        return new PointF(rect.X + rect.Width / 2f, rect.Y + rect.Height / 2f);
+    }
+
+    /// <summary>
+    /// Turns the rectangle by <paramref name="angle"/> degrees (clockwise, as on the label, where y
+    /// grows downwards) about <paramref name="center"/> and returns the axis-aligned rectangle that
+    /// bounds the turned corners.
+    /// </summary>
+    public static RectangleF Rotate(this RectangleF rect, PointF center, double angle)
+    {
+        double radians = angle * Math.PI / 180.0;
+        double cos = Math.Cos(radians);
+        double sin = Math.Sin(radians);
+
+        PointF[] corners =
+        {
+            new PointF(rect.Left, rect.Top), new PointF(rect.Right, rect.Top),
+            new PointF(rect.Right, rect.Bottom), new PointF(rect.Left, rect.Bottom)
+        };
+
+        double minX = double.MaxValue, minY = double.MaxValue, maxX = double.MinValue, maxY = double.MinValue;
+        foreach (PointF corner in corners)
+        {
+            double dx = corner.X - center.X;
+            double dy = corner.Y - center.Y;
+            double x = center.X + dx * cos - dy * sin;
+            double y = center.Y + dx * sin + dy * cos;
+            minX = Math.Min(minX, x);
+            minY = Math.Min(minY, y);
+            maxX = Math.Max(maxX, x);
+            maxY = Math.Max(maxY, y);
+        }
+
+        return new RectangleF((float)minX, (float)minY, (float)(maxX - minX), (float)(maxY - minY));
+    }
+}
