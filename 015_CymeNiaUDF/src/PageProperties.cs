@@ -4,7 +4,7 @@ namespace CymeNia.UDF
     /// How the labels of a region lie on the page: margins, size of one label and the gaps between
     /// labels in inches, and how many labels go across and down.
     /// </summary>
-    public class PageProperties
+    public class PageProperties : IUdfSerializable
     {
         public PageProperties()
         {

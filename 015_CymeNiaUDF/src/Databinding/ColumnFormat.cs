@@ -66,6 +66,7 @@ namespace CymeNia.UDF.Databinding
             instance.SideIndex = SideIndex;
             instance.LabelNumberOffset = LabelNumberOffset;
             instance.EntityBounds = EntityBounds;
+            instance.RotationAnchor = RotationAnchor;
 
             return instance;
         }

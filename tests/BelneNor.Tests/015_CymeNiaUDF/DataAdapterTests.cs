@@ -159,4 +159,30 @@ public class DataAdapterTests
 
         Assert.Equal(expected.Split(',').Select(int.Parse), scheme.BuildListOfAffectedLabelNumbers(3, columnsPerSheet));
     }
+
+    [Fact]
+    public void ColumnMetadata_WrittenReadAndCloned_KeepsFormatsAndDateExpression()
+    {
+        var column = new DataSourceColumnMetadata { Name = "Made", DataType = typeof(DateTime).ToString() };
+        column.AddColumnFormat(new ColumnFormat { ZoneId = Guid.NewGuid(), LineNumber = 2, RotationAnchor = PositionPoint.TopLeft, LabelNumberOffset = 1 });
+        column.DateTimeFormatExpression = new DateTimeExpression();
+        column.DateTimeFormatExpression.AddToken(new LiteralToken("made ", 0));
+        column.DateTimeFormatExpression.AddToken(new CommandToken("yyyy", false, new DateTime(2020, 5, 1), 5));
+        var context = new UdfSerializationContext { UdfSchemaVersion = Design.UdfSchemaVersion };
+        var stream = new MemoryStream();
+        column.Serialize(new UdfBinaryWriter(stream), context);
+        stream.Position = 0;
+        var read = new DataSourceColumnMetadata();
+        read.Deserialize(new UdfBinaryReader(stream), context);
+
+        DataSourceColumnMetadata clone = read.Clone();
+
+        ColumnFormat format = Assert.Single(clone.ColumnFormats);
+        Assert.Equal(column.ColumnFormats.Single().ZoneId, format.ZoneId);
+        Assert.Equal(2, format.LineNumber);
+        Assert.Equal(PositionPoint.TopLeft, format.RotationAnchor);
+        Assert.Equal(1, format.LabelNumberOffset);
+        Assert.Equal("made 2020", clone.DateTimeFormatExpression.Value);
+        Assert.Equal(new[] { 0, 5 }, read.DateTimeFormatExpression.Select(t => t.StartIndex));
+    }
 }

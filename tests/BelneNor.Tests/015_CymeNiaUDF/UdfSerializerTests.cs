@@ -209,4 +209,18 @@ public class UdfSerializerTests
         Assert.Empty(thumbnail.Regions);
         Assert.Equal(Design.UdfSchemaVersion, new UdfSerializer().GetFileUDFSchemaVersion(new MemoryStream(bytes)));
     }
+
+    [Fact]
+    public void UpdateHeaderData_LongerHeader_FileStillReads()
+    {
+        byte[] bytes = Write(BuildSample().Design, new Dictionary<string, string> { ["Name"] = "x" });
+        var serializer = new UdfSerializer();
+
+        Stream updated = serializer.UpdateHeaderData(new MemoryStream(bytes), new Dictionary<string, string> { ["Name"] = "a much longer name", ["Part"] = "M21-750" });
+
+        Assert.Equal(new byte[] { 1, 2, 3 }, serializer.GetDesignThumbnail(updated).ThumbnailView.ToArray());
+        Design read = serializer.Deserialize(updated, out Dictionary<string, string> header);
+        Assert.Equal("M21-750", header["Part"]);
+        Assert.Equal(4, read.FirstSide.LabelContents.Find(0).LabelEntities.Count);
+    }
 }
