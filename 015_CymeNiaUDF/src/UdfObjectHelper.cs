@@ -16,7 +16,7 @@ namespace CymeNia.UDF
     /// </summary>
     public static class UdfObjectHelper
     {
-        public static IList<object> AddTemplateItemsToNewLabels(Design design, int startLabelNumber, int endLabelNumber, bool lineMode)
+        public static IList<object> AddTemplateItemsToNewLabels(this Design design, int startLabelNumber, int endLabelNumber, bool lineMode)
         {
             return AddTemplateItemsToNewLabels(design, startLabelNumber, endLabelNumber, lineMode, new List<int>());
         }
