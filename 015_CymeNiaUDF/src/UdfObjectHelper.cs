@@ -1,13 +1,8 @@
 namespace CymeNia.UDF
 {
     using CymeNia.Common;
-    using CymeNia.Common.EventPublisher;
     using CymeNia.Common.Framework;
     using CymeNia.Logging;
-    using global::PE.UDF.Barcode.Common;
-    using global::PE.UDF.Enums;
-    using global::PE.UDF.AppliedData;
-    using global::PE.UDF.AppliedData.FormatAttributes;
     using System;
     using System.Collections.Generic;
     using System.Drawing;
@@ -21,7 +16,7 @@ namespace CymeNia.UDF
     /// </summary>
     public static class UdfObjectHelper
     {
-        public static IList<object> AddTemplateItemsToNewLabels(Design design, int startLabelNumber, int endLabelNumber, bool lineMode)
+        public static IList<object> AddTemplateItemsToNewLabels(this Design design, int startLabelNumber, int endLabelNumber, bool lineMode)
         {
             return AddTemplateItemsToNewLabels(design, startLabelNumber, endLabelNumber, lineMode, new List<int>());
         }

@@ -1,8 +1,6 @@
 using System.Drawing;
 using System;
 
-using CymeNia.DesignElements;
-using CymeNia.DesignElements.Text;
 
 namespace CymeNia.UDF.Databinding
 {
@@ -68,6 +66,7 @@ namespace CymeNia.UDF.Databinding
             instance.SideIndex = SideIndex;
             instance.LabelNumberOffset = LabelNumberOffset;
             instance.EntityBounds = EntityBounds;
+            instance.RotationAnchor = RotationAnchor;
 
             return instance;
         }
