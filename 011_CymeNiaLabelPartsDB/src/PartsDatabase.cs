@@ -9,9 +9,7 @@ using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 using CymeNia.Common.PartsDb;
-using CymeNia.PrintDriverWrappers;
 using CymeNia.UDF;
-using CymeNia.UDF.Properties;
 
 namespace CymeNia.LabelPartsDB
 {
