@@ -135,7 +135,7 @@ namespace PE.Renderers
 		/// measureWhitespace it records the top whitespace of the very first line and the bottom
 		/// whitespace of the last paragraph's lines; the last line processed wins.
 		/// </summary>
-		public static TextMetrics CalculateTextMetrics(TextFormatter formatter, RichTextDocument doc, TextWrapping textWrapping, double? wrapWidth, bool measureWhitespace, bool collapse = true)
+		public static TextMetrics CalculateTextMetrics(TextFormatter formatter, RichTextDocument doc, TextWrapping textWrapping, double? wrapWidth, bool measureWhitespace = false, bool collapse = true)
 		{
 			lock (Locker)
 			{

@@ -1,7 +1,6 @@
 using System;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.UDF;
-using CymeNia.Common.Utilities;
 
 namespace PE.Renderers
 {

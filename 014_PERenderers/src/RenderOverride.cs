@@ -1,6 +1,4 @@
 using System.Drawing;
-using PE.LabelPartsDb;
-using PE.LabelPartsDb.Services;
 using CymeNia.Common;
 using CymeNia.UDF;
 

@@ -40,7 +40,7 @@ namespace PE.Renderers
                     {
                         //bar code
                         case "9CA4BBBE-7CF5-441B-984D-BF378F122262":
-                            var commonBarcodeRenderer = Container.GetInstance<CymeNia.Common.ICommonBarcodeRenderer>();
+                            var commonBarcodeRenderer = Container.GetInstance<ICommonBarcodeRenderer>();
                             renderer = new BarcodeRenderer();
                             ((BarcodeRenderer)renderer).CommonBarcodeRenderer = commonBarcodeRenderer;
                             break;

@@ -1,7 +1,4 @@
 using System.Drawing;
-using PE.LabelPartsDb;
-using PE.LabelPartsDb.Services;
-using PE.UDF.Fonts;
 using CymeNia.Common;
 using CymeNia.UDF;
 

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using PE.LabelPartsDb;
-using PE.LabelPartsDb.Services;
-using PE.UDF.Fonts;
 using CymeNia.Common;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.Common.Framework;
@@ -225,6 +222,19 @@ namespace PE.Renderers
         public Thickness CalculateWhitespace(EntityBase labelObject)
         {
             return this.CalculateWhitespace(labelObject, true);
+        }
+
+        /// <summary>
+        /// Any text can be drawn, so text data is always valid.
+        /// </summary>
+        public bool IsDataValid(EntityBase labelObject)
+        {
+            return true;
+        }
+
+        public bool IsDataValid(EntityBase labelObject, object variableData)
+        {
+            return true;
         }
 
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using PE.UDF.Geometry;
 
 namespace PE.Renderers
 {

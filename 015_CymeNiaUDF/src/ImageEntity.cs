@@ -430,7 +430,7 @@ namespace CymeNia.UDF
         /// Mono output needs both colours and is built from the cache. Full-colour output comes
         /// from the design, and the first fetch after a load refreshes the stored original size.
         /// </summary>
-        public IBitmapImage GetBitmapImage(Boolean getMonoImage, Color? ribbonColor, Color? tapeColor)
+        public IBitmapImage GetBitmapImage(Boolean getMonoImage, Color? ribbonColor = null, Color? tapeColor = null)
         {
             IBitmapImage image = null;
 

@@ -80,6 +80,10 @@ namespace CymeNia.UDF
         BeginRight,
         EndLeft,
         EndRight,
-        Free
+        Free,
+        /// <summary>
+        /// The lower left corner of the entity's box as laid out before rotation.
+        /// </summary>
+        LowerLeft
     }
 }

@@ -265,7 +265,7 @@ namespace CymeNia.UDF
         /// <paramref name="createIfMissing"/> is set, an empty copy of the zone of another label is
         /// put on it (the label is made if needed).
         /// </summary>
-        public ZoneContainerEntity GetZoneContainer(Guid zoneId, int labelNumber, bool createIfMissing)
+        public ZoneContainerEntity GetZoneContainer(Guid zoneId, int labelNumber, bool createIfMissing = false)
         {
             LabelContent content = LabelContents.Find(labelNumber);
             ZoneContainerEntity zone = content?.LabelEntities.FindZoneContainer(zoneId);

@@ -22,6 +22,12 @@ namespace CymeNia.UDF
         public List<RichTextParagraph> Paragraphs { get; private set; }
 
         /// <summary>
+        /// How much, in dots, auto-fit has changed the largest font size of the text from the size
+        /// it was given (negative when it shrank the text). 0 when the text has its own size.
+        /// </summary>
+        public double AutoSizeDelta { get; set; }
+
+        /// <summary>
         /// The plain text, one line per paragraph. Setting it keeps the look of the first
         /// paragraph and its first run: every line becomes a paragraph like it with one run like it.
         /// </summary>
@@ -79,9 +85,33 @@ namespace CymeNia.UDF
             }
         }
 
+        /// <summary>
+        /// Makes the text one line: the runs of every later paragraph are moved to the end of the
+        /// first, a space standing where each paragraph break was.
+        /// </summary>
+        public void CollapseDownToOneParagraph()
+        {
+            if (Paragraphs.Count < 2)
+                return;
+
+            RichTextParagraph first = Paragraphs[0];
+            foreach (RichTextParagraph paragraph in Paragraphs.Skip(1).ToList())
+            {
+                RichTextRun lastRun = first.Runs.LastOrDefault();
+                first.Runs.Add(new RichTextRun { Font = (UdfFont)(lastRun?.Font ?? first.Font).Clone(), Text = " " });
+                foreach (RichTextRun run in paragraph.Runs.ToList())
+                {
+                    paragraph.Runs.Remove(run);
+                    first.Runs.Add(run);
+                }
+            }
+
+            Paragraphs.RemoveRange(1, Paragraphs.Count - 1);
+        }
+
         public RichTextDocument Clone()
         {
-            var document = new RichTextDocument { Font = (UdfFont)Font?.Clone() };
+            var document = new RichTextDocument { Font = (UdfFont)Font?.Clone(), AutoSizeDelta = AutoSizeDelta };
             document.Paragraphs.AddRange(Paragraphs.Select(p => p.Clone()));
             return document;
         }
@@ -128,6 +158,7 @@ namespace CymeNia.UDF
         {
             Font = new UdfFont();
             Font.Deserialize(reader, context);
+            AutoSizeDelta = reader.ReadDouble();
             int count = reader.ReadInt32();
             Paragraphs.Clear();
             for (int i = 0; i < count; i++)
@@ -141,6 +172,7 @@ namespace CymeNia.UDF
         public void Serialize(UdfBinaryWriter writer, UdfSerializationContext context)
         {
             Font.Serialize(writer, context);
+            writer.Write(AutoSizeDelta);
             writer.Write(Paragraphs.Count);
             foreach (RichTextParagraph paragraph in Paragraphs)
                 paragraph.Serialize(writer, context);

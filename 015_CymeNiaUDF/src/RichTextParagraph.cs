@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System;
 using System.Linq;
 using PE.UDF.Enumerations;
 
@@ -12,16 +12,33 @@ namespace CymeNia.UDF
     {
         public RichTextParagraph()
         {
-            Runs = new List<RichTextRun>();
+            Runs = new RichTextRunCollection(this);
+            LineSpacing = double.NaN;
         }
 
-        public List<RichTextRun> Runs { get; private set; }
+        public RichTextRunCollection Runs { get; private set; }
 
         public TextAlignment TextAlignment { get; set; }
 
+        /// <summary>
+        /// Extra space, in dots, below the paragraph (negative draws the next one closer). NaN, the
+        /// default, means none is set.
+        /// </summary>
+        public double LineSpacing { get; set; }
+
+        /// <summary>
+        /// The text of the runs. Setting it leaves one run with the text, in the first run's font
+        /// (the paragraph's font when there is no run).
+        /// </summary>
         public string Text
         {
             get { return string.Concat(Runs.Select(r => r.Text)); }
+            set
+            {
+                UdfFont font = Runs.FirstOrDefault()?.Font ?? Font;
+                Runs.Clear();
+                Runs.Add(new RichTextRun { Font = (UdfFont)font?.Clone(), Text = value ?? string.Empty });
+            }
         }
 
         public RichTextParagraph Clone()
@@ -29,7 +46,8 @@ namespace CymeNia.UDF
             var paragraph = new RichTextParagraph
             {
                 Font = (UdfFont)Font?.Clone(),
-                TextAlignment = TextAlignment
+                TextAlignment = TextAlignment,
+                LineSpacing = LineSpacing
             };
             paragraph.Runs.AddRange(Runs.Select(r => r.Clone()));
             return paragraph;
@@ -40,6 +58,7 @@ namespace CymeNia.UDF
             Font = new UdfFont();
             Font.Deserialize(reader, context);
             TextAlignment = (TextAlignment)reader.ReadInt32();
+            LineSpacing = reader.ReadDouble();
             int count = reader.ReadInt32();
             Runs.Clear();
             for (int i = 0; i < count; i++)
@@ -54,6 +73,7 @@ namespace CymeNia.UDF
         {
             Font.Serialize(writer, context);
             writer.Write((int)TextAlignment);
+            writer.Write(LineSpacing);
             writer.Write(Runs.Count);
             foreach (RichTextRun run in Runs)
                 run.Serialize(writer, context);

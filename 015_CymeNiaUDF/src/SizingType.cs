@@ -7,6 +7,11 @@ namespace CymeNia.UDF
     {
         KeepOriginalSize,
         AllowSizing,
-        AllowStretching
+        AllowStretching,
+        /// <summary>
+        /// The image keeps its aspect ratio: it fills the entity's width or height and is centred
+        /// along the other.
+        /// </summary>
+        AspectFit
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using PE.UDF.Enumerations;
 
@@ -99,6 +100,20 @@ namespace CymeNia.UDF
                         NotifyPropertyChanged("VerticalAlignment");
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// The zone's box on the label, in inches: its position and size.
+        /// </summary>
+        public RectangleF ZoneBounds
+        {
+            get { return new RectangleF(Position, new SizeF((float)Width, (float)Height)); }
+            set
+            {
+                Position = value.Location;
+                Width = value.Width;
+                Height = value.Height;
             }
         }
 

@@ -6,4 +6,7 @@ namespace SharedCommonUtilities;
 public interface IDevice
 {
     IDisplay Display { get; }
+
+    /// <summary>True when the program runs on iOS, whose views measure in points rather than pixels.</summary>
+    bool IsiOS();
 }

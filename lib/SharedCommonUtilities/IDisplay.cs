@@ -10,4 +10,7 @@ public interface IDisplay
 
     /// <summary>Pixels per inch down.</summary>
     double Ydpi { get; }
+
+    /// <summary>Pixels per density-independent unit (the display density).</summary>
+    double Scale { get; }
 }

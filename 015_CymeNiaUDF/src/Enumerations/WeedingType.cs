@@ -16,6 +16,14 @@ namespace CymeNia.UDF.Enumerations
         /// <summary>
         /// Weeding tabs are generated around poylines and text
         /// </summary>
-        WeedObject
+        WeedObject,
+        /// <summary>
+        /// Text is weeded around one box that holds the whole text
+        /// </summary>
+        Weed_Last_Line,
+        /// <summary>
+        /// Text is weeded around a box for each paragraph
+        /// </summary>
+        Weed_By_Item
     }
 }

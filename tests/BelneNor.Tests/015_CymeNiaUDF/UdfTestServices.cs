@@ -73,5 +73,7 @@ internal static class UdfTestServices
         public IDisplay Display => this;
         public double Xdpi => 96;
         public double Ydpi => 96;
+        public double Scale => 1;
+        public bool IsiOS() => false;
     }
 }

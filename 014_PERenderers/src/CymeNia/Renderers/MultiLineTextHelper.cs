@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Linq.Expressions;
-using PE.LabelPartsIntf.UI.Controls;
+using PE.Renderers;
 using PE.Renderers.Common;
-using PE.Resources;
 using PE.UDF.Enumerations;
 using CymeNia.Common;
 using static CymeNia.Common.DI;
@@ -109,7 +108,7 @@ namespace CymeNia.Renderers
                 double? wrapWidthDotsPerInch = textObject.Width * TranslationHelper.DOTS_PER_INCH / expandCondenseRatio;
                 // No wrapping unless wrapping is on. With wrapping on, Collapse selects
                 // WrapWithOverflow, so lines that are too long are collapsed further down.
-                TextWrapping textWrapping = !textObject.IsWrapText ? TextWrapping.None : textObject.Collapse ? TextWrapping.WrapWithOverflow : TextWrapping.Wrap;
+                TextWrapping textWrapping = !textObject.IsWrapText ? TextWrapping.NoWrap : textObject.Collapse ? TextWrapping.WrapWithOverflow : TextWrapping.Wrap;
                 bool trimMargins = textObject.TrimVerticalMargins;
                 // The metrics are taken after the collapse and 6/9 underlining so they match what
                 // is drawn.
@@ -459,7 +458,7 @@ namespace CymeNia.Renderers
 
             double expandCondenseRatio = (textObject.ExpandCondensePercentage / 100d);
             double? wrapWidthDotsPerInch = textObject.Width * TranslationHelper.DOTS_PER_INCH / expandCondenseRatio;
-            TextWrapping textWrapping = !textObject.IsWrapText ? TextWrapping.None : textObject.Collapse ? TextWrapping.WrapWithOverflow : TextWrapping.Wrap;
+            TextWrapping textWrapping = !textObject.IsWrapText ? TextWrapping.NoWrap : textObject.Collapse ? TextWrapping.WrapWithOverflow : TextWrapping.Wrap;
             // This uses the same wrap settings as Render, so the measured size matches what is
             // drawn.
             TextMetrics tw = CommonTextHelper.CalculateTextMetrics(documentClone, textWrapping, wrapWidthDotsPerInch);

@@ -231,8 +231,8 @@ namespace CymeNia.Renderers
                 if (textObject.IsFixedSize)
                 {
                     // Vertical alignment only applies to fixed-size boxes. With a 1 in box (96 px)
-                    // and 40 px of text, Middle moves down 28 px and Bottom moves down 56 px.
-                    if (textObject.VerticalTextAlignment == VerticalAlignment.Middle)
+                    // and 40 px of text, Center moves down 28 px and Bottom moves down 56 px.
+                    if (textObject.VerticalTextAlignment == VerticalAlignment.Center)
                     {
                         top += (textObject.Height * 96d - metrics.Height) / 2d;
                     }
@@ -376,7 +376,7 @@ namespace CymeNia.Renderers
                 System.Collections.Generic.IEnumerable<PE.UDF.Enumerations.TextAlignment> paraAlignments = textValue.Paragraphs.Select<RichTextParagraph,PE.UDF.Enumerations.TextAlignment>(paragraph => paragraph.TextAlignment).Distinct<PE.UDF.Enumerations.TextAlignment>();
                 // Any justified paragraph pins the text to the left edge of the box, whatever
                 // other alignments are present.
-                if (paraAlignments.Contains(PE.UDF.Enumerations.TextAlignment.Justified))
+                if (paraAlignments.Contains(PE.UDF.Enumerations.TextAlignment.Justify))
                 {
                     location = new PointF((float)tjbLeft, location.Y);
                 }
@@ -512,7 +512,7 @@ namespace CymeNia.Renderers
                     Double tjbBoundsLeft = textObject.TextJustificationBounds.Left * 96D;
                     Double tjbWidth = textObject.TextJustificationBounds.Width * 96D;
                     System.Collections.Generic.IEnumerable<PE.UDF.Enumerations.TextAlignment> paraAlignments = textValue.Paragraphs.Select<RichTextParagraph, PE.UDF.Enumerations.TextAlignment>(paragraph => paragraph.TextAlignment).Distinct<PE.UDF.Enumerations.TextAlignment>();
-                    if (paraAlignments.Contains(PE.UDF.Enumerations.TextAlignment.Justified))
+                    if (paraAlignments.Contains(PE.UDF.Enumerations.TextAlignment.Justify))
                     {
                         tjbLeft = textObject.TextJustificationBounds.X * 96D;
                     }

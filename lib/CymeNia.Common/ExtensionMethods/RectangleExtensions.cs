@@ -6,9 +6,51 @@ namespace CymeNia.Common.ExtensionMethods;
 /// Geometry of label rectangles. Label coordinates are inches; dots are the device independent
 /// units the renderers and fonts work in, 96 to the inch.
 /// </summary>
-public static class RectangleFExtensions
+public static class RectangleExtensions
 {
     private const double DotsPerInch = 96.0;
+
+    /// <summary>
+    /// The rectangle spanned by two opposite corners, given in any order.
+    /// </summary>
+    public static RectangleF CreateFromPoints(PointF point1, PointF point2)
+    {
+        float left = Math.Min(point1.X, point2.X);
+        float top = Math.Min(point1.Y, point2.Y);
+        return new RectangleF(left, top, Math.Abs(point2.X - point1.X), Math.Abs(point2.Y - point1.Y));
+    }
+
+    /// <summary>
+    /// A rectangle of the size at the origin.
+    /// </summary>
+    public static RectangleF CreateFromSize(this SizeF size)
+    {
+        return new RectangleF(PointF.Empty, size);
+    }
+
+    public static PointF TopRight(this RectangleF rect)
+    {
+        return new PointF(rect.Right, rect.Top);
+    }
+
+    public static PointF BottomLeft(this RectangleF rect)
+    {
+        return new PointF(rect.Left, rect.Bottom);
+    }
+
+    public static PointF BottomRight(this RectangleF rect)
+    {
+        return new PointF(rect.Right, rect.Bottom);
+    }
+
+    /// <summary>
+    /// Multiplies position and size by the factors (a scale about the origin).
+    /// </summary>
+    public static RectangleF Scale(this RectangleF rect, double scaleX, double scaleY)
+    {
+        return new RectangleF((float)(rect.X * scaleX), (float)(rect.Y * scaleY),
+            (float)(rect.Width * scaleX), (float)(rect.Height * scaleY));
+    }
 
     public static RectangleF InchesToDots(this RectangleF rect)
     {

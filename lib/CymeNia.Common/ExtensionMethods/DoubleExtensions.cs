@@ -1,0 +1,36 @@
+namespace CymeNia.Common.ExtensionMethods;
+
+/// <summary>
+/// Unit conversions of label measures. Label coordinates are inches; dots are the device
+/// independent units the renderers and fonts work in, 96 to the inch; a point is 1/72 inch.
+/// </summary>
+public static class DoubleExtensions
+{
+    private const double DotsPerInch = 96.0;
+    private const double PointsPerInch = 72.0;
+
+    public static double InchesToDots(this double inches)
+    {
+        return inches * DotsPerInch;
+    }
+
+    public static double DotsToInches(this double dots)
+    {
+        return dots / DotsPerInch;
+    }
+
+    public static double PointsToDots(this double points)
+    {
+        return points * DotsPerInch / PointsPerInch;
+    }
+
+    public static double DegreesToRadians(this double degrees)
+    {
+        return degrees * Math.PI / 180.0;
+    }
+
+    public static double Round(this double value, int digits)
+    {
+        return Math.Round(value, digits);
+    }
+}

@@ -1,0 +1,18 @@
+namespace CymeNia.Common.ExtensionMethods;
+
+/// <summary>
+/// The <see cref="DoubleExtensions"/> conversions for single precision values (the coordinates of
+/// System.Drawing points and rectangles).
+/// </summary>
+public static class FloatExtensions
+{
+    public static float InchesToDots(this float inches)
+    {
+        return (float)((double)inches).InchesToDots();
+    }
+
+    public static float Round(this float value, int digits)
+    {
+        return (float)Math.Round(value, digits);
+    }
+}

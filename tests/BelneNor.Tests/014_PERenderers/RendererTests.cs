@@ -1,0 +1,37 @@
+using System.Drawing;
+using CymeNia.Common;
+using CymeNia.UDF;
+using PE.Renderers;
+using SkiaSharp;
+using Xunit;
+
+namespace BelneNor.Tests.Renderers;
+
+[Collection(nameof(DI))]
+public class RendererTests
+{
+    public RendererTests()
+    {
+        RenderTestServices.Register();
+    }
+
+    [Fact]
+    public void Render_TextAndRectangle_InkOnlyWhereTheyStand()
+    {
+        Region region = RenderTestServices.NewRegion();
+        RichTextEntity text = MakeCoreEntities.CreateRichText(region, new PointF(0.25f, 0.2f), "HELLO");
+        text.Value.Paragraphs[0].Runs[0].Font.Size = 24;
+        RectangleEntity frame = MakeCoreEntities.CreateRectangle(region, new RectangleF(2.5f, 0.5f, 1f, 0.4f));
+
+        using SKBitmap bitmap = RenderTestServices.Render(new EntityBase[] { text, frame }, 4, 1);
+
+        RectangleF textBounds = RendererFactory.GetRenderer(text.TypeId).CalculateBounds(text);
+        RectangleF frameBounds = RendererFactory.GetRenderer(frame.TypeId).CalculateBounds(frame);
+        // The frame's line is centred on its edge.
+        float halfLine = (float)(frame.LineThickness * 96 / 2);
+        frameBounds.Inflate(halfLine, halfLine);
+        Assert.False(RenderTestServices.InkBounds(bitmap, textBounds).IsEmpty);
+        Assert.False(RenderTestServices.InkBounds(bitmap, frameBounds).IsEmpty);
+        Assert.Equal(0, RenderTestServices.InkOutside(bitmap, textBounds, frameBounds));
+    }
+}
