@@ -9,5 +9,11 @@ public enum DrawMode
     Preview,
     Print,
     Cut,
-    PreviewPrintOffsets
+    PreviewPrintOffsets,
+    // The print options' names (013): the job's default, and the print and cut passes, which render
+    // as Print and Cut do (Generating: a label rendered into the print data).
+    Monochrome,
+    ForPrinting = Print,
+    ForCutting = Cut,
+    Generating = Print
 }

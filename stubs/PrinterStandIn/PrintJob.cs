@@ -24,16 +24,21 @@ namespace PrinterStandIn
         /// <summary>
         /// The JSON blocks of a JSON print job (marker, 4-byte length, JSON), in order; empty for other print data.
         /// </summary>
-        public IReadOnlyList<string> JsonBlocks()
+        public IReadOnlyList<string> JsonBlocks() => ReadJsonBlocks(Data);
+
+        /// <summary>
+        /// The JSON blocks of JSON print job data.
+        /// </summary>
+        public static IReadOnlyList<string> ReadJsonBlocks(byte[] data)
         {
             var blocks = new List<string>();
             var pos = 0;
-            while (pos + 20 <= Data.Length && Data.AsSpan(pos, 16).SequenceEqual(JsonPrintJobGuid))
+            while (pos + 20 <= data.Length && data.AsSpan(pos, 16).SequenceEqual(JsonPrintJobGuid))
             {
-                var length = BitConverter.ToInt32(Data, pos + 16);
-                if (length < 0 || pos + 20 + length > Data.Length)
+                var length = BitConverter.ToInt32(data, pos + 16);
+                if (length < 0 || pos + 20 + length > data.Length)
                     break;
-                blocks.Add(System.Text.Encoding.UTF8.GetString(Data, pos + 20, length));
+                blocks.Add(System.Text.Encoding.UTF8.GetString(data, pos + 20, length));
                 pos += 20 + length;
             }
             return blocks;

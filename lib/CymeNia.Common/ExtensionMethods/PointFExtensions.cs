@@ -16,4 +16,9 @@ public static class PointFExtensions
     {
         return new PointF(point.X.InchesToDots(), point.Y.InchesToDots());
     }
+
+    public static PointF DotsToInches(this PointF point)
+    {
+        return new PointF((float)((double)point.X).DotsToInches(), (float)((double)point.Y).DotsToInches());
+    }
 }

@@ -22,7 +22,9 @@ public sealed class StandInPrinterScope : IDisposable
     static readonly string LockPath = Path.Combine(Path.GetTempPath(), "belnenor-printer-ports.lock");
     readonly FileStream _portLock;
 
-    public StandInPrinterScope(string driverName = "M611", int statusPort = 9102)
+    /// <param name="register">Builds the program's container around the printer services' registrations and
+    /// hands it to DI (by default a plain container).</param>
+    public StandInPrinterScope(string driverName = "M611", int statusPort = 9102, Action<Action<Container>> register = null)
     {
         _portLock = TakePortLock();
         try
@@ -36,7 +38,21 @@ public sealed class StandInPrinterScope : IDisposable
             throw;
         }
 
+        (register ?? RegisterAlone)(container =>
+        {
+            RegisterPrinterServices(container);
+        });
+    }
+
+    static void RegisterAlone(Action<Container> registrations)
+    {
         var container = new Container();
+        registrations(container);
+        DI.Init(container);
+    }
+
+    void RegisterPrinterServices(Container container)
+    {
         container.Collection.Append<IConnectionClientFactory, DroidTcpConnectionClientFactory>();
         container.Collection.AppendInstance<IConnectionClientFactory>(new DroidBluetoothConnectionClientFactory(Android.App.Application.Context));
         container.RegisterInstance(new PartsDatabase(new XDocument(new XElement("PartsDatabase"))));
@@ -48,13 +64,12 @@ public sealed class StandInPrinterScope : IDisposable
         Service = new PiclBmpService();
         container.RegisterInstance(Service);
         container.Register<IPrinterFactory, PrinterFactory>();
-        DI.Init(container);
     }
 
     public StandInPrinter Printer { get; }
 
     /// <summary>The app's one monitoring service (registered as a singleton).</summary>
-    public PiclBmpService Service { get; }
+    public PiclBmpService Service { get; private set; }
 
     public void Dispose()
     {

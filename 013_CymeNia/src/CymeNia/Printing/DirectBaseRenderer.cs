@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using CymeNia.UDF;
-using PE.Common;
 
 namespace CymeNia.Printing
 {

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using PE.Renderers;
 using CymeNia.UDF;
-using PE.LabelPartsDb;
 namespace CymeNia.Printing
 {
     /// <summary>

@@ -1,7 +1,7 @@
-using GARVARO.Printing;
+using PE.Printing;
 
-using GARVARO.PrinterServices;
-using GARVARO.Renderers;
+using PE.PrinterServices;
+using PE.Renderers;
 
 using CymeNia.Common;
 using CymeNia.LabelPartsDB;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.Serialization.Json;
+using PE.Common.Framework;
 
 namespace CymeNia.Printing
 {

@@ -116,6 +116,17 @@ public interface PrinterLanguageGenerator
 
   bool SupportsLineRepeat();
   bool UseStartGraphicsLine();
+
+  /// <summary>
+  /// The page corner the printer starts processing a page from (DirectRenderData.nPageProcessingStartLoc).
+  /// </summary>
+  enum PrintPageProcessingStartLocations
+  {
+    TOP_RIGHT = 0,
+    BOTTOM_RIGHT = 1,
+    BOTTOM_LEFT = 2,
+    TOP_LEFT = 3
+  }
 }
 
 public enum PrinterLanguageImageType

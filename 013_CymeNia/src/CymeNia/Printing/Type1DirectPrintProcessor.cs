@@ -809,7 +809,7 @@ namespace CymeNia.Printing
 					int[] intBmpPixels = null;
 					byte[] byteBmpPixels = null;
 
-					m_renderData.rtb_PrintBand.GetBitmapPixelValues(ref byteBmpPixels, ref intBmpPixels);
+					m_renderData.rtb_PrintBand.GetBitmapPixelValues(out byteBmpPixels, out intBmpPixels);
 
 					if (m_options.ColorType == ColorType.MonoColor)
 					{

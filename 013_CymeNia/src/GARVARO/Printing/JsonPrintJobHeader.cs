@@ -1,7 +1,7 @@
 using System.Runtime.Serialization;
 using CymeNia.Common.Framework;
 
-namespace GARVARO.Printing;
+namespace PE.Printing;
 
 /// <summary>
 /// The DataMember Order values fix the field order in the emitted JSON, and members with

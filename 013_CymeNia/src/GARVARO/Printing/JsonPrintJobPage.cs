@@ -2,7 +2,7 @@ using CymeNia.Common.Framework;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-namespace GARVARO.Printing;
+namespace PE.Printing;
 
 /// <summary>
 /// One page record per printed page, holding the page number, label size and its layer and

@@ -4,13 +4,13 @@ using System.Runtime.CompilerServices;
 
 using Microsoft.Maui.Graphics;
 
-using GARVARO.PrinterServices;
-using GARVARO.Renderers;
+using PE.PrinterServices;
+using PE.Renderers;
 
 using CymeNia.Common;
 using CymeNia.LabelPartsDB;
 
-namespace GARVARO.Printing;
+namespace PE.Printing;
 
 /// <summary>
 /// Class that contains all of the options necessary for printing

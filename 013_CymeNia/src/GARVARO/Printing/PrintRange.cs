@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 
 
-namespace GARVARO.Printing;
+namespace PE.Printing;
 
 /// <summary>
 /// Class contains information about a range of labels that will or

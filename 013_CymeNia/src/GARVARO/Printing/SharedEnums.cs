@@ -1,4 +1,4 @@
-namespace GARVARO.Printing
+namespace PE.Printing
 {
   /// <summary>
   /// Contains the labels that the user wants to print, if ranges are
