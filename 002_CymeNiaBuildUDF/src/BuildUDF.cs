@@ -59,7 +59,7 @@ namespace CymeNia.BuildUDF
             region.PageProperties.VerticalQty = 1;
             region.PageProperties.HorizontalGap = 0;
             region.PageProperties.VerticalGap = 0;
-            region.PageProperties.PageOrientation = PageOrientation.Landspace;
+            region.PageProperties.PageOrientation = PageOrientation.Landscape;
         }
 
         /// <summary>

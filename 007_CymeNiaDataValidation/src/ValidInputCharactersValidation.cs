@@ -90,8 +90,8 @@ namespace CymeNia.DataValidation
                     }
 
                 // These kinds accept any value.
-                case ValidInputCharactersEnum.Punctuation:
-                case ValidInputCharactersEnum.Whitespace:
+                case ValidInputCharactersEnum.Any:
+                case ValidInputCharactersEnum.Mask:
                     return true;
             }
 

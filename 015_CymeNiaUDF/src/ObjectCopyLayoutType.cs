@@ -9,6 +9,14 @@ namespace CymeNia.UDF
     {
         AllLabels,
         AllLabelsEveryX,
-        DiscreteSet
+        DiscreteSet,
+        /// <summary>
+        /// Copies on the labels made for data, which get their label contents first.
+        /// </summary>
+        AutoNumber,
+        /// <summary>
+        /// Copies laid out by a data scheme every so many labels; the step is kept on the source.
+        /// </summary>
+        DataSchemeLayout
     }
 }

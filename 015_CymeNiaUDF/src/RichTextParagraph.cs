@@ -15,6 +15,11 @@ namespace CymeNia.UDF
             Runs = new List<RichTextRun>();
         }
 
+        public RichTextParagraph(TextAlignment textAlignment) : this()
+        {
+            TextAlignment = textAlignment;
+        }
+
         public List<RichTextRun> Runs { get; private set; }
 
         public TextAlignment TextAlignment { get; set; }

@@ -1,0 +1,29 @@
+using System.Drawing;
+
+namespace CymeNia.Common.ExtensionMethods;
+
+/// <summary>
+/// Moving and turning points of label geometry; the point itself is left as it is and the moved
+/// point returned.
+/// </summary>
+public static class PointFExtensions
+{
+    public static PointF Offset(this PointF point, double dx, double dy)
+    {
+        return new PointF((float)(point.X + dx), (float)(point.Y + dy));
+    }
+
+    /// <summary>
+    /// Turns the point by <paramref name="angle"/> degrees (clockwise, as on the label, where y
+    /// grows downwards) about <paramref name="center"/>.
+    /// </summary>
+    public static PointF Rotate(this PointF point, PointF center, double angle)
+    {
+        double radians = angle * Math.PI / 180.0;
+        double cos = Math.Cos(radians);
+        double sin = Math.Sin(radians);
+        double dx = point.X - center.X;
+        double dy = point.Y - center.Y;
+        return new PointF((float)(center.X + dx * cos - dy * sin), (float)(center.Y + dx * sin + dy * cos));
+    }
+}
