@@ -140,9 +140,8 @@ namespace CymeNia.UDF
         }
 
         /// <summary>
-        /// Maps the current extent onto the size of bounds, but it anchors at bounds.X and bounds.Y
-        /// rather than the points' minimum. An empty list throws, and a flat extent divides by
-        /// zero.
+        /// Maps the current extent of the points onto bounds. An empty list throws, and a flat
+        /// extent divides by zero.
         /// </summary>
         public void ScaleToFit(System.Drawing.RectangleF bounds)
         {
@@ -160,8 +159,8 @@ namespace CymeNia.UDF
             foreach (PointF pt in m_points)
             {
                 newPoints.Add(
-                    new PointF((float)(bounds.X + (pt.X - bounds.X) * xFactor),
-                               (float)(bounds.Y + (pt.Y - bounds.Y) * yFactor)));
+                    new PointF((float)(bounds.X + (pt.X - minX) * xFactor),
+                               (float)(bounds.Y + (pt.Y - minY) * yFactor)));
             }
             m_points = newPoints;
         }
