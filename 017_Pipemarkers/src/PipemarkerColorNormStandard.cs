@@ -1,4 +1,3 @@
-using PE.Common.Core;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -13,7 +13,6 @@ using CymeNia.Common.ExtensionMethods;
 using CymeNia.UDF;
 using BaselineAlignment = PE.UDF.Enumerations.BaselineAlignment;
 using Color = System.Drawing.Color;
-using Font = System.Drawing.Font;
 using Region = CymeNia.UDF.Region;
 using RendererFactory = PE.Renderers.RendererFactory;
 using TextAlignment = PE.UDF.Enumerations.TextAlignment;

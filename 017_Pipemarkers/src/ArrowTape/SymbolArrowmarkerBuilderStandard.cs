@@ -1,7 +1,5 @@
 namespace Pipemarkers.ArrowTape;
 
-using Common.Models;
-using Constants;
 using CymeNia.UDF;
 
 public abstract class SymbolArrowmarkerBuilderStandard : SymbolArrowmarkerBuilderBase

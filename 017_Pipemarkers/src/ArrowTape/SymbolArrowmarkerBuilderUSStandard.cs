@@ -1,11 +1,9 @@
 namespace Pipemarkers.ArrowTape;
 
 using CymeNia.BuildUDF;
-using Common.Models;
-using Constants;
-using CymeNia.Common.Collections.Extensions;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.UDF;
+using System.Drawing;
 
 public class SymbolArrowmarkerBuilderUsStandard : SymbolArrowmarkerBuilderStandard
 {

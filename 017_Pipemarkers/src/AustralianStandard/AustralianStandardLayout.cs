@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using PE.UDF.Enumerations;
-using PE.UDF.Interfaces;
 using CymeNia.BuildUDF;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.UDF;

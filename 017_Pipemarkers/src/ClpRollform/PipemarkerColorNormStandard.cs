@@ -1,5 +1,4 @@
 using System;
-using CymeNia.Render;
 using System.Collections.Generic;
 using System.Drawing;
 using System.ComponentModel;

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using PE.UDF.Enumerations;
 using CymeNia.BuildUDF;
-using CymeNia.Common.Drawing;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.UDF;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Drawing;
-using BuildUDF;
 using PE.UDF.Enumerations;
 using CymeNia.UDF;
 using Region = CymeNia.UDF.Region;

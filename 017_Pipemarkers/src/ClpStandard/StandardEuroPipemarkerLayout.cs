@@ -1,9 +1,7 @@
 using System.Drawing;
-using BuildUDF.Enumaration;
 using PE.UDF;
 using PE.UDF.Enumerations;
 using CymeNia.UDF;
-using Region=System.Drawing.Region;
 
 namespace Pipemarkers.ClpStandard
 {

@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using Pipemarkers.BusinessLogic.Extensions;
-using PE.UDF.Extensions;
 using CymeNia.BuildUDF;
 using CymeNia.Common.ExtensionMethods;
-using CymeNia.Common.Geometry;
 using CymeNia.UDF;
-using CymeNia.UDF.Common;
-using Utilities = PE.UDF.Utilities.Utilities;
+using Utilities = Pipemarkers.Utilities;
 
 namespace Pipemarkers.UkPipemarker
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using CymeNia.UDF;
 using PE.UDF.Enumerations;
 using Path = System.IO.Path;
-using Pipemarkers.Entities;
 using CymeNia.BuildUDF;
 using System;
 using System.Drawing;

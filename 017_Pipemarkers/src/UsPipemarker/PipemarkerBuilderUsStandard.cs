@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using CymeNia.Common.ExtensionMethods;
-using CymeNia.UDF.CoreEntitiesProperties;
-using CymeNia.UDF.Enums;
 using StringExtensions = CymeNia.Common.ExtensionMethods.StringExtensions;
 
 namespace Pipemarkers.UsPipemarker

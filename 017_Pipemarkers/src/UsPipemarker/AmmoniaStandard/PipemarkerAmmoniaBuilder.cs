@@ -11,7 +11,6 @@ using PE.UDF.Enumerations;
 
 using CymeNia.UDF;
 
-using FontStyle = PE.UDF.Enumerations.FontStyle;
 using HorizontalAlignment = PE.UDF.Enumerations.HorizontalAlignment;
 using VerticalAlignment = PE.UDF.Enumerations.VerticalAlignment;
 
