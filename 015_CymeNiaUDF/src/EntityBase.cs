@@ -32,6 +32,12 @@ namespace CymeNia.UDF
         protected bool m_isLocked;
         protected ResizeHandleType m_resizePattern = ResizeHandleType.Both;
         protected bool m_isInGroup;
+        protected double m_zOrder;
+        protected bool m_canCut;
+        protected bool m_canShowOnScreen = true;
+        protected bool m_drawBorder;
+        protected Color m_borderColor = Color.FromArgb(255, 0, 0, 0);
+        protected double m_borderWidth = 1.0;
 
         private Guid m_id;
         private string m_name = string.Empty;
@@ -375,6 +381,114 @@ namespace CymeNia.UDF
         }
 
         /// <summary>
+        /// Drawing order on the label: lower values are drawn first, so behind the others.
+        /// </summary>
+        public double ZOrder
+        {
+            get { lock (m_lockObj) { return m_zOrder; } }
+            set
+            {
+                lock (m_lockObj)
+                {
+                    if (m_zOrder != value)
+                    {
+                        m_zOrder = value;
+                        NotifyPropertyChanged("ZOrder");
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// True for an entity the printer cuts along (a cut line or frame) rather than only prints.
+        /// </summary>
+        public bool CanCut
+        {
+            get { lock (m_lockObj) { return m_canCut; } }
+            set
+            {
+                lock (m_lockObj)
+                {
+                    if (m_canCut != value)
+                    {
+                        m_canCut = value;
+                        NotifyPropertyChanged("CanCut");
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// False hides the entity in the editor's design view; printing is ruled by CanPrint.
+        /// </summary>
+        public bool CanShowOnScreen
+        {
+            get { lock (m_lockObj) { return m_canShowOnScreen; } }
+            set
+            {
+                lock (m_lockObj)
+                {
+                    if (m_canShowOnScreen != value)
+                    {
+                        m_canShowOnScreen = value;
+                        NotifyPropertyChanged("CanShowOnScreen");
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Draws a frame of <see cref="BorderColor"/> and <see cref="BorderWidth"/> around the entity.
+        /// </summary>
+        public bool DrawBorder
+        {
+            get { lock (m_lockObj) { return m_drawBorder; } }
+            set
+            {
+                lock (m_lockObj)
+                {
+                    if (m_drawBorder != value)
+                    {
+                        m_drawBorder = value;
+                        NotifyPropertyChanged("DrawBorder");
+                    }
+                }
+            }
+        }
+
+        public Color BorderColor
+        {
+            get { lock (m_lockObj) { return m_borderColor; } }
+            set
+            {
+                lock (m_lockObj)
+                {
+                    if (m_borderColor != value)
+                    {
+                        m_borderColor = value;
+                        NotifyPropertyChanged("BorderColor");
+                    }
+                }
+            }
+        }
+
+        public double BorderWidth
+        {
+            get { lock (m_lockObj) { return m_borderWidth; } }
+            set
+            {
+                lock (m_lockObj)
+                {
+                    if (m_borderWidth != value)
+                    {
+                        m_borderWidth = value;
+                        NotifyPropertyChanged("BorderWidth");
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Only entities that implement IDataBoundEntity can say yes.
         /// </summary>
         public virtual bool SupportsDataBinding
@@ -561,6 +675,12 @@ namespace CymeNia.UDF
             destination.m_isLocked = m_isLocked;
             destination.m_resizePattern = m_resizePattern;
             destination.m_isInGroup = m_isInGroup;
+            destination.m_zOrder = m_zOrder;
+            destination.m_canCut = m_canCut;
+            destination.m_canShowOnScreen = m_canShowOnScreen;
+            destination.m_drawBorder = m_drawBorder;
+            destination.m_borderColor = m_borderColor;
+            destination.m_borderWidth = m_borderWidth;
             destination.m_isTemplate = m_isTemplate;
             destination.m_templateObjectId = m_templateObjectId;
             destination.m_parentRegion = m_parentRegion;
@@ -570,6 +690,15 @@ namespace CymeNia.UDF
         protected void NotifyPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// Tells listeners that <paramref name="propertyName"/> changed where the change was made
+        /// inside a value the entity holds (a font, a document).
+        /// </summary>
+        public void NotifyProperty(string propertyName)
+        {
+            NotifyPropertyChanged(propertyName);
         }
 
         #endregion
@@ -601,6 +730,12 @@ namespace CymeNia.UDF
             m_isInGroup = reader.ReadBoolean();
             m_isTemplate = reader.ReadBoolean();
             m_templateObjectId = reader.ReadGuid();
+            m_zOrder = reader.ReadDouble();
+            m_canCut = reader.ReadBoolean();
+            m_canShowOnScreen = reader.ReadBoolean();
+            m_drawBorder = reader.ReadBoolean();
+            m_borderColor = reader.ReadColor();
+            m_borderWidth = reader.ReadDouble();
         }
 
         public virtual void Serialize(UdfBinaryWriter writer, UdfSerializationContext fileContext)
@@ -624,6 +759,12 @@ namespace CymeNia.UDF
             writer.Write(m_isInGroup);
             writer.Write(m_isTemplate);
             writer.Write(m_templateObjectId);
+            writer.Write(m_zOrder);
+            writer.Write(m_canCut);
+            writer.Write(m_canShowOnScreen);
+            writer.Write(m_drawBorder);
+            writer.Write(m_borderColor);
+            writer.Write(m_borderWidth);
         }
 
         #endregion

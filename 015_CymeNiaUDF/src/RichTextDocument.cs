@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using PE.UDF.Enumerations;
 
 namespace CymeNia.UDF
 {
@@ -22,6 +23,18 @@ namespace CymeNia.UDF
         public List<RichTextParagraph> Paragraphs { get; private set; }
 
         /// <summary>
+        /// The document's own alignment; paragraphs made from <see cref="Text"/> with no paragraph to
+        /// copy take it.
+        /// </summary>
+        public TextAlignment TextAlignment { get; set; }
+
+        /// <summary>
+        /// Points added to (or, when negative, taken from) the font size by automatic text sizing;
+        /// a size chosen by hand sets it back to 0.
+        /// </summary>
+        public double AutoSizeDelta { get; set; }
+
+        /// <summary>
         /// The plain text, one line per paragraph. Setting it keeps the look of the first
         /// paragraph and its first run: every line becomes a paragraph like it with one run like it.
         /// </summary>
@@ -40,7 +53,7 @@ namespace CymeNia.UDF
                     var paragraph = new RichTextParagraph
                     {
                         Font = (UdfFont)(patternParagraph?.Font ?? Font).Clone(),
-                        TextAlignment = patternParagraph?.TextAlignment ?? default
+                        TextAlignment = patternParagraph?.TextAlignment ?? TextAlignment
                     };
                     paragraph.Runs.Add(new RichTextRun { Font = (UdfFont)runFont.Clone(), Text = line });
                     Paragraphs.Add(paragraph);
@@ -61,6 +74,7 @@ namespace CymeNia.UDF
         public void RestoreFormatingTo(RichTextDocument target)
         {
             target.Font = (UdfFont)Font.Clone();
+            target.TextAlignment = TextAlignment;
             if (Paragraphs.Count == 0)
                 return;
 
@@ -70,6 +84,7 @@ namespace CymeNia.UDF
                 RichTextParagraph paragraph = target.Paragraphs[p];
                 paragraph.Font = (UdfFont)source.Font.Clone();
                 paragraph.TextAlignment = source.TextAlignment;
+                paragraph.LineSpacing = source.LineSpacing;
 
                 for (int r = 0; r < paragraph.Runs.Count; r++)
                 {
@@ -81,7 +96,7 @@ namespace CymeNia.UDF
 
         public RichTextDocument Clone()
         {
-            var document = new RichTextDocument { Font = (UdfFont)Font?.Clone() };
+            var document = new RichTextDocument { Font = (UdfFont)Font?.Clone(), TextAlignment = TextAlignment, AutoSizeDelta = AutoSizeDelta };
             document.Paragraphs.AddRange(Paragraphs.Select(p => p.Clone()));
             return document;
         }
@@ -99,14 +114,14 @@ namespace CymeNia.UDF
         {
             if (ReferenceEquals(this, obj))
                 return true;
-            if (!(obj is RichTextDocument other) || other.Paragraphs.Count != Paragraphs.Count || !Equals(other.Font, Font))
+            if (!(obj is RichTextDocument other) || other.Paragraphs.Count != Paragraphs.Count || !Equals(other.Font, Font) || other.TextAlignment != TextAlignment)
                 return false;
 
             for (int p = 0; p < Paragraphs.Count; p++)
             {
                 RichTextParagraph mine = Paragraphs[p];
                 RichTextParagraph theirs = other.Paragraphs[p];
-                if (mine.TextAlignment != theirs.TextAlignment || mine.Runs.Count != theirs.Runs.Count)
+                if (mine.TextAlignment != theirs.TextAlignment || mine.LineSpacing != theirs.LineSpacing || mine.Runs.Count != theirs.Runs.Count)
                     return false;
 
                 for (int r = 0; r < mine.Runs.Count; r++)
@@ -128,6 +143,8 @@ namespace CymeNia.UDF
         {
             Font = new UdfFont();
             Font.Deserialize(reader, context);
+            TextAlignment = (TextAlignment)reader.ReadInt32();
+            AutoSizeDelta = reader.ReadDouble();
             int count = reader.ReadInt32();
             Paragraphs.Clear();
             for (int i = 0; i < count; i++)
@@ -141,6 +158,8 @@ namespace CymeNia.UDF
         public void Serialize(UdfBinaryWriter writer, UdfSerializationContext context)
         {
             Font.Serialize(writer, context);
+            writer.Write((int)TextAlignment);
+            writer.Write(AutoSizeDelta);
             writer.Write(Paragraphs.Count);
             foreach (RichTextParagraph paragraph in Paragraphs)
                 paragraph.Serialize(writer, context);

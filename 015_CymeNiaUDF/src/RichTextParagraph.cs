@@ -19,9 +19,23 @@ namespace CymeNia.UDF
 
         public TextAlignment TextAlignment { get; set; }
 
+        /// <summary>
+        /// Space between the lines of the paragraph, in dots (96 to the inch); 0 is the font's own.
+        /// </summary>
+        public double LineSpacing { get; set; }
+
         public string Text
         {
             get { return string.Concat(Runs.Select(r => r.Text)); }
+        }
+
+        /// <summary>
+        /// Takes the font and alignment of the document the paragraph is made for.
+        /// </summary>
+        public void CopyFrom(RichTextDocument document)
+        {
+            Font = (UdfFont)document.Font?.Clone();
+            TextAlignment = document.TextAlignment;
         }
 
         public RichTextParagraph Clone()
@@ -29,7 +43,8 @@ namespace CymeNia.UDF
             var paragraph = new RichTextParagraph
             {
                 Font = (UdfFont)Font?.Clone(),
-                TextAlignment = TextAlignment
+                TextAlignment = TextAlignment,
+                LineSpacing = LineSpacing
             };
             paragraph.Runs.AddRange(Runs.Select(r => r.Clone()));
             return paragraph;
@@ -40,6 +55,7 @@ namespace CymeNia.UDF
             Font = new UdfFont();
             Font.Deserialize(reader, context);
             TextAlignment = (TextAlignment)reader.ReadInt32();
+            LineSpacing = reader.ReadDouble();
             int count = reader.ReadInt32();
             Runs.Clear();
             for (int i = 0; i < count; i++)
@@ -54,6 +70,7 @@ namespace CymeNia.UDF
         {
             Font.Serialize(writer, context);
             writer.Write((int)TextAlignment);
+            writer.Write(LineSpacing);
             writer.Write(Runs.Count);
             foreach (RichTextRun run in Runs)
                 run.Serialize(writer, context);

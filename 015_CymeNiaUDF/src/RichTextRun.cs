@@ -20,6 +20,14 @@ namespace CymeNia.UDF
 
         public string Text { get; set; }
 
+        /// <summary>
+        /// Takes the font of the paragraph the run is made for.
+        /// </summary>
+        public void CopyFrom(RichTextParagraph paragraph)
+        {
+            Font = (UdfFont)paragraph.Font?.Clone();
+        }
+
         public RichTextRun Clone()
         {
             return new RichTextRun

@@ -544,7 +544,7 @@ namespace PE.LabelProperties.PropertyHolders
 			// Images that are not stretched keep their current aspect ratio. Example: with a
 			// 200x100 image (aspect 2), a new width of 300 gives a height of 150. If only the
 			// height changes to 50, the width becomes 100.
-			if (imageEntity != null && imageEntity.SizeType != SizingType.Stretch)
+			if (imageEntity != null && imageEntity.SizeType != SizingType.AllowStretching)
 			{
 				double aspect = entity.Width / entity.Height;
 				// A 0x0 entity gives 0/0, which is NaN, so the aspect is set to 0 instead.

@@ -261,7 +261,7 @@ namespace PE.LabelProperties.PropertyHolders
                 return;
             }
 
-            if (imgTmp.SizeType == SizingType.FreeSize)
+            if (imgTmp.SizeType == SizingType.AllowStretching)
             {
                 if (Width.HasValue)
                     entity.Width = Width.Value;

@@ -143,14 +143,14 @@ namespace PE.LabelProperties.PropertyHolders
                         {
                             if (r.Font.BaselineAlignment == BaselineAlignment.Subscript)
                             {
-                                r.Font.BaselineAlignment = (bool)subscript ? BaselineAlignment.Subscript : BaselineAlignment.Normal;
+                                r.Font.BaselineAlignment = (bool)subscript ? BaselineAlignment.Subscript : BaselineAlignment.Baseline;
                             }
                         }
                         if (superscript != null)
                         {
                             if (r.Font.BaselineAlignment == BaselineAlignment.Superscript)
                             {
-                                r.Font.BaselineAlignment = (bool)superscript ? BaselineAlignment.Superscript : BaselineAlignment.Normal;
+                                r.Font.BaselineAlignment = (bool)superscript ? BaselineAlignment.Superscript : BaselineAlignment.Baseline;
                             }
                         }
                     }
@@ -660,7 +660,7 @@ namespace PE.LabelProperties.PropertyHolders
             else if (superscript != null && subscript != null &&
                 (bool)superscript == false && (bool)subscript == false)
             {
-                ba = BaselineAlignment.Normal;
+                ba = BaselineAlignment.Baseline;
             }
             return ba;
         }

@@ -56,7 +56,7 @@ namespace PE.LabelProperties.PropertyHolders
 			
 			// With no images this stays null, so the group flag alone decides.
 			if (graphicEntities.Any())
-				 containsCropToSizeType = graphicEntities.Any(x => x.SizeType == SizingType.CropToInnerSize);
+				 containsCropToSizeType = graphicEntities.Any(x => x.SizeType == SizingType.AllowSizing);
 			 
 			maintainAspectRatioInGroup = GetMaintainAspectRatio(groupEntities);
 

@@ -679,7 +679,7 @@ namespace PE.LabelProperties.PropertyHolders
                 case TextAlignment.Right:
                     return PE.UDF.Enumerations.HorizontalAlignment.Right;
                 case TextAlignment.Justify:
-                    return PE.UDF.Enumerations.HorizontalAlignment.Justify;
+                    return PE.UDF.Enumerations.HorizontalAlignment.Stretch;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(textAlignment));
             }
@@ -695,7 +695,7 @@ namespace PE.LabelProperties.PropertyHolders
                 case PE.UDF.Enumerations.HorizontalAlignment.Left:
                     return TextAlignment.Left;
                 case PE.UDF.Enumerations.HorizontalAlignment.Right:
-                case PE.UDF.Enumerations.HorizontalAlignment.Justify:
+                case PE.UDF.Enumerations.HorizontalAlignment.Stretch:
                     return TextAlignment.Right;
                 case PE.UDF.Enumerations.HorizontalAlignment.Center:
                     return TextAlignment.Center;

@@ -6,7 +6,7 @@ namespace CymeNia.Common.ExtensionMethods;
 /// Geometry of label rectangles. Label coordinates are inches; dots are the device independent
 /// units the renderers and fonts work in, 96 to the inch.
 /// </summary>
-public static class RectangleFExtensions
+public static class RectangleExtensions
 {
     private const double DotsPerInch = 96.0;
 
@@ -14,6 +14,24 @@ public static class RectangleFExtensions
     {
         return new RectangleF((float)(rect.X * DotsPerInch), (float)(rect.Y * DotsPerInch),
             (float)(rect.Width * DotsPerInch), (float)(rect.Height * DotsPerInch));
+    }
+
+    /// <summary>
+    /// A rectangle of <paramref name="size"/> at the origin.
+    /// </summary>
+    public static RectangleF CreateFromSize(this SizeF size)
+    {
+        return new RectangleF(PointF.Empty, size);
+    }
+
+    /// <summary>
+    /// Grows the rectangle by <paramref name="amount"/> on every side about its centre (shrinks it
+    /// for a negative amount): 1 x 1 expanded by 0.1 is 1.2 x 1.2, 0.1 further up and left.
+    /// </summary>
+    public static RectangleF ExpandCentered(this RectangleF rect, double amount)
+    {
+        return new RectangleF((float)(rect.X - amount), (float)(rect.Y - amount),
+            (float)(rect.Width + 2 * amount), (float)(rect.Height + 2 * amount));
     }
 
     public static PointF GetCenter(this RectangleF rect)

@@ -1,0 +1,46 @@
+namespace CymeNia.Common.ExtensionMethods;
+
+/// <summary>
+/// Unit conversions of label measures. Label coordinates are inches; dots are the device
+/// independent units the renderers and fonts work in, 96 to the inch; points are 72 to the inch.
+/// </summary>
+public static class DoubleExtensions
+{
+    private const double DotsPerInch = 96.0;
+    private const double PointsPerInch = 72.0;
+    private const double MillimetersPerInch = 25.4;
+
+    public static double InchesToDots(this double inches)
+    {
+        return inches * DotsPerInch;
+    }
+
+    public static double DotsToInches(this double dots)
+    {
+        return dots / DotsPerInch;
+    }
+
+    public static double DotsToPoints(this double dots)
+    {
+        return dots * PointsPerInch / DotsPerInch;
+    }
+
+    public static double PointsToDots(this double points)
+    {
+        return points * DotsPerInch / PointsPerInch;
+    }
+
+    public static double InchesToMM(this double inches)
+    {
+        return inches * MillimetersPerInch;
+    }
+
+    /// <summary>
+    /// A part dimension in inches as the whole ten-thousandths of an inch the label parts and the
+    /// printer take: 4.25 gives 42500.
+    /// </summary>
+    public static int PartDimensionInTenThousandths(double inches)
+    {
+        return (int)Math.Round(inches * 10000.0);
+    }
+}
