@@ -195,11 +195,12 @@ namespace CymeNia.UDF
         }
         
         /// <summary>Add an entity to the Inner entity list</summary>
-        public void AddEntity(EntityBase entity)
+        public GroupEntity AddEntity(EntityBase entity)
         {
             // A child takes on the group's region when it is added.
             entity.ParentRegion = ParentRegion;
             m_InternalEntityList.Add(entity);
+            return this;
         }
 
         /// <summary>Insert an entity to the Inner entity list at the specific index</summary>

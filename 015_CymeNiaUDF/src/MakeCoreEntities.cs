@@ -60,7 +60,7 @@ namespace CymeNia.UDF
         }
 
         //add entity to region using the default label placement param
-        public static void AddEntityToRegion(EntityBase entity, Region region)
+        public static void AddEntityToRegion(this EntityBase entity, Region region)
         {
             // Uses the shared default placement: start 0, end 0, every label, horizontal.
             AddEntityToRegion(entity, region, DefaultLabelPlacement);
@@ -105,7 +105,7 @@ namespace CymeNia.UDF
             return line;
         }
 
-        public static RectangleEntity CreateRectangle(Region region, RectangleF boundsRect)
+        public static RectangleEntity CreateRectangle(this Region region, RectangleF boundsRect)
         {
             RectangleEntity entity = null;
 
@@ -208,7 +208,7 @@ namespace CymeNia.UDF
         /// <param name="centerImageInBoundingBox"></param>
         /// <param name="maintainImageAspectRatioLoadingIntoBoundingBox"></param>
         /// <returns>The new entity</returns>
-        public static EntityBase CreatePolyLineOrImage(Region region, RectangleF boundsRect, string imageData, bool stretchImage, System.Drawing.Color foregroundColor, System.Drawing.Color backgroundColor, bool centerImageInBoundingBox, bool maintainImageAspectRatioLoadingIntoBoundingBox)
+        public static EntityBase CreatePolyLineOrImage(this Region region, RectangleF boundsRect, string imageData, bool stretchImage, System.Drawing.Color foregroundColor, System.Drawing.Color backgroundColor, bool centerImageInBoundingBox = true, bool maintainImageAspectRatioLoadingIntoBoundingBox = true)
         {
             // Expected format is a file name, a semicolon, then base64 data.
             if (string.IsNullOrWhiteSpace(imageData)) throw new ArgumentNullException("imageData", "Image data is null");
@@ -343,7 +343,7 @@ namespace CymeNia.UDF
             return richTextEntity;
         }
 
-        public static RichTextEntity CreateWrapRichText(Region region, RectangleF boundsRect)
+        public static RichTextEntity CreateWrapRichText(this Region region, RectangleF boundsRect)
         {
             EntityBase entity = EntityFactory.GetLabelObject(new Guid(UDFGuids.RichText));
             RichTextEntity richTextEntity = entity as RichTextEntity;

@@ -13,7 +13,10 @@ namespace Pipemarkers
     {
         Standard,
         Rollform,
-        SymbolAndArrowTape
+        SymbolAndArrowTape,
+        ArrowBand,
+        Underground,
+        GasTransmission
     }
 
     public enum SymbolArrowTapeGraphicsType

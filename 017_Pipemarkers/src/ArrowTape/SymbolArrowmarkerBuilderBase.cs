@@ -196,7 +196,7 @@ namespace Pipemarkers.ArrowTape
         /// <summary>
         /// Make text entity
         /// </summary>
-        protected static RichTextEntity MakeTextEntity(RichTextEntity entity, string legendLine, string entityName, double height, Func<RichTextEntity, PointF> position, bool isFontBold)
+        protected static RichTextEntity MakeTextEntity(RichTextEntity entity, string legendLine, string entityName, double height, Func<RichTextEntity, PointF> position, bool isFontBold = false)
         {
             
             // The height is given in inches and is converted to dots so it can serve as the font
@@ -565,14 +565,14 @@ namespace Pipemarkers.ArrowTape
 
             switch (SymbolArrowmarkerType)
             {
-                case SymbolArrowmarkerType.SymbolArrowmarker:
+                case SymbolArrowmarkerType.Standard:
                     // For two-way arrows the rectangle is half as tall as it is long.
                     // Single-direction arrows keep the square margin-based rectangle.
                     rect = ArrowDirection ==  ArrowDirection.Both ?  RectangleExtensions.CreateFromSize(new SizeF((float)arrowData.ArrowSize, 
                         (float)(arrowData.ArrowSize/2))) : rect;
                     // The two tape-style types share this case and size the arrow to three head
                     // widths tall at the origin.
-                    break;case SymbolArrowmarkerType.SymbolArrowtape:
+                    break;case SymbolArrowmarkerType.SymbolAndArrowTape:
                 case SymbolArrowmarkerType.SafetyHeaderArrowmarker:
                     rect = RectangleExtensions.CreateFromSize(new SizeF((float)arrowData.ArrowSize, (float)(arrowData.HeadWidth * 3)));
                     break;

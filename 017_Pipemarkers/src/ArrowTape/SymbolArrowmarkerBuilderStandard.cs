@@ -1,6 +1,7 @@
 namespace Pipemarkers.ArrowTape;
 
 using CymeNia.UDF;
+using System.Drawing;
 
 public abstract class SymbolArrowmarkerBuilderStandard : SymbolArrowmarkerBuilderBase
 {
@@ -62,12 +63,12 @@ public abstract class SymbolArrowmarkerBuilderStandard : SymbolArrowmarkerBuilde
         // block height, so the block is centred. Ratios 0.375, 0.375, 0.25 sum to 1, so a 0.3 high
         // first line implies a 0.8 block.
         entities.Add(MakeTextEntity(CreateRichTextEntity(region, boundingRect), FirstLegendLine, SymbolArrowmarkerNamingConvention.FirstLegendLine, TextHeight * corection[0],
-           entity => new PointF(Convert.ToSingle(0), Convert.ToSingle(boundingRect.Y + ((boundingRect.Height - entity.Height * corection.Sum() / corection[0]) / 2))), fitTextInBounds: true));
+           entity => new PointF(Convert.ToSingle(0), Convert.ToSingle(boundingRect.Y + ((boundingRect.Height - entity.Height * corection.Sum() / corection[0]) / 2))), isFontBold: true));
 
         // Stacks directly under the first line; the lambda reads the list, so the first entity
         // must already have been added.
         entities.Add(MakeTextEntity(CreateRichTextEntity(region, boundingRect), SecondLegendLine, SymbolArrowmarkerNamingConvention.SecondLegendLine, TextHeight * corection[1],
-            e => new PointF(Convert.ToSingle(0), Convert.ToSingle(entities.First().Position.Y + entities.First().Height)), fitTextInBounds: true));
+            e => new PointF(Convert.ToSingle(0), Convert.ToSingle(entities.First().Position.Y + entities.First().Height)), isFontBold: true));
 
         // Sits below the sum of both earlier heights, which holds only while exactly two entities
         // precede it.
@@ -96,8 +97,8 @@ public abstract class SymbolArrowmarkerBuilderStandard : SymbolArrowmarkerBuilde
         var entities = new List<RichTextEntity>();
 
         entities.Add(!string.IsNullOrEmpty(FirstLegendLine) ?
-            MakeTextEntity(CreateRichTextEntity(region, boundingRect), FirstLegendLine, SymbolArrowmarkerNamingConvention.FirstLegendLine, TextHeight * corection[0], entity => new PointF(Convert.ToSingle(0), Convert.ToSingle(firstLineVertAlign(entity))), fitTextInBounds: true) :
-            MakeTextEntity(CreateRichTextEntity(region, boundingRect), SecondLegendLine, SymbolArrowmarkerNamingConvention.SecondLegendLine, TextHeight * corection[1], entity => new PointF(Convert.ToSingle(0), Convert.ToSingle(secondLineVertAlign(entity))), fitTextInBounds: true));
+            MakeTextEntity(CreateRichTextEntity(region, boundingRect), FirstLegendLine, SymbolArrowmarkerNamingConvention.FirstLegendLine, TextHeight * corection[0], entity => new PointF(Convert.ToSingle(0), Convert.ToSingle(firstLineVertAlign(entity))), isFontBold: true) :
+            MakeTextEntity(CreateRichTextEntity(region, boundingRect), SecondLegendLine, SymbolArrowmarkerNamingConvention.SecondLegendLine, TextHeight * corection[1], entity => new PointF(Convert.ToSingle(0), Convert.ToSingle(secondLineVertAlign(entity))), isFontBold: true));
 
         // Read after the first line is added and positioned; the supplemental line is laid out
         // relative to its bottom edge.
@@ -146,7 +147,7 @@ public abstract class SymbolArrowmarkerBuilderStandard : SymbolArrowmarkerBuilde
     {
         #region implementation
         return MakeTextEntity(CreateRichTextEntity(region, boundingRect), SecondLegendLine, SymbolArrowmarkerNamingConvention.SecondLegendLine, TextHeight * correction,
-                    entity => new PointF(Convert.ToSingle(0), Convert.ToSingle(boundingRect.Y + ((boundingRect.Height - entity.Height) / 2))), fitTextInBounds: true);
+                    entity => new PointF(Convert.ToSingle(0), Convert.ToSingle(boundingRect.Y + ((boundingRect.Height - entity.Height) / 2))), isFontBold: true);
         #endregion
     }
 

@@ -182,7 +182,7 @@ public class SymbolArrowmarkerBuilderUsStandard : SymbolArrowmarkerBuilderStanda
             entity.Position = new PointF(Convert.ToSingle(x), entity.Position.Y);
 
             entity.ForeColor = RibbonColor;
-            AddEntityToRegion(entity, region);
+            MakeCoreEntities.AddEntityToRegion(entity, region);
         }
     }
 
@@ -209,8 +209,8 @@ public class SymbolArrowmarkerBuilderUsStandard : SymbolArrowmarkerBuilderStanda
         Func<RichTextEntity, double> firstLineVertAlign = entity => boundingRect.Y + ((boundingRect.Height - (entity.Height * (corection[0] + corection[2]) / corection[0])) / 2);
         var entities = new List<RichTextEntity>();
         entities.Add(!string.IsNullOrEmpty(FirstLegendLine) ?
-            MakeTextEntity(CreateRichTextEntity(region, boundingRect), FirstLegendLine, SymbolArrowmarkerNamingConvention.FirstLegendLine, TextHeight * corection[0], entity => new PointF(Convert.ToSingle(0), Convert.ToSingle(firstLineVertAlign(entity))), fitTextInBounds: true) :
-            MakeTextEntity(CreateRichTextEntity(region, boundingRect), SecondLegendLine, SymbolArrowmarkerNamingConvention.SecondLegendLine, TextHeight * corection[1], entity => new PointF(Convert.ToSingle(0), Convert.ToSingle(firstLineVertAlign(entity))), fitTextInBounds: true));
+            MakeTextEntity(CreateRichTextEntity(region, boundingRect), FirstLegendLine, SymbolArrowmarkerNamingConvention.FirstLegendLine, TextHeight * corection[0], entity => new PointF(Convert.ToSingle(0), Convert.ToSingle(firstLineVertAlign(entity))), isFontBold: true) :
+            MakeTextEntity(CreateRichTextEntity(region, boundingRect), SecondLegendLine, SymbolArrowmarkerNamingConvention.SecondLegendLine, TextHeight * corection[1], entity => new PointF(Convert.ToSingle(0), Convert.ToSingle(firstLineVertAlign(entity))), isFontBold: true));
 
 
         entities.Add(MakeTextEntity(CreateRichTextEntity(region, boundingRect), SupplementalDataLine, SymbolArrowmarkerNamingConvention.SupplementalDataLine, TextHeight * corection[2],
@@ -228,10 +228,10 @@ public class SymbolArrowmarkerBuilderUsStandard : SymbolArrowmarkerBuilderStanda
         double[] corection = new double[] { .5, .5 };
         var entities = new List<RichTextEntity>();
         entities.Add(MakeTextEntity(CreateRichTextEntity(region, boundingRect), FirstLegendLine, SymbolArrowmarkerNamingConvention.FirstLegendLine, TextHeight * corection[0],
-                    entity => new PointF(Convert.ToSingle(0), Convert.ToSingle((PipemarkerHeight - (entity.Height * corection.Sum() / corection[0])) / 2)), fitTextInBounds: true));
+                    entity => new PointF(Convert.ToSingle(0), Convert.ToSingle((PipemarkerHeight - (entity.Height * corection.Sum() / corection[0])) / 2)), isFontBold: true));
 
         entities.Add(MakeTextEntity(CreateRichTextEntity(region, boundingRect), SecondLegendLine, SymbolArrowmarkerNamingConvention.SecondLegendLine, TextHeight * corection[1],
-            entity => new PointF(Convert.ToSingle(0), Convert.ToSingle(entities.First().Position.Y + entities.First().Height)), fitTextInBounds: true));
+            entity => new PointF(Convert.ToSingle(0), Convert.ToSingle(entities.First().Position.Y + entities.First().Height)), isFontBold: true));
         #endregion
         return entities;
     }

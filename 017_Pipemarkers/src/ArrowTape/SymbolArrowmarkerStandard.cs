@@ -7,7 +7,8 @@ namespace Pipemarkers.ArrowTape
     {
         Standard,
         Rollform,
-        SymbolAndArrowTape
+        SymbolAndArrowTape,
+        SafetyHeaderArrowmarker
     }
 
     /// <summary>

@@ -127,7 +127,7 @@ namespace Pipemarkers.AustralianStandard
                 entity.Position = new PointF((float)xCoord, entity.Position.Y);
                 entity.ForeColor = RibbonColor;
             
-                region.AddEntityToRegion(entity);
+                MakeCoreEntities.AddEntityToRegion(entity, region);
             }
             return entities;
         }
@@ -338,7 +338,7 @@ namespace Pipemarkers.AustralianStandard
             }
 
             TextBoundingRectangle = new RectangleF(new PointF((float)textStartPoint, (float)textInetMargins), new SizeF((float)textLength, (float)frameRectangle.Height));
-            TextLines = BuildText(region, this.TextBoundingRectangle, layout).ToArray();
+            TextLines = BuildText(region, TextBoundingRectangle, layout).ToArray();
             // The text box is narrowed or widened to the widest line and every line is given that
             // width.
             TextBoundingRectangle = AdjustFrameToText(TextBoundingRectangle, textStartPoint, frameRectangle);
@@ -414,7 +414,7 @@ namespace Pipemarkers.AustralianStandard
                 squareEntity.IsFilled = true;
                 squareEntity.ZOrder = 1;
 
-                region.AddEntityToRegion(squareEntity);
+                MakeCoreEntities.AddEntityToRegion(squareEntity, region);
                 var arrow = Wmf2UdfConvertor.GetUdfEntityFromSVGFile(new MemoryStream(imageBytes), AUSTRALIAN_GRAPHIC_NAME, region.ForeColor, leftRectData, region.BackColor, true, false, true);
                 arrow.ForeColor = region.ForeColor;
                 arrow.BackColor = region.ForeColor;
@@ -423,7 +423,7 @@ namespace Pipemarkers.AustralianStandard
                 arrow.Name = PipemarkerNamingConvention.SingleLeftLeftSideArrow;
                 arrow.ZOrder = 2;
 
-                region.AddEntityToRegion(arrow);
+                MakeCoreEntities.AddEntityToRegion(arrow, region);
                 result.Add(arrow);
             }
 
@@ -448,7 +448,7 @@ namespace Pipemarkers.AustralianStandard
                 wholeArrow.BackColor = region.ForeColor;
                 wholeArrow.AddEntity(squareEntity);
                 wholeArrow.AddEntity(arrow);
-                region.AddEntityToRegion(wholeArrow);
+                MakeCoreEntities.AddEntityToRegion(wholeArrow, region);
                 result.Add(wholeArrow);
             }
 

@@ -269,7 +269,7 @@ namespace Pipemarkers.ClpRollform
             UpdateTextEntitySize(textEntity, true, true);
         }
 
-        protected static void UpdateTextEntitySize(RichTextEntity textEntity, bool updateWidth, bool updateHeight)
+        protected static void UpdateTextEntitySize(RichTextEntity textEntity, bool updateWidth = true, bool updateHeight = true)
         {
             // The renderer is created lazily and held in a static property, so all builders share
             // one instance.
@@ -416,7 +416,7 @@ namespace Pipemarkers.ClpRollform
                         (float)(arrowData.ArrowSize / 2.0))) : bounds;
                     break;
                 case PipemarkerType.ArrowBand:
-                case PipemarkerType.ArrowTap:
+                case PipemarkerType.SymbolAndArrowTape:
                     // Band and tape arrows take their height from the head width (3 × HeadWidth)
                     // instead of the arrow size.
                     bounds = RectangleExtensions.CreateFromSize(new SizeF((float)arrowData.ArrowSize,

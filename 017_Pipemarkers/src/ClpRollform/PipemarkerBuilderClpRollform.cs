@@ -367,13 +367,13 @@ public class PipemarkerBuilderClpRollform : PipemarkerBuilderRollform
         {
             TapeColor = Color.FromArgb(254, 0, 0, 0);
             imageEntity = MakeCoreEntities.CreatePolyLineOrImage(region, boundRect, ImagePathCollection[imagePathIndex], true, RibbonColor,
-                TapeColor, addBackground: true, addForeground: true);
+                TapeColor, true, true);
             TapeColor = Color.FromArgb(255, 0, 0, 0);
         }
         else
         {
             imageEntity = MakeCoreEntities.CreatePolyLineOrImage(region, boundRect, ImagePathCollection[imagePathIndex], true, RibbonColor,
-                                TapeColor, addBackground: true, addForeground: true);
+                                TapeColor, true, true);
         }
 
 
@@ -417,13 +417,13 @@ public class PipemarkerBuilderClpRollform : PipemarkerBuilderRollform
             {
                 TapeColor = Color.FromArgb(254, 0, 0, 0);
                 imageEntity = MakeCoreEntities.CreatePolyLineOrImage(region, boundRect, ImagePathCollection[imagePathIndex], true,
-                    RibbonColor, TapeColor, addBackground: true, addForeground: true);
+                    RibbonColor, TapeColor, true, true);
                 TapeColor = Color.FromArgb(255, 0, 0, 0);
             }
             else
             {
                 imageEntity = MakeCoreEntities.CreatePolyLineOrImage(region, boundRect, ImagePathCollection[imagePathIndex], true, RibbonColor,
-                                TapeColor, addBackground: true, addForeground: true);
+                                TapeColor, true, true);
             }
 
             imageEntity.CanSelect = IsElementsDraggable;

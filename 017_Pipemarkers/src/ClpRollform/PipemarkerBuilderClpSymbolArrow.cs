@@ -54,7 +54,7 @@ public class PipemarkerBuilderClpSymbolArrow : PipemarkerBuilderSymbolArrow
 
                 for (var imagePath = 0; imagePath < ImagePathCollection.Count; imagePath++)
                 {
-                    var imageEntity = MakeCoreEntities.CreatePolyLineOrImage(region, imagePositionRect[imagePath], ImagePathCollection[imagePath], true, RibbonColor, TapeColor, addBackground: true, addForeground: true);
+                    var imageEntity = MakeCoreEntities.CreatePolyLineOrImage(region, imagePositionRect[imagePath], ImagePathCollection[imagePath], true, RibbonColor, TapeColor, true, true);
                     imageEntity.CanSelect = false;
                     imageEntity.Rotation = imageSection % 2 == 0 ? 180 : 0;
                     imageEntity.AddEntityToRegion(region);

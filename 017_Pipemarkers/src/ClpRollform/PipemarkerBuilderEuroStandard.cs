@@ -14,6 +14,18 @@ namespace Pipemarkers.ClpRollform
     /// </summary>
     public abstract class PipemarkerBuilderEuroStandard : PipemarkerBuilderStandard
     {
+        /// <summary>
+        /// The surface treatment of the tape the marker is printed on, as the caller names it; null
+        /// for an untreated tape.
+        /// </summary>
+        public string SurfaceTreatType { get; set; }
+
+        /// <summary>
+        /// Adapts a fitted legend line to <see cref="SurfaceTreatType"/> (the line, the treatment, the
+        /// text height); by default the line is left as it is.
+        /// </summary>
+        public Action<RichTextEntity, string, double> SurfaceTreatHandler { get; set; } = (entity, surfaceTreatType, textHeight) => { };
+
         public override void Build(Region region)
         {
             RichTextProperties = 60;

@@ -26,7 +26,7 @@ public class PipemarkerBuilderHsidRollform : PipemarkerBuilderUsRollform
                 isReflected ? VerticalAlignment.Top : VerticalAlignment.Bottom, isReflected);
 
             var renderedImage = MakeCoreEntities.CreatePolyLineOrImage(region, imageRect, imagePath, true, RibbonColor,
-                TapeColor, addBackground: true, addForeground: true);
+                TapeColor, true, true);
             renderedImage.CanSelect = false;
             renderedImage.Rotation = isReflected ? 180 : 0;
 

@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using static Pipemarkers.PipemarkerBuilderEuroStandard;
+using static Pipemarkers.ClpRollform.PipemarkerBuilderEuroStandard;
 
 namespace Pipemarkers.ClpRollform
 {

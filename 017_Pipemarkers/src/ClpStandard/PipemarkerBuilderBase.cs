@@ -139,7 +139,7 @@ namespace Pipemarkers.ClpStandard
                     lowBaselineTextRun.Text = subscriptText;
                     // This sets the baseline on the shared subscriptFont instance, so every
                     // subscript run in the document uses the lowered baseline.
-                    lowBaselineTextRun.Font.BaselineAlignment = BaselineAlignment.LowBaseline;
+                    lowBaselineTextRun.Font.BaselineAlignment = BaselineAlignment.Subscript;
                     paragraph.Runs.Add(lowBaselineTextRun);
 
                     matchesIndex += 2;
@@ -226,7 +226,7 @@ namespace Pipemarkers.ClpStandard
             return matches.Count > 0 && MatchesSubscriptingCaret(matches);
         }
 
-        protected static RichTextEntity CreateRichTextEntity(Region region, RectangleF boundingRect, bool autoFit, bool isMultiline)
+        protected static RichTextEntity CreateRichTextEntity(Region region, RectangleF boundingRect, bool autoFit = false, bool isMultiline = false)
         {
             var textEntity = (region != null) ? CymeNia.UDF.MakeCoreEntities.CreateWrapRichText(region, boundingRect)
                                                 : new RichTextEntity();

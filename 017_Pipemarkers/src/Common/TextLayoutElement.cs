@@ -116,7 +116,7 @@ namespace Pipemarkers.Common
             textEntity.Height = boundingRect.Height;
             textEntity.IsWrapText = isMultiline;
             textEntity.DisableMultiLine = !isMultiline;
-            textEntity.VerticalTextAlignment = PE.UDF.Enumerations.VerticalAlignment.Middle;
+            textEntity.VerticalTextAlignment = PE.UDF.Enumerations.VerticalAlignment.Center;
 
             return textEntity;
         }

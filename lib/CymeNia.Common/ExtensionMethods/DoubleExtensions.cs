@@ -20,6 +20,16 @@ public static class DoubleExtensions
         return dots / DotsPerInch;
     }
 
+    public static double InchesToDots(this float inches)
+    {
+        return inches * DotsPerInch;
+    }
+
+    public static double DotsToInches(this float dots)
+    {
+        return dots / DotsPerInch;
+    }
+
     public static double DotsToPoints(this double dots)
     {
         return dots * PointsPerInch / DotsPerInch;
@@ -33,6 +43,11 @@ public static class DoubleExtensions
     public static double InchesToMM(this double inches)
     {
         return inches * MillimetersPerInch;
+    }
+
+    public static double MMToInches(this double millimeters)
+    {
+        return millimeters / MillimetersPerInch;
     }
 
     /// <summary>

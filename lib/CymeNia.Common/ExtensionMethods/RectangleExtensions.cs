@@ -34,6 +34,11 @@ public static class RectangleExtensions
             (float)(rect.Width + 2 * amount), (float)(rect.Height + 2 * amount));
     }
 
+    public static PointF TopRight(this RectangleF rect)
+    {
+        return new PointF(rect.Right, rect.Top);
+    }
+
     public static PointF GetCenter(this RectangleF rect)
     {
         return new PointF(rect.X + rect.Width / 2f, rect.Y + rect.Height / 2f);

@@ -386,11 +386,11 @@ namespace Pipemarkers.UsPipemarker.AmmoniaStandard
             // standard text height, and is later sized by compression and layout.
             return this.MakeTextEntity(
                 entity: PipemarkerBuilderBase.CreateRichTextEntity(region, RectangleExtensions.CreateFromSize(new SizeF((float)PipemarkerLength, (float)PipemarkerHeight))),
-                text: text, 
+                legendLine: text, 
                 entityName: entityName,
-                textHeight: this.TextHeight,
-                adjustFunc: entity => new PointF(0, 0),
-                verticalCenter: true);
+                height: this.TextHeight,
+                position: entity => new PointF(0, 0),
+                isFontBold: true);
         }
         
         

@@ -11,6 +11,13 @@ namespace PE.UDF.Enumerations
         Left,
         Center,
         Right,
-        Stretch
+        Stretch,
+        /// <summary>
+        /// Placements in a row of laid-out elements (the pipe marker layouts): against the element
+        /// before, centred in the room between its neighbours, or against the element after.
+        /// </summary>
+        LeftTop,
+        LeftCentered,
+        RightCentered
     }
 }

@@ -11,6 +11,11 @@ namespace PE.UDF.Enumerations
         Top,
         Center,
         Bottom,
-        Stretch
+        Stretch,
+        /// <summary>
+        /// Centred on the height of the frame a row of laid-out elements stands in (the pipe marker
+        /// layouts).
+        /// </summary>
+        StandardCentered
     }
 }

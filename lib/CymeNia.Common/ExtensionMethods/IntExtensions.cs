@@ -1,0 +1,14 @@
+namespace CymeNia.Common.ExtensionMethods;
+
+public static class IntExtensions
+{
+    /// <summary>
+    /// Runs <paramref name="action"/> <paramref name="count"/> times, passing the run's number from
+    /// 1 up to <paramref name="count"/>; nothing runs for a count below 1.
+    /// </summary>
+    public static void Times(this int count, Action<int> action)
+    {
+        for (int i = 1; i <= count; i++)
+            action(i);
+    }
+}
