@@ -37,7 +37,8 @@ namespace CymeNia.UDF
         protected bool m_canShowOnScreen = true;
         protected bool m_drawBorder;
         protected Color m_borderColor = Color.FromArgb(255, 0, 0, 0);
-        protected double m_borderWidth = 1.0;
+        protected double m_borderWidth = 1;
+        private bool m_hasError;
 
         private Guid m_id;
         private string m_name = string.Empty;
@@ -400,7 +401,7 @@ namespace CymeNia.UDF
         }
 
         /// <summary>
-        /// True for an entity the printer cuts along (a cut line or frame) rather than only prints.
+        /// A cutter cuts along the entity's outline (kiss cut on die-cuttable supplies).
         /// </summary>
         public bool CanCut
         {
@@ -419,7 +420,7 @@ namespace CymeNia.UDF
         }
 
         /// <summary>
-        /// False hides the entity in the editor's design view; printing is ruled by CanPrint.
+        /// False hides the entity in the editor's design view; it is still printed and previewed.
         /// </summary>
         public bool CanShowOnScreen
         {
@@ -438,7 +439,7 @@ namespace CymeNia.UDF
         }
 
         /// <summary>
-        /// Draws a frame of <see cref="BorderColor"/> and <see cref="BorderWidth"/> around the entity.
+        /// Draws a frame of <see cref="BorderColor"/> and <see cref="BorderWidth"/> (dots) around the entity.
         /// </summary>
         public bool DrawBorder
         {
@@ -456,6 +457,9 @@ namespace CymeNia.UDF
             }
         }
 
+        /// <summary>
+        /// The colour of the frame <see cref="DrawBorder"/> draws.
+        /// </summary>
         public Color BorderColor
         {
             get { lock (m_lockObj) { return m_borderColor; } }
@@ -472,6 +476,9 @@ namespace CymeNia.UDF
             }
         }
 
+        /// <summary>
+        /// The thickness, in dots, of the frame <see cref="DrawBorder"/> draws.
+        /// </summary>
         public double BorderWidth
         {
             get { lock (m_lockObj) { return m_borderWidth; } }
@@ -483,6 +490,26 @@ namespace CymeNia.UDF
                     {
                         m_borderWidth = value;
                         NotifyPropertyChanged("BorderWidth");
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Set while the entity's data is invalid; the editor outlines it in its error colour. Not
+        /// stored in the file.
+        /// </summary>
+        public bool HasError
+        {
+            get { lock (m_lockObj) { return m_hasError; } }
+            set
+            {
+                lock (m_lockObj)
+                {
+                    if (m_hasError != value)
+                    {
+                        m_hasError = value;
+                        NotifyPropertyChanged("HasError");
                     }
                 }
             }

@@ -29,8 +29,8 @@ namespace CymeNia.UDF
         public TextAlignment TextAlignment { get; set; }
 
         /// <summary>
-        /// Points added to (or, when negative, taken from) the font size by automatic text sizing;
-        /// a size chosen by hand sets it back to 0.
+        /// How much, in dots, auto-fit has changed the largest font size of the text from the size
+        /// it was given (negative when it shrank the text). 0 when the text has its own size.
         /// </summary>
         public double AutoSizeDelta { get; set; }
 
@@ -94,6 +94,30 @@ namespace CymeNia.UDF
             }
         }
 
+        /// <summary>
+        /// Makes the text one line: the runs of every later paragraph are moved to the end of the
+        /// first, a space standing where each paragraph break was.
+        /// </summary>
+        public void CollapseDownToOneParagraph()
+        {
+            if (Paragraphs.Count < 2)
+                return;
+
+            RichTextParagraph first = Paragraphs[0];
+            foreach (RichTextParagraph paragraph in Paragraphs.Skip(1).ToList())
+            {
+                RichTextRun lastRun = first.Runs.LastOrDefault();
+                first.Runs.Add(new RichTextRun { Font = (UdfFont)(lastRun?.Font ?? first.Font).Clone(), Text = " " });
+                foreach (RichTextRun run in paragraph.Runs.ToList())
+                {
+                    paragraph.Runs.Remove(run);
+                    first.Runs.Add(run);
+                }
+            }
+
+            Paragraphs.RemoveRange(1, Paragraphs.Count - 1);
+        }
+
         public RichTextDocument Clone()
         {
             var document = new RichTextDocument { Font = (UdfFont)Font?.Clone(), TextAlignment = TextAlignment, AutoSizeDelta = AutoSizeDelta };
@@ -121,7 +145,7 @@ namespace CymeNia.UDF
             {
                 RichTextParagraph mine = Paragraphs[p];
                 RichTextParagraph theirs = other.Paragraphs[p];
-                if (mine.TextAlignment != theirs.TextAlignment || mine.LineSpacing != theirs.LineSpacing || mine.Runs.Count != theirs.Runs.Count)
+                if (mine.TextAlignment != theirs.TextAlignment || !mine.LineSpacing.Equals(theirs.LineSpacing) || mine.Runs.Count != theirs.Runs.Count)
                     return false;
 
                 for (int r = 0; r < mine.Runs.Count; r++)

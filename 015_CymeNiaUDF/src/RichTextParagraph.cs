@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System;
 using System.Linq;
 using PE.UDF.Enumerations;
 
@@ -12,21 +12,33 @@ namespace CymeNia.UDF
     {
         public RichTextParagraph()
         {
-            Runs = new List<RichTextRun>();
+            Runs = new RichTextRunCollection(this);
+            LineSpacing = double.NaN;
         }
 
-        public List<RichTextRun> Runs { get; private set; }
+        public RichTextRunCollection Runs { get; private set; }
 
         public TextAlignment TextAlignment { get; set; }
 
         /// <summary>
-        /// Space between the lines of the paragraph, in dots (96 to the inch); 0 is the font's own.
+        /// Extra space, in dots, below the paragraph (negative draws the next one closer). NaN, the
+        /// default, means none is set.
         /// </summary>
         public double LineSpacing { get; set; }
 
+        /// <summary>
+        /// The text of the runs. Setting it leaves one run with the text, in the first run's font
+        /// (the paragraph's font when there is no run).
+        /// </summary>
         public string Text
         {
             get { return string.Concat(Runs.Select(r => r.Text)); }
+            set
+            {
+                UdfFont font = Runs.FirstOrDefault()?.Font ?? Font;
+                Runs.Clear();
+                Runs.Add(new RichTextRun { Font = (UdfFont)font?.Clone(), Text = value ?? string.Empty });
+            }
         }
 
         /// <summary>

@@ -2,7 +2,7 @@ namespace CymeNia.Common.ExtensionMethods;
 
 /// <summary>
 /// Unit conversions of label measures. Label coordinates are inches; dots are the device
-/// independent units the renderers and fonts work in, 96 to the inch; points are 72 to the inch.
+/// independent units the renderers and fonts work in, 96 to the inch; a point is 1/72 inch.
 /// </summary>
 public static class DoubleExtensions
 {
@@ -18,11 +18,6 @@ public static class DoubleExtensions
     public static double DotsToInches(this double dots)
     {
         return dots / DotsPerInch;
-    }
-
-    public static double InchesToDots(this float inches)
-    {
-        return inches * DotsPerInch;
     }
 
     public static double DotsToInches(this float dots)
@@ -57,5 +52,15 @@ public static class DoubleExtensions
     public static int PartDimensionInTenThousandths(double inches)
     {
         return (int)Math.Round(inches * 10000.0);
+    }
+
+    public static double DegreesToRadians(this double degrees)
+    {
+        return degrees * Math.PI / 180.0;
+    }
+
+    public static double Round(this double value, int digits)
+    {
+        return Math.Round(value, digits);
     }
 }
