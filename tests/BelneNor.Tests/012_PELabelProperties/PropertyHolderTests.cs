@@ -2,7 +2,9 @@ using System.Drawing;
 using BelneNor.Tests.Udf;
 using CymeNia.Common;
 using CymeNia.UDF;
+using PE.LabelProperties;
 using PE.LabelProperties.PropertyHolders;
+using PE.UDF.Enumerations;
 using Xunit;
 
 namespace BelneNor.Tests.LabelProperties;
@@ -15,36 +17,67 @@ public class PropertyHolderTests
         UdfTestServices.Register();
     }
 
-    [Fact]
-    public void EntityHolder_ReadsWhatTheEntitiesShare_AndWritesChangesThrough()
+    private static SelectionProperties Select(params EntityBase[] entities)
     {
-        var a = new RectangleEntity { Width = 1, Height = 1, ForeColor = Color.Red, Position = new PointF(0, 0) };
-        var b = new RectangleEntity { Width = 2, Height = 1, ForeColor = Color.Red, Position = new PointF(1, 1) };
-        var holder = new EntityPropertyHolder();
+        var label = new SelectedLabel(0);
+        foreach (EntityBase entity in entities)
+            label.SelectedEntities.Add(entity);
+        var selection = new SelectionProperties();
+        selection.SetSelection(new List<SelectedLabel> { label });
+        return selection;
+    }
 
-        holder.LoadFromEntities(new EntityBase[] { a, b });
+    private static RichTextEntity Text(string text)
+    {
+        var entity = new RichTextEntity();
+        entity.Value.Text = text;
+        return entity;
+    }
 
-        Assert.Equal(Color.Red, holder.ForeColor);
-        Assert.Equal(1.0, holder.Height);
-        Assert.Null(holder.Width);
-        Assert.Null(holder.Position);
-        Assert.False(holder.IsChanged());
+    [Fact]
+    public void Selection_ReadsWhatTheEntitiesShare_AndWritesEditsThroughToThem()
+    {
+        RichTextEntity text = Text("ABC\nDEF");
+        text.ForeColor = Color.Red;
+        var rectangle = new RectangleEntity { ForeColor = Color.Red, Width = 2, Height = 1 };
+        SelectionProperties selection = Select(text, rectangle);
 
-        holder.ForeColor = Color.Blue;
-        holder.Height = 0.5;
-        holder.CanCut = true;
-        Assert.True(holder.IsChanged());
-        holder.ApplyChangesToEntities();
+        Assert.Equal(typeof(EntityBase), selection.SelectionType);
+        Assert.Equal(Color.Red, selection.LabelEntityProperties.ForeColor);
+        Assert.Null(selection.LabelEntityProperties.Width);
+        Assert.Equal("ABC\nDEF".Replace("\n", Environment.NewLine), selection.RichTextProperties.Value);
+        Assert.False(selection.IsChanged());
 
-        foreach (RectangleEntity entity in new[] { a, b })
-        {
-            Assert.Equal(Color.Blue, entity.ForeColor);
-            Assert.Equal(0.5, entity.Height);
-            Assert.True(entity.CanCut);
-        }
-        // What the entities did not share stays as each had it.
-        Assert.Equal(new[] { 1.0, 2.0 }, new[] { a.Width, b.Width });
-        Assert.Equal(new PointF(1, 1), b.Position);
+        selection.LabelEntityProperties.ForeColor = Color.Blue;
+        selection.RichTextProperties.HorizontalAlignment = HorizontalAlignment.Center;
+        selection.RichTextProperties.LineSpacing = 12;
+        Assert.True(selection.ApplyChanges());
+
+        Assert.Equal(Color.Blue, text.ForeColor);
+        Assert.Equal(Color.Blue, rectangle.ForeColor);
+        Assert.Equal(2.0, rectangle.Width);
+        Assert.Equal(TextAlignment.Center, text.Value.TextAlignment);
+        Assert.All(text.Value.Paragraphs, p => Assert.Equal(TextAlignment.Center, p.TextAlignment));
+        // Points on the panel, dots (96 to the inch) on the paragraph.
+        Assert.All(text.Value.Paragraphs, p => Assert.Equal(16.0, p.LineSpacing));
+        Assert.False(selection.IsChanged());
+
+        selection.Reload();
+        Assert.Equal(HorizontalAlignment.Center, selection.RichTextProperties.HorizontalAlignment);
+        Assert.Equal(12.0, selection.RichTextProperties.LineSpacing);
+    }
+
+    [Fact]
+    public void Selection_AVetoedChangeWritesNothing()
+    {
+        var rectangle = new RectangleEntity { ForeColor = Color.Red };
+        SelectionProperties selection = Select(rectangle);
+        selection.AppChangingPropertiesEvent += (sender, e) => e.Cancel = true;
+
+        selection.LabelEntityProperties.ForeColor = Color.Blue;
+
+        Assert.Null(selection.ApplyChanges());
+        Assert.Equal(Color.Red, rectangle.ForeColor);
     }
 
     [Fact]
@@ -96,5 +129,18 @@ public class PropertyHolderTests
 
         Assert.True(empty.IsFilled);
         Assert.True(filled.IsFilled);
+    }
+
+    [Fact]
+    public void FontHolder_ClearingSubscriptPutsTheRunsBackOnTheBaseline()
+    {
+        RichTextEntity text = Text("H2O");
+        text.Value.Paragraphs[0].Runs[0].Font.BaselineAlignment = BaselineAlignment.Subscript;
+        SelectionProperties selection = Select(text);
+
+        selection.FontProperties.Subscript = false;
+        selection.ApplyChanges();
+
+        Assert.Equal(BaselineAlignment.Baseline, text.Value.Paragraphs[0].Runs[0].Font.BaselineAlignment);
     }
 }
