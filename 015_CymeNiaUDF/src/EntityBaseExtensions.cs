@@ -826,6 +826,16 @@ namespace CymeNia.UDF
                 case "1B5D2F3F-2967-4F5E-89E9-BCC2DEC25FCC":
                 case "DB2F95AB-B60D-4708-A8B3-2D4D35C5429D":
                 case "DED16C30-0089-450D-A63A-9FFCB1DDE14E":
+                // The shape tools (triangle, square, circle, ellipse, diamond, cross, prohibited
+                // circle, rounded rectangle) draw polylines too.
+                case "62A6B413-AABA-4BEB-AEDB-157C2D4FC92C":
+                case "C01BD149-5545-42E4-B1BA-F1D6A3F9286B":
+                case "42E4C69D-05E6-4FA1-9935-E4B3BDCD35F6":
+                case "B189B123-0199-4ECA-9824-A3EB05D939B4":
+                case "278185D4-8DD1-4630-A917-D7E67B726543":
+                case "E1C551BA-305D-4561-8DED-171ECCD97F23":
+                case "3DE89CB2-E954-4C73-B82B-6112C4E17824":
+                case "319EB7FC-6DF1-4B24-867E-E1A7C7209921":
                     result = new PolyPolyLineEntity();
                     break;
                 case "9CA4BBBE-7CF5-441B-984D-BF378F122262":

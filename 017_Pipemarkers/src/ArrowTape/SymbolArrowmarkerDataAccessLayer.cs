@@ -29,7 +29,9 @@ namespace Pipemarkers.ArrowTape
             XDocument symbolarrowmarkerDataDoc;
             try
             {
-                symbolarrowmarkerDataDoc = XDocument.Load(symbolarrowmarkerData);
+                // The base constructor has already read the stream; a document it could not read
+                // is read again here so that the error is reported.
+                symbolarrowmarkerDataDoc = PipemarkerDocument ?? XDocument.Load(symbolarrowmarkerData);
                 // This overwrites whatever the base constructor put into validationError, so a
                 // successful load here always reports an empty string.
                 validationError = string.Empty;
