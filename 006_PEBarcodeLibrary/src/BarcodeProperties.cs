@@ -1,5 +1,5 @@
 using System.Text.RegularExpressions;
-using PE.BarcodeLibrary.Encoders.Extensions;
+using static PE.BarcodeLibrary.Encoders.Extensions;
 using CymeNia.UDF;
 
 namespace PE.BarcodeLibrary
@@ -32,22 +32,22 @@ namespace PE.BarcodeLibrary
             bool force = false;
             // UPCE barcode types have their data zero filled and their system code verified.  Set the force variable
             // so later we can apply these rules.
-            if (barcodeType == BarcodeType.UPCE || barcodeType == BarcodeType.UPCE_Supplemental2 ||
-                barcodeType == BarcodeType.UPCE_Supplemental5 || barcodeType == BarcodeType.UPCE1 ||
-                barcodeType == BarcodeType.UPCE1_Supplemental2 || barcodeType == BarcodeType.UPCE1_Supplemental5)
+            if (barcodeType == BarcodeType.UPCE || barcodeType == BarcodeType.UPCEExt2 ||
+                barcodeType == BarcodeType.UPCEExt5 || barcodeType == BarcodeType.UPCE1 ||
+                barcodeType == BarcodeType.UPCE1Ext2 || barcodeType == BarcodeType.UPCE1Ext5)
                 force = true;
 
-            if (barcodeType == BarcodeType.UPCE_Supplemental2 || barcodeType == BarcodeType.UPCE1_Supplemental2)
+            if (barcodeType == BarcodeType.UPCEExt2 || barcodeType == BarcodeType.UPCE1Ext2)
                 supp = 2;
-            else if (barcodeType == BarcodeType.UPCE_Supplemental5 || barcodeType == BarcodeType.UPCE1_Supplemental5)
+            else if (barcodeType == BarcodeType.UPCEExt5 || barcodeType == BarcodeType.UPCE1Ext5)
                 supp = 5;
 
             // forceSystem1 makes the UPCE1 variants start with system digit 1 instead of 0. The
             // final padding step keeps one position free for that digit.
             bool forceSystem1 = false;
             if (barcodeType == BarcodeType.UPCE1 ||
-                barcodeType == BarcodeType.UPCE1_Supplemental2 ||
-                barcodeType == BarcodeType.UPCE1_Supplemental5)
+                barcodeType == BarcodeType.UPCE1Ext2 ||
+                barcodeType == BarcodeType.UPCE1Ext5)
                 forceSystem1 = true;
 
             // adjust UPCE barcodes
@@ -150,19 +150,19 @@ namespace PE.BarcodeLibrary
             // format the "len" variable (used for padding)
             switch (barcodeType)
             {
-                case BarcodeType.EAN2: len = 2; break;
-                case BarcodeType.EAN5: len = 5; break;
+                case BarcodeType.Ext2: len = 2; break;
+                case BarcodeType.Ext5: len = 5; break;
                 case BarcodeType.EAN8: len = 7; break;
-                case BarcodeType.EAN8_Supplemental2: len = 9; break;
-                case BarcodeType.EAN8_Supplemental5: len = 12; break;
+                case BarcodeType.EAN8Ext2: len = 9; break;
+                case BarcodeType.EAN8Ext5: len = 12; break;
                 case BarcodeType.EAN13: len = 12; break;
-                case BarcodeType.EAN13_Supplemental2: len = 14; break;
+                case BarcodeType.EAN13Ext2: len = 14; break;
                 case BarcodeType.ITF14: len = 13; break;
-                case BarcodeType.EAN13_Supplemental5: len = 17; break;
-                case BarcodeType.GTIN13: len = 12; break;
+                case BarcodeType.EAN13Ext5: len = 17; break;
+                case BarcodeType.JAN13: len = 12; break;
                 case BarcodeType.UPCA: len = 11; break;
-                case BarcodeType.UPCA_Supplemental2: len = 13; break;
-                case BarcodeType.UPCA_Supplemental5: len = 16; break;
+                case BarcodeType.UPCAExt2: len = 13; break;
+                case BarcodeType.UPCAExt5: len = 16; break;
                 case BarcodeType.UPCE:
                 case BarcodeType.UPCE1:
                     // UPCE lengths: 6 means bare digits, 7 means digits with the system digit, and
@@ -171,15 +171,15 @@ namespace PE.BarcodeLibrary
                     else if (dataString.Length <= 7) len = 7;
                     else len = 11;
                     break;
-                case BarcodeType.UPCE_Supplemental2:
-                case BarcodeType.UPCE1_Supplemental2:
+                case BarcodeType.UPCEExt2:
+                case BarcodeType.UPCE1Ext2:
                     // These are the UPCE lengths plus the 2 supplemental digits.
                     if (dataString.Length <= 8) len = 8;
                     else if (dataString.Length <= 9) len = 9;
                     else len = 13;
                     break;
-                case BarcodeType.UPCE_Supplemental5:
-                case BarcodeType.UPCE1_Supplemental5:
+                case BarcodeType.UPCEExt5:
+                case BarcodeType.UPCE1Ext5:
                     // This is 6 + 5 = 11, so a bare 6-digit UPCE with a 5-digit supplemental gets
                     // no extra padding.
                     if (dataString.Length <= 11) len = 11;
@@ -205,7 +205,7 @@ namespace PE.BarcodeLibrary
                     else if (data.Length <= 29) len = 29;
                     else if (data.Length <= 31) len = 31;
                     break;
-                case BarcodeType.PostNet: // 5, 6, 9, 11 are valid postnet lengths
+                case BarcodeType.Postnet: // 5, 6, 9, 11 are valid postnet lengths
                     // Input longer than 11 keeps its raw length, so no padding is added.
                     if (data.Length <= 5) len = 5;
                     else if (data.Length <= 6) len = 6;
@@ -220,7 +220,7 @@ namespace PE.BarcodeLibrary
                     // types.
                     dataString = data.ToUpper();
                     break;
-                case BarcodeType.Code128_C:
+                case BarcodeType.Code128C:
                     // each part between escape sequences must have an even length
                     Regex r = new Regex(@"\{[a-zA-Z0-9]+\}");
                     string[] cont = r.Split(data);
@@ -299,7 +299,7 @@ namespace PE.BarcodeLibrary
                                 dataString = dataString.Substring(0, parenCount) + leadingZeros + dataString.Substring(parenCount);
                             }
 
-                            if (checkDigitAlgorithm == CheckDigitAlgorithm.GS1_128Mod10)
+                            if (checkDigitAlgorithm == CheckDigitAlgorithm.MOD10)
                             {
                                 closeParens = false;
                                 int barcodeIndex = 0;
@@ -386,14 +386,14 @@ namespace PE.BarcodeLibrary
                     break;
                 // these barcode types need no data adjustment
                 case BarcodeType.Code128:
-                case BarcodeType.Code128_A:
-                case BarcodeType.Code128_B:
-                case BarcodeType.Code39Extended:
-                case BarcodeType.Code93Extended:
+                case BarcodeType.Code128A:
+                case BarcodeType.Code128B:
+                case BarcodeType.Code39FullASCII:
+                case BarcodeType.Code93FullASCII:
                 case BarcodeType.DataMatrix:
                 case BarcodeType.PDF417:
-                case BarcodeType.Codablock_F:
-                case BarcodeType.QRCode:
+                case BarcodeType.CodablockF:
+                case BarcodeType.QR:
                     break;
             }
 
@@ -517,35 +517,35 @@ namespace PE.BarcodeLibrary
 
             // '%' marks a gap and 'C' the check digit. Types that are not listed fall through to
             // an empty mask.
-            if (hrPosition == PositionPoint.Below || hrPosition == PositionPoint.Above) // position is below or above
+            if (hrPosition == PositionPoint.BottomMiddle || hrPosition == PositionPoint.TopMiddle) // position is below or above
             {
                 switch (barcodeType)
                 {
                     case BarcodeType.UPCA: return "*%*****%*****%C";
                     case BarcodeType.UPCE: return "*%******%C";
-                    case BarcodeType.UPCE_Supplemental2: return "*%******%C%**";
-                    case BarcodeType.UPCE_Supplemental5: return "*%******%C%*****";
-                    case BarcodeType.UPCE1_Supplemental2: return "*%******%C%**";
-                    case BarcodeType.UPCE1_Supplemental5: return "*%******%C%*****";
+                    case BarcodeType.UPCEExt2: return "*%******%C%**";
+                    case BarcodeType.UPCEExt5: return "*%******%C%*****";
+                    case BarcodeType.UPCE1Ext2: return "*%******%C%**";
+                    case BarcodeType.UPCE1Ext5: return "*%******%C%*****";
                 }
             }
             else if (hrPosition != PositionPoint.None) // any other position
             {
                 switch (barcodeType)
                 {
-                    case BarcodeType.EAN8_Supplemental2: return "*******C%**";
-                    case BarcodeType.EAN8_Supplemental5: return "*******C%*****";
-                    case BarcodeType.EAN13_Supplemental2: return "************C%**";
-                    case BarcodeType.EAN13_Supplemental5: return "************C%*****";
-                    case BarcodeType.UPCA_Supplemental2: return "***********C%**";
-                    case BarcodeType.UPCA_Supplemental5: return "***********C%*****";
-                    case BarcodeType.UPCE_Supplemental2: return "*******C%**";
-                    case BarcodeType.UPCE_Supplemental5: return "*******C%*****";
-                    case BarcodeType.UPCE1_Supplemental2: return "*******C%**";
-                    case BarcodeType.UPCE1_Supplemental5: return "*******C%*****";
+                    case BarcodeType.EAN8Ext2: return "*******C%**";
+                    case BarcodeType.EAN8Ext5: return "*******C%*****";
+                    case BarcodeType.EAN13Ext2: return "************C%**";
+                    case BarcodeType.EAN13Ext5: return "************C%*****";
+                    case BarcodeType.UPCAExt2: return "***********C%**";
+                    case BarcodeType.UPCAExt5: return "***********C%*****";
+                    case BarcodeType.UPCEExt2: return "*******C%**";
+                    case BarcodeType.UPCEExt5: return "*******C%*****";
+                    case BarcodeType.UPCE1Ext2: return "*******C%**";
+                    case BarcodeType.UPCE1Ext5: return "*******C%*****";
                     case BarcodeType.ITF14: return "* ** ***** ***** *";
-                    case BarcodeType.EAN2:
-                    case BarcodeType.EAN5:
+                    case BarcodeType.Ext2:
+                    case BarcodeType.Ext5:
                     case BarcodeType.EAN8:
                     case BarcodeType.EAN13:
                     case BarcodeType.UPCA:
@@ -568,21 +568,21 @@ namespace PE.BarcodeLibrary
             switch (barcodeType)
             {
                 case BarcodeType.EAN8:
-                case BarcodeType.EAN8_Supplemental2:
-                case BarcodeType.EAN8_Supplemental5:
+                case BarcodeType.EAN8Ext2:
+                case BarcodeType.EAN8Ext5:
                 case BarcodeType.EAN13:
-                case BarcodeType.EAN13_Supplemental2:
-                case BarcodeType.EAN13_Supplemental5:
+                case BarcodeType.EAN13Ext2:
+                case BarcodeType.EAN13Ext5:
                 case BarcodeType.UPCA:
-                case BarcodeType.UPCA_Supplemental2:
-                case BarcodeType.UPCA_Supplemental5:
+                case BarcodeType.UPCAExt2:
+                case BarcodeType.UPCAExt5:
                 case BarcodeType.UPCE:
-                case BarcodeType.UPCE_Supplemental2:
-                case BarcodeType.UPCE_Supplemental5:
-                case BarcodeType.GTIN13:
+                case BarcodeType.UPCEExt2:
+                case BarcodeType.UPCEExt5:
+                case BarcodeType.JAN13:
                 case BarcodeType.UPCE1:
-                case BarcodeType.UPCE1_Supplemental2:
-                case BarcodeType.UPCE1_Supplemental5:
+                case BarcodeType.UPCE1Ext2:
+                case BarcodeType.UPCE1Ext5:
                     return true;
             }
 
@@ -600,12 +600,12 @@ namespace PE.BarcodeLibrary
             switch (barcodeType)
             {
                 case BarcodeType.Code128:
-                case BarcodeType.Code128_A:
-                case BarcodeType.Code128_B:
-                case BarcodeType.Code128_C:
+                case BarcodeType.Code128A:
+                case BarcodeType.Code128B:
+                case BarcodeType.Code128C:
                 case BarcodeType.GS1128:
                 case BarcodeType.Code93:
-                case BarcodeType.Code93Extended:
+                case BarcodeType.Code93FullASCII:
                     return false;
             }
 
@@ -624,25 +624,25 @@ namespace PE.BarcodeLibrary
         {
             switch (barcodeType)
             {
-                case BarcodeType.EAN8_Supplemental2:
-                case BarcodeType.EAN8_Supplemental5:
+                case BarcodeType.EAN8Ext2:
+                case BarcodeType.EAN8Ext5:
                     return -8.0 * density;
             }
 
             // The supplemental types listed here shift left by 8 dots only when the HR text is
             // beside the bar code. The EAN-8 supplemental types shift at every position.
-            if (!(hrLocation == PositionPoint.Below || hrLocation == PositionPoint.Above))
+            if (!(hrLocation == PositionPoint.BottomMiddle || hrLocation == PositionPoint.TopMiddle))
             {
                 switch (barcodeType)
                 {
-                    case BarcodeType.EAN13_Supplemental2:
-                    case BarcodeType.EAN13_Supplemental5:
-                    case BarcodeType.UPCA_Supplemental2:
-                    case BarcodeType.UPCA_Supplemental5:
-                    case BarcodeType.UPCE_Supplemental2:
-                    case BarcodeType.UPCE_Supplemental5:
-                    case BarcodeType.UPCE1_Supplemental2:
-                    case BarcodeType.UPCE1_Supplemental5:
+                    case BarcodeType.EAN13Ext2:
+                    case BarcodeType.EAN13Ext5:
+                    case BarcodeType.UPCAExt2:
+                    case BarcodeType.UPCAExt5:
+                    case BarcodeType.UPCEExt2:
+                    case BarcodeType.UPCEExt5:
+                    case BarcodeType.UPCE1Ext2:
+                    case BarcodeType.UPCE1Ext5:
                         return -8.0 * density;
                 }
             }
@@ -664,7 +664,7 @@ namespace PE.BarcodeLibrary
             {
                 case BarcodeType.DataMatrix:
                 case BarcodeType.PDF417:
-                case BarcodeType.CyrovikDataMatrixInkjet:
+                case BarcodeType.GS1DataMatrix:
                 case BarcodeType.MicroPDF417:
                 case BarcodeType.Aztec:
                     // For 2D symbols, the height comes from the module width times the X/Y ratio.
@@ -685,28 +685,28 @@ namespace PE.BarcodeLibrary
         {
             switch (barcodeType)
             {
-                case BarcodeType.EAN8_Supplemental2:
-                case BarcodeType.EAN8_Supplemental5:
-                case BarcodeType.EAN13_Supplemental2:
-                case BarcodeType.EAN13_Supplemental5:
-                case BarcodeType.UPCA_Supplemental2:
-                case BarcodeType.UPCA_Supplemental5:
-                case BarcodeType.UPCE_Supplemental2:
-                case BarcodeType.UPCE_Supplemental5:
-                case BarcodeType.UPCE1_Supplemental2:
-                case BarcodeType.UPCE1_Supplemental5:
+                case BarcodeType.EAN8Ext2:
+                case BarcodeType.EAN8Ext5:
+                case BarcodeType.EAN13Ext2:
+                case BarcodeType.EAN13Ext5:
+                case BarcodeType.UPCAExt2:
+                case BarcodeType.UPCAExt5:
+                case BarcodeType.UPCEExt2:
+                case BarcodeType.UPCEExt5:
+                case BarcodeType.UPCE1Ext2:
+                case BarcodeType.UPCE1Ext5:
                     // The value 9 is a fixed module count and does not depend on density.
                     return 9;
             }
 
-            if (hrPosition == PositionPoint.Above || hrPosition == PositionPoint.Below)
+            if (hrPosition == PositionPoint.TopMiddle || hrPosition == PositionPoint.BottomMiddle)
             {
                 switch (barcodeType)
                 {
                     case BarcodeType.EAN13:
                     case BarcodeType.UPCA:
                     case BarcodeType.UPCE:
-                    case BarcodeType.GTIN13:
+                    case BarcodeType.JAN13:
                     case BarcodeType.UPCE1:
                         return 9;
                 }

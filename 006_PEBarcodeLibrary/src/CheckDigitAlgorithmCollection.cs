@@ -17,21 +17,21 @@ namespace PE.BarcodeLibrary
         private CheckDigitAlgorithmCollection()
         {
             dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.None, null);
-            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.Mod10, new CheckDigitAlgorithmHandle(MOD10));
-            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.Mod10x3, new CheckDigitAlgorithmHandle(MOD103));
-            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.Mod10x103, new CheckDigitAlgorithmHandle(MOD10103));
-            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.Mod11, new CheckDigitAlgorithmHandle(MOD11));
-            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.Mod11IBM, new CheckDigitAlgorithmHandle(MOD11IBM));
-            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.Mod10IBM, new CheckDigitAlgorithmHandle(MOD10IBM));
-            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.Mod10_212, new CheckDigitAlgorithmHandle(MOD10_212));
-            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.BiMod10IBM, new CheckDigitAlgorithmHandle(BIMOD10IBM));
-            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.BiMod11, new CheckDigitAlgorithmHandle(BIMOD11));
-            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.Mod11IBM_Mod10IBM, new CheckDigitAlgorithmHandle(MOD1110IBM));
-            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.Mod43, new CheckDigitAlgorithmHandle(MOD43));
-            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.Mod47, new CheckDigitAlgorithmHandle(MOD47));
-            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.BiMod47, new CheckDigitAlgorithmHandle(BIMOD47));
+            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.MOD10, new CheckDigitAlgorithmHandle(MOD10));
+            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.MOD103, new CheckDigitAlgorithmHandle(MOD103));
+            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.MOD10103, new CheckDigitAlgorithmHandle(MOD10103));
+            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.MOD11, new CheckDigitAlgorithmHandle(MOD11));
+            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.MOD11IBM, new CheckDigitAlgorithmHandle(MOD11IBM));
+            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.MOD10IBM, new CheckDigitAlgorithmHandle(MOD10IBM));
+            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.MOD10Pattern212, new CheckDigitAlgorithmHandle(MOD10_212));
+            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.BIMOD10IBM, new CheckDigitAlgorithmHandle(BIMOD10IBM));
+            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.BIMOD11, new CheckDigitAlgorithmHandle(BIMOD11));
+            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.MOD1110IBM, new CheckDigitAlgorithmHandle(MOD1110IBM));
+            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.MOD43, new CheckDigitAlgorithmHandle(MOD43));
+            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.MOD47, new CheckDigitAlgorithmHandle(MOD47));
+            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.BIMOD47, new CheckDigitAlgorithmHandle(BIMOD47));
             dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.POSTNET, new CheckDigitAlgorithmHandle(POSTNET));
-            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.Codablock, new CheckDigitAlgorithmHandle(CodablockF));
+            dictionary.Add(CymeNia.UDF.CheckDigitAlgorithm.CodablockF, new CheckDigitAlgorithmHandle(CodablockF));
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace PE.BarcodeLibrary
         /// </summary>
         public static bool IsValid(BarcodeType barcodeType, string input)
         {
-            return  barcodeType == BarcodeType.QRCode ? ValidateQrCode(input) != null :
+            return  barcodeType == BarcodeType.QR ? ValidateQrCode(input) != null :
                     barcodeType == BarcodeType.DataMatrix ? ValidateDataMatrix(input) != null :
                     ValidateRegularBarCodes(barcodeType, input);
         }
@@ -48,7 +48,7 @@ namespace PE.BarcodeLibrary
         {
             // UPC-A input gets a leading '+' unless it already has one, before the encoder checks
             // it. Empty input is passed on unchanged.
-            if (BarcodeType == BarcodeType.UpcA && input.Any())
+            if (BarcodeType == BarcodeType.UPCA && input.Any())
             {
                 if (input.ToUpper()[0] != '+')
                     input = "+" + input;

@@ -20,6 +20,10 @@ namespace CymeNia.UDF
         MOD103,
         POSTNET,
         CodablockF,
-        MOD10103
+        MOD10103,
+        /// <summary>
+        /// The barcode type's own check digit, whichever its encoder uses.
+        /// </summary>
+        Default
     }
 }

@@ -84,6 +84,12 @@ namespace CymeNia.UDF
         /// <summary>
         /// The lower left corner of the entity's box as laid out before rotation.
         /// </summary>
-        LowerLeft
+        LowerLeft,
+        /// <summary>
+        /// EAN/UPC human readable text set between the guard bars, below the bars (AutoText) or
+        /// above them (AutoTextTop).
+        /// </summary>
+        AutoText,
+        AutoTextTop
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using PE.UDF.Enumerations;
 
 namespace CymeNia.UDF
 {
@@ -51,6 +52,19 @@ namespace CymeNia.UDF
                     paragraph.Runs.Add(new RichTextRun { Font = (UdfFont)runFont.Clone(), Text = line });
                     Paragraphs.Add(paragraph);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The alignment of the first paragraph; setting it aligns every paragraph.
+        /// </summary>
+        public TextAlignment TextAlignment
+        {
+            get { return Paragraphs.FirstOrDefault()?.TextAlignment ?? default; }
+            set
+            {
+                foreach (RichTextParagraph paragraph in Paragraphs)
+                    paragraph.TextAlignment = value;
             }
         }
 

@@ -30,7 +30,7 @@ public interface ILogger
     void Warn(string message, Exception ex);
     void WarnFormat(string format, params object[] args);
 
-    void Error(Type callerType, object ex, string message, [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0);
+    void Error(Type callerType, object ex, string message = "", [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0);
     void Error(string message);
     void Error(Exception ex);
     void Error(string message, Exception ex);

@@ -1,6 +1,5 @@
 namespace PE.BarcodeLibrary.BarcodeTypes
 {
-    using PE.BarcodeLibrary.BarcodeTypeValues;
     using CymeNia.UDF;
     using System.ComponentModel;
     using System.Xml.Serialization;

@@ -1,6 +1,5 @@
 namespace PE.BarcodeLibrary.BarcodeTypes
 {
-    using PE.BarcodeLibrary.BarcodeTypeValues;
     using CymeNia.UDF;
 
     internal sealed class CodablockFInfo : BarcodeTypeInfo

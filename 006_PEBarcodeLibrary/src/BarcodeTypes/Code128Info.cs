@@ -1,6 +1,5 @@
 namespace PE.BarcodeLibrary.BarcodeTypes
 {
-    using PE.BarcodeLibrary.BarcodeTypeValues;
     using CymeNia.UDF;
     using System.Collections.Generic;
 
@@ -17,14 +16,14 @@ namespace PE.BarcodeLibrary.BarcodeTypes
             HRLocationProperty.Options = new List<object>
             {
                 PositionPoint.None,
-                PositionPoint.Above,
-                PositionPoint.Above | PositionPoint.Left,
-                PositionPoint.Above | PositionPoint.Right,
-                PositionPoint.Below,
-                PositionPoint.Below | PositionPoint.Left,
-                PositionPoint.Below | PositionPoint.Right
+                PositionPoint.TopMiddle,
+                PositionPoint.TopLeft,
+                PositionPoint.TopRight,
+                PositionPoint.BottomMiddle,
+                PositionPoint.BottomLeft,
+                PositionPoint.BottomRight
             };
-            HRLocationProperty.DefaultValue = PositionPoint.Below | PositionPoint.Right;
+            HRLocationProperty.DefaultValue = PositionPoint.BottomRight;
             HRLocationProperty.IsVisible = true;
         }
     }

@@ -1,6 +1,5 @@
 namespace PE.BarcodeLibrary.BarcodeTypes
 {
-    using PE.BarcodeLibrary.BarcodeTypeValues;
     using CymeNia.UDF;
     using System.Collections.Generic;
 
@@ -17,26 +16,26 @@ namespace PE.BarcodeLibrary.BarcodeTypes
             HRLocationProperty.Options = new List<object>
             {
                 PositionPoint.None,
-                PositionPoint.Above,
-                PositionPoint.Above | PositionPoint.Left,
-                PositionPoint.Above | PositionPoint.Right,
-                PositionPoint.Below,
-                PositionPoint.Below | PositionPoint.Left,
-                PositionPoint.Below | PositionPoint.Right
+                PositionPoint.TopMiddle,
+                PositionPoint.TopLeft,
+                PositionPoint.TopRight,
+                PositionPoint.BottomMiddle,
+                PositionPoint.BottomLeft,
+                PositionPoint.BottomRight
             };
             HRLocationProperty.DefaultValue = PositionPoint.None;
             HRLocationProperty.IsVisible = false;
             // Error correction is fixed at Ecc200 and hidden from selection.
             DataMatrixErrorCorrectionProperty.IsVisible = false;
-            DataMatrixErrorCorrectionProperty.DefaultValue = 	DmxErrorCorrection.Ecc200;
+            DataMatrixErrorCorrectionProperty.DefaultValue = 	DmxErrorCorrection.ECC200;
             DataMatrixErrorCorrectionProperty.Options = new List<object>()
             {
-                DmxErrorCorrection.Ecc000,
-                DmxErrorCorrection.Ecc050,
-                DmxErrorCorrection.Ecc080,
-                DmxErrorCorrection.Ecc100,
-                DmxErrorCorrection.Ecc140,
-                DmxErrorCorrection.Ecc200
+                DmxErrorCorrection.ECC000,
+                DmxErrorCorrection.ECC050,
+                DmxErrorCorrection.ECC080,
+                DmxErrorCorrection.ECC100,
+                DmxErrorCorrection.ECC140,
+                DmxErrorCorrection.ECC200
             };
 
             DataMatrixShapeProperty.IsVisible = true;
@@ -45,8 +44,8 @@ namespace PE.BarcodeLibrary.BarcodeTypes
             DataMatrixShapeProperty.Options = new List<object>
             {
                 DmxShape.Square,
-                DmxShape.Rectangle,
-                DmxShape.Any
+                DmxShape.Rectangular,
+                DmxShape.Auto
             };
         }
     }

@@ -1,8 +1,5 @@
-using Barcodes.Properties;
 using PE.BarcodeLibrary;
-using PE.BarcodeLibrary.PropertyModels;
 using CymeNia.UDF;
-using CymeNia.UDF.Model;
 using System.Collections.Generic;
 
 namespace PE.BarcodeLibrary.BarcodeTypes
@@ -25,15 +22,15 @@ namespace PE.BarcodeLibrary.BarcodeTypes
 
             HRLocationProperty.Options = new List<object>()
             {
-                PositionPoint.Above,
-                PositionPoint.Below,
-                PositionPoint.Abover,
-                PositionPoint.Belowr,
-                PositionPoint.MpAbover,
-                PositionPoint.MpBelowr,
+                PositionPoint.TopMiddle,
+                PositionPoint.BottomMiddle,
+                PositionPoint.TopLeft,
+                PositionPoint.BottomLeft,
+                PositionPoint.TopRight,
+                PositionPoint.BottomRight,
                 PositionPoint.None
             };
-            HRLocationProperty.DefaultValue = PositionPoint.MpBelowr;
+            HRLocationProperty.DefaultValue = PositionPoint.BottomRight;
             HRLocationProperty.IsVisible = true;
 
             RatioProperty.IsVisible = true;

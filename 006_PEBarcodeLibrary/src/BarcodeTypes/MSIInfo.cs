@@ -1,5 +1,3 @@
-using Barcodes.Properties;
-using PE.BarcodeLibrary.PropertyModels;
 using CymeNia.UDF;
 using System.Collections.Generic;
 
@@ -20,15 +18,15 @@ namespace PE.BarcodeLibrary.BarcodeTypes
 
             HRLocationProperty.Options = new List<object>()
             {
-                PositionPoint.Above,
-                PositionPoint.Below,
-                PositionPoint.Abover,
-                PositionPoint.Belowr,
-                PositionPoint.MpAbover,
-                PositionPoint.MpBelowr,
+                PositionPoint.TopMiddle,
+                PositionPoint.BottomMiddle,
+                PositionPoint.TopLeft,
+                PositionPoint.BottomLeft,
+                PositionPoint.TopRight,
+                PositionPoint.BottomRight,
                 PositionPoint.None
             };
-            HRLocationProperty.DefaultValue = PositionPoint.MpBelowr;
+            HRLocationProperty.DefaultValue = PositionPoint.BottomRight;
             HRLocationProperty.IsVisible = true;
 
             // Only these four algorithms are offered; MODULO10 is the default and must stay in the
@@ -37,11 +35,11 @@ namespace PE.BarcodeLibrary.BarcodeTypes
             CheckDigitAlgorithmProperty.Options = new List<object>()
             {
                 CheckDigitAlgorithm.None,
-                CheckDigitAlgorithm.MODULO10,
-                CheckDigitAlgorithm.MOD10NONE,
-                CheckDigitAlgorithm.MODULO10_DOUBLE
+                CheckDigitAlgorithm.MOD10IBM,
+                CheckDigitAlgorithm.MOD11IBM,
+                CheckDigitAlgorithm.BIMOD10IBM
             };
-            CheckDigitAlgorithmProperty.DefaultValue = CheckDigitAlgorithm.MODULO10;
+            CheckDigitAlgorithmProperty.DefaultValue = CheckDigitAlgorithm.MOD10IBM;
         }
     }
 }

@@ -1,5 +1,3 @@
-using Barcodes.Properties;
-using PE.BarcodeLibrary.PropertyModels;
 using PE.BarcodeLibrary;
 
 namespace PE.BarcodeLibrary.BarcodeTypes

@@ -1,6 +1,4 @@
-using Barcodes.Properties;
 using PE.BarcodeLibrary;
-using PE.BarcodeLibrary.PropertyModels;
 using CymeNia.UDF;
 using System.Collections.Generic;
 
@@ -22,15 +20,15 @@ namespace PE.BarcodeLibrary.BarcodeTypes
 
             HRLocationProperty.Options = new List<object>()
             {
-                PositionPoint.Above,
-                PositionPoint.Below,
-                PositionPoint.Abover,
-                PositionPoint.Belowr,
-                PositionPoint.MpAbover,
-                PositionPoint.MpBelowr,
+                PositionPoint.TopMiddle,
+                PositionPoint.BottomMiddle,
+                PositionPoint.TopLeft,
+                PositionPoint.BottomLeft,
+                PositionPoint.TopRight,
+                PositionPoint.BottomRight,
                 PositionPoint.None
             };
-            HRLocationProperty.DefaultValue = PositionPoint.MpBelowr;
+            HRLocationProperty.DefaultValue = PositionPoint.BottomRight;
             HRLocationProperty.IsVisible = true;
         }
     }

@@ -1,6 +1,4 @@
-using Barcodes.Properties;
 using PE.BarcodeLibrary;
-using PE.BarcodeLibrary.PropertyModels;
 using CymeNia.UDF;
 
 namespace PE.BarcodeLibrary.BarcodeTypes
@@ -17,7 +15,7 @@ namespace PE.BarcodeLibrary.BarcodeTypes
             DensityProperty.IsVisible = true;
             // Text location is not made visible here, so this default applies unless the base
             // class shows it.
-            HRLocationProperty.DefaultValue = PositionPoint.Above;
+            HRLocationProperty.DefaultValue = PositionPoint.TopMiddle;
 
         }
     }

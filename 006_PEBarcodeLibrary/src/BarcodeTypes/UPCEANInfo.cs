@@ -1,6 +1,4 @@
-using Barcodes.Properties;
 using PE.BarcodeLibrary;
-using PE.BarcodeLibrary.PropertyModels;
 using CymeNia.UDF;
 using System.Collections.Generic;
 
@@ -21,18 +19,18 @@ namespace PE.BarcodeLibrary.BarcodeTypes
 
             HRLocationProperty.Options = new List<object>()
             {
-                PositionPoint.Above,
-                PositionPoint.Below,
-                PositionPoint.Abover,
-                PositionPoint.Belowr,
-                PositionPoint.MpAbover,
-                PositionPoint.MpBelowr,
+                PositionPoint.TopMiddle,
+                PositionPoint.BottomMiddle,
+                PositionPoint.TopLeft,
+                PositionPoint.BottomLeft,
+                PositionPoint.TopRight,
+                PositionPoint.BottomRight,
                 PositionPoint.None,
-                PositionPoint.UpcNumberSystem,
-                PositionPoint.UpcLeft                
+                PositionPoint.AutoText,
+                PositionPoint.AutoTextTop                
             };
             // The default is UpcNumberSystem, one of the positions unique to this list.
-            HRLocationProperty.DefaultValue = PositionPoint.UpcNumberSystem;
+            HRLocationProperty.DefaultValue = PositionPoint.AutoText;
             HRLocationProperty.IsVisible = true;
         }
     }

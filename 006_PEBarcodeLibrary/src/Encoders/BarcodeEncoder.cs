@@ -4,7 +4,6 @@ using PE.BarcodeLibrary.Encoders.Barcodemodel;
 using PE.BarcodeLibrary.Encoders.Composite.Encoders;
 using PE.BarcodeLibrary.Encoders.Linear;
 using PE.BarcodeLibrary.Encoders.Linear.Code128;
-using PE.BarcodeLibrary.Encoders.Linear.Code93s;
 using PE.BarcodeLibrary.Encoders.Linear.Eanandupc;
 using PE.BarcodeLibrary.Encoders.Linear.Encoders;
 using PE.BarcodeLibrary.Encoders.Linear.Twooffive;
@@ -14,12 +13,8 @@ using PE.BarcodeLibrary.Encoders.TwoDimensional;
 using PE.BarcodeLibrary.Linear;
 using PE.BarcodeLibrary.Droid.Encoders.Linear.Eanandupc;
 using PE.BarcodeLibrary.Droid.Encoders.Linear_With_Addon;
-using PE.BarcodeLibrary.LinearLibraryFunctions;
-using PE.BarcodeLibrary.Qrcode;
-using PE.BarcodeLibrary.Utils;
 using CymeNia.Logging;
 using CymeNia.UDF;
-using CymeNia.BarcodeLibrary.Encoders.TwoDimensional.Encoders;
 
 namespace PE.BarcodeLibrary.Encoders {
   /// <summary>
@@ -45,25 +40,25 @@ namespace PE.BarcodeLibrary.Encoders {
          _encoders.Add(BarcodeType.ITF14, new SimpleKeyValuePair < System.Type, Encoder >(typeof (ITF14Encoder), null));
          // Dictionary.Add throws on a duplicate key, so registering one barcode type twice makes
          // the static constructor fail and the whole class unusable.
-         _encoders.Add(BarcodeType.Int25, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Interleaved2of5Encoder), null));
+         _encoders.Add(BarcodeType.Interleaved2of5, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Interleaved2of5Encoder), null));
 
-         _encoders.Add(BarcodeType.Ean13, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Ean13Encoder), null));
+         _encoders.Add(BarcodeType.EAN13, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Ean13Encoder), null));
          _encoders.Add(BarcodeType.JAN13, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Jan13Encoder), null));
-         _encoders.Add(BarcodeType.Ean8, new SimpleKeyValuePair < System.Type, Encoder >(typeof (EAN8Encoder), null));
-         _encoders.Add(BarcodeType.UpcA, new SimpleKeyValuePair < System.Type, Encoder >(typeof (UpcAEncoder), null));
-         _encoders.Add(BarcodeType.UpcE, new SimpleKeyValuePair < System.Type, Encoder >(typeof (UpcEEncoder), null));
-         _encoders.Add(BarcodeType.AddOn2, new SimpleKeyValuePair<System.Type, Encoder>(typeof(TwoDigitsAddonEncoder), null));
-         _encoders.Add(BarcodeType.AddOn5, new SimpleKeyValuePair<System.Type, Encoder>(typeof(FiveDigitsAddonEncoder), null));
+         _encoders.Add(BarcodeType.EAN8, new SimpleKeyValuePair < System.Type, Encoder >(typeof (EAN8Encoder), null));
+         _encoders.Add(BarcodeType.UPCA, new SimpleKeyValuePair < System.Type, Encoder >(typeof (UpcAEncoder), null));
+         _encoders.Add(BarcodeType.UPCE, new SimpleKeyValuePair < System.Type, Encoder >(typeof (UpcEEncoder), null));
+         _encoders.Add(BarcodeType.Ext2, new SimpleKeyValuePair<System.Type, Encoder>(typeof(TwoDigitsAddonEncoder), null));
+         _encoders.Add(BarcodeType.Ext5, new SimpleKeyValuePair<System.Type, Encoder>(typeof(FiveDigitsAddonEncoder), null));
 
-         _encoders.Add(BarcodeType.Ean13With2DigitsAddon, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Ean13With2DigitsAddonEncoder), null));
-         _encoders.Add(BarcodeType.Ean13With5DigitsAddon, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Ean13With5DigitsAddonEncoder), null));
-         _encoders.Add(BarcodeType.Ean8With2Addon, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Ean8With2DigitsAddonEncoder), null));
-         _encoders.Add(BarcodeType.Ean8With5Addon, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Ean8With5DigitsAddonEncoder), null));
+         _encoders.Add(BarcodeType.EAN13Ext2, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Ean13With2DigitsAddonEncoder), null));
+         _encoders.Add(BarcodeType.EAN13Ext5, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Ean13With5DigitsAddonEncoder), null));
+         _encoders.Add(BarcodeType.EAN8Ext2, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Ean8With2DigitsAddonEncoder), null));
+         _encoders.Add(BarcodeType.EAN8Ext5, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Ean8With5DigitsAddonEncoder), null));
 
          _encoders.Add(BarcodeType.Code39, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Code39Encoder), null));
-         _encoders.Add(BarcodeType.Code39FullAscii, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Code39FullAsciiEncoder), null));
+         _encoders.Add(BarcodeType.Code39FullASCII, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Code39FullAsciiEncoder), null));
          _encoders.Add(BarcodeType.Code93, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Code93Encoder), null));
-         _encoders.Add(BarcodeType.Code93FullAscii, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Code93FullAsciiEncoder), null));
+         _encoders.Add(BarcodeType.Code93FullASCII, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Code93FullAsciiEncoder), null));
 
          _encoders.Add(BarcodeType.Code128, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Code128Encoder), null));
          _encoders.Add(BarcodeType.Code128A, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Code128AEncoder), null));
@@ -72,14 +67,14 @@ namespace PE.BarcodeLibrary.Encoders {
          _encoders.Add(BarcodeType.GS1128, new SimpleKeyValuePair < System.Type, Encoder >(typeof (GS1128EncoderEncoder), null));
 
          // STACKED
-         _encoders.Add(BarcodeType.Pdf417, new SimpleKeyValuePair < System.Type, Encoder >(typeof (PDF417Encoder), null));
-         _encoders.Add(BarcodeType.MicroPdf417, new SimpleKeyValuePair < System.Type, Encoder >(typeof (MicroPDF417Encoder), null));
+         _encoders.Add(BarcodeType.PDF417, new SimpleKeyValuePair < System.Type, Encoder >(typeof (PDF417Encoder), null));
+         _encoders.Add(BarcodeType.MicroPDF417, new SimpleKeyValuePair < System.Type, Encoder >(typeof (MicroPDF417Encoder), null));
 
          // COMPOSITE
          _encoders.Add(BarcodeType.HIBC, new SimpleKeyValuePair < System.Type, Encoder >(typeof (HibcEncoder), null));
 
          // TWO DIMENSIONAL
-         _encoders.Add(BarcodeType.QRCode, new SimpleKeyValuePair < System.Type, Encoder >(typeof (QrEncoder), null));
+         _encoders.Add(BarcodeType.QR, new SimpleKeyValuePair < System.Type, Encoder >(typeof (QrEncoder), null));
 		 _encoders.Add(BarcodeType.DataMatrix, new SimpleKeyValuePair < System.Type, Encoder >(typeof (DataMatrixEncoder), null));
          _encoders.Add(BarcodeType.GS1DataMatrix, new SimpleKeyValuePair < System.Type, Encoder >(typeof (GS1DataMatrixEncoder), null));
 		 _encoders.Add(BarcodeType.Aztec, new SimpleKeyValuePair<System.Type, Encoder>(typeof(AztecEncoder), null));

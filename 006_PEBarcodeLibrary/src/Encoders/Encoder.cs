@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PE.BarcodeLibrary.Encoders;
 using PE.BarcodeLibrary.Encoders.Barcodemodel;
-using PE.BarcodeLibrary.Utils;
 using System.Linq;
 using CymeNia.Logging;
 using CymeNia.UDF;
@@ -48,6 +47,14 @@ namespace PE.BarcodeLibrary.Encoders
       {
          _defaultAlgorithm = defaultAlgorithm;
          _supportedAlgorithms = supportedAlgorithms;
+      }
+
+      /// <summary>
+      /// The supported algorithms listed one by one.
+      /// </summary>
+      protected internal Encoder(CheckDigitAlgorithm defaultAlgorithm, params CheckDigitAlgorithm[] supportedAlgorithms)
+         : this(defaultAlgorithm, (IEnumerable<CheckDigitAlgorithm>)supportedAlgorithms)
+      {
       }
 
       /// <summary>

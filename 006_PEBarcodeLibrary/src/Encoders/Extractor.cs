@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using PE.BarcodeLibrary.Encoders.Composite;
 using PE.BarcodeLibrary.Encoders.Linear.Code128;
-using PE.BarcodeLibrary.Qrcode;
 using System.Linq;
 using CymeNia.Logging;
 using CymeNia.UDF;
@@ -119,7 +118,7 @@ namespace PE.BarcodeLibrary.Encoders
       /// <summary>
       /// Matrix ECC value.
       /// </summary>
-      private DmxErrorCorrection matrixECC = DmxErrorCorrection.Ecc140;
+      private DmxErrorCorrection matrixECC = DmxErrorCorrection.ECC140;
 
       /// <summary>
       /// Matrix ECC value.

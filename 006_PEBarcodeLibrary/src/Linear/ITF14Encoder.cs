@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using PE.BarcodeLibrary.Encoders;
 using PE.BarcodeLibrary.Encoders.Barcodemodel;
+using PE.BarcodeLibrary.Encoders.Linear;
 using PE.BarcodeLibrary.Encoders.Linear.Twooffive;
 using CymeNia.UDF;
 
@@ -19,7 +20,7 @@ namespace PE.BarcodeLibrary.Linear
             };
 
         public ITF14Encoder()
-            : base(CheckDigitAlgorithm.Modulo10, new[] { CheckDigitAlgorithm.Modulo10 }, Charset)
+            : base(CheckDigitAlgorithm.MOD10, new[] { CheckDigitAlgorithm.MOD10 }, Charset)
         {
         }
 

@@ -52,7 +52,7 @@ public class BarcodeRenderer : RendererBase
         var barcodeEntity = (BarcodeEntity)labelObject;
 
         // Don't render this object if it's hidden and we're in normal mode, but proceed if we're in design mod (so that the end user can still see the object position.)
-        if (!barcodeEntity.CanShowOnScreen && drawMode == DrawMode.Normal)
+        if (!barcodeEntity.CanShowOnScreen && drawMode == DrawMode.Design)
         {
             return;
         }
@@ -64,7 +64,7 @@ public class BarcodeRenderer : RendererBase
         double opacity = 1;
         // Objects that do not print, and template objects when the override asks for it, draw at
         // half opacity in design and normal modes.
-        if ((drawMode == DrawMode.Design || drawMode == DrawMode.Normal) && 
+        if ((drawMode == DrawMode.Design || drawMode == DrawMode.Design) && 
             (!labelObject.CanPrint || 
             (labelObject.IsTemplate && renderOverrides.ShouldGrayTemplateObjects())))
         {

@@ -33,7 +33,7 @@ namespace PE.BarcodeLibrary.Phase2Renderers
         private string _lastValue = string.Empty;
 
         internal CymeNia.UDF.CheckDigitAlgorithm _lastCheckDigitAlgorithm = CheckDigitAlgorithm.None;
-        internal CymeNia.UDF.BarcodeType _lastBarcodeType = BarcodeType.Invalid;
+        internal CymeNia.UDF.BarcodeType _lastBarcodeType = BarcodeType.None;
         private double _lastDensity = 0;
         private BarcodeModel m_barcodeModel;
 
@@ -372,7 +372,7 @@ namespace PE.BarcodeLibrary.Phase2Renderers
                 if (rows != 0)
                     prefix = AddPrefix(prefix, $"ROWCOUNT={rows}");
             }
-            else if (barcodeObject.BarcodeType == BarcodeType.Interleaved2Of5)
+            else if (barcodeObject.BarcodeType == BarcodeType.Interleaved2of5)
             {
                 if( barcodeObject.IsBearerBox)
                 { 
@@ -383,19 +383,19 @@ namespace PE.BarcodeLibrary.Phase2Renderers
                     prefix = AddPrefix(prefix, "BARS"); 
                 }
             }
-            else if (barcodeObject.BarcodeType == BarcodeType.DataMatrix || barcodeObject.BarcodeType == BarcodeType.HanXinCode)
+            else if (barcodeObject.BarcodeType == BarcodeType.DataMatrix || barcodeObject.BarcodeType == BarcodeType.GS1DataMatrix)
             {
                 var ecc = barcodeObject.DmxErrorCorrection;
                 // Ecc200 adds no token. Any value outside the listed cases also adds none.
-                if (ecc != DmxErrorCorrection.Ecc200)
+                if (ecc != DmxErrorCorrection.ECC200)
                 {
                     switch (ecc)
                     {
-                        case DmxErrorCorrection.Ecc0: prefix = AddPrefix(prefix, "ECC000"); break;
-                        case DmxErrorCorrection.Ecc50: prefix = AddPrefix(prefix, "ECC050"); break;
-                        case DmxErrorCorrection.Ecc80: prefix = AddPrefix(prefix, "ECC080"); break;
-                        case DmxErrorCorrection.Ecc100: prefix = AddPrefix(prefix, "ECC100"); break;
-                        case DmxErrorCorrection.Ecc140: prefix = AddPrefix(prefix, "ECC140"); break;
+                        case DmxErrorCorrection.ECC000: prefix = AddPrefix(prefix, "ECC000"); break;
+                        case DmxErrorCorrection.ECC050: prefix = AddPrefix(prefix, "ECC050"); break;
+                        case DmxErrorCorrection.ECC080: prefix = AddPrefix(prefix, "ECC080"); break;
+                        case DmxErrorCorrection.ECC100: prefix = AddPrefix(prefix, "ECC100"); break;
+                        case DmxErrorCorrection.ECC140: prefix = AddPrefix(prefix, "ECC140"); break;
                     }
                 }
 
@@ -407,7 +407,7 @@ namespace PE.BarcodeLibrary.Phase2Renderers
             else if (barcodeObject.BarcodeType == BarcodeType.QR)
             {
                 var qrErr = barcodeObject.QRErrorCorrection;
-                if (qrErr != QRErrorCorrection.Default)
+                if (qrErr != QRErrorCorrection.M)
                     prefix = AddPrefix(prefix, qrErr.ToString());
             }
 
@@ -438,7 +438,7 @@ namespace PE.BarcodeLibrary.Phase2Renderers
 
         private double AdjustFontSize(BarcodeEntity barcodeObject)
         {
-            if (barcodeObject.BarcodeType == BarcodeType.UPC || barcodeObject.BarcodeType == BarcodeType.UPCb)
+            if (barcodeObject.BarcodeType == BarcodeType.UPCA || barcodeObject.BarcodeType == BarcodeType.UPCE)
             {
                 return AdjustFontSizeForUPC(barcodeObject);
             }

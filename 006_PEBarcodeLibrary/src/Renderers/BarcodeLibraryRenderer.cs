@@ -2,11 +2,6 @@ using System.Drawing;
 using System;
 using System.Text;
 using CymeNia.Common;
-using CymeNia.PE;
-using CymeNia.Utils;
-using static CymeNia.PE.Types;
-using CymeNia.PE;
-using CymeNia.Printers.ZxResolve;
 using PE.BarcodeLibrary.Encoders.TwoDimensional;
 using PE.BarcodeLibrary.Encoders.Linear;
 using PE.Renderers;
@@ -86,7 +81,7 @@ namespace PE.BarcodeLibrary.Renderers
 
             // Without text the barcode is only shifted by its own quiet-zone offset, so the drawn
             // area matches the bare measured size.
-            if (textRenderer.TextPosition == PositionPoint.NoneText)
+            if (textRenderer.TextPosition == PositionPoint.None)
             {
                 PointF barcodeLocation = barcodeRenderer.CalculatePosition();
                 drawingContext.PushTransform(new TranslateTransform(barcodeLocation.X, barcodeLocation.Y));
@@ -96,8 +91,8 @@ namespace PE.BarcodeLibrary.Renderers
             else if (
                   (textRenderer.TextPosition == PositionPoint.AutoText || textRenderer.TextPosition == PositionPoint.AutoTextTop) &&
                   barcodeRenderer is ISupportSpaceForText &&
-                  barcodeModel.GetBarcodeType() != BarcodeType.CODE39EXTENDED &&
-                  barcodeModel.GetBarcodeType() != BarcodeType.CODE93EXTENDED)
+                  barcodeModel.GetBarcodeType() != BarcodeType.Code39FullASCII &&
+                  barcodeModel.GetBarcodeType() != BarcodeType.Code93FullASCII)
             {
                 ISupportSpaceForText spaceSupporter = (ISupportSpaceForText)barcodeRenderer;
                 double textHeight = textRenderer.MeasureHeight(barcodeModel);
@@ -126,15 +121,15 @@ namespace PE.BarcodeLibrary.Renderers
                 }
             }
             else if (barcodeRenderer is LinearWithAddonBarcodeRenderer &&
-                     barcodeModel.BarcodeType != BarcodeType.CODE39EXTENDED &&
-                     barcodeModel.BarcodeType != BarcodeType.CODE93EXTENDED)
+                     barcodeModel.BarcodeType != BarcodeType.Code39FullASCII &&
+                     barcodeModel.BarcodeType != BarcodeType.Code93FullASCII)
             {
                 LinearWithAddonBarcodeRenderer spaceSupporter = (LinearWithAddonBarcodeRenderer)barcodeRenderer;
                 double textHeight = textRenderer.MeasureHeight(barcodeModel);
 
                 PointF barcodeLocation = barcodeRenderer.CalculatePosition();
 
-                if (textRenderer.TextPosition == PositionPoint.TopCenter ||
+                if (textRenderer.TextPosition == PositionPoint.TopMiddle ||
                     textRenderer.TextPosition == PositionPoint.TopLeft ||
                     textRenderer.TextPosition == PositionPoint.TopRight)
                 {
@@ -212,14 +207,14 @@ namespace PE.BarcodeLibrary.Renderers
 
             SizeF barcodeSizeF = barcodeRenderer.MeasureSize(barcodeModel);
 
-            if (textRenderer.TextPosition == PositionPoint.NoneText)
+            if (textRenderer.TextPosition == PositionPoint.None)
             {
                 return barcodeSizeF;
             }
             else if ((textRenderer.TextPosition == PositionPoint.AutoText || textRenderer.TextPosition == PositionPoint.AutoTextTop) &&
                      barcodeRenderer is ISupportSpaceForText &&
-                     barcodeModel.GetBarcodeType() != BarcodeType.CODE39EXTENDED &&
-                     barcodeModel.GetBarcodeType() != BarcodeType.CODE93EXTENDED)
+                     barcodeModel.GetBarcodeType() != BarcodeType.Code39FullASCII &&
+                     barcodeModel.GetBarcodeType() != BarcodeType.Code93FullASCII)
             {
                 ISupportSpaceForText spaceSupporter = (ISupportSpaceForText)barcodeRenderer;
                 double textHeight = textRenderer.MeasureHeight(barcodeModel);
@@ -255,7 +250,7 @@ namespace PE.BarcodeLibrary.Renderers
             switch (textRenderer.TextPosition)
             {
                 case PositionPoint.TopLeft:
-                case PositionPoint.TopCenter:
+                case PositionPoint.TopMiddle:
                 case PositionPoint.TopRight:
                     // Set barcode position
                     outBarcodePosition.Y = (float)(barcodePosition.Y + textRenderer.TextOffset + textSize.Height);
@@ -264,7 +259,7 @@ namespace PE.BarcodeLibrary.Renderers
                     outTextSpace.Height = textSize.Height;
                     break;
                 case PositionPoint.BottomLeft:
-                case PositionPoint.BottomCenter:
+                case PositionPoint.BottomMiddle:
                 case PositionPoint.BottomRight:
                     // Set barcode position
                     outBarcodePosition.Y = barcodePosition.Y;
@@ -293,8 +288,8 @@ namespace PE.BarcodeLibrary.Renderers
                     // Otherwise the text spans the bars only, between the two quiet zones.
                     outTextSpace.Width = textSize.Width > barcodeSize.Width - barcodePosition.X ? textSize.Width : barcodeSize.Width - 2 * barcodePosition.X;
                     break;
-                case PositionPoint.TopCenter:
-                case PositionPoint.BottomCenter:
+                case PositionPoint.TopMiddle:
+                case PositionPoint.BottomMiddle:
                     if (textSize.Width > barcodeSize.Width)
                     {
                         // Set barcode position
@@ -350,15 +345,15 @@ namespace PE.BarcodeLibrary.Renderers
                     return TextMaskCollection.UPCE;
                 case BarcodeType.EAN8:
                     return TextMaskCollection.EAN8;
-                case BarcodeType.EAN8WITHADDON2:
+                case BarcodeType.EAN8Ext2:
                     return TextMaskCollection.EAN8Ext2;
-                case BarcodeType.EAN8WITHADDON5:
+                case BarcodeType.EAN8Ext5:
                     return TextMaskCollection.EAN8Ext5;
                 case BarcodeType.EAN13:
                     return TextMaskCollection.EAN13;
-                case BarcodeType.EAN13WITHADDON2:
+                case BarcodeType.EAN13Ext2:
                     return TextMaskCollection.EAN13Ext2;
-                case BarcodeType.EAN13WITHADDON5:
+                case BarcodeType.EAN13Ext5:
                     return TextMaskCollection.EAN13Ext5;
                 default:
                     return string.Empty;

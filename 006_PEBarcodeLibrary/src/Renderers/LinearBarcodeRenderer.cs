@@ -1,18 +1,12 @@
 using System.Drawing;
 using System.Collections.Generic;
 using System.Linq;
-using CymeNia.PE;
-using CymeNia.Utils;
-using static CymeNia.PE.Types;
-using CymeNia.PE;
-using CymeNia.Printers.ZxResolve;
 using PE.BarcodeLibrary.Encoders.Barcodemodel;
 using Sharpen;
 using CymeNia.UDF;
 using PE.BarcodeLibrary.Encoders.Linear;
 using PE.BarcodeLibrary.Renderers.Interfaces;
 using PE.Renderers;
-using PE.BarcodeLibrary.Encoders.LinearWithAddon;
 
 namespace PE.BarcodeLibrary.Renderers
 {
@@ -100,10 +94,10 @@ namespace PE.BarcodeLibrary.Renderers
             switch (barcodeModel.GetBarcodeType())
             {
                 // Interleaved 2 of 5 and Industrial both take the bearer-bar drawing path.
-                case BarcodeType.INTE:
+                case BarcodeType.Interleaved2of5:
                     DrawInterleaved25(drawingContext, brush, pen, linearBarcodeModel);
                     break;
-                case BarcodeType.INDUSTRIAL:
+                case BarcodeType.ITF14:
                     DrawInterleaved25(drawingContext, brush, pen, linearBarcodeModel);
                     break;
                 default:
@@ -166,7 +160,7 @@ namespace PE.BarcodeLibrary.Renderers
             // Bottom and auto positions put the text below the bars, so the bars start at the top.
             // For other positions the data bars drop by the scaled offset plus the text height,
             // and the guards drop by half that, so both end together while the guards stay taller.
-            bool showTextTop = textPosition == PositionPoint.BottomCenter || textPosition == PositionPoint.AutoText;
+            bool showTextTop = textPosition == PositionPoint.BottomMiddle || textPosition == PositionPoint.AutoText;
 
             double xPosition = 0;
             double yPosition = showTextTop ? 0 : (textOffset * _thinBlockWidth + textHeight);
@@ -203,7 +197,7 @@ namespace PE.BarcodeLibrary.Renderers
             SegmentRenderer dataSegmentRenderer = new SegmentRenderer(_thinBlockWidth, _wideBlockWidth, _blockHeight);
 
             double quietZone = _thinBlockWidth * _quietZoneSize;
-            double yPosition = (textPosition == PositionPoint.BottomCenter || textPosition == PositionPoint.AutoText ? textOffset + _blockHeight : 0);
+            double yPosition = (textPosition == PositionPoint.BottomMiddle || textPosition == PositionPoint.AutoText ? textOffset + _blockHeight : 0);
 
             IList<RectangleF> result = new AList<RectangleF>();
             RectangleF quietZoneArea = new RectangleF(0, (float)yPosition, (float)quietZone, (float)textHeight);

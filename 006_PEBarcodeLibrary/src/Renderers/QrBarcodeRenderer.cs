@@ -1,11 +1,6 @@
 using System.Drawing;
 
 using CymeNia.Common;
-using CymeNia.PE;
-using CymeNia.Utils;
-using static CymeNia.PE.Types;
-using CymeNia.PE;
-using CymeNia.Printers.ZxResolve;
 
 using PE.BarcodeLibrary.Encoders.Barcodemodel;
 using PE.BarcodeLibrary.Encoders.TwoDimensional;

@@ -207,18 +207,18 @@ public class TextRenderer
         // coordinates.
         switch (TextPosition)
         {
-            case PositionPoint.TOP_CENTER:
-            case PositionPoint.BOTTOM_CENTER:
-            case PositionPoint.CENTER:
-            case PositionPoint.CENTER_LEFT:
+            case PositionPoint.TopMiddle:
+            case PositionPoint.BottomMiddle:
+            case PositionPoint.Center:
+            case PositionPoint.MiddleLeft:
                 drawingOrigin.X = (float)(availableSpace.Left + ((availableSpace.Width - measuredTextSize.Width) / 2.0));
                 break;
-            case PositionPoint.TOP_RIGHT:
-            case PositionPoint.NONE:
+            case PositionPoint.TopRight:
+            case PositionPoint.None:
                 drawingOrigin.X = (float)(availableSpace.Left + availableSpace.Width - measuredTextSize.Width);
                 break;
-            case PositionPoint.TOP_LEFT:
-            case PositionPoint.BOTTOM_LEFT:
+            case PositionPoint.TopLeft:
+            case PositionPoint.BottomLeft:
                 drawingOrigin.X = availableSpace.Left;
                 break;
         }
@@ -232,7 +232,7 @@ public class TextRenderer
                 new PointF((float)((drawingOrigin.X - measuredTextSize.Left) / _wpfDpi),
                 (float)(availableSpace.Top / _wpfDpi));
 
-        renderer.Render(drawingContext, richTextEntity, DrawMode.Normal, new RenderOverride()
+        renderer.Render(drawingContext, richTextEntity, DrawMode.Design, new RenderOverride()
         {
             PositionOffset =
             new PointF(richTextEntity.Position.X * _wpfDpi, richTextEntity.Position.Y * _wpfDpi)

@@ -75,10 +75,10 @@ namespace PE.BarcodeLibrary.Droid.Renderers
         {
             var model = (LinearWithAddonBarcodeModel)barcodeModel;
             //here we check if the text should be under or above barcode
-            bool topOver = (textPosition == PositionPoint.Top || textPosition == PositionPoint.TopCenter || textPosition == PositionPoint.TopLeft || textPosition == PositionPoint.TopOver);
+            bool topOver = (textPosition == PositionPoint.TopMiddle || textPosition == PositionPoint.TopMiddle || textPosition == PositionPoint.TopLeft || textPosition == PositionPoint.AutoTextTop);
             // BottomOver is grouped with the top positions here, so those keep the main bars at
             // the top edge with no vertical shift.
-            bool textOverOrUnder = (textPosition == PositionPoint.Top || textPosition == PositionPoint.TopCenter || textPosition == PositionPoint.TopLeft || textPosition == PositionPoint.BottomOver);
+            bool textOverOrUnder = (textPosition == PositionPoint.TopMiddle || textPosition == PositionPoint.TopMiddle || textPosition == PositionPoint.TopLeft || textPosition == PositionPoint.AutoText);
             //initial offset setting
             double offsetX = 0;
             double offsetY = textOverOrUnder ? 0 : ((textOffset * ThinBlockWidth) + textHeight);
@@ -132,18 +132,18 @@ namespace PE.BarcodeLibrary.Droid.Renderers
 
             double offsetX = ThinBlockWidth * QuietZoneSize;
             double offsetYForText =
-                (textPosition == PositionPoint.Top
+                (textPosition == PositionPoint.TopMiddle
                 || textPosition == PositionPoint.TopLeft
-                || textPosition == PositionPoint.TopCenter
-                || textPosition == PositionPoint.TopOver) ?
+                || textPosition == PositionPoint.TopMiddle
+                || textPosition == PositionPoint.AutoTextTop) ?
                 textOffset + (BlockHeight) : 0;
             // Only TopOver and BottomOver split the text around the guards; the other positions
             // get one band under the whole main symbol.
-            bool textOverOrUnder = (textPosition == PositionPoint.TopOver || textPosition == PositionPoint.BottomOver);
+            bool textOverOrUnder = (textPosition == PositionPoint.AutoTextTop || textPosition == PositionPoint.AutoText);
 
             double offsetYForAddon =
-                 (textPosition == PositionPoint.TopOver
-                 || textPosition == PositionPoint.Bottom
+                 (textPosition == PositionPoint.AutoTextTop
+                 || textPosition == PositionPoint.BottomMiddle
                  || textPosition == PositionPoint.BottomLeft
                  || textPosition == PositionPoint.BottomRight) ?
                  0 : textOffset + (BlockHeight);

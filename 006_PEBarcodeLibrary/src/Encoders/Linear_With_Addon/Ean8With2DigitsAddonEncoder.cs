@@ -18,7 +18,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear_With_Addon
         /// Initializes a new instance of the <see cref="Ean8With2DigitsAddonEncoder"/> class.
         /// </summary>
         public Ean8With2DigitsAddonEncoder()
-            : base(CheckDigitAlgorithm.NoCheckDigit, new[] { CheckDigitAlgorithm.NoCheckDigit }, _charset)
+            : base(CheckDigitAlgorithm.None, new[] { CheckDigitAlgorithm.None }, _charset)
         {
         }
 
@@ -36,9 +36,9 @@ namespace PE.BarcodeLibrary.Encoders.Linear_With_Addon
             // The charset allows only nine digits, so the add-on always gets exactly two. For
             // example, "123456712" gives EAN-8 data "1234567" and add-on "12". The casts assume
             // both sub-encoders return linear models.
-            return new LinearWithAddonBarcodeModel(BarcodeType.EAN8With2DigitAddOn, 
+            return new LinearWithAddonBarcodeModel(BarcodeType.EAN8Ext2, 
                 (LinearBarcodeModel)BarcodeEncoder.Encode(BarcodeType.EAN8, input.Substring(0, 7)), 
-                (LinearBarcodeModel)BarcodeEncoder.Encode(BarcodeType.Ean2, input.Substring(7)));
+                (LinearBarcodeModel)BarcodeEncoder.Encode(BarcodeType.Ext2, input.Substring(7)));
         }
 
         /// <summary>

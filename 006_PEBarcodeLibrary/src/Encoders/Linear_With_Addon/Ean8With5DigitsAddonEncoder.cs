@@ -18,7 +18,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear_With_Addon
         /// Initializes a new instance of the <see cref="Ean8With5DigitsAddonEncoder"/> class.
         /// </summary>
         public Ean8With5DigitsAddonEncoder()
-            : base (CheckDigitAlgorithm.NoCheckDigit, new[] { CheckDigitAlgorithm.NoCheckDigit }, _charset)
+            : base (CheckDigitAlgorithm.None, new[] { CheckDigitAlgorithm.None }, _charset)
         {        
         }
 
@@ -36,9 +36,9 @@ namespace PE.BarcodeLibrary.Encoders.Linear_With_Addon
             // add-on. The charset allows only twelve digits, so the split is always 7 + 5. For
             // example, "123456712345" gives "1234567" and "12345". Both results are cast to
             // LinearBarcodeModel.
-            return new LinearWithAddonBarcodeModel(BarcodeType.EAN8With5DigitAddOn, 
+            return new LinearWithAddonBarcodeModel(BarcodeType.EAN8Ext5, 
                 (LinearBarcodeModel)BarcodeEncoder.Encode(BarcodeType.EAN8, input.Substring(0, 7)), 
-                (LinearBarcodeModel)BarcodeEncoder.Encode(BarcodeType.Ean5, input.Substring(7)));
+                (LinearBarcodeModel)BarcodeEncoder.Encode(BarcodeType.Ext5, input.Substring(7)));
         }
 
         /// <summary>

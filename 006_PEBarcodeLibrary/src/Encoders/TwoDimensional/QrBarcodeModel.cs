@@ -16,7 +16,7 @@ namespace PE.BarcodeLibrary.Encoders.TwoDimensional
         /// y].
         /// </summary>
         public  QrBarcodeModel(string data, double density, bool[,] pixels)
-            : base(BarcodeType.QRCode, data)
+            : base(BarcodeType.QR, data)
         {
             Data = data;
             Density = density;

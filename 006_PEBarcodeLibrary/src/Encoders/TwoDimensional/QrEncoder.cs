@@ -86,16 +86,16 @@ namespace PE.BarcodeLibrary.Encoders.TwoDimensional
             // Unlisted values keep H, which is also the constructor default.
             switch (qrErrorCorrection)
             {
-                case QRErrorCorrection.Level0:
+                case QRErrorCorrection.L:
                     ecc = ErrorCorrectionLevel.L;
                     break;
-                case QRErrorCorrection.Level1:
+                case QRErrorCorrection.M:
                     ecc = ErrorCorrectionLevel.M;
                     break;
-                case QRErrorCorrection.Level2:
+                case QRErrorCorrection.Q:
                     ecc = ErrorCorrectionLevel.Q;
                     break;
-                case QRErrorCorrection.Level3:
+                case QRErrorCorrection.H:
                     ecc = ErrorCorrectionLevel.H;
                     break;
             }

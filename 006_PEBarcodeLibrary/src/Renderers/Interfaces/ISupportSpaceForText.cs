@@ -1,8 +1,5 @@
 using System.Drawing;
 
-using static CymeNia.PE.Types;
-using CymeNia.PE;
-using CymeNia.Utils;
 
 using PE.BarcodeLibrary.Encoders.Barcodemodel;
 using CymeNia.UDF;

@@ -32,12 +32,10 @@ namespace PE.BarcodeLibrary.Droid.Encoders.Linear_With_Addon
 
         internal override BarcodeModel Encode(string input, CheckDigitAlgorithmHandle algorithm)
         {
-            // The model type is Gtin14, not an EAN-13 add-on type, although the parts are an
-            // EAN-13 and a two-digit add-on.
             return new LinearWithAddonBarcodeModel(
-                BarcodeType.Gtin14,
+                BarcodeType.EAN13Ext2,
                 (LinearBarcodeModel)BarcodeEncoder.Encode(BarcodeType.EAN13, input.Substring(0, 12)),
-                (LinearBarcodeModel)BarcodeEncoder.Encode(BarcodeType.Addon2, input.Substring(12)));
+                (LinearBarcodeModel)BarcodeEncoder.Encode(BarcodeType.Ext2, input.Substring(12)));
         }
     }
 }

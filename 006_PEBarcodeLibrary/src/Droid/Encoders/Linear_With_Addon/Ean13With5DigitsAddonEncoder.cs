@@ -34,9 +34,9 @@ namespace PE.BarcodeLibrary.Droid.Encoders.Linear_With_Addon
             // Both parts go through the shared encoder entry point, so each gets that entry
             // point's own handling of its input.
             return new LinearWithAddonBarcodeModel(
-                BarcodeType.EAN13Addon5,
+                BarcodeType.EAN13Ext5,
                 (LinearBarcodeModel)BarcodeEncoder.Encode(BarcodeType.EAN13, input.Substring(0, 12)),
-                (LinearBarcodeModel)BarcodeEncoder.Encode(BarcodeType.Addon5, input.Substring(12)));
+                (LinearBarcodeModel)BarcodeEncoder.Encode(BarcodeType.Ext5, input.Substring(12)));
         }
     }
 }

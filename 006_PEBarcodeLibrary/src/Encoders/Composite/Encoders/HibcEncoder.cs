@@ -73,7 +73,7 @@ namespace PE.BarcodeLibrary.Encoders.Composite.Encoders
         /// Creates new instance of the <see cref="HibcEncoder"/> class.
         /// </summary>
         public HibcEncoder()
-            : base(CheckDigitAlgorithm.NoCheckDigit, Sharpen.Arrays.AsList(CheckDigitAlgorithm.NoCheckDigit))
+            : base(CheckDigitAlgorithm.None, Sharpen.Arrays.AsList(CheckDigitAlgorithm.None))
         {
         }
 
@@ -216,7 +216,7 @@ namespace PE.BarcodeLibrary.Encoders.Composite.Encoders
                         string secondaryStr = "+" + Sharpen.Runtime.Substring(input, inputMatcher.Start(valIndex) + 2) + primaryModel.GetCheckDigit();
                         BarcodeModel secondaryModel = CreateSingleModel(symbology, secondaryStr);
                         //Create the composite model from both symbols
-                        model = new CompositeBarcodeModel(BarcodeType.CompositeComponent, Sharpen.Arrays.AsList(primaryModel, secondaryModel));
+                        model = new CompositeBarcodeModel(BarcodeType.HIBC, Sharpen.Arrays.AsList(primaryModel, secondaryModel));
                     }
                     #endregion
                     else
@@ -243,7 +243,7 @@ namespace PE.BarcodeLibrary.Encoders.Composite.Encoders
             {
                 case HibcSymbology.Code39:
                     // HIBC Code39 symbols are always encoded with the Mod43 check digit.
-                    model = new Code39Encoder().Encode(input, CheckDigitAlgorithm.Mod43);
+                    model = new Code39Encoder().Encode(input, CheckDigitAlgorithm.MOD43);
                     break;
                 case HibcSymbology.DataMatrix:
                     model = new DataMatrixEncoder().Encode(input);

@@ -15,12 +15,12 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Code128
         /// The text before '(' gives the table marker prefix, used as {CODE128C}.
         /// </summary>
         private const string _code128Pattern = @"CODE128(A|B|C)\s?";
-        private readonly Code128Encoder _encoder = (Code128Encoder)BarcodeEncoder.GetEncoder(BarcodeType.Code128CA);
+        private readonly Code128Encoder _encoder = (Code128Encoder)BarcodeEncoder.GetEncoder(BarcodeType.Code128);
         /// <summary>
         /// Initializes a new instance of the <see cref="Code128CEncoder"/> class.
         /// </summary>
         public Code128CEncoder()
-            : base(CheckDigitAlgorithm.Mod103, new[] { CheckDigitAlgorithm.Mod103 }, Code128Encoder.CHARSET)
+            : base(CheckDigitAlgorithm.MOD103, new[] { CheckDigitAlgorithm.MOD103 }, Code128Encoder.CHARSET)
         { }
         /// <summary>
         /// If the input names no table, table C is prefixed before the shared Code 128 validation

@@ -20,7 +20,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Eanandupc
         /// Initializes a new instance of the <see cref="EAN8Encoder"/> class.
         /// </summary>
         public EAN8Encoder()
-            : base(CheckDigitAlgorithm.EAN8, new[] { CheckDigitAlgorithm.EAN8 }, EAN8Encoder.Charset)
+            : base(CheckDigitAlgorithm.MOD10, new[] { CheckDigitAlgorithm.MOD10 }, EAN8Encoder.Charset)
         { }
         /// <summary>
         /// Encodes the EAN8 barcode.

@@ -30,7 +30,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Eanandupc
         /// Initializes a new instance of the <see cref="UpcAEncoder"/> class.
         /// </summary>
         public UpcAEncoder()
-            : base(CheckDigitAlgorithm.UPCA, Arrays.AsList(CheckDigitAlgorithm.UPCA), CHARSET)
+            : base(CheckDigitAlgorithm.MOD10, Arrays.AsList(CheckDigitAlgorithm.MOD10), CHARSET)
         { }
         /// <summary>
         /// Encodes the UPC-A barcode.

@@ -39,7 +39,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Eanandupc
         /// Initializes a new instance of the <see cref="UpcEEncoder"/> class.
         /// </summary>
         public UpcEEncoder()
-            : base(CheckDigitAlgorithm.UPCA, Arrays.AsList(CheckDigitAlgorithm.UPCA), CHARSET)
+            : base(CheckDigitAlgorithm.MOD10, Arrays.AsList(CheckDigitAlgorithm.MOD10), CHARSET)
         { }
         /// <summary>
         /// Encodes the UPC-E barcode.

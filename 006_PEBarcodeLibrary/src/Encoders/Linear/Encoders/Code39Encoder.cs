@@ -35,7 +35,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Encoders
         }
 
         public Code39Encoder() : base(CheckDigitAlgorithm.None, 
-                                        Arrays.AsList(CheckDigitAlgorithm.None, CheckDigitAlgorithm.Mod43),
+                                        Arrays.AsList(CheckDigitAlgorithm.None, CheckDigitAlgorithm.MOD43),
                                         _charset)
         {
         }

@@ -37,7 +37,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Encoders
 		}
 
 		public Code39FullAsciiEncoder() : base(CheckDigitAlgorithm.None, 
-                                                Arrays.AsList(CheckDigitAlgorithm.None, CheckDigitAlgorithm.Mod43), CHARSET)
+                                                Arrays.AsList(CheckDigitAlgorithm.None, CheckDigitAlgorithm.MOD43), CHARSET)
         {			
 		}
 
@@ -71,7 +71,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Encoders
 			
 			// The readable text is the raw input without escape sequences, not the expanded code
 			// characters.
-			return new LinearBarcodeModel(BarcodeType.Code39FullAscii, segments, 
+			return new LinearBarcodeModel(BarcodeType.Code39FullASCII, segments, 
 							                BarcodeUtil.RemoveEscapeSequences(input), checkChar);
 		}
     }

@@ -32,8 +32,8 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Encoders {
         }
 
         public Code93Encoder() : base(
-            CheckDigitAlgorithm.DefaultMod47, 
-            Arrays.AsList(CheckDigitAlgorithm.DefaultMod47, CheckDigitAlgorithm.MSIPlessey),
+            CheckDigitAlgorithm.BIMOD47, 
+            Arrays.AsList(CheckDigitAlgorithm.BIMOD47, CheckDigitAlgorithm.MOD47),
             CHARSET
             )
         {            

@@ -41,7 +41,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Encoders
         /// Initializes a new instance of the <see cref="Code93FullAsciiEncoder"/> class.
         /// </summary>
         public Code93FullAsciiEncoder()
-            : base(CheckDigitAlgorithm.Code93, Arrays.AsList(CheckDigitAlgorithm.Code93), CHARSET)
+            : base(CheckDigitAlgorithm.BIMOD47, Arrays.AsList(CheckDigitAlgorithm.BIMOD47), CHARSET)
         { }
         /// <summary>
         /// Encodes the Code93 barcode. This method do not support optional check digit.
@@ -99,7 +99,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Encoders
                 }
             }
             var segments = EncodeSegments(data);
-            return new LinearBarcodeModel(BarcodeType.Code93FA, segments, input, result);
+            return new LinearBarcodeModel(BarcodeType.Code93FullASCII, segments, input, result);
         }
     }
 

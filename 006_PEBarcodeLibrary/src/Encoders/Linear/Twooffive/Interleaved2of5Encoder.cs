@@ -21,8 +21,8 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Twooffive
 			CHARSET.Add("^\\d+$", null);
 		}
 		
-		public Interleaved2of5Encoder() : base(CheckDigitAlgorithm.DefaultQuersumregel, 
-                                                Arrays.AsList(CheckDigitAlgorithm.DefaultQuersumregel, CheckDigitAlgorithm.None), 
+		public Interleaved2of5Encoder() : base(CheckDigitAlgorithm.MOD10, 
+                                                Arrays.AsList(CheckDigitAlgorithm.MOD10, CheckDigitAlgorithm.None), 
                                                 CHARSET) 
                                                 
         {
@@ -103,7 +103,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Twooffive
 
 			IList<Segment> segments = Family2of5.EncodeInterleave2of5(input);
 			
-			if (extractor.GetInt25Bearer() != Family2of5.Bearer.None)
+			if (extractor.GetInt25Bearer() != Bearer.None)
 			{
 				// A quiet zone goes on both ends, before the start guard and after the end guard,
 				// to leave room between the bearer and the bars.
@@ -111,7 +111,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Twooffive
 				segments.AddItem(Family2of5.QuitZone);
 			}
 
-			LinearBarcodeModel bcm = new LinearBarcodeModel(BarcodeType.i25, segments, humanReadableInput, checkChar);
+			LinearBarcodeModel bcm = new LinearBarcodeModel(BarcodeType.Interleaved2of5, segments, humanReadableInput, checkChar);
 			bcm.SetBearerBars(extractor.GetInt25Bearer());
 
 			return bcm;

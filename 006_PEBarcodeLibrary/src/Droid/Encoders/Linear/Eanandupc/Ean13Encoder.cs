@@ -13,7 +13,7 @@ namespace PE.BarcodeLibrary.Droid.Encoders.Linear.Eanandupc
     public class Ean13Encoder : PE.BarcodeLibrary.Encoders.Linear.LinearEncoder
     {
         public Ean13Encoder()
-                : base(CheckDigitAlgorithm.Modulo10, Arrays.AsList(new[] { CheckDigitAlgorithm.Modulo10 }), _charset)
+                : base(CheckDigitAlgorithm.MOD10, Arrays.AsList(new[] { CheckDigitAlgorithm.MOD10 }), _charset)
         { 
         }
 
@@ -137,7 +137,7 @@ namespace PE.BarcodeLibrary.Droid.Encoders.Linear.Eanandupc
             }
 
             return new PE.BarcodeLibrary.Encoders.Linear.LinearBarcodeModel(
-                BarcodeType.Addon5, segments, input, null);
+                BarcodeType.Ext5, segments, input, null);
         }
     }
 
@@ -192,7 +192,7 @@ namespace PE.BarcodeLibrary.Droid.Encoders.Linear.Eanandupc
             segments[3] = FamilyEanAndUpc.GetDataSegment(type, buffer[1]);
 
             return new PE.BarcodeLibrary.Encoders.Linear.LinearBarcodeModel(
-                BarcodeType.Addon2, segments, input, null);
+                BarcodeType.Ext2, segments, input, null);
         }
     }
 }
