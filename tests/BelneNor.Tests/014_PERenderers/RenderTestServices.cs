@@ -16,14 +16,14 @@ internal static class RenderTestServices
 {
     public const double Dpi = 203;
 
-    public static void Register(Action<Container> more = null)
+    public static void Register()
     {
         var container = new Container();
         container.Options.EnableAutoVerification = false;
         container.Register<ITextFormatterFactory, SkiaTextFormatterFactory>();
         container.Register<IDrawingContextFactory, SkiaDrawingContextFactory>();
         container.RegisterInstance<IDevice>(new TestDevice());
-        more?.Invoke(container);
+        container.Register<ICommonBarcodeRenderer, PE.BarcodeLibrary.Phase2Renderers.CommonBarcodeRenderer>();
         DI.Init(container);
     }
 

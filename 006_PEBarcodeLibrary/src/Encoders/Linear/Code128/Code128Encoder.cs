@@ -11,7 +11,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Code128
     /// {CODE128B} or {CODE128C}) the code sets are chosen as the data goes: C for runs of digits,
     /// A for control characters, B otherwise. FNC1-FNC4 and the START/SWITCH escape characters are
     /// taken as the symbol characters they name. The check symbol is the weighted sum of the symbol
-    /// values modulo 103.
+    /// values modulo 103; Code 128 always carries it, so it is added for None as well.
     /// </summary>
     internal sealed class Code128Encoder : LinearEncoder
     {
@@ -61,7 +61,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Code128
         }
 
         public Code128Encoder()
-            : base(CheckDigitAlgorithm.MOD103, new[] { CheckDigitAlgorithm.MOD103 }, CHARSET)
+            : base(CheckDigitAlgorithm.MOD103, new[] { CheckDigitAlgorithm.MOD103, CheckDigitAlgorithm.None }, CHARSET)
         {
         }
 

@@ -24,7 +24,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Code128
         private readonly Code128Encoder _encoder = new Code128Encoder();
 
         public GS1128EncoderEncoder()
-            : base(CheckDigitAlgorithm.MOD103, new[] { CheckDigitAlgorithm.MOD103 }, Code128Encoder.CHARSET)
+            : base(CheckDigitAlgorithm.MOD103, new[] { CheckDigitAlgorithm.MOD103, CheckDigitAlgorithm.None }, Code128Encoder.CHARSET)
         {
         }
 

@@ -1,0 +1,141 @@
+using System.Collections;
+using CymeNia.Common;
+using CymeNia.UDF;
+using PE.BarcodeLibrary.Encoders;
+using PE.BarcodeLibrary.Encoders.Barcodemodel;
+using PE.BarcodeLibrary.Encoders.Linear;
+using PE.BarcodeLibrary.Encoders.TwoDimensional;
+using Xunit;
+using ZXing;
+using ZXing.Common;
+using BitArray = System.Collections.BitArray;
+
+namespace BelneNor.Tests.Barcodes;
+
+[Collection(nameof(DI))]
+public class BarcodeEncoderTests
+{
+    private static string Modules(BarcodeModel model) =>
+        string.Concat(((LinearBarcodeModel)model).GetBlocks().Select(b => b.IsFilled() ? '1' : '0'));
+
+    /// <summary>
+    /// GS1 mod 10: digits weighted 3 and 1 from the right, the check digit brings the sum to a
+    /// multiple of 10 (published examples). The EAN/UPC symbols end in the right-hand (R) pattern
+    /// of the check digit before the end guard 101.
+    /// </summary>
+    [Theory]
+    [InlineData(BarcodeType.EAN13, "400638133393", "1", "1100110")]
+    [InlineData(BarcodeType.EAN8, "7351353", "7", "1000100")]
+    [InlineData(BarcodeType.UPCA, "03600029145", "2", "1101100")]
+    [InlineData(BarcodeType.ITF14, "1540014128876", "3", null)]
+    public void Encode_Gs1Mod10Types_AppendTheMod10CheckDigit(BarcodeType type, string data, string check, string checkPattern)
+    {
+        BarcodeModel model = BarcodeEncoder.Encode(type, data);
+
+        Assert.Equal(check, model.CheckDigit);
+        if (checkPattern != null)
+        {
+            string modules = Modules(model);
+            Assert.StartsWith("101", modules);
+            Assert.EndsWith(checkPattern + "101", modules);
+        }
+    }
+
+    /// <summary>
+    /// Code 128: start value plus each symbol value times its position, modulo 103. "PJJ123C" in
+    /// code set B: 104 + 48 + 2*42 + 3*42 + 4*17 + 5*18 + 6*19 + 7*35 = 879, 879 mod 103 = 55. An
+    /// even run of digits goes in code set C: 105 + 12 + 2*34 + 3*56 = 353, mod 103 = 44.
+    /// </summary>
+    [Theory]
+    [InlineData("PJJ123C", "55", "11010010000")]
+    [InlineData("123456", "44", "11010011100")]
+    public void Encode_Code128_StartsInTheRightCodeSetAndAppendsMod103(string data, string check, string startPattern)
+    {
+        BarcodeModel model = BarcodeEncoder.Encode(BarcodeType.Code128, data);
+
+        Assert.Equal(check, model.CheckDigit);
+        string modules = Modules(model);
+        Assert.StartsWith(startPattern, modules);
+        Assert.EndsWith("1100011101011", modules);
+        // Start, one symbol a character (B) or a digit pair (C), check: 11 modules each.
+        int symbols = data.All(char.IsAsciiDigit) ? data.Length / 2 : data.Length;
+        Assert.Equal((symbols + 2) * 11 + 13, modules.Length);
+    }
+
+    /// <summary>
+    /// Character-value checks: Code 39 mod 43 ("CODE39": 12+24+13+14+3+9 = 75, 75 mod 43 = 32,
+    /// "W"), Code 93's two mod 47 characters ("TEST93": C = 464 mod 47 = 41 "+", K = 617 mod 47 =
+    /// 6), Interleaved 2 of 5 mod 10 ("1234567": 60, check 0).
+    /// </summary>
+    [Theory]
+    [InlineData(BarcodeType.Code39, "CODE39", CheckDigitAlgorithm.MOD43, "W")]
+    [InlineData(BarcodeType.Code93, "TEST93", CheckDigitAlgorithm.BIMOD47, "+6")]
+    [InlineData(BarcodeType.Interleaved2of5, "1234567", CheckDigitAlgorithm.MOD10, "0")]
+    public void Encode_CharacterValueChecks_FollowTheirRule(BarcodeType type, string data, CheckDigitAlgorithm algorithm, string check)
+    {
+        BarcodeModel model = BarcodeEncoder.Encode(type, data, algorithm);
+
+        Assert.Equal(check, model.CheckDigit);
+        Assert.Equal(data, model.HumanReadableText);
+    }
+
+    /// <summary>
+    /// Two-dimensional symbols read back to their data with ZXing's readers.
+    /// </summary>
+    [Theory]
+    [InlineData(BarcodeType.DataMatrix, "BELNENOR 0123456789 label", BarcodeFormat.DATA_MATRIX, 1)]
+    [InlineData(BarcodeType.PDF417, "BELNENOR label printing", BarcodeFormat.PDF_417, 3)]
+    [InlineData(BarcodeType.Aztec, "BELNENOR Aztec", BarcodeFormat.AZTEC, 1)]
+    public void Encode_MatrixTypes_ReadBackToTheData(BarcodeType type, string data, BarcodeFormat format, int rowHeight)
+    {
+        var model = (MatrixBarcodeModel)BarcodeEncoder.Encode(type, data);
+
+        Assert.Equal(data, Decode(model.DataMatrix, format, rowHeight));
+    }
+
+    [Fact]
+    public void Encode_GS1DataMatrix_StartsWithFnc1AndReadsBackTheElementStrings()
+    {
+        var model = (MatrixBarcodeModel)BarcodeEncoder.Encode(BarcodeType.GS1DataMatrix, "(01)09506000134352(10)ABC123");
+
+        // ZXing reports a leading FNC1 as the GS1 symbology identifier "]d2" and, like any FNC1,
+        // as a GS character.
+        Result result = Read(model.DataMatrix, BarcodeFormat.DATA_MATRIX, 1);
+        Assert.Equal("]d2", result.ResultMetadata[ResultMetadataType.SYMBOLOGY_IDENTIFIER]);
+        Assert.Equal("\u001D010950600013435210ABC123", result.Text);
+    }
+
+    [Theory]
+    [InlineData(BarcodeType.EAN13, "40063813339A")]
+    [InlineData(BarcodeType.UPCA, "0360002914521")]
+    [InlineData(BarcodeType.Code128, "ÄÖÜ")]
+    [InlineData(BarcodeType.Interleaved2of5, "12AB")]
+    [InlineData(BarcodeType.Code39, "A#B")]
+    public void Encode_InvalidValue_IsRefused(BarcodeType type, string data)
+    {
+        Assert.False(BarcodeEncoder.IsValid(type, data));
+        Assert.ThrowsAny<ArgumentException>(() => BarcodeEncoder.Encode(type, data));
+    }
+
+    private static string Decode(IList<BitArray> rows, BarcodeFormat format, int rowHeight) => Read(rows, format, rowHeight).Text;
+
+    private static Result Read(IList<BitArray> rows, BarcodeFormat format, int rowHeight)
+    {
+        const int scale = 4, quiet = 4;
+        int width = (rows[0].Length + 2 * quiet) * scale;
+        int height = (rows.Count * rowHeight + 2 * quiet) * scale;
+        var pixels = Enumerable.Repeat((byte)255, width * height).ToArray();
+        for (int r = 0; r < rows.Count; r++)
+            for (int c = 0; c < rows[r].Length; c++)
+                if (rows[r][c])
+                    for (int y = 0; y < rowHeight * scale; y++)
+                        for (int x = 0; x < scale; x++)
+                            pixels[((quiet + r * rowHeight) * scale + y) * width + (quiet + c) * scale + x] = 0;
+
+        var source = new RGBLuminanceSource(pixels, width, height, RGBLuminanceSource.BitmapFormat.Gray8);
+        var hints = new Dictionary<DecodeHintType, object> { { DecodeHintType.POSSIBLE_FORMATS, new List<BarcodeFormat> { format } }, { DecodeHintType.TRY_HARDER, true } };
+        Result result = new MultiFormatReader().decode(new BinaryBitmap(new HybridBinarizer(source)), hints);
+        Assert.NotNull(result);
+        return result;
+    }
+}
