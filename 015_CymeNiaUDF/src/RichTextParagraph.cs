@@ -16,6 +16,11 @@ namespace CymeNia.UDF
             LineSpacing = double.NaN;
         }
 
+        public RichTextParagraph(TextAlignment textAlignment) : this()
+        {
+            TextAlignment = textAlignment;
+        }
+
         public RichTextRunCollection Runs { get; private set; }
 
         public TextAlignment TextAlignment { get; set; }

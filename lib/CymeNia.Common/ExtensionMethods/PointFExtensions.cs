@@ -16,4 +16,18 @@ public static class PointFExtensions
     {
         return new PointF(point.X.InchesToDots(), point.Y.InchesToDots());
     }
+
+    /// <summary>
+    /// Turns the point by <paramref name="angle"/> degrees (clockwise, as on the label, where y
+    /// grows downwards) about <paramref name="center"/>.
+    /// </summary>
+    public static PointF Rotate(this PointF point, PointF center, double angle)
+    {
+        double radians = angle * Math.PI / 180.0;
+        double cos = Math.Cos(radians);
+        double sin = Math.Sin(radians);
+        double dx = point.X - center.X;
+        double dy = point.Y - center.Y;
+        return new PointF((float)(center.X + dx * cos - dy * sin), (float)(center.Y + dx * sin + dy * cos));
+    }
 }
