@@ -22,11 +22,22 @@ namespace CymeNia.UDF
 
         public List<RichTextParagraph> Paragraphs { get; private set; }
 
+        private TextAlignment m_textAlignment;
+
         /// <summary>
-        /// The document's own alignment; paragraphs made from <see cref="Text"/> with no paragraph to
-        /// copy take it.
+        /// The document's own alignment: setting it aligns every paragraph there is, and paragraphs
+        /// made later from <see cref="Text"/> with no paragraph to copy take it.
         /// </summary>
-        public TextAlignment TextAlignment { get; set; }
+        public TextAlignment TextAlignment
+        {
+            get { return m_textAlignment; }
+            set
+            {
+                m_textAlignment = value;
+                foreach (RichTextParagraph paragraph in Paragraphs)
+                    paragraph.TextAlignment = value;
+            }
+        }
 
         /// <summary>
         /// How much, in dots, auto-fit has changed the largest font size of the text from the size
@@ -167,7 +178,7 @@ namespace CymeNia.UDF
         {
             Font = new UdfFont();
             Font.Deserialize(reader, context);
-            TextAlignment = (TextAlignment)reader.ReadInt32();
+            m_textAlignment = (TextAlignment)reader.ReadInt32();
             AutoSizeDelta = reader.ReadDouble();
             int count = reader.ReadInt32();
             Paragraphs.Clear();
