@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using PE.UDF.Enumerations;
 
 namespace CymeNia.UDF
 {
@@ -20,6 +21,23 @@ namespace CymeNia.UDF
         }
 
         public List<RichTextParagraph> Paragraphs { get; private set; }
+
+        private TextAlignment m_textAlignment;
+
+        /// <summary>
+        /// The document's own alignment: setting it aligns every paragraph there is, and paragraphs
+        /// made later from <see cref="Text"/> with no paragraph to copy take it.
+        /// </summary>
+        public TextAlignment TextAlignment
+        {
+            get { return m_textAlignment; }
+            set
+            {
+                m_textAlignment = value;
+                foreach (RichTextParagraph paragraph in Paragraphs)
+                    paragraph.TextAlignment = value;
+            }
+        }
 
         /// <summary>
         /// How much, in dots, auto-fit has changed the largest font size of the text from the size
@@ -46,7 +64,7 @@ namespace CymeNia.UDF
                     var paragraph = new RichTextParagraph
                     {
                         Font = (UdfFont)(patternParagraph?.Font ?? Font).Clone(),
-                        TextAlignment = patternParagraph?.TextAlignment ?? default
+                        TextAlignment = patternParagraph?.TextAlignment ?? TextAlignment
                     };
                     paragraph.Runs.Add(new RichTextRun { Font = (UdfFont)runFont.Clone(), Text = line });
                     Paragraphs.Add(paragraph);
@@ -67,6 +85,7 @@ namespace CymeNia.UDF
         public void RestoreFormatingTo(RichTextDocument target)
         {
             target.Font = (UdfFont)Font.Clone();
+            target.TextAlignment = TextAlignment;
             if (Paragraphs.Count == 0)
                 return;
 
@@ -76,6 +95,7 @@ namespace CymeNia.UDF
                 RichTextParagraph paragraph = target.Paragraphs[p];
                 paragraph.Font = (UdfFont)source.Font.Clone();
                 paragraph.TextAlignment = source.TextAlignment;
+                paragraph.LineSpacing = source.LineSpacing;
 
                 for (int r = 0; r < paragraph.Runs.Count; r++)
                 {
@@ -111,7 +131,7 @@ namespace CymeNia.UDF
 
         public RichTextDocument Clone()
         {
-            var document = new RichTextDocument { Font = (UdfFont)Font?.Clone(), AutoSizeDelta = AutoSizeDelta };
+            var document = new RichTextDocument { Font = (UdfFont)Font?.Clone(), TextAlignment = TextAlignment, AutoSizeDelta = AutoSizeDelta };
             document.Paragraphs.AddRange(Paragraphs.Select(p => p.Clone()));
             return document;
         }
@@ -129,14 +149,14 @@ namespace CymeNia.UDF
         {
             if (ReferenceEquals(this, obj))
                 return true;
-            if (!(obj is RichTextDocument other) || other.Paragraphs.Count != Paragraphs.Count || !Equals(other.Font, Font))
+            if (!(obj is RichTextDocument other) || other.Paragraphs.Count != Paragraphs.Count || !Equals(other.Font, Font) || other.TextAlignment != TextAlignment)
                 return false;
 
             for (int p = 0; p < Paragraphs.Count; p++)
             {
                 RichTextParagraph mine = Paragraphs[p];
                 RichTextParagraph theirs = other.Paragraphs[p];
-                if (mine.TextAlignment != theirs.TextAlignment || mine.Runs.Count != theirs.Runs.Count)
+                if (mine.TextAlignment != theirs.TextAlignment || !mine.LineSpacing.Equals(theirs.LineSpacing) || mine.Runs.Count != theirs.Runs.Count)
                     return false;
 
                 for (int r = 0; r < mine.Runs.Count; r++)
@@ -158,6 +178,7 @@ namespace CymeNia.UDF
         {
             Font = new UdfFont();
             Font.Deserialize(reader, context);
+            m_textAlignment = (TextAlignment)reader.ReadInt32();
             AutoSizeDelta = reader.ReadDouble();
             int count = reader.ReadInt32();
             Paragraphs.Clear();
@@ -172,6 +193,7 @@ namespace CymeNia.UDF
         public void Serialize(UdfBinaryWriter writer, UdfSerializationContext context)
         {
             Font.Serialize(writer, context);
+            writer.Write((int)TextAlignment);
             writer.Write(AutoSizeDelta);
             writer.Write(Paragraphs.Count);
             foreach (RichTextParagraph paragraph in Paragraphs)

@@ -22,6 +22,14 @@ namespace CymeNia.UDF
         public string Text { get; set; }
 
         /// <summary>
+        /// Takes the font of the paragraph the run is made for.
+        /// </summary>
+        public void CopyFrom(RichTextParagraph paragraph)
+        {
+            Font = (UdfFont)paragraph.Font?.Clone();
+        }
+
+        /// <summary>
         /// The paragraph whose runs hold this run, or null.
         /// </summary>
         public RichTextParagraph Parent { get; internal set; }

@@ -58,6 +58,16 @@ public static class RectangleExtensions
             (float)(rect.Width * DotsPerInch), (float)(rect.Height * DotsPerInch));
     }
 
+    /// <summary>
+    /// Grows the rectangle by <paramref name="amount"/> on every side about its centre (shrinks it
+    /// for a negative amount): 1 x 1 expanded by 0.1 is 1.2 x 1.2, 0.1 further up and left.
+    /// </summary>
+    public static RectangleF ExpandCentered(this RectangleF rect, double amount)
+    {
+        return new RectangleF((float)(rect.X - amount), (float)(rect.Y - amount),
+            (float)(rect.Width + 2 * amount), (float)(rect.Height + 2 * amount));
+    }
+
     public static PointF GetCenter(this RectangleF rect)
     {
         return new PointF(rect.X + rect.Width / 2f, rect.Y + rect.Height / 2f);
