@@ -22,9 +22,9 @@ public sealed class StandInPrinterScope : IDisposable
     static readonly string LockPath = Path.Combine(Path.GetTempPath(), "belnenor-printer-ports.lock");
     readonly FileStream _portLock;
 
-    /// <param name="register">Builds the program's container around the printer services' registrations and
-    /// hands it to DI (by default a plain container).</param>
-    public StandInPrinterScope(string driverName = "M611", int statusPort = 9102, Action<Action<Container>> register = null)
+    /// <param name="register">Hands DI the program's container with its other services (by default an empty
+    /// one); the printer services are registered in it after.</param>
+    public StandInPrinterScope(string driverName = "M611", int statusPort = 9102, Action register = null)
     {
         _portLock = TakePortLock();
         try
@@ -38,17 +38,8 @@ public sealed class StandInPrinterScope : IDisposable
             throw;
         }
 
-        (register ?? RegisterAlone)(container =>
-        {
-            RegisterPrinterServices(container);
-        });
-    }
-
-    static void RegisterAlone(Action<Container> registrations)
-    {
-        var container = new Container();
-        registrations(container);
-        DI.Init(container);
+        (register ?? (() => DI.Init(new Container())))();
+        RegisterPrinterServices(DI.Container);
     }
 
     void RegisterPrinterServices(Container container)
