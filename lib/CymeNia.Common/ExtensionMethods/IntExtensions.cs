@@ -1,3 +1,5 @@
+using System.Drawing;
+
 namespace CymeNia.Common.ExtensionMethods;
 
 public static class IntExtensions
@@ -10,5 +12,13 @@ public static class IntExtensions
     {
         for (int i = 1; i <= count; i++)
             action(i);
+    }
+
+    /// <summary>
+    /// The colour whose ARGB value the integer holds, as printers and settings report colours.
+    /// </summary>
+    public static Color ToColor(this int argb)
+    {
+        return Color.FromArgb(argb);
     }
 }
