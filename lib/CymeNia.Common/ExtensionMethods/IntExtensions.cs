@@ -5,14 +5,6 @@ namespace CymeNia.Common.ExtensionMethods;
 public static class IntExtensions
 {
     /// <summary>
-    /// The colour whose ARGB value the integer holds, as printers and settings report colours.
-    /// </summary>
-    public static Color ToColor(this int argb)
-    {
-        return Color.FromArgb(argb);
-    }
-
-    /// <summary>
     /// Runs <paramref name="action"/> <paramref name="count"/> times, passing the run's number from
     /// 1 up to <paramref name="count"/>; nothing runs for a count below 1.
     /// </summary>
@@ -20,5 +12,13 @@ public static class IntExtensions
     {
         for (int i = 1; i <= count; i++)
             action(i);
+    }
+
+    /// <summary>
+    /// The colour whose ARGB value the integer holds, as printers and settings report colours.
+    /// </summary>
+    public static Color ToColor(this int argb)
+    {
+        return Color.FromArgb(argb);
     }
 }
