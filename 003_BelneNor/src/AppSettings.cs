@@ -25,6 +25,9 @@ using CymeNia.UDF;
 using PE.UDF.Enumerations;
 using System.Linq;
 using PE.Ble;
+using FontFile = PE.Fonts.FontFile;
+using HorizontalAlignment = PE.UDF.Enumerations.HorizontalAlignment;
+using VerticalAlignment = PE.UDF.Enumerations.VerticalAlignment;
 
 namespace BelneNor
 {

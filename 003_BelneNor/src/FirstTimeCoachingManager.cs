@@ -1,8 +1,6 @@
 using BelneNor.Controls;
 using BelneNor.Models.AppDefaults;
 using BelneNor.PartialViews;
-using BelneNor.SharedCommonUtilities;
-using Java.Security;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using PE.LabelEditor.Mobile.ExtensionMethods;

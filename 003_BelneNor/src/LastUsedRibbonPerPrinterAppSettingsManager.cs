@@ -1,4 +1,3 @@
-using SyranexWebAPI.Common;
 using Microsoft.Maui.Graphics;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

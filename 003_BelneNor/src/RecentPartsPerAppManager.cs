@@ -1,4 +1,3 @@
-using SyranexWebAPI.Common;
 using BelneNor.Models.AppDefaults;
 using Newtonsoft.Json;
 using CymeNia.LabelPartsDB;

@@ -1,4 +1,3 @@
-using SyranexWebAPI.Common;
 using Newtonsoft.Json;
 using CymeNia.Logging;
 using System;

@@ -3,6 +3,7 @@ using CymeNia.UDF;
 using CymeNia.UDF.Databinding;
 using CymeNia.UDF.Databinding.DateTimeData;
 using CymeNia.UDF.Databinding.CombinedFields;
+using Region = CymeNia.UDF.Region;
 
 namespace BelneNor.Data;
 

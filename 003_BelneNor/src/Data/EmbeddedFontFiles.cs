@@ -1,4 +1,5 @@
 using PE.Fonts;
+using FontFile = PE.Fonts.FontFile;
 
 namespace BelneNor.Data;
 

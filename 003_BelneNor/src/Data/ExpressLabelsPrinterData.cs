@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using CymeNia.Common.Framework;
 using Firebase.RemoteConfig;
-using MonitoringEngineProtocol.FirebaseModels;
 using Firebase.Analytics;
 using Newtonsoft.Json;
-using Firebase.Crashlytics;
-using AndroidX.Lifecycle;
 using static Android.Graphics.Paint;
 using BelneNor.Models.AppDefaults;
-using static BelneNor.Models.LabelApplicationType;
 using BelneNor.Models;
 
 namespace BelneNor.Data

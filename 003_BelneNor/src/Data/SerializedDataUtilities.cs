@@ -1,15 +1,12 @@
 using CloudFileProvider.ServiceProxy;
 using BelneNor.Models;
-using BelneNor.Shared;
 using BelneNor.ViewModels;
-using LabelEditor.Common.Monad;
 using PE.LabelEditor.Mobile;
 using PE.UDF.Extension_Methods;
 using CymeNia;
 using CymeNia.UDF;
 using CymeNia.UDF.Databinding;
 using CymeNia.UDF.Databinding.SerializedData;
-using CymeNia.UDF.Databinding.Spreadsheet;
 using System.IO;
 
 namespace BelneNor.Data

@@ -1,6 +1,4 @@
 using Microsoft.Maui.Controls;
-using PE.Common.Framework.Logging;
-using PE.LabelPartsDb.DatabaseEntities;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.UDF;
 using Color = System.Drawing.Color;

@@ -5,7 +5,6 @@ using CymeNia.BuildUDF;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.Logging;
 using CymeNia.UDF;
-using CymeNia.UDF.UndoRedo;
 using BelneNor.Pages;
 
 namespace BelneNor.ExtensionMethods

@@ -2,6 +2,7 @@ using System.Drawing;
 using PE.LabelEditor.Mobile;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelPartsDB;
+using Color = System.Drawing.Color;
 
 #nullable enable
 namespace BelneNor.ExtensionMethods;

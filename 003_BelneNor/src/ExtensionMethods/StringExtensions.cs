@@ -2,6 +2,8 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
+using Color = System.Drawing.Color;
+using KnownColor = System.Drawing.KnownColor;
 
 namespace BelneNor.ExtensionMethods;
 

@@ -8,6 +8,7 @@ using BelneNor.Models;
 using Newtonsoft.Json;
 using PE.Ble;
 using CymeNia.LabelPartsDB;
+using Color = System.Drawing.Color;
 
 namespace BelneNor.Helpers
 {

@@ -1,7 +1,6 @@
 using PE.UDF.Enumerations;
 using CymeNia.UDF;
 using CymeNia.UDF.Extensions;
-using CymeNia.UDF.ExtensionMethods;
 using System.Drawing;
 
 namespace BelneNor.Helpers

@@ -8,7 +8,6 @@ using PE.Ble;
 using PE.MonitoringEngine;
 using PE.PrinterServices;
 using CymeNia.Logging;
-using static BelneNor.PlatformDependencies.IFileSystemDevicesService;
 using System.Reflection.Metadata;
 using System.Net.Http;
 using System.Threading.Tasks;

@@ -11,7 +11,6 @@ using PE.MonitoringEngine;
 using CymeNia.Logging;
 using AsyncAwaitBestPractices;
 using PE.Ble;
-using PE.MonitoringEngine.Protocol.PICL.Constants;
 using PE.PrinterServices;
 using Color = System.Drawing.Color;
 using SharedCommonUtilities;

@@ -6,7 +6,6 @@ using BelneNor.ExtensionMethods;
 using BelneNor.Models;
 using BelneNor.PartialViews;
 using BelneNor.PlatformDependencies.Analytics;
-using BelneNor.Resources.Theme;
 using BelneNor.ViewModels;
 using CymeNia.Common;
 using CymeNia.Logging;

@@ -1,4 +1,3 @@
-using PE.UDF.Common.Interfaces;
 using CymeNia.UDF;
 using System;
 using System.Linq;

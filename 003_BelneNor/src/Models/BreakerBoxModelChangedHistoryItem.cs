@@ -2,15 +2,10 @@ using System;
 using System.Collections.Generic;
 using CymeNia.LabelEditor.CommandHistory;
 using CymeNia.UDF;
-using CymeNia.ExtensionMethods;
 using CymeNia.LabelPartsDB;
-using CymeNia.LabelDesignManagement;
 using PE.LabelEditor.Mobile;
-using PrintFileManagement.Definition;
-using PrintFileManagement.Manager;
 using BelneNor.Models.BreakerBox;
 using CymeNia.BuildUDF;
-using PE.LabelEditor.Mobile.Rendering;
 
 namespace BelneNor.Models
 {

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Text.Json;
 using Newtonsoft.Json;
+using Color = System.Drawing.Color;
 
 namespace BelneNor.Models
 {

@@ -1,4 +1,4 @@
-using BradyWebAPI.Models;
+using SyranexWebAPI.Models;
 using System.IO;
 
 namespace BelneNor.Models

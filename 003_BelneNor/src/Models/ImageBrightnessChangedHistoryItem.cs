@@ -4,7 +4,6 @@ using CymeNia.LabelEditor.CommandHistory;
 using CymeNia.UDF;
 using System.Linq;
 using PE.LabelEditor.Mobile;
-using PE.LabelEditor.Mobile.Rendering;
 
 namespace BelneNor.Models
 {

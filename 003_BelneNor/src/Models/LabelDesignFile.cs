@@ -24,6 +24,8 @@ using CymeNia.DataValidation;
 using CymeNia.LabelPartsDB;
 using CymeNia.UDF;
 using CymeNia.UDF.Databinding;
+using Color = System.Drawing.Color;
+using PointF = System.Drawing.PointF;
 
 namespace BelneNor.Models
 {

@@ -1,8 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using BelneNor.BarCodeScanner.Pages;
 using BelneNor.Data;
 using BelneNor.ExtensionMethods;
-using BelneNor.Threading;
 using BelneNor.ViewModels;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Media;

@@ -1,5 +1,3 @@
-using BuildUDF;
-using BelneNor.Logging;
 using CymeNia.Common;
 
 using Font = Microsoft.Maui.Font;
@@ -8,9 +6,6 @@ using Path = System.IO.Path;
 using CymeNia.UDF;
 using Microsoft.Maui.Graphics;
 using RectangleF = Microsoft.Maui.Graphics.Rect;
-using Pipemarkers.BuilderPDF.Pipemarkers;
-using Pipemarkers.BuilderPDF.Pipemarkers.Font;
-using SharedCommonUtilities.Common.ExtensionMethods;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics.Platform;
 using static Microsoft.Maui.ApplicationModel.Permissions;

@@ -1,4 +1,3 @@
-using BelneNor.Core.Data.Main_File;
 using BelneNor.ExtensionMethods;
 using Microsoft.Maui.Graphics.Platform;
 

@@ -10,7 +10,7 @@ using BelneNor.Helpers;
 using BelneNor.PartialViews;
 using BelneNor.Pages;
 using BelneNor.PlatformDependencies;
-using BelneNor.Resources.Localization;
+using BelneNor.Resources.Translations;
 using BelneNor.ViewModels;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;

@@ -1,4 +1,3 @@
-using BelneNor.Common;
 using Microsoft.Maui.Networking;
 using Newtonsoft.Json;
 using CymeNia.Logging;

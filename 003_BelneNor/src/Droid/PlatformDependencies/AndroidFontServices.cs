@@ -10,6 +10,7 @@ using CloudFileProvider.ServiceProxy;
 using CloudFileProvider.ServiceProxy.RequestObjects;
 using PE.Fonts;
 using static CymeNia.Common.DI;
+using FontFile = PE.Fonts.FontFile;
 
 namespace BelneNor.Droid.PlatformDependencies
 {

@@ -8,7 +8,6 @@ using System.Text;
 using BelneNor.PlatformDependencies;
 using CymeNia.UDF;
 using Microsoft.Maui.Devices;
-using AndroidX.Core.App;
 using Android.Bluetooth;
 
 namespace BelneNor.Droid.PlatformDependencies

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using BradyWebAPI.Models;
+using SyranexWebAPI.Models;
 using CloudFileProvider.ServiceProxy;
 using CloudFileProvider.ServiceProxy.RequestObjects;
 using CymeNia.Logging;

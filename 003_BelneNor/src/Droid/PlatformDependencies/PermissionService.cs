@@ -1,11 +1,9 @@
 using Android.Bluetooth;
 using Android.Content.PM;
-using AndroidX.Core.App;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.Communication;
 using CymeNia.Logging;
 using System.Collections.Generic;
-using ActivityCompat = AndroidX.Core.App.ActivityCompat;
 using Permissions = Microsoft.Maui.ApplicationModel.Permissions;
 
 namespace BelneNor.Droid.PlatformDependencies

@@ -1,4 +1,3 @@
-using PE.LabelPartsDb.DatabaseEntities;
 using PE.PrinterServices;
 using CymeNia.Common;
 using CymeNia.Logging;

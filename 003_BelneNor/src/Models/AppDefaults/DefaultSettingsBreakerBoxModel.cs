@@ -9,6 +9,7 @@ using CymeNia.UDF;
 using PE.LabelEditor.Mobile;
 using CymeNia.Common.ExtensionMethods;
 using Label = PE.LabelEditor.Mobile.Label;
+using Region = CymeNia.UDF.Region;
 
 namespace BelneNor.Models.AppDefaults;
 

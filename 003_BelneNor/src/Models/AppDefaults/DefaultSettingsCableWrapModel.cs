@@ -2,7 +2,6 @@ using BelneNor.Data;
 using BelneNor.ExtensionMethods;
 using Newtonsoft.Json;
 using PE.LabelEditor.Mobile;
-using PE.LabelPartsDb;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelPartsDB;
 using CymeNia.UDF;

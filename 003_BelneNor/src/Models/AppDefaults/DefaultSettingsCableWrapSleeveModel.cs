@@ -1,7 +1,6 @@
 using BelneNor.ExtensionMethods;
 using Newtonsoft.Json;
 using PE.LabelEditor.Mobile;
-using PE.LabelPartsDb;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using CymeNia.UDF;

@@ -1,7 +1,6 @@
 using BelneNor.ExtensionMethods;
 using Newtonsoft.Json;
 using PE.LabelEditor.Mobile;
-using PE.LabelPartsDb;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelPartsDB;
 using CymeNia.UDF;

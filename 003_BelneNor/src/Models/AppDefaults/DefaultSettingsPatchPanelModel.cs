@@ -2,10 +2,8 @@ using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
 using BelneNor.Models.PatchPanel;
 using BelneNor.Models.PatchPanel_Undo_Commands;
-using GraphicManager;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PE.LabelPartsDB;
 using CymeNia.LabelEditor.CommandHistory;
 using CymeNia.LabelPartsDB;
 using CymeNia.UDF;
@@ -17,13 +15,10 @@ using DeletedEntity = CymeNia.UDF.DeletedEntity;
 using BelneNor.Controls;
 using CymeNia.Common.ExtensionMethods;
 using Application = Microsoft.Maui.Controls.Application;
-using ElectronicSeal.Models;
-using ElectronicSeal.Models.GSeal_Undo_Commands;
-using ElectronicSeal.Models.SecurityTag_Undo_Commands;
-using ElectronicSeal.Models.GSeal;
 using Microsoft.Maui.Graphics.Text;
 using Color = System.Drawing.Color;
 using Colors = System.Drawing.Color;
+using Region = CymeNia.UDF.Region;
 
 namespace BelneNor.Models.AppDefaults
 {

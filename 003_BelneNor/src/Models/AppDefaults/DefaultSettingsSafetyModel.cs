@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelPartsDB;
 using CymeNia.UDF;
-using CymeNia.UDF.Serialization;
 
 #nullable disable
 

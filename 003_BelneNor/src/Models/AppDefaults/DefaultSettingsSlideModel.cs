@@ -4,7 +4,6 @@ using PE.LabelEditor.Mobile;
 using CymeNia.Common;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelPartsDB;
-using CymeNia.UDF.Serialization;
 using System.Runtime.CompilerServices;
 
 namespace BelneNor.Models.AppDefaults

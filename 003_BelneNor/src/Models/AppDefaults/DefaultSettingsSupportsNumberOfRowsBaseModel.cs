@@ -11,10 +11,10 @@ using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
 using CymeNia.UDF;
-using CymeNia.UDF.Serialization;
 using System.Drawing;
 using System.Runtime.CompilerServices;
 using LabelPartInfo = CymeNia.LabelPartsDB.LabelPartInfo;
+using Color = System.Drawing.Color;
 
 namespace BelneNor.Models.AppDefaults
 {

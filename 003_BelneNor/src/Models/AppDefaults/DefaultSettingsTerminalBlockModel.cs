@@ -10,6 +10,7 @@ using BelneNor.Controls;
 using Newtonsoft.Json;
 using CymeNia.UDF;
 using CymeNia.LabelEditor.CommandHistory;
+using Region = CymeNia.UDF.Region;
 
 namespace BelneNor.Models.AppDefaults
 {

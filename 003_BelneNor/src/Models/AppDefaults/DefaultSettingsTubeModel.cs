@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelPartsDB;
 using CymeNia.UDF;
-using CymeNia.UDF.LabelTemplates;
 using System.Linq;
 
 namespace BelneNor.Models.AppDefaults

@@ -1,10 +1,7 @@
 using System.Drawing;
-using CommunityToolkit.Maui.Storage;
-using BelneNor.Core.ViewModels;
 using BelneNor.ExtensionMethods;
 using BelneNor.Pages;
 using Newtonsoft.Json;
-using PE.Common.Framework.App.Print;
 using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.Enums;
 using PE.LabelEditor.Mobile.ExtensionMethods;
@@ -24,6 +21,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Region = CymeNia.UDF.Region;
 
 namespace BelneNor.Models.AppDefaults;
 

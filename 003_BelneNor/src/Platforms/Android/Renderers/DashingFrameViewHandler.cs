@@ -3,6 +3,7 @@ using Microsoft.Maui.Controls.Compatibility.Platform.Android;
 using Microsoft.Maui.Handlers;
 using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.Platforms.Android;
+using Rect = Android.Graphics.Rect;
 
 namespace BelneNor.Platforms.Android.Renderers;
 
