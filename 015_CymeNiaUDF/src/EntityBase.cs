@@ -32,6 +32,7 @@ namespace CymeNia.UDF
         protected bool m_isLocked;
         protected ResizeHandleType m_resizePattern = ResizeHandleType.Both;
         protected bool m_isInGroup;
+        protected double m_zOrder;
         protected bool m_canCut;
         protected bool m_canShowOnScreen = true;
         protected bool m_drawBorder;
@@ -381,6 +382,25 @@ namespace CymeNia.UDF
         }
 
         /// <summary>
+        /// Drawing order on the label: lower values are drawn first, so behind the others.
+        /// </summary>
+        public double ZOrder
+        {
+            get { lock (m_lockObj) { return m_zOrder; } }
+            set
+            {
+                lock (m_lockObj)
+                {
+                    if (m_zOrder != value)
+                    {
+                        m_zOrder = value;
+                        NotifyPropertyChanged("ZOrder");
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// A cutter cuts along the entity's outline (kiss cut on die-cuttable supplies).
         /// </summary>
         public bool CanCut
@@ -682,6 +702,7 @@ namespace CymeNia.UDF
             destination.m_isLocked = m_isLocked;
             destination.m_resizePattern = m_resizePattern;
             destination.m_isInGroup = m_isInGroup;
+            destination.m_zOrder = m_zOrder;
             destination.m_canCut = m_canCut;
             destination.m_canShowOnScreen = m_canShowOnScreen;
             destination.m_drawBorder = m_drawBorder;
@@ -696,6 +717,15 @@ namespace CymeNia.UDF
         protected void NotifyPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// Tells listeners that <paramref name="propertyName"/> changed where the change was made
+        /// inside a value the entity holds (a font, a document).
+        /// </summary>
+        public void NotifyProperty(string propertyName)
+        {
+            NotifyPropertyChanged(propertyName);
         }
 
         #endregion
@@ -727,6 +757,7 @@ namespace CymeNia.UDF
             m_isInGroup = reader.ReadBoolean();
             m_isTemplate = reader.ReadBoolean();
             m_templateObjectId = reader.ReadGuid();
+            m_zOrder = reader.ReadDouble();
             m_canCut = reader.ReadBoolean();
             m_canShowOnScreen = reader.ReadBoolean();
             m_drawBorder = reader.ReadBoolean();
@@ -755,6 +786,7 @@ namespace CymeNia.UDF
             writer.Write(m_isInGroup);
             writer.Write(m_isTemplate);
             writer.Write(m_templateObjectId);
+            writer.Write(m_zOrder);
             writer.Write(m_canCut);
             writer.Write(m_canShowOnScreen);
             writer.Write(m_drawBorder);

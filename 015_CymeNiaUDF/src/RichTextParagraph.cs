@@ -46,6 +46,15 @@ namespace CymeNia.UDF
             }
         }
 
+        /// <summary>
+        /// Takes the font and alignment of the document the paragraph is made for.
+        /// </summary>
+        public void CopyFrom(RichTextDocument document)
+        {
+            Font = (UdfFont)document.Font?.Clone();
+            TextAlignment = document.TextAlignment;
+        }
+
         public RichTextParagraph Clone()
         {
             var paragraph = new RichTextParagraph

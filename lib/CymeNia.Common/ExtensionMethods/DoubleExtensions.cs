@@ -8,6 +8,7 @@ public static class DoubleExtensions
 {
     private const double DotsPerInch = 96.0;
     private const double PointsPerInch = 72.0;
+    private const double MillimetersPerInch = 25.4;
 
     public static double InchesToDots(this double inches)
     {
@@ -19,9 +20,38 @@ public static class DoubleExtensions
         return dots / DotsPerInch;
     }
 
+    public static double DotsToInches(this float dots)
+    {
+        return dots / DotsPerInch;
+    }
+
+    public static double DotsToPoints(this double dots)
+    {
+        return dots * PointsPerInch / DotsPerInch;
+    }
+
     public static double PointsToDots(this double points)
     {
         return points * DotsPerInch / PointsPerInch;
+    }
+
+    public static double InchesToMM(this double inches)
+    {
+        return inches * MillimetersPerInch;
+    }
+
+    public static double MMToInches(this double millimeters)
+    {
+        return millimeters / MillimetersPerInch;
+    }
+
+    /// <summary>
+    /// A part dimension in inches as the whole ten-thousandths of an inch the label parts and the
+    /// printer take: 4.25 gives 42500.
+    /// </summary>
+    public static int PartDimensionInTenThousandths(double inches)
+    {
+        return (int)Math.Round(inches * 10000.0);
     }
 
     public static double DegreesToRadians(this double degrees)

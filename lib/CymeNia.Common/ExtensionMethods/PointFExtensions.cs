@@ -17,6 +17,11 @@ public static class PointFExtensions
         return new PointF(point.X.InchesToDots(), point.Y.InchesToDots());
     }
 
+    public static PointF DotsToInches(this PointF point)
+    {
+        return new PointF((float)((double)point.X).DotsToInches(), (float)((double)point.Y).DotsToInches());
+    }
+
     /// <summary>
     /// Turns the point by <paramref name="angle"/> degrees (clockwise, as on the label, where y
     /// grows downwards) about <paramref name="center"/>.
