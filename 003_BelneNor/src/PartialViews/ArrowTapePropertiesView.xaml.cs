@@ -8,7 +8,6 @@ using BelneNor.Models;
 using BelneNor.Templates;
 using BelneNor.ViewModels;
 using PE.Printing;
-using PE.Printing.PrintSettings;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.Logging;
 using Microsoft.Maui.ApplicationModel;

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 
 using BelneNor.Messages;
-using BelneNor.ViewModels.EditorView;
 
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Dispatching;

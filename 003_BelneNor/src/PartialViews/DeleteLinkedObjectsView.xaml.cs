@@ -1,8 +1,6 @@
-using BelneNor.Resources.Localization;
 using CymeNia.Logging;
 using System;
 using System.Windows.Input;
-using BelneNor.Resources.Localization;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using CymeNia.Logging;

@@ -1,9 +1,7 @@
 namespace BelneNor.PartialViews;
 using BelneNor.ViewModels;
 using BelneNor.Helpers;
-using CymeNia.PCL.Helpers;
 using BelneNor.Models;
-using CymeNia.PCL;
 using BelneNor.Messages;
 using Microsoft.Maui.Controls.Xaml;
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Input;
 using AsyncAwaitBestPractices.MVVM;
 using CommunityToolkit.Maui.Views;
-using BelneNor.Common;
 using BelneNor.ViewModels;
 using Microsoft.Maui.Layouts;
 using CymeNia.Common;

@@ -1,5 +1,4 @@
 using CommunityToolkit.Maui.Views;
-using BelneNor.Localization;
 using BelneNor.ViewModels;
 using Microsoft.Maui.Controls;
 using System.Windows.Input;

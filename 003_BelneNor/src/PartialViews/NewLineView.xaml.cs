@@ -5,7 +5,6 @@ using System.Windows.Input;
 using BelneNor.Helpers;
 using BelneNor.Models.AppDefaults;
 using BelneNor.Pages;
-using PassiveSupport.Logging.Common;
 using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.Enums;
 using PE.LabelEditor.Mobile.Shapes;

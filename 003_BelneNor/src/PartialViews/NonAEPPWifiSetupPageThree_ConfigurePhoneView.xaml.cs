@@ -5,7 +5,6 @@ using BelneNor.Controls;
 using BelneNor.Data;
 using BelneNor.ViewModels;
 using AsyncAwaitBestPractices.MVVM;
-using BelneNor.Interfaces;
 
 namespace BelneNor.PartialViews
 {

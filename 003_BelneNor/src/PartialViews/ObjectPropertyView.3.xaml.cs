@@ -115,7 +115,7 @@ public partial class ObjectPropertyView : ContentView
 
         var wireMarkerSwitch = new SettingsSwitchView();
         wireMarkerSwitch.SetValue(SettingsViewBase.LeftImageSourceProperty, ImageSource.FromFile("ic_wiremarker.png"));
-        SetTranslated(wireMarkerSwitch, SettingsViewBase.TitleProperty, new XamlExtensions.TranslateExtension { Text = "ObjectTabPropertyView_WireMarker" });
+        SetTranslated(wireMarkerSwitch, SettingsViewBase.TitleProperty, new ExtensionMethods.TranslateExtension { Text = "ObjectTabPropertyView_WireMarker" });
         wireMarkerSwitch.SetBinding(VisualElement.IsVisibleProperty, new Binding("AllowWiremarking"));
         wireMarkerSwitch.SetBinding(VisualElement.IsEnabledProperty, new Binding("AllowWiremark"));
         wireMarkerSwitch.SetBinding(SettingsSwitchView.IsToggledProperty, new Binding("WireMark", BindingMode.TwoWay));
@@ -238,7 +238,7 @@ public partial class ObjectPropertyView : ContentView
 
         var showOnEveryLabelSwitch = new SettingsSwitchView();
         showOnEveryLabelSwitch.SetValue(SettingsViewBase.LeftImageSourceProperty, ImageSource.FromFile("ic_infinity.png"));
-        SetTranslated(showOnEveryLabelSwitch, SettingsViewBase.TitleProperty, new XamlExtensions.TranslateExtension { Text = "ObjectTabPropertyView_ShowOnEveryLabel" });
+        SetTranslated(showOnEveryLabelSwitch, SettingsViewBase.TitleProperty, new ExtensionMethods.TranslateExtension { Text = "ObjectTabPropertyView_ShowOnEveryLabel" });
         showOnEveryLabelSwitch.SetBinding(VisualElement.IsEnabledProperty, new Binding("AllowShowOnEveryLabel"));
         showOnEveryLabelSwitch.SetBinding(SettingsSwitchView.IsToggledProperty, new Binding("ShowOnEveryLabel", BindingMode.TwoWay));
         showOnEveryLabelSwitch.SetValue(SettingsSwitchView.SwitchAutomationIdProperty, "ShowOnEveryLabelSwitch");
@@ -301,7 +301,7 @@ public partial class ObjectPropertyView : ContentView
         textCutSelection.SetValue(SettingsThreeIconsSelectionView.SelectionColorProperty, FindStaticResource("DarkButtonHighlightColor"));
         textCutSelection.SetValue(SettingsViewBase.IsLeftImageVisibleProperty, true);
         textCutSelection.SetValue(SettingsViewBase.LeftImageSourceProperty, ImageSource.FromFile("ic_content_cut_black_24dp.png"));
-        SetTranslated(textCutSelection, SettingsViewBase.TitleProperty, new XamlExtensions.TranslateExtension { Text = "ShapePropertyView_Cut" });
+        SetTranslated(textCutSelection, SettingsViewBase.TitleProperty, new ExtensionMethods.TranslateExtension { Text = "ShapePropertyView_Cut" });
         textCutSelection.SetBinding(VisualElement.IsVisibleProperty, new Binding("HasXYCutterText"));
         settingsList.Children.Add(textCutSelection);
 

@@ -8,7 +8,6 @@ using BelneNor.Helpers;
 using BelneNor.Messages;
 using BelneNor.Models;
 using BelneNor.Pages;
-using BelneNor.Platforms.Shared.Interfaces;
 using BelneNor.Templates;
 using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.Enums;

@@ -3,7 +3,6 @@ using BelneNor.Pages;
 using CymeNia.UDF;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using BelneNor.Utilities;
 using PE.LabelProperties;
 using PE.LabelProperties.PropertyHolders;
 

@@ -11,7 +11,6 @@ using Microsoft.Maui.Controls.Xaml;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.Logging;
 using BelneNor.BaseClasses;
-using BelneNor.Common;
 using BelneNor.ExtensionMethods;
 using BelneNor.Models;
 using BelneNor.ViewModels;

@@ -1,4 +1,3 @@
-using Common;
 using BelneNor.BaseClasses;
 using BelneNor.ExtensionMethods;
 using BelneNor.Models;

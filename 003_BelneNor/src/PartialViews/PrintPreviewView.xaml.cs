@@ -13,7 +13,6 @@ using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Messages;
 using PE.Renderers;
 using PE.Printing;
-using PE.Ribbons;
 using PE.UDF;
 using CymeNia.Common;
 using CymeNia.Common.ExtensionMethods;

@@ -5,7 +5,6 @@ using BelneNor.Helpers;
 using BelneNor.Messages;
 using BelneNor.Models;
 using BelneNor.Pages;
-using BelneNor.Resources.Strings;
 using BelneNor.ViewModels;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;

@@ -1,13 +1,11 @@
 using System;
 using System.Linq;
 using AsyncAwaitBestPractices;
-using Common;
 using BelneNor.ExtensionMethods;
 using BelneNor.Models;
 using BelneNor.Pages;
 using BelneNor.ViewModels;
 using PE.Printing;
-using UDF.Common.Assets;
 
 namespace BelneNor.PartialViews;
 

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Input;
-using CommunityToolkit.Maui.Core.Extensions;
 using BelneNor.Controls;
 using BelneNor.ExtensionMethods;
 using BelneNor.Models;

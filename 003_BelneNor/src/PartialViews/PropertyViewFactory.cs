@@ -4,7 +4,6 @@ using BelneNor.Data;
 using BelneNor.ExtensionMethods;
 using BelneNor.Models;
 using BelneNor.Models.AppDefaults;
-using BelneNor.PartialViews.SelectionPropertyAreaViews;
 using PE.LabelEditor.Mobile;
 using PE.LabelProperties;
 using CymeNia.UDF;

@@ -8,7 +8,6 @@ using BelneNor.Controls;
 using BelneNor.Messages;
 using BelneNor.Pages;
 using BelneNor.Models.Safety_App_Undo_Commands;
-using BelneNor.Shapes;
 using BelneNor.ViewModels;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;

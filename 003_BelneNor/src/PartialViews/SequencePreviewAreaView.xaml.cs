@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Messaging;
-using BelneNor.Aspects.Constants;
 using BelneNor.Data;
 using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
@@ -12,10 +11,8 @@ using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Messages;
 using PE.LabelEditor.Mobile.Shapes;
-using PE.LabelEditor.Printing.Templates;
 using PE.Renderers;
 using CymeNia.BuildUDF;
-using CymeNia.Common.Pooled;
 using CymeNia.LabelEditor.CommandHistory;
 using CymeNia.UDF;
 using CymeNia.UDF.Databinding;

@@ -1,8 +1,6 @@
-using Common;
 using BelneNor.BaseClasses;
 using BelneNor.ExtensionMethods;
 using BelneNor.ViewModels;
-using BelneNor.ViewModels.SequenceData;
 using Microsoft.Maui.ApplicationModel;
 using CymeNia.UDF.Enumerations;
 

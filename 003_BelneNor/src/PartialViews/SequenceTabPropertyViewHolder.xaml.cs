@@ -1,14 +1,11 @@
 using System.Windows.Input;
 using AsyncAwaitBestPractices.MVVM;
-using BelneNor.Common;
 using BelneNor.Controls;
 using BelneNor.ExtensionMethods;
 using BelneNor.ViewModels;
 using PE.LabelProperties;
-using PE.Resources;
 using CymeNia.Logging;
 using CymeNia.UDF;
-using CymeNia.Utils;
 
 namespace BelneNor.PartialViews;
 

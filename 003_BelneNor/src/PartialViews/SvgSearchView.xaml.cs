@@ -3,7 +3,6 @@ using AsyncAwaitBestPractices.MVVM;
 using BelneNor.Controls;
 using BelneNor.ExtensionMethods;
 using BelneNor.PlatformDependencies;
-using BelneNor.Resources.Strings;
 using BelneNor.ViewModels;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls.PlatformConfiguration;

@@ -1,20 +1,14 @@
-using BuildUDF.Predefined;
-using CommunityToolkit.Maui.Core.Extensions;
 using BelneNor.Controls;
-using BelneNor.Extensions;
 using BelneNor.Pages;
-using BelneNor.Translation;
 using BelneNor.ViewModels;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Platform;
 using PE.Fonts;
-using PE.Fonts.Parsing;
 using PE.LabelEditor.Mobile;
 using PE.LabelProperties;
 using PE.LabelProperties.PropertyHolders;
-using PE.MonitoringEngine.Logging.Stubs;
 using CymeNia.LabelEditor.CommandHistory;
 using CymeNia.UDF;
 

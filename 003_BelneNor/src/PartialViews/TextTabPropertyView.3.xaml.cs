@@ -1,12 +1,6 @@
 using AsyncAwaitBestPractices.MVVM;
-using BelneNor.Services.DatabaseManagement.BarcodePropertyManagement;
-using BelneNor.Services.DatabaseManagement.TextPropertyManagement;
 using BelneNor.ViewModels;
-using FontManager.Models;
-using CymeNia.Graphics;
 using CymeNia.Logging;
-using CymeNia.Models.Renderers;
-using CymeNia.Services;
 
 namespace BelneNor.PartialViews;
 

@@ -17,7 +17,6 @@ using PE.LabelProperties;
 using PE.LabelProperties.PropertyHolders;
 using CymeNia.LabelPartsDB;
 using CymeNia.UDF;
-using ITextBoxConfiguration = PE.LabelEditor.Mobile.ITextBoxConfiguration;
 using BelneNor.ViewModels;
 using CymeNia.Common.ExtensionMethods;
 

@@ -1,6 +1,5 @@
 using CommunityToolkit.Maui.Views;
 using BelneNor.ViewModels;
-using BelneNor.XamlExtensions;
 using Microsoft.Maui.Controls.Xaml;
 using PE.PrinterServices;
 using System;

@@ -17,7 +17,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using BelneNor.ExtensionMethods;
 using BelneNor.Templates;
-using BelneNor.XamlExtensions;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;

@@ -1,12 +1,10 @@
 using System.Windows.Input;
 using BelneNor.Controls;
 using BelneNor.Converters;
+using BelneNor.ExtensionMethods;
 using BelneNor.Models.AppDefaults;
-using BelneNor.Services.Dialog;
-using BelneNor.Services.Mediator;
 using BelneNor.Templates;
 using BelneNor.ViewModels;
-using BelneNor.XamlExtensions;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;

@@ -12,7 +12,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
 using BelneNor.Models.AppDefaults;
-using Common;
 namespace BelneNor.PartialViews.LabelSetupViews;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]

@@ -11,7 +11,6 @@ using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.Enums;
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Messages;
-using PE.LabelPartsDb;
 using CymeNia.UDF;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using AsyncAwaitBestPractices;
 using AsyncAwaitBestPractices.MVVM;
-using Common;
 using BelneNor.Controls;
 using BelneNor.Converters;
 using BelneNor.ExtensionMethods;
@@ -24,7 +23,6 @@ using StringExtensions = BelneNor.ExtensionMethods.StringExtensions;
 using Layout = Microsoft.Maui.Controls.Compatibility.Layout;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
-using BelneNor.XamlExtensions;
 using Raygun4Maui;
 using CymeNia.Logging;
 
