@@ -1,5 +1,6 @@
 // Stand-in for MAUI's Android-only Microsoft.Maui.MauiAppCompatActivity: on OnCreate it runs the app's Android
-// OnCreate lifecycle events and creates the app's window (MauiWindow), as MAUI does on a phone.
+// OnCreate lifecycle events and creates the app's window (MauiWindow), as MAUI does on a phone; the activity's
+// lifecycle drives the window's (created, activated, deactivated, stopped, resumed, destroying).
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.LifecycleEvents;
 
@@ -17,7 +18,26 @@ namespace Microsoft.Maui
             var platformApp = IPlatformApplication.Current ?? throw new InvalidOperationException("The MauiApplication has not been created.");
             Invoke<AndroidLifecycle.OnCreate>(platformApp.Services, nameof(AndroidLifecycle.OnCreate), d => d(this, savedInstanceState));
             var context = new MauiContext(platformApp.Services);
-            MauiWindow = platformApp.Application.CreateWindow(new ActivationState(context, savedInstanceState is null ? null : new PersistedState()));
+            MauiWindow = platformApp.Application.CreateWindow(savedInstanceState is null ? new ActivationState(context) : new ActivationState(context, new PersistedState()));
+            MauiWindow.Created();
+        }
+
+        protected override void OnRestart()
+        {
+            base.OnRestart();
+            MauiWindow?.Resumed();
+        }
+
+        protected override void OnStop()
+        {
+            base.OnStop();
+            MauiWindow?.Stopped();
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            MauiWindow?.Destroying();
         }
 
         protected override void OnResume()
@@ -26,6 +46,7 @@ namespace Microsoft.Maui
             Microsoft.Maui.ApplicationModel.AndroidPlatform.SetCurrentActivity(this);
             if (IPlatformApplication.Current is { } app)
                 Invoke<AndroidLifecycle.OnResume>(app.Services, nameof(AndroidLifecycle.OnResume), d => d(this));
+            MauiWindow?.Activated();
         }
 
         protected override void OnPause()
@@ -33,6 +54,7 @@ namespace Microsoft.Maui
             base.OnPause();
             if (IPlatformApplication.Current is { } app)
                 Invoke<AndroidLifecycle.OnPause>(app.Services, nameof(AndroidLifecycle.OnPause), d => d(this));
+            MauiWindow?.Deactivated();
         }
 
         static void Invoke<TDelegate>(IServiceProvider services, string name, Action<TDelegate> call) where TDelegate : Delegate

@@ -8,6 +8,7 @@ namespace Microsoft.Maui
     {
         protected MauiApplication(IntPtr handle, Android.Runtime.JniHandleOwnership ownership) : base(handle, ownership)
         {
+            Microsoft.Maui.ApplicationModel.AndroidEssentials.Install();
         }
 
         protected abstract Microsoft.Maui.Hosting.MauiApp CreateMauiApp();
