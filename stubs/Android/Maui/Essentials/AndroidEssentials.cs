@@ -17,7 +17,8 @@ namespace Microsoft.Maui.ApplicationModel
             if (s_installed)
                 return;
             s_installed = true;
-            DispatcherProvider.SetCurrent(new LooperDispatcherProvider());
+            if (DispatcherProvider.Current is DispatcherProvider)
+                DispatcherProvider.SetCurrent(new LooperDispatcherProvider());
             Set(typeof(Microsoft.Maui.Storage.Preferences), "SetDefault", new SharedPreferencesStore());
             Set(typeof(Microsoft.Maui.Storage.SecureStorage), "SetDefault", new SharedPreferencesStore("secure_storage"));
             Set(typeof(Microsoft.Maui.Storage.FileSystem), "SetCurrent", new AndroidFileSystem());
