@@ -63,6 +63,14 @@ namespace CymeNia.UDF
             return Regions.SelectMany(r => r.LabelEntities).Any(e => e is ZoneContainerEntity);
         }
 
+        /// <summary>
+        /// The entity with the ID on any side of the design, or null.
+        /// </summary>
+        public EntityBase Find(Guid entityId)
+        {
+            return Regions.Select(r => r.Find(entityId)).FirstOrDefault(e => e != null);
+        }
+
         #region Data schemes
 
         /// <summary>

@@ -39,6 +39,31 @@ namespace CymeNia.UDF
         }
 
         /// <summary>
+        /// The entities of the type among those that are not containers.
+        /// </summary>
+        public IEnumerable<T> GetNonContainerEntities<T>()
+        {
+            return GetNonContainerEntities().OfType<T>();
+        }
+
+        /// <summary>
+        /// The entity of the collection with the ID, inside a container or not, or null.
+        /// </summary>
+        public EntityBase FindLabelEntity(Guid entityId)
+        {
+            return GetAllEntities().FirstOrDefault(e => e.ID == entityId);
+        }
+
+        /// <summary>
+        /// Removes the entities of the collection (not those inside containers) that match.
+        /// </summary>
+        public void RemoveEntities(Func<EntityBase, bool> predicate)
+        {
+            foreach (EntityBase entity in this.Where(predicate).ToList())
+                Remove(entity);
+        }
+
+        /// <summary>
         /// The zone container of this collection with the given zone id, or null.
         /// </summary>
         public ZoneContainerEntity FindZoneContainer(Guid zoneId)

@@ -23,9 +23,10 @@ namespace CymeNia.UDF
         public EntityCollection LabelEntities { get; }
 
         /// <summary>
-        /// A length in inches that replaces the part's label length for this label, or null.
+        /// A length in ten-thousandths of an inch that replaces the part's label length for this label,
+        /// or null.
         /// </summary>
-        public double? OverrideLabelLength { get; set; }
+        public int? OverrideLabelLength { get; set; }
 
         /// <summary>
         /// How many times the label is printed.
@@ -33,12 +34,32 @@ namespace CymeNia.UDF
         public int LabelCopies { get; set; }
 
         /// <summary>
+        /// Whether the editor shows the label at present (a view is made for it).
+        /// </summary>
+        public bool HasVisual { get; set; }
+
+        /// <summary>
         /// Moves the entity to the back of the label, where it is drawn first.
         /// </summary>
         public void DropEntityToBack(EntityBase entity)
         {
             if (LabelEntities.Contains(entity))
+            {
+                entity.ZOrder = LabelEntities.Where(e => e != entity).Select(e => e.ZOrder).DefaultIfEmpty(entity.ZOrder + 1).Min() - 1;
                 LabelEntities.SetIndexToItem(0, entity);
+            }
+        }
+
+        /// <summary>
+        /// Moves the entity to the front of the label, where it is drawn last.
+        /// </summary>
+        public void PullEntityToFront(EntityBase entity)
+        {
+            if (LabelEntities.Contains(entity))
+            {
+                entity.ZOrder = LabelEntities.Where(e => e != entity).Select(e => e.ZOrder).DefaultIfEmpty(entity.ZOrder - 1).Max() + 1;
+                LabelEntities.SetIndexToItem(LabelEntities.Count - 1, entity);
+            }
         }
     }
 }

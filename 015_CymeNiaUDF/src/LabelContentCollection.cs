@@ -111,6 +111,24 @@ namespace CymeNia.UDF
         }
 
         /// <summary>
+        /// Moves the entity to the front of every label it stands on.
+        /// </summary>
+        public void PullToFront(EntityBase entity)
+        {
+            foreach (LabelContent content in this.Where(c => c.LabelEntities.Contains(entity)))
+                content.PullEntityToFront(entity);
+        }
+
+        /// <summary>
+        /// Moves the entity to the back of every label it stands on.
+        /// </summary>
+        public void DropToBack(EntityBase entity)
+        {
+            foreach (LabelContent content in this.Where(c => c.LabelEntities.Contains(entity)))
+                content.DropEntityToBack(entity);
+        }
+
+        /// <summary>
         /// Removes the labels that hold no entity.
         /// </summary>
         public void RemoveEmptyContents()

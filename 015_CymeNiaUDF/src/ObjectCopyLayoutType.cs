@@ -17,6 +17,14 @@ namespace CymeNia.UDF
         /// <summary>
         /// Copies laid out by a data scheme every so many labels; the step is kept on the source.
         /// </summary>
-        DataSchemeLayout
+        DataSchemeLayout,
+        /// <summary>
+        /// Copies placed by hand as a set of copies of one source (the editor's copy association).
+        /// </summary>
+        Array,
+        /// <summary>
+        /// Copies still linked to their set but with no layout that places them.
+        /// </summary>
+        None
     }
 }

@@ -25,6 +25,8 @@ namespace CymeNia.UDF
 
         public Design OwnerDesign { get; set; }
 
+        public RegionType RegionType { get; set; }
+
         public double Width { get; set; }
 
         public double Height { get; set; }
@@ -165,7 +167,7 @@ namespace CymeNia.UDF
         /// With <paramref name="arrangeZoneLines"/> the lines of the entity's zone container are
         /// renumbered and stacked again.
         /// </summary>
-        public void RemoveLabelEntity(EntityBase entity, int labelNumber, bool deleteEmptyContents, bool arrangeZoneLines)
+        public void RemoveLabelEntity(EntityBase entity, int labelNumber, bool deleteEmptyContents = false, bool arrangeZoneLines = false)
         {
             LabelContent content = LabelContents.Find(labelNumber);
             if (content == null)
@@ -191,16 +193,21 @@ namespace CymeNia.UDF
                 LabelContents.Remove(content);
         }
 
-        public void RemoveLabelEntity(EntityBase entity, IEnumerable<int> labelNumbers, bool deleteEmptyContents, bool arrangeZoneLines)
+        public void RemoveLabelEntity(EntityBase entity, IEnumerable<int> labelNumbers, bool deleteEmptyContents = false, bool arrangeZoneLines = false)
         {
             foreach (int labelNumber in labelNumbers.ToList())
                 RemoveLabelEntity(entity, labelNumber, deleteEmptyContents, arrangeZoneLines);
         }
 
+        public void RemoveLabelEntity(EntityBase entity, int labelNumber, Guid zoneId)
+        {
+            RemoveLabelEntity(entity, new[] { labelNumber }, zoneId);
+        }
+
         /// <summary>
         /// Takes the entity out of the zone container with the zone id on each label.
         /// </summary>
-        public void RemoveLabelEntity(EntityBase entity, IEnumerable<int> labelNumbers, Guid zoneId, bool deleteEmptyContents, bool arrangeZoneLines)
+        public void RemoveLabelEntity(EntityBase entity, IEnumerable<int> labelNumbers, Guid zoneId, bool deleteEmptyContents = false, bool arrangeZoneLines = false)
         {
             foreach (int labelNumber in labelNumbers.ToList())
             {
@@ -303,6 +310,223 @@ namespace CymeNia.UDF
                 return;
 
             UdfLabelContentHelper.CreateDuplicateLineModeLabelContentsForData(this, fromLabelNumber, toLabelNumber, new List<int> { toLabelNumber });
+        }
+
+        #endregion
+
+        #region Labels
+
+        /// <summary>
+        /// The label with the given number; it is made when the region has none.
+        /// </summary>
+        public LabelContent CreateLabelContent(int labelNumber)
+        {
+            return LabelContents.CreateLabelContent(labelNumber);
+        }
+
+        /// <summary>
+        /// Puts an empty label at the number; that label and the ones after it move one number up.
+        /// </summary>
+        public LabelContent InsertLabel(int labelNumber)
+        {
+            ShiftLabels(labelNumber, 1);
+            return LabelContents.CreateLabelContent(labelNumber);
+        }
+
+        /// <summary>
+        /// Puts label <paramref name="toLabelNumber"/> in after the pattern of label
+        /// <paramref name="fromLabelNumber"/> (its length and blank copies of its zone containers).
+        /// </summary>
+        public LabelContent InsertLabelContent(int fromLabelNumber, int toLabelNumber)
+        {
+            return LabelContents.InsertLabelFromLabel(this, fromLabelNumber, toLabelNumber);
+        }
+
+        /// <summary>
+        /// Takes the label out of the region: its entities leave the region when they stand on no
+        /// other label, and the labels after it move one number down. Returns what the label held,
+        /// or null when the region has no such label.
+        /// </summary>
+        public RemovedContent DeleteLabel(int labelNumber)
+        {
+            LabelContent content = LabelContents.Find(labelNumber);
+            if (content == null)
+                return null;
+
+            var removed = new RemovedContent(labelNumber);
+            foreach (EntityBase entity in content.LabelEntities.ToList())
+            {
+                removed.LabelEntities.Add(new RemovedContent.RemovedEntity(entity, null));
+                content.LabelEntities.Remove(entity);
+                if (!entity.Contents.Any())
+                    LabelEntities.Remove(entity);
+            }
+
+            LabelContents.Remove(content);
+            ShiftLabels(labelNumber + 1, -1);
+            if (LabelContents.LastPrintableLabelNbr > 0 && LabelContents.LastPrintableLabelNbr >= labelNumber)
+                LabelContents.LastPrintableLabelNbr--;
+
+            return removed;
+        }
+
+        /// <summary>
+        /// Removes the labels among the numbers that show nothing (no entity, or only zone
+        /// containers whose lines are blank); the labels after each move one number down. With
+        /// <paramref name="keepLastEmptyLabel"/> one empty label after the last filled one is kept.
+        /// </summary>
+        public void RemoveEmptyLabelContents(IEnumerable<int> labelNumbers, bool keepLastEmptyLabel)
+        {
+            int lastFilled = LabelContents.Where(c => !IsEmptyLabel(c)).Select(c => c.LabelNumber).DefaultIfEmpty(-1).Max();
+            foreach (int labelNumber in labelNumbers.Distinct().OrderByDescending(n => n).ToList())
+            {
+                LabelContent content = LabelContents.Find(labelNumber);
+                if (content == null || !IsEmptyLabel(content))
+                    continue;
+                if (keepLastEmptyLabel && labelNumber == lastFilled + 1)
+                    continue;
+
+                DeleteLabel(labelNumber);
+            }
+        }
+
+        private static bool IsEmptyLabel(LabelContent content)
+        {
+            return content.LabelEntities.All(e => e is ZoneContainerEntity zone
+                && zone.LabelEntities.All(line => line is RichTextEntity text && string.IsNullOrEmpty(text.Value?.Text)));
+        }
+
+        /// <summary>
+        /// The label that holds the zone container.
+        /// </summary>
+        public LabelContent GetZoneContainerLabelContentNumber(ZoneContainerEntity zoneContainer)
+        {
+            return LabelContents.FirstOrDefault(c => c.LabelEntities.Contains(zoneContainer));
+        }
+
+        /// <summary>
+        /// The numbers of the labels the entity stands on, directly or inside a zone container.
+        /// </summary>
+        public IList<int> GetLabelEntityLabelContents(EntityBase entity)
+        {
+            return LabelContents.Where(c => c.LabelEntities.GetAllEntities().Contains(entity)).Select(c => c.LabelNumber).ToList();
+        }
+
+        /// <summary>
+        /// Puts the entities of each label, and those of the region, in drawing order (back to
+        /// front by z-order; entities with the same z-order keep their order).
+        /// </summary>
+        public void SortByZOrder()
+        {
+            foreach (LabelContent content in LabelContents)
+            {
+                List<EntityBase> sorted = content.LabelEntities.OrderBy(e => e.ZOrder).ToList();
+                for (int i = 0; i < sorted.Count; i++)
+                    content.LabelEntities.SetIndexToItem(i, sorted[i]);
+            }
+
+            List<EntityBase> sortedRegion = LabelEntities.OrderBy(e => e.ZOrder).ToList();
+            for (int i = 0; i < sortedRegion.Count; i++)
+                LabelEntities.SetIndexToItem(i, sortedRegion[i]);
+        }
+
+        private void ShiftLabels(int fromLabelNumber, int offset)
+        {
+            foreach (LabelContent content in LabelContents.Where(c => c.LabelNumber >= fromLabelNumber))
+                content.LabelNumber += offset;
+        }
+
+        #endregion
+
+        #region Data binding and links
+
+        /// <summary>
+        /// The entities of each label, by label number, counting the lines of zone containers.
+        /// </summary>
+        public Dictionary<int, List<EntityBase>> GetEntitiesByLabelNumber()
+        {
+            return LabelContents.ToDictionary(c => c.LabelNumber, c => c.LabelEntities.GetNonContainerEntities().ToList());
+        }
+
+        /// <summary>
+        /// The entities bound to the data scheme.
+        /// </summary>
+        public IEnumerable<EntityBase> GetDataAllBoundEntites(Guid dataSchemeId)
+        {
+            return LabelEntities.GetNonContainerEntities()
+                .Where(e => e is IDataBoundEntity bound && bound.IsDataBound && bound.DataSchemeId == dataSchemeId)
+                .ToList();
+        }
+
+        /// <summary>
+        /// The given entities and, for each bound to data, the entities of all labels filled from
+        /// the same data column of the same scheme (one per data row).
+        /// </summary>
+        public static EntityBase[] GetAllRelatedDataBoundEntites(Dictionary<int, List<EntityBase>> entitiesByLabelNumber, params EntityBase[] entities)
+        {
+            var related = new List<EntityBase>();
+            foreach (EntityBase entity in entities)
+            {
+                if (!related.Contains(entity))
+                    related.Add(entity);
+
+                if (!(entity is IDataBoundEntity bound) || !bound.IsDataBound || bound.DataSchemeId == Guid.Empty)
+                    continue;
+
+                foreach (EntityBase other in entitiesByLabelNumber.Values.SelectMany(v => v))
+                {
+                    if (other is IDataBoundEntity otherBound && otherBound.IsDataBound
+                        && otherBound.DataSchemeId == bound.DataSchemeId && otherBound.DataColumn == bound.DataColumn
+                        && other.GetType() == entity.GetType() && !related.Contains(other))
+                    {
+                        related.Add(other);
+                    }
+                }
+            }
+
+            return related.ToArray();
+        }
+
+        /// <summary>
+        /// The mirror linked entities of the region that stand on the given side.
+        /// </summary>
+        public IEnumerable<EntityBase> GetAllMirrorLinkedEntitiesOnTheSameSide(int side)
+        {
+            return LabelEntities.GetNonContainerEntities()
+                .Where(e => e.HasMirrorLinkedEntitiesKey() && e.GetMirroredSide() == side)
+                .ToList();
+        }
+
+        /// <summary>
+        /// The entities of the region whose format is linked.
+        /// </summary>
+        public IEnumerable<EntityBase> GetAllFormatLinkedEntities()
+        {
+            return LabelEntities.GetNonContainerEntities().Where(e => e.IsFormatLinkedEntity()).ToList();
+        }
+
+        /// <summary>
+        /// Takes each entity off all its labels and out of the region. With
+        /// <paramref name="removeEmptyContents"/> the labels left without entities are removed.
+        /// </summary>
+        public void RemoveLabelEntites(IEnumerable<EntityBase> entities, bool removeEmptyContents)
+        {
+            var labelNumbers = new List<int>();
+            foreach (EntityBase entity in entities.ToList())
+            {
+                labelNumbers.AddRange(GetLabelEntityLabelContents(entity));
+                RemoveLabelEntity(entity);
+            }
+
+            if (removeEmptyContents)
+            {
+                foreach (int labelNumber in labelNumbers.Distinct())
+                {
+                    LabelContent content = LabelContents.Find(labelNumber);
+                    if (content != null && content.LabelEntities.Count == 0)
+                        LabelContents.Remove(content);
+                }
+            }
         }
 
         #endregion

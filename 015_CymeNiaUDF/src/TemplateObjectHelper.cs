@@ -33,7 +33,7 @@ namespace CymeNia.UDF
 				return false;
 		}
 
-		public static bool IsStatic(EntityBase entity)
+		public static bool IsStatic(this EntityBase entity)
 		{
 			// An entity counts as static when it cannot be selected or when it is locked.
 			return !entity.CanSelect || entity.IsLocked;
@@ -65,7 +65,7 @@ namespace CymeNia.UDF
 			entity.SetProperty(DynamicPropertyConstants.Placeholder, value);
 		}
 
-		public static string GetTemplatePrompt(EntityWithDynamicProperties entity)
+		public static string GetTemplatePrompt(this EntityWithDynamicProperties entity)
 		{
 			if (entity.ContainsStringPropertyKey("TEMPLATE_PROMPT"))
 				return entity.GetStringProperty("TEMPLATE_PROMPT");
@@ -73,7 +73,7 @@ namespace CymeNia.UDF
 				return string.Empty;
 		}
         
-		public static void SetTemplatePrompt(EntityWithDynamicProperties entity, string value)
+		public static void SetTemplatePrompt(this EntityWithDynamicProperties entity, string value)
 		{
 			entity.SetProperty("TEMPLATE_PROMPT", value);
             // Rich text entities also get italic, centered hint text containing the prompt, at the
@@ -96,7 +96,7 @@ namespace CymeNia.UDF
             }
 		}
 
-		public static bool GetHasPickList(EntityWithDynamicProperties entity)
+		public static bool GetHasPickList(this EntityWithDynamicProperties entity)
 		{
 			bool value = false;
 			if (entity.ContainsBooleanPropertyKey("HAS_PICKLIST"))
@@ -107,7 +107,7 @@ namespace CymeNia.UDF
 			return value;
 		}
 
-		public static void SetHasPickList(EntityWithDynamicProperties entity, bool value)
+		public static void SetHasPickList(this EntityWithDynamicProperties entity, bool value)
 		{
 			entity.SetProperty("HAS_PICKLIST", value);
 		}
@@ -131,7 +131,7 @@ namespace CymeNia.UDF
             return retVal;
         }
 
-        public static IDictionary<string, IEnumerable<string>> GetPickList(EntityWithDynamicProperties entity)
+        public static IDictionary<string, IEnumerable<string>> GetPickList(this EntityWithDynamicProperties entity)
 		{
 			var value = new Dictionary<string, IEnumerable<string>>();
 			// Locales are stored in LOCALE joined by '|', with each list under PICKLIST_<locale>.
@@ -153,7 +153,7 @@ namespace CymeNia.UDF
 			return value;
 		}
 
-		public static void SetPickList(EntityWithDynamicProperties entity, IDictionary<string, IEnumerable<string>> value)
+		public static void SetPickList(this EntityWithDynamicProperties entity, IDictionary<string, IEnumerable<string>> value)
 		{
 			// This never sets HAS_PICKLIST to true. A non-empty value overwrites the listed
 			// locales but leaves other PICKLIST_ entries in place.
@@ -189,7 +189,7 @@ namespace CymeNia.UDF
 			}
 		}
 
-		public static string GetDefaultImagePath(EntityWithDynamicProperties entity)
+		public static string GetDefaultImagePath(this EntityWithDynamicProperties entity)
 		{
 			string value = "";
 			if (entity.ContainsStringPropertyKey("DEFAULT_IMAGE_PATH"))
@@ -200,22 +200,22 @@ namespace CymeNia.UDF
 			return value;
 		}
 
-		public static void SetDefaultImagePath(EntityWithDynamicProperties entity, string value)
+		public static void SetDefaultImagePath(this EntityWithDynamicProperties entity, string value)
 		{
 			entity.SetProperty("DEFAULT_IMAGE_PATH", value);
 		}
 
-        public static void SetCenterImageFlag(EntityWithDynamicProperties entity,bool value)
+        public static void SetCenterImageFlag(this EntityWithDynamicProperties entity,bool value)
         {
             entity.SetProperty(CENTER_IMAGE_FLAG, value);
         }
 
-        public static void SetMainRatioImageFlag(EntityWithDynamicProperties entity, bool value)
+        public static void SetMainRatioImageFlag(this EntityWithDynamicProperties entity, bool value)
         {
             entity.SetProperty("MAINTAIN_ASPECT_RATIO_IMAGE", value);
         }
 
-        public static bool GetMainRatioImageFlag(EntityWithDynamicProperties entity)
+        public static bool GetMainRatioImageFlag(this EntityWithDynamicProperties entity)
         {
             bool value = false;
             if (entity.ContainsBooleanPropertyKey("MAINTAIN_ASPECT_RATIO_IMAGE"))

@@ -13,4 +13,10 @@ public interface IDisplay
 
     /// <summary>Pixels per density-independent unit (the display density).</summary>
     double Scale { get; }
+
+    /// <summary>The height of the screen in pixels.</summary>
+    double Height { get; }
+
+    /// <summary>A length across in inches as density-independent units (inches times Xdpi over Scale).</summary>
+    double WidthRequestInInches(double inches);
 }

@@ -58,6 +58,12 @@ namespace PE.LabelProperties.PropertyHolders
 			}
 		}
 		private bool? maintainAspectRatio;
+
+		/// <summary>
+		/// Whether the image is the preprinted background of the label; its name is the key of that flag
+		/// on the entity.
+		/// </summary>
+		public bool? IsPrePrintedImage { get; set; }
 		#endregion Properties
 		
 		#region Methods

@@ -21,7 +21,7 @@ namespace CymeNia.UDF
                 {
                     writer.Write(content.LabelNumber);
                     writer.Write(content.OverrideLabelLength.HasValue);
-                    writer.Write(content.OverrideLabelLength ?? 0.0);
+                    writer.Write(content.OverrideLabelLength ?? 0);
                     writer.Write(content.LabelCopies);
                     writer.Write(content.LabelEntities.Count);
                     foreach (EntityBase entity in content.LabelEntities)
@@ -40,8 +40,8 @@ namespace CymeNia.UDF
                 {
                     LabelContent content = region.LabelContents.CreateLabelContent(reader.ReadInt32());
                     bool hasOverrideLength = reader.ReadBoolean();
-                    double overrideLength = reader.ReadDouble();
-                    content.OverrideLabelLength = hasOverrideLength ? overrideLength : (double?)null;
+                    int overrideLength = reader.ReadInt32();
+                    content.OverrideLabelLength = hasOverrideLength ? overrideLength : (int?)null;
                     content.LabelCopies = reader.ReadInt32();
 
                     int entityCount = reader.ReadInt32();

@@ -49,9 +49,25 @@ public static class DoubleExtensions
     /// A part dimension in inches as the whole ten-thousandths of an inch the label parts and the
     /// printer take: 4.25 gives 42500.
     /// </summary>
-    public static int PartDimensionInTenThousandths(double inches)
+    public static int PartDimensionInTenThousandths(this double inches)
     {
         return (int)Math.Round(inches * 10000.0);
+    }
+
+    /// <summary>
+    /// A parts database measure (ten-thousandths of an inch) in inches.
+    /// </summary>
+    public static double PartDimensionInInches(this double tenThousandths)
+    {
+        return tenThousandths / 10000.0;
+    }
+
+    /// <summary>
+    /// Inches as pixels of a device with the given resolution.
+    /// </summary>
+    public static double InchesToDots(this double inches, double dpi)
+    {
+        return inches * dpi;
     }
 
     public static double DegreesToRadians(this double degrees)

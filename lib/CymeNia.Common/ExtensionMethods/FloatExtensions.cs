@@ -11,6 +11,14 @@ public static class FloatExtensions
         return (float)((double)inches).InchesToDots();
     }
 
+    /// <summary>
+    /// The value rounded to a whole number.
+    /// </summary>
+    public static float Round(this float value)
+    {
+        return (float)Math.Round(value);
+    }
+
     public static float Round(this float value, int digits)
     {
         return (float)Math.Round(value, digits);

@@ -21,4 +21,12 @@ public static class IntExtensions
     {
         return Color.FromArgb(argb);
     }
+
+    /// <summary>
+    /// A parts database measure (whole ten-thousandths of an inch) in inches.
+    /// </summary>
+    public static double PartDimensionInInches(this int tenThousandths)
+    {
+        return tenThousandths / 10000.0;
+    }
 }

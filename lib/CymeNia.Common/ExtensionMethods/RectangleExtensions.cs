@@ -43,6 +43,44 @@ public static class RectangleExtensions
         return new PointF(rect.Right, rect.Bottom);
     }
 
+    public static PointF MiddleTop(this RectangleF rect)
+    {
+        return new PointF(rect.Left + rect.Width / 2f, rect.Top);
+    }
+
+    public static PointF MiddleBottom(this RectangleF rect)
+    {
+        return new PointF(rect.Left + rect.Width / 2f, rect.Bottom);
+    }
+
+    public static PointF MiddleLeft(this RectangleF rect)
+    {
+        return new PointF(rect.Left, rect.Top + rect.Height / 2f);
+    }
+
+    public static PointF MiddleRight(this RectangleF rect)
+    {
+        return new PointF(rect.Right, rect.Top + rect.Height / 2f);
+    }
+
+    public static RectangleF DotsToInches(this RectangleF rect)
+    {
+        return new RectangleF((float)(rect.X / DotsPerInch), (float)(rect.Y / DotsPerInch),
+            (float)(rect.Width / DotsPerInch), (float)(rect.Height / DotsPerInch));
+    }
+
+    /// <summary>
+    /// Whether <paramref name="inner"/> lies inside the rectangle once both are rounded to
+    /// <paramref name="digits"/> decimals, so that float noise at the edges does not count.
+    /// </summary>
+    public static bool ContainsWithRound(this RectangleF rect, RectangleF inner, int digits = 2)
+    {
+        return Math.Round(inner.Left, digits) >= Math.Round(rect.Left, digits)
+            && Math.Round(inner.Top, digits) >= Math.Round(rect.Top, digits)
+            && Math.Round(inner.Right, digits) <= Math.Round(rect.Right, digits)
+            && Math.Round(inner.Bottom, digits) <= Math.Round(rect.Bottom, digits);
+    }
+
     /// <summary>
     /// Multiplies position and size by the factors (a scale about the origin).
     /// </summary>

@@ -41,6 +41,12 @@ namespace Android.Graphics
         public bool ClipRect(RectF rect) { _canvas.ClipRect(rect.ToSk()); return true; }
         public bool ClipRect(float left, float top, float right, float bottom) { _canvas.ClipRect(new SkiaSharp.SKRect(left, top, right, bottom)); return true; }
 
+        public bool ClipRect(RectF rect, Region.Op op)
+        {
+            _canvas.ClipRect(rect.ToSk(), op == Region.Op.Difference ? SkiaSharp.SKClipOperation.Difference : SkiaSharp.SKClipOperation.Intersect);
+            return true;
+        }
+
         public bool ClipRect(Rect rect, Region.Op op)
         {
             _canvas.ClipRect(rect.ToSk(), op == Region.Op.Difference ? SkiaSharp.SKClipOperation.Difference : SkiaSharp.SKClipOperation.Intersect);

@@ -57,6 +57,8 @@ namespace Android.Graphics
         }
 
         public Color Color { get; set; } = Color.Black;
+        public PaintHinting Hinting { get; set; }
+        public bool LinearText { get; set; }
         public float StrokeWidth { get; set; }
         public bool AntiAlias { get; set; }
         public float TextSize { get; set; } = 12;

@@ -110,6 +110,8 @@ internal static class RenderTestServices
         public double Xdpi => Dpi;
         public double Ydpi => Dpi;
         public double Scale => 1;
+        public double Height => 0;
+        public double WidthRequestInInches(double inches) => inches * Xdpi;
         public bool IsiOS() => false;
     }
 }

@@ -74,6 +74,8 @@ internal static class UdfTestServices
         public double Xdpi => 96;
         public double Ydpi => 96;
         public double Scale => 1;
+        public double Height => 0;
+        public double WidthRequestInInches(double inches) => inches * Xdpi;
         public bool IsiOS() => false;
     }
 }

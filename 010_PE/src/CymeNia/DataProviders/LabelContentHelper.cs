@@ -1,6 +1,7 @@
 using CymeNia.UDF;
 using System.Collections.Generic;
 using System.Linq;
+using Region = CymeNia.UDF.Region;
 
 namespace CymeNia.DataProviders
 {

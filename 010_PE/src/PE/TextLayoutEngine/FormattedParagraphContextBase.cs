@@ -564,10 +564,10 @@ namespace PE.TextLayoutEngine
                     // computed during vertical layout. Default glyphs use adjustedY of zero.
                     switch (font.BaselineAlignment)
                     {
-                        case BaselineAlignment.Sub:
+                        case BaselineAlignment.Subscript:
                             adjustedY = textLine.SubScriptBaselineOffset;
                             break;
-                        case BaselineAlignment.Super:
+                        case BaselineAlignment.Superscript:
                             adjustedY = textLine.SuperScriptBaselineOffset;
                             break;
                     }
@@ -1118,7 +1118,7 @@ namespace PE.TextLayoutEngine
                         // This means that top and ascent have to be corrected after we compute them
                         // with the corrected glpyh Top and Bottom values.
 
-                        if (charInfo.CharBaselineAlignment == PE.UDF.Enumerations.BaselineAlignment.Default)
+                        if (charInfo.CharBaselineAlignment == PE.UDF.Enumerations.BaselineAlignment.Baseline)
                         {
                             // only characters on the normal baseline are considered here,
                             // super and sub scripts are left out of the normal font metrics.
@@ -1221,11 +1221,11 @@ namespace PE.TextLayoutEngine
 
                         switch (baselineAlignment)
                         {
-                            case BaselineAlignment.Sub:
+                            case BaselineAlignment.Subscript:
                                 adjustedBaseLine = subScriptOffset;
                                 adjustmentRequired = true;
                                 break;
-                            case BaselineAlignment.Super:
+                            case BaselineAlignment.Superscript:
                                 adjustedBaseLine = superScriptOffset;
                                 adjustmentRequired = true;
                                 break;
@@ -1310,10 +1310,10 @@ namespace PE.TextLayoutEngine
 
                         switch (baselineAlignment)
                         {
-                            case BaselineAlignment.Sub:
+                            case BaselineAlignment.Subscript:
                                 adjustedBaseLine = subScriptOffset;
                                 break;
-                            case BaselineAlignment.Super:
+                            case BaselineAlignment.Superscript:
                                 adjustedBaseLine = superScriptOffset;
                                 break;
                         }

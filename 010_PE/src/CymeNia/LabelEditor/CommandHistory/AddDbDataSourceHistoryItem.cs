@@ -11,7 +11,7 @@ using CymeNia.UDF.Databinding;
 
 namespace CymeNia.LabelEditor.CommandHistory;
 
-public class AddDbDataSourceHistoryItem : IHistoryItemEx
+public class AddDbDataSourceHistoryItem : IHistoryItemEx, IHistoryAffectedLabels
 {
     #region Constructors
 

@@ -17,6 +17,7 @@ internal class ChangeBlock : IDisposable
         ExceptionHelper.EnsureArgumentNotNull(editorSurface, nameof(editorSurface));
 
         EditorSurface = editorSurface;
+        CurrentRegion = editorSurface.ActiveRegion;
         editorSurface.BeginChange(this);
 
         // Read after BeginChange so the block gets the history item opened for this change.
@@ -30,6 +31,11 @@ internal class ChangeBlock : IDisposable
     public EditorSurface EditorSurface { get; }
 
     public IHistoryItem HistoryItem { get; }
+
+    /// <summary>
+    /// The region the editor worked on when the block was opened.
+    /// </summary>
+    public CymeNia.UDF.Region CurrentRegion { get; }
 
     #endregion
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CymeNia.UDF;
 using CymeNia.UDF.Extensions;
+using Region = CymeNia.UDF.Region;
 
 namespace CymeNia.LabelEditor.CommandHistory;
 

@@ -146,6 +146,11 @@ namespace CymeNia.LabelEditor.CommandHistory
 
         private bool IsTopOfNesting => _nestingDepthsBuffer.Count == 0;
 
+        /// <summary>
+        /// The change blocks open at present, in the order they were opened.
+        /// </summary>
+        internal IEnumerable<ChangeBlock> ChangeBlocks => _nestingDepthsBuffer.Keys.OfType<ChangeBlock>();
+
         private void AddNestingLevel(object levelOwnerId)
         {
             // A caller not yet present starts at depth zero, so its first block sets it to 1.

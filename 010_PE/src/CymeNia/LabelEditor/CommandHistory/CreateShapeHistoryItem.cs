@@ -7,6 +7,7 @@ using CymeNia.DataProviders;
 using System.Collections.ObjectModel;
 
 // ReSharper disable once CheckNamespace
+using Region = CymeNia.UDF.Region;
 namespace CymeNia.LabelEditor.CommandHistory
 {
     /// <summary>
@@ -157,7 +158,7 @@ namespace CymeNia.LabelEditor.CommandHistory
 
                     // Lines are added before arranging so the restored entity has a line to sit
                     // on.
-                    zoneContainer.AddRemoveLinesToStackedText(addLines: true);
+                    zoneContainer.AddRemoveLinesToStackedText(true);
                     zoneContainer.ArrangeTextItems();
                 }
                         

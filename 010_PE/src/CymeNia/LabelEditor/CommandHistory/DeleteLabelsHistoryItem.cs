@@ -3,6 +3,7 @@ using PE.LabelEditor.Mobile;
 using CymeNia.UDF;
 
 // ReSharper disable once CheckNamespace
+using Region = CymeNia.UDF.Region;
 namespace CymeNia.LabelEditor.CommandHistory
 {
     /// <summary>

@@ -5,6 +5,7 @@ using CymeNia.UDF.Databinding;
 using CymeNia.UDF.Extensions;
 using System.Collections.ObjectModel;
 using PE.LabelEditor.Mobile.ExtensionMethods;
+using Region = CymeNia.UDF.Region;
 
 namespace CymeNia.LabelEditor.CommandHistory
 {
@@ -12,7 +13,7 @@ namespace CymeNia.LabelEditor.CommandHistory
     /// Undo step for deleting one or more entities; undo puts each one back in its region and
     /// restores its data column, redo removes them again.
     /// </summary>
-    public class DeleteSelectionHistoryItem : IHistoryItemEx
+    public class DeleteSelectionHistoryItem : IHistoryItemEx, IHistoryAffectedLabels
     {
         private readonly DeletedEntity[] _deletedEntities;
         private readonly bool _deleteDuplicateLines;

@@ -74,7 +74,7 @@ namespace CymeNia.LabelEditor.CommandHistory
                 if (labelWiremarkState.IsWiremarkMode && !zoneEntity.IsWiremarked)
                     zoneEntity.StartWireMark();
                 else if (!labelWiremarkState.IsWiremarkMode && zoneEntity.IsWiremarked)
-                    zoneEntity.StopWireMark(raiseEvent: false);
+                    zoneEntity.StopWireMark(false);
 
             }
         }

@@ -1,5 +1,6 @@
 using CymeNia.UDF;
 using System.Drawing;
+using PointF = System.Drawing.PointF;
 
 namespace CymeNia.LabelEditor.CommandHistory
 {

@@ -13,7 +13,7 @@ namespace CymeNia.LabelEditor.CommandHistory
     /// Undo step for property edits. States are keyed by entity ID so they can be matched to the
     /// entities present when undo or redo runs.
     /// </summary>
-    public class PropertiesChangedHistoryItem : IHistoryItemEx
+    public class PropertiesChangedHistoryItem : IHistoryItemEx, IHistoryAffectedLabels
     {
         private readonly IDictionary<Guid, IEntityProperties> _previousState;
         private readonly IDictionary<Guid, IEntityProperties> _newState;

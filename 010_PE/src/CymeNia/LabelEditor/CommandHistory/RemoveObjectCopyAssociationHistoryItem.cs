@@ -28,10 +28,10 @@ namespace CymeNia.LabelEditor.CommandHistory
             if (!(_sourceEntity is EntityWithDynamicProperties dp))
                 return;
 
-            dp.SetProperty(Constants.DATA_OBJECTCOPIEDIDKEY, _objectCopySetId.ToString());
+            dp.SetProperty(UdfPropertyKeys.ObjectCopyIdKey, _objectCopySetId.ToString());
             // Undo restores the link with layout type None, not whatever layout type the entity
             // had before removal.
-            dp.SetProperty(Constants.DATA_OBJECTCOPYLAYOUTTYPEKEY, ObjectCopyLayoutType.None.ToString());
+            dp.SetProperty(UdfPropertyKeys.ObjectCopyLayoutTypeKey, ObjectCopyLayoutType.None.ToString());
         }
 
         public void Redo()
@@ -39,8 +39,8 @@ namespace CymeNia.LabelEditor.CommandHistory
             if (!(_sourceEntity is EntityWithDynamicProperties dp))
                 return;
 
-            dp.RemoveStringProperty(Constants.DATA_OBJECTCOPIEDIDKEY);
-            dp.RemoveStringProperty(Constants.DATA_OBJECTCOPYLAYOUTTYPEKEY);
+            dp.RemoveStringProperty(UdfPropertyKeys.ObjectCopyIdKey);
+            dp.RemoveStringProperty(UdfPropertyKeys.ObjectCopyLayoutTypeKey);
         }
     }
 }

@@ -1,5 +1,6 @@
 using PE.LabelEditor.Mobile;
 using CymeNia.UDF;
+using Region = CymeNia.UDF.Region;
 
 namespace CymeNia.LabelEditor.CommandHistory
 {

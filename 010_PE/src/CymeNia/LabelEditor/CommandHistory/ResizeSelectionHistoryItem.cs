@@ -4,7 +4,6 @@ using CymeNia.UDF;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using CymeNia.LabelEditor.ShapeInterfaceExtensionMethods;
 
 namespace CymeNia.LabelEditor.CommandHistory
 {

@@ -2,6 +2,8 @@ using CymeNia.UDF;
 using System;
 using System.Drawing;
 using System.Runtime.CompilerServices;
+using PointF = System.Drawing.PointF;
+using SizeF = System.Drawing.SizeF;
 
 namespace CymeNia.LabelEditor.CommandHistory
 {

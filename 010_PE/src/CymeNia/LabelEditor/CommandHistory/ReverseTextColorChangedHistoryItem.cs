@@ -4,6 +4,7 @@ using PE.LabelEditor.Mobile;
 using System.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using Color = System.Drawing.Color;
 
 namespace CymeNia.LabelEditor.CommandHistory
 {

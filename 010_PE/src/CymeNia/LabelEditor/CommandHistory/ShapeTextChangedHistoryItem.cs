@@ -70,7 +70,7 @@ namespace CymeNia.LabelEditor.CommandHistory
                     EditorSurface.NotifyShapesOfPropertyChange(new[] { entity });
                     // Lines are added or removed before ArrangeTextItems positions them; reversing
                     // this would arrange a stale line set.
-                    containerEntity.AddRemoveLinesToStackedText(rearrange: true);
+                    containerEntity.AddRemoveLinesToStackedText(true);
                     containerEntity.ArrangeTextItems();
                     EditorSurface.NotifyShapesOfPropertyChange(containerEntity.LabelEntities);
                 }
@@ -98,7 +98,7 @@ namespace CymeNia.LabelEditor.CommandHistory
                     }
                     
                     EditorSurface.NotifyShapesOfPropertyChange(new[] { entity });
-                    containerEntity.AddRemoveLinesToStackedText(rearrange: true);
+                    containerEntity.AddRemoveLinesToStackedText(true);
                     containerEntity.ArrangeTextItems();
                     EditorSurface.NotifyShapesOfPropertyChange(containerEntity.LabelEntities);
                 }

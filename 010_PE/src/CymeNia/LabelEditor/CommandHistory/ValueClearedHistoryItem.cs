@@ -6,6 +6,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.ExtensionMethods;
+using Region = CymeNia.UDF.Region;
 
 namespace CymeNia.LabelEditor.CommandHistory
 {
@@ -31,7 +32,7 @@ namespace CymeNia.LabelEditor.CommandHistory
             public Guid? ZoneId { get; }
             public bool DeleteEmptyContentsOnRedo { get; set; } = true;
 
-            public ClearedEntity(Region region, EntityBase entity, int labelNumber, Guid? zoneId)
+            public ClearedEntity(Region region, EntityBase entity, int labelNumber, Guid? zoneId = null)
             {
                 // Only these two entity types carry a value this step can store and restore;
                 // anything else fails at once.
@@ -89,7 +90,7 @@ namespace CymeNia.LabelEditor.CommandHistory
                             if (label is null || !label.LabelEntities.Contains(zoneContainer))
                                 EditorSurface.ActiveRegion.AddLabelEntity(zoneContainer, clearedEntity.LabelNumber);
 
-                            EditorSurface.NotifyShapesOfPropertyChange(entity);
+                            EditorSurface.NotifyShapesOfPropertyChange(new[] { entity });
 
                             if (zoneContainer.IsWiremarked)
                             {
@@ -101,7 +102,7 @@ namespace CymeNia.LabelEditor.CommandHistory
 
                             // Lines are added back before arranging so the stacked text has room
                             // for the restored value.
-                            zoneContainer.AddRemoveLinesToStackedText(addLines: true);
+                            zoneContainer.AddRemoveLinesToStackedText(true);
 
                             zoneContainer.ArrangeTextItems();
 
@@ -141,9 +142,9 @@ namespace CymeNia.LabelEditor.CommandHistory
                             if (zoneContainer.IsWiremarked)
                                 zoneContainer.UpdateWiremarkLinkedEntitiesText(entity);
 
-                            EditorSurface.NotifyShapesOfPropertyChange(entity);
+                            EditorSurface.NotifyShapesOfPropertyChange(new[] { entity });
 
-                            zoneContainer.AddRemoveLinesToStackedText(addLines: true);
+                            zoneContainer.AddRemoveLinesToStackedText(true);
 
                             zoneContainer.ArrangeTextItems();
 

@@ -1,10 +1,8 @@
-using GARVARO.LabelEditor.Mobile.Enums;
+using PE.LabelEditor.Mobile.Enums;
 using System.Linq;
-using GARVARO.LabelEditor.Mobile.Extensions;
-using GARVARO.LabelEditor.Mobile.Shapes;
-using GARVARO.LabelEditor.Mobile.Tools;
-using GARVARO.LabelEditor.Mobile.Utility_Classes;
-using GARVARO.Renderers.Skia.NET.Maui;
+using PE.LabelEditor.Mobile.Shapes;
+using PE.LabelEditor.Mobile.Tools;
+using PE.LabelEditor.Mobile.Utility_Classes;
 using CymeNia.UDF.Extensions;
 using System;
 using System.Collections.Generic;
@@ -12,28 +10,24 @@ using System.Drawing;
 using System.IO;
 using Microsoft.Maui.Controls.Shapes;
 using CommunityToolkit.Mvvm.Messaging;
-using GARVARO.Common.Utilities;
-using GARVARO.LabelEditor.Mobile.ActionPanel;
-using GARVARO.LabelEditor.Mobile.AppUtility;
-using GARVARO.LabelEditor.Mobile.AppUtility.Graphics;
-using GARVARO.LabelEditor.Mobile.Dialogs;
-using GARVARO.LabelEditor.Mobile.ExtensionMethods;
-using GARVARO.LabelEditor.Mobile.Messages;
-using GARVARO.LabelEditor.Mobile.Properties;
+using PE.LabelEditor.Mobile.ExtensionMethods;
+using PE.LabelEditor.Mobile.Messages;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelEditor;
 using CymeNia.LabelEditor.CommandHistory;
 using CymeNia.LabelPartsDB;
 using CymeNia.UDF;
 #if ANDROID
-using GARVARO.LabelEditor.Mobile.Platforms.Android;
+using PE.LabelEditor.Mobile.Platforms.Android;
 using Microsoft.Maui.Platform;
 using View = Microsoft.Maui.Controls.VisualElement;
 #elif IOS
 using GARVARO.LabelEditor.Mobile.Platforms.iOS;
 #endif
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
+using PointF = System.Drawing.PointF;
 
-namespace GARVARO.LabelEditor.Mobile
+namespace PE.LabelEditor.Mobile
 {
     public partial class EditorSurface
     {
@@ -100,7 +94,7 @@ namespace GARVARO.LabelEditor.Mobile
             }
 
             // Align the shape vertically with the first output zone
-            foreach (var zone in label?.Zones.Where(z => z.Type == ZoneType.Output) ?? Enumerable.Empty<ZoneItem>())
+            foreach (var zone in label?.Zones.Where(z => z.Type == ZoneType.Printable) ?? Enumerable.Empty<ZoneItem>())
             {
                 var newLocation = new PointF
                 {
@@ -326,7 +320,7 @@ namespace GARVARO.LabelEditor.Mobile
             {
                 normalShape = tool.CreateDateTimeShape(label, defaultBoundsInInches, dateTime, dateTimeFormatString, PartInfo.ColumnsPerSheet, refreshDateTimeOnOpen, refreshDateTimeOnPrint, GetDefaultProperties());
 
-                foreach (var zone in label.Zones.Where(z => z.Type == ZoneType.Output))
+                foreach (var zone in label.Zones.Where(z => z.Type == ZoneType.Printable))
                 {
                     var newLocation = new PointF
                     {
@@ -438,7 +432,7 @@ namespace GARVARO.LabelEditor.Mobile
                             // Add new one to the empty position
                             zoneContainer.LabelEntities.Insert(cloneOfBackupEntity.LineNumber, cloneOfBackupEntity);
 
-                            if (zoneContainer.VerticalAlignment == GARVARO.UDF.Enumerations.VerticalAlignment.Stretch)
+                            if (zoneContainer.VerticalAlignment == PE.UDF.Enumerations.VerticalAlignment.Stretch)
                             {
                                 zoneContainer.AddRemoveLinesToStackedText();
                             }

@@ -5,7 +5,6 @@ using Android.OS;
 using PE.LabelEditor.Renderers.Droid;
 using PE.Renderers;
 using PE.TextLayoutEngine;
-using PE.TextLayoutEngine.StaticLayoutEngine;
 using PE.TextRendering.Droid;
 using PE.UDF.Enumerations;
 using CymeNia.Common;
@@ -14,6 +13,7 @@ using SharedCommonUtilities;
 using CymeNia.Common.Framework.ExtensionMethods;
 using System.Linq;
 using CymeNia.Logging;
+using Rect = Android.Graphics.Rect;
 
 namespace PE.Droid.TextLayoutEngine
 {

@@ -21,7 +21,7 @@ public static class BarcodeLayoutHelper {
         if (barCodeEntity.IsTemplate) {
             // Only top-center anchored templates are shifted; X moves to keep the old center and Y
             // stays.
-            if (barCodeEntity.RotationAnchor == PositionPoint.TopCenter) {
+            if (barCodeEntity.RotationAnchor == PositionPoint.TopMiddle) {
                 barCodeEntity.Position = new PointF((float) (center.X - barCodeEntity.Width / 2), barCodeEntity.Position.Y);
             }
         }

@@ -372,7 +372,7 @@ public partial class EditorControl : ContentView
             if (activeLabelContent != null 
                 && activeLabelContent.OverrideLabelLength.HasValue
                 && zoomType == ZoomType.Both
-                && EditorSurfaceInstance.PartInfo.OutputOrientation == LabelOutputOrientation.Across 
+                && EditorSurfaceInstance.PartInfo.OutputOrientation == LabelOutputOrientation.Landscape 
                 && EditorSurfaceInstance.CurrentSelectedLabelSurface != null)
             {
                 // OverrideLabelLength is in ten-thousandths of an inch. Example: 25000 gives 2.5
@@ -385,7 +385,7 @@ public partial class EditorControl : ContentView
                 EditorSurfaceInstance.WidthRequest = editorSurfaceWidth;
                 currentSelectedLabelSurface = null;
             }
-            else if(EditorSurfaceInstance.Children.Count > 0 && EditorSurfaceInstance.DrawMode == DrawMode.Canvas && EditorSurfaceInstance.PartInfo.OutputOrientation == LabelOutputOrientation.Across)
+            else if(EditorSurfaceInstance.Children.Count > 0 && EditorSurfaceInstance.DrawMode == DrawMode.Print && EditorSurfaceInstance.PartInfo.OutputOrientation == LabelOutputOrientation.Landscape)
             {
                 //Rotate 90 degrees when in canvas and output is across (this physically rotates the image not the output orientation)
                 editorSurfaceWidth = EditorSurfaceInstance.Content.Height;
@@ -395,7 +395,7 @@ public partial class EditorControl : ContentView
             // In printer emulation, each column adds a horizontal gap and the width covers every
             // column. Example: a 300-dot label, a 20 gap and 3 columns give 960. The gap value is
             // in inches and is added unconverted to a width in screen dots.
-            if (EditorSurfaceInstance.DrawMode == DrawMode.EmulatePrinter)
+            if (EditorSurfaceInstance.DrawMode == DrawMode.Print)
             {
                 //We are zooming with extra margins to zoom to fit all, so calculate zoom without including extra blank space between labels,
                 //then add in extra blank space away
@@ -718,7 +718,7 @@ public partial class EditorControl : ContentView
         // to screen dots, plus the left and right label offsets.
         if (labelContent != null 
             && labelContent.OverrideLabelLength.HasValue
-            && EditorSurfaceInstance.PartInfo.OutputOrientation == LabelOutputOrientation.Across 
+            && EditorSurfaceInstance.PartInfo.OutputOrientation == LabelOutputOrientation.Landscape 
             && EditorSurfaceInstance.CurrentSelectedLabelSurface != null)
         {
             labelWidth = (labelContent.OverrideLabelLength.Value / 10000.0).InchesToScreenDots();
@@ -726,7 +726,7 @@ public partial class EditorControl : ContentView
             labelWidth += currentSelectedLabelSurface.LabelOffsetLeft +
                           currentSelectedLabelSurface.LabelOffsetRight;
         }
-        else if(EditorSurfaceInstance.Children.Count > 0 && EditorSurfaceInstance.DrawMode == DrawMode.Canvas && EditorSurfaceInstance.PartInfo.OutputOrientation == LabelOutputOrientation.Across)
+        else if(EditorSurfaceInstance.Children.Count > 0 && EditorSurfaceInstance.DrawMode == DrawMode.Print && EditorSurfaceInstance.PartInfo.OutputOrientation == LabelOutputOrientation.Landscape)
         {
             //Rotate 90 degrees when in canvas and output is across (this physically rotates the image not the output orientation)
             labelWidth = EditorSurfaceInstance.Content.Height;

@@ -1,31 +1,21 @@
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
-using PE.Fonts.Utilities;
-using PE.LabelEditor.Mobile.Commands;
 using PE.LabelEditor.Mobile.Enums;
 using PE.LabelEditor.Mobile.ExtensionMethods;
-using PE.LabelEditor.Mobile.Functions;
-using PE.LabelEditor.Mobile.LabelPartsDb.Repo;
 using PE.LabelEditor.Mobile.Messages;
-using PE.LabelEditor.Mobile.Pages;
 using PE.LabelEditor.Mobile.Renderers;
 using PE.LabelEditor.Mobile.Shapes;
 using PE.LabelEditor.Mobile.Utility_Classes;
-using PE.LabelEditor.Mobile.Utility_Classes.DataSource;
-using PE.LabelEditor.Mobile.ViewModels;
-using PE.LabelEditor.Mobile.ViewModels.RegionTabViewModels;
 using PE.LabelProperties;
-using PE.PrinterServices.Models;
-using PE.PrinterServices.Utilities;
 using PE.Renderers;
 using CymeNia.Common;
 using CymeNia.Common.ExtensionMethods;
-using CymeNia.Common.Model;
 using CymeNia.LabelEditor.CommandHistory;
-using CymeNia.Printing.SPLM;
 using CymeNia.UDF;
 using CymeNia.UDF.Extensions;
 using TextAlignment = Microsoft.Maui.TextAlignment;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
+using Region = CymeNia.UDF.Region;
 
 namespace PE.LabelEditor.Mobile;
 
@@ -288,15 +278,11 @@ public partial class EditorSurface : ContentView, IEditorSurface
                 rescaleFactor = thumbnailHeightInPixels / iWidth;
 
 
-            dc.PushTransform(new ScaleTransform
-            {
-                ScaleX = rescaleFactor,
-                ScaleY = rescaleFactor
-            });
+            dc.PushTransform(new ScaleTransform(rescaleFactor, rescaleFactor, 0, 0));
 
 
             var renderer = new LabelRenderer();
-            renderer.Render(dc, label, DrawMode.Normal, iWidth, iHeight);
+            renderer.Render(dc, label, DrawMode.Preview, iWidth, iHeight);
 
             // Preprinted graphics sort first so they are drawn underneath everything else, and the
             // remaining entities follow in ZOrder.
@@ -321,7 +307,7 @@ public partial class EditorSurface : ContentView, IEditorSurface
                 }
 
                 renderOverride.OverrideShowLinemodeLines = true;
-                labelEntityRenderer?.Render(dc, entityBase, DrawMode.Hit, renderOverride);
+                labelEntityRenderer?.Render(dc, entityBase, DrawMode.Print, renderOverride);
             }
 
             // Pop balances the scale PushTransform above, so it must happen before rendering is

@@ -12,35 +12,26 @@ using PE.LabelEditor.Mobile.Utility_Classes;
 using PE.PrinterServices;
 using CymeNia.Common;
 using CymeNia.Common.ExtensionMethods;
-using CymeNia.Common.LanguageResourceHelper;
-using CymeNia.Common.LanguageResourceHelper.ResourceProviders;
 using CymeNia.LabelEditor;
 using CymeNia.LabelEditor.CommandHistory;
-using CymeNia.LabelEditor.Commands;
-using CymeNia.LabelEditor.Extensions;
 using CymeNia.Logging;
 using CymeNia.UDF;
 using CymeNia.UDF.Databinding;
 using CymeNia.UDF.Databinding.CombinedFields;
 using PE.UDF.Enumerations;
 using CymeNia.UDF.Extensions;
-using CymeNia.UDF.Serializer;
 using SharedCommonUtilities;
 using Label = PE.LabelEditor.Mobile.Label;
 using UdfRegion = CymeNia.UDF.Region;
 using UdfPolyPolyLineEntity = CymeNia.UDF.PolyPolyLineEntity;
 using LabelOutputOrientation = CymeNia.LabelPartsDB.LabelOutputOrientation;
-using PE.LabelPartsDb;
-using PE.LabelPartsDb.LimitInterfaces;
-using PE.PaperLengthInfo;
 using CymeNia.LabelPartsDB;
 using PE.Renderers;
 using PE.LabelProperties;
-using CymeNia.LabelPartsDB.ExtensionMethods;
-using CymeNia.UDF.EntityInterfaces;
 // ReSharper disable ExcessiveIndentation
 // ReSharper disable LoopCanBeConvertedToQuery
 #pragma warning disable 618
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
 
 namespace PE.LabelEditor.Mobile;
 

@@ -8,25 +8,17 @@ using CymeNia.BuildUDF;
 using CymeNia.LabelEditor.CommandHistory;
 using PE.LabelEditor.Mobile.Messages;
 using PE.LabelEditor.Mobile.ExtensionMethods;
-using PE.LabelEditor.Mobile.Models;
 using CymeNia.UDF;
 using CymeNia.UDF.Extensions;
 using UDFExtensionMethods = CymeNia.UDF.Extensions;
 using Region = CymeNia.UDF.Region;
-using PE.Common.Framework.FileHandling;
-using PE.Common.Framework.Logging;
 using CymeNia.Common;
 using CymeNia.Common.ExtensionMethods;
-using CymeNia.Common.IoC.Logging;
-using CymeNia.Fonts;
-using CymeNia.Fonts.SealFonts;
 using CymeNia.LabelPartsDB;
 using PE.LabelProperties;
 using PE.LabelProperties.PropertyHolders;
 using PE.Renderers.AutoFit;
 using PE.Renderers;
-using PE.Renderers.Font;
-using ColorConverter = CymeNia.UDF.ColorConverter;
 using CymeNia.Logging;
 
 namespace PE.LabelEditor.Mobile
@@ -52,7 +44,7 @@ namespace PE.LabelEditor.Mobile
 		{
 			// Pinch zoom is forwarded only in continuous display.
 			if (CurrentDisplayType ==
-				Enums.DisplayType.Continuous && LabelPinchGestureCommand != null && LabelPinchGestureCommand.CanExecute(e))
+				Enums.DisplayType.PrintPreview && LabelPinchGestureCommand != null && LabelPinchGestureCommand.CanExecute(e))
 				LabelPinchGestureCommand?.Execute(e);
 		}
 
@@ -98,7 +90,7 @@ namespace PE.LabelEditor.Mobile
 			{
 				try
 				{
-					SelectionPropertiesInstance.ApplyChanges(canAutoUpdate: false);
+					SelectionPropertiesInstance.ApplyChanges();
 				}
 				catch (Exception ex)
 				{
@@ -452,7 +444,7 @@ namespace PE.LabelEditor.Mobile
 
 					// Lines are added or removed with spacing kept unless alignment changed, which
 					// is when spacing was already moved above.
-					zoneContainerEntity.AddRemoveLinesToStackedText(!refreshSpacing, autoArrangeText: false);
+					zoneContainerEntity.AddRemoveLinesToStackedText(!refreshSpacing);
 
 					zoneContainerEntity.ArrangeTextItems();
 				}

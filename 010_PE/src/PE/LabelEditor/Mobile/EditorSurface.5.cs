@@ -1,26 +1,17 @@
 using CommunityToolkit.Mvvm.Messaging;
-using GarneMexADO;
-using PE.Common.Framework;
-using PE.Fonts.Abstraction;
-using PE.LabelEditor.Mobile.BarcodeData;
-using PE.LabelEditor.Mobile.Common;
 using PE.LabelEditor.Mobile.Enums;
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Handles;
-using PE.LabelEditor.Mobile.Helpers;
 using PE.LabelEditor.Mobile.Messages;
 using PE.LabelEditor.Mobile.Shapes;
 using PE.LabelProperties;
 using PE.LabelProperties.PropertyHolders;
 using PE.Renderers;
-using PE.UDF.RenderRecords;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelEditor.CommandHistory;
 using CymeNia.LabelPartsDB;
 using CymeNia.UDF;
 using CymeNia.UDF.Extensions;
-using CymeNia.UDF.RenderRecords;
-using SharedCommonUtilities.Utitlities;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using Point = System.Drawing.Point;
@@ -29,29 +20,17 @@ using Color = System.Drawing.Color;
 using Region = CymeNia.UDF.Region;
 using static PE.LabelEditor.Mobile.Shapes.ShapeBase;
 using static PE.LabelEditor.Mobile.EditorControl;
-using static PE.LabelEditor.Mobile.Common.CommonFunctions;
 using static CymeNia.UDF.MakeCoreEntities;
-using static PE.LabelEditor.Mobile.Enums.EntityType;
 using static CymeNia.UDF.EntityFactory;
-using PE.LabelEditor.Mobile.Interfaces;
-using PE.LabelEditor.Resources;
-using SharedCommonUtilities.LabelPartsDatabase;
-using static PE.LabelEditor.Mobile.Enums.EditorAction;
-using CymeNia.Common.Enums;
 using System.Linq;
-using PE.LabelEditor.Mobile.LabelEditors;
-using PE.LabelProperties.Extensions;
-using PE.Renderers.Abstraction;
-using CymeNia.LabelEditor.LabelEditors;
 using static CymeNia.UDF.EntityBaseExtensions;
-using DrawablesFactory = PE.Renderers.DrawablesFactory;
 
 namespace PE.LabelEditor.Mobile
 {
     public partial class EditorSurface : ContentView, IEditorSurface
     {
         public static readonly BindableProperty DrawModeProperty =
-            BindableProperty.Create(nameof(DrawMode), typeof(DrawMode), typeof(EditorSurface), DrawMode.Select);
+            BindableProperty.Create(nameof(DrawMode), typeof(DrawMode), typeof(EditorSurface), DrawMode.Design);
 
         public static readonly BindableProperty LabelSurfaceVerticalSpacingProperty =
             BindableProperty.Create(nameof(LabelSurfaceVerticalSpacing), typeof(double), typeof(EditorSurface), 5.0,
@@ -77,7 +56,7 @@ namespace PE.LabelEditor.Mobile
             // Resizing needs both the auto-size setting and a part whose repeat length can
             // auto-update; portrait continuous parts are never resized here.
             if(!(AllowResizeLabelOnAutoSize && PartInfo.CanAutoUpdateRepeatLength())) return;
-            if (PartInfo.OutputOrientation == LabelOutputOrientation.PortraitContinuous)
+            if (PartInfo.OutputOrientation == LabelOutputOrientation.Portrait)
                 return;
 
             if (IsLineMode)
@@ -188,7 +167,7 @@ namespace PE.LabelEditor.Mobile
             if (links.Any())
             {
                 ResizeContinuousFitToContentLabelContents();
-                WeakReferenceMessenger.Default.Send(new EditorDesignChangedMessage());
+                WeakReferenceMessenger.Default.Send(new EditorDesignChangedMessage(-1));
             }
         }
 
@@ -346,7 +325,7 @@ namespace PE.LabelEditor.Mobile
             if (properties?.LabelEntityProperties.ForeColor != null)
                 entity.ForeColor = entity.BackColor = properties.LabelEntityProperties.ForeColor.Value;
 
-            AddEntityToRegion(entity, r);
+            entity.AddEntityToRegion(r);
             entity.LineThickness = frameWidthInInches;
             SetFrameEntityProperties(FrameTypes.RectangleFrame, entity);
             return entity;
@@ -373,7 +352,7 @@ namespace PE.LabelEditor.Mobile
             if (properties?.LabelEntityProperties.ForeColor != null)
                 entity.ForeColor = entity.BackColor = properties.LabelEntityProperties.ForeColor.Value;
             SetFrameEntityProperties(FrameTypes.RoundedRectangleFrame, entity);
-            AddEntityToRegion(entity, r);
+            entity.AddEntityToRegion(r);
             return entity;
         }
 
@@ -398,7 +377,7 @@ namespace PE.LabelEditor.Mobile
             double width;
             double height;
 
-            if (PartInfo.OutputOrientation == LabelOutputOrientation.PortraitContinuous)
+            if (PartInfo.OutputOrientation == LabelOutputOrientation.Portrait)
             {
                 width = lp.width.PartDimensionInInches() - padding * 2;
                 height = lp.height.PartDimensionInInches() - padding * 2;
@@ -513,7 +492,7 @@ namespace PE.LabelEditor.Mobile
             public Guid? ZoneId { get; }
             public int? LineNumberOfLastOriginalText { get; }
 
-            public EntityInfo(EntityBase entity, int labelNumber, Guid? zoneId, int? lineNumberOfLastOriginalText)
+            public EntityInfo(EntityBase entity, int labelNumber, Guid? zoneId = null, int? lineNumberOfLastOriginalText = null)
             {
                 Entity = entity;
                 LabelNumber = labelNumber;

@@ -3,31 +3,24 @@ using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using PE.BarcodeLibrary;
 using PE.LabelEditor.Mobile.ExtensionMethods;
-using PE.LabelEditor.Mobile.Helper;
-using PE.LabelEditor.Mobile.LabelProperties;
 using PE.LabelEditor.Mobile.Messages;
 using PE.LabelEditor.Mobile.Shapes;
-using PE.LabelEditor.Mobile.Services;
-using PE.LabelEditor.Mobile.Utils;
 using PE.LabelProperties;
 using PE.LabelProperties.PropertyHolders;
 using PE.UDF.Enumerations;
 using PE.Renderers;
-using PE.LabelEditor.Mobile.ViewModels;
 using CymeNia.LabelEditor.CommandHistory;
-using CymeNia.LabelEditor.Services;
-using ImageProcessing.SkiaSharp;
 using CymeNia.LabelPartsDB;
 using CymeNia.UDF;
 using CymeNia.UDF.Extensions;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
+using VerticalAlignment = PE.UDF.Enumerations.VerticalAlignment;
 
 namespace PE.LabelEditor.Mobile
 {
-    using CymeNia.PrinterServices.Shared;
     using System;
     using System.Linq;
 
-    using PE.Common.Environment;
 
     /// <summary>
     /// The editor surface.
@@ -81,7 +74,7 @@ namespace PE.LabelEditor.Mobile
                                 // Moving to None or Bottom alignment from another value
                                 // repositions the stacked entities before the shapes are
                                 // refreshed.
-                                if (newRichText.VerticalAlignment == VerticalAlignment.None && previousRichText.VerticalAlignment != VerticalAlignment.None ||
+                                if (newRichText.VerticalAlignment == VerticalAlignment.Top && previousRichText.VerticalAlignment != VerticalAlignment.Top ||
                                     newRichText.VerticalAlignment == VerticalAlignment.Bottom && previousRichText.VerticalAlignment != VerticalAlignment.Bottom)
                                 {
                                     zce.MoveEntitiesForBottomAndTopAlignment();
@@ -165,7 +158,7 @@ namespace PE.LabelEditor.Mobile
                                 usedLineNumberChanged = true;
                             }
 
-                            areEntitiesChanged |= zce.AddRemoveLinesToStackedText(usedLineNumberChanged, updateLimits: false, updateVisibilities: zce.IsWiremarked);
+                            areEntitiesChanged |= zce.AddRemoveLinesToStackedText(usedLineNumberChanged);
 
                             if (areEntitiesChanged)
                             {

@@ -10,6 +10,8 @@ using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelEditor.CommandHistory;
 using CymeNia.UDF;
 using CymeNia.UDF.Extensions;
+using Region = CymeNia.UDF.Region;
+using SizeF = System.Drawing.SizeF;
 
 namespace PE.LabelEditor.Mobile
 {
@@ -261,7 +263,7 @@ public bool DeleteAllLinkedObjects(bool onlyClearData = false, bool includeMirro
                         }
 
                         // Update vertical alignment
-                        if (IsLineMode && richText.VerticalTextAlignment == UDF.Enumerations.VerticalAlignment.Stacked)
+                        if (IsLineMode && richText.VerticalTextAlignment == UDF.Enumerations.VerticalAlignment.Center)
                         {
                             richText.ParentZoneContainer?.AddRemoveLinesToStackedText();
                             richText.ParentZoneContainer?.ArrangeTextItems();

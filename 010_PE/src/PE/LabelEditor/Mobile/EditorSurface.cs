@@ -7,35 +7,21 @@ using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
-using PE.Common;
-using PE.Common.Contracts;
-using PE.Common.Framework.Themes;
-using PE.Fonts.Contracts;
-using PE.LabelEditor.Mobile.Constants;
-using PE.LabelEditor.Mobile.Constants.DataBoundEntities;
 using PE.LabelEditor.Mobile.Enums;
-using PE.LabelEditor.Mobile.Extensions.FontExtension;
-using PE.LabelEditor.Mobile.Helpers;
-using PE.LabelEditor.Mobile.Interfaces;
 using PE.LabelEditor.Mobile.Messages;
 using PE.LabelEditor.Mobile.Shapes;
-using PE.LabelEditor.Mobile.State;
 using PE.LabelEditor.Mobile.Utility_Classes;
-using PE.LabelEditor.Mobile.Views;
 using PE.LabelProperties;
 using PE.PrinterServices;
 using PE.Renderers;
 using CymeNia.Common;
 using static CymeNia.Common.DI;
 using CymeNia.Common.ExtensionMethods;
-using CymeNia.Common.FontHelper;
 using CymeNia.LabelEditor.CommandHistory;
-using CymeNia.LabelEditor.Interfaces;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
 using CymeNia.UDF;
 using CymeNia.UDF.Extensions;
-using AppVariables = PE.LabelEditor.Mobile.Constants.AppVariables;
 using Region = CymeNia.UDF.Region;
 
 namespace PE.LabelEditor.Mobile
@@ -69,16 +55,22 @@ namespace PE.LabelEditor.Mobile
         /// Falls back to the view's own children when no print preview layout exists; if reading
         /// the layout's children throws, an empty list is returned instead of propagating.
         /// </summary>
+        /// <summary>
+        /// The views the surface shows: the label surface view of the single view, or those of the
+        /// print preview layout.
+        /// </summary>
+        public new IReadOnlyList<Element> Children => EditorSurfaceChildren;
+
         private IReadOnlyList<Element> EditorSurfaceChildren
         {
             get
             {
                 if (_printPreviewLayout is null)
-                    return base.Children;
+                    return Content is null ? Array.Empty<Element>() : new Element[] { Content };
 
                 try
                 {
-                    return _printPreviewLayout.Children;
+                    return _printPreviewLayout.Children.OfType<Element>().ToList();
                 }
                 catch
                 {
@@ -179,7 +171,7 @@ namespace PE.LabelEditor.Mobile
         }
 
         public static LabelLengthsDatabase LabelLengthsDb =>
-            _labelLengthsDatabase ??= Container.GetInstance<LabelLengthsDatabase>();
+            _labelLengthsDatabase ??= CymeNia.Common.DI.Container.GetInstance<LabelLengthsDatabase>();
 
         public bool IsLineMode { get; set; }
 
@@ -392,7 +384,7 @@ namespace PE.LabelEditor.Mobile
             AllowResizeLabelOnAutoSize &&
             PartInfo.CanAutoUpdateRepeatLength() &&
             PartInfo.OutputOrientation == 
-            LabelOutputOrientation.SideToSide;
+            LabelOutputOrientation.Landscape;
 
         /// <summary>
         /// Corner offset in inches: 0.05 plus half the frame line thickness. For example, a 2 pt
@@ -425,7 +417,7 @@ namespace PE.LabelEditor.Mobile
 
             SelectionPropertiesInstance.ValidateChangingPropertiesEvent +=
                 SelectionPropertiesInstance_ValidateChangingPropertiesEvent;
-            SelectionPropertiesInstance.AppChangedPropertiesEvent += SelectionProperties_PropertiesChanged;
+            SelectionPropertiesInstance.AppChangedPropertiesEvent += OnLabelEntityPropertyChanged;
 
             _selectLabelSurfaceOnRealize = false;
             _labelNumberToSelectOnRealize = 0;
@@ -683,12 +675,12 @@ namespace PE.LabelEditor.Mobile
                 // A throwaway surface for label 0 is measured without limits only to get the size
                 // of one label.
                 var surface = new LabelSurfaceView(LabelDesign, 0, this, IsPrintPreview);
-                var request = surface.Measure(double.PositiveInfinity, double.PositiveInfinity);
+                var request = surface.Measure(double.PositiveInfinity, double.PositiveInfinity, MeasureFlags.None);
                 var width   = request.Request.Width;
 
                 // In OneUp mode the width is multiplied by the column count; for example, a
                 // 200-wide label with 3 columns gives 600.
-                if (DrawMode == DrawMode.OneUp)
+                if (DrawMode == DrawMode.Print)
                 {
                     width *= PartInfo.ColumnsPerSheet;
                 }

@@ -9,6 +9,7 @@ namespace PE.LabelEditor.Mobile
     using PE.LabelEditor.Renderers;
     using PE.LabelProperties;
     using PE.PrinterServices;
+    using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
     using PE.Renderers;
     using CymeNia.LabelEditor.CommandHistory;
     using CymeNia.LabelPartsDB;

@@ -1,24 +1,19 @@
 using System.Runtime.CompilerServices;
 using CommunityToolkit.Mvvm.Messaging;
-using PE.LabelEditor.Mobile.Extensions;
-using PE.Common.Extensions;
 using PE.Fonts;
 using PE.LabelEditor.Mobile.Enums;
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Handles;
-using PE.LabelEditor.Mobile.Interfaces;
 using PE.LabelEditor.Mobile.Messages;
 using PE.LabelEditor.Mobile.Shapes;
 using PE.LabelEditor.Mobile.Shapes.Interfaces;
 using PE.LabelEditor.Mobile.Utility_Classes;
 using PE.LabelProperties.PropertyHolders;
-using PE.LabelProperties.UDFPropertiesWrappers;
 using PE.Renderers;
 using CymeNia.BuildUDF;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelEditor;
 using CymeNia.LabelEditor.CommandHistory;
-using CymeNia.LabelEditor.Records;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
 using CymeNia.UDF;
@@ -29,6 +24,10 @@ using Size = Microsoft.Maui.Graphics.Size;
 using PointF = System.Drawing.PointF;
 using SizeF = System.Drawing.SizeF;
 using RectangleF = System.Drawing.RectangleF;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
+using Region = CymeNia.UDF.Region;
+using ShapeGroup = PE.LabelEditor.Mobile.Shapes.ShapeGroup;
+using Microsoft.Maui.Layouts;
 
 namespace PE.LabelEditor.Mobile
 {
@@ -85,7 +84,7 @@ namespace PE.LabelEditor.Mobile
         public bool IsSelected { get; protected set; }
 
         public ShapeGroup.SelectionShape SelectionGroup => this._selectedShapes ??= (ShapeGroup.SelectionShape)ShapeFactory.GetShape(
-            Label._selectionShapeTypeId, labelNumber: this.LabelNumber);
+            Label._selectionShapeTypeId, null, labelNumber: this.LabelNumber);
 
         public static bool IsProcessingShapeTapped { get; set; }
 
@@ -145,7 +144,7 @@ namespace PE.LabelEditor.Mobile
             }
 
             // A rotated part shows length across and width down, so the two sizes are swapped.
-            if (this.EditorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Rotate90)
+            if (this.EditorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Landscape)
             {
                 //For landscape labels, reverse height and width.
                 double temp = width;
@@ -408,7 +407,7 @@ namespace PE.LabelEditor.Mobile
             if (this.EditorSurfaceProperties.DrawMode == DrawMode.Print)
             {
                 //Adjust the shape position based on the label's print offset
-                if (this.EditorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Normal)
+                if (this.EditorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Portrait)
                 {
                     shapeBoundsInDots.Offset(
                         (float)RenderOverride.PreviewPrintOffsetX.InchesToScreenDots(),
@@ -1316,7 +1315,7 @@ namespace PE.LabelEditor.Mobile
                             }
 
                             resizedEntities.Add(new ResizedEntity(entityBase, this._originalShapeSizeFBeforeResize,
-                                new SizeF((float)entityBase.Width, (float)entityBase.Height), oldPosition: o,
+                                new SizeF((float)entityBase.Width, (float)entityBase.Height), previousPosition: o,
                                 newPosition: entityBase.Position, default(PointF), default(PointF), default(PointF),
                                 default(PointF), this._originalShapeDensityBeforeResize, density));
 
@@ -1394,7 +1393,7 @@ namespace PE.LabelEditor.Mobile
                             relatedEntity.Position = handle.Shape.LabelEntity.Position;
 
                             resizedEntities.Add(new ResizedEntity(relatedEntity, this._originalShapeSizeFBeforeResize,
-                                new SizeF((float)relatedEntity.Width, (float)relatedEntity.Height), oldPosition: oldPos,
+                                new SizeF((float)relatedEntity.Width, (float)relatedEntity.Height), previousPosition: oldPos,
                                 newPosition: relatedEntity.Position, default(PointF), default(PointF), default(PointF),
                                 default(PointF), this._originalShapeDensityBeforeResize, density));
                             this.EditorSurfaceProperties.UpdateMirrorLinkedEntities(relatedEntity);
@@ -1433,7 +1432,7 @@ namespace PE.LabelEditor.Mobile
             RectangleF printZoneB = printableZoneInfosForIndex[1].CreateFromLabelInfoZone();
 
             //If the objects print orientation is landscape, adjust the Zone rects to coordinants in that that orientation 
-            if (outputOrientation == LabelOutputOrientation.Rotate90)
+            if (outputOrientation == LabelOutputOrientation.Landscape)
             {
                 var rotateTransform = new RotateTransform(90, 0, 0);
 
@@ -1746,7 +1745,7 @@ namespace PE.LabelEditor.Mobile
 
             foreach (LabelZoneInfo zoneInfo in partInfo.Zones)
             {
-                if (zoneInfo.ZoneType == ZoneType.Printable || zoneInfo.ZoneType == ZoneType.Unprintable)
+                if (zoneInfo.ZoneType == ZoneType.Printable || zoneInfo.ZoneType == ZoneType.Nonprintable)
                 {
                     var zoneItem = new ZoneItem(zoneInfo, partInfo, this.EditorSurfaceProperties.IsLayoutAcrossZones);
                     this.Zones.Add(zoneItem);
@@ -1807,7 +1806,7 @@ namespace PE.LabelEditor.Mobile
                 // Zones are matched by ID and updated in place; zones not built in CreateZones are
                 // never added here.
                 ZoneItem zoneItem = this.Zones.FirstOrDefault(x => x.LabelZoneInfo != null && x.LabelZoneInfo.Id == zoneInfo.Id);
-                if (zoneInfo.ZoneType == ZoneType.Printable || zoneInfo.ZoneType == ZoneType.Unprintable)
+                if (zoneInfo.ZoneType == ZoneType.Printable || zoneInfo.ZoneType == ZoneType.Nonprintable)
                 {
                     if (zoneItem != null)
                     {

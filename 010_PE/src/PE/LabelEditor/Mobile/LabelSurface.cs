@@ -7,12 +7,12 @@ using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Controls;
 using PE.LabelEditor.Mobile.ExtensionMethods;
-using PE.LabelEditor.Mobile.Helpers;
 using PE.LabelEditor.Mobile.Shapes;
 using Rect = Microsoft.Maui.Graphics.Rect;
 using CymeNia.UDF;
 using PE.LabelEditor.Mobile.Enums;
 using CymeNia.LabelPartsDB;
+using Region = CymeNia.UDF.Region;
 
 namespace PE.LabelEditor.Mobile
 {
@@ -35,7 +35,7 @@ namespace PE.LabelEditor.Mobile
         {
             get
             {
-                if (EditorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Vertical)
+                if (EditorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Portrait)
                 {
                     return EditorSurfaceProperties.PartInfo.UnPrintableTop > 0
                         ? (EditorSurfaceProperties.PartInfo.UnPrintableTop / 10000.0).InchesToScreenDots()
@@ -54,7 +54,7 @@ namespace PE.LabelEditor.Mobile
         {
             get
             {
-                if (EditorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Vertical)
+                if (EditorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Portrait)
                 {
                     if (SideAffectedByDontPrintTrailer == SurfaceSide.Bottom && EditorSurfaceProperties.PartInfo.DontPrintTrailer is true)
                     {
@@ -80,7 +80,7 @@ namespace PE.LabelEditor.Mobile
         {
             get
             {
-                if (EditorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Vertical)
+                if (EditorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Portrait)
                 {
                     return EditorSurfaceProperties.PartInfo.UnPrintableLeft > 0
                         ? (EditorSurfaceProperties.PartInfo.UnPrintableLeft / 10000.0).InchesToScreenDots()
@@ -100,7 +100,7 @@ namespace PE.LabelEditor.Mobile
         {
             get
             {
-                if (EditorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Vertical)
+                if (EditorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Portrait)
                 {
                     return EditorSurfaceProperties.PartInfo.UnPrintableLeft > 0
                         ? (EditorSurfaceProperties.PartInfo.UnPrintableLeft / 10000.0).InchesToScreenDots()
@@ -158,7 +158,7 @@ namespace PE.LabelEditor.Mobile
             var overridableLabelContent = editorSurfaceProperties.ActiveRegion.LabelContents.Find(labelSurfaceNumber);
             editorSurfaceProperties.LabelDesign.AddTemplateItemsToNewLabels(LabelSurfaceNumber, LabelSurfaceNumber, editorSurfaceProperties.IsLineMode);
 
-            if (editorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Vertical)
+            if (editorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Portrait)
             {
                 SideAffectedByDontPrintTrailer = SurfaceSide.Bottom;
                 Width = (editorSurfaceProperties.PartInfo.Width / 10000.0).InchesToScreenDots();
@@ -183,7 +183,7 @@ namespace PE.LabelEditor.Mobile
 					Width = (overridableLabelContent.OverrideLabelLength.Value / 10000.0).InchesToScreenDots();
 				}
 
-                if (editorSurfaceProperties.DrawMode == DrawMode.Horizontal)
+                if (editorSurfaceProperties.DrawMode == DrawMode.Print)
                 {
                     WidthRequest = Width + LabelOffsetLeft + LabelOffsetRight;
                     HeightRequest = Height + LabelOffsetTop + LabelOffsetBottom;
@@ -287,11 +287,11 @@ namespace PE.LabelEditor.Mobile
             if (labelSurface is null || !labelSurface.IsVisible)
                 return ret;
 
-            var labelSizeRequested = labelSurface.Measure(double.PositiveInfinity, double.NegativeInfinity);
+            var labelSizeRequested = labelSurface.Measure(double.PositiveInfinity, double.NegativeInfinity, MeasureFlags.None);
             double height = labelSizeRequested.Request.Height;
             double width = labelSizeRequested.Request.Width;
 
-            ret = _dashedBox.Arrange(new Rect(0, 0, width + LabelOffsetLeft + LabelOffsetRight, height + LabelOffsetTop + LabelOffsetBottom));
+            ret = ((IView)_dashedBox).Arrange(new Rect(0, 0, width + LabelOffsetLeft + LabelOffsetRight, height + LabelOffsetTop + LabelOffsetBottom));
             if (EditorSurfaceProperties.LabelDesign.Regions is not null)
             {
                 for (int i = 0; i < EditorSurfaceProperties.LabelDesign.Regions.Count; i++)

@@ -39,7 +39,7 @@ namespace PE.LabelEditor.Mobile
             mainSurface.Measure(double.PositiveInfinity, double.PositiveInfinity);
             MeasuredSize = mainSurface.MeasuredSize;
 
-            if (IsPrintPreview && mainSurface.EditorSurfaceProperties.PartInfo.OutputOrientation == CymeNia.LabelPartsDB.LabelOutputOrientation.Horizontal)
+            if (IsPrintPreview && mainSurface.EditorSurfaceProperties.PartInfo.OutputOrientation == CymeNia.LabelPartsDB.LabelOutputOrientation.Landscape)
             {
                 MeasuredSize = new SizeRequest(new Size(MeasuredSize.Request.Height + 6, MeasuredSize.Request.Width));
             }

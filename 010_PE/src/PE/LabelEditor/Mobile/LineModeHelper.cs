@@ -10,6 +10,9 @@ using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelPartsDB;
 using CymeNia.UDF;
 using CymeNia.UDF.Extensions;
+using Region = CymeNia.UDF.Region;
+using PointF = System.Drawing.PointF;
+using SizeF = System.Drawing.SizeF;
 
 
 

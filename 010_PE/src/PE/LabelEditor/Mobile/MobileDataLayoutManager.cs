@@ -5,6 +5,8 @@ using CymeNia.UDF;
 using CymeNia.UDF.Databinding;
 using CymeNia.UDF.Extensions;
 using PE.LabelEditor.Mobile.ExtensionMethods;
+using Region = CymeNia.UDF.Region;
+using VerticalAlignment = PE.UDF.Enumerations.VerticalAlignment;
 
 namespace PE.LabelEditor.Mobile
 {
@@ -341,7 +343,7 @@ namespace PE.LabelEditor.Mobile
                     zc.UpdateWiremarkLinkedEntitiesText(entityBase as RichTextEntity);
                 }
 
-                if (zc != null && zc.VerticalAlignment == VerticalAlignment.Stack)
+                if (zc != null && zc.VerticalAlignment == VerticalAlignment.Center)
                 {
                     zc.AddRemoveLinesToStackedText(true);
                     zc.ArrangeTextItems();

@@ -4,7 +4,6 @@ using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Controls;
 using PE.LabelEditor.Mobile.ExtensionMethods;
-using PE.LabelEditor.Mobile.Helpers;
 using CymeNia.LabelPartsDB;
 using CymeNia.UDF;
 
@@ -36,7 +35,7 @@ namespace PE.LabelEditor.Mobile
             double Height;
             var overridableLabelContent = editorSurfaceProperties.ActiveRegion.LabelContents.Find(labelNumber - 1);
 
-            if (editorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Vertical)
+            if (editorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Portrait)
             {
                 Width = (editorSurfaceProperties.PartInfo.Width / 10000.0).InchesToScreenDots();
                 Height = (editorSurfaceProperties.PartInfo.Height / 10000.0).InchesToScreenDots();

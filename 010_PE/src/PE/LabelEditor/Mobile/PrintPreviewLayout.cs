@@ -1,12 +1,8 @@
 using System.Diagnostics;
+using Microsoft.Maui.Layouts;
 using PE.LabelEditor.Mobile.Enums;
 using PE.LabelEditor.Mobile.ExtensionMethods;
-using PE.LabelEditor.Mobile.Support;
-using PE.LabelEditor.Mobile.UIControls;
-using PE.LabelEditor.Mobile.Utilities;
 using PE.Renderers;
-using PE.Renderers.DisplayRenderers;
-using PE.Routines;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.UDF;
 using CymeNia.LabelPartsDB;
@@ -35,14 +31,14 @@ public class PrintPreviewLayout : Layout, ILayoutManager {
             double height = size.Request.Height;
             // In left-handed print preview the label is drawn rotated, so width and height swap
             // and the margin goes onto the new width.
-            if (pb is {IsPrintPreview: true, PartInfo.OutputOrientation: LabelOutputOrientation.LeftHanded}) {
+            if (pb is {IsPrintPreview: true, PartInfo.OutputOrientation: LabelOutputOrientation.Landscape}) {
                 double temp = height + LabelMargin;
                 height = width;
                 width = temp;
             }
             // In the editor every surface sits at the origin; other display types place each
             // surface at the position reported for its number.
-            if (pb.CurrentDisplayType != DisplayType.Editor) {
+            if (pb.CurrentDisplayType != DisplayType.Single) {
                 top = pb.GetChildTopLocation(label.MainSurface.LabelSurfaceNumber);
                 left = pb.GetChildLeftLocation(label.MainSurface.LabelSurfaceNumber);
             }
@@ -64,7 +60,7 @@ public class PrintPreviewLayout : Layout, ILayoutManager {
             if (labelSurfaces.Count == 0) labelSurfaces.Add(new LabelSurfaceView(pb.LabelDesign, 0, pb, pb.IsPrintPreview));
             if (pb.CurrentDisplayType == DisplayType.PrintPreview) {
                 foreach (var label in labelSurfaces) {
-                    var labelSize = label.Measure(widthConstraint, heightConstraint);
+                    var labelSize = label.Measure(widthConstraint, heightConstraint, MeasureFlags.None);
                     // Print preview stacks surfaces vertically: heights add up with a margin each,
                     // starting from 80.
                     newSize = new Size(labelSize.Request.Width, newSize.Height + labelSize.Request.Height + LabelMargin);
@@ -95,7 +91,7 @@ public class PrintPreviewLayout : Layout, ILayoutManager {
             if (pb.PartInfo != null) {
                 if (
                     pb.DrawMode
-                    == DrawMode.Edit && pb.PartInfo.OutputOrientation == LabelOutputOrientation.LeftHanded) {
+                    == DrawMode.Design && pb.PartInfo.OutputOrientation == LabelOutputOrientation.Landscape) {
                     // Pulls the scaled view up by half the height it lost, e.g. height 200 at
                     // scale 0.5 gives -50.
                     TranslationY = (newSize.Height - (newSize.Height * Scale)) / -2;

@@ -1,5 +1,4 @@
 using System.Drawing;
-using PE.Common;
 using PE.Renderers;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelPartsDB;

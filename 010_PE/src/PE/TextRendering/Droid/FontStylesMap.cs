@@ -10,6 +10,7 @@ using CymeNia.Common;
 using PE.Fonts;
 using CymeNia.Common.Framework.ExtensionMethods;
 using PE.LabelEditor.Renderers.Droid;
+using FontFile = PE.Fonts.FontFile;
 
 namespace PE.TextRendering.Droid
 {

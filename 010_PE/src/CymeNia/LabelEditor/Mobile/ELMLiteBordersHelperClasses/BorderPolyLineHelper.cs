@@ -1,5 +1,6 @@
 using System.Drawing;
 using CymeNia.UDF;
+using PointF = System.Drawing.PointF;
 
 namespace CymeNia.LabelEditor.Mobile.ELMLiteBordersHelperClasses;
 

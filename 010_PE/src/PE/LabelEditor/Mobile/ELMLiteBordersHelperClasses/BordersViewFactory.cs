@@ -2,6 +2,7 @@ using CymeNia.LabelEditor.Mobile.ELMLiteBordersHelperClasses;
 using PE.LabelEditor.Mobile.Enums;
 using CymeNia.UDF;
 using CymeNia.Common.ExtensionMethods;
+using Region = CymeNia.UDF.Region;
 
 namespace PE.LabelEditor.Mobile.ELMLiteBordersHelperClasses;
 public static class BordersViewFactory

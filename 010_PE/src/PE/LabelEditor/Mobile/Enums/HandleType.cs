@@ -11,6 +11,7 @@ namespace PE.LabelEditor.Mobile.Enums
     [Flags]
     public enum HandleType
     {
+        None =          0,
         TopLeft =       1,
         TopCenter =     2,
         TopRight =      4,

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
+using Color = System.Drawing.Color;
 
 namespace PE.LabelEditor.Mobile.ExtensionMethods
 {

@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui;
 using Microsoft.Maui.Graphics;
 using PE.LabelEditor.Mobile.Shapes;
-using PE.LabelEditor.Mobile.ViewModel.Messaging;
 using CymeNia.Common;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelPartsDB;
@@ -161,7 +160,7 @@ namespace PE.LabelEditor.Mobile.ExtensionMethods;
         /// <param name="firstRectangle">The first rectangle.</param>
         /// <param name="rectangleF">The second rectangle.</param>
         /// <returns>The rectangle whose center is closest to the position.</returns>
-        public static RectangleF GetClosestRectangle(PointF position, RectangleF firstRectangle, RectangleF rectangleF)
+        public static RectangleF GetClosestRectangle(this PointF position, RectangleF firstRectangle, RectangleF rectangleF)
         {
             var firstRectangleCenter = firstRectangle.GetCenter();
             var rectangleFCenter = rectangleF.GetCenter();
@@ -182,7 +181,7 @@ namespace PE.LabelEditor.Mobile.ExtensionMethods;
         /// </summary>
         /// <param name="zoneInfo">The label info zone to get its dimensions.</param>
         /// <returns>The created RectangleF where X, Y, Width and Height are of the label info zone.</returns>
-        public static RectangleF CreateFromLabelInfoZone(LabelZoneInfo zoneInfo)
+        public static RectangleF CreateFromLabelInfoZone(this LabelZoneInfo zoneInfo)
         {
             // The part dimensions are converted to inches and narrowed from double to float.
             return new RectangleF(
@@ -296,7 +295,7 @@ namespace PE.LabelEditor.Mobile.ExtensionMethods;
             var entityContainer = richTextEntity.ParentZoneContainer;
             var isLinemodeFixedSize = entityContainer.IsFixedSize;
             var containerWidth = entityContainer.RotatedBoundsInInches().Width;
-            containerWidth -= containerWidth > 0 ? 0.02d : 0.0d; //give 0.02 inch (1.92 dots) extra tolerance to the container width to ensure the text actually fits when using printer horz. y resolution of 203 and horz. x resolution of 300 and x74
+            containerWidth -= containerWidth > 0 ? 0.02f : 0.0f; //give 0.02 inch (1.92 dots) extra tolerance to the container width to ensure the text actually fits when using printer horz. y resolution of 203 and horz. x resolution of 300 and x74
             textBounds.Width = (float)containerWidth;
             
             //expand the height to allow more room for single line auto-fit: 2x for fixed size containers, 1% otherwise.

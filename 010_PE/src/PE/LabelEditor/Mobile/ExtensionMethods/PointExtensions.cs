@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using Microsoft.Maui.Graphics;
 using Point = Microsoft.Maui.Graphics.Point;
+using PointF = System.Drawing.PointF;
 
 namespace PE.LabelEditor.Mobile.ExtensionMethods
 {

@@ -10,7 +10,7 @@ namespace PE.LabelEditor.Mobile.Handlers
 	/// </summary>
 	public class ImageViewHandler : CompositeBaseHandler<ImageShape>
 	{
-		protected override RenderOverride RenderOverrides => new RenderOverride() { ImagePlaceholderMode = ImagePlaceholderMode.Draw };
+		protected override RenderOverride RenderOverrides => new RenderOverride() { ImagePlaceholderMode = ImagePlaceholderMode.DrawImage };
 		protected override void OnDraw(Canvas canvas)
 		{
 			// The renderer is looked up again on every draw from the current entity type, so a

@@ -6,6 +6,7 @@ using PE.LabelEditor.Mobile.Shapes;
 using PE.LabelEditor.Renderers.Droid;
 using PE.Renderers;
 using CymeNia.UDF;
+using IRenderOverrides = PE.Renderers.IRenderOverrides;
 
 namespace PE.LabelEditor.Mobile.Handlers
 {

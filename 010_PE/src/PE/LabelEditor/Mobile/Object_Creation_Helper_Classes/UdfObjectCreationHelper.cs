@@ -10,6 +10,8 @@ using CymeNia.Logging;
 using CymeNia.UDF;
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Utility_Classes;
+using Region = CymeNia.UDF.Region;
+using Color = System.Drawing.Color;
 
 namespace PE.LabelEditor.Mobile.Object_Creation_Helper_Classes
 {

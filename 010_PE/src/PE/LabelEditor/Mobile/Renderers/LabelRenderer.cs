@@ -1,17 +1,17 @@
 using CymeNia.Common;
 using CymeNia.Common.ExtensionMethods;
-using CymeNia.LabelPartsDb.Extensions;
 using CymeNia.Logging;
 using PE.LabelProperties;
 using PE.Renderers;
 using PE.LabelEditor.Mobile.ExtensionMethods;
-using PE.Fonts.Helpers;
 using System;
 using System.Drawing;
 using System.Linq;
 using Microsoft.Maui.Devices;
-using PE.LabelProperties.ExtensionMethods;
 using CymeNia.LabelPartsDB;
+using Color = System.Drawing.Color;
+using PointF = System.Drawing.PointF;
+using SolidColorBrush = PE.Renderers.SolidColorBrush;
 
 namespace PE.LabelEditor.Mobile.Renderers
 {
@@ -26,12 +26,12 @@ namespace PE.LabelEditor.Mobile.Renderers
 
         public void Render(DrawingContext dc, Label label, DrawMode drawMode, double? height = null, double? width = null)
         {
-            if (drawMode != DrawMode.Design && drawMode != DrawMode.Preview && drawMode != DrawMode.Shapes) return;
+            if (drawMode != DrawMode.Design && drawMode != DrawMode.Preview && drawMode != DrawMode.Print) return;
 
             var partInfo = label.EditorSurfaceProperties.PartInfo;
             // In Shapes mode the whole zone set is repeated once per column, so a three-column
             // sheet draws each zone three times side by side.
-            var labelWideningFactor = drawMode == DrawMode.Shapes ? partInfo.ColumnsPerSheet : 1;
+            var labelWideningFactor = drawMode == DrawMode.Print ? partInfo.ColumnsPerSheet : 1;
 
             var labelBounds = label.GetBoundsInDots();
             height ??= labelBounds.Height;
@@ -107,7 +107,7 @@ namespace PE.LabelEditor.Mobile.Renderers
                                 }
                             }
                             dc.DrawRectangle(zoneBrush, hashPen, zoneRectangle);
-                            if(label.DrawHashLinesOnUnprintableZones && printableSet && zoneItem.Type == ZoneType.Unprintable)
+                            if(label.DrawHashLinesOnUnprintableZones && printableSet && zoneItem.Type == ZoneType.Nonprintable)
                             {
                                 // Hatch lines contrast with the fill: on a fill whose average
                                 // channel exceeds 128 they use the unprintable colour, otherwise
@@ -118,19 +118,19 @@ namespace PE.LabelEditor.Mobile.Renderers
                             }
                                 
                             break;
-                        case ZoneShape.RoundedRect:
+                        case ZoneShape.RoundedRectangle:
                             var cornerRadiusX = zoneItem.LabelZoneInfo.CornerRadius.PartDimensionInInches() * RasterizedDrawingContext.StandardDpiX;
                             var cornerRadiusY = zoneItem.LabelZoneInfo.CornerRadius.PartDimensionInInches() * RasterizedDrawingContext.StandardDpiY;
 
                             dc.DrawRoundedRectangle(zoneBrush, hashPen, zoneRectangle, cornerRadiusX, cornerRadiusY);
                             break;
-                        case ZoneShape.Ellipse:
+                        case ZoneShape.Circle:
                             // For continuous output the zone width and height swap roles when
                             // sizing the ellipse.
-                            double radiusX = label.EditorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Continuous
+                            double radiusX = label.EditorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Landscape
                                 ? zoneItem.LabelZoneInfo.Height.PartDimensionInInches() * RasterizedDrawingContext.StandardDpiX / 2
                                 : zoneItem.LabelZoneInfo.Width.PartDimensionInInches() * RasterizedDrawingContext.StandardDpiX / 2;
-                            double radiusY = label.EditorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Continuous
+                            double radiusY = label.EditorSurfaceProperties.PartInfo.OutputOrientation == LabelOutputOrientation.Landscape
                                 ? zoneItem.LabelZoneInfo.Width.PartDimensionInInches() * RasterizedDrawingContext.StandardDpiY / 2
                                 : zoneItem.LabelZoneInfo.Height.PartDimensionInInches() * RasterizedDrawingContext.StandardDpiY / 2;
 

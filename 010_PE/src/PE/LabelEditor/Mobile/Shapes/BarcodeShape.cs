@@ -9,7 +9,6 @@ using System.Linq;
 using PE.LabelEditor.Mobile.Tools;
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using CymeNia.Common.ExtensionMethods;
-using properties = PE.LabelEditor.Mobile.Properties;
 using CymeNia.UDF;
 using PE.Renderers;
 using PE.LabelProperties;
@@ -62,41 +61,41 @@ namespace PE.LabelEditor.Mobile.Shapes
                 switch (handle.HandleType)
                 {
                     case HandleType.BottomCenter:
-                        if (ResizePattern == ResizeHandleType.RightCenter || ResizePattern == ResizeHandleType.LeftTop)
+                        if (ResizePattern == ResizeHandleType.None || ResizePattern == ResizeHandleType.HorizontalOnly)
                             handle.AllowResize = false;
                         else handle.AllowResize = true;
                         break;
                     case HandleType.TopCenter:
-                        if (ResizePattern == ResizeHandleType.RightCenter || ResizePattern == ResizeHandleType.LeftTop || ResizePattern == ResizeHandleType.AllChangesTorwardChangeAxisAndCenter)
+                        if (ResizePattern == ResizeHandleType.None || ResizePattern == ResizeHandleType.HorizontalOnly || ResizePattern == ResizeHandleType.DownAndRightOnly)
                             handle.AllowResize = false;
                         else handle.AllowResize = true;
                         break;
                     case HandleType.CenterLeft:
-                        if (ResizePattern == ResizeHandleType.RightCenter || ResizePattern == ResizeHandleType.GrowTowardRight || ResizePattern == ResizeHandleType.AllChangesTorwardChangeAxisAndCenter)
+                        if (ResizePattern == ResizeHandleType.None || ResizePattern == ResizeHandleType.VerticalOnly || ResizePattern == ResizeHandleType.DownAndRightOnly)
                             handle.AllowResize = false;
                         else handle.AllowResize = true;
                         break;
                     case HandleType.CenterRight:
-                        if (ResizePattern == ResizeHandleType.RightCenter || ResizePattern == ResizeHandleType.GrowTowardRight)
+                        if (ResizePattern == ResizeHandleType.None || ResizePattern == ResizeHandleType.VerticalOnly)
                             handle.AllowResize = false;
                         else handle.AllowResize = true;
                         break;
                     // Corner handles are only ever switched off here; when the pattern allows
                     // them, the value set by the base call is kept.
                     case HandleType.TopLeft:
-                        if (ResizePattern != ResizeHandleType.InAllDirections || ResizePattern == ResizeHandleType.AllChangesTorwardChangeAxisAndCenter)
+                        if (ResizePattern != ResizeHandleType.Both || ResizePattern == ResizeHandleType.DownAndRightOnly)
                             handle.AllowResize = false;
                         break;
                     case HandleType.TopRight:
-                        if (ResizePattern != ResizeHandleType.InAllDirections)
+                        if (ResizePattern != ResizeHandleType.Both)
                             handle.AllowResize = false;
                         break;
                     case HandleType.BottomLeft:
-                        if (ResizePattern != ResizeHandleType.InAllDirections)
+                        if (ResizePattern != ResizeHandleType.Both)
                             handle.AllowResize = false;
                         break;
                     case HandleType.BottomRight:
-                        if (ResizePattern != ResizeHandleType.InAllDirections && ResizePattern != ResizeHandleType.AllChangesTorwardChangeAxisAndCenter)
+                        if (ResizePattern != ResizeHandleType.Both && ResizePattern != ResizeHandleType.DownAndRightOnly)
                             handle.AllowResize = false;
                         break;
                 }
@@ -188,17 +187,17 @@ namespace PE.LabelEditor.Mobile.Shapes
 
             // Only these 2D types take their height from content; linear barcodes keep their set
             // height.
-            if (barcodeEntity.BarcodeType == BarcodeType.QR_Code ||
-                barcodeEntity.BarcodeType == BarcodeType.Aztec_Code ||
-                barcodeEntity.BarcodeType == BarcodeType.Data_Matrix ||
-                barcodeEntity.BarcodeType == BarcodeType.Data_Matrix_Preferred ||
-                barcodeEntity.BarcodeType == BarcodeType.PDF_417 ||
-                barcodeEntity.BarcodeType == BarcodeType.GS1_Data_Matrix)
+            if (barcodeEntity.BarcodeType == BarcodeType.QR ||
+                barcodeEntity.BarcodeType == BarcodeType.Aztec ||
+                barcodeEntity.BarcodeType == BarcodeType.DataMatrix ||
+                barcodeEntity.BarcodeType == BarcodeType.DataMatrix ||
+                barcodeEntity.BarcodeType == BarcodeType.PDF417 ||
+                barcodeEntity.BarcodeType == BarcodeType.GS1DataMatrix)
                 barcodeEntity.Height = barcodeSizeInDots.Height / 96.0;
 
             if (barcodeEntity.IsTemplate)
             {
-                if (barcodeEntity.RotationAnchor == PositionPoint.TemplateObjectCenter)
+                if (barcodeEntity.RotationAnchor == PositionPoint.Center)
                 {
                     var templateShapeInLabel = barcodeEntity.TemplatePrototype;
                     // When a template prototype exists its centre wins over the barcode's own

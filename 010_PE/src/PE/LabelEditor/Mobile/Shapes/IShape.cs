@@ -10,6 +10,7 @@ using System.Drawing;
 using Color = Microsoft.Maui.Graphics.Color;
 using PointF = System.Drawing.PointF;
 using SizeF = System.Drawing.SizeF;
+using Region = CymeNia.UDF.Region;
 
 namespace PE.LabelEditor.Mobile.Shapes
 {

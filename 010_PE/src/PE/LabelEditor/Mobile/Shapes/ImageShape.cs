@@ -6,10 +6,10 @@ using CymeNia.UDF;
 using Color = Microsoft.Maui.Graphics.Color;
 using PE.LabelEditor.Mobile.Enums;
 using PE.LabelEditor.Mobile.Handles;
-using PE.Renderers.SvgUtility;
 using System.Drawing;
 using System.IO;
 using System.Collections.Generic;
+using Region = CymeNia.UDF.Region;
 
 namespace PE.LabelEditor.Mobile.Shapes
 {
@@ -83,7 +83,7 @@ namespace PE.LabelEditor.Mobile.Shapes
             var entity = this.LabelEntity as ImageEntity;
             // Image-resize sizing or a locked aspect ratio leaves only corner handles, which keep
             // proportions.
-            if (entity?.SizeType == SizingType.ImageResize || LabelEntity.IsMaintainAspectRatio())
+            if (entity?.SizeType == SizingType.AspectFit || LabelEntity.IsMaintainAspectRatio())
                 desiredHandles = HandleType.TopLeft | HandleType.TopRight | HandleType.BottomLeft | HandleType.BottomRight;
             var rv = base.CreateHandles(handleColor, secondaryColor, desiredHandles);
 

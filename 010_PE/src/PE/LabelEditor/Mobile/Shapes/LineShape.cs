@@ -4,7 +4,6 @@ using System.Drawing;
 using Color = Microsoft.Maui.Graphics.Color;
 using PE.LabelEditor.Mobile.Enums;
 using PE.LabelEditor.Mobile.Handles;
-using properties = PE.LabelEditor.Mobile.Properties;
 
 namespace PE.LabelEditor.Mobile.Shapes
 {

@@ -10,7 +10,6 @@ using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Handles;
 using PE.LabelEditor.Mobile.Object_Creation_Helper_Classes;
 using PE.LabelEditor.Mobile.Tools;
-using PE.Renderers.Utility;
 using CymeNia.Common.ExtensionMethods;
 using Microsoft.Maui.Graphics;
 

@@ -202,6 +202,26 @@ public class RichTextShape : ShapeBase, IRichTextShape
         return actionPerformed;
     }
 
+    /// <summary>
+    /// The height in dots of one line of the shape's text: the measured text height shared over
+    /// its paragraphs.
+    /// </summary>
+    public double CalculateLineHeight()
+    {
+        IRenderer renderer = RendererFactory.GetRenderer(LabelEntity.ShapeTypeId);
+        double height = renderer.Measure(UdfRichText).Height;
+        return height / Math.Max(1, Value.Paragraphs.Count);
+    }
+
+    /// <summary>
+    /// The text is edited in place on the label, so the edit position follows the shape when it
+    /// is drawn again.
+    /// </summary>
+    public void InvalidateRichTextEditBoxPosition()
+    {
+        InvalidateSelectionOutline();
+    }
+
     public void MeasureAndSetShapeBounds(RichTextEntity richTextEntity)
     {
         IRenderer renderer = RendererFactory.GetRenderer(LabelEntity.ShapeTypeId);

@@ -6,7 +6,6 @@ using Microsoft.Maui.Devices;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.Logging;
 using CymeNia.UDF;
-using CymeNia.Utilities;
 using PE.Renderers;
 using PE.LabelEditor.Mobile.Enums;
 using PE.LabelEditor.Mobile.ExtensionMethods;
@@ -14,6 +13,9 @@ using PE.LabelEditor.Mobile.Handles;
 using PE.LabelEditor.Mobile.Shapes.Interfaces;
 using PE.LabelEditor.Mobile.Shapes.ShapeGroup;
 using PE.LabelProperties;
+using PointF = System.Drawing.PointF;
+using Region = CymeNia.UDF.Region;
+using SizeF = System.Drawing.SizeF;
 
 namespace PE.LabelEditor.Mobile.Shapes
 {
@@ -122,7 +124,7 @@ namespace PE.LabelEditor.Mobile.Shapes
                 // Rotation pivots on the top-left corner or the centre, depending on the entity's
                 // anchor. The same choice is made for handles in CalculateCornerHandlePositions,
                 // so both must stay in step.
-                var pt = LabelEntity.RotationAnchor == PositionPoint.LeftTop ? r.Location : r.GetCenter();
+                var pt = LabelEntity.RotationAnchor == PositionPoint.TopLeft ? r.Location : r.GetCenter();
                 r = r.Rotate(pt, LabelEntity.Rotation);
                 return r;
             }
@@ -428,7 +430,7 @@ namespace PE.LabelEditor.Mobile.Shapes
             
             // The pivot must match RotatedBoundsInInches, otherwise handles would drift off the
             // drawn item.
-            if(LabelEntity != null && LabelEntity.RotationAnchor == PositionPoint.LeftTop)
+            if(LabelEntity != null && LabelEntity.RotationAnchor == PositionPoint.TopLeft)
 	            prntCenter = sourceRect.Location;
             
             // The corners are rotated about the pivot so the handles sit on the rotated outline.
@@ -470,46 +472,196 @@ namespace PE.LabelEditor.Mobile.Shapes
 		        {
                     // None and Vertical block the bottom edge. Horizontal still allows it.
                     case HandleType.BottomCenter:
-                        if(ResizePattern == ResizeHandleType.None || ResizePattern == ResizeHandleType.Vertical) 
+                        if(ResizePattern == ResizeHandleType.None || ResizePattern == ResizeHandleType.HorizontalOnly) 
                             handle.AllowResize = false;
                         break;
                     // The top edge is blocked for None, Vertical and Horizontal.
                     case HandleType.TopCenter:
-                        if(ResizePattern == ResizeHandleType.None || ResizePattern == ResizeHandleType.Vertical || ResizePattern == ResizeHandleType.Horizontal) 
+                        if(ResizePattern == ResizeHandleType.None || ResizePattern == ResizeHandleType.HorizontalOnly || ResizePattern == ResizeHandleType.DownAndRightOnly) 
                             handle.AllowResize = false;
                         break;
                     // The left edge is blocked for None, FixedWidth and Horizontal.
                     case HandleType.CenterLeft:
-                        if(ResizePattern == ResizeHandleType.None || ResizePattern == ResizeHandleType.FixedWidth || ResizePattern == ResizeHandleType.Horizontal) 
+                        if(ResizePattern == ResizeHandleType.None || ResizePattern == ResizeHandleType.VerticalOnly || ResizePattern == ResizeHandleType.DownAndRightOnly) 
                             handle.AllowResize = false;
                         break;
                     // The right edge is blocked only for None and FixedWidth.
                     case HandleType.CenterRight:
-                        if(ResizePattern == ResizeHandleType.None || ResizePattern == ResizeHandleType.FixedWidth) 
+                        if(ResizePattern == ResizeHandleType.None || ResizePattern == ResizeHandleType.VerticalOnly) 
                             handle.AllowResize = false;
                         break;
                     // In effect, the top-left corner resizes only under Uniform.
                     case HandleType.TopLeft:
-                        if(ResizePattern != ResizeHandleType.Uniform || ResizePattern == ResizeHandleType.Horizontal) 
+                        if(ResizePattern != ResizeHandleType.Both || ResizePattern == ResizeHandleType.DownAndRightOnly) 
                             handle.AllowResize = false;
                         break;
                     case HandleType.TopRight:
-                        if(ResizePattern != ResizeHandleType.Uniform) 
+                        if(ResizePattern != ResizeHandleType.Both) 
                             handle.AllowResize = false;
                         break;
                     case HandleType.BottomLeft:
-                        if(ResizePattern != ResizeHandleType.Uniform) 
+                        if(ResizePattern != ResizeHandleType.Both) 
                             handle.AllowResize = false;
                         break;
                     // The bottom-right corner allows Uniform and also Horizontal. It is the only
                     // corner open under Horizontal.
                     case HandleType.BottomRight:
-                        if(ResizePattern != ResizeHandleType.Uniform && ResizePattern != ResizeHandleType.Horizontal) 
+                        if(ResizePattern != ResizeHandleType.Both && ResizePattern != ResizeHandleType.DownAndRightOnly) 
                             handle.AllowResize = false;
                         break;
 		        }
             
 	        }
         }
+
+        #region Selection, editing and transform members of IShape
+
+        public Microsoft.Maui.Graphics.Color SelectionPrimaryColor { get; set; }
+
+        public Microsoft.Maui.Graphics.Color SelectionSecondaryColor { get; set; }
+
+        public bool ShowBoundsHandles { get; set; }
+
+        /// <summary>The point (in screen dots) at which the shape was last opened for editing.</summary>
+        public PointF? SelectionPoint { get; set; }
+
+        public bool AllowReselection { get; set; }
+
+        public event EventHandler SelectionRequested;
+
+        public event EventHandler DeselectionRequested;
+
+        /// <summary>Redraws the shape so that its handles follow its bounds.</summary>
+        public virtual void MoveAndDrawHandles()
+        {
+            Draw();
+        }
+
+        public virtual void InvalidateSelectionOutline()
+        {
+            Draw();
+        }
+
+        public bool OpenForEditing()
+        {
+            if (!CanOpenForEditing || IsLocked)
+                return false;
+
+            IsOpenForEditing = true;
+            return true;
+        }
+
+        public bool OpenForEditing(PointF openPosition)
+        {
+            SelectionPoint = openPosition;
+            return OpenForEditing();
+        }
+
+        public void CloseEditing()
+        {
+            CloseEditing(true);
+        }
+
+        public void CloseEditing(bool commitChanges)
+        {
+            if (!IsOpenForEditing)
+                return;
+
+            if (commitChanges)
+                CommitEditingChanges();
+            else
+                CancelEditingChanges();
+
+            IsOpenForEditing = false;
+        }
+
+        public virtual void CancelEditingChanges()
+        {
+        }
+
+        /// <summary>
+        /// Moves the shape's entity to the given position in inches. A template entity stops being
+        /// a template unless preserveIsTemplate is set.
+        /// </summary>
+        public virtual void MoveShape(PointF startPosition, bool preserveIsTemplate)
+        {
+            LabelEntity.Position = startPosition;
+            if (!preserveIsTemplate)
+                LabelEntity.IsTemplate = false;
+
+            Microsoft.Maui.Controls.AbsoluteLayout.SetLayoutBounds(this, RotatedBoundsInScreenDots.ToMauiRectangle());
+            UpdateLastPrintableLabelNbr();
+        }
+
+        /// <summary>Gives the shape a new size in inches, keeping its position.</summary>
+        public virtual void SetShapeSize(SizeF size)
+        {
+            SetShapeBounds(new RectangleF(LabelEntity.Position, size).InchesToScreenDots().ToMauiRectangle());
+        }
+
+        public void ResizeShape(double horizontalFactor, double verticalFactor, PointF anchorPoint)
+        {
+            var bounds = BoundsInInches;
+            var x = anchorPoint.X + (bounds.X - anchorPoint.X) * horizontalFactor;
+            var y = anchorPoint.Y + (bounds.Y - anchorPoint.Y) * verticalFactor;
+            var newBounds = new RectangleF((float)x, (float)y, (float)(bounds.Width * horizontalFactor), (float)(bounds.Height * verticalFactor));
+            SetShapeBounds(newBounds.InchesToScreenDots().ToMauiRectangle());
+        }
+
+        /// <summary>
+        /// Resizes keeping the aspect ratio: sizeType names the factor that is applied both ways.
+        /// </summary>
+        public void ResizeShape(double horizontalFactor, double verticalFactor, PointF anchorPoint, ResizeType sizeType)
+        {
+            var factor = sizeType == ResizeType.UseHorizontal ? horizontalFactor : verticalFactor;
+            ResizeShape(factor, factor, anchorPoint);
+        }
+
+        public void ScaleShape(double scaleFactor)
+        {
+            ResizeShape(scaleFactor, scaleFactor, BoundsInInches.Location);
+        }
+
+        public Microsoft.Maui.Graphics.Color GetDrawColor(Microsoft.Maui.Graphics.Color entityColor)
+        {
+            return entityColor;
+        }
+
+        /// <summary>Turns the shape by the given degrees about the point its rotation is anchored to.</summary>
+        public virtual void Rotate(double degrees)
+        {
+            var r = BoundsInInches;
+            var pt = LabelEntity.RotationAnchor == PositionPoint.TopLeft ? r.Location : r.GetCenter();
+            LabelEntity.Rotate(pt, degrees);
+            UpdateLastPrintableLabelNbr();
+        }
+
+        public virtual bool ContainsLabelEntityId(Guid labelEntityId)
+        {
+            return LabelEntity != null && LabelEntity.ID == labelEntityId;
+        }
+
+        public void SetOpacity(double opacity)
+        {
+            Opacity = opacity;
+        }
+
+        public virtual void ShapeRemovingFromLabel() {}
+
+        public virtual void OnMovingStarted() {}
+
+        public virtual void OnMovingFinished() {}
+
+        public void RaiseSelectionRequest()
+        {
+            SelectionRequested?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void RaiseDeselectionRequest()
+        {
+            DeselectionRequested?.Invoke(this, EventArgs.Empty);
+        }
+
+        #endregion
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using PE.LabelProperties;
 using CymeNia.UDF;
 using PE.LabelEditor.Mobile.Renderers;
-using PE.LabelEditor.Mobile.Shapes.Renderers;
 using PE.LabelEditor.Mobile.Shapes.Interfaces;
 
 namespace PE.LabelEditor.Mobile.Shapes

@@ -2,7 +2,6 @@ using System;
 using CymeNia.UDF;
 using PE.LabelEditor.Mobile.Shapes;
 using PE.LabelEditor.Mobile.Shapes.ShapeGroup;
-using CymeNia.Utilities;
 
 namespace PE.LabelEditor.Mobile.Shapes
 {

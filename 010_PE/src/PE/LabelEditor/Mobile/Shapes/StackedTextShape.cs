@@ -9,6 +9,8 @@ using PE.Renderers;
 using PE.LabelEditor.Mobile.Object_Creation_Helper_Classes;
 using PE.LabelEditor.Mobile.Shapes.Interfaces;
 using PE.LabelProperties.PropertyHolders;
+using PointF = System.Drawing.PointF;
+using Region = CymeNia.UDF.Region;
 
 namespace PE.LabelEditor.Mobile.Shapes
 {
@@ -63,7 +65,7 @@ namespace PE.LabelEditor.Mobile.Shapes
         {
             get
             {
-                return ResizeHandleType.Scale;
+                return ResizeHandleType.Both;
             }
             set
             {

@@ -4,6 +4,9 @@ using CymeNia.UDF;
 using System.IO;
 using PE.LabelEditor.Mobile.Object_Creation_Helper_Classes;
 using System.Drawing.Imaging;
+using Region = CymeNia.UDF.Region;
+using PointF = System.Drawing.PointF;
+using SizeF = System.Drawing.SizeF;
 
 namespace PE.LabelEditor.Mobile.Shapes
 {

@@ -1,8 +1,6 @@
 using System.Drawing.Imaging;
 using CymeNia.UDF;
 using PE.LabelEditor.Mobile.Renderers;
-using PE.BarcodeLibrary.GeometricShapes;
-using PE.BarcodeLibrary.Rotation;
 
 namespace PE.LabelEditor.Mobile.Shapes
 {

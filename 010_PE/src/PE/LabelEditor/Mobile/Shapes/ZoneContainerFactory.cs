@@ -4,6 +4,7 @@ using System.Drawing.Imaging;
 using CymeNia.UDF;
 using PE.LabelEditor.Mobile.Renderers;
 using PE.LabelProperties;
+using Region = CymeNia.UDF.Region;
 
 namespace PE.LabelEditor.Mobile.Shapes
 {

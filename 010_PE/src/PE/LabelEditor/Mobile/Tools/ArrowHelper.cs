@@ -2,6 +2,7 @@ using System.Drawing;
 
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.UDF;
+using PointF = System.Drawing.PointF;
 
 namespace PE.LabelEditor.Mobile.Tools
 {

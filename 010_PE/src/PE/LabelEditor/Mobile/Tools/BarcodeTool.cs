@@ -5,6 +5,7 @@ using CymeNia.UDF;
 using CymeNia.Common.ExtensionMethods;
 using PE.LabelEditor.Mobile.Shapes;
 using PE.LabelEditor.Mobile.Object_Creation_Helper_Classes;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
 
 namespace PE.LabelEditor.Mobile.Tools
 {

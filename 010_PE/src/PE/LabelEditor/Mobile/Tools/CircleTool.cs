@@ -2,6 +2,7 @@ using System.Drawing;
 using PE.LabelEditor.Mobile.Shapes;
 using PE.LabelEditor.Mobile.Object_Creation_Helper_Classes;
 using CymeNia.UDF;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
 
 namespace PE.LabelEditor.Mobile.Tools
 {

@@ -1,5 +1,4 @@
 using PE.LabelEditor.Mobile.Shapes;
-using PE.LabelEditor.Mobile.ViewModels;
 using PE.LabelProperties;
 using PE.Renderers;
 using PE.Renderers.AutoFit;
@@ -10,6 +9,8 @@ using CymeNia.UDF.Databinding;
 using CymeNia.UDF.Databinding.DateTimeData;
 using System.Drawing;
 using System.Linq;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
+using SizeF = System.Drawing.SizeF;
 
 namespace PE.LabelEditor.Mobile.Tools
 {
@@ -42,7 +43,7 @@ namespace PE.LabelEditor.Mobile.Tools
 			dtda.DateTimeValue = date;
 			DateTimeExpression expr = new DateTimeExpression();
 			// The date is held both on the adapter and in the format token.
-			expr.Tokens.Add(new CommandToken(dateTimeFormatString, true, date));
+			expr.Tokens.Add(new CommandToken(dateTimeFormatString, true, date, 0));
 			dtda.Expression = expr;
 			UdfDataScheme dataScheme = new UdfDataScheme(BoundDataTypeGuids.DateTimeData,null)
 			{

@@ -1,11 +1,12 @@
 using PE.LabelEditor.Mobile.Object_Creation_Helper_Classes;
 using PE.LabelEditor.Mobile.Shapes;
-using PE.LabelEditor.Mobile.ViewModels;
 using PE.Renderers;
 using PE.Renderers.AutoFit;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.UDF;
 using System.Drawing;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
+using SizeF = System.Drawing.SizeF;
 
 namespace PE.LabelEditor.Mobile.Tools
 {

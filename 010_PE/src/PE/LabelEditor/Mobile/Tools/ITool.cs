@@ -1,6 +1,7 @@
 using PE.LabelEditor.Mobile.Shapes;
 using Microsoft.Maui.Graphics;
 using System.Drawing;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
 
 namespace PE.LabelEditor.Mobile.Tools
 {

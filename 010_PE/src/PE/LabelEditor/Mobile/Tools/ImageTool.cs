@@ -1,7 +1,7 @@
 using System.Drawing;
 using PE.LabelEditor.Mobile.Shapes;
-using PE.LabelEditor.Mobile.ViewModels;
 using CymeNia.UDF;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
 
 namespace PE.LabelEditor.Mobile.Tools
 {

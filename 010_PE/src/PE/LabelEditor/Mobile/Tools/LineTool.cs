@@ -1,9 +1,10 @@
 using PE.LabelEditor.Mobile.Enums;
 using PE.LabelEditor.Mobile.Object_Creation_Helper_Classes;
 using PE.LabelEditor.Mobile.Shapes;
-using PE.LabelEditor.Mobile.ViewModels;
 using CymeNia.UDF;
 using System.Drawing;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
+using PointF = System.Drawing.PointF;
 
 
 

@@ -1,9 +1,10 @@
 using System.Drawing;
 using PE.LabelEditor.Mobile.Shapes;
-using PE.LabelEditor.Mobile.ViewModels;
 using CymeNia.UDF;
 using PE.LabelEditor.Mobile.Object_Creation_Helper_Classes;
 using CymeNia.Common.ExtensionMethods;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
+using PointF = System.Drawing.PointF;
 
 namespace PE.LabelEditor.Mobile.Tools
 {

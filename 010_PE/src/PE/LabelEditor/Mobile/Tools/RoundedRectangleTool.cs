@@ -1,8 +1,8 @@
 using System.Drawing;
 using PE.LabelEditor.Mobile.Shapes;
-using PE.LabelEditor.Mobile.ViewModels;
 using CymeNia.UDF;
 using PE.LabelEditor.Mobile.Object_Creation_Helper_Classes;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
 
 namespace PE.LabelEditor.Mobile.Tools
 {

@@ -1,9 +1,11 @@
 using System.Drawing;
 using PE.LabelEditor.Mobile.Shapes;
-using PE.LabelEditor.Mobile.ViewModels;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.UDF;
 using PE.LabelEditor.Mobile.Object_Creation_Helper_Classes;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
+using PointF = System.Drawing.PointF;
+using SizeF = System.Drawing.SizeF;
 
 namespace PE.LabelEditor.Mobile.Tools
 {

@@ -3,10 +3,10 @@ using System.Drawing;
 using Microsoft.Maui.Graphics;
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Object_Creation_Helper_Classes;
-using PE.LabelEditor.Mobile.Properties;
 using PE.LabelEditor.Mobile.Shapes;
 using CymeNia.UDF;
 using PE.Renderers;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
 
 namespace PE.LabelEditor.Mobile.Tools
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CymeNia.UDF;
+using Region = CymeNia.UDF.Region;
 
 namespace PE.LabelEditor.Mobile.Utility_Classes
 {

@@ -2,7 +2,6 @@ using System.Drawing;
 
 using CymeNia.LabelEditor.CommandHistory;
 using PE.LabelEditor.Mobile.Object_Creation_Helper_Classes;
-using PE.LabelEditor.Mobile.Overlays;
 using PE.Renderers;
 using PE.Renderers.AutoFit;
 
@@ -10,6 +9,9 @@ using CymeNia.UDF;
 using CymeNia.LabelPartsDB;
 using CymeNia.Common.ExtensionMethods;
 using System.Linq;
+using Region = CymeNia.UDF.Region;
+using SizeF = System.Drawing.SizeF;
+using PointF = System.Drawing.PointF;
 
 namespace PE.LabelEditor.Mobile.Utility_Classes
 {
@@ -59,7 +61,7 @@ namespace PE.LabelEditor.Mobile.Utility_Classes
                 imageEntity.Position = newPos;
             }
             // Make sure it stays in place
-            imageEntity.SizeType = SizingType.Stretch;
+            imageEntity.SizeType = SizingType.AllowStretching;
             imageEntity.CanMove = false;
             imageEntity.CanPrint = false;
             imageEntity.CanSelect = false;
@@ -73,7 +75,7 @@ namespace PE.LabelEditor.Mobile.Utility_Classes
             double min = 0.0625;
             if (errorX < min && errorY < min)
             {
-                imageEntity.SizeType = SizingType.None;
+                imageEntity.SizeType = SizingType.KeepOriginalSize;
             }
 
             if (templateRegion.LabelContents.Count == 0)
@@ -95,7 +97,7 @@ namespace PE.LabelEditor.Mobile.Utility_Classes
         /// <summary>
         /// Applies the part's dimensions to every region in the collection in place.
         /// </summary>
-        internal static void AdjustLayoutSizes(RegionCollection regionCollection, LabelPartInfo partInfo)
+        internal static void AdjustLayoutSizes(List<Region> regionCollection, LabelPartInfo partInfo)
         {
             foreach (Region region in regionCollection)
             {
@@ -161,7 +163,7 @@ namespace PE.LabelEditor.Mobile.Utility_Classes
                 {
                     // A zoneless part uses the override length when one exists, otherwise the
                     // printable width.
-                    zoneItem.UpdateFromPartInfo(partInfoClone, (double)labelContent.OverrideLabelLength.Value);
+                    zoneItem.UpdateFromPartInfo(partInfoClone, labelContent.OverrideLabelLength.Value);
                 }
 
                 else
@@ -293,14 +295,14 @@ namespace PE.LabelEditor.Mobile.Utility_Classes
         {
             // Zone items are converted to the engine's own zone type, passing only bounds in dots
             // and the zone type.
-            var result =  Renderers.AutoFit.AutoFitEngine.Instance.AutoSizeRichTextEntity(region, labelObject, labelNumber,
-                zones.Select(x => new Renderers.AutoFit.AutoFitEngine.ZoneItem(x.BoundsRect, x.Type)).ToList(), cache);
+            var result =  PE.Renderers.AutoFit.AutoFitEngine.Instance.AutoSizeRichTextEntity(region, labelObject, labelNumber,
+                zones.Select(x => new PE.Renderers.AutoFit.AutoFitEngine.ZoneItem(x.BoundsRect, x.Type)).ToList(), cache);
             return result;
         }
 
         internal static AutoFitResult AutoSizeFixedRichTextEntity(Region region, EntityBase labelObject, int labelNumber, IDictionary<string, IList<AutoFitData>> cache)
         {
-            var result = Renderers.AutoFit.AutoFitEngine.Instance.AutoSizeFixedRichTextEntity(region, labelObject,
+            var result = PE.Renderers.AutoFit.AutoFitEngine.Instance.AutoSizeFixedRichTextEntity(region, labelObject,
                 labelNumber, cache);
             return result;
         }

@@ -3,6 +3,7 @@ using Android.Content;
 using Android.Graphics;
 
 using PE.LabelEditor.Mobile.Shapes;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
 
 namespace PE.LabelEditor.Renderers.Droid
 {

@@ -6,6 +6,7 @@ using Android.Graphics;
 using Android.Runtime;
 
 using CymeNia.UDF;
+using Rect = Android.Graphics.Rect;
 
 namespace PE.LabelEditor.Renderers.Droid
 {

@@ -24,7 +24,7 @@ namespace PE.LabelEditor.Renderers.Droid
         /// <summary>
         /// Defaults to mimicking the template placeholder when no mode is set.
         /// </summary>
-        public ImagePlaceholderMode ImagePlaceholderMode { get; set; } = ImagePlaceholderMode.MimicTemplatePlaceholder;
+        public ImagePlaceholderMode ImagePlaceholderMode { get; set; } = ImagePlaceholderMode.DrawX;
         public IBitmapImage ImagePlaceholderSource { get; set; }
         public RichTextRun ImageHintText { get; set; }
         public bool? HideCutOutline { get; set; }

@@ -1,8 +1,5 @@
 using Android.Graphics;
 using Microsoft.Maui.Controls.Shapes;
-using PE.Common.Framework.ExtensionMethods;
-using PE.Common.Framework.Files;
-using PE.Common.Framework.Shapes;
 using PE.Fonts;
 using PE.Renderers;
 using PE.TextRendering.Droid;
@@ -24,6 +21,11 @@ using Android.Text;
 using BitmapMonochromizer = CymeNia.UDF.BitmapMonochromizerBase;
 using PointF = System.Drawing.PointF;
 using Color = System.Drawing.Color;
+using Paint = Android.Graphics.Paint;
+using Rect = Android.Graphics.Rect;
+using RectF = Android.Graphics.RectF;
+using SolidColorBrush = PE.Renderers.SolidColorBrush;
+using Region = Android.Graphics.Region;
 
 namespace PE.LabelEditor.Renderers.Droid
 {

@@ -1,4 +1,5 @@
 using Android.Graphics;
+using RectF = Android.Graphics.RectF;
 
 namespace PE.LabelEditor.Renderers.Droid
 {

@@ -7,7 +7,6 @@ using PE.LabelEditor.Mobile.ExtensionMethods;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Compatibility;
 using Microsoft.Maui.Controls.Platform;
-using Microsoft.Maui.Controls.Handlers.Compatibility;
 
 namespace PE.LabelEditor.Renderers.Droid
 {
@@ -53,7 +52,7 @@ namespace PE.LabelEditor.Renderers.Droid
             var label = _shape.ParentOfType<Mobile.Label>();
 
 
-            IRenderOverrides renderOverrides = new RenderOverride();
+            PE.Renderers.IRenderOverrides renderOverrides = new RenderOverride();
             using (DrawingContext context = _dcFactory.CreateDrawingContext(canvas.Width, canvas.Height, _device.Display.Xdpi, _device.Display.Ydpi))
             {
                 ((DroidDrawingContext)context).Canvas = canvas;

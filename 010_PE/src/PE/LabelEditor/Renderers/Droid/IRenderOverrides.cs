@@ -2,6 +2,8 @@ using CymeNia.UDF;
 using System.Drawing;
 using PE.Renderers;
 using CymeNia.Common;
+using Color = System.Drawing.Color;
+using PointF = System.Drawing.PointF;
 
 namespace PE.LabelEditor.Renderers.Droid
 {

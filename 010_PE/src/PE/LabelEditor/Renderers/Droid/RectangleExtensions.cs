@@ -1,5 +1,6 @@
 using System.Drawing;
 using Android.Graphics;
+using RectF = Android.Graphics.RectF;
 
 namespace PE.LabelEditor.Renderers.Droid
 {

@@ -50,7 +50,7 @@ namespace PE.LabelEditor.Mobile.Platforms.Android
         }
         protected override AndroidBaseView CreatePlatformView()
         {
-            var view = new AndroidBaseView(Context) { DrawAction = OnDraw };
+            var view = new AndroidBaseView(this.Context) { DrawAction = OnDraw };
 
             return view;
         }

@@ -42,13 +42,13 @@ namespace PE.LabelEditor.Mobile.Platforms.Android
         private float DownRawY2 { get; set; }
         private bool IsPinching { get; set; }
 
-        protected override Microsoft.Maui.Platform.ContentViewGroup CreatePlatformView()
+        protected override object CreatePlatformView()
         {
-            var view = new ContentViewGroupBase(Context) { DrawAction = OnDraw };
+            var view = new ContentViewGroupBase(this.Context) { DrawAction = OnDraw };
             return view;
         }
 
-        protected override void ConnectHandler(ContentViewGroup platformView)
+        protected override void ConnectHandler(object platformView)
         {
             _device = Container.GetInstance<IDevice>();
 
@@ -61,7 +61,7 @@ namespace PE.LabelEditor.Mobile.Platforms.Android
             // Touch is handled only for labels hosted directly on a LabelSurface; disconnect
             // applies the same test so the handler is removed.
             if (_label?.Parent is LabelSurface)
-                PlatformView.Touch += HandleTouch;
+                ((ContentViewGroup)PlatformView).Touch += HandleTouch;
             if (_label != null) _label.ForceDrawEvent += DoForceDraw;
             IsPinching = false;
         }
@@ -179,15 +179,15 @@ namespace PE.LabelEditor.Mobile.Platforms.Android
         private void DoForceDraw(object sender, EventArgs e)
         {
             // Simply call the base implementation to invalidate the surface
-            PlatformView.Invalidate();
+            ((ContentViewGroup)PlatformView).Invalidate();
         }
 
-        protected override void DisconnectHandler(ContentViewGroup platformView)
+        protected override void DisconnectHandler(object platformView)
         {
             if (_label != null)
             {
                 if (_label?.Parent is LabelSurface)
-                    PlatformView.Touch -= HandleTouch;
+                    ((ContentViewGroup)PlatformView).Touch -= HandleTouch;
                 if (_label != null) _label.ForceDrawEvent -= DoForceDraw;
             }
 

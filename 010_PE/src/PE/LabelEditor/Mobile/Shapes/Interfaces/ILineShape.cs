@@ -1,6 +1,7 @@
 using System.Drawing;
 
 //Resources/Shapes/ILineShape.cs
+using PointF = System.Drawing.PointF;
 
 namespace PE.LabelEditor.Mobile.Shapes.Interfaces
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.Linq;
 using CymeNia.UDF;
-using PE.BarcodeLibrary.Rotation;
 using PE.LabelEditor.Mobile.Renderers;
 
 namespace PE.LabelEditor.Mobile.Shapes.ShapeGroup
