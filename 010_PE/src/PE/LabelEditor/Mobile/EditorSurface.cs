@@ -206,6 +206,7 @@ namespace PE.LabelEditor.Mobile
             {
                 WeakReferenceMessenger.Default.Register<ShapeTappedMessage>(this, (recipient, message) =>
                 {
+                    OnShapeTapped(message.Shape, message.Label);
                 });
             }
         }
