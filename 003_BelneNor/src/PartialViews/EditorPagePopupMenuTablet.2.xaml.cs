@@ -5,7 +5,6 @@ using BelneNor.Models;
 using BelneNor.Messages;
 using Microsoft.Maui.Controls.Xaml;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class EditorPagePopupMenuTablet : Frame
 {
     #pragma warning disable CS0219 // Variable is assigned but never used

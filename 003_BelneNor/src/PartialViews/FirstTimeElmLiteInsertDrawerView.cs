@@ -5,6 +5,7 @@ using Microsoft.Maui.Devices;
 using Microsoft.Maui.Layouts;
 using System;
 using BelneNor.ExtensionMethods;
+using Path = Microsoft.Maui.Controls.Shapes.Path;
 
 namespace BelneNor.PartialViews;
 

@@ -2,6 +2,7 @@ using CommunityToolkit.Maui.Converters;
 using BelneNor.ExtensionMethods;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Devices;
+using Path = Microsoft.Maui.Controls.Shapes.Path;
 
 namespace BelneNor.PartialViews;
 

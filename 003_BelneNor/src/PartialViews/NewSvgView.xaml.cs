@@ -11,6 +11,7 @@ using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Shapes;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
 using PE.LabelEditor.Mobile.Tools;
 using CymeNia.UDF;
 using static CymeNia.Common.DI;

@@ -12,6 +12,8 @@ using System.Windows.Input;
 using PE.LabelProperties;
 using PE.LabelProperties.PropertyHolders;
 using PE.UDF.Enumerations;
+using HorizontalAlignment = PE.UDF.Enumerations.HorizontalAlignment;
+using VerticalAlignment = PE.UDF.Enumerations.VerticalAlignment;
 
 
 namespace BelneNor.PartialViews;

@@ -19,6 +19,7 @@ using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
 using CymeNia.UDF;
+using Region = CymeNia.UDF.Region;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

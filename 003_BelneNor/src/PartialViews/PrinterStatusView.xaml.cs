@@ -334,6 +334,8 @@ public partial class PrinterStatusView : ContentView
 
         InitializePrintersPopupMenu();
 
+        StatusLayout.Content = BuildStatusLayout();
+
         // Set last so bindings first read the view once PrintOptions, the delegates and the menu
         // are all in place.
         BindingContext = this;

@@ -5,6 +5,7 @@ using BelneNor.ViewModels;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using PE.Fonts;
+using FontFile = PE.Fonts.FontFile;
 using CymeNia.Common;
 using System.Linq;
 

@@ -10,6 +10,7 @@ using Microsoft.Maui.Controls.PlatformConfiguration.AndroidSpecific;
 using Microsoft.Maui.Controls.Xaml;
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Shapes;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
 using PE.LabelEditor.Mobile.Tools;
 using CymeNia.Logging;
 using System.Drawing;

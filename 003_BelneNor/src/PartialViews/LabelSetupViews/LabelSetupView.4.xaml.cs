@@ -14,7 +14,6 @@ using Microsoft.Maui.Graphics;
 using BelneNor.Models.AppDefaults;
 namespace BelneNor.PartialViews.LabelSetupViews;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class LabelSetupView : LabelSetupViewBase
 {
     /// <summary>
