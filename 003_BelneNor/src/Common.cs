@@ -52,6 +52,7 @@ using Microsoft.Maui;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics.Text;
 using Font = Microsoft.Maui.Graphics.Font;
+using FontFile = PE.Fonts.FontFile;
 
 #nullable restore
 
@@ -215,7 +216,7 @@ namespace BelneNor
                     if (exists)
                     {
                         var existingType = FileTypeHelper.FileExtensionToFileTypeFamily(Path.GetExtension(fullFilePath));
-                        if (existingType == FileTypeFamilies.UdfDesignFile || existingType == FileTypeFamilies.Template)
+                        if (existingType == FileTypeFamilies.LabelOrTemplate || existingType == FileTypeFamilies.Template)
                         {
                             // If the file exists, add a number to the filename until we get a unique one.
                             string uniqueName = await GetUniqueNewFilename(Path.GetFileNameWithoutExtension(fullFilePath), Path.GetExtension(fullFilePath));
@@ -240,7 +241,7 @@ namespace BelneNor
 
                 // In the Lite mode, templates do not take this branch and fall through to the font
                 // and parts checks below.
-                if (type == FileTypeFamilies.UdfDesignFile || (!IsELMLite && type == FileTypeFamilies.Template))
+                if (type == FileTypeFamilies.LabelOrTemplate || (!IsELMLite && type == FileTypeFamilies.Template))
                 {
                     if (IsELMLite)
                     {
@@ -1562,16 +1563,16 @@ namespace BelneNor
         {
             Element looper = element;
 
-            var absoluteX = element.X + element.Margin.Top;
-            var absoluteY = element.Y + element.Margin.Left;
+            var absoluteX = element.X + element.Margin.Left;
+            var absoluteY = element.Y + element.Margin.Top;
 
             while (looper.Parent != null)
             {
                 looper = looper.Parent;
                 if (looper is View looperView)
                 {
-                    absoluteX += looperView.X + looperView.Margin.Top;
-                    absoluteY += looperView.Y + looperView.Margin.Left;
+                    absoluteX += looperView.X + looperView.Margin.Left;
+                    absoluteY += looperView.Y + looperView.Margin.Top;
                 }
             }
 

@@ -105,8 +105,8 @@ namespace BelneNor.Models.AppDefaults
                 YNumber = yNumber;
             }
             
-            Orientation = YNumber == null ? CymeNia.LabelPartsDB.LabelOutputOrientation.Horizontal :
-                Common.GetPartsDb().GetLabelPartByYNumber(YNumber)?.OutputOrientation ?? CymeNia.LabelPartsDB.LabelOutputOrientation.Horizontal;
+            Orientation = YNumber == null ? CymeNia.LabelPartsDB.LabelOutputOrientation.Landscape :
+                Common.GetPartsDb().GetLabelPartByYNumber(YNumber)?.OutputOrientation ?? CymeNia.LabelPartsDB.LabelOutputOrientation.Landscape;
         }
 
         protected DefaultSettingsBaseModel(AppType appType, LabelDesignFile labelDesignFile)
@@ -318,6 +318,12 @@ namespace BelneNor.Models.AppDefaults
             get { return false; }
         }
 
+        /// <summary>
+        /// The message shown for a supply this kind of label cannot be made on.
+        /// </summary>
+        [JsonIgnore]
+        public abstract string IncompatibleSupplyMessage { get; }
+
         [JsonIgnore]
         public virtual string AnalyticsString
         {
@@ -391,7 +397,7 @@ namespace BelneNor.Models.AppDefaults
             // Horizontal wiremark labels never print a trailer, and the app-wide key can also turn
             // it off. This flag must be set before the height calculation, which counts
             // unprintable sides from it.
-            partClone.DontPrintTrailer = AppSettings.DontPrintTrailerKey || (IsWiremarkMode && Orientation == LabelOutputOrientation.Horizontal);
+            partClone.DontPrintTrailer = AppSettings.DontPrintTrailerKey || (IsWiremarkMode && Orientation == LabelOutputOrientation.Landscape);
             partClone.DefaultYNumber = this.YNumber;
                 
             // Force orientation to the user's selection if it's not a custom part.
@@ -422,7 +428,7 @@ namespace BelneNor.Models.AppDefaults
                 {
                     // If the default Y Number part is a fit to content continuous part, set the Height property to the default
                     // (since it is not specified when creating a new part via the WebAPI and FitToContent was checked.)
-                    if (Orientation == LabelOutputOrientation.Horizontal)
+                    if (Orientation == LabelOutputOrientation.Landscape)
                     {
                         partClone.Height = minLabelHeightInTenThousandths;
                     }
@@ -532,7 +538,7 @@ namespace BelneNor.Models.AppDefaults
             }
             var geometryCheck = ArePartGeometriesDifferent(YNumber, originalModel.YNumber);
             // A length difference only counts as breaking for horizontal labels.
-            var hasDifferentLabelLengths = (Orientation == LabelOutputOrientation.Horizontal && LabelLength != originalModel.LabelLength);
+            var hasDifferentLabelLengths = (Orientation == LabelOutputOrientation.Landscape && LabelLength != originalModel.LabelLength);
             bool changesWouldBeBreaking = geometryCheck || IsGraphicMode != originalModel.IsGraphicMode || hasDifferentLabelLengths;
 
             return changesWouldBeBreaking ? ModelChangeType.Breaking : ModelChangeType.Safe;
@@ -592,7 +598,7 @@ namespace BelneNor.Models.AppDefaults
                 // if it is not checked off (e.g; if default YNumber part is a 100mm fit to content part, but the user does not check fit to content, we want the new side
                 // to retain a portion of its length and not be too tall so do our fit to content calculations on the new side itself and use that as the FitToContent, its
                 // length will come from the request)
-                FitToContent = Orientation == LabelOutputOrientation.Vertical;
+                FitToContent = Orientation == LabelOutputOrientation.Portrait;
             }
             else if (!targetPart.IsContinuous && !existingPart.IsContinuous)
             {
@@ -611,7 +617,7 @@ namespace BelneNor.Models.AppDefaults
                     newZoneSizeInches.Width < newZoneSizeInches.Height &&
                     existingZoneSizeInInches.Width >= existingZoneSizeInInches.Height)
                 {
-                    Orientation = Orientation == LabelOutputOrientation.Horizontal ? LabelOutputOrientation.Vertical : LabelOutputOrientation.Horizontal;
+                    Orientation = Orientation == LabelOutputOrientation.Landscape ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
                     FitToContent = false;
                 }
             }
@@ -624,12 +630,12 @@ namespace BelneNor.Models.AppDefaults
                 // length.
                 if (existingZoneSizeInches.Width >= existingZoneSizeInches.Height)
                 {
-                    Orientation = LabelOutputOrientation.Vertical;
+                    Orientation = LabelOutputOrientation.Portrait;
                     FitToContent = true;
                 }
                 else
                 {
-                    Orientation = LabelOutputOrientation.Horizontal;
+                    Orientation = LabelOutputOrientation.Landscape;
                     FitToContent = false;
                 }
             }
@@ -638,7 +644,7 @@ namespace BelneNor.Models.AppDefaults
                 // Discrete target parts have no length to fit, so fit-to-content is always cleared
                 // here.
                 FitToContent = false;
-                if (existingPart.OutputOrientation == LabelOutputOrientation.Horizontal)
+                if (existingPart.OutputOrientation == LabelOutputOrientation.Landscape)
                 {
                     var (part, design) = Clone().BuildLabel();
                     var newZoneSizeInches = GetLargestPrintableZoneInInches(part, false, design.FirstSide?.LabelContents?.FirstOrDefault());
@@ -647,7 +653,7 @@ namespace BelneNor.Models.AppDefaults
                     // only if the new discrete zone comes out wider than it is tall.
                     if (newZoneSizeInches.Height < newZoneSizeInches.Width)
                     {
-                        Orientation = Orientation == LabelOutputOrientation.Horizontal ? LabelOutputOrientation.Vertical : LabelOutputOrientation.Horizontal;
+                        Orientation = Orientation == LabelOutputOrientation.Landscape ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
                     }
                 }
                 else if (existingModelIsFitToContent)
@@ -675,7 +681,7 @@ namespace BelneNor.Models.AppDefaults
                         newZoneSizeInches.Width < newZoneSizeInches.Height &&
                         existingZoneSizeInInches.Width >= existingZoneSizeInInches.Height)
                     {
-                        Orientation = Orientation == LabelOutputOrientation.Horizontal ? LabelOutputOrientation.Vertical : LabelOutputOrientation.Horizontal;
+                        Orientation = Orientation == LabelOutputOrientation.Landscape ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
                     }
                 }
                 else
@@ -689,7 +695,7 @@ namespace BelneNor.Models.AppDefaults
                         newZoneSizeInches.Width < newZoneSizeInches.Height &&
                         existingZoneSizeInInches.Width >= existingZoneSizeInInches.Height)
                     {
-                        Orientation = Orientation == LabelOutputOrientation.Horizontal ? LabelOutputOrientation.Vertical : LabelOutputOrientation.Horizontal;
+                        Orientation = Orientation == LabelOutputOrientation.Landscape ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
                     }
                 }
             }

@@ -108,7 +108,7 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 		SeparatorType = AppSettings.LastUsedOrDefaultBreakerBoxModelSettings.Separator;
 		// A vertical breaker model maps to horizontal output orientation and the reverse.
 		// BuildLabel and UpdateDesignForNewLabel use the same mapping, so they must stay in step.
-		base.Orientation = (AppSettings.LastUsedOrDefaultBreakerBoxModelSettings.IsVertical ? LabelOutputOrientation.Horizonal : LabelOutputOrientation.Vertical);
+		base.Orientation = (AppSettings.LastUsedOrDefaultBreakerBoxModelSettings.IsVertical ? LabelOutputOrientation.Landscape : LabelOutputOrientation.Portrait);
 		NumberOfBoxes = AppSettings.LastUsedOrDefaultBreakerBoxModelSettings.PoleConfiguration.Count();
 		int num = breakerBoxModels.Count;
 		// On die-cut parts each pole is its own label, so the entity lookup is sized by the first
@@ -163,7 +163,7 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 
 	public override (LabelPartInfo, Design) BuildLabel()
 	{
-		base.Orientation = (AppSettings.LastUsedOrDefaultBreakerBoxModelSettings.IsVertical ? LabelOutputOrientation.Horizonal : LabelOutputOrientation.Vertical);
+		base.Orientation = (AppSettings.LastUsedOrDefaultBreakerBoxModelSettings.IsVertical ? LabelOutputOrientation.Landscape : LabelOutputOrientation.Portrait);
 		(LabelPartInfo, Design) result = base.BuildLabel();
 		if (LabelDesignFile.Instance.UdfDesign != null)
 		{
@@ -184,7 +184,7 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 		breakerBoxModel.DualEntities.Clear();
 		BoxWidth = breakerBoxModel.BreakerWidth;
 		SeparatorType = breakerBoxModel.Separator;
-		base.Orientation = (breakerBoxModel.IsVertical ? LabelOutputOrientation.Horizonal : LabelOutputOrientation.Vertical);
+		base.Orientation = (breakerBoxModel.IsVertical ? LabelOutputOrientation.Landscape : LabelOutputOrientation.Portrait);
 		NumberOfBoxes = breakerBoxModel.PoleConfiguration.Count();
 		if (part.IsContinuous)
 		{

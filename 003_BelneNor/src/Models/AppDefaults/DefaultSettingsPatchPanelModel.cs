@@ -72,7 +72,7 @@ namespace BelneNor.Models.AppDefaults
                 // Separator, orientation and port count come from the last used settings rather
                 // than from the stored model; only the distance comes from the file.
                 SeparatorType = AppSettings.LastUsedOrDefaultPatchPanelModelSettings.Separator;
-                Orientation = AppSettings.LastUsedOrDefaultPatchPanelModelSettings.IsVertical ? LabelOutputOrientation.Vertical : LabelOutputOrientation.Horizontal;
+                Orientation = AppSettings.LastUsedOrDefaultPatchPanelModelSettings.IsVertical ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
                 NumberOfPorts = AppSettings.LastUsedOrDefaultPatchPanelModelSettings.PortConfiguration.Count();
                 IsLegacyModelFile = false;
             }
@@ -115,9 +115,9 @@ namespace BelneNor.Models.AppDefaults
 
         #region Public
 
-        public override (LabelPartInfo partInfo, Design design) BuildLabel()
+        public override (LabelPartInfo part, Design design) BuildLabel()
         {
-            Orientation = AppSettings.LastUsedOrDefaultPatchPanelModelSettings.IsVertical ? LabelOutputOrientation.Vertical : LabelOutputOrientation.Horizontal;
+            Orientation = AppSettings.LastUsedOrDefaultPatchPanelModelSettings.IsVertical ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
 
             var labelDetails = base.BuildLabel();
             // An open design replaces the one from the base build, so a new label is laid out on
@@ -127,7 +127,7 @@ namespace BelneNor.Models.AppDefaults
                 labelDetails.design = LabelDesignFile.Instance.UdfDesign;
             }
 
-            UpdateDesignForNewLabel(AppSettings.LastUsedOrDefaultPatchPanelModelSettings, labelDetails.partInfo, labelDetails.design, 0, null);
+            UpdateDesignForNewLabel(AppSettings.LastUsedOrDefaultPatchPanelModelSettings, labelDetails.part, labelDetails.design, 0, null);
 
             return labelDetails;
         }
@@ -142,7 +142,7 @@ namespace BelneNor.Models.AppDefaults
             DistanceBetweenPortsInInches = patchPanelModel.Distance;
             SeparatorType = patchPanelModel.Separator;
 
-            Orientation = patchPanelModel.IsVertical ? LabelOutputOrientation.Vertical : LabelOutputOrientation.Horizontal;
+            Orientation = patchPanelModel.IsVertical ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
             NumberOfPorts = patchPanelModel.PortConfiguration.Count();
 
             if (patchPanelModel.IsVertical == false)
@@ -420,9 +420,9 @@ namespace BelneNor.Models.AppDefaults
             // Each legacy port is taken to hold one rich text entity, so the port count is the
             // number of rich text entities on the first side.
             NumberOfPorts = labelDesignFile.UdfDesign.FirstSide.LabelEntities.OfType<RichTextEntity>().Count();
-            Orientation = labelDesignFile.PartInfo.OutputOrientation == LabelOutputOrientation.Vertical ? LabelOutputOrientation.Vertical : LabelOutputOrientation.Horizontal;
+            Orientation = labelDesignFile.PartInfo.OutputOrientation == LabelOutputOrientation.Portrait ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
 
-            model.IsVertical = Orientation == LabelOutputOrientation.Vertical;
+            model.IsVertical = Orientation == LabelOutputOrientation.Portrait;
             // When the part has zones, the first zone gives the dimensions; otherwise the whole
             // part does.
             var totalLengthInInches = labelDesignFile.PartInfo.Zones.Any() ? labelDesignFile.PartInfo.Zones[0].Height.PartDimensionInInches() : labelDesignFile.PartInfo.Height.PartDimensionInInches();

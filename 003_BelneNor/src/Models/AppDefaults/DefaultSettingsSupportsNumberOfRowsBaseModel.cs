@@ -92,7 +92,7 @@ namespace BelneNor.Models.AppDefaults
         /// <param name="existingPart">LabelPartsInfo object of an existing label</param>
         /// <param name="existingDesign">UDF Design object of an existing label</param>
         /// <returns>A new Label and UDF Design. This must be processed in multiple pathways and routes depending on the type of Broken Change that occured.</returns>
-        public override (LabelPartInfo existingPart, Design design) BuildLabelFromExistingLabel(
+        public override (LabelPartInfo part, Design design) BuildLabelFromExistingLabel(
             LabelPartInfo existingPart,
             Design existingDesign,
             bool existingModelIsFitToContent,

@@ -114,7 +114,7 @@ namespace BelneNor.Models.AppDefaults
 			// file, so the values shown in the UI can differ from the file's models.
 			PitchWidth = AppSettings.LastUsedOrDefaultTerminalBlockModelSettings.Width;
 			SeparatorType = AppSettings.LastUsedOrDefaultTerminalBlockModelSettings.Separator;
-			Orientation = AppSettings.LastUsedOrDefaultTerminalBlockModelSettings.IsVertical ? LabelOutputOrientation.Vertical : LabelOutputOrientation.Horizontal;
+			Orientation = AppSettings.LastUsedOrDefaultTerminalBlockModelSettings.IsVertical ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
 			NumberOfPitches = AppSettings.LastUsedOrDefaultTerminalBlockModelSettings.PitchConfiguration.Count();
 
 			var numberOfLabels = models.Count;
@@ -140,9 +140,9 @@ namespace BelneNor.Models.AppDefaults
             SelectedDualEntity = null;
         }
 
-		public override (LabelPartInfo part, Design udfDesign) BuildLabel()
+		public override (LabelPartInfo part, Design design) BuildLabel()
 		{
-			Orientation = AppSettings.LastUsedOrDefaultTerminalBlockModelSettings.IsVertical ? LabelOutputOrientation.Vertical : LabelOutputOrientation.Horizontal;
+			Orientation = AppSettings.LastUsedOrDefaultTerminalBlockModelSettings.IsVertical ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
 
 			var (part, udf) = base.BuildLabel();
 			// A design that is already loaded is used in place of the newly built one, so any
@@ -163,7 +163,7 @@ namespace BelneNor.Models.AppDefaults
 			terminalBlockModel.DualEntities.Clear();
 			PitchWidth = terminalBlockModel.Width;
 			SeparatorType = terminalBlockModel.Separator;
-			Orientation = terminalBlockModel.IsVertical ? LabelOutputOrientation.Vertical : LabelOutputOrientation.Horizontal;
+			Orientation = terminalBlockModel.IsVertical ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
 			NumberOfPitches = terminalBlockModel.PitchConfiguration.Count();
 			
 			// Horizontal layouts also set the part height to the pitch total, while vertical
@@ -403,7 +403,7 @@ namespace BelneNor.Models.AppDefaults
 			// Create terminal block model
 			var terminalBlockModel = new TerminalBlock.TerminalBlockModel
 			{
-				IsVertical = labelDesignFile.PartInfo.OutputOrientation == LabelOutputOrientation.Vertical,
+				IsVertical = labelDesignFile.PartInfo.OutputOrientation == LabelOutputOrientation.Portrait,
 				Separator = ParseBwsTerminalBlockSeparator(labelDesignFile),
 			};
 			

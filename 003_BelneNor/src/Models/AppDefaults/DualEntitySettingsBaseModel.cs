@@ -266,7 +266,7 @@ public abstract class DualEntitySettingsBaseModel : DefaultSettingsBaseModel
         var label = editorSurface.CurrentSelectedLabel;
         if (this.SelectedDualEntity == null || label is null) return null;
 
-        var isHorizontalOrientation = LabelDesignFile.Instance.PartInfo.OutputOrientation != LabelOutputOrientation.Vertical;
+        var isHorizontalOrientation = LabelDesignFile.Instance.PartInfo.OutputOrientation != LabelOutputOrientation.Portrait;
 
         // The existing item is captured before the new one is added, so it can be refitted next to
         // the newcomer.
@@ -329,7 +329,7 @@ public abstract class DualEntitySettingsBaseModel : DefaultSettingsBaseModel
 
         var widestIfDual = this.SelectedDualEntity?.Entity1;
         var defaultPropertiesClone = editorSurface.GetDefaultProperties().Clone();
-        var isHorizontalOrientation = LabelDesignFile.Instance.PartInfo.OutputOrientation != LabelOutputOrientation.Vertical;
+        var isHorizontalOrientation = LabelDesignFile.Instance.PartInfo.OutputOrientation != LabelOutputOrientation.Portrait;
 
         // The text entity is created directly in the cell's next free area, and its bounds are
         // then reapplied to that area.
