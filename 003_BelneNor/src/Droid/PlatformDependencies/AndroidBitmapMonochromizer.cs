@@ -29,7 +29,7 @@ namespace BelneNor.Droid.PlatformDependencies
                 throw new ArgumentException(@"Bitmap image argument is not the correct type.", nameof(bitmapImage));
             }
 
-            if (((BitmapImage) bitmapImage).GetBitmap() is not Android.Graphics.Bitmap originalBitmap)
+            if (((BitmapImage) bitmapImage).GetBitmap() is not global::Android.Graphics.Bitmap originalBitmap)
             {
                 throw new ArgumentException("Bitmap image argument has no internal bitmap.", nameof(bitmapImage));
             }
@@ -43,7 +43,7 @@ namespace BelneNor.Droid.PlatformDependencies
             return MemoryMarshal.Cast<int, byte>(information).ToArray();
         }
 
-        private Android.Graphics.Bitmap _bitmap;
+        private global::Android.Graphics.Bitmap _bitmap;
 
         protected override IBitmapImage CreateBitmapFromBgraPixels(byte[] bgraPixels)
         {
@@ -58,7 +58,7 @@ namespace BelneNor.Droid.PlatformDependencies
             _bitmap.SetPixels(argbs, 0, _bitmap.Width, 0, 0, _bitmap.Width, _bitmap.Height);
             // Creates a new bitmap from the modified copy, and that new bitmap is the one handed
             // back.
-            _bitmap = Android.Graphics.Bitmap.CreateBitmap(_bitmap);
+            _bitmap = global::Android.Graphics.Bitmap.CreateBitmap(_bitmap);
             var toPrintBitmap = Container.GetInstance<IBitmapImage>();
             toPrintBitmap.InitializeFromImage(_bitmap);
 
@@ -76,7 +76,7 @@ namespace BelneNor.Droid.PlatformDependencies
                 throw new ArgumentNullException(nameof(bitmap));
             }
 
-            var nativeBitmap = (Android.Graphics.Bitmap) bitmap.GetBitmap();
+            var nativeBitmap = (global::Android.Graphics.Bitmap) bitmap.GetBitmap();
 
             // make a copy
             var modifiedBitmap = nativeBitmap.Copy(nativeBitmap.GetConfig(), true);
@@ -85,17 +85,17 @@ namespace BelneNor.Droid.PlatformDependencies
                 modifiedBitmap.Height);
             for (var ndx = 0; ndx < information.Length; ndx++)
             {
-                var color = new Android.Graphics.Color(information[ndx]);
+                var color = new global::Android.Graphics.Color(information[ndx]);
                 // Example: pure red gives 0.299 × 255 ≈ 76, which is below 128 and so turns black.
                 var luma = (byte) (0.299 * color.R + 0.587 * color.G + 0.114 * color.B);
                 information[ndx] = luma < 128 && information[ndx] != 0
-                    ? new Android.Graphics.Color(0, 0, 0, 255).ToArgb()
-                    : new Android.Graphics.Color(255, 255, 255, 255).ToArgb();
+                    ? new global::Android.Graphics.Color(0, 0, 0, 255).ToArgb()
+                    : new global::Android.Graphics.Color(255, 255, 255, 255).ToArgb();
             }
 
             modifiedBitmap.SetPixels(information, 0, modifiedBitmap.Width, 0, 0, modifiedBitmap.Width,
                 modifiedBitmap.Height);
-            modifiedBitmap = Android.Graphics.Bitmap.CreateBitmap(modifiedBitmap);
+            modifiedBitmap = global::Android.Graphics.Bitmap.CreateBitmap(modifiedBitmap);
             var finalBitmap = new BitmapImage();
             finalBitmap.InitializeFromImage(modifiedBitmap);
 
@@ -114,7 +114,7 @@ namespace BelneNor.Droid.PlatformDependencies
                 throw new ArgumentNullException(nameof(bitmap));
             }
 
-            var nativeBitmap = (Android.Graphics.Bitmap) bitmap.GetBitmap();
+            var nativeBitmap = (global::Android.Graphics.Bitmap) bitmap.GetBitmap();
 
             // make a copy
             var modifiedBitmap = nativeBitmap.Copy(nativeBitmap.GetConfig(), true);
@@ -123,15 +123,15 @@ namespace BelneNor.Droid.PlatformDependencies
                 modifiedBitmap.Height);
             for (var ndx = 0; ndx < information.Length; ndx++)
             {
-                var originalColor = new Android.Graphics.Color(information[ndx]);
+                var originalColor = new global::Android.Graphics.Color(information[ndx]);
                 information[ndx] = (int) (originalColor.R == 0x00 && originalColor.G == 0x00 && originalColor.B == 0x00
-                    ? new Android.Graphics.Color(foreColor.R, foreColor.G, foreColor.B, 0xFF)
-                    : new Android.Graphics.Color(backColor.R, backColor.G, backColor.B, backColor.A));
+                    ? new global::Android.Graphics.Color(foreColor.R, foreColor.G, foreColor.B, 0xFF)
+                    : new global::Android.Graphics.Color(backColor.R, backColor.G, backColor.B, backColor.A));
             }
 
             modifiedBitmap.SetPixels(information, 0, modifiedBitmap.Width, 0, 0, modifiedBitmap.Width,
                 modifiedBitmap.Height);
-            modifiedBitmap = Android.Graphics.Bitmap.CreateBitmap(modifiedBitmap);
+            modifiedBitmap = global::Android.Graphics.Bitmap.CreateBitmap(modifiedBitmap);
             var finalBitmap = new BitmapImage();
             finalBitmap.InitializeFromImage(modifiedBitmap);
 

@@ -49,7 +49,7 @@ namespace BelneNor.Droid.PlatformDependencies
                 var activity = Platform.CurrentActivity;
 
                 var rootView = activity.FindViewById(Android.Resource.Id.Content);
-                var contentRect = new Android.Graphics.Rect();
+                var contentRect = new global::Android.Graphics.Rect();
                 rootView.GetWindowVisibleDisplayFrame(contentRect);
                 var screenHeight = rootView.Height;
 
@@ -92,7 +92,7 @@ namespace BelneNor.Droid.PlatformDependencies
         /// Only this constructor attaches the layout listener; the parameterless one does not, so
         /// with it no events fire.
         /// </summary>
-        public AndroidKeyboardService(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer)
+        public AndroidKeyboardService(IntPtr handle, global::Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer)
         {
             GetInputMethodManager();
             Platform.CurrentActivity.Window.DecorView.ViewTreeObserver.AddOnGlobalLayoutListener(this);
