@@ -11,7 +11,6 @@ using BelneNor.ViewModels;
 
 namespace BelneNor.PartialViews;
 
-[XamlFilePath("PartialViews/MessageViewWithSwitchPopup.xaml")]
 public partial class MessageViewWithSwitchPopup : Popup
 {
     //Constructor for Message view Popup with switch

@@ -6,6 +6,7 @@ using BelneNor.ExtensionMethods;
 using BelneNor.ViewModels;
 using BelneNor.Resources.Translations;
 using CymeNia.Logging;
+using PrinterServices = PE.PrinterServices;
 
 namespace BelneNor.PartialViews;
 

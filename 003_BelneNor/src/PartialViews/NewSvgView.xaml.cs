@@ -5,6 +5,7 @@ using BelneNor.Controls;
 using BelneNor.Helpers;
 using BelneNor.Messages;
 using BelneNor.ViewModels;
+using GraphicManager;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;

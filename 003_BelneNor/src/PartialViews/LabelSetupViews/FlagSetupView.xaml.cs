@@ -18,6 +18,7 @@ using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.Printing;
 using CymeNia.Logging;
 using PE.UDF;
+using LabelPartsDB = CymeNia.LabelPartsDB;
 
 namespace BelneNor.PartialViews.LabelSetupViews
 {
