@@ -1,3 +1,4 @@
+using static BelneNor.Common;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;

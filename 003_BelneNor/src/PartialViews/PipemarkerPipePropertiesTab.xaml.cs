@@ -1,3 +1,4 @@
+using static BelneNor.Common;
 using BelneNor.BaseClasses;
 using BelneNor.ExtensionMethods;
 using BelneNor.Models;

@@ -1,3 +1,5 @@
+using static BelneNor.Common;
+using static BelneNor.ViewModels.SequenceData;
 using BelneNor.BaseClasses;
 using BelneNor.ExtensionMethods;
 using BelneNor.ViewModels;

@@ -1,3 +1,4 @@
+using static BelneNor.Common;
 using System.Windows.Input;
 using AsyncAwaitBestPractices.MVVM;
 using BelneNor.Controls;
