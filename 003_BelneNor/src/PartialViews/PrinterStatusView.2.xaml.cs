@@ -122,7 +122,7 @@ namespace BelneNor.PartialViews
                     }
                 }
 
-                PrintOptions.LabelsToPrint = printRangePage.IsRange ? LabelsToPrint.All : (printRangePage.IsSelection ? LabelsToPrint.Range : LabelsToPrint.Single);
+                PrintOptions.LabelsToPrint = printRangePage.IsRange ? LabelsToPrint.Ranges : (printRangePage.IsSelection ? LabelsToPrint.SelectedLabels : LabelsToPrint.AllLabels);
                 // When IsRange is set, the range added above is the only entry, so First() reads
                 // it, e.g. "3 - 7".
                 PrintOptions.PrintRangeString = printRangePage.IsAll ? "PrintOptions_AllLabelsText".Localize() : (printRangePage.IsRange ? PrintOptions.PrintRanges.First().StartLabel + " - " + PrintOptions.PrintRanges.First().EndLabel : printRangePage.SelectionString);

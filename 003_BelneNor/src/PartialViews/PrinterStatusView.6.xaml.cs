@@ -61,8 +61,8 @@ public partial class PrinterStatusView
             }
 
             // Range wins over Selection; if neither is set, All is used.
-            PrintOptions.LabelsToPrint = printRangePageView.IsRange ? LabelsToPrint.Range :
-                printRangePageView.IsSelection ? LabelsToPrint.Selection : LabelsToPrint.All;
+            PrintOptions.LabelsToPrint = printRangePageView.IsRange ? LabelsToPrint.Ranges :
+                printRangePageView.IsSelection ? LabelsToPrint.SelectedLabels : LabelsToPrint.AllLabels;
             if (printRangePageView.IsAll)
             {
                 PrintOptions.PrintRangeString = "PrintOptions_AllLabelsText".Localize();

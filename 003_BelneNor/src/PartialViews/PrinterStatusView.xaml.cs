@@ -178,7 +178,7 @@ public partial class PrinterStatusView : ContentView
             // missing design counts as 0 labels.
             int numLabels = PrintOptions.LabelsToPrint switch
             {
-                not LabelsToPrint.None => PrintOptions.RangeTotals,
+                not LabelsToPrint.AllLabels => PrintOptions.RangeTotals,
                 _ => PrintOptions.LabelCopies * (LabelDesignFile.Instance.UdfDesign?.FirstSide?.LabelContents?.Count ?? 0)
             };
 
@@ -318,7 +318,7 @@ public partial class PrinterStatusView : ContentView
             PostPrintCutAfterRowValue = LabelDesignFile.Instance.PersistedCutAfterRowValue,
             PostPrintUsePrinterSettings = LabelDesignFile.Instance.PersistedUsePrinterSettings,
             LabelPartInfo = ViewModel.LabelPartInfo,
-            CopiesToPrint = CopiesToPrint.EntireJob,
+            CopiesToPrint = CopiesToPrint.UserLabelCopies,
             LabelCopies = LabelDesignFile.Instance.NumberLabelCopies,
             PrintAdjustmentHorizontal = LabelDesignFile.Instance.PersistedPrintAdjustment.X,
             PrintAdjustmentVertical = LabelDesignFile.Instance.PersistedPrintAdjustment.Y,
@@ -350,13 +350,13 @@ public partial class PrinterStatusView : ContentView
         // A missing design or side counts as 0 labels, which makes any existing range invalid.
         int totalLabelsCount = LabelDesignFile.Instance.UdfDesign?.FirstSide?.LabelContents?.Count ?? 0;
         // If print range is not all
-        if (PrintOptions.LabelsToPrint != LabelsToPrint.None &&
+        if (PrintOptions.LabelsToPrint != LabelsToPrint.AllLabels &&
             PrintOptions.PrintRanges.Any(p => p.EndLabel > totalLabelsCount))
         {
             // Let's reset print range to all, so we won't crash
             PrintOptions.PrintRanges.Clear();
-            // None means all labels; the text is reset to match.
-            PrintOptions.LabelsToPrint = LabelsToPrint.None;
+            // Back to all labels; the text is reset to match.
+            PrintOptions.LabelsToPrint = LabelsToPrint.AllLabels;
             PrintOptions.PrintRangeString = StringExtensions.Localize("PrintOptions_AllLabelsText");
         }
 

@@ -1,10 +1,20 @@
+using BuildUDF;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Maui.Views;
+using BelneNor._MVVM;
+using BelneNor._Services.FileManagement;
 using BelneNor.Models;
+using BelneNor.PartialViews.PartialPageModels;
+using BelneNor.Popup.AppSettings;
+using BelneNor.Renderers;
+using BelneNor.Resources.LocalizationResources;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
+using CymeNia.Printer;
 using CymeNia.UDF;
+using CymeNia.Utilities.FileOperations;
 using BelneNor.Models.AppDefaults;
+using BelneNor.Common.LabelProperties;
 
 namespace BelneNor.PartialViews.LabelSetupViews;
 

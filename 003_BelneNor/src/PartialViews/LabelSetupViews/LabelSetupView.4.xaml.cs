@@ -12,8 +12,10 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
 using BelneNor.Models.AppDefaults;
+using Common;
 namespace BelneNor.PartialViews.LabelSetupViews;
 
+[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class LabelSetupView : LabelSetupViewBase
 {
     /// <summary>
