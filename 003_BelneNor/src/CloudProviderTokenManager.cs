@@ -81,7 +81,7 @@ namespace BelneNor
                     byte[] data = null;
 
                     // Read data
-                    var tokenInString = _isiOs ? Settings.GetSettings(diskCacheKey) : await SecureStorage.GetAsync(diskCacheKey);
+                    var tokenInString = _isiOs ? Settings.GetSettings(diskCacheKey, (string) null) : await SecureStorage.GetAsync(diskCacheKey);
                     if(tokenInString != null)
                         data = JsonConvert.DeserializeObject<byte[]>(tokenInString);
 
@@ -181,7 +181,7 @@ namespace BelneNor
                         // First, only write data if the serialized binary data is different
                         // - this will help to reduce the cases where the cloud provider access
                         // token is refreshed needlessly
-                        var stringValue = _isiOs ? Settings.GetSettings(providerKey) : await SecureStorage.GetAsync(providerKey);
+                        var stringValue = _isiOs ? Settings.GetSettings(providerKey, (string) null) : await SecureStorage.GetAsync(providerKey);
                         // A missing key reads as null and is passed through as null data; any
                         // failure to read or parse falls to the catch and the token is simply
                         // written again.

@@ -61,6 +61,19 @@ namespace BelneNor
     public static class Common
     {
         /// <summary>
+        /// Dots per inch of the device-independent units that text is measured and fitted in.
+        /// </summary>
+        public const double DPI = 96;
+
+        /// <summary>
+        /// The post-print accessory values a printer reports.
+        /// </summary>
+        public static class CutterAccessoryType
+        {
+            public const int SmartCutV1 = 0;
+        }
+
+        /// <summary>
         /// Guards the merge of custom parts into the built-in parts database so that two callers
         /// cannot add the same custom parts twice.
         /// </summary>

@@ -44,7 +44,7 @@ namespace BelneNor
                 }
                 catch (Exception ex)
                 {
-                    var _ = CymeNia.Logging.ProxyLogger.Instance.Error(typeof(AppSettings), ex, "Error deserializing app settings for last used ribbon per printer dictionary.");
+                    CymeNia.Logging.ProxyLogger.Instance.Error(typeof(AppSettings), ex, "Error deserializing app settings for last used ribbon per printer dictionary.");
                     _appDefaultSettingsLastUsedRibbonPerPrinterDictionary = [];
                 }
             }

@@ -171,7 +171,7 @@ namespace BelneNor
                         }
                         catch (Exception ex)
                         {
-                            var _ = CymeNia.Logging.ProxyLogger.Instance.Error(typeof(AppSettings), ex, "Error was handled while trying to deserialize recent used parts per app.");
+                            CymeNia.Logging.ProxyLogger.Instance.Error(typeof(AppSettings), ex, "Error was handled while trying to deserialize recent used parts per app.");
 
                             return [];
                         }
@@ -181,7 +181,7 @@ namespace BelneNor
                 }
                 catch (Exception ex)
                 {
-                    var _ = CymeNia.Logging.ProxyLogger.Instance.Error(typeof(AppSettings), ex, "Error was handled while trying to deserialize recent used parts per app.");
+                    CymeNia.Logging.ProxyLogger.Instance.Error(typeof(AppSettings), ex, "Error was handled while trying to deserialize recent used parts per app.");
 
                     return [];
                 }

@@ -32,7 +32,7 @@ namespace BelneNor
             }
             catch (Exception ex)
             {
-                var _ = ProxyLogger.Instance.Error(typeof(RecentSvgsManager), ex, "Error when getting recent svgs list.");
+                ProxyLogger.Instance.Error(typeof(RecentSvgsManager), ex, "Error when getting recent svgs list.");
 
                 return Enumerable.Empty<string>();
             }
@@ -79,7 +79,7 @@ namespace BelneNor
             }
             catch (Exception ex)
             {
-                var _ = ProxyLogger.Instance.Error(typeof(RecentSvgsManager), ex, "Error when saving recent svgs list.");
+                ProxyLogger.Instance.Error(typeof(RecentSvgsManager), ex, "Error when saving recent svgs list.");
             }
         }
     }

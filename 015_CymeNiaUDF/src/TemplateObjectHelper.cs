@@ -39,7 +39,7 @@ namespace CymeNia.UDF
 			return !entity.CanSelect || entity.IsLocked;
 		}
 
-		public static bool IsStaticPlaceholder(EntityWithDynamicProperties entity)
+		public static bool IsStaticPlaceholder(this EntityWithDynamicProperties entity)
 		{
 		    // True only when the Placeholder flag exists and is false. A missing flag gives false.
 		    if (entity != null && entity.ContainsBooleanPropertyKey(DynamicPropertyConstants.Placeholder))
@@ -60,7 +60,7 @@ namespace CymeNia.UDF
                         entity.GetBoolProperty(DynamicPropertyConstants.Placeholder);
         }
 
-        public static void SetIsPlaceholder(EntityWithDynamicProperties entity, bool value)
+        public static void SetIsPlaceholder(this EntityWithDynamicProperties entity, bool value)
 		{
 			entity.SetProperty(DynamicPropertyConstants.Placeholder, value);
 		}

@@ -137,6 +137,18 @@ namespace CymeNia.UDF
         }
 
         /// <summary>
+        /// The height of one line of the zone, in dots, as the file that made the zone gives it;
+        /// 0 when it gives none.
+        /// </summary>
+        public double DefaultLineHeightHint { get; set; }
+
+        /// <summary>
+        /// The zone holds a fixed number of lines, so no line is added or taken away as the text
+        /// changes.
+        /// </summary>
+        public bool IsFixedLineCountImplemented { get; set; }
+
+        /// <summary>
         /// The lines follow the zone into its region.
         /// </summary>
         public override Region ParentRegion
@@ -231,6 +243,8 @@ namespace CymeNia.UDF
                 zone.m_lineNumberOfLastOriginalText = m_lineNumberOfLastOriginalText;
                 zone.m_verticalAlignment = m_verticalAlignment;
                 zone.m_isFixedSize = m_isFixedSize;
+                zone.DefaultLineHeightHint = DefaultLineHeightHint;
+                zone.IsFixedLineCountImplemented = IsFixedLineCountImplemented;
             }
         }
 

@@ -17,6 +17,9 @@ public interface IDisplay
     /// <summary>The height of the screen in pixels.</summary>
     double Height { get; }
 
+    /// <summary>The width of the screen in pixels.</summary>
+    double Width { get; }
+
     /// <summary>A length across in inches as density-independent units (inches times Xdpi over Scale).</summary>
     double WidthRequestInInches(double inches);
 }

@@ -22,7 +22,7 @@ internal class InchesToUnitOfMeasurementStringConverter : IValueConverter
             showFraction = shouldShowFractions;
         }
 
-        return doubleValue.InchesToUnitOfMeasurementString(showFraction: showFraction);
+        return doubleValue.InchesToUnitOfMeasurementString(showFraction ? 3 : 0, showFraction ? 2 : 0);
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

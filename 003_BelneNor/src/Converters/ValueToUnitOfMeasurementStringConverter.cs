@@ -26,7 +26,7 @@ namespace BelneNor.Converters
             if(!AppSettings.IsUnitOfMeasureInInches)
                 val = val.MMToInches();
             
-            return val.InchesToUnitOfMeasurementString(showUnits:showUnits);
+            return val.InchesToUnitOfMeasurementString(includeUnitOfMeasureSpecifier: showUnits);
         }
 
         public object? ConvertBack(object? value, Type? targetType, object? parameter, System.Globalization.CultureInfo? culture)

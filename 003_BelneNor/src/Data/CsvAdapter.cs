@@ -85,7 +85,7 @@ public class CsvAdapter : IUdfDataAdapter
             }
             else
             {
-                Order = FieldSortOrder.NoSort;
+                Order = FieldSortOrder.Ascending;
             }
             return;
         }
@@ -200,7 +200,7 @@ public class CsvAdapter : IUdfDataAdapter
                         dt = scheme.ResultTable;
                         // The cached table is assumed to be in file order, so it is reversed again
                         // for descending order.
-                        if (localCsvAdapter.Order == FieldSortOrder.Desc)
+                        if (localCsvAdapter.Order == FieldSortOrder.Descending)
                         {
 
                             var reverseResult = new UdfDataTable { TableInfo = dt.TableInfo };
@@ -282,7 +282,7 @@ public class CsvAdapter : IUdfDataAdapter
             }
             // Descending order is produced by copying the rows in reverse into a new table with
             // the same TableInfo.
-            if (Order == FieldSortOrder.Desc)
+            if (Order == FieldSortOrder.Descending)
             {
                 var reverseResult = new UdfDataTable { TableInfo = dt.TableInfo };
                 foreach(var row in dt.RowData.Reverse())

@@ -86,7 +86,7 @@ public class ExcelDataReaderAdapter : IUdfDataAdapter
                         result = scheme.ResultTable;
                         // The cached rows are reversed only when the cached adapter's order is
                         // descending; this adapter's own Order is not consulted on this path.
-                        if (adapter.Order == FieldSortOrder.DESC)
+                        if (adapter.Order == FieldSortOrder.Descending)
                         {
                             UdfDataTable temp = new UdfDataTable
                             {
@@ -166,7 +166,7 @@ public class ExcelDataReaderAdapter : IUdfDataAdapter
                     // Rows are copied in reverse into a fresh table so that descending order is
                     // row order reversed, not a sort on any column. For example, rows A, B, C
                     // become C, B, A.
-                    if (Order == FieldSortOrder.DESC)
+                    if (Order == FieldSortOrder.Descending)
                     {
                         UdfDataTable temp = new UdfDataTable
                         {
@@ -297,7 +297,7 @@ public class ExcelDataReaderAdapter : IUdfDataAdapter
                 }
                 else
                 {
-                    Order = FieldSortOrder.ASC;
+                    Order = FieldSortOrder.Ascending;
                 }
             }
             else

@@ -7,7 +7,9 @@ using CymeNia;
 using CymeNia.UDF;
 using CymeNia.UDF.Databinding;
 using CymeNia.UDF.Databinding.SerializedData;
+using CymeNia.UDF.Enumerations;
 using System.IO;
+using Region = CymeNia.UDF.Region;
 
 namespace BelneNor.Data
 {
@@ -156,7 +158,7 @@ namespace BelneNor.Data
         {
             // Only the first picker entry means ascending; any other entry, or one not found in
             // the list, means descending.
-            FieldSortOrder selectedOrder = spreadsheetData.OrderPickerList.IndexOf(spreadsheetData.SelectedOrder) == 0 ? FieldSortOrder.NumericAscending : FieldSortOrder.NumericDescending;
+            FieldSortOrder selectedOrder = spreadsheetData.OrderPickerList.IndexOf(spreadsheetData.SelectedOrder) == 0 ? FieldSortOrder.Ascending : FieldSortOrder.Descending;
             var adapter = new ExcelDataReaderAdapter { FileLocation = spreadsheetData.FilePath, FirstRowIsColumnHeader = spreadsheetData.FirstRowIsColumnHeader, ExcludeEmptyRows = spreadsheetData.ExcludeEmptyRows, Order = selectedOrder };
 
             return adapter;
@@ -164,7 +166,7 @@ namespace BelneNor.Data
 
         private static CsvAdapter CreateCsvAdapter(SpreadsheetData spreadsheetData)
         {
-            FieldSortOrder selectedOrder = spreadsheetData.OrderPickerList.IndexOf(spreadsheetData.SelectedOrder) == 0 ? FieldSortOrder.NumericAscending : FieldSortOrder.NumericDescending;
+            FieldSortOrder selectedOrder = spreadsheetData.OrderPickerList.IndexOf(spreadsheetData.SelectedOrder) == 0 ? FieldSortOrder.Ascending : FieldSortOrder.Descending;
             var adapter = new CsvAdapter { AutoDetectDelimiter = spreadsheetData.AutoDetectDelimiter, Delimiter = spreadsheetData.Delimiter, FileLocation = spreadsheetData.FilePath, FirstRowIsColumnHeader = spreadsheetData.FirstRowIsColumnHeader, Order = selectedOrder, SupportedAutoDetectDelimiters = SpreadsheetData.SupportedDelimiters, ExcludeEmptyRows = spreadsheetData.ExcludeEmptyRows };
 
             return adapter;

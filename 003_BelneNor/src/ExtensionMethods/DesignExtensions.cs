@@ -2,6 +2,7 @@ using Microsoft.Maui.Controls;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.UDF;
 using Color = System.Drawing.Color;
+using Region = CymeNia.UDF.Region;
 
 namespace BelneNor.ExtensionMethods
 {
@@ -34,7 +35,7 @@ namespace BelneNor.ExtensionMethods
 				// properties.
 				foreach (var entity in region.LabelEntities.GetNonContainerEntities()
 					.OfType<EntityWithDynamicProperties>()
-					.Where(e => e.GetObjectCopiedLayoutType(out var layoutType) && layoutType != ObjectCopyLayoutType.None))
+					.Where(e => e.GetObjectCopiedLayoutType(out ObjectCopyLayoutType? layoutType) && layoutType != ObjectCopyLayoutType.None))
 				{
 					entity.RemoveObjectCopiedPropertiesFromEntity();
 				}

@@ -23,7 +23,7 @@ internal static class ImageEntityExtensions
         if (imageEntity == null)
             throw new ArgumentNullException(nameof (imageEntity));
         // Stored as the enum name, not its number, so the getter parses it back by name.
-        imageEntity.SetProperty("SelectedMonochromizationMode", (object) monoMode.ToString());
+        imageEntity.SetProperty("SelectedMonochromizationMode", monoMode.ToString());
     }
 
     public static double? GetImageMonoBrightness(this ImageEntity imageEntity)

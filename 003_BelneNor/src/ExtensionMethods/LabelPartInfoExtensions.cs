@@ -12,15 +12,15 @@ public static class LabelPartInfoExtensions
   /// <summary>
   /// Full page size, width first, each with up to three decimals and trailing zeros dropped.
   /// </summary>
-  public static string ToPartDimensionsString(this LabelPartInfo partInfo) => $"{partInfo.LabelPageWidth.InchesToUnitOfMeasurementString(3, 2, suppressTrailingZeros: true)} x {partInfo.LabelPageLength.InchesToUnitOfMeasurementString(3, 2, suppressTrailingZeros: true)}";
+  public static string ToPartDimensionsString(this LabelPartInfo partInfo) => $"{partInfo.LabelPageWidth.InchesToUnitOfMeasurementString(3, 2, showInsignificantZeros: false)} x {partInfo.LabelPageLength.InchesToUnitOfMeasurementString(3, 2, showInsignificantZeros: false)}";
 
   public static string ToPartDimensionsStringSupplyList(this LabelPartInfo partInfo)
   {
     // Printable size is used here, and continuous supplies show width only because they have no
     // fixed length.
-    string partDimensionsStringSupplyList = partInfo.LabelPagePrintableWidth.InchesToUnitOfMeasurementString(3, 2, suppressTrailingZeros: true);
+    string partDimensionsStringSupplyList = partInfo.LabelPagePrintableWidth.InchesToUnitOfMeasurementString(3, 2, showInsignificantZeros: false);
     if (!partInfo.IsContinuous)
-      partDimensionsStringSupplyList = $"{partDimensionsStringSupplyList} x {partInfo.LabelPagePrintableLength.InchesToUnitOfMeasurementString(3, 2, suppressTrailingZeros: true)}";
+      partDimensionsStringSupplyList = $"{partDimensionsStringSupplyList} x {partInfo.LabelPagePrintableLength.InchesToUnitOfMeasurementString(3, 2, showInsignificantZeros: false)}";
     if (partInfo.IsMultiColumn)
       partDimensionsStringSupplyList = $"{partDimensionsStringSupplyList} | {"Columns".Localize()}: {partInfo.ColumnsPerSheet}";
     if (partInfo.IsDoubleSided)
@@ -35,7 +35,7 @@ public static class LabelPartInfoExtensions
     int rows)
   {
     // Prefers the label zone's size and falls back to the whole part when no such zone exists.
-    LabelZoneInfo labelZoneInfo = partInfo.Zones.FirstOrDefault<LabelZoneInfo>((Func<LabelZoneInfo, bool>) (z => z.ZoneType == ZoneType.Label));
+    LabelZoneInfo labelZoneInfo = partInfo.Zones.FirstOrDefault<LabelZoneInfo>((Func<LabelZoneInfo, bool>) (z => z.ZoneType == ZoneType.Printable));
     LabelPosition pos = new LabelPosition()
     {
       width = labelZoneInfo == null ? partInfo.Width : labelZoneInfo.Width,

@@ -1,5 +1,6 @@
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using System.Drawing;
+using SizeF = System.Drawing.SizeF;
 
 namespace BelneNor.ExtensionMethods;
 

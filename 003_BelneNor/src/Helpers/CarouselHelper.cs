@@ -11,7 +11,7 @@ namespace BelneNor.Helpers
             var firebaseConfig = FirebaseRemoteConfig.GetInstance(FirebaseDefaultValues.FirebaseApp);
             // The callback runs after fetch completes whether or not it succeeded, then reads
             // whatever values are active.
-            firebaseConfig.FetchAndActivate().AddOnCompleteListener(new Plugin.Firebase.Core.Platforms.Android.OnCompleteListener(new System.Action<Task>((task) => {
+            firebaseConfig.FetchAndActivate().AddOnCompleteListener(new Plugin.Firebase.Core.Platforms.Android.OnCompleteListener(new System.Action<global::Android.Gms.Tasks.Task>((task) => {
                 int speedValue = (int)firebaseConfig.GetValue("Carousel_Speed").AsLong();
                 // Zero or negative speed, including an unset key, keeps the existing default.
                 if (speedValue > 0)

@@ -962,7 +962,7 @@ namespace BelneNor.Models
                         eRtf.Value.RemoveSuperAndSubScript();
 
                         // Text is re-fitted with the bounds converted from inches to dots via
-                        // Common.DPI. Example: a 1.0 in × 0.25 in box at 300 DPI becomes 300 × 75.
+                        // Common.DPI. Example: a 1.0 in × 0.25 in box at 96 DPI becomes 96 × 24.
                         eRtf.TrimVerticalMargins = false; // match EL
 
                         // Text entities with AutoFit true come from LM6 or ELM which don't perform their own autofit at printing time.

@@ -288,7 +288,7 @@ public class CustomNavigation
     {
         // Modal pages take priority over the navigation stack. The FlyoutPage is ignored because
         // it is not a page the user can go back from.
-        if (ModalStack.Any(p => p is not FlyoutPage))
+        if (ModalStack.Any(p => p is not Microsoft.Maui.Controls.FlyoutPage))
         {
             await PopModalAsync(true, customLoadingLocalizationKey, hideLoadingAfter).ConfigureAwait(false);
         }

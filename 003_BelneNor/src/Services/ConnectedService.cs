@@ -197,9 +197,8 @@ namespace BelneNor.Services
             {
                 if (showNoConnectionMessage)
                 {
-                    // The message result is discarded; the caller still gets false and an
-                    // exception.
-                    _ = await CustomNavigation.ShowNoInternetMessage();
+                    // The caller still gets false and an exception once the message is closed.
+                    await Common.CustomNavigation.ShowNoInternetMessage();
                 }
                 return false;
             }

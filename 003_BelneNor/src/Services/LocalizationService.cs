@@ -12,6 +12,7 @@ using BelneNor.ExtensionMethods;
 
 #if ANDROID
 using Java.Util;
+using Locale = Java.Util.Locale;
 #endif
 
 namespace BelneNor.Services;

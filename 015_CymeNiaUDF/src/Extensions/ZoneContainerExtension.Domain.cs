@@ -713,7 +713,7 @@ namespace CymeNia.UDF.Extensions
         /// </summary>
         /// <param name="zoneContainerEntity">The zone container entity.</param>
         /// <returns></returns>
-        public static double GetTotalLineBounds(ZoneContainerEntity zoneContainerEntity)
+        public static double GetTotalLineBounds(this ZoneContainerEntity zoneContainerEntity)
         {
             double totalLineBounds = 0;
 
@@ -1221,7 +1221,7 @@ namespace CymeNia.UDF.Extensions
         /// </summary>
         /// <param name="zoneContainerEntity">The zone container entity.</param>
         /// <returns></returns>
-        public static int GetFirstUsedLine(ZoneContainerEntity zoneContainerEntity)
+        public static int GetFirstUsedLine(this ZoneContainerEntity zoneContainerEntity)
         {
             // Returns 0 when no line is used, the same value that a used first line gives.
             var firstUsedLine = 0;
@@ -1244,7 +1244,7 @@ namespace CymeNia.UDF.Extensions
         /// </summary>
         /// <param name="zoneContainerEntity">The zone container entity.</param>
         /// <returns></returns>
-        public static int GetLastUsedLine(ZoneContainerEntity zoneContainerEntity)
+        public static int GetLastUsedLine(this ZoneContainerEntity zoneContainerEntity)
         {
             // Returns 0 when no line is used, so an empty zone gives the range 0 to 0.
             var lastUsedLine = 0;

@@ -28,6 +28,18 @@ public static class RectangleExtensions
         return new RectangleF(PointF.Empty, size);
     }
 
+    /// <summary>
+    /// Whether the two rectangles have the same position and size once each is rounded to
+    /// <paramref name="decimals"/> decimal places.
+    /// </summary>
+    public static bool AreEqual(RectangleF first, RectangleF second, int decimals)
+    {
+        return Math.Round(first.X, decimals) == Math.Round(second.X, decimals)
+            && Math.Round(first.Y, decimals) == Math.Round(second.Y, decimals)
+            && Math.Round(first.Width, decimals) == Math.Round(second.Width, decimals)
+            && Math.Round(first.Height, decimals) == Math.Round(second.Height, decimals);
+    }
+
     public static PointF TopRight(this RectangleF rect)
     {
         return new PointF(rect.Right, rect.Top);

@@ -35,6 +35,10 @@ namespace Android.Graphics
 
         public static Bitmap CreateBitmap(Bitmap src) => new Bitmap(src.Sk.Copy());
 
+        public Config GetConfig() => Config.Argb8888;
+
+        public Bitmap Copy(Config config, bool isMutable) => new Bitmap(Sk.Copy());
+
         public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter)
         {
             var bounds = (m?.Value ?? SkiaSharp.SKMatrix.Identity).MapRect(new SkiaSharp.SKRect(0, 0, width, height));

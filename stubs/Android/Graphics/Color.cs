@@ -13,10 +13,6 @@ namespace Android.Graphics
             R = r; G = g; B = b; A = a;
         }
 
-        public Color(int r, int g, int b, int a) : this((byte)r, (byte)g, (byte)b, (byte)a)
-        {
-        }
-
         public byte A { get; set; }
         public byte R { get; set; }
         public byte G { get; set; }
@@ -26,9 +22,11 @@ namespace Android.Graphics
         public static Color Black => new Color(0, 0, 0, 255);
         public static Color White => new Color(255, 255, 255, 255);
 
-        public static Color FromArgb(int a, int r, int g, int b) => new Color(r, g, b, a);
+        public static Color FromArgb(int a, int r, int g, int b) => new Color((byte)r, (byte)g, (byte)b, (byte)a);
 
         public int ToArgb() => (A << 24) | (R << 16) | (G << 8) | B;
+
+        public static implicit operator int(Color color) => color.ToArgb();
 
         internal SkiaSharp.SKColor ToSk() => new SkiaSharp.SKColor(R, G, B, A);
     }

@@ -78,7 +78,7 @@ namespace Android.Graphics
         public Style GetStyle() => _style;
         public PathEffect SetPathEffect(PathEffect effect) { PathEffectValue = effect; return effect; }
         public Typeface SetTypeface(Typeface typeface) { Typeface = typeface; return typeface; }
-        public void SetARGB(int a, int r, int g, int b) => Color = new Color(r, g, b, a);
+        public void SetARGB(int a, int r, int g, int b) => Color = new Color((byte)r, (byte)g, (byte)b, (byte)a);
 
         internal SkiaSharp.SKFont ToSkFont() => new SkiaSharp.SKFont((Typeface ?? Typeface.Default).Sk, TextSize, TextScaleX, TextSkewX) { Embolden = FakeBoldText };
 

@@ -37,7 +37,10 @@ internal static class EditorServices
         public double Ydpi => 320;
         public double Scale => 2;
         public double Height => 1920;
+        public double Width => 1080;
         public double WidthRequestInInches(double inches) => inches * (Xdpi / Scale);
+        public bool IsPortraitOrientation => true;
+        public bool IsDroid() => true;
         public bool IsiOS() => false;
     }
 

@@ -111,7 +111,10 @@ internal static class RenderTestServices
         public double Ydpi => Dpi;
         public double Scale => 1;
         public double Height => 0;
+        public double Width => 0;
         public double WidthRequestInInches(double inches) => inches * Xdpi;
+        public bool IsPortraitOrientation => true;
+        public bool IsDroid() => true;
         public bool IsiOS() => false;
     }
 }

@@ -11,6 +11,7 @@ using CloudFileProvider.ServiceProxy.RequestObjects;
 using PE.Fonts;
 using static CymeNia.Common.DI;
 using FontFile = PE.Fonts.FontFile;
+using Application = Android.App.Application;
 
 namespace BelneNor.Droid.PlatformDependencies
 {
@@ -79,8 +80,8 @@ namespace BelneNor.Droid.PlatformDependencies
             // Embedded fonts are loaded from the app assets, and all other fonts from their file
             // path.
             var typeface = fontFile.IsEmbedded ?
-                                       Android.Graphics.Typeface.CreateFromAsset(Application.Context.Assets, "Platforms/Android/Assets/Fonts/" + fontFile.Path) :
-                                       Android.Graphics.Typeface.CreateFromFile(fontFile.Path);
+                                       global::Android.Graphics.Typeface.CreateFromAsset(Application.Context.Assets, "Platforms/Android/Assets/Fonts/" + fontFile.Path) :
+                                       global::Android.Graphics.Typeface.CreateFromFile(fontFile.Path);
             var typefaceStyle = TypefaceStyle.Normal;
             if (fontFile.SupportsBold && fontFile.SupportsItalic)
             {
@@ -99,7 +100,7 @@ namespace BelneNor.Droid.PlatformDependencies
             // for.
             if (typeface.Style != typefaceStyle)
             {
-                typeface = Android.Graphics.Typeface.Create(typeface, typefaceStyle);
+                typeface = global::Android.Graphics.Typeface.Create(typeface, typefaceStyle);
             }
 
             return typeface;
@@ -124,7 +125,7 @@ namespace BelneNor.Droid.PlatformDependencies
                     fontFile.FullFontName = fullFontName;
                 }
 
-                var typeface = Android.Graphics.Typeface.CreateFromAsset(Application.Context.Assets, "Platforms/Android/Assets/Fonts/" + fontFile.Path);
+                var typeface = global::Android.Graphics.Typeface.CreateFromAsset(Application.Context.Assets, "Platforms/Android/Assets/Fonts/" + fontFile.Path);
                 fontFile.SupportsBold = typeface.IsBold;
                 fontFile.SupportsItalic = typeface.IsItalic;
                 return;
@@ -144,7 +145,7 @@ namespace BelneNor.Droid.PlatformDependencies
                 fontFile.FullFontName = fullFontName;
             }
 
-            var fileTypeface = Android.Graphics.Typeface.CreateFromFile(fontFile.Path);
+            var fileTypeface = global::Android.Graphics.Typeface.CreateFromFile(fontFile.Path);
             if (fileTypeface != null)
             {
                 fontFile.SupportsBold = fileTypeface.IsBold;

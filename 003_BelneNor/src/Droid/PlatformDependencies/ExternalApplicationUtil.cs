@@ -12,6 +12,8 @@ using Android.Bluetooth;
 
 namespace BelneNor.Droid.PlatformDependencies
 {
+    using Settings = global::Android.Provider.Settings;
+
     /// <summary>
     /// Android implementation of the external-app launcher: settings screens and a support email
     /// carrying a logcat dump.

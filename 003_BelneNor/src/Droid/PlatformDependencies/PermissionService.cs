@@ -23,7 +23,7 @@ namespace BelneNor.Droid.PlatformDependencies
                 return new Microsoft.Maui.ApplicationModel.Permissions.LocationWhenInUse(); //Use location for bluetooth on lower version
         }
 
-        class BluetoothPermission : Microsoft.Maui.ApplicationModel.Permissions.BasePlatformPermission
+        class BluetoothPermission : Microsoft.Maui.ApplicationModel.BasePlatformPermission
         {
             /// <summary>
             /// All three permissions are runtime grants, so each one is requested from the user.

@@ -22,6 +22,12 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Region = CymeNia.UDF.Region;
+using Label = PE.LabelEditor.Mobile.Label;
+using PointF = System.Drawing.PointF;
+using SizeF = System.Drawing.SizeF;
+using VerticalAlignment = PE.UDF.Enumerations.VerticalAlignment;
+using TextAlignment = PE.UDF.Enumerations.TextAlignment;
+using StringExtensions = BelneNor.ExtensionMethods.StringExtensions;
 
 namespace BelneNor.Models.AppDefaults;
 
@@ -631,8 +637,8 @@ public abstract class DualEntitySettingsBaseModel : DefaultSettingsBaseModel
     {
         return new LabelPosition
         {
-            width = partInfo.Zones.Any() ? partInfo.Zones.First(z => z.ZoneType == ZoneType.Unspecified).Width : partInfo.Width,
-            offsetX = partInfo.Zones.Any() ? partInfo.Zones.First(z => z.ZoneType == ZoneType.Unspecified).OffsetX : 0,
+            width = partInfo.Zones.Any() ? partInfo.Zones.First(z => z.ZoneType == ZoneType.Printable).Width : partInfo.Width,
+            offsetX = partInfo.Zones.Any() ? partInfo.Zones.First(z => z.ZoneType == ZoneType.Printable).OffsetX : 0,
             offsetY = 0,
             height = 0
         };

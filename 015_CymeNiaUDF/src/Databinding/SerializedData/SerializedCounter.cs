@@ -28,6 +28,11 @@ namespace CymeNia.UDF.Databinding.SerializedData
         public int Priority { get; set; }
 
         /// <summary>
+        /// The most labels the counter is meant to fill.
+        /// </summary>
+        public int MaxLabels { get; set; }
+
+        /// <summary>
         /// The value the counter shows next.
         /// </summary>
         public string CurrentValue { get; set; }
@@ -43,12 +48,12 @@ namespace CymeNia.UDF.Databinding.SerializedData
         }
 
         /// <summary>
-        /// The symbols the counter counts in. Custom and constant counters count in the symbols of
+        /// The symbols the counter counts in. Custom, constant and none counters count in the symbols of
         /// their own start and end values.
         /// </summary>
         public string GetBaseSequence()
         {
-            if (BaseSequenceType == BaseSequenceType.Custom || BaseSequenceType == BaseSequenceType.Constant)
+            if (BaseSequenceType == BaseSequenceType.Custom || BaseSequenceType == BaseSequenceType.Constant || BaseSequenceType == BaseSequenceType.None)
                 return StringMath.TrimToBaseSequence(StartValue + EndValue);
 
             return StringMath.GetBaseSequenceByType(BaseSequenceType);
@@ -56,11 +61,11 @@ namespace CymeNia.UDF.Databinding.SerializedData
 
         /// <summary>
         /// The step, negative when the counter counts down (its end is below its start). A
-        /// constant never moves.
+        /// constant or none counter never moves.
         /// </summary>
         public int GetSignedStep()
         {
-            if (BaseSequenceType == BaseSequenceType.Constant)
+            if (BaseSequenceType == BaseSequenceType.Constant || BaseSequenceType == BaseSequenceType.None)
                 return 0;
 
             int step = StepValue ?? 1;
@@ -102,6 +107,7 @@ namespace CymeNia.UDF.Databinding.SerializedData
             StepValue = reader.ReadBoolean() ? reader.ReadInt32() : (int?)null;
             BaseSequenceType = (BaseSequenceType)reader.ReadInt32();
             Priority = reader.ReadInt32();
+            MaxLabels = reader.ReadInt32();
             CurrentValue = reader.ReadString();
         }
 
@@ -113,6 +119,7 @@ namespace CymeNia.UDF.Databinding.SerializedData
             writer.Write(StepValue ?? 0);
             writer.Write((int)BaseSequenceType);
             writer.Write(Priority);
+            writer.Write(MaxLabels);
             writer.Write(CurrentValue);
         }
     }

@@ -30,6 +30,19 @@ namespace Java.IO
             return false;
         }
 
+        /// <summary>
+        /// Everyone may read the file unless <paramref name="ownerOnly"/>; the other permissions are kept.
+        /// </summary>
+        public bool SetReadable(bool readable, bool ownerOnly)
+        {
+            if (!Exists() || OperatingSystem.IsWindows())
+                return false;
+            UnixFileMode read = ownerOnly ? UnixFileMode.UserRead : UnixFileMode.UserRead | UnixFileMode.GroupRead | UnixFileMode.OtherRead;
+            UnixFileMode mode = System.IO.File.GetUnixFileMode(AbsolutePath);
+            System.IO.File.SetUnixFileMode(AbsolutePath, readable ? mode | read : mode & ~read);
+            return true;
+        }
+
         public override string ToString() => AbsolutePath;
     }
 }

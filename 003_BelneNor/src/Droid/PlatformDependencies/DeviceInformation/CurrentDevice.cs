@@ -53,7 +53,7 @@ namespace BelneNor.Droid.PlatformDependencies.DeviceInformation
 
                 _device = new CurrentDevice();
                 // Device and display details are logged once, when the instance is created.
-                ProxyLogger.Instance.Info(typeof(CurrentDevice), $"Brand: {global::Android.OS.Build.Brand}, Model: {global::Android.OS.Build.Model}, Version Name: {global::Android.OS.Build.VERSION.SdkInt}, Version Number: {global::Android.OS.Build.VERSION.Release}." +
+                ProxyLogger.Instance.Info(typeof(CurrentDevice), $"Brand: {(global::Android.OS.Build.Brand)}, Model: {(global::Android.OS.Build.Model)}, Version Name: {(global::Android.OS.Build.VERSION.SdkInt)}, Version Number: {(global::Android.OS.Build.VERSION.Release)}." +
                                           $" X,Y DPI: {_device.Display.Xdpi},{_device.Display.Ydpi}. Scale: {_device.Display.Scale}." +
                                           $" Width,Height: {_device.Display.Width},{_device.Display.Height}.");
                 return _device;

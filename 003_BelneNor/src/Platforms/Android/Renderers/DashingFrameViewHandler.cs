@@ -4,6 +4,10 @@ using Microsoft.Maui.Handlers;
 using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.Platforms.Android;
 using Rect = Android.Graphics.Rect;
+using Paint = Android.Graphics.Paint;
+using Path = Android.Graphics.Path;
+using RectF = Android.Graphics.RectF;
+using Color = Android.Graphics.Color;
 
 namespace BelneNor.Platforms.Android.Renderers;
 
@@ -21,7 +25,7 @@ public sealed class DashingFrameViewHandler : ViewHandler<DashingFrame, AndroidB
     {
         // The drawing runs through OnDraw, so every repaint reads the current DashLength,
         // DashWidth and colour from the virtual view.
-        return new AndroidBaseView(Context) { DrawAction = OnDraw };
+        return new AndroidBaseView(this.Context) { DrawAction = OnDraw };
     }
 
     public void OnDraw(Canvas canvas)
