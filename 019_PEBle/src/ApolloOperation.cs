@@ -13,7 +13,8 @@ namespace PE.Ble
             RequestResult = requestResult;
             if (requestResult == ApolloOperationRequestResult.Accepted)
             {
-                Completed = new TaskCompletionSource<bool>();
+                // Completed under the connection's lock: its awaiters go on elsewhere, after the slot is free.
+                Completed = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             }
         }
         public ApolloOperationRequestResult RequestResult { get; }

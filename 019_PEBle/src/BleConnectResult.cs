@@ -10,7 +10,7 @@ namespace PE.Ble
         /// <summary>
         /// Pass null for haveOwnership when the device did not report an owner.
         /// </summary>
-        public BleConnectResult(bool connected, BleConnectError bleConnectError, bool? haveOwnership)
+        public BleConnectResult(bool connected, BleConnectError bleConnectError, bool? haveOwnership = null)
         {
             Connected = connected;
             // Maps the nullable flag to three states: null means ownership is unknown, not

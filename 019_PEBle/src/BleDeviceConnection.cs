@@ -695,11 +695,11 @@ namespace PE.Ble
 
                                 } while (keepProcessingPrintJobs);
 
-                                // Any failure is reported as NotReady. The specific cause was
+                                // Any failure is reported as NeedsReprint. The specific cause was
                                 // already set through TrySetErrorDetails.
                                 printJobOperation.TrySetJobStatus(operationResult
-                                    ? PrintJobOperation.PrintJobStatus.Ok
-                                    : PrintJobOperation.PrintJobStatus.NotReady);
+                                    ? PrintJobOperation.PrintJobStatus.PrintedOk
+                                    : PrintJobOperation.PrintJobStatus.NeedsReprint);
                             }
                             else if (_currentOperation is CutLabelOperation)
                             {
@@ -849,7 +849,7 @@ namespace PE.Ble
 
             do
             {
-                var tasks = new[] { bleRequest.Completed, _userDisconnect.Task, _systemDisconnect.Task };
+                var tasks = new Task[] { bleRequest.Completed, _userDisconnect.Task, _systemDisconnect.Task };
                 // Index 0 is the request itself. A disconnect or a timeout returns false.
                 taskIndex = Task.WaitAny(tasks, timeout);
                 Task.Delay(3000);

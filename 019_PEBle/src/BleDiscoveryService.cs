@@ -304,7 +304,7 @@ namespace PE.Ble
                 {
                     // Each pass scans for up to 30 seconds, and the stop source is handed in so a
                     // Stop can end a scan early.
-                    _bleDiscoveryServiceInterface.ScanForBleDevices( this, _bleDiscoveryServiceStop, scanTimeMilliseconds: 30000 );
+                    _bleDiscoveryServiceInterface.ScanForBleDevices( this, _bleDiscoveryServiceStop, timeToScan: 30000 );
                     RemovePrintersThatWereNotSeen();
 
                     Task[] tasks = new Task[] 

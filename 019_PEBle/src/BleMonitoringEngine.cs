@@ -252,7 +252,7 @@ namespace PE.Ble
         /// </summary>
         private static void SetupNewConnection( PrinterInformation printerInfo, bool firstTime )
         {
-            FireMonitoringEngineStateChanged( printerInfo, firstTime ? MonitoringEngineState.Starting : MonitoringEngineState.Restarting );
+            FireMonitoringEngineStateChanged( printerInfo, firstTime ? MonitoringEngineState.PreparedToConnect : MonitoringEngineState.PreparedToConnectAgain );
             _stopMonitoringExecuted = false;
             _monitoringStartedEvent = new TaskCompletionSource< BleConnectResult >( TaskCreationOptions.RunContinuationsAsynchronously );
             _monitoringStoppedEvent = new TaskCompletionSource< BleDisconnectResult >( TaskCreationOptions.RunContinuationsAsynchronously );

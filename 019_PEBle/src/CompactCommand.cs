@@ -1,4 +1,3 @@
-using LZ4;
 using System.Security.Cryptography;
 using System.Runtime.Serialization;
 

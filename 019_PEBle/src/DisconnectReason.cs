@@ -18,5 +18,7 @@ namespace PE.Ble
         HeartbeatFailure = 10,
         Unknown = 11,
         CouldNotSubscribeToPiclProperties = 12,
+        CouldNotReadSessionOwnership = 13,
+        CouldNotClaimSessionOwnership = 14,
     }
 }

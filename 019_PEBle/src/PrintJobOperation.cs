@@ -4,6 +4,15 @@ namespace PE.Ble
 {
     public class PrintJobOperation : ApolloOperation
     {
+        /// <summary>
+        /// The refused results (busy, not ready, not connected, wrong printer) are made by reflection with the
+        /// request result alone.
+        /// </summary>
+        public PrintJobOperation(ApolloOperationRequestResult requestResult)
+            : this(requestResult, null)
+        {
+        }
+
         public PrintJobOperation(ApolloOperationRequestResult requestResult, Func<Tuple<string, byte[], Printing.PrintOptions>> getNextPrintJob = null)
             : base (requestResult)
         {

@@ -12,6 +12,14 @@ namespace PE.Ble
         /// </summary>
         public List<byte[]> PropertyGetRequests { get; set; }
 
+        /// <summary>
+        /// The refused results are made by reflection with the request result alone; they carry no requests.
+        /// </summary>
+        public PrivatePiclRequestOperation(ApolloOperationRequestResult requestResult)
+            : this(requestResult, null)
+        {
+        }
+
         public PrivatePiclRequestOperation(ApolloOperationRequestResult requestResult, List<byte[]> propertyGetRequests)
             : base(requestResult)
         {

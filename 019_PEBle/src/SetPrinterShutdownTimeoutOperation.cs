@@ -5,6 +5,14 @@ namespace PE.Ble
         public int Timeout { get; }
 
         /// <summary>
+        /// The refused results are made by reflection with the request result alone.
+        /// </summary>
+        public SetPrinterShutdownTimeoutOperation(ApolloOperationRequestResult requestResult)
+            : this(requestResult, -1)
+        {
+        }
+
+        /// <summary>
         /// -1 is the default when no timeout is given.
         /// </summary>
         public SetPrinterShutdownTimeoutOperation(

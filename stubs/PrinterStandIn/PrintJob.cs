@@ -13,7 +13,7 @@ namespace PrinterStandIn
             ReceivedAt = DateTime.Now;
         }
 
-        /// <summary>Where it came in: "tcp" (the print port) or "rfcomm" (the print stream of a Bluetooth link).</summary>
+        /// <summary>Where it came in: "tcp" (the print port), "rfcomm" (the print stream of a Bluetooth link) or "ble" (a Bluetooth LE printer's print job characteristic).</summary>
         public string Channel { get; }
 
         /// <summary>The bytes of the job, as sent.</summary>

@@ -209,6 +209,9 @@ namespace PrinterStandIn
             return nul + 9 + jsonLength + dataLength;
         }
 
+        /// <summary>Keeps print data that came in over another link (a Bluetooth LE printer's print job characteristic).</summary>
+        public void AddJob(string channel, byte[] data) => AddJob(new PrintJob(channel, data));
+
         void AddJob(PrintJob job)
         {
             int count;
@@ -337,7 +340,8 @@ namespace PrinterStandIn
             }
         }
 
-        IEnumerable<byte[]> AnswerPicl(byte[] packet)
+        /// <summary>The answers to one PICL packet (16-byte marker, 4-byte length, JSON), each a whole packet.</summary>
+        public IEnumerable<byte[]> AnswerPicl(byte[] packet)
         {
             var json = Encoding.UTF8.GetString(packet, 20, packet.Length - 20);
             lock (_requests)

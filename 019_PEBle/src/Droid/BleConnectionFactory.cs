@@ -16,7 +16,7 @@ namespace PE.Ble.Droid
             _context = context;
         }
 
-        public BleDeviceConnection CreateConnection(PrinterInformation printerInformation, PiclBmpService piclBmpService)
+        public PE.Ble.BleDeviceConnection CreateConnection(PrinterInformation printerInformation, PiclBmpService piclBmpService)
         {
             var bleConnection = new BleDeviceConnection(_context, printerInformation, piclBmpService);
             return bleConnection;

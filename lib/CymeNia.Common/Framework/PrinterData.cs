@@ -105,7 +105,7 @@ public class PrinterData
         },
         new PrinterData
         {
-            DriverName = "M611", ColorType = ColorType.MonoColor, IsAepp = true, IsBluetooth = true,
+            DriverName = "M611", ColorType = ColorType.MonoColor, IsBle = true, IsAepp = true, IsBluetooth = true,
             SupportsNeverCutting = true, SupportsCuttingTearOffSupplies = true, SupportsSendingFeedCommands = true,
             SupportsSendingCutCommands = true, ShowRibbonPercent = true, HasDismissableError = true, SaveLastUsed = true,
         },
@@ -118,26 +118,26 @@ public class PrinterData
         },
         new PrinterData
         {
-            DriverName = "i7500", ColorType = ColorType.MonoColor, IsAepp = true,
+            DriverName = "i7500", ColorType = ColorType.MonoColor, IsBle = true, IsAepp = true,
             SupportsNeverCutting = true, SupportsCuttingTearOffSupplies = true, SupportsSendingFeedCommands = true,
             SupportsSendingCutCommands = true, SupportsPostPrintAccessories = true, ShowRibbonPercent = true,
             HasDismissableError = true, SaveLastUsed = true,
         },
         new PrinterData
         {
-            DriverName = "S3700", ColorType = ColorType.MonoColorWithSpotColors, IsAepp = true,
+            DriverName = "S3700", ColorType = ColorType.MonoColorWithSpotColors, IsBle = true, IsAepp = true,
             SupportsNeverCutting = true, SupportsCuttingTearOffSupplies = true, SupportsSendingFeedCommands = true,
             SupportsSendingCutCommands = true, SupportsRibbonColorInMonoPrintMode = true, ShowRibbonPercent = true,
             HasDismissableError = true, MinContinuousLength = 1.0, SaveLastUsed = true,
         },
         new PrinterData
         {
-            DriverName = "M610", ColorType = ColorType.MonoColor, IsBluetooth = true,
+            DriverName = "M610", ColorType = ColorType.MonoColor, IsBle = true, IsBluetooth = true,
             SupportsCuttingTearOffSupplies = true, SaveLastUsed = true,
         },
         new PrinterData
         {
-            DriverName = "M710", ColorType = ColorType.MonoColor, IsBluetooth = true, WillAlwaysCut = true,
+            DriverName = "M710", ColorType = ColorType.MonoColor, IsBle = true, IsBluetooth = true, WillAlwaysCut = true,
             SaveLastUsed = true,
         },
         new PrinterData
