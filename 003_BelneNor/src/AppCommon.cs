@@ -392,7 +392,7 @@ namespace BelneNor
                 {
                     // Waits 1000 ms after the monitor is ready before uploading the analytics
                     // file.
-                    if (e == MonitoringEngineState.MonitoringReady)
+                    if (e == MonitoringEngineState.Connected)
                     {
                         //wait 1sec before uploading analytics
                         await Task.Delay(1000);

@@ -735,7 +735,7 @@ namespace BelneNor
                 var p = Settings.GetSettings(_savedBarcodeTypeKey, (string) null);
                 if (p == null)
                 {
-                    return BarcodeType.Code128_Automatic;
+                    return BarcodeType.Code128;
                 }
 
                 return (BarcodeType) Enum.Parse(typeof(BarcodeType), p);

@@ -85,7 +85,7 @@ namespace BelneNor
             },
             new()
             {
-                StorageProviderType = StorageProviderType.NetworkLinkWare,
+                StorageProviderType = StorageProviderType.FlukeLinkWareLive,
                 StorageProviderName = "Fluke Networks LinkWare Live",
                 Icon = "menu_btn_fluke.png",
             }

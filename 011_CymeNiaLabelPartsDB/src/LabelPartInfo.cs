@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
@@ -20,7 +22,7 @@ namespace CymeNia.LabelPartsDB
     /// Height and the Y values along it. Height is the printable length; a continuous supply adds
     /// its unprintable leader (and trailer) of <see cref="UnPrintableTop"/> each.
     /// </summary>
-    public class LabelPartInfo
+    public class LabelPartInfo : INotifyPropertyChanged
     {
         /// <summary>
         /// Part units to the inch.
@@ -39,6 +41,30 @@ namespace CymeNia.LabelPartsDB
             Zones = new Collection<LabelZoneInfo>();
             RelatedParts = new Collection<RelatedPart>();
             PrinterAdjustments = new Collection<PrinterAdjustment>();
+        }
+
+        /// <summary>
+        /// A part that starts as a copy of <paramref name="from"/>, copied as Clone copies it (the
+        /// types built on a part start from the database's part this way).
+        /// </summary>
+        public LabelPartInfo(LabelPartInfo from) : this()
+        {
+            LabelPartInfo copy = from.Clone();
+            foreach (FieldInfo field in typeof(LabelPartInfo).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (!typeof(Delegate).IsAssignableFrom(field.FieldType))
+                    field.SetValue(this, field.GetValue(copy));
+            }
+
+            foreach (LabelZoneInfo zone in Zones)
+                zone.ParentLabelPart = this;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
         #region Properties
@@ -456,6 +482,7 @@ namespace CymeNia.LabelPartsDB
         public LabelPartInfo Clone()
         {
             var clone = (LabelPartInfo)MemberwiseClone();
+            clone.PropertyChanged = null;
             clone.Tags = new List<string>(Tags);
             clone.PrinterTypes = new Collection<PrinterTypeInfo>(PrinterTypes.ToList());
             clone.Zones = new Collection<LabelZoneInfo>();

@@ -11,6 +11,10 @@ namespace CymeNia.LabelPartsDB
         None = -1,
         Continuous = 0,
         Gap = 1,
-        Notch = 2
+        Notch = 2,
+        /// <summary>
+        /// A sensor the part's source names in a way no other member stands for.
+        /// </summary>
+        Invalid = 4
     };
 }

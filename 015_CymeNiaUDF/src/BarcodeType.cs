@@ -54,6 +54,10 @@ namespace CymeNia.UDF
         UPCE1Ext2,
         UPCE1Ext5,
         Aztec = 1003,
-        Codabar = 1004
+        Codabar = 1004,
+        /// <summary>
+        /// A square two-dimensional code, like Data Matrix drawn with an X/Y ratio of 1.
+        /// </summary>
+        NorthStar = 1005
     }
 }

@@ -10,6 +10,7 @@ namespace CymeNia.UDF
             LabelNumber = labelNumber;
             LabelEntities = new ContentEntityCollection(this);
             LabelCopies = 1;
+            RowCopies = 1;
         }
 
         /// <summary>
@@ -32,6 +33,21 @@ namespace CymeNia.UDF
         /// How many times the label is printed.
         /// </summary>
         public int LabelCopies { get; set; }
+
+        /// <summary>
+        /// How many times the label's row is printed.
+        /// </summary>
+        public int RowCopies { get; set; }
+
+        /// <summary>
+        /// Whether the label shows nothing: it holds no entity, or only zone containers whose lines
+        /// are blank.
+        /// </summary>
+        public bool IsEmpty()
+        {
+            return LabelEntities.All(e => e is ZoneContainerEntity zone
+                && zone.LabelEntities.All(line => line is RichTextEntity text && string.IsNullOrEmpty(text.Value?.Text)));
+        }
 
         /// <summary>
         /// Whether the editor shows the label at present (a view is made for it).

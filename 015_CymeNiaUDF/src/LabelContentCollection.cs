@@ -147,6 +147,26 @@ namespace CymeNia.UDF
             base.InsertItem(sortedIndex, item);
         }
 
+        /// <summary>
+        /// Puts an empty label at the number; that label and the ones after it move one number up.
+        /// </summary>
+        public LabelContent InsertLabel(int labelNumber)
+        {
+            ShiftLabelNumbers(labelNumber, 1);
+            return CreateLabelContent(labelNumber);
+        }
+
+        /// <summary>
+        /// Takes the label with the number out; the labels after it move one number down.
+        /// </summary>
+        public void DeleteLabel(int labelNumber)
+        {
+            LabelContent content = Find(labelNumber);
+            if (content != null)
+                Remove(content);
+            ShiftLabelNumbers(labelNumber + 1, -1);
+        }
+
         private void ShiftLabelNumbers(int fromLabelNumber, int offset)
         {
             foreach (LabelContent content in this.Where(c => c.LabelNumber >= fromLabelNumber))

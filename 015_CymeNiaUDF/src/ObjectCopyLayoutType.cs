@@ -25,6 +25,22 @@ namespace CymeNia.UDF
         /// <summary>
         /// Copies still linked to their set but with no layout that places them.
         /// </summary>
-        None
+        None,
+        /// <summary>
+        /// Copies that take the width of the element they stand on (the app's graphics mode).
+        /// </summary>
+        AdaptToElementWidth,
+        /// <summary>
+        /// Copies on every label that no longer follow their source.
+        /// </summary>
+        Decouple,
+        /// <summary>
+        /// Copies on every label that follow their source.
+        /// </summary>
+        Mirror,
+        /// <summary>
+        /// Copies laid out the usual way.
+        /// </summary>
+        Standard
     }
 }

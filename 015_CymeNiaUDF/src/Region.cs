@@ -199,6 +199,14 @@ namespace CymeNia.UDF
                 RemoveLabelEntity(entity, labelNumber, deleteEmptyContents, arrangeZoneLines);
         }
 
+        /// <summary>
+        /// Takes the entity out of the zone container with the zone id on every label.
+        /// </summary>
+        public void RemoveLabelEntity(EntityBase entity, Guid zoneId)
+        {
+            RemoveLabelEntity(entity, LabelContents.Select(c => c.LabelNumber).ToList(), zoneId);
+        }
+
         public void RemoveLabelEntity(EntityBase entity, int labelNumber, Guid zoneId)
         {
             RemoveLabelEntity(entity, new[] { labelNumber }, zoneId);
@@ -349,6 +357,16 @@ namespace CymeNia.UDF
         /// </summary>
         public RemovedContent DeleteLabel(int labelNumber)
         {
+            return DeleteLabel(labelNumber, true);
+        }
+
+        /// <summary>
+        /// Takes the label out of the region, the labels after it moving one number down; with
+        /// <paramref name="removeOrphanedEntities"/> its entities that stand on no other label leave
+        /// the region too. Returns what the label held, or null when the region has no such label.
+        /// </summary>
+        public RemovedContent DeleteLabel(int labelNumber, bool removeOrphanedEntities)
+        {
             LabelContent content = LabelContents.Find(labelNumber);
             if (content == null)
                 return null;
@@ -358,7 +376,7 @@ namespace CymeNia.UDF
             {
                 removed.LabelEntities.Add(new RemovedContent.RemovedEntity(entity, null));
                 content.LabelEntities.Remove(entity);
-                if (!entity.Contents.Any())
+                if (removeOrphanedEntities && !entity.Contents.Any())
                     LabelEntities.Remove(entity);
             }
 
@@ -488,6 +506,19 @@ namespace CymeNia.UDF
         }
 
         /// <summary>
+        /// The entities of GetAllRelatedDataBoundEntites, by the number of the label they stand on
+        /// (labels holding none are left out).
+        /// </summary>
+        public static Dictionary<int, EntityBase[]> GetAllRelatedDataBoundEntitesByLabelNumber(Dictionary<int, List<EntityBase>> entitiesByLabelNumber, params EntityBase[] entities)
+        {
+            var related = new HashSet<EntityBase>(GetAllRelatedDataBoundEntites(entitiesByLabelNumber, entities));
+            return entitiesByLabelNumber
+                .Select(pair => new KeyValuePair<int, EntityBase[]>(pair.Key, pair.Value.Where(related.Contains).ToArray()))
+                .Where(pair => pair.Value.Length > 0)
+                .ToDictionary(pair => pair.Key, pair => pair.Value);
+        }
+
+        /// <summary>
         /// The mirror linked entities of the region that stand on the given side.
         /// </summary>
         public IEnumerable<EntityBase> GetAllMirrorLinkedEntitiesOnTheSameSide(int side)
@@ -507,9 +538,9 @@ namespace CymeNia.UDF
 
         /// <summary>
         /// Takes each entity off all its labels and out of the region. With
-        /// <paramref name="removeEmptyContents"/> the labels left without entities are removed.
+        /// <paramref name="shouldCheckEmptyContent"/> the labels left without entities are removed.
         /// </summary>
-        public void RemoveLabelEntites(IEnumerable<EntityBase> entities, bool removeEmptyContents)
+        public void RemoveLabelEntites(IEnumerable<EntityBase> entities, bool shouldCheckEmptyContent = false)
         {
             var labelNumbers = new List<int>();
             foreach (EntityBase entity in entities.ToList())
@@ -518,7 +549,7 @@ namespace CymeNia.UDF
                 RemoveLabelEntity(entity);
             }
 
-            if (removeEmptyContents)
+            if (shouldCheckEmptyContent)
             {
                 foreach (int labelNumber in labelNumbers.Distinct())
                 {
@@ -618,6 +649,7 @@ namespace CymeNia.UDF
                 LabelContent contentClone = region.LabelContents.CreateLabelContent(content.LabelNumber);
                 contentClone.OverrideLabelLength = content.OverrideLabelLength;
                 contentClone.LabelCopies = content.LabelCopies;
+                contentClone.RowCopies = content.RowCopies;
                 foreach (EntityBase entity in content.LabelEntities)
                 {
                     if (clones.TryGetValue(entity, out EntityBase clone))

@@ -78,6 +78,19 @@ namespace CymeNia.UDF
         }
 
         /// <summary>
+        /// Puts every subscript or superscript part of the text (document, paragraph or run) back on
+        /// the baseline.
+        /// </summary>
+        public void RemoveSuperAndSubScript()
+        {
+            foreach (UdfFont font in new[] { Font }.Concat(Paragraphs.SelectMany(p => new[] { p.Font }.Concat(p.Runs.Select(r => r.Font)))))
+            {
+                if (font != null && (font.BaselineAlignment == BaselineAlignment.Subscript || font.BaselineAlignment == BaselineAlignment.Superscript))
+                    font.BaselineAlignment = BaselineAlignment.Baseline;
+            }
+        }
+
+        /// <summary>
         /// Gives <paramref name="target"/> this document's look while it keeps its own text: its
         /// fonts and alignments are taken paragraph for paragraph and run for run; where the target
         /// has more, the last ones of this document are used again.

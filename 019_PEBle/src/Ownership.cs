@@ -8,5 +8,9 @@ namespace PE.Ble
         DontKnow = 1,
         OwnedByMe = 2,
         OwnedBySomeoneElse = 3,
+        /// <summary>
+        /// The printer has no owner at all; a connect result of this engine does not report it.
+        /// </summary>
+        PrinterHasNoOwnership = 4,
     }
 }

@@ -17,15 +17,15 @@ namespace BelneNor.Converters
 
 			switch (state)
 			{
-				case SessionState.NotStarted:
+				case SessionState.ReadyToConnect:
 					return "PrinterStatus_NotStarted".Localize();
 				case SessionState.Connecting:
 					return "PrinterStatus_Connecting".Localize();
 				case SessionState.Connected:
 					return "PrinterStatus_Connected".Localize();
-				case SessionState.Initialized:
+				case SessionState.FullyConnected:
 					return "PrinterStatus_Initialized".Localize();
-				case SessionState.NotResponding:
+				case SessionState.PrinterNotResponding:
 					return "PrinterStatus_NotResponding".Localize();
 				case SessionState.Disconnected:
 					return "PrinterStatus_Disconnected".Localize();

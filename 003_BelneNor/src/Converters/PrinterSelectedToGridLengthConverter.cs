@@ -33,9 +33,9 @@ namespace BelneNor.Converters
             GridLength valueSelected = (GridLength)typeConverter.ConvertFromInvariantString(separatedParameters[0]);
             GridLength valueNotSelected = (GridLength)typeConverter.ConvertFromInvariantString(separatedParameters[1]);
 
-            // Collapses to the second length when the status is Unknown or no printer is stored in
+            // Collapses to the second length when the status is NoPrinter or no printer is stored in
             // AppSettings, whatever the model says otherwise.
-            return input.CurrentStatus == PrinterStatusDetailsModel.PrinterStatus.Unknown || AppSettings.SelectedPrinterInformation == null
+            return input.CurrentStatus == PrinterStatusDetailsModel.PrinterStatus.NoPrinter || AppSettings.SelectedPrinterInformation == null
                 ? valueNotSelected
                 : valueSelected;
         }

@@ -22,7 +22,7 @@ namespace BelneNor.Converters
                     case BaseSequenceType.Alphabetic:
                         returnVal = "SequenceTabPropertyView_Alphabetic_StartEndValueError".Localize();
                         break;
-                    case BaseSequenceType.Alphanumeric:
+                    case BaseSequenceType.AlphaNumeric:
                         returnVal = "SequenceTabPropertyView_AlphaNumeric_StartEndValueError".Localize();
                         break;
                     case BaseSequenceType.Hex:

@@ -285,7 +285,7 @@ namespace BelneNor.Data
             _cableFlagParts = new Lazy<List<LabelPartInfo>>(() => 
                 allParts.Where(p => p.FamilyInfo.Id == LabelFamilyInfo.ContinuousPartFamilyId || p.FamilyInfo.Id == LabelFamilyInfo.TerminalBlockPartFamilyId) // Returns all continuous and terminal parts
                    .Union(allParts.Where(p => p.Tags.Contains("elm-flag"))) // Get all parts that have flag in the Tag property
-                   .Union(allParts.Where(p => p.IsCustom && p.FamilyInfo.Id == LabelFamilyInfo.DieCutPartFamilyId && (p.Zones.Count == 0 || p.Zones.Count == 1 && p.Zones.Single().ZoneType == ZoneType.Normal && p.Zones.Single().Shape == ZoneShape.Rectangular))) // Get all custom segmented that have no zones or only one normal rectangular zone
+                   .Union(allParts.Where(p => p.IsCustom && p.FamilyInfo.Id == LabelFamilyInfo.DieCutPartFamilyId && (p.Zones.Count == 0 || p.Zones.Count == 1 && p.Zones.Single().ZoneType == ZoneType.Printable && p.Zones.Single().Shape == ZoneShape.Rectangle))) // Get all custom segmented that have no zones or only one normal rectangular zone
                    .Union(allParts.Where(p => p.FamilyInfo.Id == LabelFamilyInfo.DieCutPartFamilyId && p.Zones.Count == 0 && p.Height >= 5000 && p.Width >= 5000 && !p.Name.StartsWith("M21"))) // Part number must be 5000 microns or bigger and the width and cannot start with "M21"
                    .Except(allParts.Where(p => BMP51SleeveParts.Contains(p.Name) || p.IsPrePrinted))
                    .Except(allParts.Where(p => p.PrinterTypes.Any(printerType => printerType.Name == "i7500")))
@@ -305,7 +305,7 @@ namespace BelneNor.Data
             var allParts = Common.GetPartsDb().Parts;
             
             _cableWrapParts = new Lazy<List<LabelPartInfo>>(() => allParts.Where(p => p.FamilyInfo.Id == LabelFamilyInfo.ContinuousPartFamilyId) // Returns all continuous parts
-                    .Union(allParts.Where(p => p.FamilyInfo.Id == LabelFamilyInfo.DieCutPartFamilyId && (p.Zones.Count == 0 || p.Zones.First().ZoneType == ZoneType.Normal && p.Zones.First().Shape == ZoneShape.Rectangular))) // Returns die cut parts with no zones and one normal zone
+                    .Union(allParts.Where(p => p.FamilyInfo.Id == LabelFamilyInfo.DieCutPartFamilyId && (p.Zones.Count == 0 || p.Zones.First().ZoneType == ZoneType.Printable && p.Zones.First().Shape == ZoneShape.Rectangle))) // Returns die cut parts with no zones and one normal zone
                 .Except(allParts.Where(p => p.PrinterTypes.Any(printerType => printerType.Name == "i7500")))
                 .Union(allParts.Where(p => p.IsSelfLamWrapPart()))   // Returns all self lam wrap finish parts
                 .Except(allParts.Where(p => BMP51SleeveParts.Contains(p.Name)))

@@ -13,7 +13,7 @@ public static class DateTimeUtilities
     /// Stamps the current time into date/time schemes, either directly bound or nested in a
     /// serialized multi-scheme, then pushes the values to the bound entities.
     /// </summary>
-    public static void UpdateDateTimeEntities(Design design, Region region, bool isPrinting)
+    public static void UpdateDateTimeEntities(this Design design, Region region, bool isPrinting = false)
     {
         foreach (var textEntity in region.LabelEntities.GetAllEntities().OfType<RichTextEntity>())
         {

@@ -77,7 +77,7 @@ namespace BelneNor.Helpers
 
             // A ribbon may arrive with no part names, so only non-ribbon parts are rejected for
             // empty names.
-            if (identifiedPart == null || identifiedPart.MediaIsInvalid || (identifiedPart.PartNames == null || identifiedPart.PartNames.Count == 0) && identifiedPart.PartInfoType != IdentifiedPartInfoType.Ribbon)
+            if (identifiedPart == null || identifiedPart.MediaIsInvalid || (identifiedPart.PartNames == null || identifiedPart.PartNames.Count == 0) && identifiedPart.PartInfoType != IdentifiedPartInfoType.PartWasFoundWithYNumber)
             {
                 return false;
             }
@@ -136,7 +136,7 @@ namespace BelneNor.Helpers
             else
             {
                 string yNumber = yNumberOut;
-                if (identifiedPart.PartInfoType == IdentifiedPartInfoType.Ribbon)
+                if (identifiedPart.PartInfoType == IdentifiedPartInfoType.PartWasFoundWithYNumber)
                 {
                     yNumber = yNumberOut = identifiedPart.YNumber;
                 }
@@ -163,7 +163,7 @@ namespace BelneNor.Helpers
                 isValidSupply = true;
                 // When there are no part names and the part is not a ribbon, supplyName falls back
                 // to the part's own name.
-                if (identifiedPart.PartInfoType == IdentifiedPartInfoType.Ribbon || identifiedPart.PartNames.Count > 0)
+                if (identifiedPart.PartInfoType == IdentifiedPartInfoType.PartWasFoundWithYNumber || identifiedPart.PartNames.Count > 0)
                 {
                     // First throws if no related part matches this Y number.
                     var relatedPartInfo = partInfo.RelatedParts.First(rp => rp.YNumber == yNumber);

@@ -1,5 +1,7 @@
 using PE.UDF.Enumerations;
 using CymeNia.UDF;
+using VerticalAlignment = PE.UDF.Enumerations.VerticalAlignment;
+using PointF = System.Drawing.PointF;
 using CymeNia.UDF.Extensions;
 using System.Drawing;
 

@@ -1,4 +1,5 @@
 using System.Drawing;
+using Color = System.Drawing.Color;
 using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.Enums;
 using PE.LabelEditor.Mobile.Shapes;

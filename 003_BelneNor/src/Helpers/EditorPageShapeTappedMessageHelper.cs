@@ -1,6 +1,7 @@
 using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.Shapes;
 using CymeNia.Logging;
+using Label = PE.LabelEditor.Mobile.Label;
 
 namespace BelneNor.Helpers;
 

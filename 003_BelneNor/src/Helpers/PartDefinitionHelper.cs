@@ -9,6 +9,9 @@ using CymeNia.Logging;
 
 namespace BelneNor.Helpers
 {
+    using Constants = PE.MonitoringEngine.Protocol.PICL.Constants;
+    using ZoneShape = CymeNia.LabelPartsDB.ZoneShape;
+
     /// <summary>
     /// Turns the media details a connected printer reports into a LabelPartInfo and picks the
     /// printer-specific length table for a part. Sizes from the printer are multiplied by 10 before
@@ -104,19 +107,19 @@ namespace BelneNor.Helpers
             partInfo.FamilyInfo = new LabelFamilyInfo { Id = LabelFamilyInfo.DieCutPartFamilyId };
             switch (data.SensorType)
             {
-                case SensorType.Continuous_NoGaps:
-                case SensorType.Continuous_Gaps:
+                case SensorType.Continuous:
+                case SensorType.ContinuousNotched:
                     // Both continuous sensor types share the continuous family. They differ only
                     // in whether gaps are sensed.
-                    partInfo.SensorType = data.SensorType == SensorType.Continuous_NoGaps ? PartSensorType.None : PartSensorType.Gaps;
+                    partInfo.SensorType = data.SensorType == SensorType.Continuous ? PartSensorType.None : PartSensorType.Gap;
                     partInfo.FamilyInfo = new LabelFamilyInfo { Id = LabelFamilyInfo.ContinuousPartFamilyId };
                     partInfo.IsContinuous = true;
                     break;
-                case SensorType.Die_Aperture:
-                    partInfo.SensorType = PartSensorType.Apertures;
+                case SensorType.DieCutNotched:
+                    partInfo.SensorType = PartSensorType.Notch;
                     break;
-                case SensorType.Die_Gapping:
-                    partInfo.SensorType = PartSensorType.Gaps;
+                case SensorType.DieCutGapped:
+                    partInfo.SensorType = PartSensorType.Gap;
                     break;
                 // Unknown sensor types still produce a part, marked Invalid, instead of failing.
                 default:
@@ -220,14 +223,14 @@ namespace BelneNor.Helpers
                 // default set above.
                 switch (zoneData.BmpZoneType)
                 {
-                    case BMPZoneType.NonPrintable:
-                        zone.ZoneType = ZoneType.NonPrintable;
+                    case BMPZoneType.Cutout:
+                        zone.ZoneType = ZoneType.Nonprintable;
                         break;
                     case BMPZoneType.Printable:
                         zone.ZoneType = ZoneType.Printable;
                         break;
                     case BMPZoneType.FbInitCue:
-                        zone.ZoneType = ZoneType.NonPrintable;
+                        zone.ZoneType = ZoneType.Nonprintable;
                         break;
                 }
 
@@ -710,19 +713,19 @@ namespace BelneNor.Helpers
                 Rotation = 0,
             };
             // The sensor type is chosen in priority order: continuous, then gap-sensed, then
-            // notched edge, then Invalid. A gap-sensed part maps to Apertures and a notched edge
-            // maps to Gaps.
+            // notched edge, then Invalid. A gap-sensed part maps to Notch and a notched edge
+            // maps to Gap.
             if (isContinuous != null && isContinuous.Value)
             {
                 partInfo.SensorType = PartSensorType.None;
             }
             else if (gapSensed != null && gapSensed.Value)
             {
-                partInfo.SensorType = PartSensorType.Apertures;
+                partInfo.SensorType = PartSensorType.Notch;
             }
             else if (notchedEdge != null && notchedEdge.Value)
             {
-                partInfo.SensorType = PartSensorType.Gaps;
+                partInfo.SensorType = PartSensorType.Gap;
             }
             else
             {
@@ -775,7 +778,7 @@ namespace BelneNor.Helpers
                 }
                 else
                 {
-                    zone.ZoneType = ZoneType.NonPrintable;
+                    zone.ZoneType = ZoneType.Nonprintable;
                 }
 
                 // The shape is compared ignoring case. Any unknown non-blank shape becomes
@@ -788,7 +791,7 @@ namespace BelneNor.Helpers
                     }
                     else if (string.Compare(areas[i].Shape, "Oval", true) == 0)
                     {
-                        zone.Shape = ZoneShape.Ellipse;
+                        zone.Shape = ZoneShape.Circle;
                     }
                     else
                     {

@@ -8,6 +8,7 @@ using BelneNor.Pages;
 using static CymeNia.Common.DI;
 using CymeNia.LabelPartsDB;
 using PE.MonitoringEngine;
+using static PE.MonitoringEngine.Protocol.PICL.Constants;
 using CymeNia.Logging;
 using AsyncAwaitBestPractices;
 using PE.Ble;
@@ -33,26 +34,26 @@ namespace BelneNor.Helpers
                 var newState = BleMonitoringEngine.GetMonitoringEngineState();
                 switch (newState)
                 {
-                    // Reaching either connected layer calls ForgetPrinter with the reported
-                    // printer; its task is not awaited.
-                    case MonitoringEngineState.Connected_LinkLayer:
+                    // Losing the printer to another owner, when connecting or later, calls
+                    // ForgetPrinter with the reported printer; its task is not awaited.
+                    case MonitoringEngineState.MonitoringStoppedOwnedBySomeoneElse:
                         ForgetPrinter(printerInformation);
                         break;
-                    case MonitoringEngineState.Connected_PiclLayer:
+                    case MonitoringEngineState.MonitoringStoppedLostOwnership:
                         ForgetPrinter(printerInformation);
                         break;
                     case MonitoringEngineState.Connecting:
                         if (!Common.IsELMLite)
                         {
                             // Counts consecutive Connecting states so the cannot-connect snackbar
-                            // is shown only on the first one; PiclState resets the count.
+                            // is shown only on the first one; Connected resets the count.
                             if (++_prepareToConnectAgainCount == 1)
                             {
                                 Common.CustomNavigation.ShowSnackbarMessage("PrinterStatus_CannotConnect".Localize());
                             }
                         }
                         break;
-                    case MonitoringEngineState.PiclState:
+                    case MonitoringEngineState.Connected:
                         _prepareToConnectAgainCount = 0;
                         // Pages that manage setup or the printer list show their own feedback, so
                         // the connected snackbar is suppressed there. NavigationStack.Last throws
@@ -66,7 +67,7 @@ namespace BelneNor.Helpers
                             Common.CustomNavigation.ShowSnackbarMessage("PrinterStatus_PrinterConnected".Localize());
                         }
                         break;
-                    case MonitoringEngineState.DetectingDevice:
+                    case MonitoringEngineState.Looking:
                         break;
                 }
 
@@ -397,9 +398,9 @@ namespace BelneNor.Helpers
                 // monitoring is stopped as usual.
                 if (clearOwnershipOnPrinter)
                 {
-                    await BleMonitoringEngine.StopMonitoring(blePrinterInfo.InitialPrinterName, blePrinterInfo.SessionOwnershipGuidAsBytes(), StopMonitoringStrategy.StopRegardless, waitForRelease: true);
+                    await BleMonitoringEngine.StopMonitoring(blePrinterInfo.InitialPrinterName, blePrinterInfo.SessionOwnershipGuidAsBytes(), StopMonitoringStrategy.Always);
 
-                    var connectTask = BleMonitoringEngine.StartMonitoring(blePrinterInfo, PiclBmpServiceInstance, preferLightweightConnection: false);
+                    var connectTask = BleMonitoringEngine.StartMonitoring(blePrinterInfo, PiclBmpServiceInstance);
                     var timeoutTask = Task.Delay(5000);
 
                     var races = await Task.WhenAny(connectTask, timeoutTask);
@@ -418,8 +419,8 @@ namespace BelneNor.Helpers
 
                 await BleMonitoringEngine.StopMonitoring(blePrinterInfo.InitialPrinterName, blePrinterInfo.SessionOwnershipGuidAsBytes(),
                     dontStopIfNotBeingMonitored
-                        ? StopMonitoringStrategy.StopIfBeingMonitored
-                        : StopMonitoringStrategy.StopAll, waitForRelease: false);
+                        ? StopMonitoringStrategy.DontStopIfNotBeingMonitored
+                        : StopMonitoringStrategy.Always);
             }
             finally
             {
@@ -468,11 +469,11 @@ namespace BelneNor.Helpers
                 var ownershipGuid = printerInfo.SessionOwnershipGuidAsBytes();
                 // Any existing session for this printer is stopped and released before a new one
                 // starts, so two sessions never overlap.
-                await BleMonitoringEngine.StopMonitoring(blePrinterInfoKey, ownershipGuid, StopMonitoringStrategy.StopRegardless, waitForRelease: true);
+                await BleMonitoringEngine.StopMonitoring(blePrinterInfoKey, ownershipGuid, StopMonitoringStrategy.Always);
                 // Not awaited: the semaphore is released as soon as monitoring has been started,
                 // not when the connection completes. A lightweight connection is preferred only
                 // during app start-up.
-                BleMonitoringEngine.StartMonitoring(printerInfo, PiclBmpServiceInstance, preferLightweightConnection: appIniting);
+                BleMonitoringEngine.StartMonitoring(printerInfo, PiclBmpServiceInstance, appIniting: appIniting);
             }
             catch (Exception ex)
             {
@@ -1102,7 +1103,7 @@ namespace BelneNor.Helpers
                 //Connect through PICL BLE
                 var ownershipGuid = ((BleGenericPrinterInformation)printerInfo).SessionOwnershipGuidAsBytes();
 
-                await BleMonitoringEngine.StopMonitoring(printerInfo.InitialPrinterName, ownershipGuid, StopMonitoringStrategy.StopRegardless, waitForRelease: true);
+                await BleMonitoringEngine.StopMonitoring(printerInfo.InitialPrinterName, ownershipGuid, StopMonitoringStrategy.Always);
 
                 var timeoutTask = Task.Delay(Common.IsELMLite ? TimeSpan.FromSeconds(10) : TimeSpan.FromSeconds(20));
                 var timedOut = false;
@@ -1113,7 +1114,7 @@ namespace BelneNor.Helpers
                 // Lite) or 20 s budget rather than each getting their own.
                 while (true)
                 {
-                    var connectTask = BleMonitoringEngine.StartMonitoring(printerInfo, PiclBmpServiceInstance, preferLightweightConnection: false);
+                    var connectTask = BleMonitoringEngine.StartMonitoring(printerInfo, PiclBmpServiceInstance);
 
                     // WhenAny returns the timeout task if it finishes first, so a connect attempt
                     // still running at the deadline is abandoned and counted as a timeout.
@@ -1133,7 +1134,7 @@ namespace BelneNor.Helpers
                     // ownership popup is not requested.
                     if (result.Ownership == Ownership.PrinterHasNoOwnership)
                     {
-                        await BleMonitoringEngine.StopMonitoring(null, null, StopMonitoringStrategy.StopAll, waitForRelease: true);
+                        await BleMonitoringEngine.StopMonitoring(null, null, StopMonitoringStrategy.Always);
 
                         showDontHaveOwnership = false;
                         break;
@@ -1141,16 +1142,16 @@ namespace BelneNor.Helpers
 
                     // Only a different owner sets showDontHaveOwnership, which later selects the
                     // ownership message instead of the generic one.
-                    if (result.Ownership == Ownership.PrinterHasDifferentOwnership)
+                    if (result.Ownership == Ownership.OwnedBySomeoneElse)
                     {
-                        await BleMonitoringEngine.StopMonitoring(null, null, StopMonitoringStrategy.StopAll, waitForRelease: true);
+                        await BleMonitoringEngine.StopMonitoring(null, null, StopMonitoringStrategy.Always);
 
                         showDontHaveOwnership = true;
                         break;
                     }
 
                     // Breaks without stopping monitoring, unlike the other terminal cases.
-                    if (result.BleConnectError == BleConnectError.PreviouslyTakenAwayOwnership)
+                    if (result.BleConnectError == BleConnectError.RemoteOwnershipWasPreviouslyTakenAway)
                     {
                         ProxyLogger.Instance.Info(typeof(PrinterConnectionHelper),
                             $"PrinterConnectionHelper.ConnectToPrinter - remote ownership was previously taken away - {printerInfo.DebugName}");
@@ -1159,7 +1160,7 @@ namespace BelneNor.Helpers
 
                     if (result.BleConnectError == BleConnectError.MTUIsTooSmall)
                     {
-                        await BleMonitoringEngine.StopMonitoring(null, null, StopMonitoringStrategy.StopAll, waitForRelease: true);
+                        await BleMonitoringEngine.StopMonitoring(null, null, StopMonitoringStrategy.Always);
                         showMTUIsTooSmall = true;
                         break;
                     }
@@ -1175,7 +1176,7 @@ namespace BelneNor.Helpers
                 {
                     connected = false;
 
-                    await BleMonitoringEngine.StopMonitoring(null, null, StopMonitoringStrategy.StopAll, waitForRelease: true);
+                    await BleMonitoringEngine.StopMonitoring(null, null, StopMonitoringStrategy.Always);
                 }
             }
             else
@@ -1224,7 +1225,7 @@ namespace BelneNor.Helpers
                             await Common.CustomNavigation.OpenPopupMessage(
                                 "PrinterSetup_BTDisabled".Localize(), 
                                 "PrinterSetup_BTInstructions".Localize(), 
-                                positiveButtonAction: CancelAction);
+                                acceptAction: CancelAction);
                         }
                         else
                         {
@@ -1246,12 +1247,12 @@ namespace BelneNor.Helpers
                             await Common.CustomNavigation.OpenPopupMessage(
                                 "PrinterStatus_Disconnected".Localize(),
                                 "PrinterStatus_CannotConnectBlePrinterMessageNoOwnershipM610".Localize(),
-                                positiveButtonAction: CancelAction);
+                                acceptAction: CancelAction);
                         }
                     }
                     else
                     {
-                        await Common.CustomNavigation.OpenPopupMessage("PrinterStatus_NoLongerAvailable".Localize(), "PrinterStatus_CannotConnect".Localize(), positiveButtonAction: CancelAction);
+                        await Common.CustomNavigation.OpenPopupMessage("PrinterStatus_NoLongerAvailable".Localize(), "PrinterStatus_CannotConnect".Localize(), acceptAction: CancelAction);
                     }
                 }
                 else
@@ -1265,7 +1266,7 @@ namespace BelneNor.Helpers
                     }
                     else if (showMTUIsTooSmall)
                     {
-                        await Common.CustomNavigation.OpenPopupMessage("PrinterStatus_Disconnected".Localize(), "PrinterStatus_CannotConnectBlePrinterMessageBluetoothTooSlow".Localize(), positiveButtonAction: CancelAction); 
+                        await Common.CustomNavigation.OpenPopupMessage("PrinterStatus_Disconnected".Localize(), "PrinterStatus_CannotConnectBlePrinterMessageBluetoothTooSlow".Localize(), acceptAction: CancelAction); 
                     }
                     else if (showDontHaveOwnership)
                     {
@@ -1278,7 +1279,7 @@ namespace BelneNor.Helpers
                             await Common.CustomNavigation.OpenPopupMessage(
                                 "PrinterStatus_Disconnected".Localize(),
                                 "PrinterStatus_CannotConnectBlePrinterMessageNoOwnership".Localize(),
-                                positiveButtonAction: CancelAction);
+                                acceptAction: CancelAction);
                         }
                     }
                     else if (Common.CustomNavigation.NavigationStack.LastOrDefault() is PrinterStatusPage)
@@ -1287,7 +1288,7 @@ namespace BelneNor.Helpers
                     }
                     else
                     {
-                        await Common.CustomNavigation.OpenPopupMessage("PrinterStatus_NoLongerAvailable".Localize(), "PrinterStatus_CannotConnect".Localize(), positiveButtonAction: CancelAction);
+                        await Common.CustomNavigation.OpenPopupMessage("PrinterStatus_NoLongerAvailable".Localize(), "PrinterStatus_CannotConnect".Localize(), acceptAction: CancelAction);
                     }
                 }
 
@@ -1315,7 +1316,7 @@ namespace BelneNor.Helpers
                     await Common.CustomNavigation.OpenPopupMessage(
                         "PrinterSetup_BTDisabled".Localize(), 
                         "PrinterSetup_BTInstructions".Localize(),
-                        positiveButtonAction: CancelAction);
+                        acceptAction: CancelAction);
                 }
                 else
                 {
@@ -1364,8 +1365,8 @@ namespace BelneNor.Helpers
                     connected = await PiclBmpServiceInstance.StartService(
                         printerInfo?.PiclConnectionContext,
                         showAccessoryPicker: showAccessoryPicker,
-                        isMockPrinterPiclOrBmp: printerInfo.IsPiclEnabled,
-                        mockPrinterDriverName: printerInfo.DriverName,
+                        isPiclEnabled: printerInfo.IsPiclEnabled,
+                        driverName: printerInfo.DriverName,
                         lightweightConnection: lightweightConnection);
                 }
                 catch

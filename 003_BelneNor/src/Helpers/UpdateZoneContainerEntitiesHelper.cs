@@ -5,6 +5,8 @@ using PE.UDF;
 using PE.UDF.Enumerations;
 using CymeNia.LabelPartsDB;
 using CymeNia.UDF;
+using VerticalAlignment = PE.UDF.Enumerations.VerticalAlignment;
+using PointF = System.Drawing.PointF;
 using CymeNia.UDF.Extensions;
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Object_Creation_Helper_Classes;
@@ -260,7 +262,7 @@ namespace BelneNor.Helpers
                             {
                                 var newZoneContainer = PE.LabelEditor.Mobile.LineModeHelper.CloneLineModeZoneContainerAndClearTextLines(matchingZone);
                                 region.RemoveLabelEntity(zoneContainerEntity);
-                                region.AddLabelEntity(newZoneContainer, labelContent: lce.LabelNumber);
+                                region.AddLabelEntity(newZoneContainer, labelNumber: lce.LabelNumber);
                             }
                         }
                         else
@@ -279,7 +281,7 @@ namespace BelneNor.Helpers
                 region.RemoveLabelEntites(entitiesToRemove, shouldCheckEmptyContent: true);
 
                 // Label contents left empty by the removals are dropped; every index is checked.
-                region.RemoveEmptyLabelContents(Enumerable.Range(0, region.LabelContents.Count), cleanupIfOnlyReference: false);
+                region.RemoveEmptyLabelContents(Enumerable.Range(0, region.LabelContents.Count), false);
             }
         }
 
@@ -399,7 +401,7 @@ namespace BelneNor.Helpers
                             {
                                 var newZoneContainer = PE.LabelEditor.Mobile.LineModeHelper.CloneLineModeZoneContainerAndClearTextLines(matchingZone);
                                 region.RemoveLabelEntity(zoneContainerEntity);
-                                region.AddLabelEntity(newZoneContainer, labelContent: lce.LabelNumber);
+                                region.AddLabelEntity(newZoneContainer, labelNumber: lce.LabelNumber);
                             }
                         }
                         else
@@ -414,7 +416,7 @@ namespace BelneNor.Helpers
 
                 region.RemoveLabelEntites(entitiesToRemove, shouldCheckEmptyContent: true);
 
-                region.RemoveEmptyLabelContents(Enumerable.Range(0, region.LabelContents.Count), cleanupIfOnlyReference: false);
+                region.RemoveEmptyLabelContents(Enumerable.Range(0, region.LabelContents.Count), false);
             }
         }
 
@@ -573,7 +575,7 @@ namespace BelneNor.Helpers
                     rte.VerticalTextAlignment = zoneContainerEntity.VerticalAlignment;
                 }
 
-                var textMetric = PE.Renderers.CommonTextHelper.CalculateTextMetrics(rte.Value);
+                var textMetric = PE.Renderers.CommonTextHelper.CalculateTextMetrics(rte.Value, TextWrapping.NoWrap, null);
                 rte.IsWrapText = true;
                 rte.SetRichTextBoundsForZoneContainer();
                 // A line is never narrower than the zone's rotated width.
@@ -600,7 +602,7 @@ namespace BelneNor.Helpers
             // entity is kept.
             if (zoneContainerEntity.IsWiremarked)
             {
-                zoneContainerEntity.StopWireMark(removeStartWiremarkEntity: false);
+                zoneContainerEntity.StopWireMark();
                 zoneContainerEntity.StartWireMark();
             }
             else
@@ -637,7 +639,7 @@ namespace BelneNor.Helpers
                     rte.VerticalTextAlignment = zoneContainerEntity.VerticalAlignment;
                 }
 
-                var textMetric = PE.Renderers.CommonTextHelper.CalculateTextMetrics(rte.Value);
+                var textMetric = PE.Renderers.CommonTextHelper.CalculateTextMetrics(rte.Value, TextWrapping.NoWrap, null);
                 rte.IsWrapText = true;
                 rte.SetRichTextBoundsForZoneContainer();
                 rte.Width = Math.Max(rte.Width, zoneContainerEntity.RotatedBoundsInInches().Width);
@@ -659,7 +661,7 @@ namespace BelneNor.Helpers
 
             if (zoneContainerEntity.IsWiremarked)
             {
-                zoneContainerEntity.StopWireMark(removeStartWiremarkEntity: false);
+                zoneContainerEntity.StopWireMark();
                 zoneContainerEntity.StartWireMark();
             }
             else

@@ -33,12 +33,12 @@ namespace BelneNor.Helpers
 		/// Throws on a null attribute or unparsable text; use the defaulting overload when the
 		/// attribute may be absent.
 		/// </summary>
-		public static double GetAsDouble(XAttribute attribute)
+		public static double GetAsDouble(this XAttribute attribute)
 		{
 			return (double.Parse(attribute.Value, NumberStyles.Number, CultureInfo.InvariantCulture));
 		}
 
-		public static double GetAsDouble(XAttribute attribute, double defaultValue)
+		public static double GetAsDouble(this XAttribute attribute, double defaultValue)
 		{
 			if (attribute == null)
 			{
@@ -136,7 +136,7 @@ namespace BelneNor.Helpers
 			}
 		}
 
-		public static string GetIdAttribute(XElement element, string idAttributeName)
+		public static string GetIdAttribute(this XElement element, string idAttributeName)
 		{
 			if (element?.Attribute(idAttributeName ?? string.Empty) is null)
 			{

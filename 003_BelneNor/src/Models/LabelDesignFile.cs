@@ -26,6 +26,8 @@ using CymeNia.UDF;
 using CymeNia.UDF.Databinding;
 using Color = System.Drawing.Color;
 using PointF = System.Drawing.PointF;
+using Region = CymeNia.UDF.Region;
+using SizeF = System.Drawing.SizeF;
 
 namespace BelneNor.Models
 {
@@ -828,7 +830,7 @@ namespace BelneNor.Models
                 partInfo.Name = partInfo.Name.Split(':').First().Trim();
 
             // try to find the part in our database
-            var parseDataFond = PrinterConnectionHelper.PartsDB.GetLabelPartByName(partInfo.Name);
+            var parseDataFond = Common.GetPartsDb().GetLabelPartByName(partInfo.Name);
             if (parseDataFond != null && !string.IsNullOrEmpty(parseDataFond.Name))
             {
                 partInfo.Name = parseDataFond.Name; // use our version, since it should contain color names / codes
@@ -882,10 +884,10 @@ namespace BelneNor.Models
                 // true when auto size AND terminal block AND current length is over printer limit
                 isBwsAutoSizeTerminalBlockOverLimit = headerData.TryGetValue(_autoSizeHeaderKey, out var autoSize) && bool.TryParse(autoSize, out bool sizePropertyTrue) && sizePropertyTrue;
                 var firstSideLabelContent = design.Regions[0].LabelContents.Find(0);
-                // An override length on label 0, or an auto-size BWS label not oriented AlongTape,
+                // An override length on label 0, or an auto-size BWS label not oriented Landscape,
                 // selects the update with flags (true, false). Every other line-mode design gets
                 // (false, true).
-                if ((!((firstSideLabelContent?.OverrideLabelLength) is null)) || (isBwsAutoSizeTerminalBlockOverLimit && partInfo.OutputOrientation != LabelOutputOrientation.AlongTape))
+                if ((!((firstSideLabelContent?.OverrideLabelLength) is null)) || (isBwsAutoSizeTerminalBlockOverLimit && partInfo.OutputOrientation != LabelOutputOrientation.Landscape))
                 {
                     if (isLabelMarkFile)
                     {
@@ -980,10 +982,10 @@ namespace BelneNor.Models
                     }
                     else if (entity is BarcodeEntity eBarcode && eBarcode.HasHumanReadableEntities())
                     {
-                        // 2. Check barcode HRT value: BWS uses 61 (DISABLED) while ELM 0 (NONE) to represent disabled HRT.
-                        if (eBarcode.HumanReadableLocation == PositionPoint.DISABLED)
+                        // 2. Check barcode HRT value: BWS uses 61 (Free) while ELM 0 (None) to represent disabled HRT.
+                        if (eBarcode.HumanReadableLocation == PositionPoint.Free)
                         {
-                            eBarcode.HumanReadableLocation = PositionPoint.NONE;
+                            eBarcode.HumanReadableLocation = PositionPoint.None;
                         }
                     }
                     else if (entity is GroupEntity eGroup)
@@ -1835,7 +1837,7 @@ namespace BelneNor.Models
                         var contentMaxBound = 0d;
                         var contentMinBound = double.PositiveInfinity;
                         // Find bound size of contents
-                        if (partInfo.OutputOrientation == LabelOutputOrientation.OppositeTape)
+                        if (partInfo.OutputOrientation == LabelOutputOrientation.Portrait)
                         {
                             foreach (var labelEntity in labelContent.LabelEntities)
                             {

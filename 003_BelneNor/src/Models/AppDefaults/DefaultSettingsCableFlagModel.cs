@@ -18,6 +18,8 @@ using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelEditor.CommandHistory;
 using CymeNia.LabelPartsDB;
 using CymeNia.UDF;
+using VerticalAlignment = PE.UDF.Enumerations.VerticalAlignment;
+using TextAlignment = PE.UDF.Enumerations.TextAlignment;
 
 namespace BelneNor.Models.AppDefaults;
 
@@ -536,7 +538,7 @@ public sealed class DefaultSettingsCableFlagModel : DefaultSettingsSupportsNumbe
 		RichTextEntity existingDefaultText = labelContent.LabelEntities.OfType<RichTextEntity>().FirstOrDefault((RichTextEntity e) => !e.IsDataBound && e.ContainsBooleanPropertyKey("CableFlagEntity") && e.GetBounds() == defaultTextEntity.GetBounds() && e.Value.Text == defaultTextEntity.Value.Text);
 		if (existingDefaultText != null)
 		{
-			labelDesign.FirstSide.RemoveLabelContent(existingDefaultText, new int[1] { labelContent.LabelNumber });
+			labelDesign.FirstSide.RemoveLabelEntity(existingDefaultText, new int[1] { labelContent.LabelNumber });
 		}
 	}
 

@@ -54,7 +54,7 @@ namespace BelneNor.Models.AppDefaults
                         // output instead of asking the parts database.
                         if (string.IsNullOrEmpty(YNumber))
                         {
-                            Orientation = LabelOutputOrientation.Longitudinal;
+                            Orientation = LabelOutputOrientation.Landscape;
                         }
                         else
                         {
@@ -67,7 +67,7 @@ namespace BelneNor.Models.AppDefaults
                         FitToContent = false;
                         break;
                     case WrapTypes.ContinuousSelfLam:
-                        Orientation = LabelOutputOrientation.Transverse;
+                        Orientation = LabelOutputOrientation.Portrait;
                         FitToContent = true;
                         break;
                     default:

@@ -25,7 +25,7 @@ namespace BelneNor.Models.AppDefaults
             IsGraphicMode = true;
             var partInfo = Common.GetPartsDb().GetLabelPartByYNumber(yNumber);
             // Fit to content only applies to continuous parts printed transverse.
-            FitToContent = partInfo != null && partInfo.IsContinuous && partInfo.OutputOrientation == LabelOutputOrientation.Transverse;
+            FitToContent = partInfo != null && partInfo.IsContinuous && partInfo.OutputOrientation == LabelOutputOrientation.Portrait;
             // Default length is 2 in, or 50 mm when the user works in metric.
             LabelLength = AppSettings.IsUnitOfMeasureInInches ? 2.0 : 50.0.MMToInches();
         }
@@ -80,7 +80,7 @@ namespace BelneNor.Models.AppDefaults
 
                     return ModelChangeType.Breaking;
                 }
-                else if (Orientation == LabelOutputOrientation.Longitudinal)
+                else if (Orientation == LabelOutputOrientation.Landscape)
                 {
                     if (LabelLength != originalModel.LabelLength)
                     {

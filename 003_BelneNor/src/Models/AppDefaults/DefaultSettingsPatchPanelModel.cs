@@ -19,6 +19,7 @@ using Microsoft.Maui.Graphics.Text;
 using Color = System.Drawing.Color;
 using Colors = System.Drawing.Color;
 using Region = CymeNia.UDF.Region;
+using Label = PE.LabelEditor.Mobile.Label;
 
 namespace BelneNor.Models.AppDefaults
 {

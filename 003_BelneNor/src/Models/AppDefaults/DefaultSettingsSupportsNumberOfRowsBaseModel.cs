@@ -125,11 +125,11 @@ namespace BelneNor.Models.AppDefaults
                 // Building a fresh part and design discards the old content, which is then copied
                 // back per output below.
                 var labelPartAndDesign = BuildLabel();
-                labelPart = labelPartAndDesign.partInfo;
+                labelPart = labelPartAndDesign.part;
                 labelDesign = labelPartAndDesign.design;
             }
 
-            RectangleF productionBounds = GetLargestPrintableZoneInInches(labelPart, doApplyFitToContent: FitToContent);
+            RectangleF productionBounds = GetLargestPrintableZoneInInches(labelPart, FitToContent);
 
             // The frame adjustment is doubled except on ELM Lite.
             var appYNumberScale = Common.IsELMLite ? 1 : 2; // ELM Lite uses Lore Part, which is 1" by 1"
@@ -167,7 +167,7 @@ namespace BelneNor.Models.AppDefaults
                     {
                         // Bounds are taken per output without fit to content, so each output gets
                         // its own scale factor.
-                        var existingProductionBoundsForOutput = GetLargestPrintableZoneInInches(existingPart, doApplyFitToContent: false, contentToBoundCheck: outputContentFromExistingDesign);
+                        var existingProductionBoundsForOutput = GetLargestPrintableZoneInInches(existingPart, false, outputContentFromExistingDesign);
                         float scaleFactor = CalculateScaleFactorForNewDesign(productionBounds.Size, existingProductionBoundsForOutput.Size);
 
                         // Copy existing UDF entities to new design from each output
@@ -340,12 +340,12 @@ namespace BelneNor.Models.AppDefaults
             }
 
             // For Comparison to PE - Don't Print Trailer should be mandatory and not impacted by defaults
-            part.DontPrintTrailer = AppSettings.DontPrintTrailerKey || (IsWiremarkMode && this.Orientation == LabelOutputOrientation.Across);
+            part.DontPrintTrailer = AppSettings.DontPrintTrailerKey || (IsWiremarkMode && this.Orientation == LabelOutputOrientation.Landscape);
 
             // Uses the printer length instead of the standard label length
             part.PrinterLength = PartDefinitionHelper.GetPrinterLength(part, this.UsePrinterLength);
 
-            LabelZoneInfo zoneInfo = part.Zones.FirstOrDefault(z => z.ZoneType == CymeNia.LabelPartsDB.ZoneType.Print);
+            LabelZoneInfo zoneInfo = part.Zones.FirstOrDefault(z => z.ZoneType == CymeNia.LabelPartsDB.ZoneType.Printable);
 
             var labelPosition = new LabelPosition()
             {
@@ -356,7 +356,7 @@ namespace BelneNor.Models.AppDefaults
             };
 
             // In portrait mode, the actual PrinterLength (or LabelLength) might have been increased to accommodate the fitting length
-            if (this.Orientation == LabelOutputOrientation.Across && part.IsContinuous)
+            if (this.Orientation == LabelOutputOrientation.Landscape && part.IsContinuous)
             {
                 // Continuous Across labels take their height from the chosen length, in
                 // ten-thousandths. The unprintable top is subtracted twice unless the trailer is
@@ -367,7 +367,7 @@ namespace BelneNor.Models.AppDefaults
             part.AdjustLabelPosition(ref labelPosition);
 
             // Down uses the width as the row direction, and Across uses the height.
-            return this.Orientation == LabelOutputOrientation.Down ?
+            return this.Orientation == LabelOutputOrientation.Portrait ?
                 labelPosition.width.PartDimensionInInches().InchesToDots() :
                 labelPosition.height.PartDimensionInInches().InchesToDots();
         }

@@ -10,7 +10,9 @@ using BelneNor.Controls;
 using Newtonsoft.Json;
 using CymeNia.UDF;
 using CymeNia.LabelEditor.CommandHistory;
+using CymeNia.Common.ExtensionMethods;
 using Region = CymeNia.UDF.Region;
+using Label = PE.LabelEditor.Mobile.Label;
 
 namespace BelneNor.Models.AppDefaults
 {

@@ -366,7 +366,7 @@ public abstract class DualEntitySettingsBaseModel : DefaultSettingsBaseModel
         // within its locked slot.
         entity.SetProperty("FormatLinkedToEntitiesKey", true);
         entity.IsWrapText = true;
-        entity.VerticalTextAlignment = VerticalAlignment.Middle;
+        entity.VerticalTextAlignment = VerticalAlignment.Center;
         entity.Value.TextAlignment = entity.Value.Paragraphs[0].TextAlignment = TextAlignment.Center;
         entity.Collapse = false;
         entity.AutoFit = false;

@@ -57,10 +57,10 @@ namespace BelneNor.Models.AppLaunchers
                 // The printer is read only over an idle PICL or BMP session, a running session, or
                 // BLE; otherwise stored defaults are used.
                 if (selectedPrinterInfo != null &&
-                    (((selectedPrinterInfo.IsPiclEnabled || selectedPrinterInfo.IsBmpProtocol) && BelneNor.Helpers.PrinterConnectionHelper.PiclBmpServiceInstance.ServiceState == PE.MonitoringEngine.SessionState.IDLE) || BelneNor.Helpers.PrinterConnectionHelper.PiclBmpServiceInstance.ServiceState == PE.MonitoringEngine.SessionState.SESSION_RUNNING)
+                    (((selectedPrinterInfo.IsPiclEnabled || selectedPrinterInfo.IsBmpProtocol) && BelneNor.Helpers.PrinterConnectionHelper.PiclBmpServiceInstance.ServiceState == PE.MonitoringEngine.SessionState.FullyConnected) || BelneNor.Helpers.PrinterConnectionHelper.PiclBmpServiceInstance.ServiceState == PE.MonitoringEngine.SessionState.Connected)
                     || selectedPrinterInfo.IsBlePrinter())
                 {
-                    part = await BelneNor.Helpers.PrinterConnectionHelper.GetPartLoadedInPrinter(updatePrinterInformationWithLoadedInfo: true);
+                    part = await BelneNor.Helpers.PrinterConnectionHelper.GetPartLoadedInPrinter();
 
                     ribbonColorToUse = await BelneNor.Helpers.PrinterConnectionHelper.GetRibbonColorLoadedInPrinter();
 
@@ -144,7 +144,7 @@ namespace BelneNor.Models.AppLaunchers
                 editorPage.EditorControlInstance.EditorSurfaceInstance.GetDefaultProperties().FontProperties.FontFamily = AppSettings.SavedFontName;
                 editorPage.EditorControlInstance.EditorSurfaceInstance.GetDefaultProperties().FontProperties.FontSize = Convert.ToDouble(AppSettings.SavedFontSize);
 
-                await editorPage.CreateNewLabel(settings, showIncompatiblePartMessageOnFirstLaunch: showIncompatiblePartMessage, showDoubleSidedPartMessageOnFirstLaunch: showDoubleSidedPartMessage);
+                await editorPage.CreateNewLabel(settings, promptToChooseAnotherPart: showIncompatiblePartMessage, promptDoubleSidedPart: showDoubleSidedPartMessage);
                 await Common.CustomNavigation.PushAsync(editorPage);
 
                 BelneNor.Helpers.AnalyticsHelper.TryLogAnalytics(() =>

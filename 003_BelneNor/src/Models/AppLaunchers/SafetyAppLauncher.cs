@@ -41,10 +41,10 @@ namespace BelneNor.Models.AppLaunchers
 
                 // Same printer-readability test as the base launcher.
                 if (selectedPrinterInfo != null &&
-                    (((selectedPrinterInfo.IsPiclEnabled || selectedPrinterInfo.IsBmpProtocol) && PiclBmpServiceInstance.ServiceState == PE.MonitoringEngine.SessionState.IDLE) || PiclBmpServiceInstance.ServiceState == PE.MonitoringEngine.SessionState.SESSION_RUNNING)
+                    (((selectedPrinterInfo.IsPiclEnabled || selectedPrinterInfo.IsBmpProtocol) && PiclBmpServiceInstance.ServiceState == PE.MonitoringEngine.SessionState.FullyConnected) || PiclBmpServiceInstance.ServiceState == PE.MonitoringEngine.SessionState.Connected)
                     || selectedPrinterInfo.IsBlePrinter())
                 {
-                    part = await GetPartLoadedInPrinter(updatePrinterInformationWithLoadedInfo:true);
+                    part = await GetPartLoadedInPrinter();
 
                     if (part != null)
                     {
@@ -69,9 +69,7 @@ namespace BelneNor.Models.AppLaunchers
                         yNumberToUse = part?.DefaultYNumber;
                     }
 
-                    // With defaultToRibbonType set, a colour is derived from the ribbon type where
-                    // none is reported directly.
-                    ribbonColorToUse = await GetRibbonColorLoadedInPrinter(defaultToRibbonType: true);
+                    ribbonColorToUse = await GetRibbonColorLoadedInPrinter();
                 }
                 else
                 {
@@ -85,7 +83,7 @@ namespace BelneNor.Models.AppLaunchers
                 var template = safetyEditorPage.GetTemplateBasedOnPrinterAndPart(selectedPrinterInfo?.DriverName, yNumberToUse);
                 await Common.CustomNavigation.HideLoadingSpinner();
 
-                await safetyEditorPage.CreateNewSafetyLabel(template, ribbonColorToUse, yNumberToUse, showIncompatiblePartMessageOnFirstLaunch: showIncompatiblePartMessage);
+                await safetyEditorPage.CreateNewSafetyLabel(template, ribbonColorToUse, yNumberToUse, promptToChooseAnotherPart: showIncompatiblePartMessage);
                 await Common.CustomNavigation.PushAsync(safetyEditorPage);
 
                 BelneNor.Helpers.AnalyticsHelper.TryLogAnalytics(() =>

@@ -104,7 +104,7 @@ namespace CymeNia.LabelEditor.CommandHistory
             if (labelEntity.HasFixedDataSetKey() && labelEntity is RichTextEntity ent) _originalFixedEntityValue = ent.Value.Text;
         }
 
-        public CreatedEntity(Region region, EntityBase labelEntity, int labelNumber, Guid? zoneId)
+        public CreatedEntity(Region region, EntityBase labelEntity, int labelNumber, Guid? zoneId = null)
         {
             _region = region;
             _labelEntity = labelEntity;

@@ -29,6 +29,14 @@ namespace CymeNia.LabelEditor.CommandHistory
         }
 
         /// <summary>
+        /// A resize that moves and sizes the entity only; its end points and density stay as they are.
+        /// </summary>
+        public ResizedEntity(EntityBase labelEntity, SizeF previousSizeF, SizeF newSizeF, PointF previousPosition, PointF newPosition)
+            : this(labelEntity, previousSizeF, newSizeF, previousPosition, newPosition, PointF.Empty, PointF.Empty, PointF.Empty, PointF.Empty, 0, 0)
+        {
+        }
+
+        /// <summary>
         /// The text overload is for resizes that also rewrite rich text; a null document means that
         /// side leaves the text alone.
         /// </summary>
