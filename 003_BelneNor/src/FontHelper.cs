@@ -1,6 +1,7 @@
 using BelneNor.Data;
 using CymeNia.Logging;
 using PE.Fonts;
+using CymeNia.UDF;
 using FontFile = PE.Fonts.FontFile;
 
 namespace BelneNor
@@ -65,6 +66,44 @@ namespace BelneNor
                     ProxyLogger.Instance.Warn(typeof(FontHelper), $"Saved font mapping for {mapping.Key?.FullFontName} not restored: {e.Message}");
                 }
             }
+        }
+
+        /// <summary>
+        /// The fonts the design's texts are written in that neither the font cache holds nor the font map
+        /// substitutes (a shared family is enough), each once.
+        /// </summary>
+        public static IEnumerable<FontFile> GetUnmappedFonts(Design design)
+        {
+            var unmapped = new List<FontFile>();
+            var texts = design.Regions.SelectMany(r => r.LabelEntities.GetAllEntities()).OfType<RichTextEntity>();
+            foreach (var document in texts.Select(t => t.Value).Where(d => d != null))
+            {
+                var runFonts = document.Paragraphs.SelectMany(p => p.Runs).Select(r => r.Font).ToList();
+                foreach (var udfFont in runFonts.Count > 0 ? runFonts : new List<UdfFont> { document.Font })
+                {
+                    var font = udfFont?.CreateFontFileFromUdfFont();
+                    if (font != null && FontMapper.GetCachedOrMappedFont(font) == null && !unmapped.Any(f => f.MatchesFontFile(font, false)))
+                    {
+                        unmapped.Add(font);
+                    }
+                }
+            }
+
+            return unmapped;
+        }
+
+        /// <summary>
+        /// The font file a UDF font names: its family, and whether it is bold or italic.
+        /// </summary>
+        public static FontFile CreateFontFileFromUdfFont(this UdfFont udfFont)
+        {
+            return new FontFile
+            {
+                FullFontName = udfFont.FontFamily,
+                FontFamily = udfFont.FontFamily,
+                SupportsBold = udfFont.Bold,
+                SupportsItalic = udfFont.Italic
+            };
         }
 
         private static async Task AddHydratedFont(IFontServices fontServices, FontFile font)

@@ -284,6 +284,15 @@ namespace CymeNia.LabelPartsDB
         }
 
         /// <summary>
+        /// The Y number of the first related part whose tape colour is <paramref name="color"/>
+        /// (same ARGB value), or null when none is.
+        /// </summary>
+        public string GetYNumberFromColor(Color color)
+        {
+            return RelatedParts.FirstOrDefault(rp => rp.Color != null && rp.Color.Color.ToArgb() == color.ToArgb())?.YNumber;
+        }
+
+        /// <summary>
         /// Fits a position into the printable band across the web: it starts no nearer the datum
         /// edge than the unprintable strip and ends no farther than the part's edge, nor wider
         /// than the printer prints when a printer length is set. Along the web it is left as it

@@ -209,8 +209,8 @@ public static class AppReviewAndFeedbackHelper
                 switch (feedbackUserResponse)
                 {
                     //Stop prompting the user indefinetly if they've already reviewed us
-                    case PromptForReviewAndFeedbackPage.FeedbackUserResponse.LoveIt:
-                        // LoveIt stops prompting permanently, across releases.
+                    case PromptForReviewAndFeedbackPage.FeedbackUserResponse.Liked:
+                        // Liked stops prompting permanently, across releases.
                         HasAlreadyReviewedTheApp = true;
                         HasReviewedSinceMajorRelease = true;
                         break;

@@ -6,6 +6,7 @@ using BelneNor.ExtensionMethods;
 using BelneNor.Models;
 using BelneNor.PartialViews;
 using BelneNor.PlatformDependencies.Analytics;
+using BelneNor.Resources.Styles;
 using BelneNor.ViewModels;
 using CymeNia.Common;
 using CymeNia.Logging;

@@ -47,7 +47,7 @@ namespace BelneNor.Models
                 // Looked up once and cached; a null result (part not found) is not cached, so the
                 // lookup repeats on each read.
                 if (_sizeString == null)
-                    _sizeString = Common.GetPartsDb().GetLabelPartByName(PartName, includePartsInstallOnlyOnSupportedPrinters: true)?.ToPartDimensionsStringSupplyList();
+                    _sizeString = Common.GetPartsDb().GetLabelPartByName(PartName)?.ToPartDimensionsStringSupplyList();
 
                 return _sizeString;
             }

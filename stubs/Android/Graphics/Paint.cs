@@ -3,7 +3,19 @@ namespace Android.Graphics
 {
     public class Paint : Java.Lang.Object
     {
-        public enum Style { Fill = 0, Stroke = 1, FillAndStroke = 2 }
+        /// <summary>
+        /// A Java enum, bound as a class (so it can be disposed, as on a phone).
+        /// </summary>
+        public sealed class Style : Java.Lang.Object
+        {
+            public static readonly Style Fill = new Style();
+            public static readonly Style Stroke = new Style();
+            public static readonly Style FillAndStroke = new Style();
+
+            private Style()
+            {
+            }
+        }
         public enum Join { Miter = 0, Round = 1, Bevel = 2 }
         public enum Cap { Butt = 0, Round = 1, Square = 2 }
         public enum Align { Left = 0, Center = 1, Right = 2 }
@@ -89,7 +101,7 @@ namespace Android.Graphics
                 Color = Color.ToSk(),
                 StrokeWidth = StrokeWidth,
                 IsAntialias = AntiAlias,
-                Style = _style switch { Style.Stroke => SkiaSharp.SKPaintStyle.Stroke, Style.FillAndStroke => SkiaSharp.SKPaintStyle.StrokeAndFill, _ => SkiaSharp.SKPaintStyle.Fill },
+                Style = _style == Style.Stroke ? SkiaSharp.SKPaintStyle.Stroke : _style == Style.FillAndStroke ? SkiaSharp.SKPaintStyle.StrokeAndFill : SkiaSharp.SKPaintStyle.Fill,
                 StrokeJoin = StrokeJoin switch { Join.Round => SkiaSharp.SKStrokeJoin.Round, Join.Bevel => SkiaSharp.SKStrokeJoin.Bevel, _ => SkiaSharp.SKStrokeJoin.Miter },
                 StrokeCap = StrokeCap switch { Cap.Round => SkiaSharp.SKStrokeCap.Round, Cap.Square => SkiaSharp.SKStrokeCap.Square, _ => SkiaSharp.SKStrokeCap.Butt },
                 PathEffect = PathEffectValue?.Sk,

@@ -8,9 +8,17 @@ namespace Android.Graphics
             Winding = 0, EvenOdd = 1, InverseWinding = 2, InverseEvenOdd = 3,
         }
 
-        public enum Direction
+        /// <summary>
+        /// A Java enum, bound as a class (so it can be disposed, as on a phone).
+        /// </summary>
+        public sealed class Direction : Java.Lang.Object
         {
-            Cw = 0, Ccw = 1,
+            public static readonly Direction Cw = new Direction();
+            public static readonly Direction Ccw = new Direction();
+
+            private Direction()
+            {
+            }
         }
 
         internal readonly SkiaSharp.SKPath Sk = new SkiaSharp.SKPath();

@@ -48,7 +48,7 @@ namespace BelneNor.Droid.PlatformDependencies
 
                 var activity = Platform.CurrentActivity;
 
-                var rootView = activity.FindViewById(Android.Resource.Id.Content);
+                var rootView = activity.FindViewById(global::Android.Resource.Id.Content);
                 var contentRect = new global::Android.Graphics.Rect();
                 rootView.GetWindowVisibleDisplayFrame(contentRect);
                 var screenHeight = rootView.Height;
@@ -80,7 +80,7 @@ namespace BelneNor.Droid.PlatformDependencies
             // A manager whose Java handle has been released is fetched again.
             if (_inputMethodManager == null || _inputMethodManager.Handle == IntPtr.Zero)
             {
-                _inputMethodManager = (InputMethodManager) Android.App.Application.Context.GetSystemService(Context.InputMethodService);
+                _inputMethodManager = (InputMethodManager) global::Android.App.Application.Context.GetSystemService(Context.InputMethodService);
             }
         }
 

@@ -100,7 +100,7 @@ namespace BelneNor.Helpers.FirstTimeSetup
 			
 			if (anyBlePrintersDiscovered)
 			{
-				await printerSetupPage.AdvanceScreenForPrinterType();
+				await printerSetupPage.AdvanceScreenForPrinterType(null);
 			}
 
 			await tcs.Task;

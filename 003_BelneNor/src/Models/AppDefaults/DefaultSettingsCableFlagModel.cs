@@ -512,7 +512,7 @@ public sealed class DefaultSettingsCableFlagModel : DefaultSettingsSupportsNumbe
 		rte.IsWrapText = true;
 		rte.Width = rowZoneBoundsInInches.Width;
 		rte.Height = rowZoneBoundsInInches.Height;
-		rte.VerticalTextAlignment = VerticalAlignment.Middle;
+		rte.VerticalTextAlignment = VerticalAlignment.Center;
 		rte.Value.TextAlignment = (rte.Value.Paragraphs[0].TextAlignment = TextAlignment.Center);
 		rte.Collapse = false;
 		rte.CanResize = true;
