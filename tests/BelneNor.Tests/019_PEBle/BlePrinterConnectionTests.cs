@@ -253,7 +253,11 @@ public class BlePrinterConnectionTests
 
         Assert.Equal(connects, connected.Connected);
         Assert.Equal(error, connected.BleConnectError);
-        Assert.Equal(reason, disconnected.DisconnectReason);
+        if (error == BleConnectError.ConnectionTimeout)
+            // The dropped link (SystemDisconnect) and the failed connect (ConnectionError) race to end the session.
+            Assert.Contains(disconnected.DisconnectReason, new[] { reason, DisconnectReason.ConnectionError });
+        else
+            Assert.Equal(reason, disconnected.DisconnectReason);
         Assert.Empty(scope.Printer.Links);
     }
 }
