@@ -1,6 +1,5 @@
 using BelneNor.Controls;
 using BelneNor.Resources;
-using BelneNor.ViewModel.Implementations;
 using Microsoft.Maui.Graphics;
 
 namespace BelneNor.Templates;

@@ -201,7 +201,7 @@ public partial class SettingsThreeIconsSelectionView : SettingsViewBase
     }
 
     public static readonly BindableProperty SelectionColorProperty =
-       BindableProperty.Create("SelectionColor", typeof(Color), typeof(SettingsThreeIconsSelectionView), defaultValue: App.Current.Resources["DarkButtonHighlightColor"], propertyChanged: (bindable, oldValue, newValue) =>
+       BindableProperty.Create("SelectionColor", typeof(Color), typeof(SettingsThreeIconsSelectionView), defaultValue: Application.Current.Resources["DarkButtonHighlightColor"], propertyChanged: (bindable, oldValue, newValue) =>
        {
            var control = (SettingsThreeIconsSelectionView)bindable;
            control.UpdateIconAttributes();
@@ -217,7 +217,7 @@ public partial class SettingsThreeIconsSelectionView : SettingsViewBase
     /// Starts highlighted because IconSelected defaults to 1. This colour comes from the resource
     /// directly, not from SelectionColor, so the two must name the same resource.
     /// </summary>
-    private Color _icon1BackgroundColor = (Color)App.Current.Resources["DarkButtonHighlightColor"];
+    private Color _icon1BackgroundColor = (Color)Application.Current.Resources["DarkButtonHighlightColor"];
     public Color Icon1BackgroundColor
     {
         get => _icon1BackgroundColor;
