@@ -1,11 +1,8 @@
 using AsyncAwaitBestPractices.MVVM;
 using BelneNor.Helpers;
-using BelneNor.Interfaces;
 using BelneNor.Pages;
-using BelneNor.Partials;
 using BelneNor.PartialViews;
 using BelneNor.ViewModels;
-using PE.Images;
 using PE.PrinterServices;
 using CymeNia.Logging;
 using System;

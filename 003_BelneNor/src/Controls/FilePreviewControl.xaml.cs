@@ -1,7 +1,7 @@
 using BelneNor.Pages;
 using CymeNia.Logging;
 using IFileService = CloudFileProvider.ServiceProxy.IFileService;
-using Common = BelneNor.Utilities.Common;
+using Common = BelneNor.Common;
 using AsyncAwaitBestPractices;
 using CloudFileProvider.ServiceProxy;
 using CloudFileProvider.ServiceProxy.RequestObjects;

@@ -1,16 +1,13 @@
 using System;
 using BelneNor.Converters;
-using BelneNor.Views;
 using PE.LabelEditor.Mobile;
 using System.Linq;
 using System.Threading.Tasks;
-using BelneNor.Util;
 using BelneNor.Services;
 using DisplayInfo = Microsoft.Maui.Devices.DisplayInfo;
 using DeviceDisplay = Microsoft.Maui.Devices.DeviceDisplay;
 using ScrolledEventArgs = Microsoft.Maui.Controls.ScrolledEventArgs;
 using Image = Microsoft.Maui.Controls.Image;
-using BelneNor.Resources.MobileViews;
 
 namespace BelneNor.Controls
 {

@@ -2,6 +2,7 @@ using PE.LabelEditor.Mobile;
 using CommunityToolkit.Mvvm.Messaging;
 using BelneNor.Messages;
 using CymeNia.UDF;
+using Region = CymeNia.UDF.Region;
 using Microsoft.Maui.Layouts;
 using static Microsoft.Maui.ApplicationModel.Platform;
 using Microsoft.Maui;

@@ -1,4 +1,3 @@
-using BelneNor.Views;
 using Microsoft.Maui.Graphics;
 
 namespace BelneNor.Controls

@@ -1,5 +1,4 @@
 using BelneNor.BaseClasses;
-using BelneNor.Dependencies;
 using BelneNor.ExtensionMethods;
 using BelneNor.Models.AppDefaults;
 using Microsoft.Maui.Controls.Shapes;

@@ -1,12 +1,10 @@
 using CommunityToolkit.Mvvm.Messaging;
-using BelneNor.Helper;
 using Microsoft.Maui.Devices;
 using PE.LabelEditor.Mobile;
 using System;
 using System.Windows.Input;
 using BelneNor.Messages;
 using BelneNor.Services;
-using BelneNor.Strings;
 namespace BelneNor.Controls;
 
 public partial class PreviewLabelView

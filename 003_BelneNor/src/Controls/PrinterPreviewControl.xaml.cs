@@ -1,14 +1,12 @@
 #nullable disable
 using CommunityToolkit.Mvvm.Input;
 using BelneNor.Converters;
-using BelneNor.Controls.Renderers;
 using System;
 using System.Linq;
 using System.Windows.Input;
 using PE.PrinterServices;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
-using BelneNor.Views;
 using SimpleInjector;
 using CommunityToolkit.Mvvm.ComponentModel;
 using BelneNor.Data;
