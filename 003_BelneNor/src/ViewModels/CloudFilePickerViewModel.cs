@@ -5,7 +5,6 @@ using BelneNor.Helpers;
 using BelneNor.Models;
 using Microsoft.Maui.Storage;
 using SyranexWebAPI.Models;
-using Common;
 using Microsoft.Maui.Devices;
 using CymeNia.Logging;
 

@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows.Input;
 using System.Xml.Linq;
 using AsyncAwaitBestPractices.MVVM;
-using BradyWebAPI.Models;
+using SyranexWebAPI.Models;
 using CloudFileProvider.ServiceProxy;
 using CloudFileProvider.ServiceProxy.RequestObjects;
 using BelneNor.Data;
@@ -19,7 +19,6 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using CymeNia.Logging;
-using CymeNia.Logging.Shared;
 using CymeNia.LabelPartsDB;
 using Application = Microsoft.Maui.Controls.Application;
 using Command = Microsoft.Maui.Controls.Command;
@@ -272,7 +271,7 @@ namespace BelneNor.ViewModels
             await Common.CustomNavigation.PushAsync(page);
         }
 
-        private async Task OnOpenCustomPartFileSelected(BradyWebAPI.Models.FileModel fileModel)
+        private async Task OnOpenCustomPartFileSelected(SyranexWebAPI.Models.FileModel fileModel)
         {
             try
             {

@@ -1,6 +1,5 @@
 using System.Windows.Input;
 using BelneNor.Models;
-using BelneNor.StyleSheets;
 
 namespace BelneNor.ViewModels;
 

@@ -119,14 +119,14 @@ public class FlukeLinkWareProjectBrowserViewModel : ViewModel
 
 
   #region Constructors
-  public FlukeLinkWareProjectBrowserViewModel(HttpClient httpClient,
-    System.Action<LinkWareLabels> fileSelectedAction,
-    string id,
+  public FlukeLinkWareProjectBrowserViewModel(HttpClient client,
+    System.Action<LinkWareLabels> onLabelSelected,
+    string cDataId,
     string rememberToken)
   {
-    _httpClient = httpClient;
-    FileSelectedAction = fileSelectedAction;
-    _id = id;
+    _httpClient = client;
+    FileSelectedAction = onLabelSelected;
+    _id = cDataId;
     _rememberToken = rememberToken;
   }
   #endregion

@@ -2,6 +2,7 @@ using BelneNor.ExtensionMethods;
 using BelneNor.Models;
 using Microsoft.Maui.Devices;
 using PE.Fonts;
+using FontFile = PE.Fonts.FontFile;
 using PE.UDF.Extension_Methods;
 using CymeNia.Common;
 using System;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using Common.Mobile.Helpers;
 using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
 using Microsoft.Maui.Controls;

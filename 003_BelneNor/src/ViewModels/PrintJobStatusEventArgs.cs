@@ -1,4 +1,3 @@
-using PE.LabelPartsDb.Misc;
 
 
 namespace BelneNor.ViewModels

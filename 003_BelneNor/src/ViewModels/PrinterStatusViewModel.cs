@@ -11,7 +11,7 @@ using PE.Ble;
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.MonitoringEngine;
 using PE.MonitoringEngine.Protocol.BMP;
-using PE.MonitoringEngine.Protocol.PICL.Constants;
+using static PE.MonitoringEngine.Protocol.PICL.Constants;
 using PE.PrinterServices;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelPartsDB;

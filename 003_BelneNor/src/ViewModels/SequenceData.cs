@@ -72,7 +72,7 @@ public class SequenceData : ViewModel
     }
 
 
-    private SerializedDataAdapter? DataAdapter => SelectedEntity.GetAdapterIfDatabound(LabelDesignFile.Instance.UdfDesign) as SerializedDataAdapter;
+    private SerializedCounterDataAdapter? DataAdapter => SelectedEntity.GetAdapterIfDatabound(LabelDesignFile.Instance.UdfDesign) as SerializedCounterDataAdapter;
 
     public void AddSecondSequence()
     {

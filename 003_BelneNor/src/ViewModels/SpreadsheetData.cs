@@ -15,9 +15,6 @@ using CymeNia.Common;
 using CymeNia.Logging;
 using CymeNia.UDF;
 using CymeNia.UDF.Databinding;
-using CymeNia.UDF.Editors;
-using CymeNia.UDF.Parts;
-using CymeNia.UDF.Rendering;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -25,8 +22,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Common = BelneNor.Models.Common;
-using CustomNavigation = BelneNor.Common.CustomNavigation;
+using static BelneNor.Common;
 
 namespace BelneNor.ViewModels
 {

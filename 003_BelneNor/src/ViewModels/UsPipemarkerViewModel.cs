@@ -3,6 +3,7 @@ using BelneNor.Models;
 using BelneNor.Models.Pipemarker_Undo_Commands;
 using Pipemarkers;
 using Pipemarkers.ArrowTape;
+using ArrowDirection = Pipemarkers.ArrowDirection;
 using Pipemarkers.Common;
 using Pipemarkers.PipemarkerDataAccessLayer;
 using Pipemarkers.UsPipemarker;

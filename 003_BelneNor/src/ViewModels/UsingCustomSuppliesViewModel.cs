@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
 using AsyncAwaitBestPractices.MVVM;
-using BelneNor.Common;
+using static BelneNor.Common;
 
 namespace BelneNor.ViewModels
 {
