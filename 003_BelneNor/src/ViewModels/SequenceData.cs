@@ -72,7 +72,7 @@ public class SequenceData : ViewModel
     }
 
 
-    private SerializedCounterDataAdapter? DataAdapter => SelectedEntity.GetAdapterIfDatabound(LabelDesignFile.Instance.UdfDesign) as SerializedCounterDataAdapter;
+    private SerializedDataAdapter? DataAdapter => SelectedEntity.GetAdapterIfDatabound(LabelDesignFile.Instance.UdfDesign) as SerializedDataAdapter;
 
     public void AddSecondSequence()
     {
