@@ -3,26 +3,22 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using AsyncAwaitBestPractices.MVVM;
-using Common;
-using BelneNor.Api;
 using BelneNor.Controls;
 using BelneNor.ExtensionMethods;
 using BelneNor.Models;
 using BelneNor.Models.AppDefaults;
 using BelneNor.Pages;
-using BelneNor.Resx;
 using BelneNor.ViewModels;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
-using PE.LabelEditor.Mobile.Common.Common.UI;
 using PE.LabelEditor.Mobile.ExtensionMethods;
-using PE.LabelPartsDb;
 using PE.Printing;
 using CymeNia.Logging;
 using PE.UDF;
+using LabelPartsDB = CymeNia.LabelPartsDB;
 
 namespace BelneNor.PartialViews.LabelSetupViews
 {
