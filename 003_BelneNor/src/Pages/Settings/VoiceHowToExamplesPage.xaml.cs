@@ -1,7 +1,7 @@
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.ApplicationModel;
 using BelneNor.BaseClasses;
-using BelneNor.Presentation.Services;
+using BelneNor.ExtensionMethods;
 
 namespace BelneNor.Pages.Settings;
 
@@ -10,5 +10,11 @@ public partial class VoiceHowToExamplesPage : BaseContentPage
     /// <summary>
     /// Heading is looked up on every read from the localized voice strings.
     /// </summary>
-    public string Title => VoiceI18n.Instance["VoiceHowToExamplesTitle"];
+    public new string Title => "VoiceHowToExamplesTitle".Localize();
+
+    public VoiceHowToExamplesPage()
+    {
+        InitializeComponent();
+        BindingContext = this;
+    }
 }

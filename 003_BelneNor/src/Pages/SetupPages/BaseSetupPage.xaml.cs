@@ -5,7 +5,7 @@ using System.Windows.Input;
 
 namespace BelneNor.Pages.SetupPages;
 
-public class BaseSetupPage : BaseContentPage
+public partial class BaseSetupPage : BaseContentPage
 {
     private ICommand _closeCommand;
     public ICommand CloseCommand
@@ -37,6 +37,7 @@ public class BaseSetupPage : BaseContentPage
     /// </summary>
     public BaseSetupPage(LabelSetupViewBase setupViewBase)
     {
+        InitializeComponent();
         NavigationPage.SetHasNavigationBar(this, false);
         SetupViewBase = setupViewBase;
         BindingContext = this;
