@@ -1,6 +1,5 @@
 using AsyncAwaitBestPractices;
 using SyranexWebAPI.Models;
-using CloudFileProvider.Common;
 using CloudFileProvider.UI;
 using BelneNor.BaseClasses;
 using BelneNor.ExtensionMethods;

@@ -1,5 +1,5 @@
 using AsyncAwaitBestPractices.MVVM;
-using BelneNor.Common;
+using static BelneNor.Common;
 using BelneNor.Controls;
 using BelneNor.ExtensionMethods;
 using BelneNor.Models.AppDefaults;

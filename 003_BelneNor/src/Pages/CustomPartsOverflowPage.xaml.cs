@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Common;
+using static BelneNor.Common;
 
 namespace BelneNor.Pages;
 

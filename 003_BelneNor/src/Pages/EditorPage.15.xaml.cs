@@ -1,4 +1,3 @@
-using Common;
 using BelneNor.BaseClasses;
 using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
@@ -30,6 +29,7 @@ using Rect = Microsoft.Maui.Graphics.Rect;
 using RectangleF = System.Drawing.RectangleF;
 using Region = CymeNia.UDF.Region;
 using SizeF = System.Drawing.SizeF;
+using static BelneNor.Common;
 
 
 namespace BelneNor.Pages;

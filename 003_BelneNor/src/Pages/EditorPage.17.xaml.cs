@@ -1,45 +1,29 @@
 #nullable enable
 using AsyncAwaitBestPractices;
 using AsyncAwaitBestPractices.MVVM;
-using BradyWebAPI.Models;
 using CommunityToolkit.Mvvm.Messaging;
 using BelneNor.BaseClasses;
-using BelneNor.Common;
 using BelneNor.Controls;
 using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
 using BelneNor.Models;
 using BelneNor.Models.AppDefaults;
 using BelneNor.Models.PatchPanel;
-using BelneNor.Models.SettingsModel;
-using BelneNor.Managers;
 using BelneNor.PartialViews;
 using BelneNor.PartialViews.LabelSetupViews;
-using BelneNor.Pages.PropertyPagePages;
 using BelneNor.Pages.SetupPages;
 using PE.Ble;
 using PE.Printing;
 using CymeNia.Common;
 using CymeNia.Common.ExtensionMethods;
-using CymeNia.Constants;
-using CymeNia.ExtensionMethods;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
-using CymeNia.PrintedLabelReportManagement;
 using CymeNia.UDF;
 using PE.LabelEditor.Mobile;
-using PE.LabelEditor.Mobile.Constants;
-using PE.LabelEditor.Mobile.Exceptions;
-using PE.LabelEditor.Mobile.Extensions;
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Enums;
-using PE.LabelEditor.Mobile.LabelSizeTablePopulators;
 using PE.LabelEditor.Mobile.Messages;
 using PE.LabelProperties.PropertyHolders;
-using PE.PrinterServices.Constants;
-using PE.PrinterServices.Managers.DataCollectors;
-using SharedCommonUtilities.Interfaces.Common;
-using SharedCommonUtilities.Logging;
 using SkiaSharp;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
@@ -47,12 +31,6 @@ using Microsoft.Maui;
 using Colors = Microsoft.Maui.Graphics.Colors;
 using Color = Microsoft.Maui.Graphics.Color;
 using Application = Microsoft.Maui.Controls.Application;
-using Path = CymeNia.UDF.Path;
-using BelneNor.Data.Models;
-using CymeNia.UDF.V3;
-using BelneNor.Data.Controls;
-using BelneNor.PartialViews.LabelSetupViews.LabelType;
-using PE.PrinterServices.Constants.OnDemandPrint;
 
 
 namespace BelneNor.Pages

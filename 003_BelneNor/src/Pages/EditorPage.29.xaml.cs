@@ -19,13 +19,8 @@ using Microsoft.Maui.Controls.Shapes;
 using PE.LabelEditor.Mobile.Messages;
 using CommunityToolkit.Mvvm.Messaging;
 using PE.LabelEditor.Mobile.ExtensionMethods;
-using BelneNor.Models.AppDefaults.Helpers;
 using CommunityToolkit.Mvvm.Input;
-using BelneNor.Models.AppDefaults.Helpers;
-using OrientationChange = BelneNor.Models.AppDefaults.Helpers.LastUsedOrientationAppSettingsManager.OrientationChange;
 using Microsoft.Maui.Devices;
-using UPK.Core.Enums;
-using SaveState = BelneNor.Enums.SaveState;
 using BelneNor.BaseClasses;
 using AsyncAwaitBestPractices;
 

@@ -1,11 +1,7 @@
 using AsyncAwaitBestPractices;
-using BelneNor.ApplicationUtilities;
 using BelneNor.BaseClasses;
-using BelneNor.Handlers;
 using BelneNor.PartialViews;
 using BelneNor.Services;
-using BelneNor.Usercontrols;
-using BelneNor.Views;
 using Microsoft.Maui.Layouts;
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using SharedCommonUtilities;

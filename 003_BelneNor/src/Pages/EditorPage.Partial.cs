@@ -1,7 +1,5 @@
 using CloudFileProvider.ServiceProxy;
-using BelneNor.ApplicationUtilities;
 using BelneNor.Enumeration;
-using BelneNor.Handlers;
 using BelneNor.Models;
 using BelneNor.Services;
 using SharedCommonUtilities;

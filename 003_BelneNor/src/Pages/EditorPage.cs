@@ -9,65 +9,27 @@ using AsyncAwaitBestPractices;
 
 using AsyncAwaitBestPractices.MVVM;
 
-using CommunityToolkit.Maui.Storage;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.Controls;
 
 using BelneNor.BaseClasses;
 using BelneNor.ExtensionMethods;
-using BelneNor.Localization;
 using BelneNor.Models;
 using BelneNor.Models.AppDefaults;
-using BelneNor.Models.ChangeColors;
-using BelneNor.Models.ConvertText;
-using BelneNor.Models.FindReplace;
-using BelneNor.Models.IODevices;
-using BelneNor.Models.Layers;
-using BelneNor.Models.NumberingOptions;
-using BelneNor.Models.ObjectDistortionEffect;
-using BelneNor.Models.ObjectDropShadow;
 using BelneNor.Models.PatchPanel;
 using BelneNor.Models.PatchPanel_Undo_Commands;
-using BelneNor.Models.ShapeProperties_Undo_Item_Commands;
 using BelneNor.Models.TerminalBlock;
-using BelneNor.Models.UndoConvertToCurves_Commands;
-using BelneNor.Models.UpdateLabelModel;
 using BelneNor.PartialViews;
-using BelneNor.PartialViews.Layers_Popups;
 using BelneNor.PartialViews.LabelSetupViews;
-using BelneNor.PartialViews.ObjectDistortion_Popups;
-using BelneNor.PartialViews.ObjectDropShadow_Popups;
-using BelneNor.PartialViews.ObjectEmboss_Popups;
-using BelneNor.PartialViews.QRCodeSetupView;
-using EdisonSharedRenderer.CustomControls.Label;
 
 using Java.Net;
 
-using SoltaLin.MAUI.NurApi;
 
-using PE.DataValidation.DataValidation;
-using PE.DataValidation.UserDefinedMethods;
 using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.Enums;
-using PE.LabelEditor.Mobile.Models;
-using PE.LabelEditor.Mobile.Models.ChangeObjectDimenstions;
-using PE.LabelEditor.Mobile.Models.ObjectProperties;
-using PE.LabelEditor.Mobile.Models.RotateElevation;
-using PE.LabelPartsDB;
-using PE.LabelPartsDb.Minified;
-using PE.LabelProperties.Application;
-using PE.LabelProperties.DataStructures;
-using PE.MonitoringEngine.Enums;
 using PE.Printing;
-using PE.Printing.ReceiveJobUX;
-using PE.Renderers.Generator.Entities.Group;
-using PE.Renderers.Generator.Entities.QRCode;
-using PE.Renderers.Generator.LabelDesign;
-using PE.Renderers.Generator.Renderers;
-using PE.Renderers.Generator.ScreenDesign;
 
 using CymeNia.Common;
-using CymeNia.Common.Utilities;
 using CymeNia.LabelEditor.CommandHistory;
 using CymeNia.LabelPartsDB;
 using CymeNia.UDF;

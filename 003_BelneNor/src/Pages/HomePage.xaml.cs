@@ -22,9 +22,6 @@ using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Networking;
 
 using PE.Ble;
-using PE.CopySupport;
-using PE.LabelPartsDb;
-using PE.MonitoringEngine.PrinterLEDStatuses;
 using PE.PrinterServices;
 
 using CymeNia.Logging;

@@ -3,7 +3,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using BelneNor.BaseClasses;
-using BelneNor.Common;
+using static BelneNor.Common;
 using BelneNor.Models;
 using BelneNor.PartialViews;
 using BelneNor.ViewModels;

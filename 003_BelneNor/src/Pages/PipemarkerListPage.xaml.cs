@@ -18,7 +18,6 @@ using ImageProcessing;
 using BelneNor.Enumeration;
 using BelneNor.Models;
 using System.Windows.Input;
-using Location = CloudFileProvider.Enumeration.Location;
 
 namespace BelneNor.Pages;
 

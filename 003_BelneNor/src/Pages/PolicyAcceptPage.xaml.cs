@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Core.Primitives;
 using Nager.Country;
 using System.Collections.Generic;
 using System.Windows.Input;

@@ -7,7 +7,6 @@ using AsyncAwaitBestPractices;
 using System.Collections.ObjectModel;
 using BelneNor.Services;
 using CymeNia.Logging;
-using BelneNor.Resources.Styles;
 using BelneNor.Models;
 using BelneNor.ExtensionMethods;
 

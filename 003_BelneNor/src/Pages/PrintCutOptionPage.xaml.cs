@@ -8,7 +8,6 @@ using Microsoft.Maui.Controls.Xaml;
 using System;
 using System.Linq;
 using System.Windows.Input;
-using BelneNor.XamlExtensions;
 using CymeNia.Common;
 using CymeNia.Common.Framework;
 using CymeNia.Printing;

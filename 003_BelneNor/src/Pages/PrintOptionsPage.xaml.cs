@@ -1,7 +1,6 @@
 using AsyncAwaitBestPractices.MVVM;
 using BelneNor.BaseClasses;
 using BelneNor.Helpers;
-using BelneNor.Models.PrinterStatusDetailsModel;
 using BelneNor.PartialViews;
 using BelneNor.ViewModels;
 using CymeNia.LabelPartsDB;

@@ -3,7 +3,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using BelneNor.Converters;
 using BelneNor.BaseClasses;
-using BelneNor.XamlExtensions;
 using BelneNor.Helpers;
 
 namespace BelneNor.Pages

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using AsyncAwaitBestPractices.MVVM;
-using Common.Extension_Methods;
 using BelneNor.BaseClasses;
 using BelneNor.ExtensionMethods;
 using PE.Printing;

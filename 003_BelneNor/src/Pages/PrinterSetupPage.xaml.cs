@@ -21,7 +21,6 @@ using PE.PrinterServices;
 using CymeNia.Logging;
 using static BelneNor.PartialViews.ConnectionTypeButtonsView;
 using static BelneNor.PartialViews.NewPrinterView;
-using static BelneNor.PartialViews.WifiSetupPageThree_WifiPrintersView;
 
 namespace BelneNor.Pages;
 

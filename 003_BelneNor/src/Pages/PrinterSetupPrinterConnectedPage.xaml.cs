@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using BelneNor.BaseClasses;
-using BelneNor.Common;
 using BelneNor.PartialViews;
 using BelneNor.ViewModels;
 using Microsoft.Maui.Animations;
@@ -8,7 +7,6 @@ using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Graphics.Text;
 using Newtonsoft.Json.Linq;
 using PE.Common;
-using PE.Common.Framework.Utils;
 using PE.PrinterServices;
 using CymeNia.Logging;
 using System;

@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Linq;
 using BelneNor.ExtensionMethods;
 using BelneNor.Data;
-using BelneNor.Configuration;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.ApplicationModel;
 

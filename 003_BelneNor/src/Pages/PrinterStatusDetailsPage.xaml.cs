@@ -1,7 +1,6 @@
 using BelneNor.BaseClasses;
 using BelneNor.ViewModels;
 using Microsoft.Maui.Graphics;
-using PE.LabelPartsDb;
 
 namespace BelneNor.Pages;
 

@@ -2,6 +2,7 @@ using AsyncAwaitBestPractices;
 
 using BelneNor.BaseClasses;
 using BelneNor.ViewModels;
+using static BelneNor.Common;
 
 namespace BelneNor.Pages;
 public partial class PrinterStatusPage : BaseContentPage

@@ -3,7 +3,6 @@
 
 using BelneNor.BaseClasses;
 using BelneNor.Services;
-using BelneNor.Services.Interfaces;
 
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Layouts;

@@ -11,7 +11,6 @@ using AsyncAwaitBestPractices.MVVM;
 using BelneNor.BaseClasses;
 using BelneNor.Controls;
 using BelneNor.Helpers;
-using BelneNor.LabelValidation;
 using BelneNor.Models;
 using BelneNor.PartialViews;
 using BelneNor.PartialViews.LabelSetupViews;

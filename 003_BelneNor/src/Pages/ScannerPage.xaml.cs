@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using AsyncAwaitBestPractices.MVVM;
-using Common;
 using BelneNor.BaseClasses;
 using BelneNor.ExtensionMethods;
 using BelneNor.Messages;
@@ -10,6 +9,7 @@ using CymeNia.Logging;
 using CymeNia.UDF;
 using ZXing.Net.Maui;
 using CommunityToolkit.Mvvm.Messaging;
+using static BelneNor.Common;
 
 namespace BelneNor.Pages;
 

@@ -1,6 +1,4 @@
-using Common = BelneNor.Src.Utils.Common;
 using CymeNia.Logging;
-using PersistedDataAccessProtocol;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +9,6 @@ using BelneNor.Data;
 using BelneNor.Helpers;
 using BelneNor.ExtensionMethods;
 using BelneNor.PlatformDependencies;
-using static BelneNor.Helpers.PrinterHelper;
 using Microsoft.Maui.Devices;
 using PE.PrinterServices;
 

@@ -1,14 +1,12 @@
 using System.Windows.Input;
 using AsyncAwaitBestPractices.MVVM;
-using Common;
-using Common.Services.MessageBox;
 using BelneNor.BaseClasses;
 using BelneNor.PartialViews;
 using BelneNor.ViewModels;
 using Microsoft.Maui.Controls;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
-using CustomNavigation = Common.CustomNavigation;
+using static BelneNor.Common;
 
 namespace BelneNor.Pages.Settings;
 

@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using BuildUDF;
 using BelneNor.Models;
 using BelneNor.PartialViews.LabelSetupViews;
 using BelneNor.ExtensionMethods;
