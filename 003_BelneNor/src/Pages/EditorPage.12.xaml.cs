@@ -33,6 +33,7 @@ using SkiaSharp.Extended.Svg;
 using static BelneNor.Pages.FileLocationPage;
 using Rect = Microsoft.Maui.Graphics.Rect;
 using AsyncAwaitBestPractices;
+using AppDefaults = BelneNor.Models.AppDefaults;
 
 namespace BelneNor.Pages;
 

@@ -36,6 +36,7 @@ using System.Runtime.InteropServices;
 #endif
 #if IOS || MACCATALYST
 using BelneNor.Services;
+using AppDefaults = BelneNor.Models.AppDefaults;
 #endif
 
 namespace BelneNor.Pages

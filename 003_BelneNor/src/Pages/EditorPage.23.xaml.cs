@@ -4,6 +4,7 @@ using BelneNor.ExtensionMethods;
 using BelneNor.Models;
 using PE.LabelEditor.Mobile;
 using CymeNia.UDF;
+using AppDefaults = BelneNor.Models.AppDefaults;
 
 namespace BelneNor.Pages
 {

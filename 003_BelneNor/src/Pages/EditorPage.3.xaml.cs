@@ -26,6 +26,7 @@ using CymeNia.Printing;
 using CymeNia.UDF;
 using System.Linq;
 using System.Security.Cryptography;
+using AppDefaults = BelneNor.Models.AppDefaults;
 
 namespace BelneNor.Pages
 {

@@ -38,6 +38,7 @@ using SharedCommonUtilities;
 using CymeNia.LabelEditor;
 using Colors = Microsoft.Maui.Graphics.Colors;
 using Point = Microsoft.Maui.Graphics.Point;
+using AppDefaults = BelneNor.Models.AppDefaults;
 
 namespace BelneNor.Pages;
 

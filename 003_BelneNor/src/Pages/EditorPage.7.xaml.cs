@@ -28,6 +28,7 @@ using CymeNia.UDF;
 using CommunityToolkit.Maui.Core;
 using Microsoft.Extensions.DependencyInjection;
 using CymeNia.Logging;
+using AppDefaults = BelneNor.Models.AppDefaults;
 
 namespace BelneNor.Pages;
 

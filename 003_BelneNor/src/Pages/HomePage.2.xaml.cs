@@ -29,6 +29,7 @@ using CloudFileProvider.ServiceProxy;
 using BelneNor.Pages;
 using CymeNia.Common;
 using static CymeNia.Common.DI;
+using AppDefaults = BelneNor.Models.AppDefaults;
 
 namespace BelneNor.Pages
 {

@@ -18,6 +18,8 @@ using ImageProcessing;
 using BelneNor.Enumeration;
 using BelneNor.Models;
 using System.Windows.Input;
+using AppDefaults = BelneNor.Models.AppDefaults;
+using Microsoft.Maui.Layouts;
 
 namespace BelneNor.Pages;
 

@@ -12,6 +12,7 @@ using BelneNor.ViewModels;
 using PE.MonitoringEngine.Protocol;
 using PE.PrinterServices;
 using CymeNia.Logging;
+using Microsoft.Maui.Layouts;
 
 namespace BelneNor.Pages;
 

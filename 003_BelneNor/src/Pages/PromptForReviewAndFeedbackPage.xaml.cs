@@ -6,6 +6,7 @@ using CymeNia.Logging;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Microsoft.Maui.Layouts;
 
 namespace BelneNor.Pages
 {

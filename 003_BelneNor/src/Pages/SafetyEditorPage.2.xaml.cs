@@ -21,6 +21,7 @@ using System.Diagnostics;
 using System.Windows.Input;
 using BelneNor.Common.DataStorage;
 using Microsoft.Maui.Platform;
+using AppDefaults = BelneNor.Models.AppDefaults;
 
 namespace BelneNor.Pages
 {

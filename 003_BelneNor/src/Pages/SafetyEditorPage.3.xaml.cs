@@ -24,6 +24,7 @@ using static PE.LabelEditor.Mobile.EditorControl;
 using static PE.LabelEditor.Mobile.Shapes.TemplateImageShape;
 using CommunityToolkit.Mvvm.Messaging;
 using ZXing.Net.Maui;
+using Microsoft.Maui.Layouts;
 
 namespace BelneNor.Pages;
 

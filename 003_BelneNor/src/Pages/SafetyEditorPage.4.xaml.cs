@@ -19,6 +19,7 @@ using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
 using CymeNia.UDF;
 using Timer = System.Timers.Timer;
+using AppDefaults = BelneNor.Models.AppDefaults;
 
 namespace BelneNor.Pages;
 

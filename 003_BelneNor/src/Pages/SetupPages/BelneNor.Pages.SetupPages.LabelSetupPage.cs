@@ -3,6 +3,7 @@ using BelneNor.Models;
 using BelneNor.PartialViews.LabelSetupViews;
 using BelneNor.ExtensionMethods;
 using Microsoft.Maui.Controls.Xaml;
+using AppDefaults = BelneNor.Models.AppDefaults;
 
 namespace BelneNor.Pages.SetupPages;
 
