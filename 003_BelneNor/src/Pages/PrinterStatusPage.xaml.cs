@@ -229,11 +229,6 @@ public partial class PrinterStatusPage : BaseContentPage
         await Common.CustomNavigation.PushAsync(page);
     }
 
-    private async void OnAutoShutoffIntervalSelected(object sender, int intervalInMinutes)
-    {
-        await ViewModel.SetAutoShutoffForPrinter(intervalInMinutes);
-    }
-
     private async Task EditName()
     {
         // Caps the name at 25 characters and requires non-empty input before ChangeName is called.
