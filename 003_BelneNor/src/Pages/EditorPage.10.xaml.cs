@@ -1,3 +1,4 @@
+using AsyncAwaitBestPractices;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;

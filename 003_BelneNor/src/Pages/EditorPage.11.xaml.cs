@@ -24,6 +24,7 @@ using CymeNia.UDF.Databinding.DateTimeData;
 using CymeNia.UDF.Extensions;
 using CloudFileProvider.ServiceProxy;
 using LabelContent = CymeNia.UDF.LabelContent;
+using TemplateObjectHelper = CymeNia.UDF.TemplateObjectHelper;
 
 namespace BelneNor.Pages;
 

@@ -506,8 +506,8 @@ namespace BelneNor.Pages
 
             // Undo and redo availability depends on whether a text input preview is showing, so
             // both commands are re-queried after the flag changes.
-            UndoCommand.ChangeCanExecute();
-            RedoCommand.ChangeCanExecute();
+            ((Command)UndoCommand).ChangeCanExecute();
+            ((Command)RedoCommand).ChangeCanExecute();
 
             var currentPreviewAreaContent = _previewAreaContentPresenter.Content;
 
@@ -716,8 +716,8 @@ namespace BelneNor.Pages
 
                     _isTextInputPreviewShowing = false;
 
-                    UndoCommand.ChangeCanExecute();
-                    RedoCommand.ChangeCanExecute();
+                    ((Command)UndoCommand).ChangeCanExecute();
+                    ((Command)RedoCommand).ChangeCanExecute();
                 }
             }
         }

@@ -35,6 +35,8 @@ using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Controls.PlatformConfiguration.AndroidSpecific;
 using SharedCommonUtilities;
 using Image = Microsoft.Maui.Controls.Image;
+using TemplateObjectHelper = CymeNia.UDF.TemplateObjectHelper;
+using Application = Microsoft.Maui.Controls.Application;
 
 namespace BelneNor.Pages;
 

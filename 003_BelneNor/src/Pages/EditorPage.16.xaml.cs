@@ -1,3 +1,4 @@
+using AsyncAwaitBestPractices;
 using AsyncAwaitBestPractices.MVVM;
 using CloudFileProvider.ServiceProxy;
 using CloudFileProvider.UI;

@@ -30,6 +30,8 @@ using BelneNor.Models.BreakerBox;
 using System.Collections.Concurrent;
 using Raygun4Maui;
 using AsyncAwaitBestPractices;
+using HorizontalAlignment = PE.UDF.Enumerations.HorizontalAlignment;
+using VerticalAlignment = PE.UDF.Enumerations.VerticalAlignment;
 
 namespace BelneNor.Pages
 {

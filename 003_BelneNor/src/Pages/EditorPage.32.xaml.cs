@@ -27,6 +27,7 @@ using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
 using CymeNia.Printing;
 using ProxyLogger = CymeNia.Logging.ProxyLogger;
+using Path = System.IO.Path;
 
 namespace BelneNor.Pages;
 

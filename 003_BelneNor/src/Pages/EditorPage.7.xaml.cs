@@ -29,6 +29,7 @@ using CommunityToolkit.Maui.Core;
 using Microsoft.Extensions.DependencyInjection;
 using CymeNia.Logging;
 using AppDefaults = BelneNor.Models.AppDefaults;
+using StringExtensions = BelneNor.ExtensionMethods.StringExtensions;
 
 namespace BelneNor.Pages;
 

@@ -22,6 +22,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Collections.Generic;
 using Color = Microsoft.Maui.Graphics.Color;
 using PointF = System.Drawing.PointF;
+using Region = CymeNia.UDF.Region;
 
 namespace BelneNor.Pages;
 

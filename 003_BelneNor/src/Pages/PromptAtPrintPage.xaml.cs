@@ -35,6 +35,8 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 
 using Color = Microsoft.Maui.Graphics.Color;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
+using SizeF = System.Drawing.SizeF;
 
 namespace BelneNor.Pages
 {

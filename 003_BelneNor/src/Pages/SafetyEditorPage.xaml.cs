@@ -29,6 +29,8 @@ using CymeNia.UDF;
 using SharedCommonUtilities;
 using AppDefaults = BelneNor.Models.AppDefaults;
 using Colors = Microsoft.Maui.Graphics.Colors;
+using Color = System.Drawing.Color;
+using Label = Microsoft.Maui.Controls.Label;
 
 namespace BelneNor.Pages;
 

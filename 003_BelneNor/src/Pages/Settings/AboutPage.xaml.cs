@@ -1,3 +1,5 @@
+using BelneNor.ExtensionMethods;
+
 namespace BelneNor.Pages.Settings
 {
     public partial class AboutPage : BaseClasses.BaseContentPage
