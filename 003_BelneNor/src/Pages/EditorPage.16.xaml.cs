@@ -352,7 +352,7 @@ namespace BelneNor.Pages
                 var terminalBlockModel = TerminalBlockModelAppData.GetAppDataInstance(LabelDesignFile.Instance.UdfDesign).TerminalBlockModels[currentLabel.LabelNumber].Clone() ?? AppSettings.LastUsedOrDefaultTerminalBlockModelSettings;
                 var setupView = new TerminalBlockSetupView(terminalBlockModel, CurrentSettingsModel as DefaultSettingsTerminalBlockModel, yNumberIsTallEnough);
 
-                setupView.BeginEditingTappedEvent += (sender, arg) => OnBeginEditingAfterTerminalBlockSetup((TerminalBlockSetupView)sender, arg.Item1, arg.Item2.ToString(), doClearUndoHistory).SafeFireAndForget(ex => ProxyLogger.Instance.Error(GetType(), ex, "Error when returning from terminal block setup to begin editing."));
+                setupView.BeginEditingTappedEvent += (sender, arg) => SetupTerminalBlockModelAsync(arg.Item1, arg.Item2.ToString(), doClearUndoHistory).SafeFireAndForget(ex => ProxyLogger.Instance.Error(GetType(), ex, "Error when returning from terminal block setup to begin editing."));
 
                 if (DeviceInfo.Idiom == DeviceIdiom.Phone)
                 {
