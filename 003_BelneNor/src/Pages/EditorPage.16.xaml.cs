@@ -185,7 +185,7 @@ namespace BelneNor.Pages
             }
         }
 
-        private async Task OnSetupBreakerBox(bool doClearUndoHistory)
+        private async Task OnSetupBreakerBox(bool doClearUndoHistory = false)
         {
             if (!IsBreakerBox)
             {
@@ -326,7 +326,7 @@ namespace BelneNor.Pages
             OnPropertyChanged("CanHideThumbnailsOption");
         }
 
-        private async Task OnSetupTerminalBlock(bool doClearUndoHistory) //This can be used to create a new label or to modify the current label. (Only catch is opening undo history, but is clearajble when false and for new labels.)
+        private async Task OnSetupTerminalBlock(bool doClearUndoHistory = false) //This can be used to create a new label or to modify the current label. (Only catch is opening undo history, but is clearajble when false and for new labels.)
         {
             if (!IsTerminalBlock)
             {
@@ -373,7 +373,7 @@ namespace BelneNor.Pages
             }
         }
 
-        private async Task OnSetupWrap(bool newLabel)
+        private async Task OnSetupWrap(bool newLabel = false)
         {
             if (CurrentAppType != AppDefaults.AppType.CableWrap)
             {

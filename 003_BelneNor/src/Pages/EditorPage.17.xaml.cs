@@ -330,7 +330,7 @@ namespace BelneNor.Pages
             return fontChange;
         }
 
-        private async Task OnSetupFlag(bool doClearUndoHistory)
+        private async Task OnSetupFlag(bool doClearUndoHistory = false)
         {
             if (!IsFlag)
                 await Task.CompletedTask;
@@ -482,7 +482,7 @@ namespace BelneNor.Pages
             }
         }
 
-        private async Task OnSetupPatchPanel(bool doClearUndoHistory)
+        private async Task OnSetupPatchPanel(bool doClearUndoHistory = false)
         {
             if (!IsPatchPanel)
                 await Task.CompletedTask;

@@ -41,7 +41,7 @@ public partial class EditorPage
 	/// setup flow, others get the general setup screen. The part-selection flag only applies to the
 	/// general screen.
 	/// </summary>
-	private async Task OnLabelSetup(bool openLabelSetupPartSelection)
+	private async Task OnLabelSetup(bool openLabelSetupPartSelection = false)
 	{
         if (Common.IsELMLite)
         {
