@@ -45,7 +45,7 @@ namespace BelneNor.Pages
 
             RibbonFooter?.Refresh();
 
-            _ = Task.Delay(500).ContinueWith(t =>
+            Task.Delay(500).ContinueWith(t =>
             {
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
