@@ -127,7 +127,7 @@ public partial class CustomPartsDetailsPage
         // The editor control is cleaned up before the pop, for both the back and delete paths.
         LabelPreview.CleanupEditorControl();
 
-        await CustomNavigation.PopAsync(animated: true);
+        await CustomNavigation.PopAsync();
     }
 
     protected override bool OnBackButtonPressed()

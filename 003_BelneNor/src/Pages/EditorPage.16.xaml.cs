@@ -114,7 +114,7 @@ namespace BelneNor.Pages
             string fullLocalFilePath = fileService.GetPathRelativeToUserFilesDirectory(LabelDesignFile.Instance.FileName);
             bool labelDesignFileExists = fileService.FileExistsNonAsync(fullLocalFilePath);
 
-            if (!IsReadOnly && !LabelDesignFile.Instance.IsTemplate && ((_fileSaveNeeded && saveSetting != SaveSettingEnum.AlwaysSave) || (!labelDesignFileExists && saveSetting != SaveSettingEnum.AlwaysSave)) )
+            if (!IsReadOnly && !LabelDesignFile.Instance.IsTemplate && ((_fileSaveNeeded && saveSetting != SaveSettingEnum.SaveSetting_Always) || (!labelDesignFileExists && saveSetting != SaveSettingEnum.SaveSetting_Always)) )
             {
                 await Common.CustomNavigation.OpenPopupMessage("SaveToShareTitle".Localize(), "SaveToShareText".Localize(), "SAVE".Localize(), "CANCEL".Localize(), true, async () =>
                 {
@@ -132,7 +132,7 @@ namespace BelneNor.Pages
                 bool attemptedShare = true;
 
                 //If user has selected "save mode" in settings (SaveSetting = 0) - always attempt save before sharing (even if the file exists or is unmodified).
-                if (saveSetting == SaveSettingEnum.AlwaysSave)
+                if (saveSetting == SaveSettingEnum.SaveSetting_Always)
                 {
                     if (_fileSaveNeeded || !labelDesignFileExists)
                     {

@@ -126,7 +126,7 @@ public partial class EditorPage : BaseClasses.BaseContentPage
         // Auto-save runs only for the one-minute setting; the timer ticks every five seconds and
         // PerformFileSaveOnTimer decides whether a save is due and whether the timer keeps
         // running.
-        if (AppSettings.LabelSaveSetting == LabelSaveSettingEnum.LabelSaveSetting_OneMinute)
+        if (AppSettings.LabelSaveSetting == SaveSettingEnum.SaveSetting_Always)
         {
             // start timer only if user wants to auto-save label
             Dispatcher.StartTimer(TimeSpan.FromSeconds(5), PerformFileSaveOnTimer);

@@ -295,7 +295,7 @@ public partial class HomePage : BaseContentPage
 			}
 
 			LoadRecentFiles();
-			ThumbnailsListView.ScrollTo(Thumbnails.FirstOrDefault(), position: ScrollToPosition.Start, animate: false);
+			ThumbnailsListView.ScrollTo(Thumbnails.FirstOrDefault(), position: ScrollToPosition.Start, animated: false);
 
 			// The review prompt check runs off the UI thread. Only the prompt itself is marshalled
 			// back to the main thread.
@@ -379,7 +379,7 @@ public partial class HomePage : BaseContentPage
 		//other conditions arise, we may need to add them to a condition for this if block.
 		if (_width != width || _height != height)
 		{
-			ThumbnailsListView.ScrollTo(Thumbnails.FirstOrDefault(), position: ScrollToPosition.Start, animate: false);
+			ThumbnailsListView.ScrollTo(Thumbnails.FirstOrDefault(), position: ScrollToPosition.Start, animated: false);
 		}
 		_width = width;
 		_height = height;

@@ -173,7 +173,7 @@ public partial class PipemarkerListPage : BaseContentPage
 
         // Auto-save runs every 5 seconds on the dispatcher until PerformFileSaveOnTimer returns
         // false.
-        if (AppSettings.LabelSaveSetting == SaveSettingEnum.SaveSetting_AutoSave)
+        if (AppSettings.LabelSaveSetting == SaveSettingEnum.SaveSetting_Always)
         {
             Dispatcher.StartTimer(TimeSpan.FromSeconds(5), PerformFileSaveOnTimer);
         }
@@ -215,7 +215,7 @@ public partial class PipemarkerListPage : BaseContentPage
         Common.UpdateRecentFiles(localFilePath);
         PipemarkerList.PreviewTappedEvent += PipemarkerList_PreviewTappedEvent;
 
-        if (AppSettings.LabelSaveSetting == SaveSettingEnum.SaveSetting_AutoSave)
+        if (AppSettings.LabelSaveSetting == SaveSettingEnum.SaveSetting_Always)
         {
             Dispatcher.StartTimer(TimeSpan.FromSeconds(5), PerformFileSaveOnTimer);
         }
@@ -919,16 +919,16 @@ public partial class PipemarkerListPage : BaseContentPage
         var labelSaveSetting = AppSettings.LabelSaveSetting;
         // Sharing asks the user to save first when saving is set to never, or, outside auto-save,
         // when there are unsaved changes or the file has never been saved.
-        if (labelSaveSetting == SaveSettingEnum.SaveSetting_Never || (_usPipemarkerViewModel.FileSaveNeeded && labelSaveSetting != SaveSettingEnum.SaveSetting_AutoSave)
-            || (string.IsNullOrEmpty(_fullLocalFilePath) && labelSaveSetting != SaveSettingEnum.SaveSetting_AutoSave))
+        if (labelSaveSetting == SaveSettingEnum.SaveSetting_Never || (_usPipemarkerViewModel.FileSaveNeeded && labelSaveSetting != SaveSettingEnum.SaveSetting_Always)
+            || (string.IsNullOrEmpty(_fullLocalFilePath) && labelSaveSetting != SaveSettingEnum.SaveSetting_Always))
         {
             await Common.CustomNavigation.OpenPopupMessage(
                 "SaveToShareTitle".Localize(),
                 "SaveToShareText".Localize(),
                 "SAVE".Localize(),
                 "CANCEL".Localize(),
-                isDismissable: true,
-                confirmationIconTappedCallback: async () =>
+                showCancelButton: true,
+                acceptAction: async () =>
                 {
                     // The file is shared only if the save succeeded, so _fullLocalFilePath is set.
                     if (await SaveLabel(true))
@@ -943,7 +943,7 @@ public partial class PipemarkerListPage : BaseContentPage
 
             // Under auto-save, pending changes or a missing path are saved silently before
             // sharing. If that save fails, nothing is shared.
-            if (labelSaveSetting == SaveSettingEnum.SaveSetting_AutoSave)
+            if (labelSaveSetting == SaveSettingEnum.SaveSetting_Always)
             {
                 if (_usPipemarkerViewModel.FileSaveNeeded || string.IsNullOrEmpty(_fullLocalFilePath))
                 {

@@ -64,7 +64,7 @@ public partial class PolicyAcceptPage : BaseContentPage
             {
                 _termsOfServiceTappedCommand = new AsyncAwaitBestPractices.MVVM.AsyncCommand(async () =>
                 {
-                    await Common.CustomNavigation.PushAsync(new LicensePage(false), animated: true);
+                    await Common.CustomNavigation.PushAsync(new LicensePage(false));
                     AnalyticsHelper.TryLogAnalytics(() => Common.Analytics?.LogEvent("Environment", "About Accessed", $"License Accessed"));
                 });
             }

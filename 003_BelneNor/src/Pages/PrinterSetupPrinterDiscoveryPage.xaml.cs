@@ -39,7 +39,7 @@ public partial class PrinterSetupPrinterDiscoveryPage : BaseContentPage
 
 	public ICommand NavBackCommand => _navBackCommand ??= new AsyncCommand(async () =>
 	{
-		await Common.CustomNavigation.PopAsync(navigateBackByCommand: true);
+		await Common.CustomNavigation.PopAsync();
 	},
 	null,
 	ex =>
@@ -292,7 +292,7 @@ public partial class PrinterSetupPrinterDiscoveryPage : BaseContentPage
 			string deviceNameFilter = ShowBluetoothPrinterNameFilterButton ? _printerDriverName : null;
 
 			var showPairedPrintersOnly = false;
-			foreach (PrinterInformation bondedPrinter in _bluetoothPrinterServices.GetBondedDevices(FriendlyName: deviceNameFilter, PairedOnly: showPairedPrintersOnly))
+			foreach (PrinterInformation bondedPrinter in _bluetoothPrinterServices.GetBondedDevices(deviceNameFilter, showPairedPrintersOnly))
 			{
 				if (ThisBluetoothPrinterIsIncluded(bondedPrinter))
 				{
@@ -544,7 +544,7 @@ public partial class PrinterSetupPrinterDiscoveryPage : BaseContentPage
 				// the for the same item clicked on agaian NO "OnPrinterListItemSelected" is performed so this dissallows clicking printers item more than once
 				PrinterItemsList.SelectedItem = null;
 
-				if (await Task.Run(async () => await PrinterConnectionHelper.ConnectToPrinter(selectedPrinterInformation, doLoadPrintVariables: true, enableStatusMonitoring: true, setPrinterServicesConnectionContext: true, showPrintProfilesIfEnabled: false, setAsCurrentContext: false)))
+				if (await Task.Run(async () => await PrinterConnectionHelper.ConnectToPrinter(selectedPrinterInformation, true, true, true, false, false)))
 				{
 					AnalyticsHelper.TryLogAnalytics(() =>
 					{
@@ -578,7 +578,7 @@ public partial class PrinterSetupPrinterDiscoveryPage : BaseContentPage
 					// The list now holds at least the printer just added, so this flag is always
 					// true here.
 					var printerSetupPrinterConnectedPage = new PrinterSetupPrinterConnectedPage(selectedPrinterInformation, oldSelected, AppSettings.PrinterInformationList.Count > 0, _printerAddedDelegate);
-					await Common.CustomNavigation.PushAsync(printerSetupPrinterConnectedPage, navigateBackByCommand: true);
+					await Common.CustomNavigation.PushAsync(printerSetupPrinterConnectedPage);
 				}
 			}
 		}

@@ -44,7 +44,7 @@ namespace BelneNor.Pages
             // The cast assumes ViewModel still holds the PrinterStatusViewModel passed to the
             // constructor.
             PrintQueuePage printQueuePage = new PrintQueuePage((PrinterStatusViewModel)ViewModel);
-            await Common.CustomNavigation.PushAsync(printQueuePage, logger: null, animated: true);
+            await Common.CustomNavigation.PushAsync(printQueuePage);
         }
     }
 }

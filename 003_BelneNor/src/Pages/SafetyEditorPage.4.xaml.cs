@@ -379,8 +379,8 @@ public partial class SafetyEditorPage
         var exists = fileService.FileExistsNonAsync(fullLocalFilePath);
         // Unless saving is automatic, the user must save before sharing when there are unsaved
         // changes or no file on disk; the share then happens only if that save succeeds.
-        if (_safetyViewModel.FileSaveNeeded && labelSaveBehavior != SaveSettingEnum.Auto || 
-            !exists && labelSaveBehavior != SaveSettingEnum.Auto)
+        if (_safetyViewModel.FileSaveNeeded && labelSaveBehavior != SaveSettingEnum.SaveSetting_Always || 
+            !exists && labelSaveBehavior != SaveSettingEnum.SaveSetting_Always)
         {
             await Common.CustomNavigation.OpenPopupMessage("SaveToShareTitle".Localize(), "SaveToShareText".Localize(), "SAVE".Localize(), "CANCEL".Localize(), true, async () =>
             {
@@ -396,7 +396,7 @@ public partial class SafetyEditorPage
         var saveLabelIfAuto = true;
         // In Auto mode the label is saved silently when needed, and sharing is abandoned if that
         // save fails.
-        if (labelSaveBehavior == SaveSettingEnum.Auto)
+        if (labelSaveBehavior == SaveSettingEnum.SaveSetting_Always)
         {
             if (_safetyViewModel.FileSaveNeeded || !exists)
             {

@@ -331,7 +331,7 @@ public partial class SafetyEditorPage : BaseContentPage
         PrinterStatusIconInstance.IconTapped = new AsyncCommand(ExpandPrinterStatusView,
             onException: ex => ProxyLogger.Instance.Error(GetType(), ex, $"Error occurred while attempting to show the printer status view."));
 
-        if (AppSettings.LabelSaveSetting == LabelSaveSettings.Automatic)
+        if (AppSettings.LabelSaveSetting == SaveSettingEnum.SaveSetting_Always)
         {
             // Only in automatic save mode: the UI dispatcher calls PerformFileSaveOnTimer every 5
             // seconds, and the timer keeps running for as long as that method returns true, which
