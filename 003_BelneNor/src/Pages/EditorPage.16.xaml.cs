@@ -33,11 +33,11 @@ using CymeNia.LabelEditor.CommandHistory;
 using CymeNia.LabelPartsDB;
 using CommunityToolkit.Maui.Alerts;
 using System.Runtime.InteropServices;
+using AppDefaults = BelneNor.Models.AppDefaults;
 #if ANDROID
 #endif
 #if IOS || MACCATALYST
 using BelneNor.Services;
-using AppDefaults = BelneNor.Models.AppDefaults;
 #endif
 
 namespace BelneNor.Pages

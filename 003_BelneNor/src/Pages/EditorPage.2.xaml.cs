@@ -138,7 +138,7 @@ public partial class EditorPage : BaseClasses.BaseContentPage
         // has navigated away while the loading is taking place.
         if (AppSettings.SelectedPrinterInformation is not null)
         {
-            Helpers.PrinterConnectionHelper.ConnectToPrinterBackground(doSilentQuitWhenInBlePairingMode: false, useLightWeightConnection: useLightWeightConnection);
+            Helpers.PrinterConnectionHelper.ConnectToPrinterBackground(null, lightweightConnection: useLightWeightConnection);
         }
 
         _editorPageShapeTappedMessageHelper = new Helpers.EditorPageShapeTappedMessageHelper(_editorPageShapeTappedMessageHelperCancellationTokenSource.Token);

@@ -46,8 +46,8 @@ public partial class EditorPage : BaseContentPage
     /// not treat the editor as ready. The finally block always raises IsGraphicMode and
     /// CanAddObjects, even on early returns and exceptions.
     /// </summary>
-    private async Task<LoadedFileSuccess> LoadFile(string localFilePath, BelneNor.Models.LabelDesignFile? labelDesignFile,
-        bool hideLoadingSpinner = true, bool isReloadingFile = false, OpenFromLocation openFromLocation = OpenFromLocation.DoNotTrack)
+    private async Task<LoadedFileSuccess> LoadFile(BelneNor.Models.LabelDesignFile? labelDesignFile, string localFilePath,
+        OpenFromLocation openFromLocation = OpenFromLocation.DoNotTrack, bool hideLoadingSpinner = true, bool isReloadingFile = false)
     {
         LoadedFileSuccess loadedFileSuccess;
         _fileSaveNeeded = false;

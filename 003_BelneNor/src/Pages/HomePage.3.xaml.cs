@@ -283,7 +283,7 @@ public partial class HomePage : BaseContentPage
 			// This is a one-shot request: the flag is cleared after a single background connect.
 			if (_connectToPrinterOnAppearing)
 			{
-				PrinterConnectionHelper.ConnectToPrinterBackground();
+				PrinterConnectionHelper.ConnectToPrinterBackground(null);
 				_connectToPrinterOnAppearing = false;
 			}
 

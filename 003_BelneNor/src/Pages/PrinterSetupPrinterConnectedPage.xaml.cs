@@ -109,7 +109,7 @@ public partial class PrinterSetupPrinterConnectedPage : BaseContentPage
             Helpers.PrinterConnectionHelper.PiclBmpServiceInstance?.StopServiceAndClearCachedConnection();
             // Restoring the setting alone does not reconnect, so the cached connection is dropped
             // first and the earlier default is then reconnected in the background.
-            Helpers.PrinterConnectionHelper.ConnectToPrinterBackground(_previousDefaultPrinterInfo, false, false, false, disableLocationCheck:false);
+            Helpers.PrinterConnectionHelper.ConnectToPrinterBackground(_previousDefaultPrinterInfo, false, false, false);
         }
 
         // Only these two driver names get the lock-lever prompt; any other model goes straight to

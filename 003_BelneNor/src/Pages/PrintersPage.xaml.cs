@@ -349,7 +349,7 @@ public partial class PrintersPage : BaseContentPage
             }
             else
             {
-                PrinterConnectionHelper.ConnectToPrinterBackground(preview.Printer, attemptReconnectingOnError: true);
+                PrinterConnectionHelper.ConnectToPrinterBackground(preview.Printer);
             }
         }
 

@@ -31,6 +31,9 @@ using AppDefaults = BelneNor.Models.AppDefaults;
 using Colors = Microsoft.Maui.Graphics.Colors;
 using Color = System.Drawing.Color;
 using Label = Microsoft.Maui.Controls.Label;
+using RenderOverride = PE.Renderers.RenderOverride;
+using LabelPartsDB = CymeNia.LabelPartsDB;
+using BelneNor.Enumeration;
 
 namespace BelneNor.Pages;
 

@@ -1,5 +1,6 @@
 using BelneNor.PartialViews;
 using Microsoft.Maui.Controls.Xaml;
+using LabelSetupViews = BelneNor.PartialViews.LabelSetupViews;
 
 namespace BelneNor.Pages.SetupPages;
 
