@@ -463,7 +463,7 @@ public partial class EditorPage : BaseContentPage
                 .FirstOrDefault(f => f.StyleId == _bottomSlideViewStyleId);
             // With the Always setting the panel stays in place. It is removed only in AsNeeded
             // mode and never for ELM Lite.
-            if (newObjectFrame != null && AppSettings.InsertPanelDisplaySetting == InsertPanelDisplaySettingEnum.InsertPanelDisplay_AsNeeded && !IsELMLite)
+            if (newObjectFrame != null && AppSettings.InsertPanelDisplaySetting == InsertPanelDisplaySettingEnum.InsertPanelDisplay_WhenTapped && !IsELMLite)
             {
                 MainLayout.Children.Remove(newObjectFrame);
             }

@@ -326,24 +326,24 @@ public partial class EditorPage : BaseContentPage
             {
                 switch (validationErrorType)
                 {
-                    case ValidationErrorType.TooShort:
+                    case ValidationErrorType.MinimumCharError:
                         errorsStrings.Add("DataValidation_TooShort".Localize());
                         break;
-                    case ValidationErrorType.TooLong:
+                    case ValidationErrorType.MaximumCharError:
                         errorsStrings.Add("DataValidation_TooLong".Localize());
                         break;
-                    case ValidationErrorType.NotAlphaNumeric:
+                    case ValidationErrorType.AlphaNumericError:
                         errorsStrings.Add("DataValidation_NotAlphaNumeric".Localize());
                         break;
-                    case ValidationErrorType.NotNumeric:
+                    case ValidationErrorType.NumericError:
                         errorsStrings.Add("DataValidation_NotNumeric".Localize());
                         break;
-                    case ValidationErrorType.NotAlphabetic:
+                    case ValidationErrorType.AlphabeticError:
                         errorsStrings.Add("DataValidation_NotAlphabetic".Localize());
                         break;
-                    case ValidationErrorType.NotMatchPattern:
+                    case ValidationErrorType.DoesNotMatchMaskError:
                     // Both pattern failures share one message.
-                    case ValidationErrorType.NotSearchPattern:
+                    case ValidationErrorType.DoesNotMeetMaskLengthError:
                         errorsStrings.Add("DataValidation_NotMatchPattern".Localize());
                         break;
                 }

@@ -68,7 +68,7 @@ public partial class EditorPage
                 // IsVertical flag.
                 var newSettingsModel = CurrentSettingsModel.Clone();
                 newSettingsModel.YNumber = selectedYNumber;
-                newSettingsModel.Orientation = patchPanelModel.IsVertical ? LabelOutputOrientation.VERTICAL : LabelOutputOrientation.HORIZONTAL;
+                newSettingsModel.Orientation = patchPanelModel.IsVertical ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
 
                 // Check design for any data.
                 if (LabelDesignFile.Instance.UdfDesign.FirstSide.LabelEntities.GetNonContainerEntities()

@@ -476,10 +476,10 @@ public partial class EditorPage : BaseContentPage
                 };
             }
 
-            // The trailer is suppressed by the app setting, or for wiremark mode with normal
+            // The trailer is suppressed by the app setting, or for wiremark mode with landscape
             // output orientation.
             labelDesignFile.PartInfo.DontPrintTrailer = AppSettings.DontPrintTrailerKey || (CurrentSettingsModel.IsWiremarkMode
-                && labelDesignFile.PartInfo.OutputOrientation == LabelOutputOrientation.Normal);
+                && labelDesignFile.PartInfo.OutputOrientation == LabelOutputOrientation.Landscape);
 
             EditorControl.EditorSurfaceInstance.IsLineMode = LabelDesignFile.Instance.IsLineMode;
 

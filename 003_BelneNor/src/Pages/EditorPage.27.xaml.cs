@@ -200,7 +200,7 @@ public partial class EditorPage : BaseContentPage
 					{
                         // The unprintable top margin is taken once when no trailer is printed, or
                         // in wire-marker mode with Normal orientation, and twice otherwise.
-                        int direction = (AppSettings.DontPrintTrailerKey || (CurrentSettingsModel.IsWiremarkMode && partInfo.OutputOrientation == LabelOutputOrientation.Normal)) ? 1 : 2;
+                        int direction = (AppSettings.DontPrintTrailerKey || (CurrentSettingsModel.IsWiremarkMode && partInfo.OutputOrientation == LabelOutputOrientation.Landscape)) ? 1 : 2;
 
                         // Height is the label length in ten-thousandths less that margin. For
                         // example 20000 - 1000 * 2 = 18000.

@@ -250,7 +250,7 @@ public partial class EditorPage : BaseContentPage
                     if (labelPartInfo.IsContinuous)
                     {
                         //If we are dont printing the trailer then Preview will run twice. first to the max, second for the trailer trim. from the max Length
-                        var totalRunsThroughPrintHeadForThePrintpass = AppSettings.DontPrintTrailerKey || labelSetupView.Model is { IsWiremarkMode: true, Orientation: LabelOutputOrientation.Horizontal }
+                        var totalRunsThroughPrintHeadForThePrintpass = AppSettings.DontPrintTrailerKey || labelSetupView.Model is { IsWiremarkMode: true, Orientation: LabelOutputOrientation.Landscape }
                             ? 1
                             : 2;
 
@@ -311,7 +311,7 @@ public partial class EditorPage : BaseContentPage
 
             //If we are dont printing the trailer then Preview will run twice. first to the max, second for the trailer trim. from the max Length
             LabelDesignFile.Instance.PartInfo.DontPrintTrailer = AppSettings.DontPrintTrailerKey ||
-                                                                 labelSetupView.Model is { IsWiremarkMode: true, Orientation: LabelOutputOrientation.Horizontal };
+                                                                 labelSetupView.Model is { IsWiremarkMode: true, Orientation: LabelOutputOrientation.Landscape };
             
             if (CurrentSettingsModel.Orientation != labelSetupView.Model.Orientation)
             {
@@ -353,7 +353,7 @@ public partial class EditorPage : BaseContentPage
                 // Vertical output maps to landscape pages and horizontal output maps to portrait
                 // pages.
                 foreach (var pageRegion in LabelDesignFile.Instance.UdfDesign.TemplateRegions)
-                    pageRegion.PageProperties.PageOrientation = CurrentSettingsModel.Orientation == LabelOutputOrientation.Vertical ? PageOrientation.Landscape : PageOrientation.Portrait;
+                    pageRegion.PageProperties.PageOrientation = CurrentSettingsModel.Orientation == LabelOutputOrientation.Portrait ? PageOrientation.Landscape : PageOrientation.Portrait;
 
                 // The label is refreshed and checked for bounds only when the preprinted image was
                 // actually updated.

@@ -109,7 +109,7 @@ namespace BelneNor.Pages
                         }
                     }
                     //open from local file
-                    else if (openFromLocation == OpenFromLocation.FromLocal)
+                    else if (openFromLocation == OpenFromLocation.Local)
                     {
                         if (fileType == FileTypeFamilies.Template)
                         {

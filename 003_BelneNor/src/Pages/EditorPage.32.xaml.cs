@@ -50,7 +50,7 @@ public partial class EditorPage : BaseContentPage
             {
                 // A label printed rotated 90° clockwise gets its thumbnail with width and height
                 // swapped.
-                swapHeightWidth = LabelDesignFile.Instance.PartInfo?.OutputOrientation == LabelOutputOrientation.Rotated90Cw;
+                swapHeightWidth = LabelDesignFile.Instance.PartInfo?.OutputOrientation == LabelOutputOrientation.Portrait;
                 // The surface is a UI element, so the bitmap is rendered on the main thread even
                 // when the save runs elsewhere.
                 await Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(()

@@ -163,7 +163,7 @@ public partial class EditorPage : BaseContentPage
                         // turned off so the label grows to fit its content instead of the text
                         // shrinking.
                         if ((partInfo.IsContinuous) &&
-                            (partInfo.OutputOrientation == LabelOutputOrientation.Parallel) &&
+                            (partInfo.OutputOrientation == LabelOutputOrientation.Landscape) &&
                             EditorControl.EditorSurfaceInstance.AllowResizeLabelOnAutoSize)
                         {
                             properties.RichTextProperties.AutoFit = false;
@@ -172,7 +172,7 @@ public partial class EditorPage : BaseContentPage
                     else if (CurrentAppType == AppType.CableWrapSleeve || CurrentAppType == AppType.Custom)
                     {
                         if ((partInfo.IsContinuous) &&
-                            (partInfo.OutputOrientation == LabelOutputOrientation.Parallel) &&
+                            (partInfo.OutputOrientation == LabelOutputOrientation.Landscape) &&
                             EditorControl.EditorSurfaceInstance.AllowResizeLabelOnAutoSize)
                         {
                             properties.RichTextProperties.AutoFit = false;
@@ -215,7 +215,7 @@ public partial class EditorPage : BaseContentPage
                     }
 
                     if ((partInfo.IsContinuous) &&
-                        (partInfo.OutputOrientation == LabelOutputOrientation.Parallel) &&
+                        (partInfo.OutputOrientation == LabelOutputOrientation.Landscape) &&
                         EditorControl.EditorSurfaceInstance.AllowResizeLabelOnAutoSize)
                     {
                         properties.RichTextProperties.AutoFit = false;
@@ -224,7 +224,7 @@ public partial class EditorPage : BaseContentPage
                 else if (CurrentAppType == AppType.CableWrapSleeve || CurrentAppType == AppType.Custom)
                 {
                     if ((partInfo.IsContinuous) &&
-                        (partInfo.OutputOrientation == LabelOutputOrientation.Parallel) &&
+                        (partInfo.OutputOrientation == LabelOutputOrientation.Landscape) &&
                         EditorControl.EditorSurfaceInstance.AllowResizeLabelOnAutoSize)
                     {
                         properties.RichTextProperties.AutoFit = false;

@@ -118,9 +118,9 @@ namespace BelneNor.Pages
                                 var selectedShape = EditorControlInstance.EditorSurfaceInstance.GetCurrentlySelectedShape();
                                 // The shape is moved only when it is not already centred
                                 // vertically, which avoids repeating a no-op change.
-                                if (selectedShape != null && !EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabel.IsShapeCentered(selectedShape, CenterObject.CenterVertically))
+                                if (selectedShape != null && !EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabel.IsShapeCentered(selectedShape, CenterObject.Vertical))
                                 {
-                                    EditorControlInstance.EditorSurfaceInstance.CenterObject(CenterObject.CenterVertically);
+                                    EditorControlInstance.EditorSurfaceInstance.CenterObject(CenterObject.Vertical);
                                 }
                             }
                             finally

@@ -68,7 +68,7 @@ public partial class EditorPage : BaseClasses.BaseContentPage
             settingsModel.YNumber = selectedYNumber;
             // An orientation change counts through the breaking-change check and forces a rebuild
             // of the label.
-            settingsModel.Orientation = terminalBlockModel.IsVertical ? LabelOutputOrientation.Vertical : LabelOutputOrientation.Horizontal;
+            settingsModel.Orientation = terminalBlockModel.IsVertical ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
 
             //Check if there is design that would need to be removed. If there is then bring a warning asking if they want to remove the current label design and start a new blank label
             //Only create a new label if there is some design entities

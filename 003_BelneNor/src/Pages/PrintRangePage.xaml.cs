@@ -199,7 +199,7 @@ namespace BelneNor.Pages
 
             switch (printOptions.LabelsToPrint)
             {
-                case LabelsToPrint.All:
+                case LabelsToPrint.AllLabels:
                     IsAll = true;
                     break;
                 case LabelsToPrint.SelectedLabels:
@@ -207,7 +207,7 @@ namespace BelneNor.Pages
                     SelectionEdit = printOptions.PrintRangeString;
                     IsRange = false;
                     break;
-                case LabelsToPrint.Range:
+                case LabelsToPrint.Ranges:
                     // Stored ranges are 1-based labels, and the pickers are 0-based indices. Only
                     // the first range is used in Range mode, and First() throws if PrintRanges is
                     // empty.

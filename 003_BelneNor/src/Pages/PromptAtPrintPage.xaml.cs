@@ -769,23 +769,23 @@ namespace BelneNor.Pages
                 {
                     switch (distinctMessage)
                     {
-                        case ValidationErrorType.TooShort:
+                        case ValidationErrorType.MinimumCharError:
                             message.Add("DataValidation_TooShort".Localize());
                             break;
-                        case ValidationErrorType.TooLong:
+                        case ValidationErrorType.MaximumCharError:
                             message.Add("DataValidation_TooLong".Localize());
                             break;
-                        case ValidationErrorType.NotAlphaNumeric:
+                        case ValidationErrorType.AlphaNumericError:
                             message.Add("DataValidation_NotAlphaNumeric".Localize());
                             break;
-                        case ValidationErrorType.NotNumeric:
+                        case ValidationErrorType.NumericError:
                             message.Add("DataValidation_NotNumeric".Localize());
                             break;
-                        case ValidationErrorType.NotAlphabetic:
+                        case ValidationErrorType.AlphabeticError:
                             message.Add("DataValidation_NotAlphabetic".Localize());
                             break;
-                        case ValidationErrorType.DoesNotMatchRegex:
-                        case ValidationErrorType.DoesNotMatchExcelSpreadsheet:
+                        case ValidationErrorType.DoesNotMatchMaskError:
+                        case ValidationErrorType.DoesNotMeetMaskLengthError:
                             message.Add("DataValidation_NotMatchPattern".Localize());
                             break;
                     }

@@ -147,7 +147,7 @@ public partial class SupportViaEmailPage : BaseContentPage
                 }
             }
             
-            if (result == StartEmailResult.Success)
+            if (result == StartEmailResult.Sent)
             {
                 // The event is logged only after the mail app opened, and it describes the printer
                 // from AppSettings, not the model picked on this page.
