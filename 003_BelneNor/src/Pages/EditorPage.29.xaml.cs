@@ -429,7 +429,7 @@ public partial class EditorPage : BaseContentPage
 
                     // A failed connection does not show the manual-connect alert here. The message
                     // popup below reports the failure instead.
-                    var printerConnected = await PrinterConnectionHelper.ConnectToPrinter(null, showAlertToConnectManually: false);
+                    var printerConnected = await PrinterConnectionHelper.ConnectToPrinter(null, showPopupOnFailure: false);
 
                     //trigger property change (when the connection property is true, print button should be shown)
                     OnPropertyChanged(nameof(CanPrint));

@@ -65,7 +65,7 @@ namespace BelneNor.Pages
                     {
                         openSource = "Opened from " + FileService.StorageProvider;
 
-                        if (fileType is FileTypeFamilies.ELabel)
+                        if (fileType is FileTypeFamilies.LabelOrTemplate)
                             openDetails = $"Type: {extension}, Source: {FileService.StorageProvider}, Mobile Created = {mobileCreated}";
                         else
                             openDetails = $"Type: {extension}, Source: {FileService.StorageProvider}";
@@ -85,7 +85,7 @@ namespace BelneNor.Pages
                         else
                         {
                             openSource = "Opened From Email";
-                            if (fileType is FileTypeFamilies.ELabel)
+                            if (fileType is FileTypeFamilies.LabelOrTemplate)
                                 openDetails = $"Type: {extension}, Source: Email, Mobile Created = {mobileCreated}";
                             else
                                 openDetails = $"Type: {extension}, Source: Email";
@@ -102,7 +102,7 @@ namespace BelneNor.Pages
                         else
                         {
                             openSource = "Opened From Recent";
-                            if (fileType is FileTypeFamilies.ELabel)
+                            if (fileType is FileTypeFamilies.LabelOrTemplate)
                                 openDetails = $"Type: {extension}, Source: Recent, Mobile Created = {mobileCreated}";
                             else
                                 openDetails = $"Type: {extension}, Source: Recent";
@@ -119,7 +119,7 @@ namespace BelneNor.Pages
                         else
                         {
                             openSource = "Opened From Local";
-                            if (fileType is FileTypeFamilies.ELabel)
+                            if (fileType is FileTypeFamilies.LabelOrTemplate)
                                 openDetails = $"Type: {extension}, Source: Local, Mobile Created = {mobileCreated}";
                             else
                                 openDetails = $"Type: {extension}, Source: Local";
@@ -428,10 +428,9 @@ namespace BelneNor.Pages
                     {
                         await ShowSpinner("Connecting_Toast");
 
-                        // The friendlyName is null and autoConnect is false, so no particular
-                        // printer is named. showNoPrintersMessage lets the helper tell the user
-                        // when none is found.
-                        var printerConnected = await PrinterConnectionHelper.ConnectToPrinter(friendlyName: null, autoConnect: false, connectIfPrinting: false, showNoPrintersMessage: true);
+                        // No printer is named, so the selected one is connected; a failure is
+                        // shown to the user.
+                        var printerConnected = await PrinterConnectionHelper.ConnectToPrinter(null);
 
                         // The connect attempt may change whether printing is possible, so the
                         // bindings that show the enabled or disabled print button are refreshed
@@ -601,7 +600,7 @@ namespace BelneNor.Pages
 
                 // First throws when the label has no printable contents zone. The catch below then
                 // returns the 1 by 1 inch fallback.
-                var printableZone = EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabel.Zones.First(z => z.Type == CymeNia.LabelPartsDB.ZoneType.PrintableContents);
+                var printableZone = EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabel.Zones.First(z => z.Type == CymeNia.LabelPartsDB.ZoneType.Printable);
                 
                 // The zone is refreshed from the part info when it has no zone info, and from its
                 // own zone info otherwise, so its inch bounds match the current part before they

@@ -255,7 +255,7 @@ public partial class EditorPage
         // refresh the print button states after the attempt, whatever the result.
         if (!CanPrint)
         {
-            bool result = await PrinterConnectionHelper.ConnectToPrinter();
+            bool result = await PrinterConnectionHelper.ConnectToPrinter(null);
 
             OnPropertyChanged(nameof(CanPrint));
             OnPropertyChanged(nameof(ShowPrintEnabled));

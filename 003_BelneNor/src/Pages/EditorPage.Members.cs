@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using BelneNor.Helpers;
 using BelneNor.Models;
+using BelneNor.ViewModels;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
 using CymeNia.UDF;
@@ -47,6 +48,22 @@ public partial class EditorPage
                 EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabel?.RefreshLabelShapes();
             }
         });
+    }
+
+    /// <summary>
+    /// The close-template warning was acknowledged: the popup closes, its "do not show again"
+    /// choice is kept, and the editor is left (a template's changes are not saved).
+    /// </summary>
+    private async Task OnCloseTemplateConfirmed(BasicPopupViewModel vm)
+    {
+        await Common.CustomNavigation.ClosePopupAsync();
+
+        if (vm.DoNotShowWarningAgain)
+        {
+            AppSettings.ShowTemplateWarning = false;
+        }
+
+        await ExitEditorPage();
     }
 
     /// <summary>

@@ -182,7 +182,7 @@ public partial class PrintOptionsPage : BaseContentPage
         }
         else
         {
-            _printerConnected = await PrinterConnectionHelper.ConnectToPrinter();
+            _printerConnected = await PrinterConnectionHelper.ConnectToPrinter(null);
             if (_printerConnected && CanPrint)
             {
                 (PrintPreview.Content as PrintPreviewView)?.OnPrint();

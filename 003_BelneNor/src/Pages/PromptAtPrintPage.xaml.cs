@@ -462,7 +462,7 @@ namespace BelneNor.Pages
             {
                 OnPrint();
             }
-            else if (await PrinterConnectionHelper.ConnectToPrinter() && CanPrint)
+            else if (await PrinterConnectionHelper.ConnectToPrinter(null) && CanPrint)
             {
                 OnPrint();
             }

@@ -138,7 +138,7 @@ public partial class SafetyEditorPage
         }
         else
         {
-            if (await PrinterConnectionHelper.ConnectToPrinter())
+            if (await PrinterConnectionHelper.ConnectToPrinter(null))
             {
                 // CanPrint is checked again after connecting, since a successful connection does
                 // not by itself make printing possible.
