@@ -6,19 +6,13 @@ using BelneNor.Helpers;
 using BelneNor.Models.AppDefaults;
 using BelneNor.PartialViews;
 using BelneNor.PartialViews.LabelSetupViews;
-using BelneNor.PartialViews.ShapeMenuViews;
-using BelneNor.PartialViews.WebUIPartialViews;
 using BelneNor.Pages.SetupPages;
-using BelneNor.Resources.Strings;
 using BelneNor.Services;
-using BelneNor.Services.UiActions;
 using ImageProcessing;
 using LocalizationResourceManager.Maui;
 using PE.Ble;
-using PE.Ble.Model;
 using PE.DataValidation;
 using PE.LabelEditor.Mobile;
-using PE.LabelPartsDb;
 using PE.LabelProperties;
 using PE.PrinterServices;
 using CymeNia.LabelPartsDB;
@@ -28,27 +22,15 @@ using CymeNia.UDF;
 using SkiaSharp;
 using System.Linq;
 using Pipemarkers;
-using Ellipse = PE.LabelEditor.Mobile.Ellipse;
-using Fonts = PE.Fonts.Fonts;
-using Image = PE.LabelEditor.Mobile.Image;
-using Line = PE.LabelEditor.Mobile.Line;
-using Polygon = PE.LabelEditor.Mobile.Polygon;
 using Rectangle = Microsoft.Maui.Graphics.Rect;
 using Microsoft.Maui.Devices;
 using CommunityToolkit.Maui.Views;
-using Edison.Messages;
-using BelneNor.PartialViews.PartialModelViews;
-using Font = CymeNia.UDF.Font;
-using BelneNor.EntityExtensions;
-using static BelneNor.BaseClasses.BleCommunication;
 using Microsoft.Maui.Controls.Shapes;
 using Rect = Microsoft.Maui.Graphics.Rect;
 using Color = Microsoft.Maui.Graphics.Color;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Maui.Layouts;
 using CommunityToolkit.Maui.Core;
-using BelneNor.Resources.Styles;
-using Edison.Common;
 
 namespace BelneNor.Pages;
 
@@ -59,7 +41,7 @@ public partial class EditorPage
 	/// setup flow, others get the general setup screen. The part-selection flag only applies to the
 	/// general screen.
 	/// </summary>
-	private async Task OnLabelSetup(bool openLabelSetupPartSelection)
+	private async Task OnLabelSetup(bool openLabelSetupPartSelection = false)
 	{
         if (Common.IsELMLite)
         {

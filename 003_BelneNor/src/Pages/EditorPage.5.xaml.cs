@@ -1,13 +1,9 @@
 using AsyncAwaitBestPractices;
-using BarcodeStandard;
 using CommunityToolkit.Mvvm.Messaging;
-using Controller;
 using BelneNor.BaseClasses;
 using BelneNor.Controls;
 using BelneNor.Data;
-using BelneNor.Enums;
 using BelneNor.ExtensionMethods;
-using BelneNor.Globalization;
 using BelneNor.Helpers;
 using BelneNor.Messages;
 using BelneNor.Models;
@@ -16,22 +12,15 @@ using BelneNor.Models.BreakerBox;
 using BelneNor.Models.PatchPanel;
 using BelneNor.Models.PatchPanel_Undo_Commands;
 using BelneNor.Models.TerminalBlock;
-using BelneNor.Models.TerminalBlockModel_Undo_Commands;
 using BelneNor.PartialViews;
-using BelneNor.RibbonEditor.Helpers;
-using BelneNor.RibbonEditor.RibbonMenu;
 using BelneNor.Services;
 using BelneNor.ViewModels;
-using GraphicManager;
 using Microsoft.Maui.Controls.Shapes;
 using PE.BarcodeLibrary;
 using PE.Common;
-using PE.Common.Framework.LabelGeneration;
 using PE.LabelEditor.Mobile.Enums;
 using PE.LabelEditor.Mobile.Messages;
 using PE.LabelEditor.Mobile.Shapes;
-using PE.LabelPartsDb;
-using PE.Printing.Models.Options;
 using CymeNia.LabelEditor.CommandHistory;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
@@ -44,14 +33,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using SyranexZebraConnection;
-using CloudFileProvider.ServiceContracts;
-using CommandHistory;
-using BelneNor.Extensions;
-using BelneNor.ServiceProxy;
-using BelneNor.Setup;
-using PE.Printing.Printing;
-using TerminalBlockModel_Undo_Commands;
 using Application = Microsoft.Maui.Controls.Application;
 using Color = System.Drawing.Color;
 using Label = PE.LabelEditor.Mobile.Label;
@@ -137,9 +118,9 @@ namespace BelneNor.Pages
                                 var selectedShape = EditorControlInstance.EditorSurfaceInstance.GetCurrentlySelectedShape();
                                 // The shape is moved only when it is not already centred
                                 // vertically, which avoids repeating a no-op change.
-                                if (selectedShape != null && !EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabel.IsShapeCentered(selectedShape, CenterObject.CenterVertically))
+                                if (selectedShape != null && !EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabel.IsShapeCentered(selectedShape, CenterObject.Vertical))
                                 {
-                                    EditorControlInstance.EditorSurfaceInstance.CenterObject(CenterObject.CenterVertically);
+                                    EditorControlInstance.EditorSurfaceInstance.CenterObject(CenterObject.Vertical);
                                 }
                             }
                             finally

@@ -4,12 +4,9 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using AsyncAwaitBestPractices;
-using CloudFileProvider.Interfaces;
 using CommunityToolkit.Mvvm.Messaging;
 using CymeNia;
 using CymeNia.BuildUDF;
-using CymeNia.BuildUDF.ModelExtensions;
-using CymeNia.FileManagement.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
@@ -21,61 +18,27 @@ using Microsoft.Maui.Storage;
 using Microsoft.Maui.ApplicationModel;
 using BelneNor.BaseClasses;
 using BelneNor.Controls;
-using BelneNor.Extensions;
-using SharedCommonUtilities.Extensions;
-using Pipemarkers.LabelEditor.Extensions;
 using BelneNor.ExtensionMethods;
-using BelneNor.Languages;
 using BelneNor.Models;
-using BelneNor.Models.CoachingInstructions;
-using BelneNor.Models.Dialogs;
-using BelneNor.Models.Enumerations;
-using BelneNor.Models.Navigation;
-using BelneNor.Models.PartSelection;
-using BelneNor.Models.ToolPages;
 using BelneNor.PartialViews;
-using BelneNor.Services.Interfaces;
-using BelneNor.Services.Toast;
-using Pipemarkers.LabelParts.Interface;
 using PE.LabelEditor.Mobile;
-using PE.LabelEditor.Mobile.Entities;
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Messages;
 using PE.LabelEditor.Mobile.Shapes;
-using PE.LabelEditor.Mobile.Widgets;
-using PE.LabelEditor.Mobile.Widgets.TextToPipeType.Controls;
-using CymeNia.Common.Constants;
-using CymeNia.FileManagement.Models;
 using CymeNia.LabelEditor.CommandHistory;
-using CymeNia.LabelEditor.Helpers;
-using CymeNia.LabelEditor.Interface;
 using CymeNia.Logging;
-using CymeNia.PrinterHelpers;
 using CymeNia.UDF;
 using CymeNia.UDF.Databinding;
 using ZXing.Net.Maui.Controls;
 using BarcodeEntity = CymeNia.UDF.BarcodeEntity;
 using EntityBase = CymeNia.UDF.EntityBase;
-using LinkedEntityGroup = CymeNia.BuildUDF.LinkedEntityGroup;
-using TextEntity = CymeNia.UDF.TextEntity;
 using RectangleEntity = CymeNia.UDF.RectangleEntity;
-using CircleEntity = CymeNia.UDF.CircleEntity;
 using LineEntity = CymeNia.UDF.LineEntity;
 using SharedCommonUtilities;
-using SharedCommonUtilities.MigrationEntityModels;
-using PE.LabelEditor.Mobile.Exceptions;
 using CymeNia.LabelEditor;
-using CymeNia.Localization;
-using CymeNia.Pipemarkers;
-using CymeNia.Pipemarkers.Tools;
-using CymeNia.Pipemarkers.Tools.PartTemplateIdHelpers;
-using PE.LabelProperties.ToolPage;
-using PE.LabelProperties.Services.ToolService;
-using PE.Widgets.Dates.ToolPages;
-using AppFont = BelneNor.Models.AppFont;
-using TabletUI;
 using Colors = Microsoft.Maui.Graphics.Colors;
 using Point = Microsoft.Maui.Graphics.Point;
+using AppDefaults = BelneNor.Models.AppDefaults;
 
 namespace BelneNor.Pages;
 
@@ -533,114 +496,6 @@ public partial class EditorPage : BaseContentPage
             RibbonColumn.Width = GridLength.Auto;
         }
         await DisplayBottomDrawerContent(view,  _newObjectHeight);
-    }
-
-    private async Task OnLabelSetup(bool openLabelSetupPartSelection = false)
-    {
-        // On phones an open bottom drawer blocks label setup; on tablets the same condition
-        // toggles the setup view closed instead.
-        if (MainLayout.Children.Contains(_bottomSlideViewContentPresenter) && DeviceInfo.Idiom != DeviceIdiom.Tablet)
-        {
-            return;
-        }
-        
-        LabelBitmap crossHairImage;
-        // If the user has added shapes, the current label image from the active footer is
-        // preferred, and the crosshair image is only a fallback.
-        if (ExtensionHelpers.HasUserAddedShapes())
-        {
-            crossHairImage = LabelHelper.Instance.GetCurrentLabelBitmapFromActiveRidibbonFooter(true) ??
-                             LabelHelper.Instance.GenerateCrosshairBitmapFile(true);
-        }
-        else
-        {
-            crossHairImage = LabelHelper.Instance.GenerateCrosshairBitmapFile(true);
-        }
-        
-        switch (DeviceInfo.Idiom)
-        {
-            case var idiom when idiom == DeviceIdiom.Phone:
-            {
-                if (ElmLiteFirstTimeCoaching.ActiveCoachingStepIs(CoachStop.PartTemplateList))
-                {
-                    return;
-                }
-                
-                var view = new PartSelectionLabelSetupView(openLabelSetupPartSelection, crossHairImage)
-                {
-                    GoBackCommand = new Command(async () => await HideAllSlideViews()),
-                    PartSelectedSyncCommand = new Command(async (part) =>
-                    {
-                        if (part is not PartTemplate labelPart)
-                        {
-                            return;
-                        }
-                        await OnPartSelected(labelPart);
-                    }),
-                    AddSetupCommand = new Command(OnAddNewLabel),
-                    PartSetupPartTemplateSyncCommand = new Command(() => OnPartSetupPartTemplate(crossHairImage))
-                };
-                
-                try
-                {
-                    ((SearchAndSortPartsView)view.LabelSetupPartSelectionView).ProductTypeId = AppDefaults.Instance.CurrentAppType switch
-                    {
-                        AppDefaults.AppType.PE=> "303936100",
-                        AppDefaults.AppType.OSR => "303936102",
-                        AppDefaults.AppType.BreakerBox => "303936109",
-                        AppDefaults.AppType.Conduit => "303936111",
-                        AppDefaults.AppType.BLE => "303936112",
-                        AppDefaults.AppType.Cee => "303936113",
-                        _ => ((SearchAndSortPartsView)view.LabelSetupPartSelectionView).ProductTypeId
-                    };
-                }
-                catch (Exception e)
-                {
-                    ProxyLogger.Instance.Error(GetType(), e, "Error assigning product type id.");
-                }
-                
-                await DisplayBottomDrawerContent(view);
-                break;
-            }
-            case var idiom when idiom == DeviceIdiom.Tablet:
-            {
-                if (ElmLiteFirstTimeCoaching.ActiveCoachingStepIs(CoachStop.PartTemplateList))
-                {
-                    return;
-                }
-                if (MainLayout.Children.Contains(_bottomSlideViewContentPresenter))
-                {
-                    TopCloseLabelSetup();
-                    return;
-                }
-                // This flag is set before the view is added, so PositionPrinterButton leaves the
-                // button alone while setup is open.
-                _isLabelSetupPageOpen = true;
-                var view = new PartSelectionLabelSetupView(openLabelSetupPartSelection, crossHairImage)
-                {
-                    GoBackCommand = new Command(TopCloseLabelSetup),
-                    PartSelectedSyncCommand = new Command(async part =>
-                    {
-                        if (part is not PartTemplate labelPart)
-                        {
-                            return;
-                        }
-                        await OnPartSelected(labelPart);
-                    }),
-                    AddSetupCommand = new Command(OnAddNewLabel),
-                    PartSetupPartTemplateSyncCommand = new Command(() => OnPartSetupPartTemplate(crossHairImage)),
-                    OnSearchCloseClickedCommand = new Command(TopCloseLabelSetup)
-                };
-                view.PartsTypeFilterComboBox.IsVisible = false;
-
-                // The short delay lets the layout settle before the overlay is positioned against
-                // it.
-                await Task.Delay(100);
-                await PositionTabletLabelSetupView(view);
-                MainLayout.Children.Add(view);
-                break;
-            }
-        }
     }
 
 }

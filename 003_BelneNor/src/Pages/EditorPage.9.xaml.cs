@@ -8,17 +8,10 @@ using BelneNor.BaseClasses;
 using BelneNor.Controls;
 using BelneNor.Data;
 using BelneNor.Enumeration;
-using BelneNor.Events;
 using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
-using BelneNor.Interfaces;
-using BelneNor.Managers;
 using BelneNor.Models;
 using BelneNor.Models.AppDefaults;
-using BelneNor.Models.CloudFileProvider;
-using BelneNor.Models.MVC;
-using BelneNor.Models.Popups;
-using BelneNor.Mvc.Views;
 using BelneNor.PartialViews;
 using BelneNor.ViewModels;
 using Microsoft.Maui.Controls.PlatformConfiguration.AndroidSpecific;
@@ -30,13 +23,13 @@ using PE.LabelEditor.Mobile.Messages;
 using PE.LabelProperties;
 using PE.PrinterServices;
 using PE.Printing;
-using CymeNia.BarcodeLibrary;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
 using CymeNia.UDF;
 using SharedCommonUtilities;
 using Color = Microsoft.Maui.Graphics.Color;
 using Rect = Microsoft.Maui.Graphics.Rect;
+using static BelneNor.Common;
 
 namespace BelneNor.Pages;
 
@@ -262,7 +255,7 @@ public partial class EditorPage
         // refresh the print button states after the attempt, whatever the result.
         if (!CanPrint)
         {
-            bool result = await PrinterConnectionHelper.ConnectToPrinter();
+            bool result = await PrinterConnectionHelper.ConnectToPrinter(null);
 
             OnPropertyChanged(nameof(CanPrint));
             OnPropertyChanged(nameof(ShowPrintEnabled));

@@ -1,7 +1,6 @@
 using AsyncAwaitBestPractices.MVVM;
 using BelneNor.BaseClasses;
 using BelneNor.Helpers;
-using BelneNor.Models.PrinterStatusDetailsModel;
 using BelneNor.PartialViews;
 using BelneNor.ViewModels;
 using CymeNia.LabelPartsDB;
@@ -183,7 +182,7 @@ public partial class PrintOptionsPage : BaseContentPage
         }
         else
         {
-            _printerConnected = await PrinterConnectionHelper.ConnectToPrinter();
+            _printerConnected = await PrinterConnectionHelper.ConnectToPrinter(null);
             if (_printerConnected && CanPrint)
             {
                 (PrintPreview.Content as PrintPreviewView)?.OnPrint();

@@ -35,6 +35,8 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 
 using Color = Microsoft.Maui.Graphics.Color;
+using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
+using SizeF = System.Drawing.SizeF;
 
 namespace BelneNor.Pages
 {
@@ -460,7 +462,7 @@ namespace BelneNor.Pages
             {
                 OnPrint();
             }
-            else if (await PrinterConnectionHelper.ConnectToPrinter() && CanPrint)
+            else if (await PrinterConnectionHelper.ConnectToPrinter(null) && CanPrint)
             {
                 OnPrint();
             }
@@ -767,23 +769,23 @@ namespace BelneNor.Pages
                 {
                     switch (distinctMessage)
                     {
-                        case ValidationErrorType.TooShort:
+                        case ValidationErrorType.MinimumCharError:
                             message.Add("DataValidation_TooShort".Localize());
                             break;
-                        case ValidationErrorType.TooLong:
+                        case ValidationErrorType.MaximumCharError:
                             message.Add("DataValidation_TooLong".Localize());
                             break;
-                        case ValidationErrorType.NotAlphaNumeric:
+                        case ValidationErrorType.AlphaNumericError:
                             message.Add("DataValidation_NotAlphaNumeric".Localize());
                             break;
-                        case ValidationErrorType.NotNumeric:
+                        case ValidationErrorType.NumericError:
                             message.Add("DataValidation_NotNumeric".Localize());
                             break;
-                        case ValidationErrorType.NotAlphabetic:
+                        case ValidationErrorType.AlphabeticError:
                             message.Add("DataValidation_NotAlphabetic".Localize());
                             break;
-                        case ValidationErrorType.DoesNotMatchRegex:
-                        case ValidationErrorType.DoesNotMatchExcelSpreadsheet:
+                        case ValidationErrorType.DoesNotMatchMaskError:
+                        case ValidationErrorType.DoesNotMeetMaskLengthError:
                             message.Add("DataValidation_NotMatchPattern".Localize());
                             break;
                     }
