@@ -3,20 +3,13 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using CloudFileProvider;
-using CloudFileProvider.Enumerations;
-using CloudFileProvider.Services;
 using CommunityToolkit.Maui.Views;
 using BelneNor.BaseClasses;
-using BelneNor.CustomControls;
 using BelneNor.Enumeration;
 using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
 using BelneNor.Models;
-using BelneNor.Models.Choices;
-using BelneNor.Parameters;
 using BelneNor.PartialViews;
-using BelneNor.Properties;
-using BelneNor.Views;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
@@ -27,37 +20,23 @@ using Microsoft.Maui.Storage;
 using PE.Fonts;
 using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.Shapes;
-using PE.LabelEditor.Mobile.Shapes.EventArguments;
-using PE.LabelEditor.Mobile.ViewModels;
-using PE.LabelPartsDb;
 using PE.MonitoringEngine;
 using PE.MonitoringEngine.Protocol;
 using PE.PrinterServices;
-using PE.PrinterServices.Policies;
-using PE.PrinterServices.Policies.SuppliesCounting;
 using CymeNia;
-using CymeNia.Adapters;
 using CymeNia.BuildUDF;
-using CymeNia.BuildUDF.Attributes;
-using CymeNia.BuildUDF.Shadows;
-using CymeNia.Enumeration;
-using CymeNia.Guardian;
-using CymeNia.Helpers;
 using CymeNia.LabelEditor;
 using CymeNia.LabelEditor.CommandHistory;
 using CymeNia.LabelProperties;
 using CymeNia.Logging;
-using CymeNia.ManualCutter;
-using CymeNia.Printer;
-using CymeNia.Threading;
 using CymeNia.UDF;
-using CymeNia.UDF.AspectRatioRestrictions;
 using CymeNia.UDF.Databinding;
-using Pipemarkers = CymeNia.BuildUDF.Pipemarkers;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Controls.PlatformConfiguration.AndroidSpecific;
 using SharedCommonUtilities;
 using Image = Microsoft.Maui.Controls.Image;
+using TemplateObjectHelper = CymeNia.UDF.TemplateObjectHelper;
+using Application = Microsoft.Maui.Controls.Application;
 
 namespace BelneNor.Pages;
 
@@ -484,7 +463,7 @@ public partial class EditorPage : BaseContentPage
                 .FirstOrDefault(f => f.StyleId == _bottomSlideViewStyleId);
             // With the Always setting the panel stays in place. It is removed only in AsNeeded
             // mode and never for ELM Lite.
-            if (newObjectFrame != null && AppSettings.InsertPanelDisplaySetting == InsertPanelDisplaySettingEnum.InsertPanelDisplay_AsNeeded && !IsELMLite)
+            if (newObjectFrame != null && AppSettings.InsertPanelDisplaySetting == InsertPanelDisplaySettingEnum.InsertPanelDisplay_WhenTapped && !IsELMLite)
             {
                 MainLayout.Children.Remove(newObjectFrame);
             }

@@ -1,17 +1,8 @@
+using AsyncAwaitBestPractices;
 using AsyncAwaitBestPractices.MVVM;
 using CloudFileProvider.ServiceProxy;
 using CloudFileProvider.UI;
-using CloudFileProvider.UI.Extensions;
-using CloudFileProvider.UI.Helpers;
 using CloudFileProvider.UI.Mobile;
-using CloudFileProvider.UI.Mobile.ExtensionMethods;
-using CloudFileProvider.UI.Mobile.Helpers;
-using CloudFileProvider.UI.Mobile.Platforms.Android;
-using CloudFileProvider.UI.Mobile.ScreenReader;
-using CloudFileProvider.UI.ViewModels;
-using CloudFileProvider.UI.Views;
-using CommunityToolkit.Maui.Core.Primitives;
-using CommunityToolkit.Maui.Extensions;
 using BelneNor.BaseClasses;
 using BelneNor.Constants;
 using BelneNor.Controls;
@@ -21,72 +12,29 @@ using BelneNor.Helpers;
 using BelneNor.Models;
 using BelneNor.Models.AppDefaults;
 using BelneNor.Models.BreakerBox;
-using BelneNor.Models.FileTypes.Csv;
-using BelneNor.Models.ImportExportData;
-using BelneNor.Models.ImportExportData.InputFile;
-using BelneNor.Models.ImportExportData.Parsing;
-using BelneNor.Models.ImportExportData.Parsing.Results;
-using BelneNor.Models.SerializedData;
 using BelneNor.Models.TerminalBlock;
-using BelneNor.Models.TrueFit;
-using BelneNor.Models.WrapModels;
 using BelneNor.PartialViews;
-using BelneNor.PartialViews.FooterViews;
 using BelneNor.PartialViews.LabelSetupViews;
-using BelneNor.PartialViews.MenuViewStates;
-using BelneNor.PartialViews.MenuViews;
 using BelneNor.Pages.SetupPages;
 using BelneNor.Resources;
-using BelneNor.Resources.Converters;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
-using PE.Common.Framework.ExtensionMethods;
-using PE.LabelPartsDb;
 using PE.LabelProperties;
-using PE.LabelProperties.Models;
-using PE.LabelProperties.Shapes;
-using PE.LabelEditor.Entities.RMAHotSpots;
 using PE.LabelEditor.Mobile;
-using PE.LabelEditor.Mobile.Delegates;
 using PE.LabelEditor.Mobile.Enums;
-using PE.LabelEditor.Mobile.EventArgs;
-using CymeNia.LabelEditor.Entities;
-using PE.LabelEditor.UI.Common;
-using PE.LabelEditor.UI.Common.MenuEnums;
 using PE.Printing;
-using PE.Printing.Converters;
 using PE.PrinterServices;
-using PE.UDF.Entity;
-using CymeNia.Shapes;
-using PE.UDF.SupportingObjects;
 using PE.UDF;
-using PE.UDF.Bar_Code_Support;
-using PE.UDF.Text_Support;
-using CymeNia.Exceptions;
-using CymeNia.Messaging;
-using CymeNia.Geometry;
-using CymeNia.Utility;
-using CymeNia.Utility.KeyboardShortcuts;
 using CymeNia.UDF;
-using VisibilityService = PE.LabelEditor.Mobile.Services.VisibilityService;
 using CymeNia.Logging;
 using System.Diagnostics.CodeAnalysis;
-using GraphicsExtensionMethods = PE.LabelEditor.Mobile.ExtensionMethods.GraphicsExtensionMethods;
-using BelneNor.Models.AppDefaults.RibbonColors;
-using BelneNor.Models.ImportExportData.Parsing.UdlCodes;
-using BelneNor.Models.Orientation;
 using CymeNia.LabelEditor.CommandHistory;
 using CymeNia.LabelPartsDB;
-using CymeNia.UdlConfig.Models;
-using CymeNia.LabelProperties.Entity;
 using CommunityToolkit.Maui.Alerts;
-using BelneNor.Models.PdfExport;
 using System.Runtime.InteropServices;
+using AppDefaults = BelneNor.Models.AppDefaults;
 #if ANDROID
-using BelneNor.Helpers.Scanner;
-using BelneNor.Helpers.ELM;
-using PE.LabelEditor.Mobile.Services;
 #endif
 #if IOS || MACCATALYST
 using BelneNor.Services;
@@ -166,7 +114,7 @@ namespace BelneNor.Pages
             string fullLocalFilePath = fileService.GetPathRelativeToUserFilesDirectory(LabelDesignFile.Instance.FileName);
             bool labelDesignFileExists = fileService.FileExistsNonAsync(fullLocalFilePath);
 
-            if (!IsReadOnly && !LabelDesignFile.Instance.IsTemplate && ((_fileSaveNeeded && saveSetting != SaveSettingEnum.AlwaysSave) || (!labelDesignFileExists && saveSetting != SaveSettingEnum.AlwaysSave)) )
+            if (!IsReadOnly && !LabelDesignFile.Instance.IsTemplate && ((_fileSaveNeeded && saveSetting != SaveSettingEnum.SaveSetting_Always) || (!labelDesignFileExists && saveSetting != SaveSettingEnum.SaveSetting_Always)) )
             {
                 await Common.CustomNavigation.OpenPopupMessage("SaveToShareTitle".Localize(), "SaveToShareText".Localize(), "SAVE".Localize(), "CANCEL".Localize(), true, async () =>
                 {
@@ -184,7 +132,7 @@ namespace BelneNor.Pages
                 bool attemptedShare = true;
 
                 //If user has selected "save mode" in settings (SaveSetting = 0) - always attempt save before sharing (even if the file exists or is unmodified).
-                if (saveSetting == SaveSettingEnum.AlwaysSave)
+                if (saveSetting == SaveSettingEnum.SaveSetting_Always)
                 {
                     if (_fileSaveNeeded || !labelDesignFileExists)
                     {
@@ -237,7 +185,7 @@ namespace BelneNor.Pages
             }
         }
 
-        private async Task OnSetupBreakerBox(bool doClearUndoHistory)
+        private async Task OnSetupBreakerBox(bool doClearUndoHistory = false)
         {
             if (!IsBreakerBox)
             {
@@ -378,7 +326,7 @@ namespace BelneNor.Pages
             OnPropertyChanged("CanHideThumbnailsOption");
         }
 
-        private async Task OnSetupTerminalBlock(bool doClearUndoHistory) //This can be used to create a new label or to modify the current label. (Only catch is opening undo history, but is clearajble when false and for new labels.)
+        private async Task OnSetupTerminalBlock(bool doClearUndoHistory = false) //This can be used to create a new label or to modify the current label. (Only catch is opening undo history, but is clearajble when false and for new labels.)
         {
             if (!IsTerminalBlock)
             {
@@ -404,7 +352,7 @@ namespace BelneNor.Pages
                 var terminalBlockModel = TerminalBlockModelAppData.GetAppDataInstance(LabelDesignFile.Instance.UdfDesign).TerminalBlockModels[currentLabel.LabelNumber].Clone() ?? AppSettings.LastUsedOrDefaultTerminalBlockModelSettings;
                 var setupView = new TerminalBlockSetupView(terminalBlockModel, CurrentSettingsModel as DefaultSettingsTerminalBlockModel, yNumberIsTallEnough);
 
-                setupView.BeginEditingTappedEvent += (sender, arg) => OnBeginEditingAfterTerminalBlockSetup((TerminalBlockSetupView)sender, arg.Item1, arg.Item2.ToString(), doClearUndoHistory).SafeFireAndForget(ex => ProxyLogger.Instance.Error(GetType(), ex, "Error when returning from terminal block setup to begin editing."));
+                setupView.BeginEditingTappedEvent += (sender, arg) => SetupTerminalBlockModelAsync(arg.Item1, arg.Item2.ToString(), doClearUndoHistory).SafeFireAndForget(ex => ProxyLogger.Instance.Error(GetType(), ex, "Error when returning from terminal block setup to begin editing."));
 
                 if (DeviceInfo.Idiom == DeviceIdiom.Phone)
                 {
@@ -425,7 +373,7 @@ namespace BelneNor.Pages
             }
         }
 
-        private async Task OnSetupWrap(bool newLabel)
+        private async Task OnSetupWrap(bool newLabel = false)
         {
             if (CurrentAppType != AppDefaults.AppType.CableWrap)
             {

@@ -1,57 +1,26 @@
 using AsyncAwaitBestPractices;
 using CloudFileProvider.UI.Mobile;
 using BelneNor.BaseClasses;
-using BelneNor.Common;
 using BelneNor.Controls;
 using BelneNor.Data;
-using BelneNor.Enums;
 using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
 using BelneNor.Models;
 using BelneNor.Models.AppDefaults;
-using BelneNor.Models.Cloud;
-using BelneNor.Models.CloudFile;
-using BelneNor.Models.LabelFooter;
 using BelneNor.Models.PatchPanel;
 using BelneNor.Models.PatchPanel_Undo_Commands;
-using BelneNor.Models.PrintModels;
 using BelneNor.Models.TerminalBlock;
-using BelneNor.Models.TerminalBlock.SampleData;
-using BelneNor.Models.WrapAround;
-using BelneNor.Models.WrapAround_Undo_Commands;
 using BelneNor.PartialViews;
-using BelneNor.PartialViews.Design;
-using BelneNor.Pages.CloudFile;
-using BelneNor.Pages.Communication;
-using BelneNor.Pages.Property;
-using BelneNor.Pages.Shapes;
 using BelneNor.PlatformDependencies;
-using GraphicManager.Common;
-using GraphicManager.Gauges.PathRendering.FileDesigns;
-using GraphicManager.Gauges.PathRendering.JsonHandling;
-using GraphicManager.Models;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
-using Pe.Mobile.Printing;
 using PE.Common;
-using PE.Common.EntityExtensions;
-using PE.Common.MachineStatus;
 using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.Enums;
-using PE.LabelParts;
-using PE.LabelParts.Database;
-using PE.LabelParts.DB.LabelPartsDbCacheApi;
-using PE.LabelPartsDb;
 using PE.Printing;
 using PE.PrinterServices;
-using PE.ProductDatabaseStorage.SharedDatabaseMemory.Design;
-using PE.Renderers.DebugServices;
-using PE.Settings;
 using PE.UDF;
-using PE.UDF.ClipboardHelper;
-using PE.UDF.Designers;
-using PE.UDF.Rules.CreateDataRules;
 using CymeNia.LabelEditor;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
@@ -99,7 +68,7 @@ public partial class EditorPage
                 // IsVertical flag.
                 var newSettingsModel = CurrentSettingsModel.Clone();
                 newSettingsModel.YNumber = selectedYNumber;
-                newSettingsModel.Orientation = patchPanelModel.IsVertical ? LabelOutputOrientation.VERTICAL : LabelOutputOrientation.HORIZONTAL;
+                newSettingsModel.Orientation = patchPanelModel.IsVertical ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
 
                 // Check design for any data.
                 if (LabelDesignFile.Instance.UdfDesign.FirstSide.LabelEntities.GetNonContainerEntities()

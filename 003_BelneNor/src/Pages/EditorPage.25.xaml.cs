@@ -1,59 +1,34 @@
 using CloudFileProvider.ServiceProxy;
 using CloudFileProvider.UI.Mobile;
-using CommunityToolkit.Maui.Primitives;
 using BelneNor.BaseClasses;
 using BelneNor.Constants;
 using BelneNor.Data;
-using BelneNor.Data.DAO;
-using BelneNor.Entities;
 using BelneNor.Enumeration;
-using BelneNor.Extensions;
 using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
 using BelneNor.Models;
 using BelneNor.Models.AppDefaults;
-using BelneNor.Models.AppSettingsModels;
 using BelneNor.PartialViews;
-using BelneNor.Requests;
-using BelneNor.RuntimeUtilities;
-using BelneNor.Utils;
-using GraphicManager;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Newtonsoft.Json;
 using PE.Common.Framework;
 using PE.LabelEditor.Mobile;
-using PE.LabelEditor.Mobile.Constants;
 using PE.LabelEditor.Mobile.Enums;
-using PE.LabelEditor.Mobile.FontManagementUI;
-using PE.LabelEditor.Mobile.Interface;
 using PE.LabelEditor.Mobile.Shapes;
-using PE.MonitoringEngine.Protocol.Constants;
-using PE.MonitoringEngine.Protocol.Models;
-using PE.Printing.WhlLabelManager.Utilities;
-using PE.PrinterServices.Model;
 using PE.UDF.Extension_Methods;
 using CymeNia.Common;
-using CymeNia.CommonAnalyticEvents;
-using CymeNia.JobEngine;
-using CymeNia.JobEngine.Utilities;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
 using CymeNia.UDF;
 using CymeNia.UDF.Databinding;
-using CymeNia.UDF.Databinding.CSVData;
 using CymeNia.UDF.Databinding.SerializedData;
-using CymeNia.UDF.Serialization;
-using CymeNia.UDF.UdfExtendedProperties;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using LoadedFileSuccess = BelneNor.Enumeration.LoadedFileSuccess;
 
-using Point = CymeNia.UDF.Point;
 
 using static BelneNor.PartialViews.PrinterStatusView;
-using static BelneNor.Utils.OpenFileStrings;
-using static PE.LabelEditor.Mobile.Interface.LabelNavigationCommonFunctionDictionary;
 
 namespace BelneNor.Pages;
 
@@ -71,8 +46,8 @@ public partial class EditorPage : BaseContentPage
     /// not treat the editor as ready. The finally block always raises IsGraphicMode and
     /// CanAddObjects, even on early returns and exceptions.
     /// </summary>
-    private async Task<LoadedFileSuccess> LoadFile(string localFilePath, BelneNor.Models.LabelDesignFile? labelDesignFile,
-        bool hideLoadingSpinner = true, bool isReloadingFile = false, OpenFromLocation openFromLocation = OpenFromLocation.DoNotTrack)
+    private async Task<LoadedFileSuccess> LoadFile(BelneNor.Models.LabelDesignFile? labelDesignFile, string localFilePath,
+        OpenFromLocation openFromLocation = OpenFromLocation.DoNotTrack, bool hideLoadingSpinner = true, bool isReloadingFile = false)
     {
         LoadedFileSuccess loadedFileSuccess;
         _fileSaveNeeded = false;
@@ -501,10 +476,10 @@ public partial class EditorPage : BaseContentPage
                 };
             }
 
-            // The trailer is suppressed by the app setting, or for wiremark mode with normal
+            // The trailer is suppressed by the app setting, or for wiremark mode with landscape
             // output orientation.
             labelDesignFile.PartInfo.DontPrintTrailer = AppSettings.DontPrintTrailerKey || (CurrentSettingsModel.IsWiremarkMode
-                && labelDesignFile.PartInfo.OutputOrientation == LabelOutputOrientation.Normal);
+                && labelDesignFile.PartInfo.OutputOrientation == LabelOutputOrientation.Landscape);
 
             EditorControl.EditorSurfaceInstance.IsLineMode = LabelDesignFile.Instance.IsLineMode;
 

@@ -7,42 +7,26 @@ using BelneNor.Helpers;
 using BelneNor.Models;
 using PE.LabelEditor.Mobile.Enums;
 using System.Drawing;
-using CloudFileProvider.Model;
-using CloudFileProvider.SDK;
 using BelneNor.ExtensionMethods;
 using BelneNor.ViewModels;
 using BelneNor.PartialViews;
 using Microsoft.Maui.Storage;
 using PE.LabelEditor.Mobile;
-using PE.LabelEditor.Mobile.Controls;
-using PE.LabelEditor.Mobile.Elements;
-using PE.Ble.Model;
-using PE.MonitoringEngine.Protocol.Printer.WarnerAlert;
-using PE.MonitoringEngine.Protocol.Printer.StatusChange.Supply;
-using PE.Common.TemplateTemplateEngine;
 using PE.LabelProperties;
-using BelneNor.Pages.Popups;
 using System.Diagnostics.CodeAnalysis;
 using CommunityToolkit.Mvvm.Messaging;
-using PE.LabelEditor.Mobile.ObjectProperties;
 using BelneNor.Messages;
-using BelneNor.Popups;
 using PE.LabelEditor.Mobile.Shapes;
 using PE.Fonts;
-using PE.LabelPartsDb;
 using CymeNia.Common;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
 using CymeNia.Printing;
 using CymeNia.UDF;
-using ShapeType = CymeNia.UDF.ShapeType;
-using PE.LabelProperties.BarcodeProperties;
 using System.Linq;
 using System.Security.Cryptography;
-using PE.LabelEditor.Mobile.Models;
-using UIObjectType = PE.LabelEditor.Mobile.ZoneType;
-using BelneNor.Pages.TemplateCategory;
+using AppDefaults = BelneNor.Models.AppDefaults;
 
 namespace BelneNor.Pages
 {
@@ -81,7 +65,7 @@ namespace BelneNor.Pages
                     {
                         openSource = "Opened from " + FileService.StorageProvider;
 
-                        if (fileType is FileTypeFamilies.ELabel)
+                        if (fileType is FileTypeFamilies.LabelOrTemplate)
                             openDetails = $"Type: {extension}, Source: {FileService.StorageProvider}, Mobile Created = {mobileCreated}";
                         else
                             openDetails = $"Type: {extension}, Source: {FileService.StorageProvider}";
@@ -101,7 +85,7 @@ namespace BelneNor.Pages
                         else
                         {
                             openSource = "Opened From Email";
-                            if (fileType is FileTypeFamilies.ELabel)
+                            if (fileType is FileTypeFamilies.LabelOrTemplate)
                                 openDetails = $"Type: {extension}, Source: Email, Mobile Created = {mobileCreated}";
                             else
                                 openDetails = $"Type: {extension}, Source: Email";
@@ -118,14 +102,14 @@ namespace BelneNor.Pages
                         else
                         {
                             openSource = "Opened From Recent";
-                            if (fileType is FileTypeFamilies.ELabel)
+                            if (fileType is FileTypeFamilies.LabelOrTemplate)
                                 openDetails = $"Type: {extension}, Source: Recent, Mobile Created = {mobileCreated}";
                             else
                                 openDetails = $"Type: {extension}, Source: Recent";
                         }
                     }
                     //open from local file
-                    else if (openFromLocation == OpenFromLocation.FromLocal)
+                    else if (openFromLocation == OpenFromLocation.Local)
                     {
                         if (fileType == FileTypeFamilies.Template)
                         {
@@ -135,7 +119,7 @@ namespace BelneNor.Pages
                         else
                         {
                             openSource = "Opened From Local";
-                            if (fileType is FileTypeFamilies.ELabel)
+                            if (fileType is FileTypeFamilies.LabelOrTemplate)
                                 openDetails = $"Type: {extension}, Source: Local, Mobile Created = {mobileCreated}";
                             else
                                 openDetails = $"Type: {extension}, Source: Local";
@@ -444,10 +428,9 @@ namespace BelneNor.Pages
                     {
                         await ShowSpinner("Connecting_Toast");
 
-                        // The friendlyName is null and autoConnect is false, so no particular
-                        // printer is named. showNoPrintersMessage lets the helper tell the user
-                        // when none is found.
-                        var printerConnected = await PrinterConnectionHelper.ConnectToPrinter(friendlyName: null, autoConnect: false, connectIfPrinting: false, showNoPrintersMessage: true);
+                        // No printer is named, so the selected one is connected; a failure is
+                        // shown to the user.
+                        var printerConnected = await PrinterConnectionHelper.ConnectToPrinter(null);
 
                         // The connect attempt may change whether printing is possible, so the
                         // bindings that show the enabled or disabled print button are refreshed
@@ -617,7 +600,7 @@ namespace BelneNor.Pages
 
                 // First throws when the label has no printable contents zone. The catch below then
                 // returns the 1 by 1 inch fallback.
-                var printableZone = EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabel.Zones.First(z => z.Type == CymeNia.LabelPartsDB.ZoneType.PrintableContents);
+                var printableZone = EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabel.Zones.First(z => z.Type == CymeNia.LabelPartsDB.ZoneType.Printable);
                 
                 // The zone is refreshed from the part info when it has no zone info, and from its
                 // own zone info otherwise, so its inch bounds match the current part before they

@@ -4,31 +4,14 @@ using System.Threading.Tasks;
 using System.Timers;
 using AsyncAwaitBestPractices;
 using AsyncAwaitBestPractices.MVVM;
-using BradyWebAPI.Models.SharedRequestsAndResponses;
 using CloudFileProvider.ServiceProxy;
-using CloudFileProvider.UI.Mobile.Helpers;
-using CMET;
-using CMET.SerializationHelpers;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Extensions;
-using CommunityToolkit.Maui.ExtensionsToolkit.Extensions;
-using Common;
-using Common.Entities;
-using Difference;
-using Difference.CodeManipulation;
-using Difference.Interfaces;
-using Difference.Models.Common;
-using Difference.Models.DTO.Shared;
 using BelneNor.BaseClasses;
 using BelneNor.Controls;
 using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
-using BelneNor.Interfaces;
 using BelneNor.Models;
-using BelneNor.NavParams;
-using GraphicManager;
-using ILabelEditor = BelneNor.Interfaces.ILabelEditor;
 using LocalizationResourceManager.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
@@ -37,30 +20,14 @@ using Microsoft.Maui.Devices;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Storage;
-using PE.LabelEditor.Mobile.Controls;
 using PE.LabelEditor.Mobile.ExtensionMethods;
-using PE.LabelEditor.Mobile.LabelEditorControls;
-using PE.LabelEditor.Mobile.Services;
-using PE.LabelEditor.Mobile.TabletAccessoryViews;
-using PE.LabelPartsDb;
-using PE.LabelPartsDb.Models;
-using PE.MonitoringEngine.Protocol.EventArgs;
-using PE.MonitoringEngine.Protocol.Interface;
-using PE.PrinterServices.Interface;
-using PE.Printing.Controls;
-using PE.Printing.Models;
-using PE.Printing.Parsers;
-using PE.Printing.Services;
 using PE.UDF;
 using CymeNia.Common;
-using CymeNia.Common.Tape;
-using CymeNia.Common.Utils;
-using CymeNia.JsonObjects;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
 using CymeNia.Printing;
-using CymeNia.Utils;
 using ProxyLogger = CymeNia.Logging.ProxyLogger;
+using Path = System.IO.Path;
 
 namespace BelneNor.Pages;
 
@@ -83,7 +50,7 @@ public partial class EditorPage : BaseContentPage
             {
                 // A label printed rotated 90° clockwise gets its thumbnail with width and height
                 // swapped.
-                swapHeightWidth = LabelDesignFile.Instance.PartInfo?.OutputOrientation == LabelOutputOrientation.Rotated90Cw;
+                swapHeightWidth = LabelDesignFile.Instance.PartInfo?.OutputOrientation == LabelOutputOrientation.Portrait;
                 // The surface is a UI element, so the bitmap is rendered on the main thread even
                 // when the save runs elsewhere.
                 await Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(()

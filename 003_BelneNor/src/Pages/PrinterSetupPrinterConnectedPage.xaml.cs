@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using BelneNor.BaseClasses;
-using BelneNor.Common;
 using BelneNor.PartialViews;
 using BelneNor.ViewModels;
 using Microsoft.Maui.Animations;
@@ -8,7 +7,6 @@ using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Graphics.Text;
 using Newtonsoft.Json.Linq;
 using PE.Common;
-using PE.Common.Framework.Utils;
 using PE.PrinterServices;
 using CymeNia.Logging;
 using System;
@@ -111,7 +109,7 @@ public partial class PrinterSetupPrinterConnectedPage : BaseContentPage
             Helpers.PrinterConnectionHelper.PiclBmpServiceInstance?.StopServiceAndClearCachedConnection();
             // Restoring the setting alone does not reconnect, so the cached connection is dropped
             // first and the earlier default is then reconnected in the background.
-            Helpers.PrinterConnectionHelper.ConnectToPrinterBackground(_previousDefaultPrinterInfo, false, false, false, disableLocationCheck:false);
+            Helpers.PrinterConnectionHelper.ConnectToPrinterBackground(_previousDefaultPrinterInfo, false, false, false);
         }
 
         // Only these two driver names get the lock-lever prompt; any other model goes straight to

@@ -6,23 +6,20 @@ using BelneNor.BaseClasses;
 using BelneNor.Enumeration;
 using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
-using BelneNor.Interfaces;
 using BelneNor.Models;
-using BelneNor.ModuleLogic.AppEvents;
 using BelneNor.PartialViews;
 using BelneNor.ViewModels;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Layouts;
-using PE.LabelEditor.Mobile.BarcodesAndCodes.EventArgsClasses;
 using PE.LabelEditor.Mobile.Enums;
 using PE.LabelEditor.Mobile.Shapes;
-using PE.LabelEditor.Mobile.Shapes.EventArgsClasses;
 using PE.PrinterServices;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
 using CymeNia.UDF;
 using Timer = System.Timers.Timer;
+using AppDefaults = BelneNor.Models.AppDefaults;
 
 namespace BelneNor.Pages;
 
@@ -141,7 +138,7 @@ public partial class SafetyEditorPage
         }
         else
         {
-            if (await PrinterConnectionHelper.ConnectToPrinter())
+            if (await PrinterConnectionHelper.ConnectToPrinter(null))
             {
                 // CanPrint is checked again after connecting, since a successful connection does
                 // not by itself make printing possible.
@@ -382,8 +379,8 @@ public partial class SafetyEditorPage
         var exists = fileService.FileExistsNonAsync(fullLocalFilePath);
         // Unless saving is automatic, the user must save before sharing when there are unsaved
         // changes or no file on disk; the share then happens only if that save succeeds.
-        if (_safetyViewModel.FileSaveNeeded && labelSaveBehavior != SaveSettingEnum.Auto || 
-            !exists && labelSaveBehavior != SaveSettingEnum.Auto)
+        if (_safetyViewModel.FileSaveNeeded && labelSaveBehavior != SaveSettingEnum.SaveSetting_Always || 
+            !exists && labelSaveBehavior != SaveSettingEnum.SaveSetting_Always)
         {
             await Common.CustomNavigation.OpenPopupMessage("SaveToShareTitle".Localize(), "SaveToShareText".Localize(), "SAVE".Localize(), "CANCEL".Localize(), true, async () =>
             {
@@ -399,7 +396,7 @@ public partial class SafetyEditorPage
         var saveLabelIfAuto = true;
         // In Auto mode the label is saved silently when needed, and sharing is abandoned if that
         // save fails.
-        if (labelSaveBehavior == SaveSettingEnum.Auto)
+        if (labelSaveBehavior == SaveSettingEnum.SaveSetting_Always)
         {
             if (_safetyViewModel.FileSaveNeeded || !exists)
             {

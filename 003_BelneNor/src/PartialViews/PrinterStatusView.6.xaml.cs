@@ -1,13 +1,12 @@
+using static BelneNor.Common;
 using System;
 using System.Linq;
 using AsyncAwaitBestPractices;
-using Common;
 using BelneNor.ExtensionMethods;
 using BelneNor.Models;
 using BelneNor.Pages;
 using BelneNor.ViewModels;
 using PE.Printing;
-using UDF.Common.Assets;
 
 namespace BelneNor.PartialViews;
 
@@ -62,8 +61,8 @@ public partial class PrinterStatusView
             }
 
             // Range wins over Selection; if neither is set, All is used.
-            PrintOptions.LabelsToPrint = printRangePageView.IsRange ? LabelsToPrint.Range :
-                printRangePageView.IsSelection ? LabelsToPrint.Selection : LabelsToPrint.All;
+            PrintOptions.LabelsToPrint = printRangePageView.IsRange ? LabelsToPrint.Ranges :
+                printRangePageView.IsSelection ? LabelsToPrint.SelectedLabels : LabelsToPrint.AllLabels;
             if (printRangePageView.IsAll)
             {
                 PrintOptions.PrintRangeString = "PrintOptions_AllLabelsText".Localize();
