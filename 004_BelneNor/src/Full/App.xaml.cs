@@ -1,6 +1,4 @@
-using CloudFileProvider.Service.Authentication;
 using CloudFileProvider.UI.Mobile.Services;
-using BelneNor.Common;
 using BelneNor.Data;
 using BelneNor.Helpers;
 using BelneNor.Pages;
@@ -9,6 +7,7 @@ using Microsoft.Maui.ApplicationModel;
 using PE.LabelEditor.Mobile;
 using CymeNia;
 using static CymeNia.Common.DI;
+using AsyncAwaitBestPractices;
 using CymeNia.Logging;
 using System.Reflection;
 

@@ -25,7 +25,6 @@ using Firebase.Analytics;
 using Microsoft.Extensions.DependencyInjection;
 using SimpleInjector;
 
-using Javax.Xml.Transform;
 using Plugin.Firebase.Analytics;
 
 namespace BelneNor.Full

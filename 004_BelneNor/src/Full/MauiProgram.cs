@@ -1,10 +1,7 @@
-using AndroidX.AppCompat.Widget;
-using CloudFileProvider.Service.Authentication;
 using CloudFileProvider.UI.Mobile.Services;
 using CloudFileProvider.UI.Mobile.ViewModels;
 using CloudFileProvider.UI.Mobile.Views;
 using CommunityToolkit.Maui;
-using BelneNor.Common;
 using BelneNor.Controls;
 using BelneNor.Data;
 using BelneNor.Helpers;
@@ -32,7 +29,6 @@ using Android.Graphics;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using BelneNor.Platforms.Android.Handlers;
 using CymeNia.Logging;
 using System.Text;
 using Path = System.IO.Path;
@@ -169,7 +165,7 @@ namespace BelneNor.Full
                 if (customFont == null)
                     customFont = Typeface.CreateFromAsset(Platform.AppContext.Assets, Path.Combine("Fonts", defaultFont));
 
-                handler.PlatformView.Typeface = customFont;
+                ((Android.Widget.TextView)handler.PlatformView).Typeface = customFont;
 
                 var newStyle = TypefaceStyle.Normal;
                 // Bold and italic together map to BoldItalic; the else branches use equality, so
@@ -185,7 +181,7 @@ namespace BelneNor.Full
                 if (customFont != null && customFont.Style != newStyle)
                     customFont = Typeface.Create(customFont, newStyle);
 
-                handler.PlatformView.Typeface = customFont;
+                ((Android.Widget.TextView)handler.PlatformView).Typeface = customFont;
             }
             catch (Exception e)
             {

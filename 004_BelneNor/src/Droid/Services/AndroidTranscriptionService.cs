@@ -1,10 +1,8 @@
 using Android.Content;
 using Android.OS;
 using Android.Speech;
-using BelneNor.Common;
 using BelneNor.Helpers;
 using BelneNor.Services;
-using Java.Interop;
 using Java.Util;
 using CymeNia.Logging;
 using System.Collections.Generic;
