@@ -16,46 +16,24 @@ using CommunityToolkit.Mvvm.Input;
 using AppAction = System.Action;
 using Application = Microsoft.Maui.Controls.Application;
 using BelneNor.BaseClasses;
-using BelneNor.BatchPrint;
 using BelneNor.Controls;
 using BelneNor.Data;
 using BelneNor.Helpers;
 using BelneNor.ViewModels;
-using BelneNor.Localization;
-using BelneNor.Messaging;
 using BelneNor.Models.AppDefaults;
-using BelneNor.Models.Scanner;
 using BelneNor.PartialViews;
-using PE.BarcodeLibrary.Helpers;
 using BelneNor.Enumeration;
 using BelneNor.ExtensionMethods;
-using BelneNor.Messaging.Helpers;
 using BelneNor.Models;
 using BelneNor.PlatformDependencies;
-using BelneNor.Renderers;
-using BelneNor.Settings;
-using LimitPrinting;
-using PE.BarcodeLibrary.Interfaces;
-using PE.BarcodeLibrary.Models;
 using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Shapes;
-using PE.LabelEditor.Mobile.EventArguments;
-using PE.Printing.PrintJob;
-using PE.Printing.PrintJob.DataMaster.SerializedData;
-using PE.Printing.PrintJob.Exceptions;
-using PE.Printing.Services;
-using PE.Printing.Services.Exceptions;
-using CymeNia.Barcode;
-using CymeNia.Command;
-using CymeNia.Common.Source.BMPLabel;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
-using CymeNia.Models.RFID;
 using CymeNia.UDF;
 using CymeNia.Common;
 using CymeNia.Common.ExtensionMethods;
-using PE.LabelEditor.Mobile.Models;
 using static BelneNor.ExtensionMethods.StringExtensions;
 using Point = Microsoft.Maui.Graphics.Point;
 using Rectangle = Microsoft.Maui.Graphics.Rect;
@@ -528,8 +506,8 @@ namespace BelneNor.Pages
 
             // Undo and redo availability depends on whether a text input preview is showing, so
             // both commands are re-queried after the flag changes.
-            UndoCommand.ChangeCanExecute();
-            RedoCommand.ChangeCanExecute();
+            ((Command)UndoCommand).ChangeCanExecute();
+            ((Command)RedoCommand).ChangeCanExecute();
 
             var currentPreviewAreaContent = _previewAreaContentPresenter.Content;
 
@@ -738,8 +716,8 @@ namespace BelneNor.Pages
 
                     _isTextInputPreviewShowing = false;
 
-                    UndoCommand.ChangeCanExecute();
-                    RedoCommand.ChangeCanExecute();
+                    ((Command)UndoCommand).ChangeCanExecute();
+                    ((Command)RedoCommand).ChangeCanExecute();
                 }
             }
         }

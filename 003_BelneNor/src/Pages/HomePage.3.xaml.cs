@@ -1,77 +1,38 @@
-using AppCommon;
 using AsyncAwaitBestPractices;
 using CloudFileProvider.ServiceProxy;
 using CloudFileProvider.ServiceProxy.RequestObjects;
-using CloudFileProvider.ServiceProxy.ResponseObjects;
-using CloudFileProvider.UI.Mobile.Utilities;
-using CommunityToolkit.Maui.Core.Primitives;
 using CommunityToolkit.Mvvm.Messaging;
 using BelneNor.BaseClasses;
-using BelneNor.CustomNavigationManagement;
-using BelneNor.Enums;
 using BelneNor.Helpers;
 using BelneNor.Helpers.FirstTimeSetup;
-using BelneNor.Helpers.Routing;
 using BelneNor.Messages;
 using BelneNor.ExtensionMethods;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
-using Microsoft.Maui.Graphics.Skia;
 using Microsoft.Maui.Layouts;
-using NPrinting.DBLib;
 using NurApiDotNet;
-using ParserLib;
-using PE.ApplicationServices.Models.Requests;
-using PE.ApplicationServices.Models.Responses;
 using PE.Common.Framework;
-using PE.Fonts.Models.Responses;
-using PE.Fonts.WebServiceProxy;
 using PE.PrinterServices;
-using BelneNor.Interfaces.CymeNia;
 using BelneNor.Models;
 using BelneNor.PartialViews;
 using BelneNor.Services;
-using BelneNor.Controls.Labels;
 using BelneNor.Controls;
-using BelneNor.Models.Models;
-using PE.Common.Label;
-using PE.Common.Label.Constants;
-using PE.Common.Label.Objects;
 using Application = Microsoft.Maui.Controls.Application;
 using ZXing.Net.Maui;
-using PE.Local.UserMedia.ServiceProxy;
-using Resources = BelneNor.Localization.Resources;
 using Layout = Microsoft.Maui.Controls.Layout;
-using ParserLib.Models.Label;
-using LabelObjectFactory = Shared.Common.Label.Factories.LabelObjectFactory;
-using PE.UDF.Helpers;
 using CymeNia.Logging;
-using CymeNia.Rules.Common;
-using CymeNia.LabelRuleModels;
-using CymeNia.Label;
 using System.Collections.Concurrent;
 using SharedCommonUtilities;
 using CommunityToolkit.Maui.Views;
-using BelneNor.PopupWindows;
 using SoltaLin.NurApi;
 using CymeNia.Common;
 using SkiaSharp;
-using Shared.Common.Label.Constants;
 using SimpleInjector;
-using static BelneNor.PopupWindows.SearchBarPopup;
 using Mindscape.Raygun4Net;
-using BelneNor.ContentViews;
-using Object = Object;
-using Barcode2DObject = CymeNia.Label.Barcode2DObject;
-using BarcodeObject = CymeNia.Label.BarcodeObject;
 using Device = Microsoft.Maui.Controls.Device;
 using Thickness = Microsoft.Maui.Thickness;
-using PE.Local.UserMedia.ServiceProxy.RequestObjects;
-using VectorIcon = VectorIcon;
-using TextObject = CymeNia.Label.TextObject;
 using View = Microsoft.Maui.Controls.View;
-using LongPressMenuForLabelInCell = BelneNor.ContentViews.LongPressMenuForLabelInCell;
 
 namespace BelneNor.Pages;
 
@@ -322,7 +283,7 @@ public partial class HomePage : BaseContentPage
 			// This is a one-shot request: the flag is cleared after a single background connect.
 			if (_connectToPrinterOnAppearing)
 			{
-				PrinterConnectionHelper.ConnectToPrinterBackground();
+				PrinterConnectionHelper.ConnectToPrinterBackground(null);
 				_connectToPrinterOnAppearing = false;
 			}
 
@@ -334,7 +295,7 @@ public partial class HomePage : BaseContentPage
 			}
 
 			LoadRecentFiles();
-			ThumbnailsListView.ScrollTo(Thumbnails.FirstOrDefault(), position: ScrollToPosition.Start, animate: false);
+			ThumbnailsListView.ScrollTo(Thumbnails.FirstOrDefault(), position: ScrollToPosition.Start, animated: false);
 
 			// The review prompt check runs off the UI thread. Only the prompt itself is marshalled
 			// back to the main thread.
@@ -418,7 +379,7 @@ public partial class HomePage : BaseContentPage
 		//other conditions arise, we may need to add them to a condition for this if block.
 		if (_width != width || _height != height)
 		{
-			ThumbnailsListView.ScrollTo(Thumbnails.FirstOrDefault(), position: ScrollToPosition.Start, animate: false);
+			ThumbnailsListView.ScrollTo(Thumbnails.FirstOrDefault(), position: ScrollToPosition.Start, animated: false);
 		}
 		_width = width;
 		_height = height;

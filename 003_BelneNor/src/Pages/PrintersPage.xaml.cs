@@ -12,6 +12,7 @@ using BelneNor.ViewModels;
 using PE.MonitoringEngine.Protocol;
 using PE.PrinterServices;
 using CymeNia.Logging;
+using Microsoft.Maui.Layouts;
 
 namespace BelneNor.Pages;
 
@@ -348,7 +349,7 @@ public partial class PrintersPage : BaseContentPage
             }
             else
             {
-                PrinterConnectionHelper.ConnectToPrinterBackground(preview.Printer, attemptReconnectingOnError: true);
+                PrinterConnectionHelper.ConnectToPrinterBackground(preview.Printer);
             }
         }
 
