@@ -58,6 +58,24 @@ namespace CymeNia.UDF
         /// <summary>
         /// A square two-dimensional code, like Data Matrix drawn with an X/Y ratio of 1.
         /// </summary>
-        NorthStar = 1005
+        NorthStar = 1005,
+        /// <summary>
+        /// Symbologies the app's barcode pickers offer; no encoder here draws them.
+        /// </summary>
+        Code11 = 1006,
+        Code39ISBT,
+        Code39NoAIDC,
+        Code39NoIntChar,
+        Cumtd128,
+        Cumtd128A,
+        Cumtd128B,
+        Cumtd128C,
+        Dutch_post,
+        GS1Databar,
+        Gs1DatabarExpanded,
+        PharmaCode,
+        TwoDimensionalMaxiCode,
+        TwoDimensionalPdf417Composite,
+        TwoDimensionalRssComposite
     }
 }

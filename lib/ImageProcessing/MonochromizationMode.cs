@@ -16,5 +16,13 @@ public enum MonochromizationMode
     Google,
 
     /// <summary>Every visible pixel that is not near white becomes black, whatever its colour.</summary>
-    ColorMono
+    ColorMono,
+
+    /// <summary>Brightness and contrast are applied to the luminance, which is then compared with an
+    /// ordered (4 x 4 Bayer) pattern of thresholds, so grey areas become a pattern of dots.</summary>
+    OrderedDither,
+
+    /// <summary>Brightness and contrast are applied to the luminance before the black-and-white
+    /// threshold, as in AlgorithmC.</summary>
+    Thresholding
 }

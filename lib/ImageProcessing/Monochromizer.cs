@@ -25,7 +25,8 @@ public class Monochromizer
         ForEachPixel(bgraPixels.Length, offset =>
         {
             byte alpha = bgraPixels[offset + 3];
-            bool black = alpha >= 128 && IsBlack(mode, bgraPixels[offset], bgraPixels[offset + 1], bgraPixels[offset + 2], parameters);
+            int pixel = offset / BytesPerPixel;
+            bool black = alpha >= 128 && IsBlack(mode, bgraPixels[offset], bgraPixels[offset + 1], bgraPixels[offset + 2], parameters, pixel % pixelWidth, pixel / pixelWidth);
             byte value = black ? (byte)0 : (byte)255;
             result[offset] = value;
             result[offset + 1] = value;
@@ -60,7 +61,18 @@ public class Monochromizer
         return result;
     }
 
-    private static bool IsBlack(MonochromizationMode mode, byte b, byte g, byte r, ImageProcessParameters parameters)
+    /// <summary>
+    /// Thresholds for the ordered dither, one for each position in a 4 x 4 tile.
+    /// </summary>
+    private static readonly int[,] BayerMatrix =
+    {
+        { 0, 8, 2, 10 },
+        { 12, 4, 14, 6 },
+        { 3, 11, 1, 9 },
+        { 15, 7, 13, 5 }
+    };
+
+    private static bool IsBlack(MonochromizationMode mode, byte b, byte g, byte r, ImageProcessParameters parameters, int x, int y)
     {
         double luminance = (0.299 * r + 0.587 * g + 0.114 * b) / 255.0;
 
@@ -69,10 +81,15 @@ public class Monochromizer
             case MonochromizationMode.Legacy:
                 return luminance < 0.5;
             case MonochromizationMode.AlgorithmC:
+            case MonochromizationMode.Thresholding:
                 // Brightness moves the grey level up or down; contrast stretches it about mid grey.
                 double adjusted = luminance + (parameters.BrightnessThreshold - 0.5);
                 adjusted = (adjusted - 0.5) * (parameters.ContrastThreshold * 2.0) + 0.5;
                 return adjusted < parameters.BlackWhiteThreshold;
+            case MonochromizationMode.OrderedDither:
+                double level = luminance + (parameters.BrightnessThreshold - 0.5);
+                level = (level - 0.5) * (parameters.ContrastThreshold * 2.0) + 0.5;
+                return level < (BayerMatrix[y % 4, x % 4] + 0.5) / 16.0;
             case MonochromizationMode.Google:
                 return luminance < parameters.BlackWhiteThreshold;
             case MonochromizationMode.ColorMono:

@@ -290,7 +290,7 @@ namespace BelneNor.Data
         /// <summary>
         /// An adapter that is missing or not recognised counts as plain text input.
         /// </summary>
-        public static InputDataType GetInputDataType(IDataBoundEntity entity)
+        public static InputDataType GetInputDataType(this IDataBoundEntity entity)
         {
             Guid? typeId = GetDataAdapterTypeId(entity);
             if (typeId == DataBindingConstants.SerializedDataAdapterTypeId)

@@ -13,6 +13,9 @@ using CymeNia.Logging;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
+using static BelneNor.Common;
+using App = Microsoft.Maui.Controls.Application;
+using UnitOfMeasure = BelneNor.Enumeration.UnitOfMeasurement;
 
 namespace BelneNor.PartialViews
 {

@@ -1,5 +1,6 @@
 using BelneNor.ExtensionMethods;
 using Microsoft.Maui.Devices;
+using Microsoft.Maui.Layouts;
 
 #if ANDROID
 using BelneNor.Platforms.Android;

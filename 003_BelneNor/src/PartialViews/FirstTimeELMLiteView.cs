@@ -35,11 +35,11 @@ class FirstTimeELMLiteView : AbsoluteLayout
             InputTransparent = false
         };
 
-        SetLayoutFlags(this._blueHalo, AbsoluteLayoutFlags.None);
+        AbsoluteLayout.SetLayoutFlags(this._blueHalo, AbsoluteLayoutFlags.None);
         // The halo starts entirely above and left of the point, its bottom-right corner at (xPos,
         // yPos); e.g. xPos 300 puts its left edge at -406, so it only shows once TranslateBlueHalo
         // moves it.
-        SetLayoutBounds(this._blueHalo, new Rect(xPos - 706, yPos - 706, 706, 706));
+        AbsoluteLayout.SetLayoutBounds(this._blueHalo, new Rect(xPos - 706, yPos - 706, 706, 706));
 
         var whiteCircle = new Frame
         {
@@ -54,8 +54,8 @@ class FirstTimeELMLiteView : AbsoluteLayout
             InputTransparent = false
         };
 
-        SetLayoutFlags(whiteCircle, AbsoluteLayoutFlags.None);
-        SetLayoutBounds(whiteCircle, new Rect(xPos, yPos, 48, 48));
+        AbsoluteLayout.SetLayoutFlags(whiteCircle, AbsoluteLayoutFlags.None);
+        AbsoluteLayout.SetLayoutBounds(whiteCircle, new Rect(xPos, yPos, 48, 48));
 
         var inputTypesButton = new Button
         {
@@ -70,8 +70,8 @@ class FirstTimeELMLiteView : AbsoluteLayout
             AutomationId = "FirstTimeAddLabelItemButton"
         };
 
-        SetLayoutFlags(inputTypesButton, AbsoluteLayoutFlags.None);
-        SetLayoutBounds(inputTypesButton, new Rect(xPos, yPos, 48, 48));
+        AbsoluteLayout.SetLayoutFlags(inputTypesButton, AbsoluteLayoutFlags.None);
+        AbsoluteLayout.SetLayoutBounds(inputTypesButton, new Rect(xPos, yPos, 48, 48));
 
         var addContentLabel = new Label
         {
@@ -84,10 +84,10 @@ class FirstTimeELMLiteView : AbsoluteLayout
             BackgroundColor = Colors.Transparent
         };
 
-        SetLayoutFlags(addContentLabel, AbsoluteLayoutFlags.None);
+        AbsoluteLayout.SetLayoutFlags(addContentLabel, AbsoluteLayoutFlags.None);
         // Label sits 12 to the left of a 250-wide column ending at xPos, clamped so it never
         // starts closer than 12 to the left edge; e.g. xPos 100 gives 12, not -162.
-        SetLayoutBounds(addContentLabel, new Rect(
+        AbsoluteLayout.SetLayoutBounds(addContentLabel, new Rect(
             Math.Max(12, xPos - 250 - 12),
             yPos + 120,
             AbsoluteLayout.AutoSize,
@@ -104,8 +104,8 @@ class FirstTimeELMLiteView : AbsoluteLayout
             GestureRecognizers = { new TapGestureRecognizer { Command = new Command(AddNewTemplateTappedCommand) } }
         };
 
-        SetLayoutFlags(gotItLabel, AbsoluteLayoutFlags.None);
-        SetLayoutBounds(gotItLabel, new Rect(
+        AbsoluteLayout.SetLayoutFlags(gotItLabel, AbsoluteLayoutFlags.None);
+        AbsoluteLayout.SetLayoutBounds(gotItLabel, new Rect(
             Math.Max(12, xPos - 250 - 12),
             yPos + 200,
             AbsoluteLayout.AutoSize,

@@ -2,6 +2,7 @@ using CommunityToolkit.Maui.Converters;
 using BelneNor.ExtensionMethods;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Devices;
+using Microsoft.Maui.Layouts;
 using Path = Microsoft.Maui.Controls.Shapes.Path;
 
 namespace BelneNor.PartialViews;
@@ -96,10 +97,10 @@ public class FirstTimeElmLiteRibbonButtonsView : AbsoluteLayout
         _blueHalo = new Path { Data = geometry, Fill = new SolidColorBrush((Color)Application.Current.Resources["TabHighlightColor"]), Opacity = 0.6 } ;
 
         // Layout the Path.
-        SetLayoutFlags(_blueHalo, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
+        AbsoluteLayout.SetLayoutFlags(_blueHalo, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
         // The width is proportional, but the height is AutoSize, so the Path sizes to its
         // geometry. That geometry always spans the full circle, taller than the view.
-        SetLayoutBounds(_blueHalo, new Rect(0, 0, 1, AbsoluteLayout.AutoSize));
+        AbsoluteLayout.SetLayoutBounds(_blueHalo, new Rect(0, 0, 1, AbsoluteLayout.AutoSize));
         Children.Add(_blueHalo);
 
         // Create and add the Grid containing the Labels.
@@ -112,12 +113,12 @@ public class FirstTimeElmLiteRibbonButtonsView : AbsoluteLayout
         };
         Children.Add(grid);
 
-        SetLayoutFlags(grid, AbsoluteLayoutFlags.YProportional | AbsoluteLayoutFlags.HeightProportional);
+        AbsoluteLayout.SetLayoutFlags(grid, AbsoluteLayoutFlags.YProportional | AbsoluteLayoutFlags.HeightProportional);
         // X and width are absolute and can go past the left edge: x = -xLeft, width = width +
         // xLeft. For example, with xLeft 30 and width 200, the grid runs from screen x 0 to the
         // halo's right edge, 230 wide, giving the text more room. Clipping still trims anything
         // outside the view.
-        SetLayoutBounds(grid, new Rect(-xLeft, 0, width + xLeft, 1));
+        AbsoluteLayout.SetLayoutBounds(grid, new Rect(-xLeft, 0, width + xLeft, 1));
 
         // Add the "Got It" label.
         var topLabel = new Label() 
@@ -178,10 +179,10 @@ public class FirstTimeElmLiteRibbonButtonsView : AbsoluteLayout
         _blueHalo = new Path { Data = geometry, Fill = new SolidColorBrush((Color)Application.Current.Resources["TabHighlightColor"]), Opacity = 0.6 };
 
         // Layout the Path.
-        SetLayoutFlags(_blueHalo, AbsoluteLayoutFlags.All);
+        AbsoluteLayout.SetLayoutFlags(_blueHalo, AbsoluteLayoutFlags.All);
         // The Path fills the view, but its geometry is absolute, so the circle keeps its radius of
         // height/2 whatever size the Path has.
-        SetLayoutBounds(_blueHalo, new Rect(0, 0, 1, 1));
+        AbsoluteLayout.SetLayoutBounds(_blueHalo, new Rect(0, 0, 1, 1));
         Children.Add(_blueHalo);
 
         var grid = new Grid() { RowSpacing = 5, RowDefinitions =
@@ -192,11 +193,11 @@ public class FirstTimeElmLiteRibbonButtonsView : AbsoluteLayout
         };
         Children.Add(grid);
 
-        SetLayoutFlags(grid, AbsoluteLayoutFlags.All);
+        AbsoluteLayout.SetLayoutFlags(grid, AbsoluteLayoutFlags.All);
         // The grid is only halfHeight wide, while each label requests the full height as its width
         // and is centered. Text can therefore extend outside the view, which clipping does not
         // stop here.
-        SetLayoutBounds(grid, new Rect(0, 0, 1, 1));
+        AbsoluteLayout.SetLayoutBounds(grid, new Rect(0, 0, 1, 1));
 
         // Add the label with the directions.
         var topLabel = new Label()

@@ -2,6 +2,7 @@ using CommunityToolkit.Maui.Converters;
 using BelneNor.ExtensionMethods;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Devices;
+using Microsoft.Maui.Layouts;
 using Path = Microsoft.Maui.Controls.Shapes.Path;
 
 namespace BelneNor.PartialViews;
@@ -88,10 +89,10 @@ public class FirstTimeElmLiteRibbonView : AbsoluteLayout
         _blueHalo = new Path { Data = geometry, Fill = new SolidColorBrush((Color)Application.Current.Resources["TabHighlightColor"]), Opacity = 0.6 } ;
 
         // Layout the Path.
-        SetLayoutFlags(_blueHalo, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
+        AbsoluteLayout.SetLayoutFlags(_blueHalo, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
         // The height is AutoSize, so the Path takes the full circle's height. The view's clipping
         // trims it.
-        SetLayoutBounds(_blueHalo, new Rect(0, 0, 1, AbsoluteLayout.AutoSize));
+        AbsoluteLayout.SetLayoutBounds(_blueHalo, new Rect(0, 0, 1, AbsoluteLayout.AutoSize));
         Children.Add(_blueHalo);
 
         // Create and add the Grid containing the Labels.
@@ -104,10 +105,10 @@ public class FirstTimeElmLiteRibbonView : AbsoluteLayout
         };
         Children.Add(grid);
 
-        SetLayoutFlags(grid, AbsoluteLayoutFlags.All);
+        AbsoluteLayout.SetLayoutFlags(grid, AbsoluteLayoutFlags.All);
         // The grid fills exactly the half-disc box, xLeft to xLeft + width, so the labels never
         // pass the halo's left edge.
-        SetLayoutBounds(grid, new Rect(0, 0, 1, 1));
+        AbsoluteLayout.SetLayoutBounds(grid, new Rect(0, 0, 1, 1));
 
         // Add the "Got It" label.
         var topLabel = new Label() 
@@ -169,8 +170,8 @@ public class FirstTimeElmLiteRibbonView : AbsoluteLayout
         _blueHalo = new Path { Data = geometry, Fill = new SolidColorBrush((Color)Application.Current.Resources["TabHighlightColor"]), Opacity = 0.6 };
 
         // Layout the Path.
-        SetLayoutFlags(_blueHalo, AbsoluteLayoutFlags.All);
-        SetLayoutBounds(_blueHalo, new Rect(0, 0, 1, 1));
+        AbsoluteLayout.SetLayoutFlags(_blueHalo, AbsoluteLayoutFlags.All);
+        AbsoluteLayout.SetLayoutBounds(_blueHalo, new Rect(0, 0, 1, 1));
         Children.Add(_blueHalo);
 
         var grid = new Grid() { RowSpacing = 5, RowDefinitions =
@@ -181,10 +182,10 @@ public class FirstTimeElmLiteRibbonView : AbsoluteLayout
         };
         Children.Add(grid);
 
-        SetLayoutFlags(grid, AbsoluteLayoutFlags.All);
+        AbsoluteLayout.SetLayoutFlags(grid, AbsoluteLayoutFlags.All);
         // Both grid rows are star-sized, so the directions and "Got it" split the height evenly,
         // minus the 5 spacing.
-        SetLayoutBounds(grid, new Rect(0, 0, 1, 1));
+        AbsoluteLayout.SetLayoutBounds(grid, new Rect(0, 0, 1, 1));
 
         // Add the label with the directions.
         var topLabel = new Label()

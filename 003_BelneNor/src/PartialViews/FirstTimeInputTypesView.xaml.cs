@@ -3,6 +3,7 @@ using CommunityToolkit.Maui.Behaviors;
 using CommunityToolkit.Maui.Converters;
 using BelneNor.ExtensionMethods;
 using Microsoft.Maui.Controls.Xaml;
+using Microsoft.Maui.Layouts;
 
 namespace BelneNor.PartialViews;
 
@@ -88,16 +89,16 @@ public class FirstTimeInputTypesView : AbsoluteLayout
         // On iOS the circle and button are raised by 48 on phones and 24 on tablets; the halo and
         // label are not shifted, so they stay relative to the unadjusted yPos.
         var heightAdjustmentIOS = (DeviceInfo.Platform == DevicePlatform.iOS) ? ((DeviceInfo.Idiom == DeviceIdiom.Tablet) ? 24 : 48) : 0;
-        SetLayoutFlags(this._blueHalo, AbsoluteLayoutFlags.None);
-        SetLayoutBounds(this._blueHalo, new Rect(xPos - 706, yPos - 706, 706, 706));
-        SetLayoutFlags(this._whiteCircle, AbsoluteLayoutFlags.None);
-        SetLayoutBounds(this._whiteCircle, new Rect(xPos, yPos - heightAdjustmentIOS, 48, 48));
-        SetLayoutFlags(this._inputTypesButton, AbsoluteLayoutFlags.None);
-        SetLayoutBounds(this._inputTypesButton, new Rect(xPos, yPos - heightAdjustmentIOS, 48, 48));
-        SetLayoutFlags(this._addContentLabel, AbsoluteLayoutFlags.None);
+        AbsoluteLayout.SetLayoutFlags(this._blueHalo, AbsoluteLayoutFlags.None);
+        AbsoluteLayout.SetLayoutBounds(this._blueHalo, new Rect(xPos - 706, yPos - 706, 706, 706));
+        AbsoluteLayout.SetLayoutFlags(this._whiteCircle, AbsoluteLayoutFlags.None);
+        AbsoluteLayout.SetLayoutBounds(this._whiteCircle, new Rect(xPos, yPos - heightAdjustmentIOS, 48, 48));
+        AbsoluteLayout.SetLayoutFlags(this._inputTypesButton, AbsoluteLayoutFlags.None);
+        AbsoluteLayout.SetLayoutBounds(this._inputTypesButton, new Rect(xPos, yPos - heightAdjustmentIOS, 48, 48));
+        AbsoluteLayout.SetLayoutFlags(this._addContentLabel, AbsoluteLayoutFlags.None);
         // Same clamp as the other overlay, using the label's WidthRequest of 250; the label starts
         // 140 below yPos.
-        SetLayoutBounds(this._addContentLabel, new Rect(Math.Max(12.0, xPos - _addContentLabel.WidthRequest - 12), yPos + 40 + 100, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+        AbsoluteLayout.SetLayoutBounds(this._addContentLabel, new Rect(Math.Max(12.0, xPos - _addContentLabel.WidthRequest - 12), yPos + 40 + 100, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
     }
     /// <summary>
     /// Raised both for direct button taps; the host decides what follows.

@@ -92,8 +92,8 @@ public class FirstTimeVoiceBubbleView : AbsoluteLayout
         };
         // The halo spans the full width and takes its height from the geometry, so the ellipse
         // numbers decide its visible shape.
-        SetLayoutFlags(_blueHalo, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
-        SetLayoutBounds(_blueHalo, new Rect(0, 0, 1.0, AbsoluteLayout.AutoSize));
+        AbsoluteLayout.SetLayoutFlags(_blueHalo, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
+        AbsoluteLayout.SetLayoutBounds(_blueHalo, new Rect(0, 0, 1.0, AbsoluteLayout.AutoSize));
         Children.Add(_blueHalo);
 
         Grid grid = new()
@@ -113,8 +113,8 @@ public class FirstTimeVoiceBubbleView : AbsoluteLayout
                 }
             }
         };
-        SetLayoutFlags(grid, AbsoluteLayoutFlags.All);
-        SetLayoutBounds(grid, new Rect(0, 0, 1.0, 1.0));
+        AbsoluteLayout.SetLayoutFlags(grid, AbsoluteLayoutFlags.All);
+        AbsoluteLayout.SetLayoutBounds(grid, new Rect(0, 0, 1.0, 1.0));
         Children.Add(grid);
 
         Label firstMessage = new Label
@@ -156,9 +156,9 @@ public class FirstTimeVoiceBubbleView : AbsoluteLayout
 
         // The bubble places itself in absolute units inside its parent. The parent has to be an
         // AbsoluteLayout for these bounds to matter.
-        SetLayoutFlags(this, AbsoluteLayoutFlags.None);
+        AbsoluteLayout.SetLayoutFlags(this, AbsoluteLayoutFlags.None);
         // The top is yBottom minus height, so the bubble's bottom edge sits on yBottom.
-        SetLayoutBounds(this,
+        AbsoluteLayout.SetLayoutBounds(this,
             new Rect(xLeft, yBottom - height, width, height));
     }
 
@@ -211,8 +211,8 @@ public class FirstTimeVoiceBubbleView : AbsoluteLayout
             Fill = new SolidColorBrush((Color)Application.Current.Resources["TabHighlightColor"]),
             Opacity = 0.9
         };
-        SetLayoutFlags(_blueHalo, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
-        SetLayoutBounds(_blueHalo, new Rect(0, 0, 1.0, AbsoluteLayout.AutoSize));
+        AbsoluteLayout.SetLayoutFlags(_blueHalo, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
+        AbsoluteLayout.SetLayoutBounds(_blueHalo, new Rect(0, 0, 1.0, AbsoluteLayout.AutoSize));
         Children.Add(_blueHalo);
 
         Grid grid = new()
@@ -230,8 +230,8 @@ public class FirstTimeVoiceBubbleView : AbsoluteLayout
                 }
             }
         };
-        SetLayoutFlags(grid, AbsoluteLayoutFlags.All);
-        SetLayoutBounds(grid, new Rect(0, 0, 1.0, 1.0));
+        AbsoluteLayout.SetLayoutFlags(grid, AbsoluteLayoutFlags.All);
+        AbsoluteLayout.SetLayoutBounds(grid, new Rect(0, 0, 1.0, 1.0));
         Children.Add(grid);
 
         Label firstMessage = new Label
@@ -271,10 +271,10 @@ public class FirstTimeVoiceBubbleView : AbsoluteLayout
             AddGotItButtonTappedEvent?.Invoke(this, EventArgs.Empty);
         });
 
-        SetLayoutFlags(this, AbsoluteLayoutFlags.None);
+        AbsoluteLayout.SetLayoutFlags(this, AbsoluteLayoutFlags.None);
         // The fixed -75 shifts the bubble left past its parent's edge. Clipping then trims the
         // left part of the half circle.
-        SetLayoutBounds(this,
+        AbsoluteLayout.SetLayoutBounds(this,
             new Rect((-75), yBottom - height, width, height));
     }
 
@@ -325,8 +325,8 @@ public class FirstTimeVoiceBubbleView : AbsoluteLayout
             Fill = new SolidColorBrush((Color)Application.Current.Resources["TabHighlightColor"]),
             Opacity = 0.9
         };
-        SetLayoutFlags(_blueHalo, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
-        SetLayoutBounds(_blueHalo, new Rect(0, 0, 1.0, AbsoluteLayout.AutoSize));
+        AbsoluteLayout.SetLayoutFlags(_blueHalo, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
+        AbsoluteLayout.SetLayoutBounds(_blueHalo, new Rect(0, 0, 1.0, AbsoluteLayout.AutoSize));
         Children.Add(_blueHalo);
 
         Grid grid = new()
@@ -344,8 +344,8 @@ public class FirstTimeVoiceBubbleView : AbsoluteLayout
                 }
             }
         };
-        SetLayoutFlags(grid, AbsoluteLayoutFlags.All);
-        SetLayoutBounds(grid, new Rect(0, 0, 1.0, 1.0));
+        AbsoluteLayout.SetLayoutFlags(grid, AbsoluteLayoutFlags.All);
+        AbsoluteLayout.SetLayoutBounds(grid, new Rect(0, 0, 1.0, 1.0));
         Children.Add(grid);
 
         Label firstMessage = new Label
@@ -384,10 +384,10 @@ public class FirstTimeVoiceBubbleView : AbsoluteLayout
             AddGotItButtonTappedEvent?.Invoke(this, EventArgs.Empty);
         });
 
-        SetLayoutFlags(this, AbsoluteLayoutFlags.None);
+        AbsoluteLayout.SetLayoutFlags(this, AbsoluteLayoutFlags.None);
         // The bottom edge is anchored to yBottom, and -75 is fixed for the tablet layouts, as in
         // portrait.
-        SetLayoutBounds(this,
+        AbsoluteLayout.SetLayoutBounds(this,
             new Rect((-75), yBottom - height, width, height));
     }
 }

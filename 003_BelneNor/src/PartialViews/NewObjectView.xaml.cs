@@ -25,6 +25,7 @@ using CymeNia.Common;
 using CymeNia.Logging;
 using System;
 using System.IO;
+using Path = System.IO.Path;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;

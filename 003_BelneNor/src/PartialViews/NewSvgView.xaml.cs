@@ -119,7 +119,7 @@ namespace BelneNor.PartialViews
         public string SelectedIconName { get; private set; }
 
         public bool DisplayShowColorGraphics => AppSettings.SelectedPrinterInformation != null &&
-                                                (AppSettings.SelectedPrinterInformation.PrinterData.ColorType != PrinterData.PrinterColorType.M);
+                                                (AppSettings.SelectedPrinterInformation.PrinterData.ColorType != CymeNia.Common.ColorType.Monochrome);
 
         public bool ShowColorGraphics { get; set; }
 
@@ -184,7 +184,7 @@ namespace BelneNor.PartialViews
             // container, so every resource lookup goes through this method.
             if (Common.IsELMLite)
             {
-                return Container.GetInstance<IAssemblyInterface>().GetAssemblyName();
+                return CymeNia.Common.DI.Container.GetInstance<IAssemblyInterface>().GetAssemblyName();
             }
 
             return GetType().GetTypeInfo().Assembly;

@@ -73,8 +73,8 @@ public partial class NewTextOrBarcodeView : ContentView
             new BarcodeListItemViewModel((BarcodeType)30),
             new BarcodeListItemViewModel((BarcodeType)36),
             new BarcodeListItemViewModel((BarcodeType)33),
-            new BarcodeListItemViewModel(BarcodeType.Gs1databar),
-            new BarcodeListItemViewModel(BarcodeType.Code128Gs1)
+            new BarcodeListItemViewModel(BarcodeType.GS1Databar),
+            new BarcodeListItemViewModel(BarcodeType.GS1128)
         };
 
     public ObservableCollection<ImageWithTextListItemViewModel> ELMLiteItemList { get; } = new ()
@@ -201,7 +201,7 @@ public partial class NewTextOrBarcodeView : ContentView
         _editorSurface.GetDefaultProperties().BarcodeProperties.BarcodeType = barcodeType;
             
         // Dim. don't apply saved barcode dimensions settings if 1D or 2D GS1 barcode are used
-        if (barcodeType is BarcodeType.Gs1databar or BarcodeType.Code128Gs1)
+        if (barcodeType is BarcodeType.GS1Databar or BarcodeType.GS1128)
         {
             applyBarcodeDims = false;
         }

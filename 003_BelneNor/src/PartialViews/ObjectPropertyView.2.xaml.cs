@@ -33,7 +33,7 @@ public partial class ObjectPropertyView
 
     public ICommand? AlignCenterVertical => _alignCenterVerticalCommand ??= new Command(() =>
     {
-        EditorSurfaceInstance.CenterObject(CenterObject.Vertically);
+        EditorSurfaceInstance.CenterObject(CenterObject.Vertical);
 
         AnalyticsHelper.TryLogAnalytics(() => Common.Analytics?.LogEvent("Editing", "Object Alignment", "Object Aligned: Vertical"));
     });
@@ -225,7 +225,7 @@ public partial class ObjectPropertyView
         _originalView = Content;
         var defaultFile = CymeNia.Common.DI.Container.GetInstance<IAssemblyInterface>().GetAssemblyName().GetName().Name + ".Data.graphicMetadata.xml";
 
-        var newSvgView = new NewSvgView(svg: null, svgStream: false, defaultFile);
+        var newSvgView = new NewSvgView(null, false, defaultFile);
         newSvgView.SvgSelectedEvent += TemplateSVG_Selected;
 
         Content = newSvgView;

@@ -20,6 +20,7 @@ using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelEditor.CommandHistory;
 using CymeNia.UDF;
 using CymeNia.UDF.Enumerations;
+using DoubleExtensions = CymeNia.Common.ExtensionMethods.DoubleExtensions;
 
 namespace BelneNor.PartialViews;
 

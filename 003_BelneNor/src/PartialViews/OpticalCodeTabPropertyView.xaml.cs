@@ -36,9 +36,9 @@ public partial class OpticalCodeTabPropertyView : ContentView
     private const double _defaultDensity = 0.015;
     private static readonly ObservableCollection<DataMatrixShapeListItem> _dmxShape = new()
     {
-        new DataMatrixShapeListItem(DmxShape.Automatic),
-        new DataMatrixShapeListItem(DmxShape.ForceRectangle),
-        new DataMatrixShapeListItem(DmxShape.ForceSquare)
+        new DataMatrixShapeListItem(DmxShape.Auto),
+        new DataMatrixShapeListItem(DmxShape.Rectangular),
+        new DataMatrixShapeListItem(DmxShape.Square)
     };
 
     private readonly EditorSurface _editorSurface;
@@ -137,29 +137,26 @@ public partial class OpticalCodeTabPropertyView : ContentView
             new BarcodeListItemViewModel(BarcodeType.Codabar),
             new BarcodeListItemViewModel(BarcodeType.Code11),
             new BarcodeListItemViewModel(BarcodeType.Code128),
-            new BarcodeListItemViewModel(BarcodeType.Code128auto),
-            new BarcodeListItemViewModel(BarcodeType.Code128subsetA),
-            new BarcodeListItemViewModel(BarcodeType.Code128subsetB),
+            new BarcodeListItemViewModel(BarcodeType.Code128A),
+            new BarcodeListItemViewModel(BarcodeType.Code128B),
             new BarcodeListItemViewModel(BarcodeType.Cumtd128),
             new BarcodeListItemViewModel(BarcodeType.Cumtd128A),
             new BarcodeListItemViewModel(BarcodeType.Cumtd128B),
             new BarcodeListItemViewModel(BarcodeType.Cumtd128C),
-            new BarcodeListItemViewModel(BarcodeType.Ean128_gsl),
             new BarcodeListItemViewModel(BarcodeType.Code39),
-            new BarcodeListItemViewModel(BarcodeType.Code39ASCII),
             new BarcodeListItemViewModel(BarcodeType.Code39FullASCII),
             new BarcodeListItemViewModel(BarcodeType.Code39ISBT),
             new BarcodeListItemViewModel(BarcodeType.Code39NoAIDC),
             new BarcodeListItemViewModel(BarcodeType.Code39NoIntChar),
             new BarcodeListItemViewModel(BarcodeType.Code93),
-            new BarcodeListItemViewModel(BarcodeType.Data_matrix),
+            new BarcodeListItemViewModel(BarcodeType.DataMatrix),
             new BarcodeListItemViewModel(BarcodeType.Dutch_post),
-            new BarcodeListItemViewModel(BarcodeType.Ean13),
-            new BarcodeListItemViewModel(BarcodeType.Ean8),
-            new BarcodeListItemViewModel(BarcodeType.Gs128),
+            new BarcodeListItemViewModel(BarcodeType.EAN13),
+            new BarcodeListItemViewModel(BarcodeType.EAN8),
+            new BarcodeListItemViewModel(BarcodeType.GS1128),
             new BarcodeListItemViewModel(BarcodeType.GS1Databar),
             new BarcodeListItemViewModel(BarcodeType.Gs1DatabarExpanded),
-            new BarcodeListItemViewModel(BarcodeType.ITF),
+            new BarcodeListItemViewModel(BarcodeType.Interleaved2of5),
             new BarcodeListItemViewModel(BarcodeType.PharmaCode),
         };
 
@@ -272,7 +269,7 @@ public partial class OpticalCodeTabPropertyView : ContentView
             // HumanReadableTextLocationPickerList is filled in the same order, so a picker index
             // maps straight to a list entry.
             if (HumanReadableTextLocationPicker.PickerItems == null)
-                HumanReadableTextLocationPicker.PickerItems = new();
+                HumanReadableTextLocationPicker.PickerItems = new List<string>();
             else
                 HumanReadableTextLocationPicker.PickerItems.Clear();
 
@@ -386,7 +383,7 @@ public partial class OpticalCodeTabPropertyView : ContentView
             using var ignoreChangeHolder = _editorSurface.DeclareChangeBlock();
             // Only the listed types keep multi-line values; for every other type, line breaks are
             // removed before the type changes.
-            if (barcodeEntity.Value.Contains(Environment.NewLine) && value.BarcodeType != BarcodeType.Gs1DatabarExpanded && value.BarcodeType != BarcodeType.Ean128_gsl && value.BarcodeType != BarcodeType.Data_matrix && value.BarcodeType != BarcodeType.Gs128 && value.BarcodeType != BarcodeType.GS1Databar && value.BarcodeType != BarcodeType.Codabar)
+            if (barcodeEntity.Value.Contains(Environment.NewLine) && value.BarcodeType != BarcodeType.Gs1DatabarExpanded && value.BarcodeType != BarcodeType.GS1128 && value.BarcodeType != BarcodeType.DataMatrix && value.BarcodeType != BarcodeType.GS1128 && value.BarcodeType != BarcodeType.GS1Databar && value.BarcodeType != BarcodeType.Codabar)
             {
                 barcodeEntity.Value = barcodeEntity.Value.Replace(Environment.NewLine, string.Empty);
                 SelectionPropertiesInstance.BarcodeProperties.Value = barcodeEntity.Value;
@@ -497,7 +494,7 @@ public partial class OpticalCodeTabPropertyView : ContentView
             if (ShowHRText)
             {
                 if (HumanReadableTextLocationPicker.PickerItems == null)
-                    HumanReadableTextLocationPicker.PickerItems = new();
+                    HumanReadableTextLocationPicker.PickerItems = new List<string>();
 
                 // Both lists are cleared together so their indexes stay in step with each other.
                 HumanReadableTextLocationPicker.PickerItems.Clear();
@@ -608,7 +605,7 @@ public partial class OpticalCodeTabPropertyView : ContentView
                 return DmxShapePickerList.Single(s => s.Shape == SelectionPropertiesInstance.BarcodeProperties.DmxShape.Value);
             }
 
-            return DmxShapePickerList.Single(s => s.Shape == DmxShape.Automatic);
+            return DmxShapePickerList.Single(s => s.Shape == DmxShape.Auto);
         }
         set
         {

@@ -83,13 +83,13 @@ public partial class ParagraphTabPropertyView : ContentView, IRefreshableView
     /// </summary>
     public bool IsAlignTop => IsLineMode && SelectionPropertiesInstance.StackedTextProperties.VerticalAlignment.HasValue ? SelectionPropertiesInstance.StackedTextProperties.VerticalAlignment.Value == VerticalAlignment.Top :
         !IsLineMode && SelectionPropertiesInstance.RichTextProperties.VerticalAlignment.HasValue && SelectionPropertiesInstance.RichTextProperties.VerticalAlignment.Value == VerticalAlignment.Top;
-    public bool IsAlignMiddle => IsLineMode && SelectionPropertiesInstance.StackedTextProperties.VerticalAlignment.HasValue ? SelectionPropertiesInstance.StackedTextProperties.VerticalAlignment.Value == VerticalAlignment.Middle :
-        !IsLineMode && SelectionPropertiesInstance.RichTextProperties.VerticalAlignment.HasValue && SelectionPropertiesInstance.RichTextProperties.VerticalAlignment.Value == VerticalAlignment.Middle;
+    public bool IsAlignMiddle => IsLineMode && SelectionPropertiesInstance.StackedTextProperties.VerticalAlignment.HasValue ? SelectionPropertiesInstance.StackedTextProperties.VerticalAlignment.Value == VerticalAlignment.Center :
+        !IsLineMode && SelectionPropertiesInstance.RichTextProperties.VerticalAlignment.HasValue && SelectionPropertiesInstance.RichTextProperties.VerticalAlignment.Value == VerticalAlignment.Center;
     public bool IsAlignBottom => IsLineMode && SelectionPropertiesInstance.StackedTextProperties.VerticalAlignment.HasValue ? SelectionPropertiesInstance.StackedTextProperties.VerticalAlignment.Value == VerticalAlignment.Bottom:
         !IsLineMode && SelectionPropertiesInstance.RichTextProperties.VerticalAlignment.HasValue && SelectionPropertiesInstance.RichTextProperties.VerticalAlignment.Value == VerticalAlignment.Bottom;
 
     public ICommand AlignTopCommand => _alignTopCommand ?? (_alignTopCommand = new Command(() => SetVerticalAlignment(VerticalAlignment.Top)));
-    public ICommand AlignMiddleCommand => _alignMiddleCommand ?? (_alignMiddleCommand = new Command(() => SetVerticalAlignment(VerticalAlignment.Middle)));
+    public ICommand AlignMiddleCommand => _alignMiddleCommand ?? (_alignMiddleCommand = new Command(() => SetVerticalAlignment(VerticalAlignment.Center)));
     public ICommand AlignBottomCommand => _alignBottomCommand ?? (_alignBottomCommand = new Command(() => SetVerticalAlignment(VerticalAlignment.Bottom)));
 
     /// <summary>
@@ -177,7 +177,7 @@ public partial class ParagraphTabPropertyView : ContentView, IRefreshableView
 
     public bool IsLineMode { get; }
 
-    public bool ShowBottomRow => !IsLineMode && _appType != AppType.Safety && _appType != AppType.Undefined;
+    public bool ShowBottomRow => !IsLineMode && _appType != AppType.Safety;
 
     /// <summary>
     /// For these app types the XAML collapses the wrap and no-wrap columns to zero width. The

@@ -38,7 +38,7 @@ public partial class PickListView : PropertyViewBase
     public List<PickListItem> ListItemsSource { get; private set; }
     public EventHandler PickListItemSelectedEvent;
     public string SelectedItemText;
-    public string PickListHintText => TemplateObjectHelper.GetTemplatePrompt(Entity);
+    public string PickListHintText => TemplateObjectHelper.GetTemplatePrompt(Entity as EntityWithDynamicProperties);
 
 
     /// <summary>
@@ -68,7 +68,7 @@ public partial class PickListView : PropertyViewBase
     private void PopulatePickList()
     {
         ListItemsSource = new List<PickListItem>();
-        var pickList = TemplateObjectHelper.GetPickList(Entity);
+        var pickList = TemplateObjectHelper.GetPickList(Entity as EntityWithDynamicProperties);
 
         foreach (var pickListItem in pickList)
         {

@@ -14,6 +14,7 @@ using CymeNia.Logging;
 using BelneNor.BaseClasses;
 using BelneNor.ExtensionMethods;
 using BelneNor.Models;
+using BelneNor.Enumeration;
 using BelneNor.ViewModels;
 
 namespace BelneNor.PartialViews
@@ -103,7 +104,7 @@ namespace BelneNor.PartialViews
         /// <summary>
         /// Current length for the respect UnitOfMeasure formatted for UI
         /// </summary>
-        public string PipemarkerLengthString => PipemarkerViewModel?.PipeSize?.PipemarkerLength.InchesToUnitOfMeasurementString(precision: 3, denominatorMax: 2);
+        public string PipemarkerLengthString => PipemarkerViewModel?.PipeSize?.PipemarkerLength.InchesToUnitOfMeasurementString(3, 2);
         
         #endregion
 
@@ -162,7 +163,7 @@ namespace BelneNor.PartialViews
             var pipemarkerSize = PipemarkerViewModel.PipeSize;
             // PipemarkerLength is always held in inches, so the 25 mm step is converted before
             // subtracting; in mm mode each tap moves about 0.984 inches.
-            var newLength = pipemarkerSize.UnitOfMeasure == UnitOfMeasure.Inch
+            var newLength = pipemarkerSize.UnitOfMeasure == UnitOfMeasurement.Inches
                 ? PipemarkerViewModel.PipeSize.PipemarkerLength - InchIncrement
                 : PipemarkerViewModel.PipeSize.PipemarkerLength - MmIncrement.MMToInches();
 
@@ -170,7 +171,7 @@ namespace BelneNor.PartialViews
             // sides of the comparison are in inches. A step that would fall below the minimum is
             // dropped entirely rather than clamped, so a length already within one step of the
             // limit stays where it is.
-            if (newLength < (pipemarkerSize.UnitOfMeasure == UnitOfMeasure.Inch ? pipemarkerSize.PipemarkerMinimumLength : pipemarkerSize.PipemarkerMinimumLength.MMToInches()))
+            if (newLength < (pipemarkerSize.UnitOfMeasure == UnitOfMeasurement.Inches ? pipemarkerSize.PipemarkerMinimumLength : pipemarkerSize.PipemarkerMinimumLength.MMToInches()))
             {
                 return;
             }
@@ -195,13 +196,13 @@ namespace BelneNor.PartialViews
         private void OnLengthUpTapped()
         {
             var pipemarkerSize = PipemarkerViewModel.PipeSize;
-            var newLength = pipemarkerSize.UnitOfMeasure == UnitOfMeasure.Inch
+            var newLength = pipemarkerSize.UnitOfMeasure == UnitOfMeasurement.Inches
                 ? PipemarkerViewModel.PipeSize.PipemarkerLength + InchIncrement
                 : PipemarkerViewModel.PipeSize.PipemarkerLength + MmIncrement.MMToInches();
 
             // Same rule as the down step: the maximum is converted from mm when needed, and a step
             // past it is ignored rather than clamped to the maximum.
-            if (newLength > (pipemarkerSize.UnitOfMeasure == UnitOfMeasure.Inch ? pipemarkerSize.PipemarkerMaximumLength : pipemarkerSize.PipemarkerMaximumLength.MMToInches()))
+            if (newLength > (pipemarkerSize.UnitOfMeasure == UnitOfMeasurement.Inches ? pipemarkerSize.PipemarkerMaximumLength : pipemarkerSize.PipemarkerMaximumLength.MMToInches()))
             {
                 return;
             }
@@ -224,9 +225,9 @@ namespace BelneNor.PartialViews
             var pipemarkerSize = PipemarkerViewModel.PipeSize;
             // The popup takes limits and default in inches, converting the mm limits the same way
             // the step handlers do.
-            var vm = new CustomLengthViewModel(minLengthInInches: pipemarkerSize.UnitOfMeasure == UnitOfMeasure.Inch ? pipemarkerSize.PipemarkerMinimumLength : pipemarkerSize.PipemarkerMinimumLength.MMToInches(),
-                maxLengthInInches: pipemarkerSize.UnitOfMeasure == UnitOfMeasure.Inch ? pipemarkerSize.PipemarkerMaximumLength : pipemarkerSize.PipemarkerMaximumLength.MMToInches(),
-                defaultLengthInInches: pipemarkerSize.PipemarkerLength,
+            var vm = new CustomLengthViewModel(pipemarkerSize.UnitOfMeasure == UnitOfMeasurement.Inches ? pipemarkerSize.PipemarkerMinimumLength : pipemarkerSize.PipemarkerMinimumLength.MMToInches(),
+                pipemarkerSize.UnitOfMeasure == UnitOfMeasurement.Inches ? pipemarkerSize.PipemarkerMaximumLength : pipemarkerSize.PipemarkerMaximumLength.MMToInches(),
+                pipemarkerSize.PipemarkerLength,
                 "CustomLengthView_Length".Localize());
             // Both handlers are removed again by whichever of save or cancel fires first, so the
             // view model does not keep this tab alive after the popup closes.

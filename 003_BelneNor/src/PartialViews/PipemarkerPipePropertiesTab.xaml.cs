@@ -183,9 +183,9 @@ namespace BelneNor.PartialViews
                 if (chemicalInfo is null)
                 {
                     chemicalInfo = new ChemicalCategoriesInfoModel();
-                    chemicalInfo.BackgroundColor = PipemarkerViewModel.ActiveArrowOrPipemarker.BuilderModel.TapeColor;
-                    chemicalInfo.ForegroundColor = PipemarkerViewModel.ActiveArrowOrPipemarker.BuilderModel.RibbonColor;
-                    chemicalInfo.Content = PipemarkerViewModel.ActiveArrowOrPipemarker.BuilderModel.FirstLegendLine;
+                    chemicalInfo.BackgroundColor = ((PipeInstanceModel)PipemarkerViewModel.ActiveArrowOrPipemarker).BuilderModel.TapeColor;
+                    chemicalInfo.ForegroundColor = ((PipeInstanceModel)PipemarkerViewModel.ActiveArrowOrPipemarker).BuilderModel.RibbonColor;
+                    chemicalInfo.Content = ((PipeInstanceModel)PipemarkerViewModel.ActiveArrowOrPipemarker).BuilderModel.FirstLegendLine;
                     chemicalInfo.IsCustom = true;
                 }
                 return chemicalInfo;
@@ -224,7 +224,7 @@ namespace BelneNor.PartialViews
                 await CustomNavigation.PopAsync();
                 PipemarkerViewModel.ChemicalInfoModel = chemicalCategoriesInfoModel;
             });
-            await CustomNavigation.PushAsync(new BaseContentPage() { Content = view }, animated: true);
+            await CustomNavigation.PushAsync(new BaseContentPage() { Content = view });
         }
 
         private async Task OnPipeDiameterTapped()

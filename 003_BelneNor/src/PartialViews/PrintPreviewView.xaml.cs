@@ -362,7 +362,7 @@ namespace BelneNor.PartialViews
             if (_printOffsetDesign is null)
             {
                 _savedDesign.UpdateDateTimeEntities(_savedDesign.FirstSide);
-                EditorControlInstance.EditorSurfaceInstance.DrawMode = DrawMode.PrintPreview;
+                EditorControlInstance.EditorSurfaceInstance.DrawMode = DrawMode.Preview;
                 Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(() =>
                 {
                     try
@@ -385,7 +385,7 @@ namespace BelneNor.PartialViews
             }
             else
             {
-                EditorControlInstance.EditorSurfaceInstance.DrawMode = DrawMode.RotatedForPrinterRendering;
+                EditorControlInstance.EditorSurfaceInstance.DrawMode = DrawMode.Print;
                 EditorControlInstance.EditorSurfaceInstance.Display(_printOffsetDesign, _printOffsetPartInfo);
             }
 
@@ -436,7 +436,7 @@ namespace BelneNor.PartialViews
             {
                 // The && short-circuits, so CanPrint is read again only after a connection attempt
                 // succeeds.
-                canPrint = await PrinterConnectionHelper.ConnectToPrinter() && CanPrint;
+                canPrint = await PrinterConnectionHelper.ConnectToPrinter(null) && CanPrint;
             }
 
             if (canPrint)
@@ -622,7 +622,7 @@ namespace BelneNor.PartialViews
 
         private async Task UpdateViewForOptionsChange()
         {
-            await Common.CustomNavigation.ShowLoadingSpinner();
+            await Common.CustomNavigation.ShowLoadingSpinner("Spinner_Loading");
             // The semaphore lets only one preview rebuild run at a time, because rapid option
             // changes each start a rebuild that changes the same shared design.
             await _updatePreviewSemaphore.WaitAsync();
@@ -653,7 +653,7 @@ namespace BelneNor.PartialViews
                     // Only Regions[0] is restored from the saved copy. Each options change
                     // therefore rebuilds the preview from the unexpanded labels instead of copying
                     // copies that were already expanded.
-                    EditorControlInstance.EditorSurfaceInstance.LabelDesign.Regions[0] = _savedDesign.Regions[0].Clone();
+                    EditorControlInstance.EditorSurfaceInstance.LabelDesign.Regions[0] = _savedDesign.Regions[0].Clone(true);
                     EditorControlInstance.EditorSurfaceInstance.ActiveRegion = EditorControlInstance.EditorSurfaceInstance.LabelDesign.Regions[0];
                 }
 
@@ -708,7 +708,7 @@ namespace BelneNor.PartialViews
                     {
                         for (var i = 0; i < labelCount; i++)
                         {
-                            activeRegion.AppendLabel();
+                            activeRegion.CreateLabelContent(labelIndex);
                             foreach (var entity in activeRegion.LabelContents.Find(i).LabelEntities)
                             {
                                 activeRegion.AddLabelEntity(entity, labelIndex);
@@ -882,15 +882,15 @@ namespace BelneNor.PartialViews
 
             var textEntity = MakeCoreEntities.CreateWrapRichText(region, boundingRectangle, udfFont, "ABC");
             textEntity.ForeColor = Microsoft.Maui.Graphics.Color.FromArgb("#FF1565C0").ToCymeNiaColor();
-            textEntity.Value.TextAlignment = PE.UDF.Enumerations.TextAlignment.Middle;
-            textEntity.Value.Paragraphs[0].TextAlignment = PE.UDF.Enumerations.TextAlignment.Middle;
+            textEntity.Value.TextAlignment = PE.UDF.Enumerations.TextAlignment.Center;
+            textEntity.Value.Paragraphs[0].TextAlignment = PE.UDF.Enumerations.TextAlignment.Center;
             textEntity.CanSelect = false;
 
             var poly = CreateCornerLines(w, h, region);
             poly.ForeColor = Microsoft.Maui.Graphics.Color.FromArgb("#FF1565C0").ToCymeNiaColor();
 
-            region.AddLabelEntity(poly);
-            region.AddLabelEntity(textEntity);
+            region.AddLabelEntity(poly, 0);
+            region.AddLabelEntity(textEntity, 0);
 
             if (partInfo.IsContinuous)
             {
@@ -991,7 +991,7 @@ namespace BelneNor.PartialViews
 
                 // Every object is recoloured to the ribbon colour only on mono printers, because a
                 // single-colour ribbon prints everything in that colour.
-                if (AppSettings.SelectedPrinterInformation.PrinterData.ColorType == CymeNia.Common.ColorType.Mono)
+                if (AppSettings.SelectedPrinterInformation.PrinterData.ColorType == CymeNia.Common.ColorType.Monochrome)
                 {
                     EditorControlInstance.EditorSurfaceInstance.GetDefaultProperties().LabelEntityProperties.ForeColor = newForeColor;
                     EditorControlInstance.EditorSurfaceInstance.GetDefaultProperties().LabelEntityProperties.BackColor = newForeColor;

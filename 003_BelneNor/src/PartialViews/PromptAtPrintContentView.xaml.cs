@@ -158,23 +158,23 @@ public partial class PromptAtPrintContentView
                         // here add no text.
                         switch (errorTypes.First())
                         {
-                            case ValidationErrorType.TooShort:
+                            case ValidationErrorType.MinimumCharError:
                                 listOfDataValidationErrors.Add("DataValidation_TooShort".Localize());
                                 break;
-                            case ValidationErrorType.TooLong:
+                            case ValidationErrorType.MaximumCharError:
                                 listOfDataValidationErrors.Add("DataValidation_TooLong".Localize());
                                 break;
-                            case ValidationErrorType.NotAlphaNumeric:
+                            case ValidationErrorType.AlphaNumericError:
                                 listOfDataValidationErrors.Add("DataValidation_NotAlphaNumeric".Localize());
                                 break;
-                            case ValidationErrorType.NotNumeric:
+                            case ValidationErrorType.NumericError:
                                 listOfDataValidationErrors.Add("DataValidation_NotNumeric".Localize());
                                 break;
-                            case ValidationErrorType.NotAlphabetic:
+                            case ValidationErrorType.AlphabeticError:
                                 listOfDataValidationErrors.Add("DataValidation_NotAlphabetic".Localize());
                                 break;
-                            case ValidationErrorType.InvalidPrefix:
-                            case ValidationErrorType.InvalidBitWidth:
+                            case ValidationErrorType.DoesNotMatchMaskError:
+                            case ValidationErrorType.DoesNotMeetMaskLengthError:
                                 listOfDataValidationErrors.Add("DataValidation_NotMatchPattern".Localize());
                                 break;
                         }

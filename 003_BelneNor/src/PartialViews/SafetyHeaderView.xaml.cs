@@ -131,7 +131,7 @@ public partial class SafetyHeaderView : ContentView
             ViewTappedCommand = new Command(() =>
             {
                 _safetyViewModel.SetHeaderVisibilityAndSelection(true, true);
-                WeakReferenceMessenger.Default.Send(new SafetyCustomHeaderSelectedMessage(true));
+                WeakReferenceMessenger.Default.Send(new SafetyCustomHeaderSelectedMessage(true, null));
             })
         };
 

@@ -116,9 +116,9 @@ public partial class SequenceTabPropertyView : BaseContentView
     {
         // Number, LetterAndNumber and NumberAndLetter get the numeric keyboard. Every other type
         // uses the default keyboard so letters can be typed.
-        bool doUseNumericOnlyKeyboard = SequenceElementViewModel.SequenceType == BaseSequenceType.Number ||
-                                        SequenceElementViewModel.SequenceType == BaseSequenceType.LetterAndNumber ||
-                                        SequenceElementViewModel.SequenceType == BaseSequenceType.NumberAndLetter;
+        bool doUseNumericOnlyKeyboard = SequenceElementViewModel.SequenceType == BaseSequenceType.Numeric ||
+                                        SequenceElementViewModel.SequenceType == BaseSequenceType.AlphaNumeric ||
+                                        SequenceElementViewModel.SequenceType == BaseSequenceType.AlphaNumeric;
         
         var entryInputViewModel = new EntryInputViewModel("SequenceTabPropertyView_StartValue".Localize(), SequenceElementViewModel.StartValue,
             entryText =>
@@ -128,7 +128,7 @@ public partial class SequenceTabPropertyView : BaseContentView
                 // for Letter, "1" for every other type). Once the user has set an end value of
                 // their own, it is left alone.
                 string defaultEndValue = "1";
-                if (SequenceElementViewModel.SequenceType == BaseSequenceType.Letter) defaultEndValue = "A";
+                if (SequenceElementViewModel.SequenceType == BaseSequenceType.Alphabetic) defaultEndValue = "A";
                 if (SequenceElementViewModel.EndValue == defaultEndValue)
                 {
                     SequenceElementViewModel.EndValue = entryText;
@@ -149,9 +149,9 @@ public partial class SequenceTabPropertyView : BaseContentView
 
     private void OnEndValueTapped()
     {
-        bool doUseNumericOnlyKeyboard = SequenceElementViewModel.SequenceType == BaseSequenceType.Number ||
-                                        SequenceElementViewModel.SequenceType == BaseSequenceType.LetterAndNumber ||
-                                        SequenceElementViewModel.SequenceType == BaseSequenceType.NumberAndLetter;
+        bool doUseNumericOnlyKeyboard = SequenceElementViewModel.SequenceType == BaseSequenceType.Numeric ||
+                                        SequenceElementViewModel.SequenceType == BaseSequenceType.AlphaNumeric ||
+                                        SequenceElementViewModel.SequenceType == BaseSequenceType.AlphaNumeric;
         
         var entryInputViewModel = new EntryInputViewModel("SequenceTabPropertyView_EndValue".Localize(), SequenceElementViewModel.EndValue,
             entryText =>

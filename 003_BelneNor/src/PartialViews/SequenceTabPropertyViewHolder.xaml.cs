@@ -112,7 +112,7 @@ public partial class SequenceTabbedPropertyViewHolder
 
     private async Task OnAddRemoveButtonTapped()
     {
-        await CustomNavigation.ShowLoadingSpinner().ConfigureAwait(true);
+        await CustomNavigation.ShowLoadingSpinner("Spinner_Loading").ConfigureAwait(true);
         try
         {
             // The constructor adds exactly one TabbedPropertyView to the grid, so First() finds

@@ -347,13 +347,13 @@ public partial class SpreadsheetPreviewAreaView : InputPreviewAreaBase
                     // not.
                     EditorSurfaceInstance.PushUndoItem(new AddDbDataSourceHistoryItem(LabelDesignFile.Instance.UdfDesign!, applyDataScheme, existingDataScheme)
                     {
-                        DeleteEmptyContentsOnRedo = ParentOfType<Pages.EditorPage>()?.CurrentSettingsModel is DefaultSettingsCableFlagModel
+                        DeleteEmptyContentsOnRedo = this.ParentOfType<Pages.EditorPage>()?.CurrentSettingsModel is DefaultSettingsCableFlagModel
                     });
 
                     entitiesOnLabels = Entity.ParentRegion!.GetDataAllBoundEntites(schemeId)
                         .Select(x => x as IDataBoundEntity).ToList();
 
-                    var defaults = ParentOfType<Pages.EditorPage>()?.CurrentSettingsModel;
+                    var defaults = this.ParentOfType<Pages.EditorPage>()?.CurrentSettingsModel;
 
                     DefaultSettingsCableFlagModel? cableDefaults = defaults as DefaultSettingsCableFlagModel;
 
@@ -440,7 +440,7 @@ public partial class SpreadsheetPreviewAreaView : InputPreviewAreaBase
                 });
 
                 // Send notification to have the EditingToolbar marked as changed.
-                WeakReferenceMessenger.Default.Send(new PE.LabelEditor.Mobile.Messages.EditorDesignChangedMessage());
+                WeakReferenceMessenger.Default.Send(new PE.LabelEditor.Mobile.Messages.EditorDesignChangedMessage(-1));
                 WeakReferenceMessenger.Default.Send(new SequenceCsvDateTimeAppliedMessage(Entity));
 
                 // While a template runs, no shape tap is sent, so the selection is left unchanged.

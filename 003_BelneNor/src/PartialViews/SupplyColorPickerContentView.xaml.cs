@@ -21,7 +21,7 @@ public partial class SupplyColorPickerContentView : ContentView
 
     public ICommand GoBackCommand => _goBackCommand ??= new AsyncCommand(async () =>
             await _goBackFunction(_labelPart),
-        ex => ProxyLogger.Instance.Error(GetType(), ex, "Error when tapping to go back on supply color picker."));
+        onException: ex => ProxyLogger.Instance.Error(GetType(), ex, "Error when tapping to go back on supply color picker."));
 
 	readonly ImageSource _badgeBlackImageSource = ImageSource.FromFile("baseline_check_circle_black_18.png");
 	readonly ImageSource _badgeWhiteImageSource = ImageSource.FromFile("baseline_check_circle_white_18.png");
@@ -90,7 +90,7 @@ public partial class SupplyColorPickerContentView : ContentView
 				{
 					Command = new AsyncCommand(async () =>
 							await OnSwatchTapped(rp.YNumber),
-						ex => ProxyLogger.Instance.Error(GetType(), ex, "Error when tapping swatch in supply color picker.")),
+						onException: ex => ProxyLogger.Instance.Error(GetType(), ex, "Error when tapping swatch in supply color picker.")),
 				});
 
 				// The badge also shows when a deduplicated part with the same colors is the

@@ -209,7 +209,7 @@ public partial class SupplyFilterView : ContentView
         {
             await AddCustomSupplyToCustomPartsDb(loadedpart);
             // Show message here
-            await Common.CustomNavigation.OpenPopupMessage("CustomSupplyDetectedMessageCaption".Localize(), string.Format("CustomSupplyDetectedMessageText".Localize(), loadedpart.Name), "CONTINUE".Localize(), null, false, null, null, useCameraBarcodeScanner: true);
+            await Common.CustomNavigation.OpenPopupMessage("CustomSupplyDetectedMessageCaption".Localize(), string.Format("CustomSupplyDetectedMessageText".Localize(), loadedpart.Name), "CONTINUE".Localize(), null, false, null, null);
         }
         else
         {
@@ -219,7 +219,7 @@ public partial class SupplyFilterView : ContentView
             if (!allcompatible)
             {
                 var notCompatibleMessage = AppSettings.SelectedPrinterInformation.DriverName == "i7500" ? "IncompatibleSupplyMessageTextForCustom".Localize() : PartSelectionViewModel.IncompatibleSupplyMessageText;
-                await Common.CustomNavigation.OpenPopupMessage("IncompatibleSupplyMessageCaption".Localize(), notCompatibleMessage, "OK".Localize(), null, false, null, null, useCameraBarcodeScanner: true);
+                await Common.CustomNavigation.OpenPopupMessage("IncompatibleSupplyMessageCaption".Localize(), notCompatibleMessage, "OK".Localize(), null, false, null, null);
                 return;
             }
         }

@@ -14,6 +14,8 @@ using IShape = PE.LabelEditor.Mobile.Shapes.IShape;
 using PE.LabelEditor.Mobile.Tools;
 using CymeNia.Logging;
 using System.Drawing;
+using PointF = System.Drawing.PointF;
+using SizeF = System.Drawing.SizeF;
 using System.Reflection;
 using System.Windows.Input;
 

@@ -427,8 +427,8 @@ public partial class TextInputPreviewAreaView : InputPreviewAreaBase
                             // cleaned text is pushed back. Returning early here means the property
                             // changes below are not applied for that keystroke.
                             if (value.Contains(Environment.NewLine) &&
-                                entityBarcode.BarcodeType != BarcodeType.TwoDimensionalMicroPdf417 &&
-                                entityBarcode.BarcodeType != BarcodeType.TwoDimensionalPdf417 &&
+                                entityBarcode.BarcodeType != BarcodeType.MicroPDF417 &&
+                                entityBarcode.BarcodeType != BarcodeType.PDF417 &&
                                 entityBarcode.BarcodeType != BarcodeType.TwoDimensionalMaxiCode &&
                                 entityBarcode.BarcodeType != BarcodeType.TwoDimensionalRssComposite &&
                                 entityBarcode.BarcodeType != BarcodeType.TwoDimensionalPdf417Composite &&
@@ -599,8 +599,8 @@ public partial class TextInputPreviewAreaView : InputPreviewAreaBase
 
         // disallow newlines for certain barcode types
         if (entity is BarcodeEntity barcodeEntity
-            && barcodeEntity.BarcodeType != BarcodeType.TwoDimensionalMicroPdf417
-            && barcodeEntity.BarcodeType != BarcodeType.TwoDimensionalPdf417
+            && barcodeEntity.BarcodeType != BarcodeType.MicroPDF417
+            && barcodeEntity.BarcodeType != BarcodeType.PDF417
             && barcodeEntity.BarcodeType != BarcodeType.TwoDimensionalMaxiCode
             && barcodeEntity.BarcodeType != BarcodeType.TwoDimensionalRssComposite
             && barcodeEntity.BarcodeType != BarcodeType.TwoDimensionalPdf417Composite
@@ -810,7 +810,7 @@ public partial class TextInputPreviewAreaView : InputPreviewAreaBase
             var maskValidation = dataValidations.OfType<ValueMaskValidation>().FirstOrDefault();
             if (maskValidation != null)
             {
-                errorMessages.Add("DataValidation_MaskPattern".Localize() + " " + maskValidation.UDFDataValidation.InputMask);
+                errorMessages.Add("DataValidation_MaskPattern".Localize() + " " + ((CymeNia.UDF.DataValidation.ValueMaskValidationProperties)maskValidation.UDFDataValidation).InputMask);
             }
             
             foreach (var dataValidation in dataValidations)
@@ -821,7 +821,7 @@ public partial class TextInputPreviewAreaView : InputPreviewAreaBase
                     var firstError = errorTypes.First();
                     switch (firstError)
                     {
-                        case ValidationErrorType.UnderMinimumCharacters:
+                        case ValidationErrorType.MinimumCharError:
                             errorMessages.Add(
                                 string.Format(
                                     LocalizedStringErrorHelper.GetErrorMessageFromError(firstError,
@@ -829,7 +829,7 @@ public partial class TextInputPreviewAreaView : InputPreviewAreaBase
                                             .SelectedLanguage.CultureCode)),
                                     ((MinimumNumberOfCharactersValidation)dataValidation).MinimumNumberOfCharacters));
                             break;
-                        case ValidationErrorType.OverMaximumCharacters:
+                        case ValidationErrorType.MaximumCharError:
                             errorMessages.Add(
                                 string.Format(
                                     LocalizedStringErrorHelper.GetErrorMessageFromError(firstError,
@@ -862,7 +862,7 @@ public partial class TextInputPreviewAreaView : InputPreviewAreaBase
                     // On this path all validations passed, so the mask hint is shown with the
                     // pattern text.
                     HasMaskWithoutErrors = maskValidation.IsValid(out _);
-                    MaskText = "DataValidation_MaskPattern".Localize() + " " + maskValidation.UDFDataValidation.InputMask;
+                    MaskText = "DataValidation_MaskPattern".Localize() + " " + ((CymeNia.UDF.DataValidation.ValueMaskValidationProperties)maskValidation.UDFDataValidation).InputMask;
                 }
             }
         }

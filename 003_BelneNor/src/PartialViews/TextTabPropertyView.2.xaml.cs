@@ -57,7 +57,7 @@ public partial class TextTabPropertyView : ContentView, IRefreshableView
                 // Linked items are looked up in the first region only, and this branch is taken
                 // only when turning reverse on; turning it off falls through to the plain
                 // single-item case.
-                IEnumerable<EntityWithDynamicProperties> linkedEntities = _editorSurface.LabelDesign.Regions[0].GetAllFormatLinkedEntities();
+                IEnumerable<EntityWithDynamicProperties> linkedEntities = _editorSurface.LabelDesign.Regions[0].GetAllFormatLinkedEntities().OfType<EntityWithDynamicProperties>();
                 foreach (var linkedEnt in linkedEntities)
                 {
                     list.Add(ReverseTextColor(linkedEnt));
@@ -76,7 +76,7 @@ public partial class TextTabPropertyView : ContentView, IRefreshableView
             }
 
 
-            HashSet<EntityWithDynamicProperties> dynamicFixedSetMember = entity.GetFixedDataSet();
+            HashSet<EntityWithDynamicProperties> dynamicFixedSetMember = entity.GetFixedDataSet().ToHashSet();
 
             foreach (var temp in dynamicFixedSetMember)
             {

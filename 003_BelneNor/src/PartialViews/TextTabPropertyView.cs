@@ -9,6 +9,13 @@ namespace BelneNor.PartialViews;
 
 public partial class TextTabPropertyView : ContentView, IRefreshableView
 {
+    private SettingsUpDownPickerView TextBoxesPicker;
+    private SettingsUpDownPickerView FontSizePicker;
+    private SettingsSwitchView AutofitToggle;
+    private SettingsUpDownPickerView ExpandCondensePicker;
+    private SettingsUpDownPickerView LineSpacingPicker;
+    private SettingsSwitchView ReverseColorToggle;
+
     /// <summary>
     /// Builds the whole panel in code; the MemberNotNull attributes let nullable analysis treat the
     /// six named pickers and toggles as assigned once this returns.

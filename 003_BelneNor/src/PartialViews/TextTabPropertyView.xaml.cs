@@ -621,7 +621,7 @@ namespace BelneNor.PartialViews
                     // Saved preference is used unless the part is continuous, prints lengthwise
                     // and may resize the label on autosize.
                     return !_editorSurface.PartInfo.IsContinuous ||
-                           _editorSurface.PartInfo.OutputOrientation != LabelOutputOrientation.Lengthwise ||
+                           _editorSurface.PartInfo.OutputOrientation != LabelOutputOrientation.Landscape ||
                            !_editorSurface.AllowResizeLabelOnAutoSize;
                 }
                 return false;

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using AsyncAwaitBestPractices;
 using System.Windows.Input;
 using AsyncAwaitBestPractices.MVVM;
 using BelneNor.Controls;

@@ -5,11 +5,13 @@ using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
 using BelneNor.Models;
 using BelneNor.Models.AppDefaults;
+using BelneNor.Services.Analytics;
 using BelneNor.Templates;
 using BelneNor.ViewModels;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Layouts;
 using AsyncAwaitBestPractices;
 using PE.LabelEditor.Mobile;
 using CymeNia.LabelPartsDB;
@@ -25,6 +27,7 @@ using LabelPartInfo = CymeNia.LabelPartsDB.LabelPartInfo;
 using static BelneNor.ExtensionMethods.DoubleExtensions;
 using static BelneNor.ExtensionMethods.LabelPartInfoExtensions;
 using static BelneNor.ExtensionMethods.StringExtensions;
+using StringExtensions = BelneNor.ExtensionMethods.StringExtensions;
 
 namespace BelneNor.PartialViews.LabelSetupViews;
 
@@ -35,7 +38,7 @@ public partial class LabelSetupView : LabelSetupViewBase
 	private async void OnPartSelectedEvent(object sender, PartListItemModel e)
 	{
 #if DEBUG
-		AnalyticsService.Track($"OnPartSelectedEvent for PN {e?.YNumber} and PartName {e?.PartName}");
+		AnalyticsService.Track($"OnPartSelectedEvent for PN {e?.LabelPartInfo?.DefaultYNumber} and PartName {e?.PartName}");
 #endif 
 
 		if (e == null)
@@ -51,13 +54,13 @@ public partial class LabelSetupView : LabelSetupViewBase
 
 		if (e.IsLoaded)
 		{
-			LabelSize = Localize("PrinterSupply_UseInstalled");
+			LabelSize = StringExtensions.Localize("PrinterSupply_UseInstalled");
 
 			_isLabelSizeSpecialString = false;
 		}
 		else if (e.IsRecent)
 		{
-			LabelSize = Localize("PrinterSupply_RecentlyUsed");
+			LabelSize = StringExtensions.Localize("PrinterSupply_RecentlyUsed");
 
 			_isLabelSizeSpecialString = true;
 		}
@@ -142,7 +145,7 @@ public partial class LabelSetupView : LabelSetupViewBase
 		}
 
 		return part.IsContinuous
-			? $"{part.LabelPagePrintableWidth.InchesToUnitOfMeasurementString(3, 2, false)} x {Localize("PartFamily_Continuous")}"
+			? $"{part.LabelPagePrintableWidth.InchesToUnitOfMeasurementString(3, 2, false)} x {StringExtensions.Localize("PartFamily_Continuous")}"
 			: part.ToPartDimensionsString();
 	}
 
@@ -236,7 +239,7 @@ public partial class LabelSetupView : LabelSetupViewBase
 		if (CurrentPage.Width > CurrentPage.Height)
 		{
 			if (Height > 0 &&
-				Height - (LabelPreview.Measure(double.PositiveInfinity, double.PositiveInfinity).Request.Height + 236) - BottomViewHeight < 0)
+				Height - (LabelPreview.Measure(double.PositiveInfinity, double.PositiveInfinity).Height + 236) - BottomViewHeight < 0)
 			{
 				ShowBottomViewHorizontallyStacked = true;
 			}
@@ -452,7 +455,7 @@ public partial class LabelSetupView : LabelSetupViewBase
 		var minHeight = EditorSurface.GetMinLabelLength(Model.YNumber, printerInfo);
 		var maxHeight = EditorSurface.GetMaxLabelLength(printerInfo);
 
-		var customLengthVm = new CustomLengthViewModel(minHeight, maxHeight, Model.LabelLength, Localize("CustomLengthView_Length"), false, false, true);
+		var customLengthVm = new CustomLengthViewModel(minHeight, maxHeight, Model.LabelLength, StringExtensions.Localize("CustomLengthView_Length"), false, false, true);
 		
 		customLengthVm.SavedLengthEvent += SetCustomLengthEventHandler;
 		customLengthVm.CancelEvent += CancelCustomLength;
@@ -544,7 +547,7 @@ public partial class LabelSetupView : LabelSetupViewBase
 
 	private async Task OnRowsTapped()
 	{
-		_customIntegerEntryView = new CustomIntegerEntryViewModel(1, Model.MaxNumberOfRows, Model.NumberOfRows, Localize("LabelSetupPage_Rows"));
+		_customIntegerEntryView = new CustomIntegerEntryViewModel(1, Model.MaxNumberOfRows, Model.NumberOfRows, StringExtensions.Localize("LabelSetupPage_Rows"));
 
 		_customIntegerEntryView.SavedLengthEvent += OnUserSetCustomNumberOfRowsEventHandler;
 		_customIntegerEntryView.CancelEvent += CustomIntegerValueCancelled;

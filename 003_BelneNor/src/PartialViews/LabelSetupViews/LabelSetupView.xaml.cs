@@ -310,9 +310,9 @@ public partial class LabelSetupView : LabelSetupViewBase
 
     public bool IsFrameNone => !FrameType.HasValue;
 
-    public bool IsFrameRect => FrameType == FrameTypes.Rectangle;
+    public bool IsFrameRect => FrameType == FrameTypes.RectangleFrame;
 
-    public bool IsFrameRoundedRect => FrameType == FrameTypes.RoundedRectangle;
+    public bool IsFrameRoundedRect => FrameType == FrameTypes.RoundedRectangleFrame;
 
     public DefaultSettingsSupportsNumberOfRowsBaseModel Model
     {

@@ -418,7 +418,7 @@ public partial class PatchPanelSetupView : LabelSetupViewBase
         }
         else
         {
-            return $"{partInfo.LabelPagePrintableWidth.InchesToUnitOfMeasurementString(includeUnits: false)} x {BelneNor.ExtensionMethods.StringExtensions.Localize("PartFamily_Continuous")}";
+            return $"{partInfo.LabelPagePrintableWidth.InchesToUnitOfMeasurementString(includeUnitOfMeasureSpecifier: false)} x {BelneNor.ExtensionMethods.StringExtensions.Localize("PartFamily_Continuous")}";
         }
     }
 

@@ -5,12 +5,14 @@ using BelneNor.Controls;
 using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
 using BelneNor.Models;
+using AppDefaults = BelneNor.Models.AppDefaults;
 using BelneNor.Models.Safety_App_Undo_Commands;
 using BelneNor.Pages;
 using BelneNor.ViewModels;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Layouts;
 using PE.LabelEditor.Mobile;
 using PE.MonitoringEngine;
 using CymeNia.Logging;
@@ -170,7 +172,7 @@ namespace BelneNor.PartialViews.LabelSetupViews
             {
                 // Continuous supplies have no fixed length, so only the printable width is shown,
                 // e.g. "2 x Continuous".
-                var continuousWidth = currentPart.LabelPagePrintableWidth.InchesToUnitOfMeasurementString(labelSpecUom: 3, maximumDigitsAfterDecimal: 2,  includeUom: false, roundValueForDisplay: true);
+                var continuousWidth = currentPart.LabelPagePrintableWidth.InchesToUnitOfMeasurementString(3, 2, includeUnitOfMeasureSpecifier: false);
                 return $"{continuousWidth} x {"PartFamily_Continuous".Localize()}";
             }
             else

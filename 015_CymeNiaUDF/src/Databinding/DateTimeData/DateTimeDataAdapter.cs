@@ -39,6 +39,11 @@ namespace CymeNia.UDF.Databinding.DateTimeData
         /// </summary>
         public bool UseCustomDateTimeValue { get; set; }
 
+        /// <summary>
+        /// Set when the user wrote the format rather than picking one of the standard ones.
+        /// </summary>
+        public bool UseCustomFormat { get; set; }
+
         public IEnumerable<DataSourceTableMetadata> GetTablesInformation(UdfDataScheme scheme)
         {
             return new[] { CreateTableInfo() };
@@ -83,7 +88,8 @@ namespace CymeNia.UDF.Databinding.DateTimeData
             {
                 Expression = Expression?.Clone(),
                 DateTimeValue = DateTimeValue,
-                UseCustomDateTimeValue = UseCustomDateTimeValue
+                UseCustomDateTimeValue = UseCustomDateTimeValue,
+                UseCustomFormat = UseCustomFormat
             };
             clone.DateTimeIncrements.AddRange(DateTimeIncrements.Select(i => new DateTimeIncrement(i.Unit, i.Value)));
             return clone;

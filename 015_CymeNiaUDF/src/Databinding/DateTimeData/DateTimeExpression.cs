@@ -24,6 +24,25 @@ namespace CymeNia.UDF.Databinding.DateTimeData
             get { return string.Concat(Tokens.Select(t => t.Value)); }
         }
 
+        /// <summary>
+        /// The format the expression is written in: its tokens' texts (commands and literals) one
+        /// after the other.
+        /// </summary>
+        public string Format
+        {
+            get { return string.Concat(Tokens.Select(t => t.Text)); }
+        }
+
+        /// <summary>
+        /// Whether the other expression is written with the same tokens, in the same order, whatever
+        /// dates its commands hold.
+        /// </summary>
+        public bool CommandsEqual(DateTimeExpression other)
+        {
+            return other != null &&
+                   Tokens.Select(t => (t.TypeId, t.Text)).SequenceEqual(other.Tokens.Select(t => (t.TypeId, t.Text)));
+        }
+
         public void AddToken(DateTimeToken token)
         {
             Tokens.Add(token);
