@@ -19,13 +19,8 @@ using Microsoft.Maui.Controls.Shapes;
 using PE.LabelEditor.Mobile.Messages;
 using CommunityToolkit.Mvvm.Messaging;
 using PE.LabelEditor.Mobile.ExtensionMethods;
-using BelneNor.Models.AppDefaults.Helpers;
 using CommunityToolkit.Mvvm.Input;
-using BelneNor.Models.AppDefaults.Helpers;
-using OrientationChange = BelneNor.Models.AppDefaults.Helpers.LastUsedOrientationAppSettingsManager.OrientationChange;
 using Microsoft.Maui.Devices;
-using UPK.Core.Enums;
-using SaveState = BelneNor.Enums.SaveState;
 using BelneNor.BaseClasses;
 using AsyncAwaitBestPractices;
 
@@ -255,7 +250,7 @@ public partial class EditorPage : BaseContentPage
                     if (labelPartInfo.IsContinuous)
                     {
                         //If we are dont printing the trailer then Preview will run twice. first to the max, second for the trailer trim. from the max Length
-                        var totalRunsThroughPrintHeadForThePrintpass = AppSettings.DontPrintTrailerKey || labelSetupView.Model is { IsWiremarkMode: true, Orientation: LabelOutputOrientation.Horizontal }
+                        var totalRunsThroughPrintHeadForThePrintpass = AppSettings.DontPrintTrailerKey || labelSetupView.Model is { IsWiremarkMode: true, Orientation: LabelOutputOrientation.Landscape }
                             ? 1
                             : 2;
 
@@ -316,7 +311,7 @@ public partial class EditorPage : BaseContentPage
 
             //If we are dont printing the trailer then Preview will run twice. first to the max, second for the trailer trim. from the max Length
             LabelDesignFile.Instance.PartInfo.DontPrintTrailer = AppSettings.DontPrintTrailerKey ||
-                                                                 labelSetupView.Model is { IsWiremarkMode: true, Orientation: LabelOutputOrientation.Horizontal };
+                                                                 labelSetupView.Model is { IsWiremarkMode: true, Orientation: LabelOutputOrientation.Landscape };
             
             if (CurrentSettingsModel.Orientation != labelSetupView.Model.Orientation)
             {
@@ -358,7 +353,7 @@ public partial class EditorPage : BaseContentPage
                 // Vertical output maps to landscape pages and horizontal output maps to portrait
                 // pages.
                 foreach (var pageRegion in LabelDesignFile.Instance.UdfDesign.TemplateRegions)
-                    pageRegion.PageProperties.PageOrientation = CurrentSettingsModel.Orientation == LabelOutputOrientation.Vertical ? PageOrientation.Landscape : PageOrientation.Portrait;
+                    pageRegion.PageProperties.PageOrientation = CurrentSettingsModel.Orientation == LabelOutputOrientation.Portrait ? PageOrientation.Landscape : PageOrientation.Portrait;
 
                 // The label is refreshed and checked for bounds only when the preprinted image was
                 // actually updated.
@@ -434,7 +429,7 @@ public partial class EditorPage : BaseContentPage
 
                     // A failed connection does not show the manual-connect alert here. The message
                     // popup below reports the failure instead.
-                    var printerConnected = await PrinterConnectionHelper.ConnectToPrinter(null, showAlertToConnectManually: false);
+                    var printerConnected = await PrinterConnectionHelper.ConnectToPrinter(null, showPopupOnFailure: false);
 
                     //trigger property change (when the connection property is true, print button should be shown)
                     OnPropertyChanged(nameof(CanPrint));

@@ -8,22 +8,15 @@ using BelneNor.Models.AppDefaults;
 using BelneNor.PartialViews;
 using BelneNor.Services;
 using BelneNor.ViewModels;
-using GraphicManager.Objects;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Handlers;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Media;
 using Microsoft.Maui.Storage;
 using PE.LabelProperties;
-using PE.LabelProperties.MountingTemplate;
 using System.Runtime.CompilerServices;
-using PE.PrinterServices.Models;
-using PE.MonitoringEngine.Models;
 using PE.MonitoringEngine;
-using PE.LabelPartsDb;
 using PE.LabelEditor;
-using LabelOptionManager;
-using VisualManager;
 using System.IO;
 using CymeNia.Logging;
 using CloudFileProvider.ServiceProxy.RequestObjects;
@@ -36,6 +29,7 @@ using CloudFileProvider.ServiceProxy;
 using BelneNor.Pages;
 using CymeNia.Common;
 using static CymeNia.Common.DI;
+using AppDefaults = BelneNor.Models.AppDefaults;
 
 namespace BelneNor.Pages
 {

@@ -7,7 +7,6 @@ using BelneNor.Enumeration;
 using BelneNor.Helpers;
 using BelneNor.Messages;
 using BelneNor.Models;
-using BelneNor.Services.Interfaces;
 using BelneNor.ViewModels;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Layouts;
@@ -16,13 +15,13 @@ using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Messages;
 using PE.LabelEditor.Mobile.Shapes;
 using PE.LabelProperties;
-using PE.LabelProperties.Models;
 using CymeNia.Common;
 using CymeNia.UDF;
 using System.Diagnostics;
 using System.Windows.Input;
 using BelneNor.Common.DataStorage;
 using Microsoft.Maui.Platform;
+using AppDefaults = BelneNor.Models.AppDefaults;
 
 namespace BelneNor.Pages
 {

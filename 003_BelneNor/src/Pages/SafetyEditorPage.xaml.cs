@@ -11,7 +11,6 @@ using AsyncAwaitBestPractices.MVVM;
 using BelneNor.BaseClasses;
 using BelneNor.Controls;
 using BelneNor.Helpers;
-using BelneNor.LabelValidation;
 using BelneNor.Models;
 using BelneNor.PartialViews;
 using BelneNor.PartialViews.LabelSetupViews;
@@ -30,6 +29,11 @@ using CymeNia.UDF;
 using SharedCommonUtilities;
 using AppDefaults = BelneNor.Models.AppDefaults;
 using Colors = Microsoft.Maui.Graphics.Colors;
+using Color = System.Drawing.Color;
+using Label = Microsoft.Maui.Controls.Label;
+using RenderOverride = PE.Renderers.RenderOverride;
+using LabelPartsDB = CymeNia.LabelPartsDB;
+using BelneNor.Enumeration;
 
 namespace BelneNor.Pages;
 
@@ -330,7 +334,7 @@ public partial class SafetyEditorPage : BaseContentPage
         PrinterStatusIconInstance.IconTapped = new AsyncCommand(ExpandPrinterStatusView,
             onException: ex => ProxyLogger.Instance.Error(GetType(), ex, $"Error occurred while attempting to show the printer status view."));
 
-        if (AppSettings.LabelSaveSetting == LabelSaveSettings.Automatic)
+        if (AppSettings.LabelSaveSetting == SaveSettingEnum.SaveSetting_Always)
         {
             // Only in automatic save mode: the UI dispatcher calls PerformFileSaveOnTimer every 5
             // seconds, and the timer keeps running for as long as that method returns true, which

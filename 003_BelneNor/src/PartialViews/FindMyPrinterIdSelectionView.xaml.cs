@@ -1,8 +1,8 @@
+using static BelneNor.Common;
 using System;
 using System.Windows.Input;
 using AsyncAwaitBestPractices.MVVM;
 using CommunityToolkit.Maui.Views;
-using BelneNor.Common;
 using BelneNor.ViewModels;
 using Microsoft.Maui.Layouts;
 using CymeNia.Common;

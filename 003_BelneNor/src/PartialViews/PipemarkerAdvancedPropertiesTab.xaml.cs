@@ -1,3 +1,4 @@
+using static BelneNor.Common;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -11,7 +12,6 @@ using Microsoft.Maui.Controls.Xaml;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.Logging;
 using BelneNor.BaseClasses;
-using BelneNor.Common;
 using BelneNor.ExtensionMethods;
 using BelneNor.Models;
 using BelneNor.ViewModels;

@@ -1,8 +1,8 @@
-using Common;
+using static BelneNor.Common;
+using static BelneNor.ViewModels.SequenceData;
 using BelneNor.BaseClasses;
 using BelneNor.ExtensionMethods;
 using BelneNor.ViewModels;
-using BelneNor.ViewModels.SequenceData;
 using Microsoft.Maui.ApplicationModel;
 using CymeNia.UDF.Enumerations;
 

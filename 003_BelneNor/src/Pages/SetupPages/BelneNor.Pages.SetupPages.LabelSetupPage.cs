@@ -1,9 +1,9 @@
 using System.Windows.Input;
-using BuildUDF;
 using BelneNor.Models;
 using BelneNor.PartialViews.LabelSetupViews;
 using BelneNor.ExtensionMethods;
 using Microsoft.Maui.Controls.Xaml;
+using AppDefaults = BelneNor.Models.AppDefaults;
 
 namespace BelneNor.Pages.SetupPages;
 
