@@ -1,3 +1,4 @@
+using AsyncAwaitBestPractices;
 using AsyncAwaitBestPractices.MVVM;
 using BelneNor.Helpers;
 using BelneNor.Pages;

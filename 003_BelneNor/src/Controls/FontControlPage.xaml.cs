@@ -29,6 +29,7 @@ using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
 using PE.Fonts;
+using FontFile = PE.Fonts.FontFile;
 using CymeNia.Logging;
 using Application = Microsoft.Maui.Controls.Application;
 using Color = Microsoft.Maui.Graphics.Color;
@@ -155,9 +156,9 @@ public partial class FontControlPage : BaseContentPage
 		};
 
 		var substituteFontTemplate = new DataTemplate(typeof(SubstituteFontViewCell));
-		substituteFontTemplate.SetBinding(SubstituteFontViewCell.FontNameAndStatusProperty, nameof(SubstitutionFontMap.FontNameAndStatus));
-		substituteFontTemplate.SetBinding(SubstituteFontViewCell.SubstituteTextProperty, nameof(SubstitutionFontMap.SubstituteText));
-		substituteFontTemplate.SetBinding(SubstituteFontViewCell.SubstitutedFontNameProperty, nameof(SubstitutionFontMap.SubstitutedFontName));
+		substituteFontTemplate.SetBinding(SubstituteFontViewCell.FontNameAndStatusProperty, nameof(FontListItem.FontNameAndStatus));
+		substituteFontTemplate.SetBinding(SubstituteFontViewCell.SubstituteTextProperty, nameof(FontListItem.SubstituteText));
+		substituteFontTemplate.SetBinding(SubstituteFontViewCell.SubstitutedFontNameProperty, nameof(FontListItem.SubstitutedFontName));
 
 		FabButton.IsVisible = false;
 

@@ -1,4 +1,5 @@
 using System.Windows.Input;
+using Microsoft.Maui.Layouts;
 using BelneNor.ExtensionMethods;
 using BelneNor.Models;
 
@@ -159,16 +160,16 @@ public partial class PipemarkerListViewItemControl : AbsoluteLayout
 
         double copiesBadgeDimension = CopiesBadgeBorder.HeightRequest;
 
-        SetLayoutFlags(CopiesBadgeBorder, AbsoluteLayoutFlags.None);
+        AbsoluteLayout.SetLayoutFlags(CopiesBadgeBorder, AbsoluteLayoutFlags.None);
         // The badge is vertically centred on the item's height, e.g. a 30-unit badge in a 50-unit
         // row is placed at y = (50 - 30) / 2 = 10.
-        SetLayoutBounds(CopiesBadgeBorder, new Rect(0, (height - copiesBadgeDimension) / 2, copiesBadgeDimension, copiesBadgeDimension));
+        AbsoluteLayout.SetLayoutBounds(CopiesBadgeBorder, new Rect(0, (height - copiesBadgeDimension) / 2, copiesBadgeDimension, copiesBadgeDimension));
         
-        SetLayoutFlags(_arrowAndPipePreviewControlBase, AbsoluteLayoutFlags.None);
+        AbsoluteLayout.SetLayoutFlags(_arrowAndPipePreviewControlBase, AbsoluteLayoutFlags.None);
         // The preview is shifted right by half the badge width (15 for a 30-unit badge), so the
         // badge overlaps its left edge, and the preview keeps its own requested size rather than
         // the allocated one.
-        SetLayoutBounds(_arrowAndPipePreviewControlBase, new Rect(copiesBadgeDimension / 2, 0, _arrowAndPipePreviewControlBase.WidthRequest, _arrowAndPipePreviewControlBase.HeightRequest));
+        AbsoluteLayout.SetLayoutBounds(_arrowAndPipePreviewControlBase, new Rect(copiesBadgeDimension / 2, 0, _arrowAndPipePreviewControlBase.WidthRequest, _arrowAndPipePreviewControlBase.HeightRequest));
     }
 
     #endregion

@@ -73,6 +73,8 @@ public class RulerControl : SKCanvasView
     }
     SKPaint? _tickPaint;
     SKPaint? _tickNumberPaint;
+    // The numbers' text: 40 high, centred on their tick, with subpixel positioning.
+    readonly SKFont _tickNumberFont = new SKFont { Size = 40, Subpixel = true };
     // We need to cache the paints because they are expensive to create
     // and this lets us recreate them if the tick color changes
     SKPaint? TickPaint
@@ -111,9 +113,6 @@ public class RulerControl : SKCanvasView
             {
                 Color = TickColor.ToSKColor(),
                 IsAntialias = true,
-                TextAlign = SKTextAlign.Center,
-                TextSize = 40,
-                SubpixelText = true,
             };
             return _tickNumberPaint;
         }
@@ -230,7 +229,7 @@ public class RulerControl : SKCanvasView
                         // Millimetre labels count steps, so the label 10 sits at 10 mm.
                         measurement = ((float)i).ToString(System.Globalization.CultureInfo.CurrentCulture);
                     }
-                    canvas.DrawText(measurement, (float)offset, info.Height * 0.33f, tickNumberPaint);
+                    canvas.DrawText(measurement, (float)offset, info.Height * 0.33f, SKTextAlign.Center, _tickNumberFont, tickNumberPaint);
                 }
                 else
                 {
@@ -264,7 +263,7 @@ public class RulerControl : SKCanvasView
                     // ruler, and the opposite rotation after drawing restores the canvas for the
                     // following ticks.
                     canvas.RotateDegrees(-90, info.Width * 0.33f, (float)offset);
-                    canvas.DrawText(measurement, info.Width * 0.33f, (float)offset, tickNumberPaint);
+                    canvas.DrawText(measurement, info.Width * 0.33f, (float)offset, SKTextAlign.Center, _tickNumberFont, tickNumberPaint);
                     canvas.RotateDegrees(90, info.Width * 0.33f, (float)offset);
                 }
                 else

@@ -4,6 +4,7 @@ using BelneNor.Models.AppDefaults;
 using Microsoft.Maui.Controls.Xaml;
 using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.Enums;
+using PE.LabelEditor.Mobile.ExtensionMethods;
 using PE.LabelEditor.Mobile.Object_Creation_Helper_Classes;
 using CymeNia.Common.ExtensionMethods;
 using CymeNia.LabelPartsDB;
@@ -178,14 +179,14 @@ public partial class ViewPartWithDimensions : ContentView
 					ProxyLogger.Instance.Error(GetType(),
 						ex,
 						"Error when setting font size.",
-						source: System.Reflection.MethodBase.GetCurrentMethod()?.Name);
+						memberName: System.Reflection.MethodBase.GetCurrentMethod()?.Name);
 				}
 				defaultProperties.FontProperties.FontFamily = AppSettings.SavedFontName;
 				if (settingsModel is DefaultSettingsCableWrapSleeveModel or DefaultSettingsCustomModel)
 				{
 					// Use labelPartInfo.IsContinuous rather than `settingsModel.IsContinuous` since the settings
 					// models have an incorrect default value for the `IsContinuous` property
-					if (labelPartInfo.IsContinuous && labelPartInfo.OutputOrientation == LabelOutputOrientation.Horizontal && settingsModel.FitToContent)
+					if (labelPartInfo.IsContinuous && labelPartInfo.OutputOrientation == LabelOutputOrientation.Landscape && settingsModel.FitToContent)
 					{
 						defaultProperties.RichTextProperties.AutoFit = false;
 					}
@@ -219,7 +220,7 @@ public partial class ViewPartWithDimensions : ContentView
 		// differs from the part.
 		ShowRightDimension = false;
 
-		if (partInfo.OutputOrientation == LabelOutputOrientation.Vertical)
+		if (partInfo.OutputOrientation == LabelOutputOrientation.Portrait)
 		{
 			PartHeightDimension = partHeightInInches.InchesToUnitOfMeasurementString();
 			PartWidthDimension = partWidthInInches.InchesToUnitOfMeasurementString();
@@ -263,7 +264,7 @@ public partial class ViewPartWithDimensions : ContentView
 		if (partInfo.IsPrePrinted && design.TemplateRegions.FirstOrDefault() == null)
 		{
 			var design2 = UdfObjectCreationHelper.CreateNewDesign(partInfo, PrePrintImageHelper.GetPrePrintImageFullPath(settingsModel.YNumber));
-			var prePrintRegion = design2.TemplateRegions.FirstOrDefault()?.Clone();
+			var prePrintRegion = design2.TemplateRegions.FirstOrDefault()?.Clone(true);
 
 			if (prePrintRegion != null)
 			{
@@ -315,7 +316,7 @@ public partial class ViewPartWithDimensions : ContentView
 					partInfo.MulitColumnDimensionWidth.PartDimensionInInches().InchesToScreenDots(),
 					partInfo.LabelPageLength.InchesToScreenDots());
 			}
-			EditorControlInstance.ZoomToFit(ZoomType.FitAsPossible, size, 4);
+			EditorControlInstance.ZoomToFit(ZoomType.Both, size, 4);
 			EditorControlInstance.PanToUpperLeftCorner();
 
 			// A Content.Width of -1 means the content has no measured size yet. Resizing then
@@ -373,7 +374,7 @@ public partial class ViewPartWithDimensions : ContentView
 
 				partInfo.AdjustLabelPosition(ref position);
 
-				if (partInfo.OutputOrientation == LabelOutputOrientation.Horizontal)
+				if (partInfo.OutputOrientation == LabelOutputOrientation.Landscape)
 				{
 					_zoneHeight = position.width / 10000d;
 					ZoneHeightDimension = _zoneHeight.InchesToUnitOfMeasurementString();
@@ -411,7 +412,7 @@ public partial class ViewPartWithDimensions : ContentView
 			{
 				if (zone != null)
 				{
-					if (partInfo.OutputOrientation == LabelOutputOrientation.Horizontal)
+					if (partInfo.OutputOrientation == LabelOutputOrientation.Landscape)
 					{
 						_zoneHeight = zone.Width / 10000d;
 						_zoneHeight = (_zoneHeight * _labelHeight) / (partInfo.Width / 10000d);
@@ -500,7 +501,7 @@ public partial class ViewPartWithDimensions : ContentView
 				GetType(),
 				ex,
 				$"Error when trying to show view part dimensions for part {partInfo.Name}.",
-				source: System.Reflection.MethodBase.GetCurrentMethod()?.Name);
+				memberName: System.Reflection.MethodBase.GetCurrentMethod()?.Name);
 		}
 	}
 
@@ -584,7 +585,7 @@ public partial class ViewPartWithDimensions : ContentView
 				GetType(),
 				ex,
 				"Error when calculating view part dimensions ",
-				source: System.Reflection.MethodBase.GetCurrentMethod()?.Name);
+				memberName: System.Reflection.MethodBase.GetCurrentMethod()?.Name);
 		}
 	}
 }

@@ -16,16 +16,16 @@ namespace BelneNor.ViewModels
                 // new enum members, falls to the generic barcode icon.
                 switch (BarcodeType)
                 {
-                    case BarcodeType.QRCode: return ImageSource.FromFile("ic_qrcode.png");
+                    case BarcodeType.QR: return ImageSource.FromFile("ic_qrcode.png");
                     case BarcodeType.DataMatrix:
-                    case BarcodeType.DataMatrixIso:
+                    case BarcodeType.GS1DataMatrix:
                         return ImageSource.FromFile("ic_data_matrix.png");
 
                     case BarcodeType.PDF417:
-                    case BarcodeType.Pdf417Iso:
+                    case BarcodeType.MicroPDF417:
                         return ImageSource.FromFile("ic_pdf417.png");
 
-                    case BarcodeType.Azec:
+                    case BarcodeType.Aztec:
                         return ImageSource.FromFile("ic_aztec.png");
 
                     default:

@@ -39,7 +39,7 @@ public class CustomLengthViewModel : PopupMessageViewModel
         ShowInsignificantZeros = showInsignificantZeros;
 		// The starting value is stored in inches but shown in the current unit with three
 		// decimals.
-		CustomLength = customLength.InchesToUnitOfMeasurementString(decimalPlaces: 3, showInsignificantZeros:ShowInsignificantZeros);
+		CustomLength = customLength.InchesToUnitOfMeasurementString(numberOfDigitsAfterDecimalForInches: 3, showInsignificantZeros:ShowInsignificantZeros);
 
 		OkCommand = new Command(OKButton_OnClicked);
 		CancelCommand = new Command(() =>
@@ -79,7 +79,7 @@ public class CustomLengthViewModel : PopupMessageViewModel
             // The bound is rounded to three places, away from zero, before it is shown in the
             // current unit.
             double minValueRounded = Math.Round(MinimumAllowedValueInInches, 3, MidpointRounding.AwayFromZero);
-            CustomLength = minValueRounded.InchesToUnitOfMeasurementString(decimalPlaces: 3, showInsignificantZeros:ShowInsignificantZeros);
+            CustomLength = minValueRounded.InchesToUnitOfMeasurementString(numberOfDigitsAfterDecimalForInches: 3, showInsignificantZeros:ShowInsignificantZeros);
             return;
         }
 
@@ -93,7 +93,7 @@ public class CustomLengthViewModel : PopupMessageViewModel
             var maxValueRounded = MaximumAllowedValueInInches.RoundDown(3);
             // With a maximum of 65.04172639, RoundDown gives 65.041, so the displayed value never
             // exceeds the maximum.
-            CustomLength = maxValueRounded.InchesToUnitOfMeasurementString(decimalPlaces: 3, showInsignificantZeros:ShowInsignificantZeros);
+            CustomLength = maxValueRounded.InchesToUnitOfMeasurementString(numberOfDigitsAfterDecimalForInches: 3, showInsignificantZeros:ShowInsignificantZeros);
             return;
         }
         // The saved value is always in inches, whichever unit the user typed in.

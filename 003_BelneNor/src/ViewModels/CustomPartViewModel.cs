@@ -406,10 +406,10 @@ namespace BelneNor.ViewModels
             if (CustomDb.Parts.Any(e => e.Name == newName))
             {
                 await Common.CustomNavigation.OpenPopupMessage("CustomSupplies_RenameSupply".Localize(), string.Format("SaveLabelView_Overwrite".Localize(), newName), null,
-                    okAction: async () =>
+                    acceptAction: async () =>
                     {
                         await RenameCustomPart(SelectedLabelPartInfo);
-                    }, closeOnOk: true);
+                    });
             }
             else
             {

@@ -339,7 +339,7 @@ public class PartSelectionViewModel : ViewModel
 
                 if (piclState != null)
                 {
-                    if (piclState.IsPropertyTrue(BlePiclState.PropertyKey.ReadOnlyMedia))
+                    if (piclState.IsPropertyTrue(BlePiclState.PropertyKey.MediaIsInvalid))
                     {
                         // On BLE printers that report read-only media, the loaded part is cleared.
                         // The Loaded tab then stays but lists no part.

@@ -16,6 +16,7 @@ using BelneNor.Data;
 using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
 using BelneNor.Models;
+using AppDefaults = BelneNor.Models.AppDefaults;
 using BelneNor.PlatformDependencies;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
@@ -36,6 +37,8 @@ using CymeNia.UDF;
 using Region = CymeNia.UDF.Region;
 using Color = Microsoft.Maui.Graphics.Color;
 using PE.UDF.Enumerations;
+using TextAlignment = PE.UDF.Enumerations.TextAlignment;
+using VerticalAlignment = PE.UDF.Enumerations.VerticalAlignment;
 using PE.MonitoringEngine;
 
 namespace BelneNor.ViewModels
@@ -367,12 +370,12 @@ namespace BelneNor.ViewModels
                     };
                 }
 
-                printOptions.CopiesToPrint = CopiesToPrint.Label;
+                printOptions.CopiesToPrint = CopiesToPrint.UserLabelCopies;
                 printOptions.EndOfJobCutOption = CutOption;
 
                 // For a range or selection, each range gets the copy count from the bound options.
                 // Print All uses only LabelCopies.
-                if (printOptions.LabelsToPrint != LabelsToPrint.All)
+                if (printOptions.LabelsToPrint != LabelsToPrint.AllLabels)
                 {
                     foreach (var printRange in printOptions.PrintRanges)
                     {
@@ -458,7 +461,7 @@ namespace BelneNor.ViewModels
                                 // A job succeeds only if the printer accepted it and reported it
                                 // complete. Anything else becomes an exception, with the error
                                 // detail or "Unknown".
-                                bool success = apolloOperation.WasAccepted == true && apolloOperation.JobStatus == PrintJobOperation.PrintJobStatus.Complete;
+                                bool success = apolloOperation.WasAccepted == true && apolloOperation.JobStatus == PrintJobOperation.PrintJobStatus.PrintedOk;
                                 printResult = new PrintToPrinterResult(
                                     success,
                                     success ? null : new ApolloPrintException($"Print Job Error:{(apolloOperation.ErrorDetail.HasValue ? apolloOperation.ErrorDetail.Value.ToString() : "Unknown")}", apolloOperation));
@@ -569,7 +572,7 @@ namespace BelneNor.ViewModels
                         var piclSvc = PrinterConnectionHelper.PiclBmpServiceInstance;
                         // The serial number is read from the PICL/BMP service only when it holds a
                         // print connection or the printer uses BLE.
-                        if (piclSvc.ServiceState == SessionState.PrintConnected || printerInfo.IsBlePrinter())
+                        if (piclSvc.ServiceState == SessionState.FullyConnected || printerInfo.IsBlePrinter())
                         {
                             // If we are BLE or have an established BMP or PICL connection, attempt to log the serial number.
                             string printerSerialNumber = piclSvc.PrinterSerialNumber;
@@ -625,12 +628,12 @@ namespace BelneNor.ViewModels
                         Common.Analytics?.LogEvent("Printing", "Print Position Offset", offset);
                     }
 
-                    if (printOptions.LabelsToPrint == LabelsToPrint.Range && printOptions.PrintRanges.Any())
+                    if (printOptions.LabelsToPrint == LabelsToPrint.Ranges && printOptions.PrintRanges.Any())
                     {
                         var printRange = $"Print Range: {printOptions.PrintRanges[0].StartLabel} - {printOptions.PrintRanges[0].EndLabel}, Out of: {printRegion.LabelContents.Count}";
                         Common.Analytics?.LogEvent("Printing", "Print Range", printRange);
                     }
-                    else if (printOptions.LabelsToPrint == LabelsToPrint.Selection && printOptions.PrintRanges.Any())
+                    else if (printOptions.LabelsToPrint == LabelsToPrint.SelectedLabels && printOptions.PrintRanges.Any())
                     {
                         var printRange = "Print Selection: " + printOptions.PrintRangeString + ", Out of: " + printRegion.LabelContents.Count.ToString();
                         Common.Analytics?.LogEvent("Printing", "Print Selection", printRange);
@@ -959,9 +962,9 @@ namespace BelneNor.ViewModels
             foreach (var groupEntity in firstLabel.LabelEntities)
             {
                 if ((groupEntity is RectangleEntity &&
-                     groupEntity.Name.Equals(FrameTypes.Rectangle.ToString()))
+                     groupEntity.Name.Equals(FrameTypes.RectangleFrame.ToString()))
                     || (groupEntity is PolyPolyLineEntity &&
-                        groupEntity.Name.Equals(FrameTypes.Continuous.ToString()))
+                        groupEntity.Name.Equals(FrameTypes.RoundedRectangleFrame.ToString()))
                     || (groupEntity is GroupEntity group &&
                         group.Name.Contains("Border")))
                 {
@@ -1000,7 +1003,7 @@ namespace BelneNor.ViewModels
 
             // Define pages count according to the type of print
             IEnumerable<int> labelNumbers;
-            if (printOptions.LabelsToPrint == LabelsToPrint.All)
+            if (printOptions.LabelsToPrint == LabelsToPrint.AllLabels)
             {
                 // if print all, then add all pages to the count
                 labelNumbers = labelContentCollection.Select(lc => lc.LabelNumber + 1);
@@ -1159,7 +1162,7 @@ namespace BelneNor.ViewModels
             bool alignTop = richTextLines
                             .Any(e => e.VerticalTextAlignment == VerticalAlignment.Top);
             bool alignMiddle = richTextLines
-                               .Any(e => e.VerticalTextAlignment == VerticalAlignment.Middle);
+                               .Any(e => e.VerticalTextAlignment == VerticalAlignment.Center);
             bool alignBottom = richTextLines
                                .Any(e => e.VerticalTextAlignment == VerticalAlignment.Bottom);
             bool lineMode = false;

@@ -3,6 +3,7 @@ using AsyncAwaitBestPractices.MVVM;
 using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
 using BelneNor.Models;
+using AppDefaults = BelneNor.Models.AppDefaults;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
@@ -994,20 +995,20 @@ public class PrinterStatusViewModel : ViewModel
         var printerStatus = new PrinterStatusDetailsModel();
         switch (e)
         {
-            case MonitoringEngineState.BleConnecting:
-            case MonitoringEngineState.BlePiclInitializing:
+            case MonitoringEngineState.Looking:
+            case MonitoringEngineState.Connecting:
                 printerStatus.CurrentStatus = PrinterStatusDetailsModel.PrinterStatus.Connecting;
                 printerStatus.MessageTitle = "PrinterStatus_Connecting".Localize();
                 break;
-            case MonitoringEngineState.BlePiclInitialized:
+            case MonitoringEngineState.Connected:
                 printerStatus.CurrentStatus = PrinterStatusDetailsModel.PrinterStatus.Connected;
                 printerStatus.MessageTitle = "PrinterStatus_Initialized".Localize();
                 printerStatus.Message = "PrinterStatus_Initialized_Description".Localize();
                 break;
-            case MonitoringEngineState.BleConnectionAborted:
-            case MonitoringEngineState.BleConnectionLostUnexpectedly:
-            case MonitoringEngineState.BleGattDisconnected:
-            case MonitoringEngineState.BlePiclInitializationFailed:
+            case MonitoringEngineState.Disconnecting:
+            case MonitoringEngineState.MonitoringStoppedOwnedBySomeoneElse:
+            case MonitoringEngineState.MonitoringStoppedLostOwnership:
+            case MonitoringEngineState.MonitoringStopped:
                 printerStatus.CurrentStatus = PrinterStatusDetailsModel.PrinterStatus.Disconnected;
                 printerStatus.MessageTitle = "PrinterStatus_Disconnected".Localize();
                 break;
@@ -1049,12 +1050,12 @@ public class PrinterStatusViewModel : ViewModel
             }
             else
             {
-                if (sessionState == SessionState.Connecting || sessionState == SessionState.StartingSession)
+                if (sessionState == SessionState.Connecting || sessionState == SessionState.Connected)
                 {
                     printerStatus.CurrentStatus = PrinterStatusDetailsModel.PrinterStatus.Connecting;
                     printerStatus.MessageTitle = "PrinterStatus_Connecting".Localize();
                 }
-                else if (sessionState == SessionState.Disconnected || sessionState == SessionState.ConnectionFailed || sessionState == SessionState.StartingSessionFailed || sessionState == SessionState.Unknown)
+                else if (sessionState == SessionState.Disconnected || sessionState == SessionState.Disconnecting || sessionState == SessionState.ReadyToConnect)
                 {
                     printerStatus.CurrentStatus = PrinterStatusDetailsModel.PrinterStatus.Disconnected;
                     printerStatus.MessageTitle = "PrinterStatus_Disconnected".Localize();
@@ -1286,25 +1287,25 @@ public class PrinterStatusViewModel : ViewModel
             
             switch (exception.PrintJobOperation.ErrorDetail)
             {
-                case PrintJobOperation.PrintJobErrorDetail.CutterJammed:
+                case PrintJobOperation.PrintJobErrorDetail.CutError:
                     await Common.CustomNavigation.OpenPopupMessage("Print_Error".Localize(), "PrinterStatus_CutterJammed_Remedy".Localize());
                     break;
-                case PrintJobOperation.PrintJobErrorDetail.InvalidMedia:
+                case PrintJobOperation.PrintJobErrorDetail.MediaIsInvalid:
                     await Common.CustomNavigation.OpenPopupMessage("Print_Error".Localize(), "PrinterStatus_InvalidMedia_Remedy".Localize());
                     break;
                 case PrintJobOperation.PrintJobErrorDetail.SubstrateRemainingOut:
                     await Common.CustomNavigation.OpenPopupMessage("Print_Error".Localize(), "PrinterStatus_SubstrateRemainingOut_Description".Localize());
                     break;
-                case PrintJobOperation.PrintJobErrorDetail.BatteryLevelTooLow:
+                case PrintJobOperation.PrintJobErrorDetail.LowPowerError:
                     await Common.CustomNavigation.OpenPopupMessage("Print_Error".Localize(), "PrinterStatus_LowPower_Description".Localize());
                     break;
                 case PrintJobOperation.PrintJobErrorDetail.PrintJobTooLarge:
                     await Common.CustomNavigation.OpenPopupMessage("Print_Error".Localize(), "PrintOptions_PrintJobTooLarge".Localize());
                     break;
-                case PrintJobOperation.PrintJobErrorDetail.LeadingEdgeDetectionFailure:
+                case PrintJobOperation.PrintJobErrorDetail.LeadingEdge:
                     await Common.CustomNavigation.OpenPopupMessage("Print_Error".Localize(), "PrinterStatus_LeadingEdge_Description".Localize());
                     break;
-                case PrintJobOperation.PrintJobErrorDetail.SubstrateStallDetected:
+                case PrintJobOperation.PrintJobErrorDetail.SubstrateStall:
                     await Common.CustomNavigation.OpenPopupMessage("Print_Error".Localize(), "PrinterStatus_SubstrateStall_Description".Localize());
                     break;
                 default:
@@ -1330,12 +1331,12 @@ public class PrinterStatusViewModel : ViewModel
         var monitoringEngineState = BleMonitoringEngine.GetMonitoringEngineState();
         switch (monitoringEngineState)
         {
-            case MonitoringEngineState.BleConnecting:
-            case MonitoringEngineState.BlePiclInitializing:
+            case MonitoringEngineState.Looking:
+            case MonitoringEngineState.Connecting:
                 printerStatus.CurrentStatus = PrinterStatusDetailsModel.PrinterStatus.Connecting;
                 printerStatus.MessageTitle = "PrinterStatus_Connecting".Localize();
                 break;
-            case MonitoringEngineState.BlePiclInitialized:
+            case MonitoringEngineState.Connected:
                 printerStatus.CurrentStatus = PrinterStatusDetailsModel.PrinterStatus.Connected;
                 printerStatus.MessageTitle = "PrinterStatus_Initialized".Localize();
                 printerStatus.Message = "PrinterStatus_Initialized_Description".Localize();
@@ -1359,10 +1360,10 @@ public class PrinterStatusViewModel : ViewModel
                 }
 
                 break;
-            case MonitoringEngineState.BleConnectionAborted:
-            case MonitoringEngineState.BleConnectionLostUnexpectedly:
-            case MonitoringEngineState.BleGattDisconnected:
-            case MonitoringEngineState.BlePiclInitializationFailed:
+            case MonitoringEngineState.Disconnecting:
+            case MonitoringEngineState.MonitoringStoppedOwnedBySomeoneElse:
+            case MonitoringEngineState.MonitoringStoppedLostOwnership:
+            case MonitoringEngineState.MonitoringStopped:
                 printerStatus.CurrentStatus = PrinterStatusDetailsModel.PrinterStatus.Disconnected;
                 printerStatus.MessageTitle = "PrinterStatus_Disconnected".Localize();
                 break;
@@ -1497,7 +1498,7 @@ public class PrinterStatusViewModel : ViewModel
                     "CustomSupplyDetectedMessageCaption".Localize(),
                     string.Format("CustomSupplyDetectedMessageText".Localize(), label.Name),
                     "CONTINUE".Localize(),
-                    positiveAction: () =>
+                    acceptAction: () =>
                     {
                         Common.AddUnknownPartAsCustom(label);
                     });
@@ -1616,7 +1617,7 @@ public class PrinterStatusViewModel : ViewModel
 
             // BLE error flags are checked in a fixed priority order, cutter first, and only the
             // first true flag sets the status.
-            if (BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.PrinterCutterStatus))
+            if (BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.CutError))
             {
                 printerStatus.CurrentStatus = PrinterStatusDetailsModel.PrinterStatus.Error;
                 printerStatus.MessageTitle = "PrinterStatus_CutterJammed_Title".Localize();
@@ -1624,7 +1625,7 @@ public class PrinterStatusViewModel : ViewModel
                 printerStatus.RemedyExplanationMessage = "PrinterStatus_CutterJammed_Remedy".Localize();
                 hasError = true;
             }
-            else if (BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.PrinterPaperOut))
+            else if (BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.SubstrateRemainingOut))
             {
                 _validSupply = false;
                 OnPropertyChanged(nameof(ValidSupply));
@@ -1634,7 +1635,7 @@ public class PrinterStatusViewModel : ViewModel
                 printerStatus.RemedyExplanationMessage = "PrinterStatus_SubstrateRemainingOut_Remedy".Localize();
                 hasError = true;
             }
-            else if (BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.PrinterPaperStatus))
+            else if (BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.MediaIsInvalid))
             {
                 hasInvalidMedia = true;
                 _validSupply = false;
@@ -1646,7 +1647,7 @@ public class PrinterStatusViewModel : ViewModel
                 printerStatus.RemedyExplanationMessage = "PrinterStatus_InvalidMedia_Remedy".Localize();
                 hasError = true;
             }
-            else if (BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.PrinterLowPowerModeStatus))
+            else if (BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.LowPowerError))
             {
                 printerStatus.CurrentStatus = PrinterStatusDetailsModel.PrinterStatus.Error;
                 printerStatus.MessageTitle = "PrinterStatus_LowPower_Title".Localize();
@@ -1654,7 +1655,7 @@ public class PrinterStatusViewModel : ViewModel
                 printerStatus.RemedyExplanationMessage = "PrinterStatus_LowPower_Remedy".Localize();
                 hasError = true;
             }
-            else if (BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.PrinterLeadingEdgeDetectionFailure))
+            else if (BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.LeadingEdgeError))
             {
                 printerStatus.CurrentStatus = PrinterStatusDetailsModel.PrinterStatus.Error;
                 printerStatus.MessageTitle = "PrinterStatus_LeadingEdge_Title".Localize();
@@ -1662,7 +1663,7 @@ public class PrinterStatusViewModel : ViewModel
                 printerStatus.RemedyExplanationMessage = "PrinterStatus_LeadingEdge_Remedy".Localize();
                 hasError = true;
             }
-            else if (BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.PrinterPaperStallDetected))
+            else if (BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.SubstrateStallError))
             {
                 printerStatus.CurrentStatus = PrinterStatusDetailsModel.PrinterStatus.Error;
                 printerStatus.MessageTitle = "PrinterStatus_SubstrateStall_Title".Localize();
@@ -1670,7 +1671,7 @@ public class PrinterStatusViewModel : ViewModel
                 printerStatus.RemedyExplanationMessage = "PrinterStatus_SubstrateStall_Remedy".Localize();
                 hasError = true;
             }
-            else if (BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.PrinterHeadLatchOpen))
+            else if (BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.HeadOpenError))
             {
                 printerStatus.CurrentStatus = PrinterStatusDetailsModel.PrinterStatus.Error;
                 printerStatus.MessageTitle = "PrinterStatus_HeadOpen_ErrorTitle".Localize();
@@ -1678,7 +1679,7 @@ public class PrinterStatusViewModel : ViewModel
                 printerStatus.RemedyExplanationMessage = "PrinterStatus_HeadOpen_ErrorRemedy".Localize();
                 hasError = true;
             }
-            else if (BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.PrinterSubstrateOut))
+            else if (BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.SubstrateOutError))
             {
                 // When the printer reports a dismissable substrate-out error, a popup with a
                 // Dismiss action is shown instead. While that popup is open, the method returns
@@ -1706,7 +1707,7 @@ public class PrinterStatusViewModel : ViewModel
 
                     _isShowingPopupMessage = true;
 
-                    Common.CustomNavigation.OpenPopupMessage("PrinterStatus_SubstrateOut".Localize(), "PrinterStatus_SubstrateOut_Description".Localize() + Environment.NewLine + "PrinterStatus_SubstrateOut_Remedy".Localize(), "Dismiss".Localize(), positiveAction: async () =>
+                    Common.CustomNavigation.OpenPopupMessage("PrinterStatus_SubstrateOut".Localize(), "PrinterStatus_SubstrateOut_Description".Localize() + Environment.NewLine + "PrinterStatus_SubstrateOut_Remedy".Localize(), "Dismiss".Localize(), acceptAction: async () =>
                     {
                         try
                         {
@@ -1723,27 +1724,27 @@ public class PrinterStatusViewModel : ViewModel
                         {
                             _isShowingPopupMessage = false;
                         }
-                    }, dismissOnBackPress: true).SafeFireAndForget(ex =>
+                    }).SafeFireAndForget(ex =>
                     {
                         ProxyLogger.Instance.Error(GetType(), ex, "Error when showing popup for substrate out.");
                     });
                 }
             }
 
-            if (blePiclState.TryGetValue(BlePiclState.PropertyKey.PrinterFirmwareVersion, out BlePiclState.StringPiclValue printerFirmwareVersion))
+            if (blePiclState.TryGetValue(BlePiclState.PropertyKey.FirmwareVersion, out BlePiclState.StringPiclValue printerFirmwareVersion))
             {
                 FirmwareVersion = printerFirmwareVersion.Value;
             }
 
-            if (blePiclState.TryGetValue(BlePiclState.PropertyKey.PrinterShutdownTimeout, out BlePiclState.IntegerPiclValue printerShutdownTimeout) && printerShutdownTimeout?.Value != null)
+            if (blePiclState.TryGetValue(BlePiclState.PropertyKey.ShutdownTimeoutInMins, out BlePiclState.IntegerPiclValue printerShutdownTimeout) && printerShutdownTimeout?.Value != null)
             {
                 AutoShutoffTimeInMinutes = printerShutdownTimeout.Value.Value;
             }
 
 
-            IsAcConnected = BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.AdapterPluggedInStatus);
+            IsAcConnected = BlePiclState.IsPropertyTrue(blePiclState, BlePiclState.PropertyKey.BatteryACConnected);
 
-            if (blePiclState.TryGetValue(BlePiclState.PropertyKey.PrinterBatteryLevel, out BlePiclState.StringPiclValue printerBatteryLevel) && !string.IsNullOrWhiteSpace(printerBatteryLevel.Value))
+            if (blePiclState.TryGetValue(BlePiclState.PropertyKey.BatteryChargeStatus, out BlePiclState.StringPiclValue printerBatteryLevel) && !string.IsNullOrWhiteSpace(printerBatteryLevel.Value))
             {
                 // Battery levels arrive as words and are mapped to fixed percentages. Any unknown
                 // word becomes 9, which is below the 10% low-battery threshold used below.
@@ -1797,7 +1798,7 @@ public class PrinterStatusViewModel : ViewModel
             // cannot overwrite the invalid state just set.
             if (!hasInvalidMedia)
             {
-                if (blePiclState.TryGetValue(BlePiclState.PropertyKey.PrinterRemainingSubstratePercent, out BlePiclState.IntegerPiclValue substrateRemainingPercentage) && substrateRemainingPercentage.Value != null)
+                if (blePiclState.TryGetValue(BlePiclState.PropertyKey.SubstrateRemainingPercent, out BlePiclState.IntegerPiclValue substrateRemainingPercentage) && substrateRemainingPercentage.Value != null)
                 {
                     SupplyRemainingPercentage = substrateRemainingPercentage.Value.Value;
                 }
@@ -2444,7 +2445,7 @@ public class PrinterStatusViewModel : ViewModel
             if (printQueueEntries != null)
             {
                 // Jobs with Complete status are not counted. A null queue counts as 0.
-                JobsInQueue = printQueueEntries.Where(x => x.JobStatus != PrintQueueEntry.PrintJobStatus.Complete).Count();
+                JobsInQueue = printQueueEntries.Where(x => x.JobStatus != PrintQueueEntry.PrintJobStatus.PrintComplete).Count();
             }
             else
             {
@@ -2522,7 +2523,7 @@ public class PrinterStatusViewModel : ViewModel
                             }
 
                             _isShowingPopupMessage = true;
-                            await Common.CustomNavigation.OpenPopupMessage(printerStatusDetailsModel.MessageTitle, printerStatusDetailsModel.Message, "OK".Localize(), null, dismissOnBackPress: true);
+                            await Common.CustomNavigation.OpenPopupMessage(printerStatusDetailsModel.MessageTitle, printerStatusDetailsModel.Message, "OK".Localize(), null);
                             _isShowingPopupMessage = false;
                         }
                         else

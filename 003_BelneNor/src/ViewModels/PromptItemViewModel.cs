@@ -158,23 +158,23 @@ namespace BelneNor.ViewModels
                     // most one message per validation.
                     switch (errors.First())
                     {
-                        case ValidationErrorType.TooShort:
+                        case ValidationErrorType.MinimumCharError:
                             errorTexts.Add("DataValidation_TooShort".Localize());
                             break;
-                        case ValidationErrorType.TooLong:
+                        case ValidationErrorType.MaximumCharError:
                             errorTexts.Add("DataValidation_TooLong".Localize());
                             break;
-                        case ValidationErrorType.NotAlphaNumeric:
+                        case ValidationErrorType.AlphaNumericError:
                             errorTexts.Add("DataValidation_NotAlphaNumeric".Localize());
                             break;
-                        case ValidationErrorType.NotNumeric:
+                        case ValidationErrorType.NumericError:
                             errorTexts.Add("DataValidation_NotNumeric".Localize());
                             break;
-                        case ValidationErrorType.NotAlphabetic:
+                        case ValidationErrorType.AlphabeticError:
                             errorTexts.Add("DataValidation_NotAlphabetic".Localize());
                             break;
-                        case ValidationErrorType.NotRegex1:
-                        case ValidationErrorType.NotRegex2:
+                        case ValidationErrorType.DoesNotMatchMaskError:
+                        case ValidationErrorType.DoesNotMeetMaskLengthError:
                             errorTexts.Add("DataValidation_NotMatchPattern".Localize());
                             break;
                     }

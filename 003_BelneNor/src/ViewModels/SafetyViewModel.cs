@@ -16,6 +16,7 @@ using BelneNor.Enumeration;
 using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
 using BelneNor.Models;
+using AppDefaults = BelneNor.Models.AppDefaults;
 using BelneNor.Models.Safety_App_Undo_Commands;
 using PE.LabelEditor.Mobile.Object_Creation_Helper_Classes;
 using PE.LabelEditor.Mobile.Shapes;
@@ -208,7 +209,7 @@ namespace BelneNor.ViewModels
                 // Only a known tape color changes the background of the label's first side.
                 if (tapeColor?.Color != null)
                 {
-                    LabelDesignFile.Instance.UdfDesign.FirstSide.BackColor = tapeColor.Color.Value;
+                    LabelDesignFile.Instance.UdfDesign.FirstSide.BackColor = tapeColor.Color;
                 }
 
                 OnPropertyChanged(nameof(YNumber));
@@ -345,7 +346,7 @@ namespace BelneNor.ViewModels
                             // do (almost) what PrintService_InitializeNonPrintedLabelFileCompleted() does
 
                             // Change the part to the new part, update entities visibility.
-                            UdfObjectOperations.UpdateDesignFromNewPart(labelDesignFile.UdfDesign, part);
+                            UdfObjectOperations.UpdateDesignFromNewPart(labelDesignFile.UdfDesign, part, null);
 
                             ////// UDF now supports multiple regions per side
                             ////// We'll use the first one
@@ -376,7 +377,7 @@ namespace BelneNor.ViewModels
                     else
                     {
                         // update visible entities, if any (e.g. Laminate tape) for this part
-                        UdfObjectOperations.UpdateDesignFromNewPart(labelDesignFile.UdfDesign, part);
+                        UdfObjectOperations.UpdateDesignFromNewPart(labelDesignFile.UdfDesign, part, null);
                     }
 
                     // maintain label height across parts
@@ -1058,7 +1059,7 @@ namespace BelneNor.ViewModels
             // A tape color is applied only when the parts database has one for this Y-number.
             if (tapeColor?.Color != null)
             {
-                labelDesignFile.UdfDesign.FirstSide.BackColor = tapeColor.Color.Value;
+                labelDesignFile.UdfDesign.FirstSide.BackColor = tapeColor.Color;
             }
 
             if (part.IsPrePrinted)
@@ -1081,7 +1082,7 @@ namespace BelneNor.ViewModels
                     // do (almost) what PrintService_InitializeNonPrintedLabelFileCompleted() does
 
                     // Change the part to the new part, update entities visibility.
-                    UdfObjectOperations.UpdateDesignFromNewPart(labelDesignFile.UdfDesign, part);
+                    UdfObjectOperations.UpdateDesignFromNewPart(labelDesignFile.UdfDesign, part, null);
 
                     //// UDF now supports multiple regions per side
                     //// We'll use the first one
@@ -1106,7 +1107,7 @@ namespace BelneNor.ViewModels
             else
             {
                 // update visible entities, if any (e.g. Laminate tape) for this part
-                UdfObjectOperations.UpdateDesignFromNewPart(labelDesignFile.UdfDesign, part);
+                UdfObjectOperations.UpdateDesignFromNewPart(labelDesignFile.UdfDesign, part, null);
             }
 
             // Load the part.
@@ -1174,7 +1175,7 @@ namespace BelneNor.ViewModels
                     // ORDER IS IMPORTANT: DO NOT SAVE THE THUMBNAIL AFTER CALLING `Save(...)`!!!
                     var swapHeightWidth =
                         LabelDesignFile.Instance?.PartInfo?.OutputOrientation ==
-                        LabelOutputOrientation.Portrait_Rotated;
+                        LabelOutputOrientation.Landscape;
 
                     // first capture our Y-number bordering shapes
                     var entitiesRemovedForThumbnail = new List<EntityBase>();
@@ -1847,7 +1848,7 @@ namespace BelneNor.ViewModels
             if (_editorControl.EditorSurfaceInstance.Width > 0)
             {
                 // Adjust the zoom for the label.
-                _editorControl.ZoomToFit(ZoomType.FitPage, new Microsoft.Maui.Graphics.Size(0, 0), 4);
+                _editorControl.ZoomToFit(ZoomType.Both, new Microsoft.Maui.Graphics.Size(0, 0), 4);
 
                 // Since the label resizing happens at after loading content, allow to a separate process that would
                 // cause a problem when opening the safety label

@@ -676,14 +676,14 @@ namespace BelneNor.ViewModels
                 // get adapter from label component
                 SelectedEntity = selectedEntity;
                 var labelComponent = (IDataBoundEntity)selectedEntity;
-                if (labelComponent.GetDataAdapter() is ExcelDataReaderAdapter)
+                if (SerializedDataUtilities.GetDataAdapter(labelComponent) is ExcelDataReaderAdapter)
                 {
-                    _adapter = labelComponent.GetDataAdapter()?.Clone() as ExcelDataReaderAdapter;
+                    _adapter = SerializedDataUtilities.GetDataAdapter(labelComponent)?.Clone() as ExcelDataReaderAdapter;
                     IsCsv = false;
                 }
                 else
                 {
-                    _adapter = labelComponent.GetDataAdapter()?.Clone() as CsvAdapter;
+                    _adapter = SerializedDataUtilities.GetDataAdapter(labelComponent)?.Clone() as CsvAdapter;
                     IsCsv = true;
                 }
 
@@ -1026,7 +1026,7 @@ namespace BelneNor.ViewModels
                 DefaultFilePath = AppSettings.LastOpenedSpreadsheetPath
             };
 
-            await CustomNavigation.PushAsync(fileLocationPage, addToHistory: true);
+            await CustomNavigation.PushAsync(fileLocationPage);
         }
 
         private async Task OnSpreadsheetFileSelected(FileModel fileModel)
@@ -1036,7 +1036,7 @@ namespace BelneNor.ViewModels
                 // we are on the file location page because we filtered upon the spreadsheet file length..
                 // but the call back ends on the label details page because the file browser 
                 // had a pop to root so we need to go back to the current page...
-                await CustomNavigation.PopToPageAsync(typeof(EditorPage), addToHistory: true);
+                await CustomNavigation.PopToPageAsync(typeof(EditorPage));
 
                 await CustomNavigation.ShowLoadingSpinner("Spinner_Loading");
                 string localFilePath = fileModel.Path;

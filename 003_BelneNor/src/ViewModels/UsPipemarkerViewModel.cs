@@ -1,9 +1,12 @@
 using BelneNor.ExtensionMethods;
 using BelneNor.Models;
+using AppDefaults = BelneNor.Models.AppDefaults;
 using BelneNor.Models.Pipemarker_Undo_Commands;
 using Pipemarkers;
 using Pipemarkers.ArrowTape;
 using ArrowDirection = Pipemarkers.ArrowDirection;
+using Chemicals = Pipemarkers.UsPipemarker.Chemicals;
+using Color = System.Drawing.Color;
 using Pipemarkers.Common;
 using Pipemarkers.PipemarkerDataAccessLayer;
 using Pipemarkers.UsPipemarker;
@@ -1305,7 +1308,7 @@ namespace BelneNor.ViewModels
                 arrowTapeInstance.PartInfo.Height = (int)(arrowTapeInstance.BuilderModel.PipemarkerLength * 10000);
                 LabelDesignFile.Instance.PartInfo.OutputOrientation = arrowTapeInstance.PartInfo.OutputOrientation = LabelOutputOrientation.Landscape;
 
-                ActiveArrowOrPipemarker.Design.UpdateDesignFromNewPart(ActiveArrowOrPipemarker.PartInfo);
+                UdfObjectOperations.UpdateDesignFromNewPart(ActiveArrowOrPipemarker.Design, ActiveArrowOrPipemarker.PartInfo, null);
 
                 // The entity list is copied with ToList so that removal does not modify the
                 // collection while it is being enumerated.
@@ -1331,7 +1334,7 @@ namespace BelneNor.ViewModels
                 pipeInstance.PartInfo.SetPartAndZonesHeight(pipeInstance.BuilderModel.PipemarkerLength);
                 pipeInstance.PartInfo.Width = (int)(pipeInstance.BuilderModel.PipemarkerWidth * 10000);
 
-                ActiveArrowOrPipemarker.Design.UpdateDesignFromNewPart(ActiveArrowOrPipemarker.PartInfo);
+                UdfObjectOperations.UpdateDesignFromNewPart(ActiveArrowOrPipemarker.Design, ActiveArrowOrPipemarker.PartInfo, null);
 
                 pipeInstance.Design.FirstSide.RemoveLabelEntites(pipeInstance.Design.FirstSide.LabelEntities.ToList(), true);
 
