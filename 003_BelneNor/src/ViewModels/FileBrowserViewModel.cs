@@ -7,8 +7,8 @@ using SyranexWebAPI.Models;
 namespace BelneNor.ViewModels;
 
 /// <summary>
-/// The file browser page's file service (local or cloud), the file types it offers and what happens to the
-/// file the user picks.
+/// The model of a file browser page: the file service (local or cloud) it browses, the
+/// extensions of the file type it shows, and what is done with the file picked.
 /// </summary>
 public class FileBrowserViewModel : ViewModel
 {
@@ -16,27 +16,27 @@ public class FileBrowserViewModel : ViewModel
     {
         FileService = fileService;
         FileType = fileType;
+        FileExtensions = fileType.FileTypeFamilyToFileExtensions().ToList();
         FileSelectedAction = fileSelectedAction;
-        FileExtensions = FileTypeHelper.FileTypeFamilyToFileExtensions(fileType).Select(e => e.ToLower()).Distinct().ToList();
     }
 
     public IFileService FileService { get; }
 
     public FileTypeFamilies FileType { get; }
 
-    public Func<FileModel, Task> FileSelectedAction { get; }
-
     /// <summary>
-    /// The extensions (with their dot, lower case) of the files the browser lists besides folders.
+    /// The extensions shown, each with its leading dot (".csv").
     /// </summary>
     public IEnumerable<string> FileExtensions { get; }
 
-    public string FileExtensionsString => string.Join(", ", FileExtensions);
+    public Func<FileModel, Task> FileSelectedAction { get; }
+
+    /// <summary>
+    /// Switches the browser between its list and grid views; the page sets it.
+    /// </summary>
+    public ICommand ToggleViewCommand { get; set; }
 
     public string Title => Translator.Localize($"FileBrowserPage_Title_Select{FileType}");
 
-    /// <summary>
-    /// Set by the page: switches the browser between its list and grid views.
-    /// </summary>
-    public ICommand ToggleViewCommand { get; set; }
+    public string FileExtensionsString => string.Join(", ", FileExtensions);
 }
