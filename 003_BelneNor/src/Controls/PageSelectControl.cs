@@ -1,3 +1,4 @@
+using AsyncAwaitBestPractices;
 using PE.LabelEditor.Mobile;
 using CommunityToolkit.Mvvm.Messaging;
 using BelneNor.Messages;
@@ -334,6 +335,19 @@ public class PageSelectControl : Layout, ILayoutManager
         foreach (var child in children)
         {
             child.CanPrintStatusChanged(_canPrint);
+        }
+    }
+
+    /// <summary>
+    /// Scrolls the strip that holds the previews back to its start (the first label); the strip's
+    /// scroll handler then shows the previews there.
+    /// </summary>
+    public void ResetScrollPosition()
+    {
+        if (Parent is ScrollView scrollView)
+        {
+            scrollView.ScrollToAsync(0, 0, false).SafeFireAndForget(ex =>
+                CymeNia.Logging.ProxyLogger.Instance.Error(GetType(), ex, "Error when resetting the scroll position of the label previews."));
         }
     }
 

@@ -62,11 +62,11 @@ namespace BelneNor.ViewModels
         /// </summary>
         /// <param name="filePath">The new part file path.</param>
         /// <returns>true if file can be parsed as previse namespace, false otherwise.</returns>
-        public static bool CheckIfBradyPartsFile(string filePath)
+        public static bool CheckIfSyranexPartsFile(string filePath)
         {
             // Any failure below, whether opening, XML parsing or part loading, makes the result
             // false instead of throwing.
-            bool isThisBradyPart = true;
+            bool isThisSyranexPart = true;
             try
             {
                 var fileService = Common.GetInstance<ILocalFileService>();
@@ -81,10 +81,10 @@ namespace BelneNor.ViewModels
             catch
             {
                 // the file is not a part file in canonical namepsace
-                isThisBradyPart = false;
+                isThisSyranexPart = false;
             }
 
-            return isThisBradyPart;
+            return isThisSyranexPart;
         }
 
         public async Task AddLocalPartsFile(Stream fileStream)
