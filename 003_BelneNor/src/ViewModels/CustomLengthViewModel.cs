@@ -26,8 +26,8 @@ public class CustomLengthViewModel : PopupMessageViewModel
     /// This overload turns off the integer-only restriction. Negative numbers and insignificant
     /// zeros stay enabled.
     /// </summary>
-    public CustomLengthViewModel(double minAllowedValueInInches, double maxAllowedValueInInches, double customLength, string caption)
-	: this(minAllowedValueInInches, maxAllowedValueInInches, customLength, caption, false, true, true){
+    public CustomLengthViewModel(double minLengthInInches, double maxLengthInInches, double defaultLengthInInches, string caption)
+	: this(minLengthInInches, maxLengthInInches, defaultLengthInInches, caption, false, true, true){
     }
 
     public CustomLengthViewModel(double minAllowedValueInInches, double maxAllowedValueInInches, double customLength, string caption,
