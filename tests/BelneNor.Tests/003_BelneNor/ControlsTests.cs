@@ -1,4 +1,7 @@
+using System.Collections.ObjectModel;
 using BelneNor.Controls;
+using BelneNor.Models;
+using BelneNor.Templates;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
@@ -89,6 +92,85 @@ public class ControlsTests
         var fill = (BoxView)gauge.Children[0];
         Assert.Equal(new Rect(0, 0, 70, 10), fill.Bounds);
         Assert.Equal(Colors.Green, fill.Color);
+    }
+
+    [Fact]
+    public void SetupPageItem_SelectingATileClearsTheOtherTilesOfItsLayout()
+    {
+        ControlsTestApp.Start();
+        var tiles = new[] { new SetupPageItemControl(), new SetupPageItemControl(), new SetupPageItemControl() };
+        var layout = new HorizontalStackLayout();
+        foreach (var tile in tiles)
+            layout.Add(tile);
+
+        tiles[0].IsSelected = true;
+        tiles[2].IsSelected = true;
+
+        Assert.Equal(new[] { false, false, true }, tiles.Select(t => t.IsSelected));
+    }
+
+    [Fact]
+    public void SettingsSwitch_AToggleRunsItsCommandWithTheNewState()
+    {
+        ControlsTestApp.Start();
+        var states = new List<bool>();
+        var row = new SettingsSwitchView { SwitchToggledCommand = new Command<ToggledEventArgs>(e => states.Add(e.Value)) };
+        var toggle = row.Descendants().OfType<Switch>().Single();
+
+        toggle.IsToggled = true;
+        row.IsToggled = false;
+
+        Assert.Equal(new[] { true, false }, states);
+        Assert.False(toggle.IsToggled);
+    }
+
+    [Fact]
+    public void Stepper_StepsThroughItsValuesAndStopsAtTheEnds()
+    {
+        ControlsTestApp.Start();
+        var stepper = new BaseStepperView { ItemsSource = new ObservableCollection<double> { 1, 2, 3 }, MinimumValue = 1, MaximumValue = 3, Value = 1 };
+        var buttons = stepper.Descendants().OfType<ImageButton>().ToList();
+        var decrement = (IImageButton)buttons[1];
+        var increment = (IImageButton)buttons[2];
+
+        increment.Clicked();
+        Assert.Equal((2d, 1), (stepper.Value, stepper.SelectedIndex));
+        increment.Clicked();
+        increment.Clicked();
+        Assert.Equal((3d, 2), (stepper.Value, stepper.SelectedIndex));
+        decrement.Clicked();
+        Assert.Equal((2d, 1), (stepper.Value, stepper.SelectedIndex));
+    }
+
+    [Fact]
+    public void PipeContentEntry_ListsTheContentsThatHoldTheTypedText_AndCountsTheLastGroupsMatches()
+    {
+        ControlsTestApp.Start();
+        ChemicalCategoriesInfoModel Content(string text) => new() { Content = text };
+        var entry = new PipeContentAutoCompleteEntry
+        {
+            DataList = new[]
+            {
+                new PipeContentAutoCompleteEntry.ChemicalCategoriesInfoModelGroup("Clean", new[] { Content("WATER"), Content("AIR") }),
+                new PipeContentAutoCompleteEntry.ChemicalCategoriesInfoModelGroup("Waste", new[] { Content("WASTE WATER"), Content("SEWAGE") }),
+            },
+        };
+        var list = entry.Descendants().OfType<CollectionView>().Single();
+        var text = entry.Descendants().OfType<Entry>().Single();
+
+        text.Text = "wat";
+        var groups = (IEnumerable<PipeContentAutoCompleteEntry.ChemicalCategoriesInfoModelGroup>)list.ItemsSource;
+        Assert.Equal(new[] { "Clean: WATER", "Waste: WASTE WATER" }, groups.SelectMany(g => g.Select(c => $"{g.Name}: {c.Content}")));
+        Assert.Equal(1, entry.NumberOfSearchResults);
+        Assert.True(list.IsVisible);
+
+        text.Text = "sew";
+        groups = (IEnumerable<PipeContentAutoCompleteEntry.ChemicalCategoriesInfoModelGroup>)list.ItemsSource;
+        Assert.Equal("Waste", Assert.Single(groups).Name);
+
+        text.Text = "";
+        Assert.False(list.IsVisible);
+        Assert.Null(entry.NumberOfSearchResults);
     }
 
     /// <summary>
