@@ -173,6 +173,24 @@ public class ControlsTests
         Assert.Null(entry.NumberOfSearchResults);
     }
 
+    [Fact]
+    public void PipemarkerPreview_ReportsATapForItsPipe_AndTakesANewPipeSize()
+    {
+        ControlsTestApp.Start();
+        var pipeId = Guid.NewGuid();
+        var preview = new PipemarkerPreviewControl(2, 8, pipeId, () => new MemoryStream());
+        Guid? tapped = null;
+        preview.TappedEvent += (sender, _) => tapped = ((ArrowAndPipePreviewControlBase)sender).PipeModelId;
+
+        preview.Tap();
+        preview.UpdatePreview(4, 12);
+
+        Assert.Equal(pipeId, tapped);
+        var image = preview.Descendants().OfType<PipemarkerImageView>().Single();
+        Assert.Equal((4d, 12d), (image.PipeWidthInInches, image.PipeLengthInInches));
+        Assert.IsType<StreamImageSource>(image.Source);
+    }
+
     /// <summary>
     /// Keeps what the circle painted.
     /// </summary>
