@@ -195,7 +195,7 @@ namespace BelneNor.Pages
             {
                 // The snackbar is not awaited. Any failure in it is only logged and never reaches
                 // the messenger.
-                ShowSnackbarMessage("DisplayLabelFailedErrorMessage".Localize()).SafeFireAndForget(ex =>
+                Common.CustomNavigation.ShowSnackbarMessage("DisplayLabelFailedErrorMessage".Localize()).SafeFireAndForget(ex =>
                 {
                     ProxyLogger.Instance.Error(GetType(), ex, "Failed to show snackbar.");
                 });
@@ -362,8 +362,8 @@ namespace BelneNor.Pages
                         zeroOffsetY += el.Y - (el.Bounds.Center.Y - el.Y) * (scale - 1) + el.TranslationY;
                         // The label's offset inside the surface is also scaled, so it adds another
                         // offset × (scale - 1).
-                        zeroOffsetX += label.EditorSurfaceProperties.CurrentSelectedLabelSurface.LabelOffsetLeft * (scale - 1);
-                        zeroOffsetY += label.EditorSurfaceProperties.CurrentSelectedLabelSurface.LabelOffsetTop  * (scale - 1);
+                        zeroOffsetX += EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabelSurface.LabelOffsetLeft * (scale - 1);
+                        zeroOffsetY += EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabelSurface.LabelOffsetTop  * (scale - 1);
 
                     }
                     el = el.Parent as VisualElement;
@@ -415,8 +415,8 @@ namespace BelneNor.Pages
                         top2 += el.Y - (el.Bounds.Center.Y - el.Y) * (scale - 1) + el.TranslationY;
                         left2 += shape.X * (scale - 1);
                         top2 += shape.Y * (scale - 1);
-                        left2 += label.EditorSurfaceProperties.CurrentSelectedLabelSurface.LabelOffsetLeft * (scale - 1);
-                        top2 += label.EditorSurfaceProperties.CurrentSelectedLabelSurface.LabelOffsetTop * (scale - 1);
+                        left2 += EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabelSurface.LabelOffsetLeft * (scale - 1);
+                        top2 += EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabelSurface.LabelOffsetTop * (scale - 1);
                     }
                     el = el.Parent as VisualElement;
                 }

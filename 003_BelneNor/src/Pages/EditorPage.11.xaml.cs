@@ -268,7 +268,7 @@ public partial class EditorPage : BaseContentPage
                 }
             }
 
-            CheckLabelsForOutOfZoneErrors(trackAnalytics: false); // will show a message if there are new or remaining errors
+            CheckLabelsForOutOfZoneErrors(showErrorDialog: true); // will show a message if there are new or remaining errors
             return;
         }
 
@@ -278,7 +278,7 @@ public partial class EditorPage : BaseContentPage
         {
             // The out-of-zone check runs before any objects are moved, and read-only designs are
             // not checked.
-            CheckLabelsForOutOfZoneErrors(trackAnalytics: false); // will show a message if there are new or remaining errors
+            CheckLabelsForOutOfZoneErrors(showErrorDialog: true); // will show a message if there are new or remaining errors
         }
 
         foreach (LabelContent label in LabelDesignFile.Instance.UdfDesign.Regions.First().LabelContents)
@@ -425,7 +425,7 @@ public partial class EditorPage : BaseContentPage
         {
             Task.Factory.StartNew(async () =>
             {
-                await SaveLabel(isManualSaveClick: false);
+                await SaveLabel(false);
             });
         }
 

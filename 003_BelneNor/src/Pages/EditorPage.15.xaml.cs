@@ -68,7 +68,7 @@ public partial class EditorPage : BaseContentPage
             {
                 // Zones are computed per label and captured by the fix callback for that label, so
                 // each row fixes against its own label's zones.
-                var printableZoneBoundsInInches = LabelDesignFile.Instance.PartInfo.GetPrintableZoneBoundsInInchesForLabelContentRectangleF(CurrentAppType != AppType.DymoE, labelContent).ToList();
+                var printableZoneBoundsInInches = LabelDesignFile.Instance.PartInfo.GetPrintableZoneBoundsInInchesForLabelContentRectangleF(true, labelContent).ToList();
                 if (LabelEntitiesWithOutOfZoneErrors(labelContent).Count > 0)
                 {
                     // The row key is the 1-based label number shown to the user.
@@ -107,7 +107,7 @@ public partial class EditorPage : BaseContentPage
             {
                 foreach (var labelContent in labelContents)
                 {
-                    var printableZoneBoundsInInches = LabelDesignFile.Instance.PartInfo.GetPrintableZoneBoundsInInchesForLabelContentRectangleF(CurrentAppType != AppType.DymoE, labelContent).ToList();
+                    var printableZoneBoundsInInches = LabelDesignFile.Instance.PartInfo.GetPrintableZoneBoundsInInchesForLabelContentRectangleF(true, labelContent).ToList();
                     FixErrorsForEntitiesOnLabel(labelContent, printableZoneBoundsInInches);
                 }
 
@@ -126,11 +126,8 @@ public partial class EditorPage : BaseContentPage
 
                 _currentlySelectedEntity = EditorControl.EditorSurfaceInstance.GetCurrentlySelectedShape()?.LabelEntity;
 
-                foreach (ShapeView distanceConstrainerShapeView in EditorControl.EditorSurfaceInstance.GetShapeViewsOnLabel()
-                             .Where(ShapeHelpers.ArePipemarkerDistanceConstrainerChildThresholdSatisfied).ToList())
-                {
-                    EditorControl.EditorSurfaceInstance.Updated(distanceConstrainerShapeView);
-                }
+                // The shapes are redrawn so the cleared error flags show.
+                EditorControl.EditorSurfaceInstance.CurrentSelectedLabel?.RefreshLabelShapes();
 
                 RibbonFooter?.RefreshPreviews();
             };
@@ -186,7 +183,7 @@ public partial class EditorPage : BaseContentPage
 
     private List<EntityBase> LabelEntitiesWithOutOfZoneErrors(LabelContent labelContent)
     {
-        IList<RectangleF> printableZoneBoundsInInches = LabelDesignFile.Instance.PartInfo.GetPrintableZoneBoundsInInchesForLabelContentRectangleF(CurrentAppType != AppType.DymoE, labelContent);
+        IList<RectangleF> printableZoneBoundsInInches = LabelDesignFile.Instance.PartInfo.GetPrintableZoneBoundsInInchesForLabelContentRectangleF(true, labelContent);
 
         foreach (var entity in labelContent.LabelEntities.GetNonContainerEntities().Where(e => !e.IsPreprintedGraphic() && !e.IsFrame()))
         {

@@ -18,6 +18,7 @@ using BelneNor.ViewModels;
 using Microsoft.Maui.Controls.Shapes;
 using PE.BarcodeLibrary;
 using PE.Common;
+using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.Enums;
 using PE.LabelEditor.Mobile.Messages;
 using PE.LabelEditor.Mobile.Shapes;
@@ -65,7 +66,7 @@ namespace BelneNor.Pages
                 _currentlySelectedEntity is RichTextEntity &&
                 CurrentSettingsModel is DefaultSettingsCustomModel &&
                 CurrentSettingsModel.IsGraphicMode &&
-                CurrentSettingsModel.Orientation is LabelOutputOrientation.LabelPartMountedAndReadVertical &&
+                CurrentSettingsModel.Orientation is LabelOutputOrientation.Portrait &&
                 CurrentSettingsModel.FitToContent)
             {
                 var shouldCenter = false;
@@ -246,7 +247,7 @@ namespace BelneNor.Pages
                                 data.PartInfo, data.LabelNumber).SafeFireAndForget(ex =>
                                 {
                                     ProxyLogger.Instance.Error(GetType(), ex, "Error when updating the breaker box label.");
-                                }, args: false);
+                                }, continueOnCapturedContext: false);
                         }
                     })));
                     // Passing false reruns the breaker box setup for the new label.
@@ -281,7 +282,7 @@ namespace BelneNor.Pages
                                 data.PartInfo, data.LabelNumber).SafeFireAndForget(ex =>
                                 {
                                     ProxyLogger.Instance.Error(GetType(), ex, "Error when updating the breaker box label.");
-                                }, args: false);
+                                }, continueOnCapturedContext: false);
                         }
                     })));
                     OnSetupTerminalBlock(false);
@@ -315,7 +316,7 @@ namespace BelneNor.Pages
                                 data.PartInfo, data.LabelNumber).SafeFireAndForget(ex =>
                                 {
                                     ProxyLogger.Instance.Error(GetType(), ex, "Error when updating the breaker box label.");
-                                }, args: false);
+                                }, continueOnCapturedContext: false);
                         }
                     })));
                     OnSetupPatchPanel(false);
