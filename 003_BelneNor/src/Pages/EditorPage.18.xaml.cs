@@ -32,6 +32,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using CommandHistory = CymeNia.LabelEditor.CommandHistory;
 
 namespace BelneNor.Pages;
 
@@ -261,124 +262,16 @@ public partial class EditorPage
                 return;
             }
 
-            // The supply is offered only if at least one app default part matches it.
-            if(appDefaultParts.All(appPart => !appPart.MatchesSupply(printerPartInfo)))
+            // The supply is offered only if at least one app default part matches it (by name, as
+            // the app launchers compare parts).
+            if(appDefaultParts.All(appPart => appPart.Name != printerPartInfo.Name))
             {
                 return;
             }
 
-            // The setup list and the page push run on the main thread, because this handler may be
-            // raised from elsewhere.
-            await MainThread.InvokeOnMainThreadAsync(async () =>
-            {
-                var messageSetups = new PreLabelPrintMessageSetups();
-                bool first = true;
-                foreach (var labelSetup in labelDesignFile.LabelSets)
-                {
-                    TextEntity sequenceTextEntity = null;
-                    uint startValue = 0u;
-                    if(labelSetup.HasSequence)
-                    {
-                        // The set's own sequence text is used first. Otherwise the first text in
-                        // the first section that has a sequence is used.
-                        sequenceTextEntity = labelSetup.FirstTextWithSequence
-                            ?? labelSetup.FirstSection.LabelEntities.GetNonContainerEntities()?.OfType<TextEntity>().FirstOrDefault(te => te.HasSequence());
-
-                        if(sequenceTextEntity is not null)
-                        {
-                            string start = DataRuleHelpers.GetSequenceStartNumberProperty(sequenceTextEntity.AsEnumerable());
-                            if(uint.TryParse(start, out startValue))
-                            {
-                                // The start number is moved past the labels of earlier cells. With
-                                // start 10, CellCount 3 and NumLabels 4, it becomes 10 + 2·4 = 18.
-                                // When parsing fails, startValue stays 0.
-                                startValue += (uint)((CellCount - 1) * PartInfo.NumLabels);
-                            }
-                        }
-                    }
-
-                    var messageSetup = new PreLabelPrintMessageSetups.PreLabelPrintMessagesPerSet(labelSetup, printerPartInfo, sequenceTextEntity, startValue);
-
-                    // Sets with the same ShapeId share one group instead of getting a new entry.
-                    var messageSetupsPerSet = messageSetups.FirstOrDefault(mridsInner => mridsInner.ShapeId == labelSetup.ShapeId);
-                    if(messageSetupsPerSet is null)
-                    {
-                        // The flag flips after each new group, so every other new group starts
-                        // selected: the 1st, 3rd, 5th and so on.
-                        messageSetup.IsSelected = first;
-                        messageSetups.AddSetToRange(labelSetup.ShapeId, new[] { messageSetup });
-                        first = !first;
-                    }
-                    else
-                    {
-                        messageSetupsPerSet.Add(messageSetup);
-                    }
-                }
-
-                await Common.CustomNavigation.PushAsync(new PreLabelPrintMessageSetupsPage(CurrentAppType, messageSetups, p =>
-                {
-                    try
-                    {
-                        foreach(var messagePerSetId in p)
-                        {
-                            var labelSetup = labelDesignFile.GetLabelSet(messagePerSetId.ShapeId);
-                            bool first = true;
-                            // When the set cannot be found, the second label set is switched to
-                            // the chosen section as a fallback.
-                            if(labelSetup is null)
-                            {
-                                ProxyLogger.Instance.Warn(GetType(), $"Could not find the label set with shape ID {messagePerSetId.ShapeId}.");
-                                foreach (var labelSet in labelDesignFile.LabelSets)
-                                {
-                                    if(!first)
-                                    {
-                                        ProxyLogger.Instance.Info(GetType(), $"Trying to replace the section, with the ShapeID: {labelSet.ShapeId}, with the other one, with the ShapeId: {messagePerSetId.ShapeId}.");
-                                        _ = labelDesignFile.ReplaceSection(labelSet, labelSet.ShapeId, messagePerSetId.Section.ShapeId);
-                                        break;
-                                    }
-                                    first = false;
-                                }
-                                continue;
-                            }
-
-                            // Sections are replaced only in files with more than one set.
-                            if(labelDesignFile.LabelSets.Length > 1)
-                            {
-                                _ = labelDesignFile.ReplaceSection(labelSetup, labelSetup.ShapeId, messagePerSetId.Section.ShapeId);
-                                continue;
-                            }
-                        }
-
-                        var body = new StringBuilder();
-                        foreach(var set in messageSetups)
-                        {
-                            foreach(var setup in set)
-                            {
-                                string printString = setup.AsString;
-                                // Setups without text are left out of the history message.
-                                if(printString is null)
-                                {
-                                    continue;
-                                }
-                                body.AppendLine($"({setup.ShapePosition}): {printString}.");
-                            }
-                        }
-                        // The dictionary indexer throws on an unknown address. The catch below
-                        // then returns false.
-                        bool isTheMachinePrintingNow = MachineStatusHelper.MachineStatusDictionary[Common.CurrentPrinter?.BleAddress] == MachineStatusHelper.MachineStatus.PRINTING;
-                        _ = FileWriteHelper.ExportMachineActionHistoryActions(CurrentAppType.ToDescriptionString(), $"{(isTheMachinePrintingNow ? "Automatically starts printing" : "Prepare to print")} these labels: {body}", System.Reflection.MethodBase.GetCurrentMethod().Name);
-
-                        // Returning true tells the page that the input was handled; false reports
-                        // a failure.
-                        return true;
-                    }
-                    catch(Exception exLoc)
-                    {
-                        ProxyLogger.Instance.Error(GetType(), exLoc, "Error while trying to get the user input and send it to the printer.");
-                        return false;
-                    }
-                }, DialogMessagesHelper.SendLabelParameterForPrintingMessage()));
-            });
+            // The open label is adapted to the loaded supply on the main thread, because this
+            // handler may be raised from elsewhere.
+            await MainThread.InvokeOnMainThreadAsync(() => CheckIsPrinterChange(labelDesignFile, yNumber, printerPartInfo));
         }
         catch (Exception ex)
         {

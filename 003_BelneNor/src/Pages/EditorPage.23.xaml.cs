@@ -5,6 +5,7 @@ using BelneNor.Models;
 using PE.LabelEditor.Mobile;
 using CymeNia.UDF;
 using AppDefaults = BelneNor.Models.AppDefaults;
+using CymeNia.LabelPartsDB;
 
 namespace BelneNor.Pages
 {
@@ -15,7 +16,7 @@ namespace BelneNor.Pages
         /// defaults, asks the user how to proceed, or leaves it unchanged when the supply matches
         /// the label's part.
         /// </summary>
-        public async Task CheckIsPrinterChange(LabelDesignFile labelDesignFile)
+        public async Task CheckIsPrinterChange(LabelDesignFile labelDesignFile, string yNumber, LabelPartInfo printerPartInfo)
             {
             await HideAllSlideViews();
             var newAppDefaultSettings = AppSettings.GetAppDefaultSettings(CurrentAppType, yNumber);

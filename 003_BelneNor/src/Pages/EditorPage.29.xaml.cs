@@ -19,8 +19,13 @@ using Microsoft.Maui.Controls.Shapes;
 using PE.LabelEditor.Mobile.Messages;
 using CommunityToolkit.Mvvm.Messaging;
 using PE.LabelEditor.Mobile.ExtensionMethods;
+using BelneNor.Models.AppDefaults.Helpers;
 using CommunityToolkit.Mvvm.Input;
+using BelneNor.Models.AppDefaults.Helpers;
+using OrientationChange = BelneNor.Models.AppDefaults.Helpers.LastUsedOrientationAppSettingsManager.OrientationChange;
 using Microsoft.Maui.Devices;
+using UPK.Core.Enums;
+using SaveState = BelneNor.Enums.SaveState;
 using BelneNor.BaseClasses;
 using AsyncAwaitBestPractices;
 
@@ -250,7 +255,7 @@ public partial class EditorPage : BaseContentPage
                     if (labelPartInfo.IsContinuous)
                     {
                         //If we are dont printing the trailer then Preview will run twice. first to the max, second for the trailer trim. from the max Length
-                        var totalRunsThroughPrintHeadForThePrintpass = AppSettings.DontPrintTrailerKey || labelSetupView.Model is { IsWiremarkMode: true, Orientation: LabelOutputOrientation.Landscape }
+                        var totalRunsThroughPrintHeadForThePrintpass = AppSettings.DontPrintTrailerKey || labelSetupView.Model is { IsWiremarkMode: true, Orientation: LabelOutputOrientation.Horizontal }
                             ? 1
                             : 2;
 
@@ -311,7 +316,7 @@ public partial class EditorPage : BaseContentPage
 
             //If we are dont printing the trailer then Preview will run twice. first to the max, second for the trailer trim. from the max Length
             LabelDesignFile.Instance.PartInfo.DontPrintTrailer = AppSettings.DontPrintTrailerKey ||
-                                                                 labelSetupView.Model is { IsWiremarkMode: true, Orientation: LabelOutputOrientation.Landscape };
+                                                                 labelSetupView.Model is { IsWiremarkMode: true, Orientation: LabelOutputOrientation.Horizontal };
             
             if (CurrentSettingsModel.Orientation != labelSetupView.Model.Orientation)
             {
@@ -353,7 +358,7 @@ public partial class EditorPage : BaseContentPage
                 // Vertical output maps to landscape pages and horizontal output maps to portrait
                 // pages.
                 foreach (var pageRegion in LabelDesignFile.Instance.UdfDesign.TemplateRegions)
-                    pageRegion.PageProperties.PageOrientation = CurrentSettingsModel.Orientation == LabelOutputOrientation.Portrait ? PageOrientation.Landscape : PageOrientation.Portrait;
+                    pageRegion.PageProperties.PageOrientation = CurrentSettingsModel.Orientation == LabelOutputOrientation.Vertical ? PageOrientation.Landscape : PageOrientation.Portrait;
 
                 // The label is refreshed and checked for bounds only when the preprinted image was
                 // actually updated.
@@ -429,7 +434,7 @@ public partial class EditorPage : BaseContentPage
 
                     // A failed connection does not show the manual-connect alert here. The message
                     // popup below reports the failure instead.
-                    var printerConnected = await PrinterConnectionHelper.ConnectToPrinter(null, showPopupOnFailure: false);
+                    var printerConnected = await PrinterConnectionHelper.ConnectToPrinter(null, showAlertToConnectManually: false);
 
                     //trigger property change (when the connection property is true, print button should be shown)
                     OnPropertyChanged(nameof(CanPrint));

@@ -77,48 +77,18 @@ public partial class EditorPage : BaseClasses.BaseContentPage
             {
                 // The apply steps run only inside the confirm callback; cancelling leaves the
                 // stored model and the app defaults untouched.
+                // The popup's new-label choice creates the label from the settings model (setting
+                // it as the current one, saving the app defaults, zooming to fit); the terminal
+                // block model is stored first.
                 await ShowCreateNewLabelPopUp(
                     "CreateNewLabel_Title".Localize(),
                     "HomePage_CreateNewTerminalBlockLabelMessage".Localize(),
-                    settingsModel,
-                    okCallback: async () =>
+                    settingsModel, null, 0, true, false,
+                    () =>
                     {
-                        #region Apply the settings
                         TerminalBlockModelAppData.GetAppDataInstance(LabelDesignFile.Instance.UdfDesign).TerminalBlockModels[currentLabelNumber] = terminalBlockModel;
                         AppSettings.LastUsedOrDefaultTerminalBlockModelSettings = terminalBlockModel;
-                        CurrentSettingsModel = settingsModel;
-                        AppSettings.SaveAppDefaultSettings(CurrentSettingsModel);
-                        #endregion
-
-                        #region Create the new label
-                        // RibbonFooter is only refreshed here; the add-button visibility is not
-                        // recomputed as it is in the patch panel flow.
-                        await CreateNewLabel(CurrentSettingsModel);
-
-                        RibbonFooter?.Refresh();
-                        #endregion
-
-                        #region Close things out
-
-                        await DismissLabelSetup();
-
-                        OnZoomToFit();
-
-                        EditorControl.EditorSurfaceInstance.CanZoomToFit = true;
-
-                        //Need to delay the zoom to fit because while the value above will set it to the correct value we want to give it time to take a little effect
-                        Task.Delay(500).ContinueWith((Task t) =>
-                        {
-                            if (!EditorControl.EditorSurfaceInstance.IsZoomedToFit)
-                            {
-                                Console.WriteLine("Label wasn't zoomed to fit so we are zooming to fit now");
-                                OnZoomToFit();
-                            }
-                        }).SafeFireAndForget();
-
-                        #endregion
-
-                    });
+                    }, true, true);
 
             }
             else
