@@ -1,4 +1,5 @@
 using BelneNor.Data;
+using BelneNor.Enumeration;
 using BelneNor.ExtensionMethods;
 using BelneNor.Helpers;
 using BelneNor.Models;
@@ -11,6 +12,7 @@ using System.Windows.Input;
 using CymeNia.Common;
 using CymeNia.Common.Framework;
 using CymeNia.Printing;
+using PE.Printing;
 using BelneNor.BaseClasses;
 
 namespace BelneNor.Pages;
