@@ -500,7 +500,7 @@ public partial class EditorPage : BaseContentPage
             // though this method can be entered again by later timer ticks.
             if (DoFinishSetup)
             {
-                EditorControl.ZoomToFit(ZoomType.ZoomToFit, paddingInPixels: 4);
+                EditorControl.ZoomToFit(ZoomType.Both, new Size(0, 0));
                 RibbonFooter?.Initialize(EditorControlInstance.EditorSurfaceInstance);
 
                 if (!IsReadOnly)

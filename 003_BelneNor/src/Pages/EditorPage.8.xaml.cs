@@ -468,14 +468,14 @@ namespace BelneNor.Pages
             // Setting this re-enables zoom-to-fit after leaving actual size.
             EditorControlInstance.EditorSurfaceInstance.CanZoomToFit = true;
 
-            EditorControl.ZoomTo();
+            EditorControl.ZoomTo(1);
 
             AnalyticsHelper.TryLogAnalytics(() => Common.Analytics?.LogEvent("Editing", "Zoom Controls Used", "Zoom: Show Actual Size"));
         }
 
         private void OnZoomToFit()
         {
-            EditorControl.ZoomToFit();
+            EditorControl.ZoomToFit(ZoomType.Both, new Microsoft.Maui.Graphics.Size(0, 0));
         }
         #endregion
 

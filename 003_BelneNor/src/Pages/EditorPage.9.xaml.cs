@@ -331,7 +331,7 @@ public partial class EditorPage
             opts.PrintRanges.Clear();
             opts.PrintRanges.Add(new PrintRange
                 { StartLabel = labelNumber.Value, EndLabel = labelNumber.Value, LabelCopies = 1 });
-            opts.CopiesToPrint = CopiesToPrint.One;
+            opts.CopiesToPrint = CopiesToPrint.UserLabelCopies;
             opts.LabelsToPrint = LabelsToPrint.AllLabels;
             opts.LabelCopies = 1;
             opts.TotalLabelCount = 1;

@@ -221,7 +221,7 @@ public partial class SafetyEditorPage
 
     private void OnZoomToFit()
     {
-        EditorControl.ZoomToFit(ZoomType.LabelToMinViewport, new Size());
+        EditorControl.ZoomToFit(ZoomType.Both, new Size());
     }
 
     #endregion
