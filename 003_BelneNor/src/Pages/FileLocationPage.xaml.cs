@@ -331,9 +331,9 @@ public partial class FileLocationPage : BaseContentPage
     async Task NavigateToLinkWareLiveProjectBrowser(string id, string rememberToken)
     {
         var projectBrowserViewModel = new FlukeLinkWareProjectBrowserViewModel(
-            client: _flukeLinkWareHttpClient,
-            onLabelSelected: OnLabelSetSelectedFromLinkWareLive,
-            cDataId: id,
+            httpClient: _flukeLinkWareHttpClient,
+            fileSelectedAction: OnLabelSetSelectedFromLinkWareLive,
+            id: id,
             rememberToken: rememberToken);
 
         var fileBrowserPage = new FlukeLinkWareProjectBrowserPage(projectBrowserViewModel);
