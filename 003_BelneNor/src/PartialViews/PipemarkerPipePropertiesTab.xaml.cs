@@ -1,4 +1,4 @@
-using Common;
+using static BelneNor.Common;
 using BelneNor.BaseClasses;
 using BelneNor.ExtensionMethods;
 using BelneNor.Models;
