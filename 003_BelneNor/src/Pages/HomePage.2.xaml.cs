@@ -45,7 +45,7 @@ namespace BelneNor.Pages
                     ILocalFileService fileService = Common.GetInstance<ILocalFileService>();
                     // A null file means the helper already handled the exception, so only the
                     // spinner needs hiding here.
-                    var (file, localFilePath) = await Common.OpenFileAndHandleExceptions(fileService, (e.Item as ThumbnailData).FilePath);
+                    var (file, localFilePath) = await Common.OpenFileAndHandleExceptions(fileService, (e.Item as ThumbnailData).FilePath, null);
                     if (file == null)
                     {
                         // Exception happened. Hide loading spinner and don't open file.

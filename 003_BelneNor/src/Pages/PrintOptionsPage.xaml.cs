@@ -7,6 +7,7 @@ using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
 using CymeNia.UDF;
 using System.Windows.Input;
+using static BelneNor.Models.PrinterStatusDetailsModel;
 
 namespace BelneNor.Pages;
 

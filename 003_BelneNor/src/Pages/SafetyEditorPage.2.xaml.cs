@@ -1,8 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using BelneNor.BaseClasses;
 using BelneNor.ExtensionMethods;
-using BelneNor.Common.Interfaces;
-using BelneNor.Common.Models;
 using BelneNor.Enumeration;
 using BelneNor.Helpers;
 using BelneNor.Messages;
@@ -19,7 +17,6 @@ using CymeNia.Common;
 using CymeNia.UDF;
 using System.Diagnostics;
 using System.Windows.Input;
-using BelneNor.Common.DataStorage;
 using Microsoft.Maui.Platform;
 using AppDefaults = BelneNor.Models.AppDefaults;
 

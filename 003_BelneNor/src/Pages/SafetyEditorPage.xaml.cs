@@ -424,7 +424,7 @@ public partial class SafetyEditorPage : BaseContentPage
         RemovePopupMenu();
         FullPageDarkScrim.IsVisible = false;
 
-        await HideAllSlideViews(animated: true, completeAllCloseEvents: true);
+        await HideAllSlideViews();
 
         // UpdateModelFromExistingDesign prep for LayoutAwaitAnimations
         _safetyViewModel.UpdateModelFromExistingDesign(false);

@@ -159,14 +159,9 @@ public partial class ScannerPage : BaseContentPage
                 }
 
                 resultText = RemoveCheckDigit(e.Results[0]);
-                // Font-type barcodes, and type 1003, keep their line breaks. All other types get
-                // them flattened to spaces.
-                if (((BarcodeEntity)Entity).BarcodeType != BarcodeType.BlockFont &&
-                    ((BarcodeEntity)Entity).BarcodeType != BarcodeType.RasterFont &&
-                    ((BarcodeEntity)Entity).BarcodeType != BarcodeType.OutlineFont &&
-                    ((BarcodeEntity)Entity).BarcodeType != BarcodeType.VectorFont &&
-                    ((BarcodeEntity)Entity).BarcodeType != BarcodeType.DotSquareFont &&
-                    ((BarcodeEntity)Entity).BarcodeType != (BarcodeType)1003)
+                // Type 1003 keeps its line breaks (the font-type barcodes that also kept them are no
+                // barcode types here). All other types get them flattened to spaces.
+                if (((BarcodeEntity)Entity).BarcodeType != (BarcodeType)1003)
                 {
                     resultText = ReplaceCarriageReturnsWithSpace(resultText);
                 }
@@ -215,12 +210,7 @@ public partial class ScannerPage : BaseContentPage
                 }
 
                 resultText = RemoveCheckDigit(result);
-                if (((BarcodeEntity)Entity).BarcodeType != BarcodeType.BlockFont &&
-                    ((BarcodeEntity)Entity).BarcodeType != BarcodeType.RasterFont &&
-                    ((BarcodeEntity)Entity).BarcodeType != BarcodeType.OutlineFont &&
-                    ((BarcodeEntity)Entity).BarcodeType != BarcodeType.VectorFont &&
-                    ((BarcodeEntity)Entity).BarcodeType != BarcodeType.DotSquareFont &&
-                    ((BarcodeEntity)Entity).BarcodeType != (BarcodeType)1003)
+                if (((BarcodeEntity)Entity).BarcodeType != (BarcodeType)1003)
                 {
                     resultText = ReplaceCarriageReturnsWithSpace(resultText);
                 }
