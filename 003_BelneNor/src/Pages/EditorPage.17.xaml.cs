@@ -275,7 +275,7 @@ namespace BelneNor.Pages
                     // The serialized PartInfo in the header must match the edited part, or a saved
                     // and reloaded file would use the old dimensions.
                     LabelDesignFile.Instance.HeaderData["PartInfo"] = partInfo.GetBasicDataXmlString();
-                    WeakReferenceMessenger.Default.Send(new EditorDesignChangedMessage());
+                    WeakReferenceMessenger.Default.Send(new EditorDesignChangedMessage(-1));
                     OnPropertyChanged(nameof(LabelDimensions));
                 }
 

@@ -141,7 +141,7 @@ public partial class EditorPage : BaseContentPage
                     await Common.CustomNavigation.HideLoadingSpinner();
                     await Common.CustomNavigation.OpenPopupMessage("Warning".Localize(), 
                         "Two_Sided_Part_In_BWS_File".Localize(), "CloseTemplateView_GotIt".Localize());
-                    await Common.CustomNavigation.ShowLoadingSpinner(loadingText: "Spinner_Loading");
+                    await Common.CustomNavigation.ShowLoadingSpinner("Spinner_Loading");
                 }
 
                 // Only the first region is kept for editing. The second side is dropped from the
@@ -154,7 +154,7 @@ public partial class EditorPage : BaseContentPage
             {
                 await Common.CustomNavigation.HideLoadingSpinner();
                 await Common.CustomNavigation.OpenPopupMessage(title: "ManualSupply_NotSupported".Localize(), message: "ManualSupplyLoaded_Error".Localize());
-                await Common.CustomNavigation.ShowLoadingSpinner(loadingText: "Spinner_Loading");
+                await Common.CustomNavigation.ShowLoadingSpinner("Spinner_Loading");
 
                 AnalyticsHelper.TryLogAnalytics(() =>
                 {
@@ -173,7 +173,7 @@ public partial class EditorPage : BaseContentPage
                 await Common.CustomNavigation.HideLoadingSpinner();
                 await Common.CustomNavigation.OpenPopupMessage("LabelEditorPage_UnsupportedDesign".Localize(),
                     "LabelEditorPage_UnsupportedMultiColorPart".Localize());
-                await Common.CustomNavigation.ShowLoadingSpinner(loadingText: "Spinner_Loading");
+                await Common.CustomNavigation.ShowLoadingSpinner("Spinner_Loading");
 
                 AnalyticsHelper.TryLogAnalytics(() =>
                 {
@@ -196,7 +196,7 @@ public partial class EditorPage : BaseContentPage
                 await Common.CustomNavigation.OpenPopupMessage("EditorPage_AdvancedFileCaption".Localize(),
                     "EditorPage_AdvancedFileMessage".Localize());
                 
-                await Common.CustomNavigation.ShowLoadingSpinner(loadingText: "Spinner_Loading");
+                await Common.CustomNavigation.ShowLoadingSpinner("Spinner_Loading");
             }
 
             // Serialized counters are rejected only on a fresh open. A reload skips this check and
@@ -223,7 +223,7 @@ public partial class EditorPage : BaseContentPage
                     await Common.CustomNavigation.HideLoadingSpinner();
                     await Common.CustomNavigation.OpenPopupMessage("EditorPage_AdvancedFileCaption".Localize(),
                         "EditorPage_UnsupportedDatasourceMessage".Localize(), "OK".Localize());
-                    await Common.CustomNavigation.ShowLoadingSpinner(loadingText: "Spinner_Loading");
+                    await Common.CustomNavigation.ShowLoadingSpinner("Spinner_Loading");
                 }
 
                 // A header image is only fetched when the part is pre-printed and the first
@@ -245,7 +245,7 @@ public partial class EditorPage : BaseContentPage
                         if(labelDesignFile.UdfDesign.TemplateRegions.Count is 0)
                         {
                             // SF-17534: Accompanied by PE-2312.
-                            var templateRegion = labelDesignFile.UdfDesign.Regions.First().Clone();
+                            var templateRegion = labelDesignFile.UdfDesign.Regions.First().Clone(false);
                             templateRegion.LabelEntities.Clear();
                             templateRegion.LabelContents.Clear();
                             labelDesignFile.UdfDesign.TemplateRegions.Add(templateRegion);
@@ -279,7 +279,7 @@ public partial class EditorPage : BaseContentPage
                         await Common.CustomNavigation.HideLoadingSpinner();
                         await Common.CustomNavigation.OpenPopupMessage("LabelEditorPage_AdvancedBarcode".Localize(),
                             "LabelEditorPage_UnsupportedBarcodeHumanReadableFreeText".Localize(), "OK".Localize());
-                        await Common.CustomNavigation.ShowLoadingSpinner(loadingText: "Spinner_Loading");
+                        await Common.CustomNavigation.ShowLoadingSpinner("Spinner_Loading");
 
                         AnalyticsHelper.TryLogAnalytics(() =>
                         {
@@ -304,7 +304,7 @@ public partial class EditorPage : BaseContentPage
                         await Common.CustomNavigation.HideLoadingSpinner();
                         await Common.CustomNavigation.OpenPopupMessage("EditorPage_AdvancedRepeatPatternTitle".Localize(),
                             "EditorPage_AdvancedRepeatPatternMessage".Localize(), "OK".Localize());
-                        await Common.CustomNavigation.ShowLoadingSpinner(loadingText: "Spinner_Loading");
+                        await Common.CustomNavigation.ShowLoadingSpinner("Spinner_Loading");
 
                         AnalyticsHelper.TryLogAnalytics(() =>
                         {
@@ -349,7 +349,7 @@ public partial class EditorPage : BaseContentPage
                                     await Common.CustomNavigation.HideLoadingSpinner();
                                     await Common.CustomNavigation.OpenPopupMessage("EditorPage_AdvancedFileCaption".Localize(),
                                         "EditorPage_UnsupportedDatasourceMessage".Localize(), "OK".Localize());
-                                    await Common.CustomNavigation.ShowLoadingSpinner(loadingText: "Spinner_Loading");
+                                    await Common.CustomNavigation.ShowLoadingSpinner("Spinner_Loading");
                                 }
                             }
                         }
@@ -414,7 +414,7 @@ public partial class EditorPage : BaseContentPage
                 _printerNotSupportedWarningMessageWasAlreadyDisplayed = true;
                 await Common.CustomNavigation.HideLoadingSpinner();
                 await Common.CustomNavigation.OpenPopupMessage("LabelEditorPage_UnexpectedSupply".Localize(), "LabelEditorPage_UnsupportedPrinterDetail".Localize());
-                await Common.CustomNavigation.ShowLoadingSpinner(loadingText: "Spinner_Loading");
+                await Common.CustomNavigation.ShowLoadingSpinner("Spinner_Loading");
                 AnalyticsHelper.TryLogAnalytics(() =>
                 {
                     Common.Analytics?.LogEvent(ErrorEventModel.CreateNotSupportedEvent(ErrorEventModel.FeatureType.Printer));
@@ -452,7 +452,7 @@ public partial class EditorPage : BaseContentPage
                 {
                     await Common.CustomNavigation.HideLoadingSpinner();
                     await Common.CustomNavigation.OpenPopupMessage("LabelEditorPage_FileContainsBwsTerminalBlockFeatureNotSupportedTitle".Localize(), unsupportedBwsTbFeaturemessage);
-                    await Common.CustomNavigation.ShowLoadingSpinner(loadingText: "Spinner_Loading");
+                    await Common.CustomNavigation.ShowLoadingSpinner("Spinner_Loading");
                 }
             }
 
@@ -590,7 +590,7 @@ public partial class EditorPage : BaseContentPage
 
                 await Common.CustomNavigation.HideLoadingSpinner();
                 await Common.CustomNavigation.OpenPopupMessage("Warning".Localize(), string.Format("RefreshDataErrorMessage".Localize(), spreadsheetShowingCsvOrSqliteDataForReloadMessage));
-                await Common.CustomNavigation.ShowLoadingSpinner(loadingText: "Spinner_Loading");
+                await Common.CustomNavigation.ShowLoadingSpinner("Spinner_Loading");
             }
 
             Common.UpdateRecentFiles(localFilePath);

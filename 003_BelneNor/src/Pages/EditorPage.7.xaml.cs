@@ -111,7 +111,7 @@ public partial class EditorPage : BaseContentPage
             else
             {
                 await DismissLabelSetup();
-                CreateNewLabelAndScaleExistingObjects(labelSetupView.Model, labelSetupView.FrameType, labelSetupView.FrameWidth, labelSetupView.IsFramePrint, labelSetupView.IsFrameCut);
+                CreateNewLabelAndScaleExistingObjects(labelSetupView.Model, labelSetupView.FrameType, labelSetupView.FrameWidth, labelSetupView.IsFramePrint, labelSetupView.IsFrameCut, false);
             }
             
             CheckIfShouldShowThumbnails(LabelDesignFile.Instance);
@@ -489,7 +489,7 @@ public partial class EditorPage : BaseContentPage
                         closeConfigPageAction?.Invoke();
                         await CreateNewLabelAfterBreakingChangeAsync(model, frameType, frameWidth, isFramePrint, isFrameCut);
                     },
-                        exception =>
+                        onException: exception =>
                             CymeNia.Logging.ProxyLogger.Instance.Error(GetType(), exception,
                                 "Error when tapping create new label option."))
                 },
@@ -499,7 +499,7 @@ public partial class EditorPage : BaseContentPage
                     AutomationId = "CancelButton",
                     Style = Application.Current.Resources["DarkModalCancelButtonStyle"] as Style,
                     Command = new AsyncCommand(async () => { await Common.CustomNavigation.ClosePopupAsync(); },
-                        exception =>
+                        onException: exception =>
                             CymeNia.Logging.ProxyLogger.Instance.Error(GetType(), exception,
                                 "Error when tapping cancel on create new label popup."))
                 }
@@ -524,7 +524,7 @@ public partial class EditorPage : BaseContentPage
                         // Discard closes everything without applying any of the settings.
                         closeConfigPageAction?.Invoke();
                     },
-                        exception =>
+                        onException: exception =>
                             CymeNia.Logging.ProxyLogger.Instance.Error(GetType(), exception,
                                 "Error when tapping create new label option."))
                 });
@@ -556,7 +556,7 @@ public partial class EditorPage : BaseContentPage
                         }
                         CreateNewLabelAndScaleExistingObjects(model, frameType, frameWidth, isFramePrint, isFrameCut, isShowingDueToPartChangeInPrinter, printerRibbonColor);
                     },
-                        exception =>
+                        onException: exception =>
                             CymeNia.Logging.ProxyLogger.Instance.Error(GetType(), exception,
                                 "Error when tapping create new label option."))
                 });

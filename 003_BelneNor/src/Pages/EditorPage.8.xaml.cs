@@ -36,6 +36,7 @@ using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Devices.Sensors;
 using BelneNor.Data;
+using EditorSurface = PE.LabelEditor.Mobile.EditorSurface;
 
 namespace BelneNor.Pages
 {
@@ -520,7 +521,7 @@ namespace BelneNor.Pages
 				}
 
                 //Send message to update designer view
-                WeakReferenceMessenger.Default.Send(new EditorDesignChangedMessage());
+                WeakReferenceMessenger.Default.Send(new EditorDesignChangedMessage(-1));
             }
 
             OnZoomToFit();
@@ -641,7 +642,7 @@ namespace BelneNor.Pages
 
 			// NOTE: This is outside the change block and will be 'recorded' (bookended by documented label-changes, though).
 			// Outside the block, re-select.
-			WeakReferenceMessenger.Default.Send(new EditorDesignChangedMessage());
+			WeakReferenceMessenger.Default.Send(new EditorDesignChangedMessage(-1));
 
             // The 0-based deleted index is reused as a 1-based number, so the label before the
             // deleted one is selected. Deleting label 3 selects label 2. Deleting label 1 gives 0,

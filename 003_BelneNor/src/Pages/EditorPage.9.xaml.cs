@@ -189,8 +189,7 @@ public partial class EditorPage
         {
             // Starts a reconnect in the background without awaiting it, so the preview page is not
             // held up by the connection.
-            var unused =
-                PrinterConnectionHelper.ConnectToPrinterBackground(null, true, true, false);
+            PrinterConnectionHelper.ConnectToPrinterBackground(null, true, true, false);
         }
 
         AnalyticsHelper.TryLogAnalytics(() =>
@@ -316,7 +315,7 @@ public partial class EditorPage
     {
         // Prints from a clone of the first side, so the border toggling does not affect what is
         // shown in the editor.
-        var selectedRegion = LabelDesignFile.Instance.UdfDesign.FirstSide.Clone();
+        var selectedRegion = LabelDesignFile.Instance.UdfDesign.FirstSide.Clone(true);
         EditorControlInstance.EditorSurfaceInstance.ToggleBorderForEditableTemplateObjects(selectedRegion, false);
 
 

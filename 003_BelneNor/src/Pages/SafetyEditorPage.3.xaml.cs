@@ -239,7 +239,7 @@ public partial class SafetyEditorPage : BaseContentPage
 				else
 				{
 					// Send a message to update bottom sheet header id - Text is same - Guid of entity is different
-					WeakReferenceMessenger.Default.Send(new EditorDesignChangedMessage(originalEntityID: -1));	// -1 will force an update to entities
+					WeakReferenceMessenger.Default.Send(new EditorDesignChangedMessage(-1));	// -1 will force an update to entities
 				}
 			}
 		}
