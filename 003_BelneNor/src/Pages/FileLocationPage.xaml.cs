@@ -331,9 +331,9 @@ public partial class FileLocationPage : BaseContentPage
     async Task NavigateToLinkWareLiveProjectBrowser(string id, string rememberToken)
     {
         var projectBrowserViewModel = new FlukeLinkWareProjectBrowserViewModel(
-            httpClient: _flukeLinkWareHttpClient,
-            fileSelectedAction: OnLabelSetSelectedFromLinkWareLive,
-            id: id,
+            client: _flukeLinkWareHttpClient,
+            onLabelSelected: OnLabelSetSelectedFromLinkWareLive,
+            cDataId: id,
             rememberToken: rememberToken);
 
         var fileBrowserPage = new FlukeLinkWareProjectBrowserPage(projectBrowserViewModel);

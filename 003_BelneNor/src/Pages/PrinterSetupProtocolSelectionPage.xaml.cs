@@ -51,7 +51,7 @@ namespace BelneNor.Pages
             // place.
             get => _navBackCommand ?? (_navBackCommand = new AsyncCommand(
                 async () => await CustomNavigation.PopAsync(),
-                ex => ProxyLogger.Instance.Error(GetType(), ex, "Error attempting to navigate back from the printer setup protocol selection page.")));
+                onException: ex => ProxyLogger.Instance.Error(GetType(), ex, "Error attempting to navigate back from the printer setup protocol selection page.")));
             
         }
 
@@ -59,14 +59,14 @@ namespace BelneNor.Pages
         {
             get => _protocolTappedCommand ?? (_protocolTappedCommand = new AsyncCommand<DeviceConnectionType>(
                 OnProtocolSelected,
-                ex => ProxyLogger.Instance.Error(GetType(), ex, "Error attempting to make protocol selection.")));
+                onException: ex => ProxyLogger.Instance.Error(GetType(), ex, "Error attempting to make protocol selection.")));
         }
         
         public ICommand NotNowTappedCommand
         {
             get => _notNowTappedCommand ?? (_notNowTappedCommand = new AsyncCommand(
                 OnNotNowTapped,
-                ex => ProxyLogger.Instance.Error(GetType(), ex, "Error tapping to cancel printer setup.")));
+                onException: ex => ProxyLogger.Instance.Error(GetType(), ex, "Error tapping to cancel printer setup.")));
         }
 
         public bool IsFirstTimePrinterSetup
