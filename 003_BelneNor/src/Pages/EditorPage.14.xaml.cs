@@ -622,13 +622,13 @@ public partial class EditorPage : BaseContentPage
                     Grid.SetRowSpan(frame, 2);
                     Grid.SetColumn(frame, 1);
                     // The panel is at least 250 wide, or wider if the measured content needs it.
-                    frame.WidthRequest = Math.Max(250, bottomDrawerContent.Measure(double.PositiveInfinity, double.PositiveInfinity).Request.Width);
+                    frame.WidthRequest = Math.Max(250, bottomDrawerContent.Measure(double.PositiveInfinity, double.PositiveInfinity).Width);
                     frame.IsVisible = true;
                 }
                 else
                 {
                     MainLayout.Children.Add(frame);
-                    var contentSize = bottomDrawerContent.Measure(double.PositiveInfinity, double.PositiveInfinity).Request;
+                    var contentSize = bottomDrawerContent.Measure(double.PositiveInfinity, double.PositiveInfinity);
                     frame.WidthRequest = Math.Max(250, contentSize.Width);
                     AbsoluteLayout.SetLayoutFlags(frame, AbsoluteLayoutFlags.XProportional);
                     AbsoluteLayout.SetLayoutBounds(frame,
@@ -774,10 +774,10 @@ public partial class EditorPage : BaseContentPage
         // Read-only designs skip validation and only have their popups closed.
         if (!IsReadOnly)
         {
-            CheckLabelsForValidationErrors(labelCsvIndex: -1, saveLabelAssociattion: false, onValidationSuccess: () =>
+            CheckLabelsForValidationErrors(-1, false, () =>
             {
                 // Out-of-zone errors are checked only after the validation check reports success.
-                CheckLabelsForOutOfZoneErrors(labelCsvIndex: -1, saveLabelAssociattion: false, null);
+                CheckLabelsForOutOfZoneErrors(-1, false, null);
             });
         }
     }

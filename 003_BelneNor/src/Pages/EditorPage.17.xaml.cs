@@ -460,12 +460,12 @@ namespace BelneNor.Pages
                      var partDesign = CurrentSettingsModel.BuildLabel();
 
                      ((DefaultSettingsCableFlagModel) CurrentSettingsModel).UpdateDesignForNewLabel(
-                        partDesign.PartInfo, partDesign.Design, selectedLabelNumber);
+                        partDesign.part, partDesign.design, selectedLabelNumber);
                     
-                    LabelDesignFile.Instance.UdfDesign = partDesign.Design;
-                    LabelDesignFile.Instance.PartInfo = partDesign.PartInfo;
+                    LabelDesignFile.Instance.UdfDesign = partDesign.design;
+                    LabelDesignFile.Instance.PartInfo = partDesign.part;
 
-                    await UpdateLabelAfterBreakerBoxOrTerminalBlockOrWrapSetup(partDesign.Design, partDesign.PartInfo, selectedLabelNumber);
+                    await UpdateLabelAfterBreakerBoxOrTerminalBlockOrWrapSetup(partDesign.design, partDesign.part, selectedLabelNumber);
                 }
 
                 // When the undo history is cleared, the label is treated as freshly created, so

@@ -325,8 +325,8 @@ public partial class EditorPage
                 "ScannerPage_UseTheSettings".Localize(),
                 "Settings".Localize().ToUpper(),
                 "Cancel".Localize(),
-                showCloseAndRevertAndSave: true,
-                () => Common.GetInstance<IExternalApplicationUtil>().LaunchSettings());
+                showCancelButton: true,
+                acceptAction: () => Common.GetInstance<IExternalApplicationUtil>().LaunchSettings());
 
             _onlyAllowOneScannerPageAtATimeSemaphore.Release();
         }
@@ -343,7 +343,7 @@ public partial class EditorPage
 
         var previewAreaView = CreatePreviewAreaContent(_currentlySelectedEntity, inputDataType);
         var bottomDrawerView = CreateBottomDrawerContent(true, _currentlySelectedEntity, inputDataType);
-        double bottomDrawerHeight = CalculateBottomDrawerHeight(_currentlySelectedEntity, cameFromAdvancedProperty: false, hasSequenceType: inputDataType == InputDataType.Sequence);
+        double bottomDrawerHeight = CalculateBottomDrawerHeight(_currentlySelectedEntity, false, inputDataType == InputDataType.Sequence);
         // The drawer is awaited before the preview is shown, so the preview appears after the
         // drawer is laid out.
         await DisplayBottomDrawerContent(bottomDrawerView, bottomDrawerHeight);

@@ -72,7 +72,7 @@ namespace BelneNor.Pages
                 RibbonFooter.SelectLabel(labelNumber);
 
                 // Scroll to the selected label position in the ribbon footer
-                await RibbonFooter.ScrollToChildLocation(labelNumber, isLandscape: true);
+                await RibbonFooter.ScrollToChildLocation(labelNumber);
 
                 // Refresh the selected label thumb
                 RibbonFooter.Refresh(labelNumber);

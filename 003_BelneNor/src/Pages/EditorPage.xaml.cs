@@ -219,9 +219,9 @@ public partial class EditorPage : BaseContentPage
 		// null.
 		if (data.Key is not InputDataType.Spreadsheet)
 		{
-			previewAreaContent = CreatePreviewAreaContent(entityToOperateOn, dataSourceOverride: data.Key);
+			previewAreaContent = CreatePreviewAreaContent(entityToOperateOn, data.Key);
 		}
-		View bottomSlideViewContent = CreateBottomDrawerContent(showEditButton: true, entityToOperateOn: entityToOperateOn, overrideType: data.Key);
+		View bottomSlideViewContent = CreateBottomDrawerContent(true, entityToOperateOn, data.Key);
 		DisplayPreviewAreaContent(previewAreaContent);
 		// A sequence input passes true here, so the drawer height is calculated differently for
 		// it.
