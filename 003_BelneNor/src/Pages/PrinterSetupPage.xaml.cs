@@ -1053,7 +1053,7 @@ public partial class PrinterSetupPage : BaseContentPage
         // Bluetooth access is refused.
         if (_printerData == null || _printerData.PrinterData.IsOnlyBle)
         {
-            var accessible = await Common.VerifyAndPromptForBluetoothAccess();
+            var accessible = await Common.VerifyAndPromptForBluetoothAccess(true);
             if (!accessible)
             {
                 return;

@@ -231,7 +231,7 @@ public partial class PrintersPage : BaseContentPage
             HasPrinters = false;
             foreach (var printerInformation in printerInformationList)
             {
-                var printerPreviewControl = new PrinterPreviewControl(printerInformation, isActual: true);
+                var printerPreviewControl = new PrinterPreviewControl(printerInformation, isRealisticImage: true);
                 printerPreviewControl.TappedEvent += Printer_TappedEvent;
                 printerPreviewControl.MoreOptionsEvent += ShowPrinterOptions;
 
@@ -339,13 +339,12 @@ public partial class PrintersPage : BaseContentPage
             {
                 // A BLE printer needs Bluetooth access; if access is denied, the method returns
                 // after the selection has already changed, and no status page opens.
-                if (!await Common.VerifyAndPromptForBluetoothAccess(isAccessRequestedAtStartup: false,
-                        isPreferringSnackbarMessagesForStartupValidations: true))
+                if (!await Common.VerifyAndPromptForBluetoothAccess(true, true))
                 {
                     return;
                 }
 
-                await PrinterConnectionHelper.StartMonitoringBlePrinter(preview.Printer, isInPrinterSetupFlow: false);
+                await PrinterConnectionHelper.StartMonitoringBlePrinter(preview.Printer);
             }
             else
             {

@@ -63,7 +63,7 @@ public partial class SettingsDetailPage : BaseContentPage
                 // the main thread.
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
-                    DetailList.ScrollTo(selectedItem, null, ScrollToPosition.Center, animated: false);
+                    DetailList.ScrollTo(selectedItem, null, ScrollToPosition.Center, animate: false);
                 });
             });
         }
