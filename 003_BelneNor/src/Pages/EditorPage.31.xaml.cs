@@ -54,7 +54,7 @@ public partial class EditorPage : BaseContentPage
                         // The setup is deferred 100 ms and the task is discarded, so the method
                         // goes on before the bubble is rebuilt.
                         _ = Task.Delay(100).ContinueWith(
-                            continuationFunction: (task, _) => SetUpFirstTimeAddButtonView(),
+                            continuationAction: (task, _) => SetUpFirstTimeAddButtonView(),
                             state: TaskContinuationOptions.OnlyOnRanToCompletion);
                     }
                     else
@@ -72,7 +72,7 @@ public partial class EditorPage : BaseContentPage
                         // This repeats the deferred, unawaited setup used for the add button
                         // bubble.
                         _ = Task.Delay(100).ContinueWith(
-                            continuationFunction: (task, _) => SetUpFirstTimeELMLiteAddButtonView(),
+                            continuationAction: (task, _) => SetUpFirstTimeELMLiteAddButtonView(),
                             state: TaskContinuationOptions.OnlyOnRanToCompletion);
                     }
                     else
@@ -94,7 +94,7 @@ public partial class EditorPage : BaseContentPage
                         // Unlike the add button bubbles, this delay is awaited, so later overlays
                         // are rebuilt only after this one.
                         await Task.Delay(100).ContinueWith(
-                            continuationFunction: (task, _) => SetUpFirstTimeElmLiteLabelEditorArea(),
+                            continuationAction: (task, _) => SetUpFirstTimeElmLiteLabelEditorArea(),
                             state: TaskContinuationOptions.OnlyOnRanToCompletion);
                     }
                     else
@@ -112,7 +112,7 @@ public partial class EditorPage : BaseContentPage
                     if (DeviceInfo.Idiom == DeviceIdiom.Tablet && DeviceInfo.Platform == DevicePlatform.iOS)
                     {
                         await Task.Delay(100).ContinueWith(
-                            continuationFunction: (task, _) => SetUpFirstTimeElmLiteInsertDrawerArea(),
+                            continuationAction: (task, _) => SetUpFirstTimeElmLiteInsertDrawerArea(),
                             state: TaskContinuationOptions.OnlyOnRanToCompletion);
                     }
                     else
@@ -134,7 +134,7 @@ public partial class EditorPage : BaseContentPage
                     if (DeviceInfo.Idiom == DeviceIdiom.Tablet && DeviceInfo.Platform == DevicePlatform.iOS)
                     {
                         await Task.Delay(100).ContinueWith(
-                            continuationFunction: (task, _) => FirstTimeCoachingManager.SetUpFirstTimeElmLiteRibbonArea(MainLayout, RibbonFooter, _firstTimeBubbleScrims),
+                            continuationAction: (task, _) => FirstTimeCoachingManager.SetUpFirstTimeElmLiteRibbonArea(MainLayout, RibbonFooter, _firstTimeBubbleScrims),
                             state: TaskContinuationOptions.OnlyOnRanToCompletion);
                     }
                     else
@@ -155,7 +155,7 @@ public partial class EditorPage : BaseContentPage
                     if (DeviceInfo.Idiom == DeviceIdiom.Tablet && DeviceInfo.Platform == DevicePlatform.iOS)
                     {
                         await Task.Delay(100).ContinueWith(
-                            continuationFunction: (task, _) => FirstTimeCoachingManager.SetUpFirstTimeElmLiteRibbonButtonsArea(MainLayout, RibbonFooter, _firstTimeBubbleScrims),
+                            continuationAction: (task, _) => FirstTimeCoachingManager.SetUpFirstTimeElmLiteRibbonButtonsArea(MainLayout, RibbonFooter, _firstTimeBubbleScrims),
                             state: TaskContinuationOptions.OnlyOnRanToCompletion);
                     }
                     else
