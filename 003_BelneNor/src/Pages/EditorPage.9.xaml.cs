@@ -189,8 +189,7 @@ public partial class EditorPage
         {
             // Starts a reconnect in the background without awaiting it, so the preview page is not
             // held up by the connection.
-            var unused =
-                PrinterConnectionHelper.ConnectToPrinterBackground(null, true, true, false);
+            PrinterConnectionHelper.ConnectToPrinterBackground(null, true, true, false);
         }
 
         AnalyticsHelper.TryLogAnalytics(() =>
@@ -316,7 +315,7 @@ public partial class EditorPage
     {
         // Prints from a clone of the first side, so the border toggling does not affect what is
         // shown in the editor.
-        var selectedRegion = LabelDesignFile.Instance.UdfDesign.FirstSide.Clone();
+        var selectedRegion = LabelDesignFile.Instance.UdfDesign.FirstSide.Clone(true);
         EditorControlInstance.EditorSurfaceInstance.ToggleBorderForEditableTemplateObjects(selectedRegion, false);
 
 
@@ -331,7 +330,7 @@ public partial class EditorPage
             opts.PrintRanges.Clear();
             opts.PrintRanges.Add(new PrintRange
                 { StartLabel = labelNumber.Value, EndLabel = labelNumber.Value, LabelCopies = 1 });
-            opts.CopiesToPrint = CopiesToPrint.One;
+            opts.CopiesToPrint = CopiesToPrint.UserLabelCopies;
             opts.LabelsToPrint = LabelsToPrint.AllLabels;
             opts.LabelCopies = 1;
             opts.TotalLabelCount = 1;
