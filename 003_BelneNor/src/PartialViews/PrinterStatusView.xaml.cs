@@ -280,9 +280,9 @@ public partial class PrinterStatusView : ContentView
     /// </summary>
     public PrinterStatusView(PrintOptionsVisibility displayPrintOptions, 
         PrinterStatusViewModel viewModel, 
-        Func<Task> printPreviewDelegate,
-        Func<Task> printDelegate,
-        Func<Task> storeOnPrinterDelegate = null)
+        Func<Task> printPositionTapped = null,
+        Func<Task> printButtonTapped = null,
+        Func<Task> storeTapped = null)
 	{
 		// Named elements from the XAML, such as the popup menu and printer list, only exist after
 		// this call, so it must precede InitializePrintersPopupMenu.
@@ -328,9 +328,9 @@ public partial class PrinterStatusView : ContentView
         // Subscribed after the initializer so that setting the initial values does not fire the
         // handler.
         PrintOptions.PropertyChanged += OnPrintOptionsPropertyChanged;
-        _printPreviewDelegate = printPreviewDelegate;
-        _printDelegate = printDelegate;
-        _storeOnPrinterDelegate = storeOnPrinterDelegate;
+        _printPreviewDelegate = printPositionTapped;
+        _printDelegate = printButtonTapped;
+        _storeOnPrinterDelegate = storeTapped;
 
         InitializePrintersPopupMenu();
 
