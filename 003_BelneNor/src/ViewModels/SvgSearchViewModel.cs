@@ -46,7 +46,7 @@ namespace BelneNor.ViewModels
                 {
                     // The lock only spans starting the search, which runs on the thread pool, so
                     // typing is not blocked while graphics are matched.
-                    _ = Task.Run(() =>
+                    Task.Run(() =>
                     {
                         // The flag is negated: with colour graphics hidden, the search is asked to
                         // exclude them.
