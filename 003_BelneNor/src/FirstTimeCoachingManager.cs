@@ -374,6 +374,7 @@ namespace BelneNor
                         mainLayout.Children.Add(view);
                     }
 
+                    ElmLiteFirstTimeCoaching.IsRightSidePanelOpen = true;
                     // Returning here keeps the portrait scrim from being added as well.
                     return;
                 }
@@ -412,6 +413,8 @@ namespace BelneNor
                 };
                 mainLayout.Children.Add(view);
             }
+
+            ElmLiteFirstTimeCoaching.IsRightSidePanelOpen = false;
         }
 
         /// <summary>
@@ -421,6 +424,8 @@ namespace BelneNor
         /// </summary>
         internal static void HideFirstTimeElmLiteRibbonArea(AbsoluteLayout mainLayout, LabelRibbonViewBase ribbon, List<BoxView> scrimsList, bool userDismissed)
         {
+            ElmLiteFirstTimeCoaching.IsRightSidePanelOpen = false;
+
             if(userDismissed)
             {
                 ShowFirstTimeElmLiteRibbonArea = false;
@@ -632,6 +637,70 @@ namespace BelneNor
 
         }
 
+        /// <summary>
+        /// The stop of the editor's coaching tour whose bubble is showing; None while no tour runs.
+        /// </summary>
+        internal static CoachStop ActiveTourStop { get; set; }
 
+        /// <summary>
+        /// The bubble of the active tour stop while it is in the editor's layout; the position methods
+        /// place it beside the element the stop points at.
+        /// </summary>
+        internal static View TourStopBubble { get; set; }
+
+        internal static bool CurrentTourStopIs(CoachStop stop)
+        {
+            return stop != CoachStop.None && ActiveTourStop == stop;
+        }
+
+        /// <summary>
+        /// A tour that holds shape taps off while none of its stops is showing cannot go on from where it
+        /// is: it starts again at its first stop.
+        /// </summary>
+        internal static Task RestartTourIfNextStepNotAppropriate()
+        {
+            if (ActiveTourStop == CoachStop.None)
+            {
+                ActiveTourStop = CoachStop.SavePrintTemplateButton;
+            }
+
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Places the tour's bubble just above the save/print template button, left-aligned with it.
+        /// </summary>
+        internal static void PositionSavePrintTemplateBubbleButton(AbsoluteLayout mainLayout, View savePrintTemplateButton)
+        {
+            if (TourStopBubble == null || !mainLayout.Children.Contains(TourStopBubble))
+            {
+                return;
+            }
+
+            var buttonLocation = savePrintTemplateButton.GetPositionRelativeToAncestor(mainLayout);
+            AbsoluteLayout.SetLayoutFlags(TourStopBubble, Microsoft.Maui.Layouts.AbsoluteLayoutFlags.None);
+            AbsoluteLayout.SetLayoutBounds(TourStopBubble, new Rect(buttonLocation.X, Math.Max(0, buttonLocation.Y - TourStopBubble.Height),
+                AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+        }
+
+        /// <summary>
+        /// Places the tour's bubble beside the thumbnail presenter: to its right when the presenter is a
+        /// column on the side (<paramref name="isHorizontal"/> false), above it when it is a strip along
+        /// the bottom.
+        /// </summary>
+        internal static void PositionCurrentThumbnailPresenter(View thumbnailPresenter, AbsoluteLayout mainLayout, bool isHorizontal)
+        {
+            if (TourStopBubble == null || !mainLayout.Children.Contains(TourStopBubble))
+            {
+                return;
+            }
+
+            var presenterLocation = thumbnailPresenter.GetPositionRelativeToAncestor(mainLayout);
+            var bounds = isHorizontal
+                ? new Rect(presenterLocation.X, Math.Max(0, presenterLocation.Y - TourStopBubble.Height), AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize)
+                : new Rect(presenterLocation.X + thumbnailPresenter.Width, presenterLocation.Y, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize);
+            AbsoluteLayout.SetLayoutFlags(TourStopBubble, Microsoft.Maui.Layouts.AbsoluteLayoutFlags.None);
+            AbsoluteLayout.SetLayoutBounds(TourStopBubble, bounds);
+        }
     }
 }

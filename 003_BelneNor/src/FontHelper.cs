@@ -74,7 +74,16 @@ namespace BelneNor
         /// </summary>
         public static IEnumerable<FontFile> GetUnmappedFonts(Design design)
         {
-            var unmapped = new List<FontFile>();
+            return GetDesignFonts(design).Where(font => FontMapper.GetCachedOrMappedFont(font) == null).ToList();
+        }
+
+        /// <summary>
+        /// The fonts the design's texts are written in (a text's runs, or the text's own font when it has no
+        /// runs), each once (a shared family is the same font).
+        /// </summary>
+        public static IEnumerable<FontFile> GetDesignFonts(Design design)
+        {
+            var fonts = new List<FontFile>();
             var texts = design.Regions.SelectMany(r => r.LabelEntities.GetAllEntities()).OfType<RichTextEntity>();
             foreach (var document in texts.Select(t => t.Value).Where(d => d != null))
             {
@@ -82,14 +91,14 @@ namespace BelneNor
                 foreach (var udfFont in runFonts.Count > 0 ? runFonts : new List<UdfFont> { document.Font })
                 {
                     var font = udfFont?.CreateFontFileFromUdfFont();
-                    if (font != null && FontMapper.GetCachedOrMappedFont(font) == null && !unmapped.Any(f => f.MatchesFontFile(font, false)))
+                    if (font != null && !fonts.Any(f => f.MatchesFontFile(font, false)))
                     {
-                        unmapped.Add(font);
+                        fonts.Add(font);
                     }
                 }
             }
 
-            return unmapped;
+            return fonts;
         }
 
         /// <summary>

@@ -140,6 +140,8 @@ namespace BelneNor.Constants
 
         public const string ActionFontSubstituted = "Font Substituted";
 
+        public const string ActionFontsAddedWhenLabelClosed = "Fonts Added When Label Closed";
+
         public const string ActionForgetPrinter = "Forget Printer";
 
         public const string ActionFrame = "Frame";

@@ -1,3 +1,4 @@
+using BelneNor.Constants;
 using BelneNor.PlatformDependencies.Analytics;
 using CymeNia.Logging;
 using System;
@@ -36,6 +37,15 @@ namespace BelneNor.Helpers
             {
                 ProxyLogger.Instance.Error(typeof(AnalyticsHelper), ex, $"An exception occurred while logging analytics data: {ex.Message}");
             }
+        }
+
+        /// <summary>
+        /// Logs, when a label is closed in the editor, how many of the fonts the user added to the app
+        /// its texts are written in.
+        /// </summary>
+        public static void LogLabelEditorFontsAddedWhenLabelClosed(int fontsAdded)
+        {
+            Common.Analytics?.LogEvent(AnalyticsConstants.CategoryEditing, AnalyticsConstants.ActionFontsAddedWhenLabelClosed, value: fontsAdded);
         }
 
         /// <summary>

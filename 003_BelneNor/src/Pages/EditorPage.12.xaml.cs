@@ -357,7 +357,7 @@ public partial class EditorPage : BaseContentPage
         // Sums offsets from the selected label surface up to MainLayout, so the result is in
         // MainLayout's coordinates. The walk stops at a null parent if MainLayout is not an
         // ancestor.
-        for (var p = EditorControl.EditorSurfaceInstance.CurrentSelectedLabelSurface; p != null && !ReferenceEquals(p, MainLayout); p = p.Parent as VisualElement)
+        for (VisualElement p = EditorControl.EditorSurfaceInstance.CurrentSelectedLabelSurface; p != null && !ReferenceEquals(p, MainLayout); p = p.Parent as VisualElement)
         {
             var scale = p.Scale;
 

@@ -474,7 +474,7 @@ public partial class EditorPage : BaseContentPage
                 // linkedInitialPoint is captured before any resize so the undo item for the linked
                 // entity can restore its original position.
                 linkedInitialPoint = linkedEntity.Position;
-                var linkedInitialSize = new SizeF(linkedEntity.Width, linkedEntity.Height);
+                var linkedInitialSize = new SizeF((float)linkedEntity.Width, (float)linkedEntity.Height);
             }
         }
 
@@ -498,7 +498,7 @@ public partial class EditorPage : BaseContentPage
         }
 
         PointF initialPoint = entity.Position;
-        var initialSize = new SizeF(entity.Width, entity.Height);
+        var initialSize = new SizeF((float)entity.Width, (float)entity.Height);
 
         // Both axes are scaled by the smaller ratio so the aspect ratio is kept and the result
         // fits both ways. Example: zone 2 x 1 in, entity 4 x 1.5 in gives height ratio 0.667 and
@@ -578,7 +578,7 @@ public partial class EditorPage : BaseContentPage
 
         editorSurfaceInstance.PushUndoItem(new ResizeSelectionHistoryItem(new List<ResizedEntity>
         {
-            new ResizedEntity(entity, initialSize, new SizeF(entity.Width, entity.Height), 
+            new ResizedEntity(entity, initialSize, new SizeF((float)entity.Width, (float)entity.Height), 
                 initialPoint, entity.Position)
         }));
 
@@ -589,7 +589,7 @@ public partial class EditorPage : BaseContentPage
             // entity, so undo restores the linked entity to the primary entity's original size.
             editorSurfaceInstance.PushUndoItem(new ResizeSelectionHistoryItem(new List<ResizedEntity>
             {
-                new ResizedEntity(linkedEntity, initialSize, new SizeF(linkedEntity.Width, linkedEntity.Height), 
+                new ResizedEntity(linkedEntity, initialSize, new SizeF((float)linkedEntity.Width, (float)linkedEntity.Height), 
                     linkedInitialPoint, linkedEntity.Position)
             }));
 

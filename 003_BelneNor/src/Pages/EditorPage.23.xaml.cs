@@ -76,11 +76,11 @@ namespace BelneNor.Pages
                                 {
                                 return ShowCreateNewLabelPopUp("KeepAndScaleExistingContent_Title".Localize(), "KeepAndScaleExistingContent_UserChangedPrinterSupply_TitleMessage".Localize(), newAppDefaultSettings,
                                     EditorControlInstance.EditorSurfaceInstance.Frame,
-                                    EditorControlInstance.EditorSurfaceInstance.FrameWidth, true, keepExistingFrameType: true, keepExistingLength: true, showScalePopup: true);
+                                    EditorControlInstance.EditorSurfaceInstance.FrameWidth, EditorControlInstance.EditorSurfaceInstance.IsFramePrint, EditorControlInstance.EditorSurfaceInstance.IsFrameCut, showScaleToNewLabelButton: true, isShowingDueToPartChangeInPrinter: true);
                                 }
                             return ShowCreateNewLabelPopUp("CreateNewLabel_SupplyDetected_Title".Localize(), "CreateNewLabel_SupplyChanged_Message".Localize(), newAppDefaultSettings,
                                 EditorControlInstance.EditorSurfaceInstance.Frame,
-                                    EditorControlInstance.EditorSurfaceInstance.FrameWidth, true, keepExistingFrameType: true);
+                                    EditorControlInstance.EditorSurfaceInstance.FrameWidth, EditorControlInstance.EditorSurfaceInstance.IsFramePrint, EditorControlInstance.EditorSurfaceInstance.IsFrameCut);
                         })).SafeFireAndForget(); //#1063743: Do not await this method so the user can continue editing the layout
 
                     return;

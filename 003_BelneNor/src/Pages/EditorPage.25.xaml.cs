@@ -26,6 +26,7 @@ using CymeNia.UDF.Databinding.SerializedData;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using LoadedFileSuccess = BelneNor.Enumeration.LoadedFileSuccess;
+using PrinterData = CymeNia.Common.Framework.PrinterData;
 
 
 using static BelneNor.PartialViews.PrinterStatusView;
@@ -185,7 +186,7 @@ public partial class EditorPage : BaseContentPage
             // computing whether the add-objects drawer should open.
             IsReadOnly = labelDesignFile.IsBwsDataCommPortIdApp;
 
-            _needToDisplayAddObjectsDrawerOnNewLabelCreation = !labelDesignFile.IsTemplate && CanAddObjects && CurrentAppType is not AppTypes.ELM;
+            _needToDisplayAddObjectsDrawerOnNewLabelCreation = !labelDesignFile.IsTemplate && CanAddObjects && CurrentAppType is not AppType.CableFlag;
             // The _...AlreadyDisplayed flags are page fields, not locals. Each warning therefore
             // appears once per page instance, across reloads.
             if (IsReadOnly && !_readOnlyWarningMessageWasAlreadyDisplayed && !labelDesignFile.IsTemplate)
@@ -297,7 +298,7 @@ public partial class EditorPage : BaseContentPage
                     }
 
                     if (!advancedRepeatPatternWarningDisplayed && 
-                        ((entity.GetObjectCopiedLayoutType(out var layoutType) && layoutType is not ObjectCopyLayoutType.Standard)
+                        ((entity.GetObjectCopiedLayoutType(out ObjectCopyLayoutType? layoutType) && layoutType is not ObjectCopyLayoutType.Standard)
                         || (entity.IsEntityObjectCopied() && entity is RichTextEntity { ParentZoneContainer: not null } rte && rte.ParentZoneContainer.IsWiremarked)))
                     {
                         advancedRepeatPatternWarningDisplayed = true;
@@ -472,7 +473,7 @@ public partial class EditorPage : BaseContentPage
             {
                 MobileDataLayoutManager.GetEntitiesCallback = (arg1, arg2, arg3) =>
                 {
-                    return BelneNor.Models.AppSettings.CurrentAppSettingsBaseModel.GetAppDefaultEntities(labelDesignFile.PartInfo.Height);
+                    return dualEntitySettingsBaseModel.GetEntitiesForSequenceOrSpreadsheet(arg1, arg2, arg3);
                 };
             }
 
@@ -487,7 +488,7 @@ public partial class EditorPage : BaseContentPage
             // when a BWS auto-size design is in line mode. It is never allowed for dual-entity
             // settings models.
             EditorControl.EditorSurfaceInstance.AllowResizeLabelOnAutoSize = (labelDesignFile.UdfDesign.Regions[0].LabelContents.Find(0)?.OverrideLabelLength is not null ||  labelDesignFile.IsAutoSizeFromBWS() && LabelDesignFile.Instance.IsLineMode) && !(CurrentSettingsModel is DualEntitySettingsBaseModel);
-            EditorControl.EditorSurfaceInstance.IsMatchZoneHeightForContinuousParts = CurrentAppType is not AppTypes.ELM && !(labelDesignFile.IsBwsDataCommPortIdApp && !_isShowingPatchPanelWiremarkLabels);
+            EditorControl.EditorSurfaceInstance.IsMatchZoneHeightForContinuousParts = CurrentAppType is not AppType.CableFlag && !(labelDesignFile.IsBwsDataCommPortIdApp && !_isShowingPatchPanelWiremarkLabels);
             EditorControl.EditorSurfaceInstance.IsLayoutAcrossZones = labelDesignFile.IsBwsDataCommPortIdApp && !_isShowingPatchPanelWiremarkLabels;
             EditorControl.EditorSurfaceInstance.IsRunningTemplate = labelDesignFile.IsTemplate;
 
@@ -624,7 +625,7 @@ public partial class EditorPage : BaseContentPage
                 if (notAvailableFonts)
                 {
                     // Missing fonts get replaced, so the design is flagged as needing a save.
-                    _saveFileHelper.IsSaveNeeded = true;
+                    _fileSaveNeeded = true;
                 }
             });
 

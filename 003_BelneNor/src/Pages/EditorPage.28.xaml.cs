@@ -131,7 +131,7 @@ public partial class EditorPage
                             // selected label is compared; the break ends the loop after that one.
                             // For example, with NumberOfRows 3 and a container holding 5 entities,
                             // the setting becomes 5 and is saved.
-                            if (editorSurface.CurrentSelectedLabel.Zones.Any(z => z.Type == ZoneType.ZoneContainer && z.Id == zc.ZoneId))
+                            if (editorSurface.CurrentSelectedLabel.Zones.Any(z => z.Type == ZoneType.Printable && z.Id == zc.ZoneId))
                             {
                                 if (model.NumberOfRows != zc.LabelEntities.Count)
                                 {

@@ -55,8 +55,8 @@ public partial class EditorPage : BaseContentPage
                 // when the save runs elsewhere.
                 await Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(()
                     => LabelDesignFile.Instance.UdfDesign.ThumbnailView =
-                        BuildUDF.BuildUDFExtensions.GetThumbnailBitmapStream(
-                            EditorControlInstance.EditorSurfaceInstance.LabelsSurface, 152, swapHeightWidth));
+                        new MemoryStream(
+                            EditorControlInstance.EditorSurfaceInstance.MakeThumbnail(152, 152, swapHeightWidth, false)));
             }
             catch (Exception ex)
             {

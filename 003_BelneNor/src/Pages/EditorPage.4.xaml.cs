@@ -325,7 +325,7 @@ public partial class EditorPage : BaseContentPage
             // createIfNotFound makes sure the app-data block exists in a new design before the
             // last-used model is added.
             BreakerBoxModelAppData
-                .GetAppDataInstance(LabelDesignFile.Instance.UdfDesign, createIfNotFound: true)
+                .GetAppDataInstance(LabelDesignFile.Instance.UdfDesign, createIfNotExists: true)
                 .BreakerBoxModels
                 .Add(AppSettings.LastUsedOrDefaultBreakerBoxModelSettings);
         }
@@ -333,13 +333,13 @@ public partial class EditorPage : BaseContentPage
         if (IsTerminalBlock)
         {
             TerminalBlockModelAppData
-                .GetAppDataInstance(LabelDesignFile.Instance.UdfDesign, createIfNotFound: true)
+                .GetAppDataInstance(LabelDesignFile.Instance.UdfDesign, createIfNotExists: true)
                 .TerminalBlockModels
                 .Add(AppSettings.LastUsedOrDefaultTerminalBlockModelSettings);
         }
         if(IsPatchPanel)
         {
-            PatchPanelModelAppData.GetAppDataInstance(LabelDesignFile.Instance.UdfDesign, createIfNotFound: true).PatchPanelModels.Add(AppSettings.LastUsedOrDefaultPatchPanelModelSettings);
+            PatchPanelModelAppData.GetAppDataInstance(LabelDesignFile.Instance.UdfDesign, createIfNotExists: true).PatchPanelModels.Add(AppSettings.LastUsedOrDefaultPatchPanelModelSettings);
         }
 
         var settings = CurrentSettingsModel;

@@ -90,6 +90,8 @@ public partial class EditorPage : BaseContentPage
         {
             ElmLiteRibbonFooterPositioning(false);
         }
+
+        OnSizeChanged(width, height);
     }
 
     private void PositionPrinterButton()

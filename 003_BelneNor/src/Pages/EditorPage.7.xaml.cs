@@ -209,7 +209,7 @@ public partial class EditorPage : BaseContentPage
                         EditorControlInstance.EditorSurfaceInstance.ResizeContinuousFitToContentLabelContents();
                         if (EditorControlInstance.EditorSurfaceInstance.Frame != null)
                         {
-                            EditorControlInstance.EditorSurfaceInstance.UpdateFrame(resizeToSpecifiedLength: true);
+                            EditorControlInstance.EditorSurfaceInstance.UpdateFrame();
                         }
                     }
                 }
@@ -256,7 +256,7 @@ public partial class EditorPage : BaseContentPage
                 EditorControlInstance.UpdateLabel(LabelDesignFile.Instance.UdfDesign, LabelDesignFile.Instance.PartInfo);
                 if (EditorControlInstance.EditorSurfaceInstance.Frame != null)
                 {
-                    EditorControlInstance.EditorSurfaceInstance.UpdateFrame(resizeToSpecifiedLength: true);
+                    EditorControlInstance.EditorSurfaceInstance.UpdateFrame();
                 }
             }
         }
@@ -318,7 +318,7 @@ public partial class EditorPage : BaseContentPage
             {
                 // In graphic mode the frame is rebuilt so that its position and size match the new
                 // orientation.
-                EditorControlInstance.EditorSurfaceInstance.UpdateFrame(resizeToSpecifiedLength: true);
+                EditorControlInstance.EditorSurfaceInstance.UpdateFrame();
             }
 
             EditorControlInstance.UpdateLabel(LabelDesignFile.Instance.UdfDesign, LabelDesignFile.Instance.PartInfo);

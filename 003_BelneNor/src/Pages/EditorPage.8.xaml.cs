@@ -95,7 +95,7 @@ namespace BelneNor.Pages
                         // because the new design is only stored on the next lines. For example, 4
                         // old labels give indices 0 to 3.
                         design.FirstSide.RemoveLabelEntity(entity, Enumerable.Range(0, 
-                                                           labelDesignFile.UdfDesign.FirstSide.LabelContents.Count), proceedToPush: true);
+                                                           labelDesignFile.UdfDesign.FirstSide.LabelContents.Count));
                     }
                 }
 
@@ -326,7 +326,7 @@ namespace BelneNor.Pages
                                                                    "EditorPage_ChangingDatasourceMessage".Localize(),
                                                                    "CONTINUE".Localize(),
                                                                    "CANCEL".Localize(),
-                                					               onCancel: () => { doContinue = false; }, cancelIsLikeEscape: true);
+                                					               showCancelButton: true, cancelAction: () => { doContinue = false; }, awaitPopupClose: true);
 				}
 			}
 

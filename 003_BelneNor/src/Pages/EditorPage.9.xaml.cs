@@ -517,7 +517,7 @@ public partial class EditorPage
                // Only labels left with exactly two entities are deleted. Zones are not readjusted
                // for each deletion.
                if (labelContentCollection[i].LabelEntities.Count() == 2)
-                 mainRegion.DeleteLabel(labelContentCollection[i].LabelNumber, doNotAdjustZones:true);
+                 mainRegion.DeleteLabel(labelContentCollection[i].LabelNumber);
 
            }
         }
@@ -674,7 +674,7 @@ public partial class EditorPage
                         // The saved row count follows the number of entities in the selected
                         // label's text zone. Only the first mismatch is applied and persisted,
                         // then the loop stops.
-                        if (editorSurface.CurrentSelectedLabel.Zones.Any(z => z.Type == ZoneType.Text && z.Id == zc.ZoneId) &&
+                        if (editorSurface.CurrentSelectedLabel.Zones.Any(z => z.Type == ZoneType.Printable && z.Id == zc.ZoneId) &&
                             model.NumberOfRows != zc.LabelEntities.Count)
                         {
                             model.NumberOfRows = zc.LabelEntities.Count;

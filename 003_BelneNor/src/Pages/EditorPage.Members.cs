@@ -1,6 +1,9 @@
 using System.Runtime.CompilerServices;
+using AsyncAwaitBestPractices;
 using BelneNor.Helpers;
 using BelneNor.Models;
+using BelneNor.Models.TerminalBlock;
+using CymeNia.LabelEditor.CommandHistory;
 using BelneNor.ViewModels;
 using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
@@ -64,6 +67,69 @@ public partial class EditorPage
         }
 
         await ExitEditorPage();
+    }
+
+    /// <summary>
+    /// Undoes or redoes a terminal block setup change: the label's stored terminal block model becomes
+    /// the one before or after the change, and the label is redrawn when it is the one on screen.
+    /// </summary>
+    private void TerminalBlockModelChangedHistoryItemCallback(TerminalBlockModelChangedHistoryItemData data, HistoryChangeAction undoRedoAction)
+    {
+        TerminalBlockModelAppData.GetAppDataInstance(data.LabelDesign).TerminalBlockModels[data.LabelNumber] =
+            undoRedoAction == HistoryChangeAction.Undo ? data.PreviousModel : data.NewModel;
+
+        if (EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabelNumber == data.LabelNumber)
+        {
+            UpdateLabelAfterBreakerBoxOrTerminalBlockOrWrapSetup(data.LabelDesign, data.PartInfo, data.LabelNumber)
+                .SafeFireAndForget(ex => ProxyLogger.Instance.Error(GetType(), ex, "Error when updating the terminal block label."));
+        }
+    }
+
+    /// <summary>
+    /// How many of the fonts the user added to the app (the fonts of the app's font folder) the open
+    /// design's texts are written in, each font counted once.
+    /// </summary>
+    private int GetNumberOfNewFontsFoundInLabelDesign()
+    {
+        var addedFonts = FontMapper.FontCache
+            .Where(f => f.Path != null && f.Path.StartsWith(AppSettings.ApplicationFontDirectoryPath, StringComparison.Ordinal))
+            .ToList();
+
+        return FontHelper.GetDesignFonts(LabelDesignFile.Instance.UdfDesign)
+            .Count(font => addedFonts.Any(added => added.MatchesFontFile(font, false)));
+    }
+
+    /// <summary>
+    /// The layout that follows every new size at once, asleep or not: an open tablet label setup view
+    /// keeps its place beside the header, and the printer button its place above the bottom panels.
+    /// </summary>
+    private void DirectlyHandleOrientationOrSizeChanged(double width, double height)
+    {
+        if (width <= 0 || height <= 0)
+        {
+            return;
+        }
+
+        if (_isTablet && _isLabelSetupPageOpen)
+        {
+            PositionTabletLabelSetupView();
+        }
+
+        PositionPrinterButton();
+    }
+
+    /// <summary>
+    /// Lays the ELM Lite ribbon guide out again beside the ribbon as it now stands (after a new size);
+    /// with <paramref name="userDismissed"/> the guide is closed as if the user had tapped "got it".
+    /// </summary>
+    private void ElmLiteRibbonFooterPositioning(bool userDismissed)
+    {
+        FirstTimeCoachingManager.HideFirstTimeElmLiteRibbonArea(MainLayout, RibbonFooter, _firstTimeBubbleScrims, userDismissed);
+
+        if (!userDismissed)
+        {
+            FirstTimeCoachingManager.SetUpFirstTimeElmLiteRibbonArea(MainLayout, RibbonFooter, _firstTimeBubbleScrims);
+        }
     }
 
     /// <summary>

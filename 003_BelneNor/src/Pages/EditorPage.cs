@@ -104,7 +104,7 @@ public partial class EditorPage : BaseClasses.BaseContentPage
 
                 #region Create the new label
                 // No undo entry is created for this rebuild.
-                await CreateNewLabel(CurrentSettingsModel, designHeight: 1, makeAllCollisionTextInvalid: false, setCurrentSelectedToFirstObject: true, addToUndoHistory: false);
+                await CreateNewLabel(CurrentSettingsModel);
 
                 RibbonFooter?.Refresh();
                 #endregion

@@ -16,7 +16,6 @@ using CymeNia.UDF;
 
 namespace BelneNor.Pages;
 
-[XamlFilePath("Pages/EditorPage.xaml")]
 public partial class EditorPage : BaseContentPage
 {
 	private readonly EditorPageShapeTappedMessageHelper _editorPageShapeTappedMessageHelper;

@@ -543,7 +543,7 @@ public partial class HomePage : BaseContentPage
 
     private void AddGalleryItem(AppData appData)
     {
-        var item = new LabelGalleryItem(tapCommand: _ =>
+        var item = new LabelGalleryItem(tappedAction: _ =>
         {
             if (FirstTimeSetupHelper.Instance.IsFirstTimeSetupComplete && !BaseAppLauncher.IsLaunchingApp)
             {

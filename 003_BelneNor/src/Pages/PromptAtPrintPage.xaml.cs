@@ -420,7 +420,7 @@ namespace BelneNor.Pages
         {
             // A fresh scanner-type input view is built for the current entity. A null result, such
             // as a cancelled scan, still shows the input but leaves its text unset.
-            if (PropertyViewFactory.CreatePreviewAreaView(_contentTab?.ViewModel?.Entity, _editorSurface, ShowInputTypesCommand, inputType: InputDataType.Scanner) is TextInputPreviewAreaView textInputView)
+            if (PropertyViewFactory.CreatePreviewAreaView(_contentTab?.ViewModel?.Entity, _editorSurface, ShowInputTypesCommand, changeInputDataType: InputDataType.Scanner) is TextInputPreviewAreaView textInputView)
             {
                 if (resultText != null)
                 {
@@ -1191,7 +1191,7 @@ namespace BelneNor.Pages
             // The newly chosen image replaces the selected template image shape, and its file name
             // is stored on the entity.
             imageShape.UpdateImage(_editorSurface.ActiveRegion, imageShape.BoundsInInches, args.Item1, true);
-            imageShape.LabelEntity.SetProperty("SymbolFilename", args.Item3);
+            ((EntityWithDynamicProperties)imageShape.LabelEntity).SetProperty("SymbolFilename", args.Item3);
 
             await HideAllSlideViews();
             _contentTab.ViewModel.ShapeId = imageShape.LabelEntity.ID;

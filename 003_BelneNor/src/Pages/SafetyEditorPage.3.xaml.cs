@@ -473,7 +473,7 @@ public partial class SafetyEditorPage : BaseContentPage
 	private async Task OnDeleteSelected()
 	{
 		// The user is prompted first, and the selection is kept rather than destroyed.
-		EditorControl.EditorSurfaceInstance.DeleteSelectedObjects(promptUser: true, shouldDestorySelection: false, renameSafetyGraphicAfterDeletion: true);
+		EditorControl.EditorSurfaceInstance.DeleteSelectedObjects();
 
 		HidePreviewArea();
 		await HideBottomDrawer();
@@ -584,9 +584,9 @@ public partial class SafetyEditorPage : BaseContentPage
 				var eventDescription = $"{_printerStatusView.ViewModel.PrinterStatusDetails.RawSeverity}: {_printerStatusView.ViewModel.PrinterStatusDetails.MessageTitle}";
 
 				Common.Analytics?.LogEvent(
-				name: "Printer_Error",
-				param1: category,
-				param2: eventDescription);
+				category: "Printer_Error",
+				action: category,
+				label: eventDescription);
 			});
 
 

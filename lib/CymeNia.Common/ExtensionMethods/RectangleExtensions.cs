@@ -40,6 +40,14 @@ public static class RectangleExtensions
             && Math.Round(first.Height, decimals) == Math.Round(second.Height, decimals);
     }
 
+    /// <summary>
+    /// The rectangle with its position and size each rounded to <paramref name="digits"/> decimal places.
+    /// </summary>
+    public static RectangleF Round(this RectangleF rect, int digits)
+    {
+        return new RectangleF(rect.X.Round(digits), rect.Y.Round(digits), rect.Width.Round(digits), rect.Height.Round(digits));
+    }
+
     public static PointF TopRight(this RectangleF rect)
     {
         return new PointF(rect.Right, rect.Top);

@@ -2,7 +2,9 @@ using System;
 using Android.OS;
 using CommunityToolkit.Mvvm.Messaging;
 using Firebase.Analytics;
+using BelneNor.Constants;
 using BelneNor.Messages;
+using BelneNor.Models;
 using BelneNor.PlatformDependencies.Analytics;
 using Debug = System.Diagnostics.Debug;
 
@@ -21,6 +23,14 @@ namespace BelneNor.Droid.PlatformDependencies
         private const int MaxEventNameLength = 40;
         private string _superEventName;
         private string _superEventId;
+
+        /// <summary>
+        /// The events logged by key: their category and action.
+        /// </summary>
+        private static readonly System.Collections.Generic.Dictionary<string, (string Category, string Action)> CommonEvents = new()
+        {
+            ["voice"] = (AnalyticsConstants.CategoryEditing, AnalyticsConstants.ActionVoiceLabelEdited),
+        };
 
         public Guid? ClientId
         {
@@ -114,6 +124,20 @@ namespace BelneNor.Droid.PlatformDependencies
             {
                 CymeNia.Logging.ProxyLogger.Instance.Error(GetType(), ex, ex.Message);
             }
+        }
+
+        public void LogEvent(ErrorEventModel errorEvent)
+        {
+            LogEvent(errorEvent.Category, errorEvent.Action, errorEvent.Label);
+        }
+
+        /// <summary>
+        /// An unknown key throws (KeyNotFoundException); callers log through AnalyticsHelper.TryLogAnalytics.
+        /// </summary>
+        public void LogCommonEventFromKey(string key)
+        {
+            var commonEvent = CommonEvents[key];
+            LogEvent(commonEvent.Category, commonEvent.Action);
         }
 
         /// <summary>

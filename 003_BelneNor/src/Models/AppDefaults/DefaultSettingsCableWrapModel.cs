@@ -27,7 +27,12 @@ namespace BelneNor.Models.AppDefaults
         {
             Continuous,
             PreSized,
-            ContinuousSelfLam
+            ContinuousSelfLam,
+            /// <summary>
+            /// A wrap whose flag carries only static rows (its text starts at the top); the wrap setup
+            /// offers it nowhere, so only a design that names it in its header has it.
+            /// </summary>
+            CableWrapFlag
         }
 
         private WrapTypes _wrapType;

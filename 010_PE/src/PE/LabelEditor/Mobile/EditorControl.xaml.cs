@@ -479,6 +479,7 @@ public partial class EditorControl : ContentView
                 newTranslation.Y += statusBarHeight;
                 
                 await EditorSurfaceInstance.TranslateTo(newTranslation.X, newTranslation.Y);
+                EditorSurfaceInstance.IsZoomedToFit = true;
         }
     }
 
@@ -544,6 +545,7 @@ public partial class EditorControl : ContentView
                 PanRunning = true;
                 // store the current translation
                 EditorSurfaceInstance.CanZoomToFit = false;
+                EditorSurfaceInstance.IsZoomedToFit = false;
                 break;
             case GestureStatus.Running:
                 if (PanRunning)
@@ -648,6 +650,7 @@ public partial class EditorControl : ContentView
         if (e.Status == GestureStatus.Started)
         {
             EditorSurfaceInstance.CanZoomToFit = false;
+            EditorSurfaceInstance.IsZoomedToFit = false;
             PanRunning = false;
         }
         else if (e.Status == GestureStatus.Running)

@@ -50,6 +50,11 @@ namespace PE.LabelEditor.Mobile
 
 		private void OnShapeTapped(Shapes.ShapeBase shape, Label parentLabel)
 		{
+			if (FirstTimeTapShapeDisabled)
+			{
+				return;
+			}
+
 			// A second tap on an already selected shape marks it double-tapped instead of
 			// reselecting.
 			if (shape.IsSelected)

@@ -381,6 +381,18 @@ namespace PE.LabelEditor.Mobile
 
         public bool CanZoomToFit { get; set; }
 
+        /// <summary>
+        /// Whether the labels are shown as the last zoom to fit left them: set once a zoom to fit has
+        /// scaled and placed the surface, cleared when the user starts to pan or pinch.
+        /// </summary>
+        public bool IsZoomedToFit { get; set; }
+
+        /// <summary>
+        /// While set (a first-time coaching step is showing), taps on shapes neither select them nor
+        /// mark them double-tapped.
+        /// </summary>
+        public bool FirstTimeTapShapeDisabled { get; set; }
+
         public bool CanFitToContentForContinuous =>
             AllowResizeLabelOnAutoSize &&
             PartInfo.CanAutoUpdateRepeatLength() &&
