@@ -1,13 +1,11 @@
 namespace BelneNor.PartialViews;
 using BelneNor.ViewModels;
 using BelneNor.Helpers;
-using CymeNia.PCL.Helpers;
+using BelneNor.Converters;
 using BelneNor.Models;
-using CymeNia.PCL;
 using BelneNor.Messages;
 using Microsoft.Maui.Controls.Xaml;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class EditorPagePopupMenuTablet : Frame
 {
     #pragma warning disable CS0219 // Variable is assigned but never used

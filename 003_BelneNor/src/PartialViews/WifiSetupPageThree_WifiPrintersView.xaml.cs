@@ -32,7 +32,7 @@ public partial class WifiSetupPageThree_WifiPrintersView : BaseSVGDrawableView
 
     public ObservableCollection<PrinterInformation> PrinterItems { get; } = [];
 
-    public PrinterInformation AddedPrinterByIP { get; private set; }
+    public WifiPrinterInformation AddedPrinterByIP { get; private set; }
 
     public string SubTitleText => PrinterItems.Count == 0 ? "WifiSetup_NoPrinters".Localize() : "PrinterSetup_SelectPrinter".Localize();
 
