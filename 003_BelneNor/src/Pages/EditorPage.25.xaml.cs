@@ -627,6 +627,7 @@ public partial class EditorPage : BaseContentPage
                     // Missing fonts get replaced, so the design is flagged as needing a save.
                     _fileSaveNeeded = true;
                 }
+                CompleteLabelSetup(labelDesignFile, notAvailableFonts);
             });
 
             // From this point the label counts as fully loaded. Later steps only configure
