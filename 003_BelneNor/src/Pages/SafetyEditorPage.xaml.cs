@@ -72,7 +72,7 @@ public partial class SafetyEditorPage : BaseContentPage
 
     private readonly PrinterStatusView _printerStatusView;
     private const double WidthOfPrinterStatusView = 312;
-    private const double DistanceOfExpandedControlFromRightEdge = 48;
+    internal const double DistanceOfExpandedControlFromRightEdge = 48;
 
     private RichTextDocument _firstLineText;
     private RichTextDocument _secondLineText;
