@@ -96,7 +96,7 @@ namespace BelneNor.Full
 				? $"{info?.VersionName} ({info?.VersionCode})" // obsolete but works on all
 				: $"{info?.VersionName} ({info?.LongVersionCode})";
 
-			Common.LogAppInfo(AppSettings.AppVersion);
+			Common.LogAppInfo(AppSettings.AppVersion, true);
 
 			if (_crashService == null)
 			{

@@ -106,7 +106,7 @@ namespace BelneNor.Full
             editorEx.Unfocus();
 
             var nativeEditor = handler.PlatformView;
-            var editText = nativeEditor as Android.Widget.EditText;
+            var editText = nativeEditor as global::Android.Widget.EditText;
             if (editText != null)
             {
                 // A new KeyPress handler is attached on every mapping run for the same native
@@ -115,7 +115,7 @@ namespace BelneNor.Full
                 {
                     // Backspace on an empty editor is reported to EditorEx and consumed; every
                     // other key passes through to the EditText.
-                    if (e.Event.Action == Android.Views.KeyEventActions.Down && e.KeyCode == Android.Views.Keycode.Del)
+                    if (e.Event.Action == global::Android.Views.KeyEventActions.Down && e.KeyCode == global::Android.Views.Keycode.Del)
                     {
                         if (string.IsNullOrEmpty(editText.Text) && editText.Text.Length == 0)
                         {
@@ -165,7 +165,7 @@ namespace BelneNor.Full
                 if (customFont == null)
                     customFont = Typeface.CreateFromAsset(Platform.AppContext.Assets, Path.Combine("Fonts", defaultFont));
 
-                ((Android.Widget.TextView)handler.PlatformView).Typeface = customFont;
+                ((global::Android.Widget.TextView)handler.PlatformView).Typeface = customFont;
 
                 var newStyle = TypefaceStyle.Normal;
                 // Bold and italic together map to BoldItalic; the else branches use equality, so
@@ -181,7 +181,7 @@ namespace BelneNor.Full
                 if (customFont != null && customFont.Style != newStyle)
                     customFont = Typeface.Create(customFont, newStyle);
 
-                ((Android.Widget.TextView)handler.PlatformView).Typeface = customFont;
+                ((global::Android.Widget.TextView)handler.PlatformView).Typeface = customFont;
             }
             catch (Exception e)
             {

@@ -3,10 +3,12 @@ using Android.OS;
 using Android.Speech;
 using BelneNor.Helpers;
 using BelneNor.Services;
+using static BelneNor.Common;
 using Java.Util;
 using CymeNia.Logging;
 using System.Collections.Generic;
 using Application = Android.App.Application;
+using Locale = Java.Util.Locale;
 
 namespace BelneNor.Droid.Services
 {
@@ -16,7 +18,7 @@ namespace BelneNor.Droid.Services
     /// </summary>
     public class AndroidTranscriptionService : Java.Lang.Object, ITranscriptionService, IRecognitionListener
     {
-        private readonly Android.App.Activity _activity;
+        private readonly global::Android.App.Activity _activity;
         private SpeechRecognizer _speechRecognizer;
         private Intent _voiceIntent;
         public event EventHandler<string> TranscriptionError;
@@ -25,7 +27,7 @@ namespace BelneNor.Droid.Services
         public bool IsTranscribing { get; private set; }
         private string _partialResults = string.Empty;
 
-        public AndroidTranscriptionService(Android.App.Activity activity)
+        public AndroidTranscriptionService(global::Android.App.Activity activity)
         {
             _activity = activity;
             InitializeSpeechRecognizer();

@@ -11,6 +11,8 @@ using CymeNia.LabelPartsDB;
 using CymeNia.Logging;
 using PE.UDF.Enumerations;
 using CommunityToolkit.Mvvm.Messaging;
+using HorizontalAlignment = PE.UDF.Enumerations.HorizontalAlignment;
+using VerticalAlignment = PE.UDF.Enumerations.VerticalAlignment;
 
 namespace BelneNor.Full.Services
 {
@@ -119,7 +121,7 @@ namespace BelneNor.Full.Services
             else
                 SetLength(label.Length, editorPage);
 
-            var zone = editorSurface.CurrentSelectedLabel.Zones.First(z => z.Type == ZoneType.Full);
+            var zone = editorSurface.CurrentSelectedLabel.Zones.First(z => z.Type == ZoneType.Printable);
             var text = GetText(label);
             // Multi-line text turns on AutoFit below so every line stays inside the zone.
             var hasNewLine = text.Contains(Environment.NewLine);

@@ -23,7 +23,8 @@ namespace PE.LabelEditor.Mobile
             Left,
             Top,
             Right,
-            Bottom
+            Bottom,
+            Both
         }
 
         private readonly DashingFrame _dashedBox;
