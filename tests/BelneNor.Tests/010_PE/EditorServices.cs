@@ -51,7 +51,7 @@ internal static class EditorServices
     private sealed class TestFontServices : IFontServices
     {
         public FontFile DefaultFont { get; } = new FontFile { FontFamily = "Arial", FullFontName = "Arial" };
-        public object LoadTypeface(FontFile fontFile) => Android.Graphics.Typeface.Default;
+        public object LoadTypeface(FontFile fontFile) => global::Android.Graphics.Typeface.Default;
         public Task HydrateFontFileFromPath(FontFile fontFile) => Task.CompletedTask;
         public FontFile GetSubstituteFont(FontFile fontFile) => null;
         public List<FontFile> LoadSystemFonts() => new() { DefaultFont };

@@ -101,10 +101,10 @@ public class PrintJobTests
     public async Task A_design_printed_to_a_printer_found_on_the_wifi_network_reaches_the_stand_in_printer()
     {
         using var scope = new StandInPrinterScope(register: RenderTestServices.Register);
-        Android.StandIn.NetworkHost.Clear();
-        Android.StandIn.NetworkHost.AddService(new Android.StandIn.NetworkService("M611-StandIn", "_pdl-datastream._tcp.", "127.0.0.1", 9102));
+        global::Android.StandIn.NetworkHost.Clear();
+        global::Android.StandIn.NetworkHost.AddService(new global::Android.StandIn.NetworkService("M611-StandIn", "_pdl-datastream._tcp.", "127.0.0.1", 9102));
         var discovered = new TaskCompletionSource<PrinterInformation>(TaskCreationOptions.RunContinuationsAsynchronously);
-        var wifi = new PE.PrinterServices.Droid.WifiPrinterServices(Android.App.Application.Context);
+        var wifi = new PE.PrinterServices.Droid.WifiPrinterServices(global::Android.App.Application.Context);
         wifi.PrinterDiscovered += (s, found) => discovered.TrySetResult(found);
         PrinterInformation info;
         try
@@ -116,7 +116,7 @@ public class PrintJobTests
         finally
         {
             wifi.StopPrinterDiscovery();
-            Android.StandIn.NetworkHost.Clear();
+            global::Android.StandIn.NetworkHost.Clear();
         }
         PrintOptions options = Options(info);
         Region design = RenderTestServices.NewRegion();

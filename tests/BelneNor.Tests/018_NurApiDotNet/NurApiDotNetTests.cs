@@ -25,7 +25,7 @@ namespace BelneNor.Tests.Rfid
         {
             // The integrated reader is registered only on the maker's own devices.
             AndroidHost.Manufacturer = "SoltaLin";
-            NurApiDotNet.Android.Support.Init(Android.App.Application.Context);
+            NurApiDotNet.Android.Support.Init(global::Android.App.Application.Context);
         }
 
         /// <summary>A reader over BLE: the Nordic UART service, keeping each write it receives.</summary>
@@ -135,7 +135,7 @@ namespace BelneNor.Tests.Rfid
             }
         }
 
-        static Android.Hardware.Usb.UsbDevice AttachPermitted(UsbFunction function, Android.Hardware.Usb.UsbInterface[] interfaces = null)
+        static global::Android.Hardware.Usb.UsbDevice AttachPermitted(UsbFunction function, global::Android.Hardware.Usb.UsbInterface[] interfaces = null)
         {
             var device = UsbHost.Attach(0x4E6, 0x112, "Reader", function, interfaces);
             var done = new ManualResetEventSlim();
@@ -174,7 +174,7 @@ namespace BelneNor.Tests.Rfid
         [Fact]
         public void UsbDeviceWithoutADataInterfaceIsNotConnected()
         {
-            var commOnly = new[] { new Android.Hardware.Usb.UsbInterface(0, Android.Hardware.Usb.UsbClass.Comm, new Android.Hardware.Usb.UsbEndpoint(0x83, Android.Hardware.Usb.UsbAddressing.XferInterrupt)) };
+            var commOnly = new[] { new global::Android.Hardware.Usb.UsbInterface(0, global::Android.Hardware.Usb.UsbClass.Comm, new global::Android.Hardware.Usb.UsbEndpoint(0x83, global::Android.Hardware.Usb.UsbAddressing.XferInterrupt)) };
             var device = AttachPermitted(new UsbFunction(), commOnly);
             try
             {

@@ -47,7 +47,7 @@ public class BleDiscoveryTests
         {
             var collector = new Collector { Name = name };
 
-            new BleDiscoveryProvider(Android.App.Application.Context).ScanForBleDevices(collector, collector.Stopped, 1500);
+            new BleDiscoveryProvider(global::Android.App.Application.Context).ScanForBleDevices(collector, collector.Stopped, 1500);
 
             var found = collector.Found.FirstOrDefault();
             Assert.Equal(driver, found?.DriverName);

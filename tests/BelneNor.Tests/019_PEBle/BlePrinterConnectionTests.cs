@@ -150,7 +150,7 @@ public class BlePrinterConnectionTests
         var refused = 0;
         scope.Printer.WriteFilter = (characteristic, value) =>
             characteristic.Equals(StandInBlePrinter.PrintJobUuid) && value[1] == 20 && Interlocked.Exchange(ref refused, 1) == 0
-                ? Android.Bluetooth.GattStatus.Failure
+                ? global::Android.Bluetooth.GattStatus.Failure
                 : null;
         var job = Job(239 * 25);
 
@@ -229,7 +229,7 @@ public class BlePrinterConnectionTests
         var info = scope.Discover();
         Assert.True((await BleMonitoringEngine.StartMonitoring(info, scope.Service).WaitAsync(TimeSpan.FromSeconds(20))).Connected);
 
-        scope.Printer.Links.Single().Disconnect((Android.Bluetooth.GattStatus)19);
+        scope.Printer.Links.Single().Disconnect((global::Android.Bluetooth.GattStatus)19);
 
         Assert.True(WaitFor(() => BleMonitoringEngine.GetMonitoringEngineState() == MonitoringEngineState.MonitoringStoppedLostOwnership));
         var again = await BleMonitoringEngine.StartMonitoring(info, scope.Service);
@@ -246,7 +246,7 @@ public class BlePrinterConnectionTests
         scope.Printer.TakesConnections = takesConnections;
         scope.Printer.Mtu = mtu;
         var info = new BleGenericPrinterInformation(scope.Address) { Name = scope.Printer.Name, InitialPrinterName = scope.Printer.Name, DriverName = "M511" };
-        var connection = new BleConnectionFactory(Android.App.Application.Context).CreateConnection(info, scope.Service);
+        var connection = new BleConnectionFactory(global::Android.App.Application.Context).CreateConnection(info, scope.Service);
 
         var connected = await connection.Connect().WaitAsync(TimeSpan.FromSeconds(40));
         var disconnected = await connection.Disconnect().WaitAsync(TimeSpan.FromSeconds(10));

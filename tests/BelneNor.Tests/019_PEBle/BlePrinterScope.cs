@@ -24,7 +24,7 @@ public sealed class BlePrinterScope : IDisposable
     public BlePrinterScope(string name, string address, int activeConnections = 0)
     {
         var container = new Container();
-        var context = Android.App.Application.Context;
+        var context = global::Android.App.Application.Context;
         container.Register<IBleDiscoveryProvider>(() => new BleDiscoveryProvider(context), Lifestyle.Singleton);
         container.Register<IBleConnectionFactory>(() => new BleConnectionFactory(context), Lifestyle.Singleton);
         container.RegisterInstance(new PartsDatabase(new XDocument(new XElement("PartsDatabase"))));
@@ -82,7 +82,7 @@ public sealed class BlePrinterScope : IDisposable
         }
         finally
         {
-            Android.StandIn.BluetoothHost.RemoveDevice(Address);
+            global::Android.StandIn.BluetoothHost.RemoveDevice(Address);
             Printer.Dispose();
         }
     }

@@ -45,7 +45,7 @@ public sealed class StandInPrinterScope : IDisposable
     void RegisterPrinterServices(Container container)
     {
         container.Collection.Append<IConnectionClientFactory, DroidTcpConnectionClientFactory>();
-        container.Collection.AppendInstance<IConnectionClientFactory>(new DroidBluetoothConnectionClientFactory(Android.App.Application.Context));
+        container.Collection.AppendInstance<IConnectionClientFactory>(new DroidBluetoothConnectionClientFactory(global::Android.App.Application.Context));
         container.RegisterInstance(new PartsDatabase(new XDocument(new XElement("PartsDatabase"))));
         var printerSpecificInfo = new XmlDocument();
         printerSpecificInfo.LoadXml("<PrinterData><PrinterTypes /></PrinterData>");

@@ -28,7 +28,7 @@ public class BluetoothPrinterServicesTests
         BluetoothHost.AddDevice(name, address, type, bonded: true, deviceClass: deviceClass);
         try
         {
-            var services = new BluetoothPrinterServices(Android.App.Application.Context);
+            var services = new BluetoothPrinterServices(global::Android.App.Application.Context);
 
             var found = services.GetBondedDevices("i5300", true).Where(p => p.Name == name).ToList();
 
@@ -49,7 +49,7 @@ public class BluetoothPrinterServicesTests
         BluetoothHost.AddDevice("M611-BT", address, BluetoothDeviceType.Classic, bonded: true, rfcommEndpoint: $"127.0.0.1:{scope.Printer.Port}");
         try
         {
-            var info = new BluetoothPrinterServices(Android.App.Application.Context).BondedDevices.Single(p => p.Name == "M611-BT");
+            var info = new BluetoothPrinterServices(global::Android.App.Application.Context).BondedDevices.Single(p => p.Name == "M611-BT");
             var printer = DI.Container.GetInstance<IPrinterFactory>().CreatePrinter(info);
             var printData = Encoding.ASCII.GetBytes("print data over rfcomm");
 

@@ -29,7 +29,7 @@ public class PrinterServicesTests
             NetworkHost.AddService(service);
         var found = new List<PrinterInformation>();
         var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-        var wifi = new WifiPrinterServices(Android.App.Application.Context);
+        var wifi = new WifiPrinterServices(global::Android.App.Application.Context);
         wifi.PrinterDiscovered += (s, info) =>
         {
             lock (found)
