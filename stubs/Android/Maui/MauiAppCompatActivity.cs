@@ -1,6 +1,7 @@
 // Stand-in for MAUI's Android-only Microsoft.Maui.MauiAppCompatActivity: on OnCreate it runs the app's Android
 // OnCreate lifecycle events and creates the app's window (MauiWindow), as MAUI does on a phone; the activity's
-// lifecycle drives the window's (created, activated, deactivated, stopped, resumed, destroying).
+// lifecycle drives the window's (created, activated, deactivated, stopped, resumed, destroying), and the back button goes
+// to the window first.
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.LifecycleEvents;
 
@@ -55,6 +56,14 @@ namespace Microsoft.Maui
             if (IPlatformApplication.Current is { } app)
                 Invoke<AndroidLifecycle.OnPause>(app.Services, nameof(AndroidLifecycle.OnPause), d => d(this));
             MauiWindow?.Deactivated();
+        }
+
+        /// <summary>The device's back button: the window's pages handle it as MAUI does (the top modal, navigation, the
+        /// page's OnBackButtonPressed); what they leave goes to the activity, which then finishes.</summary>
+        public override void OnBackPressed()
+        {
+            if (MauiWindow?.BackButtonClicked() != true)
+                base.OnBackPressed();
         }
 
         static void Invoke<TDelegate>(IServiceProvider services, string name, Action<TDelegate> call) where TDelegate : Delegate

@@ -1,0 +1,466 @@
+// Plays Android's part (a stand-in for the Android host, beside stubs/Android): it starts the app of 004 as a phone
+// does (the [Application] class, OnCreate, then the MainLauncher activity with a MAIN/LAUNCHER intent and its
+// OnCreate, OnStart, OnResume), lays the window's page out at a phone's size in portrait and prints what is on
+// screen. Commands come from standard input, one a line; the screen is printed after each. All MAUI work runs on
+// the main looper, as on a phone.
+using System.Collections;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
+using SkiaSharp;
+using SkiaSharp.Views.Maui;
+using SkiaSharp.Views.Maui.Controls;
+
+namespace AndroidLauncher;
+
+static class Program
+{
+    const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+    const double StatusBar = 24, ActionBar = 56;
+
+    sealed record ItemTarget(Element List, int Index, object Item, Element View);
+
+    static readonly ConditionalWeakTable<ItemsView, List<(DataTemplate Template, View View)>> s_itemViews = new();
+    static readonly List<object> s_targets = new();
+    static Android.OS.Handler s_main;
+    static Android.App.Activity s_activity;
+    static IMauiContext s_context;
+    static double s_width, s_height;
+
+    static void Main()
+    {
+        Thread.CurrentThread.Name = "main";
+        Android.OS.Looper.PrepareMainLooper();
+        s_main = new Android.OS.Handler(Android.OS.Looper.MainLooper);
+        SynchronizationContext.SetSynchronizationContext(new LooperContext(s_main));
+        new Thread(ReadCommands) { Name = "stdin" }.Start();
+        Android.OS.Looper.Loop();
+    }
+
+    static void ReadCommands()
+    {
+        var density = Android.StandIn.AndroidHost.ScreenDensity;
+        s_width = Android.StandIn.AndroidHost.ScreenWidthPixels / density;
+        s_height = Android.StandIn.AndroidHost.ScreenHeightPixels / density - StatusBar;
+        if (!OnMain(Launch))
+            Environment.Exit(1);
+        Settle();
+        OnMain(Show);
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+                continue;
+            Console.WriteLine($"> {line.Trim()}");
+            if (words[0] == "quit")
+                break;
+            if (words[0] == "wait")
+                Thread.Sleep(words.Length > 1 ? int.Parse(words[1]) : 1000);
+            else if (words[0] != "show")
+                OnMain(() => Command(words));
+            Settle();
+            if (s_activity.IsFinishing)
+            {
+                Console.WriteLine("(the activity finished)");
+                OnMain(() => { Call("OnPause"); Call("OnStop"); Call("OnDestroy"); });
+                Environment.Exit(0);
+            }
+            OnMain(Show);
+        }
+        OnMain(() => { Call("OnPause"); Call("OnStop"); });
+        Environment.Exit(0);
+    }
+
+    /// <summary>Creates the app's Application and launcher activity as Android does from the manifest.</summary>
+    static void Launch()
+    {
+        var types = Assembly.Load("BelneNor.Full").GetTypes();
+        var appType = types.FirstOrDefault(t => t.IsDefined(typeof(Android.App.ApplicationAttribute)) && typeof(Android.App.Application).IsAssignableFrom(t))
+            ?? throw new InvalidOperationException("BelneNor.Full has no [Application] class.");
+        var activityType = types.FirstOrDefault(t => t.GetCustomAttribute<Android.App.ActivityAttribute>()?.MainLauncher == true)
+            ?? throw new InvalidOperationException("BelneNor.Full has no [Activity(MainLauncher = true)] class.");
+        var app = (Android.App.Application)Activator.CreateInstance(appType, IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
+        app.OnCreate();
+        s_activity = (Android.App.Activity)Activator.CreateInstance(activityType);
+        s_activity.Intent = new Android.Content.Intent(Android.Content.Intent.ActionMain).AddCategory(Android.Content.Intent.CategoryLauncher);
+        Call("OnCreate", (Android.OS.Bundle)null);
+        Call("OnStart");
+        Call("OnResume");
+        s_context = new MauiContext(IPlatformApplication.Current.Services);
+    }
+
+    static void Command(string[] words)
+    {
+        object Target() => int.TryParse(words.ElementAtOrDefault(1), out var n) && n >= 1 && n <= s_targets.Count ? s_targets[n - 1]
+            : throw new ArgumentException($"no [{words.ElementAtOrDefault(1)}] on the screen");
+        if (words[0] is "tap" or "type" or "pick" or "toggle" && Target() is VisualElement { IsEnabled: false })
+            throw new InvalidOperationException("it is disabled");
+        switch (words[0])
+        {
+            case "tap":
+                Tap(Target());
+                break;
+            case "type" when Target() is InputView input:
+                ((IView)input).IsFocused = true;
+                input.Text = words.ElementAtOrDefault(2) ?? "";
+                if (input is Entry entry)
+                    entry.SendCompleted();
+                else if (input is Editor editor)
+                    editor.SendCompleted();
+                else if (input is SearchBar search)
+                    ((ISearchBarController)search).OnSearchButtonPressed();
+                ((IView)input).IsFocused = false;
+                break;
+            case "pick" when Target() is Picker picker:
+                var choice = words.ElementAtOrDefault(2) ?? "";
+                picker.SelectedIndex = int.TryParse(choice, out var index) ? index
+                    : picker.Items.IndexOf(picker.Items.FirstOrDefault(i => string.Equals(i, choice, StringComparison.OrdinalIgnoreCase)));
+                break;
+            case "toggle" when Target() is Switch or CheckBox:
+                Tap(Target());
+                break;
+            case "back" when Chain().OfType<FlyoutPage>().FirstOrDefault(f => f.IsPresented) is { } drawer:
+                drawer.IsPresented = false; // an open drawer takes the back button first, as on Android
+                break;
+            case "back":
+                s_activity.OnBackPressed();
+                break;
+            case "intent" when words.Length > 2 && words[1] is "view" or "send":
+                Deliver(words[1], words[2]);
+                break;
+            case "png" when words.Length > 2:
+                Png((VisualElement)Target(), words[2]);
+                break;
+            default:
+                throw new ArgumentException($"can't do \"{string.Join(' ', words)}\"; commands: tap N, type N text, pick N index-or-text, toggle N, back, intent view|send PATH [mime], wait [ms], show, png N path, quit");
+        }
+    }
+
+    static void Tap(object target)
+    {
+        switch (target)
+        {
+            case Button or ImageButton:
+                var button = (IButtonController)target;
+                button.SendPressed();
+                button.SendReleased();
+                button.SendClicked();
+                break;
+            case Switch toggle:
+                toggle.IsToggled = !toggle.IsToggled;
+                break;
+            case CheckBox check:
+                check.IsChecked = !check.IsChecked;
+                break;
+            case ToolbarItem item:
+                ((IMenuItemController)item).Activate();
+                break;
+            case FlyoutPage flyout:
+                flyout.IsPresented = true;
+                break;
+            case ItemTarget { List: ListView list } item:
+                list.NotifyRowTapped(item.Index, (Cell)item.View);
+                break;
+            case ItemTarget item:
+                if (item.List is SelectableItemsView { SelectionMode: SelectionMode.Multiple } multiple)
+                {
+                    if (!multiple.SelectedItems.Remove(item.Item))
+                        multiple.SelectedItems.Add(item.Item);
+                }
+                else if (item.List is SelectableItemsView { SelectionMode: SelectionMode.Single } single)
+                    single.SelectedItem = item.Item;
+                Tap(item.View);
+                break;
+            case View view:
+                foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                    typeof(TapGestureRecognizer).GetMethod("SendTapped", Members)!.Invoke(tap, new object[] { view, null });
+                break;
+        }
+    }
+
+    /// <summary>Hands the running (single-task) activity a file as another app would: pause, new intent, resume.</summary>
+    static void Deliver(string action, string args)
+    {
+        var parts = args.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        var path = Path.GetFullPath(parts[0]);
+        if (!File.Exists(path))
+            throw new FileNotFoundException(path);
+        var uri = Android.Net.Uri.Parse("content://launcher.files" + new Uri(path).AbsolutePath);
+        var mime = parts.ElementAtOrDefault(1) ?? s_activity.ContentResolver.GetType(uri);
+        var intent = action == "view"
+            ? new Android.Content.Intent(Android.Content.Intent.ActionView).SetDataAndType(uri, mime)
+            : new Android.Content.Intent(Android.Content.Intent.ActionSend).SetType(mime).PutExtra(Android.Content.Intent.ExtraStream, uri);
+        Call("OnPause");
+        Call("OnNewIntent", intent);
+        Call("OnResume");
+    }
+
+    /// <summary>Writes what the view draws (an SKCanvasView, or the Android view of the app's own handler) to a PNG file.</summary>
+    static void Png(VisualElement view, string path)
+    {
+        var density = Android.StandIn.AndroidHost.ScreenDensity;
+        int width = (int)Math.Round(view.Width * density), height = (int)Math.Round(view.Height * density);
+        if (width <= 0 || height <= 0)
+            throw new InvalidOperationException("the view has no size");
+        using var file = File.Create(path);
+        if (view is SKCanvasView canvas)
+        {
+            var info = new SKImageInfo(width, height);
+            using var surface = SKSurface.Create(info);
+            typeof(SKCanvasView).GetMethod("OnPaintSurface", Members)!.Invoke(canvas, new object[] { new SKPaintSurfaceEventArgs(surface, info) });
+            using var image = surface.Snapshot();
+            using var data = image.Encode(SKEncodedImageFormat.Png, 100);
+            data.SaveTo(file);
+        }
+        else if (view.Handler?.PlatformView is Android.Views.View platformView)
+        {
+            platformView.Layout(0, 0, width, height);
+            platformView.Invalidate();
+            platformView.LastDrawing.Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, file);
+        }
+        else
+            throw new InvalidOperationException("the view does not draw");
+        Console.WriteLine($"wrote {path} ({width}x{height} px)");
+    }
+
+    /// <summary>The pages from the window's top modal (or its page) down to the page on screen.</summary>
+    static List<Page> Chain()
+    {
+        var window = (Window)((MauiAppCompatActivity)s_activity).MauiWindow;
+        var chain = new List<Page>();
+        for (var p = window?.Navigation.ModalStack.LastOrDefault() ?? window?.Page; p != null;
+             p = p switch { FlyoutPage f => f.IsPresented ? f.Flyout : f.Detail, NavigationPage n => n.CurrentPage, TabbedPage t => t.CurrentPage, Shell s => s.CurrentPage, _ => null })
+            chain.Add(p);
+        return chain;
+    }
+
+    static void Show()
+    {
+        var chain = Chain();
+        s_targets.Clear();
+        if (chain.Count == 0)
+        {
+            Console.WriteLine("--- (no page)");
+            return;
+        }
+        var page = chain[^1];
+        var top = chain.OfType<NavigationPage>().Any() && NavigationPage.GetHasNavigationBar(page) ? ActionBar : 0;
+        var pageSize = new Size(s_width, s_height - top);
+        Attach(page);
+        ((IView)page).Arrange(new Rect(new Point(0, top), pageSize));
+        if (page is ICrossPlatformLayout layout)
+        {
+            layout.CrossPlatformMeasure(pageSize.Width, pageSize.Height);
+            layout.CrossPlatformArrange(new Rect(Point.Zero, pageSize));
+        }
+
+        var screen = new StringBuilder();
+        var popup = page is ContentPage { Content: CommunityToolkit.Maui.Views.Popup held } ? $" holding popup {held.GetType().FullName}" : "";
+        screen.AppendLine($"--- {page.GetType().FullName} \"{page.Title}\"{popup} ({s_width:0}x{s_height:0} dp)");
+        if (top > 0 && chain.OfType<FlyoutPage>().LastOrDefault() is { IsPresented: false } flyout && page.Navigation.NavigationStack.Count <= 1)
+            screen.AppendLine($"  [{Add(flyout)}] toolbar menu");
+        foreach (var item in top > 0 ? chain.SelectMany(p => p.ToolbarItems) : [])
+            screen.AppendLine($"  [{Add(item)}] toolbar \"{item.Text}\"" + (item.IconImageSource != null ? " " + Source(item.IconImageSource) : ""));
+        List(page, screen, 1, true, Point.Zero, pageSize);
+        Console.Write(screen);
+    }
+
+    /// <summary>Lists the visible views under <paramref name="element"/> in tree order, numbering those that can be acted on.</summary>
+    static void List(Element element, StringBuilder screen, int depth, bool clip, Point origin, Size page)
+    {
+        if (element is VisualElement visual)
+        {
+            if (!visual.IsVisible)
+                return;
+            if (element is View)
+            {
+                origin = new Point(origin.X + visual.X + visual.TranslationX, origin.Y + visual.Y + visual.TranslationY);
+                if (clip && visual.Width >= 0 && (origin.X > page.Width || origin.Y > page.Height || origin.X + visual.Width < 0 || origin.Y + visual.Height < 0))
+                    return;
+            }
+            if (Describe(visual) is { } line)
+            {
+                screen.Append(' ', 2 * depth).AppendLine(line);
+                depth++;
+            }
+        }
+        if (element is ItemsView or ListView)
+        {
+            foreach (var item in Items(element))
+            {
+                screen.Append(' ', 2 * depth).AppendLine($"[{Add(item)}] item {item.Index}" + (item.View is TextCell cell ? $" \"{cell.Text}\" \"{cell.Detail}\"" : ""));
+                if (item.View is ViewCell { View: { } cellView })
+                    List(cellView, screen, depth + 1, false, origin, page);
+                else if (item.View is View view)
+                    List(view, screen, depth + 1, false, origin, page);
+            }
+            return;
+        }
+        foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
+            List(child, screen, depth, clip && element is not ScrollView, origin, page);
+    }
+
+    static string Describe(VisualElement view)
+    {
+        string text = view switch
+        {
+            Label label => $"\"{(label.FormattedText is { } f ? string.Concat(f.Spans.Select(s => s.Text)) : label.Text)}\"",
+            Button button => $"\"{button.Text}\"" + (button.ImageSource != null ? " " + Source(button.ImageSource) : ""),
+            InputView input => $"\"{input.Text}\"" + (string.IsNullOrEmpty(input.Placeholder) ? "" : $" placeholder \"{input.Placeholder}\""),
+            Picker picker => $"\"{picker.Title}\": \"{(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "")}\" of "
+                             + (picker.Items.Count <= 12 ? string.Join(" | ", picker.Items) : $"{picker.Items.Count} choices"),
+            Switch toggle => toggle.IsToggled ? "on" : "off",
+            CheckBox check => check.IsChecked ? "checked" : "unchecked",
+            Image image => Source(image.Source),
+            ImageButton imageButton => Source(imageButton.Source),
+            ItemsView or ListView => $"{Items(view).Count} items",
+            SKCanvasView => $"{view.Width:0}x{view.Height:0} (png)",
+            _ when view.Handler?.PlatformView is Android.Views.View => $"drawn {view.Width:0}x{view.Height:0} (png)",
+            _ => null,
+        };
+        var acts = view is Button or ImageButton or InputView or Picker or Switch or CheckBox or SKCanvasView || view.Handler?.PlatformView is Android.Views.View
+                   || (view as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().Any() == true;
+        if (text == null && !acts)
+            return null;
+        return (acts ? $"[{Add(view)}] " : "") + view.GetType().Name + (text != null ? " " + text : "") + (view.IsEnabled ? "" : " (disabled)");
+    }
+
+    static string Source(ImageSource source) => source switch
+    {
+        FileImageSource file => file.File,
+        UriImageSource uri => uri.Uri?.ToString(),
+        FontImageSource font => $"glyph {font.Glyph}",
+        null => "(none)",
+        _ => source.GetType().Name,
+    };
+
+    /// <summary>The items of a list as the phone shows them: each from its DataTemplate, bound to its item.</summary>
+    static List<ItemTarget> Items(Element list)
+    {
+        var result = new List<ItemTarget>();
+        if (list is ListView listView)
+        {
+            for (var i = 0; i < listView.TemplatedItems.Count; i++)
+            {
+                var cell = listView.TemplatedItems[i];
+                result.Add(new ItemTarget(list, i, cell.BindingContext, cell));
+                if (cell is ViewCell { View: { } view })
+                    Place(view, listView.Width);
+            }
+            return result;
+        }
+        var itemsView = (ItemsView)list;
+        IEnumerable source = itemsView.ItemsSource ?? Array.Empty<object>();
+        if (itemsView is GroupableItemsView { IsGrouped: true })
+            source = source.Cast<object>().SelectMany(g => (g as IEnumerable)?.Cast<object>() ?? new[] { g });
+        var views = s_itemViews.GetOrCreateValue(itemsView);
+        var index = 0;
+        foreach (var item in source)
+        {
+            var template = itemsView.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, itemsView) : itemsView.ItemTemplate;
+            if (index == views.Count || views[index].Template != template)
+            {
+                var view = template?.CreateContent() as View ?? new Label { Text = item?.ToString() };
+                if (index < views.Count)
+                    itemsView.RemoveLogicalChild(views[index].View);
+                itemsView.AddLogicalChild(view);
+                if (index == views.Count)
+                    views.Add((template, view));
+                else
+                    views[index] = (template, view);
+            }
+            views[index].View.BindingContext = item;
+            Place(views[index].View, itemsView.Width);
+            result.Add(new ItemTarget(list, index, item, views[index].View));
+            index++;
+        }
+        return result;
+    }
+
+    static void Place(View view, double width)
+    {
+        Attach(view);
+        width = width > 0 ? width : s_width;
+        var size = ((IView)view).Measure(width, double.PositiveInfinity);
+        ((IView)view).Arrange(new Rect(0, 0, width, size.Height));
+    }
+
+    /// <summary>Gives each view a handler as it comes on screen: the app's own where it registered one, else a headless one.</summary>
+    static void Attach(Element element)
+    {
+        if (element is View { Handler: null } view)
+        {
+            IViewHandler handler = null;
+            try
+            {
+                handler = s_context.Services.GetRequiredService<IMauiHandlersFactory>().GetHandler(view.GetType()) as IViewHandler;
+            }
+            catch (Exception)
+            {
+            }
+            if (handler == null || handler.GetType().Assembly.GetName().Name!.StartsWith("Microsoft.Maui"))
+                handler = new HeadlessHandler();
+            handler.SetMauiContext(s_context);
+            view.Handler = handler;
+        }
+        if (element is not ItemsView and not ListView)
+            foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
+                Attach(child);
+    }
+
+    static int Add(object target)
+    {
+        s_targets.Add(target);
+        return s_targets.Count;
+    }
+
+    /// <summary>Calls one of the activity's lifecycle methods, as Android does.</summary>
+    static void Call(string name, params object[] args)
+        => s_activity.GetType().GetMethod(name, Members, args.Select(a => a?.GetType() ?? typeof(Android.OS.Bundle)).ToArray())!.Invoke(s_activity, args);
+
+    /// <summary>Runs the action on the main looper and waits for it; prints what it threw.</summary>
+    static bool OnMain(Action action)
+    {
+        Exception error = null;
+        using var done = new ManualResetEventSlim();
+        s_main.Post(() =>
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                error = e is TargetInvocationException { InnerException: { } inner } ? inner : e;
+            }
+            done.Set();
+        });
+        done.Wait();
+        if (error != null)
+            Console.WriteLine($"error: {error.GetType().Name}: {error.Message}");
+        return error == null;
+    }
+
+    /// <summary>Lets the work the command set off on the main looper run (awaits resumed there, posted callbacks).</summary>
+    static void Settle()
+    {
+        for (var i = 0; i < 5; i++)
+        {
+            OnMain(() => { });
+            Thread.Sleep(20);
+        }
+    }
+
+    /// <summary>The main thread's synchronization context on Android: awaits resume on the main looper.</summary>
+    sealed class LooperContext(Android.OS.Handler handler) : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback callback, object state) => handler.Post(() => callback(state));
+
+        public override SynchronizationContext CreateCopy() => this;
+    }
+}
