@@ -24,6 +24,13 @@ static class Program
 
     sealed record ItemTarget(Element List, int Index, object Item, Element View);
 
+    /// <summary>An alert, action sheet or prompt the app has open (a dialog on the phone), with its buttons' answers.</summary>
+    sealed record Dialog(string Title, string Message, (string Text, object Answer)[] Buttons, TaskCompletionSource<object> Result, Entry Input = null);
+
+    sealed record DialogButton(Dialog Dialog, object Answer);
+
+    static readonly List<Dialog> s_dialogs = new();
+
     static readonly ConditionalWeakTable<ItemsView, List<(DataTemplate Template, View View)>> s_itemViews = new();
     static readonly List<object> s_targets = new();
     static Android.OS.Handler s_main;
@@ -92,6 +99,33 @@ static class Program
         Call("OnStart");
         Call("OnResume");
         s_context = new MauiContext(IPlatformApplication.Current.Services);
+        ShowDialogs();
+    }
+
+    /// <summary>Shows the window's alerts, action sheets and prompts as dialogs, as MAUI's Android build does.</summary>
+    static void ShowDialogs()
+    {
+        var window = (Window)((MauiAppCompatActivity)s_activity).MauiWindow;
+        var manager = typeof(Window).GetProperty("AlertManager", Members)!.GetValue(window);
+        var subscriptionType = typeof(Page).Assembly.GetType("Microsoft.Maui.Controls.Platform.DelegateAlertSubscription")!;
+        Func<Page, Microsoft.Maui.Controls.Internals.AlertArguments, Task<bool>> alert = async (_, a) => (bool)await Open(a.Title, a.Message,
+            a.Cancel == null ? new[] { (a.Accept, (object)true) } : a.Accept == null ? new[] { (a.Cancel, (object)false) } : new[] { (a.Accept, (object)true), (a.Cancel, (object)false) });
+        Func<Page, Microsoft.Maui.Controls.Internals.ActionSheetArguments, Task<string>> sheet = async (_, a) => (string)await Open(a.Title, null,
+            new[] { a.Destruction }.Concat(a.Buttons).Append(a.Cancel).Where(b => b != null).Select(b => (b, (object)b)).ToArray());
+        Func<Page, Microsoft.Maui.Controls.Internals.PromptArguments, Task<string>> prompt = async (_, a) => (string)await Open(a.Title, a.Message,
+            new[] { (a.Accept, (object)true), (a.Cancel, (object)null) }, new Entry { Text = a.InitialValue, Placeholder = a.Placeholder });
+        var constructor = subscriptionType.GetConstructors(Members)[0];
+        var helper = manager.GetType().GetNestedType("AlertRequestHelper", Members)!;
+        var fallback = System.Linq.Expressions.Expression.Lambda(constructor.GetParameters()[3].ParameterType, System.Linq.Expressions.Expression.New(helper)).Compile();
+        var subscription = constructor.Invoke(new object[] { alert, sheet, prompt, fallback });
+        manager.GetType().GetField("_subscription", Members)!.SetValue(manager, subscription);
+    }
+
+    static Task<object> Open(string title, string message, (string, object)[] buttons, Entry input = null)
+    {
+        var dialog = new Dialog(title, message, buttons, new TaskCompletionSource<object>(), input);
+        s_dialogs.Add(dialog);
+        return dialog.Result.Task;
     }
 
     static void Command(string[] words)
@@ -102,6 +136,15 @@ static class Program
             throw new InvalidOperationException("it is disabled");
         switch (words[0])
         {
+            case "tap" when Target() is DialogButton button:
+                s_dialogs.Remove(button.Dialog);
+                button.Dialog.Result.SetResult(button.Dialog.Input != null && button.Answer is true ? button.Dialog.Input.Text ?? "" : button.Answer);
+                break;
+            case "back" when s_dialogs.Count > 0:
+                var open = s_dialogs[^1];
+                s_dialogs.Remove(open);
+                open.Result.SetResult(open.Input != null ? null : open.Buttons.Length == 1 ? open.Buttons[0].Answer : open.Buttons.Select(b => b.Answer).FirstOrDefault(a => a is false or null));
+                break;
             case "tap":
                 Tap(Target());
                 break;
@@ -243,6 +286,19 @@ static class Program
     {
         var chain = Chain();
         s_targets.Clear();
+        if (s_dialogs.Count > 0)
+        {
+            var dialog = s_dialogs[^1];
+            var text = new StringBuilder($"--- dialog over {chain.LastOrDefault()?.GetType().FullName} \"{dialog.Title}\"\n");
+            if (!string.IsNullOrEmpty(dialog.Message))
+                text.AppendLine($"  \"{dialog.Message}\"");
+            if (dialog.Input != null)
+                text.AppendLine($"  [{Add(dialog.Input)}] Entry \"{dialog.Input.Text}\"" + (string.IsNullOrEmpty(dialog.Input.Placeholder) ? "" : $" placeholder \"{dialog.Input.Placeholder}\""));
+            foreach (var (label, answer) in dialog.Buttons)
+                text.AppendLine($"  [{Add(new DialogButton(dialog, answer))}] Button \"{label}\"");
+            Console.Write(text);
+            return;
+        }
         if (chain.Count == 0)
         {
             Console.WriteLine("--- (no page)");
