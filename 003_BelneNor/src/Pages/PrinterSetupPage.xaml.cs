@@ -269,8 +269,8 @@ public partial class PrinterSetupPage : BaseContentPage
                     "OK".Localize(), "CANCEL".Localize()))
         {
             Common.IgnoreBLEDiscovery = true;
-            PrinterSetupClosedEvent?.Invoke(this, EventArgs.Empty);
             await Common.CustomNavigation.PopAsync();
+            PrinterSetupClosedEvent?.Invoke(this, EventArgs.Empty);
         }
     }
     private void GoBackOneScreen()
