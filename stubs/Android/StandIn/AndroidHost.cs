@@ -17,6 +17,9 @@ namespace Android.StandIn
 
         public static string Release { get; set; } = "14";
 
+        /// <summary>BELNENOR_ANDROID_LOCALE: the phone's language and region (Locale.Default), "en-US" unless set.</summary>
+        public static string Locale { get; set; } = Env("BELNENOR_ANDROID_LOCALE", "en-US");
+
         public static string PackageName { get; set; } = Env("BELNENOR_ANDROID_PACKAGE", "com.belnenor.app");
 
         public static string VersionName { get; set; } = "1.0";

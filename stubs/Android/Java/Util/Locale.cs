@@ -1,4 +1,5 @@
-// Stand-in for Mono.Android's Java.Util.Locale, over the process's current culture.
+// Stand-in for Mono.Android's Java.Util.Locale: the default is the phone's locale (Android.StandIn.AndroidHost.Locale),
+// which the app's .NET culture does not change.
 namespace Java.Util
 {
     public sealed class Locale : Java.Lang.Object, Java.IO.ISerializable
@@ -10,7 +11,7 @@ namespace Java.Util
             _culture = culture;
         }
 
-        public static Locale Default => new Locale(System.Globalization.CultureInfo.CurrentCulture);
+        public static Locale Default => new Locale(new System.Globalization.CultureInfo(Android.StandIn.AndroidHost.Locale));
 
         public string Language => _culture.TwoLetterISOLanguageName;
         public string Country => _culture.Name.Contains('-') ? _culture.Name.Split('-').Last() : "";
