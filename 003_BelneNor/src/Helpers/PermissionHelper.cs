@@ -43,7 +43,7 @@ namespace BelneNor.Helpers
 					return false;
 				}
 
-				if (Permissions.ShouldShowRationale<LocationWhenInUse>())
+				if (Permissions.ShouldShowRationale<Microsoft.Maui.ApplicationModel.LocationWhenInUse>())
 				{
 					if (Common.CustomNavigation == null)
 					{

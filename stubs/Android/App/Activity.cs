@@ -39,6 +39,7 @@ namespace Android.App
 
         public void RequestPermissions(string[] permissions, int requestCode)
         {
+            Android.StandIn.AndroidHost.RequestPermissions(permissions);
             var results = permissions.Select(p => CheckSelfPermission(p)).ToArray();
             RunOnUiThread(() => OnRequestPermissionsResult(requestCode, permissions, results));
         }

@@ -44,7 +44,7 @@ namespace Android.Content
         public virtual void StartActivity(Intent intent) => Android.StandIn.AndroidHost.RecordStartedActivity(intent);
 
         public virtual Android.Content.PM.Permission CheckSelfPermission(string permission) =>
-            Android.StandIn.AndroidHost.GrantAllPermissions ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied;
+            Android.StandIn.AndroidHost.IsPermissionGranted(permission) ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied;
 
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Get(name);
 

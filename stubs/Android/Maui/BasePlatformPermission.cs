@@ -24,9 +24,15 @@ namespace Microsoft.Maui.ApplicationModel
         }
 
         /// <summary>
-        /// The stand-in user has already answered (the host's granted permissions), so a request reports that answer.
+        /// Asks the stand-in user for the run-time permissions not yet granted (Android's permission dialog), then reports
+        /// the status.
         /// </summary>
-        public override Task<PermissionStatus> RequestAsync() => CheckStatusAsync();
+        public override async Task<PermissionStatus> RequestAsync()
+        {
+            if (await CheckStatusAsync() != PermissionStatus.Granted)
+                Android.StandIn.AndroidHost.RequestPermissions(RequiredPermissions.Where(p => p.isRuntime).Select(p => p.androidPermission));
+            return await CheckStatusAsync();
+        }
 
         public override void EnsureDeclared()
         {

@@ -39,6 +39,24 @@ namespace Android.StandIn
         /// <summary>Permissions the user has granted ("all" in BELNENOR_ANDROID_PERMISSIONS, the default, grants every one).</summary>
         public static bool GrantAllPermissions { get; set; } = Env("BELNENOR_ANDROID_PERMISSIONS", "all") == "all";
 
+        static readonly HashSet<string> s_granted = new HashSet<string>();
+
+        /// <summary>Whether the app holds the permission: all are held by default, else those the user allowed when asked.</summary>
+        public static bool IsPermissionGranted(string permission)
+        {
+            lock (s_granted)
+                return GrantAllPermissions || s_granted.Contains(permission);
+        }
+
+        /// <summary>Android's permission dialog: a user who agrees (BELNENOR_ANDROID_USER) allows the permissions asked for.</summary>
+        public static void RequestPermissions(IEnumerable<string> permissions)
+        {
+            Console.WriteLine($"I/PermissionController: request {string.Join(", ", permissions)}: {(UserAgrees ? "allowed" : "denied")}");
+            if (UserAgrees)
+                lock (s_granted)
+                    s_granted.UnionWith(permissions);
+        }
+
         static readonly List<Android.Content.Intent> s_started = new List<Android.Content.Intent>();
 
         /// <summary>The intents of the activities the app started (settings panels, share sheets), newest last.</summary>
