@@ -121,7 +121,7 @@ namespace BelneNor.Templates
             nameof(LabelText),
             typeof(string),
             typeof(SettingsUpDownTextEntryView),
-            defaultBindingMode: BindingMode.TwoWay);
+            defaultBindingMode: BindingMode.OneWay);
 
         public string LabelText
         {
