@@ -9,7 +9,13 @@ namespace AndroidLauncher;
 
 sealed class HeadlessHandler : ViewHandler<IView, object>
 {
-    public HeadlessHandler() : base(new PropertyMapper<IView, HeadlessHandler>())
+    // A focus request is granted, as Android's view takes focus when asked.
+    static readonly CommandMapper<IView, HeadlessHandler> s_commands = new(ViewCommandMapper)
+    {
+        [nameof(IView.Focus)] = (handler, view, args) => (args as FocusRequest)?.TrySetResult(true),
+    };
+
+    public HeadlessHandler() : base(new PropertyMapper<IView, HeadlessHandler>(), s_commands)
     {
     }
 

@@ -446,10 +446,11 @@ static class Program
         ((IView)view).Arrange(new Rect(0, 0, width, size.Height));
     }
 
-    /// <summary>Gives each view a handler as it comes on screen: the app's own where it registered one, else a headless one.</summary>
+    /// <summary>Gives each page and view a handler as it comes on screen: the app's own where it registered one, else a
+    /// headless one (a page with a handler is platform-enabled, so its alerts show as on a phone).</summary>
     static void Attach(Element element)
     {
-        if (element is View { Handler: null } view)
+        if (element is VisualElement { Handler: null } view and (View or Page))
         {
             IViewHandler handler = null;
             try
