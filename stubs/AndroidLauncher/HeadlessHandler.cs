@@ -15,9 +15,11 @@ sealed class HeadlessHandler : ViewHandler<IView, object>
 
     protected override object CreatePlatformView() => new object();
 
-    public override Size GetDesiredSize(double widthConstraint, double heightConstraint)
+    public override Size GetDesiredSize(double widthConstraint, double heightConstraint) => Desired(VirtualView, widthConstraint, heightConstraint);
+
+    /// <summary>What a view measures on a phone: a layout its children's size, text its estimated size, its explicit size.</summary>
+    internal static Size Desired(IView view, double widthConstraint, double heightConstraint)
     {
-        var view = VirtualView;
         var size = view is ICrossPlatformLayout layout ? layout.CrossPlatformMeasure(widthConstraint, heightConstraint) : TextSize(view, widthConstraint);
         if (view is IButton or ITextInput or IPicker or ISwitch or ICheckBox)
             size = new Size(Math.Max(size.Width, 48), Math.Max(size.Height, 48)); // a touch target
@@ -25,9 +27,11 @@ sealed class HeadlessHandler : ViewHandler<IView, object>
             Explicit(size.Height, view.Height, view.MinimumHeight, view.MaximumHeight));
     }
 
-    public override void PlatformArrange(Rect frame)
+    public override void PlatformArrange(Rect frame) => Arrange(VirtualView, frame);
+
+    internal static void Arrange(IView view, Rect frame)
     {
-        if (VirtualView is ICrossPlatformLayout layout)
+        if (view is ICrossPlatformLayout layout)
             layout.CrossPlatformArrange(new Rect(0, 0, frame.Width, frame.Height));
     }
 
@@ -55,5 +59,37 @@ sealed class HeadlessHandler : ViewHandler<IView, object>
             lines += double.IsFinite(widthConstraint) && widthConstraint > 0 ? Math.Max(1, (int)Math.Ceiling((line.Length * charWidth + padding) / widthConstraint)) : 1;
         }
         return new Size(double.IsFinite(widthConstraint) ? Math.Min(width, widthConstraint) : width, lines * fontSize * 1.2);
+    }
+}
+
+/// <summary>
+/// The app's own handlers (the label editor's) derive from MAUI's ViewHandler, which measures nothing and arranges
+/// nothing in net10.0; on Android it measures and lays out the handler's native view. Here their measuring and
+/// arranging go the Android way: the view's size as a phone measures it, and the native view laid out at its frame.
+/// </summary>
+static class AndroidLayout
+{
+    public static void Apply()
+    {
+        var harmony = new HarmonyLib.Harmony("AndroidLauncher");
+        var handler = typeof(ViewHandler<,>).MakeGenericType(typeof(IView), typeof(object)); // shared by the app's handlers
+        harmony.Patch(handler.GetMethod(nameof(IViewHandler.GetDesiredSize)), prefix: new HarmonyLib.HarmonyMethod(typeof(AndroidLayout), nameof(Measure)));
+        harmony.Patch(handler.GetMethod(nameof(IViewHandler.PlatformArrange)), prefix: new HarmonyLib.HarmonyMethod(typeof(AndroidLayout), nameof(Layout)));
+    }
+
+    static bool Measure(IViewHandler __instance, double widthConstraint, double heightConstraint, ref Size __result)
+    {
+        __result = __instance.VirtualView is { } view ? HeadlessHandler.Desired(view, widthConstraint, heightConstraint) : Size.Zero;
+        return false;
+    }
+
+    static bool Layout(IViewHandler __instance, Rect rect)
+    {
+        var density = Android.StandIn.AndroidHost.ScreenDensity;
+        if (__instance.PlatformView is Android.Views.View native)
+            native.Layout((int)Math.Round(rect.X * density), (int)Math.Round(rect.Y * density), (int)Math.Round(rect.Right * density), (int)Math.Round(rect.Bottom * density));
+        if (__instance.VirtualView is { } view)
+            HeadlessHandler.Arrange(view, rect);
+        return false;
     }
 }

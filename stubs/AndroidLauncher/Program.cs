@@ -41,6 +41,7 @@ static class Program
     static void Main()
     {
         Thread.CurrentThread.Name = "main";
+        AndroidLayout.Apply();
         Android.OS.Looper.PrepareMainLooper();
         s_main = new Android.OS.Handler(Android.OS.Looper.MainLooper);
         SynchronizationContext.SetSynchronizationContext(new LooperContext(s_main));
@@ -260,15 +261,42 @@ static class Program
             using var data = image.Encode(SKEncodedImageFormat.Png, 100);
             data.SaveTo(file);
         }
-        else if (view.Handler?.PlatformView is Android.Views.View platformView)
+        else if (view.Handler?.PlatformView is Android.Views.View)
         {
-            platformView.Layout(0, 0, width, height);
-            platformView.Invalidate();
-            platformView.LastDrawing.Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, file);
+            // the native views of the view and of the views in it, each drawn where (and as scaled as) it is on screen
+            var bitmap = Android.Graphics.Bitmap.CreateBitmap(width, height, Android.Graphics.Bitmap.Config.Argb8888);
+            using (var target = new Android.Graphics.Canvas(bitmap))
+                foreach (var shown in Descendants(view).Where(v => v.IsVisible && v.Width > 0 && v.Height > 0 && v.Handler?.PlatformView is Android.Views.View))
+                {
+                    var native = (Android.Views.View)shown.Handler.PlatformView;
+                    native.Layout(native.Left, native.Top, native.Left + (int)Math.Round(shown.Width * density), native.Top + (int)Math.Round(shown.Height * density));
+                    native.Invalidate();
+                    if (native.LastDrawing != null)
+                        target.DrawBitmap(native.LastDrawing, null, Place(shown, view, density), null);
+                }
+            bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, file);
         }
         else
             throw new InvalidOperationException("the view does not draw");
         Console.WriteLine($"wrote {path} ({width}x{height} px)");
+    }
+
+    static IEnumerable<VisualElement> Descendants(VisualElement view)
+        => new[] { view }.Concat(((IVisualTreeElement)view).GetVisualChildren().OfType<VisualElement>().Where(c => c.IsVisible).SelectMany(Descendants));
+
+    /// <summary>Where a view inside <paramref name="root"/> shows, in pixels: its frame through each view's translation and scale up to the root.</summary>
+    static Android.Graphics.RectF Place(VisualElement view, VisualElement root, float density)
+    {
+        double x = 0, y = 0, width = view.Width, height = view.Height;
+        for (var e = view; e != null && e != root; e = e.Parent as VisualElement)
+        {
+            double anchorX = e.AnchorX * e.Width, anchorY = e.AnchorY * e.Height;
+            x = anchorX + (x - anchorX) * e.Scale + e.X + e.TranslationX;
+            y = anchorY + (y - anchorY) * e.Scale + e.Y + e.TranslationY;
+            width *= e.Scale;
+            height *= e.Scale;
+        }
+        return new Android.Graphics.RectF((float)(x * density), (float)(y * density), (float)((x + width) * density), (float)((y + height) * density));
     }
 
     /// <summary>The pages from the window's top modal (or its page) down to the page on screen.</summary>
@@ -454,7 +482,11 @@ static class Program
             IViewHandler handler = null;
             try
             {
-                handler = s_context.Services.GetRequiredService<IMauiHandlersFactory>().GetHandler(view.GetType()) as IViewHandler;
+                var handlers = s_context.Services.GetRequiredService<IMauiHandlersFactory>();
+                // A renderer (a native view) is made with the Android context, as MAUI's Android build makes it
+                handler = handlers.GetHandlerType(view.GetType())?.GetConstructor(new[] { typeof(Android.Content.Context) }) is { } renderer
+                    ? (IViewHandler)renderer.Invoke(new object[] { Android.App.Application.Context })
+                    : handlers.GetHandler(view.GetType()) as IViewHandler;
             }
             catch (Exception)
             {
