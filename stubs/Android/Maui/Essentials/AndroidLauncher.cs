@@ -1,5 +1,6 @@
 // Stand-in for MAUI's Android Launcher, Browser, Share and SemanticScreenReader: each starts the Android activity
-// a phone would (recorded by the stand-in host) or speaks to the console.
+// a phone would (recorded by the stand-in host) or speaks to the console; the share sheet also prints what it was
+// handed.
 using Microsoft.Maui.Accessibility;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 
@@ -30,6 +31,7 @@ namespace Microsoft.Maui.ApplicationModel
             var intent = new Android.Content.Intent(Android.Content.Intent.ActionSend);
             intent.PutExtra("android.intent.extra.TEXT", what);
             Android.App.Application.Context.StartActivity(intent);
+            Console.WriteLine($"I/ShareSheet: shared {what}");
             return Task.CompletedTask;
         }
 
