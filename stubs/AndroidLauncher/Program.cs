@@ -37,10 +37,12 @@ static class Program
     static Android.App.Activity s_activity;
     static IMauiContext s_context;
     static double s_width, s_height;
+    static readonly string s_startDirectory = Environment.CurrentDirectory;
 
     static void Main()
     {
         Thread.CurrentThread.Name = "main";
+        Environment.CurrentDirectory = "/"; // an Android app's process runs in the root folder; the commands' paths stay relative to where the launcher started
         Android.OS.Looper.PrepareMainLooper();
         s_main = new Android.OS.Handler(Android.OS.Looper.MainLooper);
         SynchronizationContext.SetSynchronizationContext(new LooperContext(s_main));
@@ -230,7 +232,7 @@ static class Program
     static void Deliver(string action, string args)
     {
         var parts = args.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-        var path = Path.GetFullPath(parts[0]);
+        var path = Path.GetFullPath(parts[0], s_startDirectory);
         if (!File.Exists(path))
             throw new FileNotFoundException(path);
         var uri = Android.Net.Uri.Parse("content://launcher.files" + new Uri(path).AbsolutePath);
@@ -250,7 +252,7 @@ static class Program
         int width = (int)Math.Round(view.Width * density), height = (int)Math.Round(view.Height * density);
         if (width <= 0 || height <= 0)
             throw new InvalidOperationException("the view has no size");
-        using var file = File.Create(path);
+        using var file = File.Create(Path.GetFullPath(path, s_startDirectory));
         if (view is SKCanvasView canvas)
         {
             var info = new SKImageInfo(width, height);
