@@ -55,7 +55,7 @@ namespace BlePrinterStandIn
             // The compact printers' properties by ID; the labels loaded are a 50 mm continuous tape (M21-500-499).
             foreach (var (id, value) in new[]
             {
-                ("0001", "DISCHARGING"), ("0005", "False"), ("0006", "False"), ("0009", "False"), ("000A", "False"),
+                ("0001", "MediumAbove"), ("0005", "False"), ("0006", "False"), ("0009", "False"), ("000A", "False"),
                 ("000C", "50"), ("000D", "9"), ("000E", "0"), ("000F", "0"), ("0012", "0"), ("0013", "False"),
                 ("0014", "False"), ("0015", "False"), ("0016", "80"), ("001C", "False"), ("001F", "False"),
                 ("0020", StandInPrinterSettings.FirmwareVersion), ("0021", "False"), ("0024", "True"), ("0025", "False"),

@@ -26,13 +26,32 @@ namespace PrinterStandIn
         /// </summary>
         public IReadOnlyList<string> JsonBlocks() => ReadJsonBlocks(Data);
 
+        /// <summary>The job's name and number of pages, as its header block gives them (none: the job number, 1 page).</summary>
+        public (string Name, int Pages) Header(int number)
+        {
+            var blocks = JsonBlocks();
+            try
+            {
+                using var header = System.Text.Json.JsonDocument.Parse(blocks.Count > 0 ? blocks[0] : "{}");
+                var root = header.RootElement;
+                var name = root.TryGetProperty("JobName", out var n) ? n.GetString() : null;
+                var pages = root.TryGetProperty("NumberOfPages", out var p) && p.TryGetInt32(out var count) ? count : Math.Max(1, blocks.Count - 1);
+                return (name ?? $"Job {number}", pages);
+            }
+            catch (System.Text.Json.JsonException)
+            {
+                return ($"Job {number}", 1);
+            }
+        }
+
         /// <summary>
         /// The JSON blocks of JSON print job data.
         /// </summary>
         public static IReadOnlyList<string> ReadJsonBlocks(byte[] data)
         {
             var blocks = new List<string>();
-            var pos = 0;
+            // A job stored on the printer has its store header in front of the first block.
+            var pos = Math.Max(0, data.AsSpan().IndexOf(JsonPrintJobGuid));
             while (pos + 20 <= data.Length && data.AsSpan(pos, 16).SequenceEqual(JsonPrintJobGuid))
             {
                 var length = BitConverter.ToInt32(data, pos + 16);

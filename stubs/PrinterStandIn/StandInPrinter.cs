@@ -2,6 +2,10 @@
 // engine asks: PICL packets (16-byte marker, 4-byte length, JSON property requests; file requests), the same
 // packets inside the 10-byte segment headers of a Bluetooth link, and the BMP queries (firmware query, lock,
 // subscribe, properties query). Its print port keeps every job it receives (and a Bluetooth link's print stream).
+// A phone that subscribed to properties hears each new value; each job received is listed in the print spooler's
+// jobs group ("Job N": status Printing, then Print Complete, its name, time and pages). Its state can be changed
+// while it runs: Set in code, or the lines "property name=value" of the file BELNENOR_PRINTER_STATE (read at start
+// and whenever it changes), where "Cover Open=True|False" and "Supply Loaded=True|False" are also understood.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -19,6 +23,9 @@ namespace PrinterStandIn
         readonly List<PrintJob> _jobs = new List<PrintJob>();
         readonly List<string> _requests = new List<string>();
         readonly List<TcpClient> _clients = new List<TcpClient>();
+        readonly List<Subscriber> _subscribers = new List<Subscriber>();
+        Timer _stateWatch;
+        DateTime _stateWritten;
         TcpListener _statusListener;
         TcpListener _printListener;
         volatile bool _stopped;
@@ -35,7 +42,29 @@ namespace PrinterStandIn
             Set(fw, PiclIds.SubstratePartNumber, StandInPrinterSettings.SubstratePart, "Substrate Part Number");
             Set(fw, PiclIds.SubstrateYNumber, StandInPrinterSettings.SubstrateYNumber, "Substrate Y Number");
             Set(fw, PiclIds.SubstrateIsInvalid, "False", "Substrate Is Invalid");
-            Set(fw, PiclIds.RibbonColor, "0", "Ribbon Color");
+            Set(fw, PiclIds.RibbonColor, "-16777216", "Ribbon Color");
+            Set(fw, PiclIds.RibbonPartNumber, "R-100-BK", "Ribbon Part Number");
+            Set(fw, PiclIds.RibbonRemaining, "1968503", "Ribbon Remaining (mils)");
+            Set(fw, PiclIds.RibbonRemainingPercent, "80", "Ribbon Remaining Percent");
+            Set(fw, PiclIds.RibbonIsInvalid, "False", "Ribbon Is Invalid");
+            Set(fw, PiclIds.RibbonRomId, "0", "Ribbon ROM Identifier");
+            Set(fw, PiclIds.SubstrateWidth, "0", "Substrate Width");
+            Set(fw, PiclIds.SubstrateHeight, "0", "Substrate Height");
+            Set(fw, PiclIds.SubstrateRomId, "0", "Substrate ROM Identifier");
+            Set(fw, PiclIds.SubstrateLabelColor, "-1", "Substrate Label Color");
+            Set(fw, PiclIds.SubstrateRemaining, "240", "Substrate Remaining");
+            Set(fw, PiclIds.SubstrateRemainingPercent, "75", "Substrate Remaining Percent");
+            Set(fw, PiclIds.SubstrateIsTearoff, "False", "Substrate Is Tearoff");
+            Set(fw, PiclIds.AcConnected, "False", "AC Connected");
+            Set(fw, PiclIds.BatteryChargePercentage, "80", "Battery Charge Percentage");
+            foreach (var component in PiclIds.DisplayedErrorComponents)
+            {
+                Set(component, PiclIds.DisplayedErrorTitle, "", "Displayed Error Title");
+                Set(component, PiclIds.DisplayedErrorShortTitle, "", "Displayed Error Short Title");
+                Set(component, PiclIds.DisplayedErrorBody, "", "Displayed Error Body");
+                Set(component, PiclIds.DisplayedErrorRemedy, "", "Displayed Error Remedy");
+                Set(component, PiclIds.DisplayedErrorSeverity, "", "Displayed Error Severity");
+            }
             Set(PiclIds.PrintSpoolerComponent, PiclIds.TotalJobsQueued, "0", "Total Jobs Queued");
         }
 
@@ -69,17 +98,109 @@ namespace PrinterStandIn
             }
         }
 
-        /// <summary>Sets (or adds) a property the printer reports.</summary>
+        /// <summary>Sets (or adds) a property the printer reports; phones subscribed to it hear the new value.</summary>
         public void Set(string component, string guid, string value, string name = null)
         {
             lock (_properties)
             {
                 var p = Find(component, guid);
+                if (p != null && p.Value == value)
+                    return;
                 if (p != null)
                     p.Value = value;
                 else
                     _properties.Add(new PrinterProperty(component, guid, value, name));
             }
+            Subscriber[] subscribers;
+            lock (_subscribers)
+                subscribers = _subscribers.Where(s => s.Hears(component, guid)).ToArray();
+            if (subscribers.Length == 0)
+                return;
+            var frame = Frame(JsonGuid, new JsonObject { ["PropertyGetResponses"] = new JsonArray(Answer(component, guid)) });
+            foreach (var subscriber in subscribers)
+            {
+                try
+                {
+                    subscriber.Send(frame);
+                }
+                catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
+                {
+                    // that phone has gone
+                }
+            }
+        }
+
+        /// <summary>Sets every property of that name (any component), as a line of the state file does.</summary>
+        public void SetByName(string name, string value)
+        {
+            if (name.Equals("Cover Open", StringComparison.OrdinalIgnoreCase))
+            {
+                var open = bool.Parse(value);
+                ShowError(open ? "Cover Open" : "", open ? "The printer's cover is open." : "", open ? "Close the cover." : "");
+                return;
+            }
+            if (name.Equals("Supply Loaded", StringComparison.OrdinalIgnoreCase))
+            {
+                var loaded = bool.Parse(value);
+                Set(PiclIds.FirmwareDriverComponent, PiclIds.SubstratePartNumber, loaded ? StandInPrinterSettings.SubstratePart : "");
+                Set(PiclIds.FirmwareDriverComponent, PiclIds.SubstrateYNumber, loaded ? StandInPrinterSettings.SubstrateYNumber : "");
+                Set(PiclIds.FirmwareDriverComponent, PiclIds.SubstrateIsInvalid, loaded ? "False" : "True");
+                ShowError(loaded ? "" : "No Supply Loaded", loaded ? "" : "There are no labels in the printer.", loaded ? "" : "Load a supply.");
+                return;
+            }
+            List<PrinterProperty> named;
+            lock (_properties)
+                named = _properties.Where(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)).ToList();
+            if (named.Count == 0)
+                throw new ArgumentException($"The stand-in printer has no property named \"{name}\".");
+            foreach (var p in named)
+                Set(p.Component, p.Guid, value);
+        }
+
+        /// <summary>The error the printer displays (an empty title clears it).</summary>
+        void ShowError(string title, string body, string remedy)
+        {
+            foreach (var component in PiclIds.DisplayedErrorComponents)
+            {
+                Set(component, PiclIds.DisplayedErrorBody, body);
+                Set(component, PiclIds.DisplayedErrorRemedy, remedy);
+                Set(component, PiclIds.DisplayedErrorShortTitle, title);
+                Set(component, PiclIds.DisplayedErrorSeverity, title.Length > 0 ? "Error" : "");
+                Set(component, PiclIds.DisplayedErrorTitle, title);
+            }
+        }
+
+        /// <summary>Applies the state file's lines ("property name=value"; # starts a comment).</summary>
+        public void ApplyStateFile(string path)
+        {
+            foreach (var line in File.ReadAllLines(path))
+            {
+                var text = line.Split('#')[0].Trim();
+                var at = text.IndexOf('=');
+                if (at > 0)
+                    SetByName(text[..at].Trim(), text[(at + 1)..].Trim());
+            }
+        }
+
+        void WatchStateFile(string path)
+        {
+            _stateWritten = File.GetLastWriteTimeUtc(path);
+            ApplyStateFile(path);
+            _stateWatch = new Timer(_ =>
+            {
+                try
+                {
+                    var written = File.GetLastWriteTimeUtc(path);
+                    if (written == _stateWritten)
+                        return;
+                    _stateWritten = written;
+                    ApplyStateFile(path);
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine("stand-in printer state file: " + e.Message);
+                }
+            }, null, 250, 250);
         }
 
         /// <summary>Listens on 127.0.0.1 at the ports of the settings (or the ones given).</summary>
@@ -93,6 +214,8 @@ namespace PrinterStandIn
             PrintPort = ((IPEndPoint)_printListener.LocalEndpoint).Port;
             _ = AcceptLoop(_statusListener, ServeStatus);
             _ = AcceptLoop(_printListener, ServePrint);
+            if (StandInPrinterSettings.StateFile is string stateFile && File.Exists(stateFile))
+                WatchStateFile(stateFile);
             return this;
         }
 
@@ -116,6 +239,7 @@ namespace PrinterStandIn
         public void Dispose()
         {
             _stopped = true;
+            _stateWatch?.Dispose();
             _statusListener?.Stop();
             _printListener?.Stop();
             lock (_clients)
@@ -221,6 +345,18 @@ namespace PrinterStandIn
                 count = _jobs.Count;
                 Monitor.PulseAll(_jobs);
             }
+            // The job in the spooler's jobs group: printing now, complete once its pages are out (a quarter second each).
+            var (name, pages) = job.Header(count);
+            var group = $"Job {count}";
+            var spooler = PiclIds.PrintSpoolerComponent;
+            Set(spooler, $"{group}:{PiclIds.ExternalJobStatus}", "Printing", "External Job Status");
+            Set(spooler, $"{group}:{PiclIds.JobId}", count.ToString(), "Job ID");
+            Set(spooler, $"{group}:{PiclIds.JobName}", name, "Job Name");
+            Set(spooler, $"{group}:{PiclIds.JobTime}", job.ReceivedAt.ToString("yyyyMMddHHmmss"), "Job Time");
+            Set(spooler, $"{group}:{PiclIds.JobNumberOfPages}", pages.ToString(), "Job Number of Pages");
+            Set(spooler, $"{PiclIds.AllJobsGroup}:{group}", group, group);
+            _ = Task.Delay(TimeSpan.FromMilliseconds(250 * Math.Max(1, pages)))
+                .ContinueWith(_ => Set(spooler, $"{group}:{PiclIds.ExternalJobStatus}", "Print Complete"));
             Set(PiclIds.PrintSpoolerComponent, PiclIds.TotalJobsQueued, count.ToString());
             if (StandInPrinterSettings.JobDirectory is string dir)
             {
@@ -236,83 +372,101 @@ namespace PrinterStandIn
         {
             var writeLock = new object();
             MemoryStream btPrintJob = null;
+            ushort btSession = 0;
+            var overBluetooth = false;
             void Send(byte[] bytes)
             {
                 lock (writeLock)
                     stream.Write(bytes, 0, bytes.Length);
             }
 
-            while (true)
+            // What this phone subscribed to; it hears changes as its link carries PICL answers.
+            var subscriber = new Subscriber(reply => Send(overBluetooth ? Concat(SegmentHeader(2, 2, btSession, reply), reply) : reply));
+            lock (_subscribers)
+                _subscribers.Add(subscriber);
+            try
             {
-                var first = stream.ReadByte();
-                if (first < 0)
-                    return;
-                switch (first)
+                while (true)
                 {
-                    case 0xB3:
-                    case 0xCD:
+                    var first = stream.ReadByte();
+                    if (first < 0)
+                        return;
+                    switch (first)
                     {
-                        var packet = ReadPacket(stream, (byte)first);
-                        foreach (var reply in AnswerPicl(packet))
-                            Send(reply);
-                        break;
-                    }
-                    case 0x00:
-                    case 0x01:
-                    case 0x02:
-                    {
-                        // A Bluetooth link: segment header (type, stream, session, length, checksum).
-                        var header = new byte[10];
-                        header[0] = (byte)first;
-                        ReadExactly(stream, header, 1, 9);
-                        var streamId = header[1];
-                        var session = BitConverter.ToUInt16(header, 2);
-                        var length = BitConverter.ToInt32(header, 4);
-                        if (first == 0x00 && streamId == 1)
-                            btPrintJob = new MemoryStream();
-                        else if (first == 0x01 && streamId == 1 && btPrintJob != null)
+                        case 0xB3:
+                        case 0xCD:
                         {
-                            AddJob(new PrintJob("rfcomm", btPrintJob.ToArray()));
-                            btPrintJob = null;
+                            var packet = ReadPacket(stream, (byte)first);
+                            foreach (var reply in AnswerPicl(packet, subscriber))
+                                Send(reply);
+                            break;
                         }
-                        else if (first == 0x02)
+                        case 0x00:
+                        case 0x01:
+                        case 0x02:
                         {
-                            var payload = new byte[length];
-                            ReadExactly(stream, payload, 0, length);
-                            if (streamId == 1)
-                                (btPrintJob ??= new MemoryStream()).Write(payload);
-                            else if (payload.Length >= 20)
-                                foreach (var reply in AnswerPicl(payload))
-                                    Send(Concat(SegmentHeader(2, 2, session, reply), reply));
+                            // A Bluetooth link: segment header (type, stream, session, length, checksum).
+                            var header = new byte[10];
+                            header[0] = (byte)first;
+                            ReadExactly(stream, header, 1, 9);
+                            var streamId = header[1];
+                            var session = BitConverter.ToUInt16(header, 2);
+                            var length = BitConverter.ToInt32(header, 4);
+                            overBluetooth = true;
+                            if (first == 0x00 && streamId == 1)
+                                btPrintJob = new MemoryStream();
+                            else if (first == 0x01 && streamId == 1 && btPrintJob != null)
+                            {
+                                AddJob(new PrintJob("rfcomm", btPrintJob.ToArray()));
+                                btPrintJob = null;
+                            }
+                            else if (first == 0x02)
+                            {
+                                var payload = new byte[length];
+                                ReadExactly(stream, payload, 0, length);
+                                if (streamId == 1)
+                                    (btPrintJob ??= new MemoryStream()).Write(payload);
+                                else if (payload.Length >= 20)
+                                {
+                                    btSession = session;
+                                    foreach (var reply in AnswerPicl(payload, subscriber))
+                                        Send(Concat(SegmentHeader(2, 2, session, reply), reply));
+                                }
+                            }
+                            break;
                         }
-                        break;
-                    }
-                    case 0x71:
-                        // BMP firmware query "qV": firmware version and driver name, NUL-padded to 20 bytes.
-                        stream.ReadByte();
-                        Send(Padded(Encoding.ASCII.GetBytes(Value(PiclIds.FirmwareVersion) + "," + DriverName), 20));
-                        break;
-                    case 0x1B:
-                    {
-                        var command = stream.ReadByte();
-                        if (command == 0x42)
+                        case 0x71:
+                            // BMP firmware query "qV": firmware version and driver name, NUL-padded to 20 bytes.
+                            stream.ReadByte();
+                            Send(Padded(Encoding.ASCII.GetBytes(Value(PiclIds.FirmwareVersion) + "," + DriverName), 20));
+                            break;
+                        case 0x1B:
                         {
-                            // ESC B 02 00 00 00 xx 10: 0x17 locks the printer (answered with 20 bytes), 0x18 subscribes.
-                            var rest = new byte[6];
-                            ReadExactly(stream, rest, 0, 6);
-                            if (rest[4] == 0x17)
-                                Send(new byte[20]);
+                            var command = stream.ReadByte();
+                            if (command == 0x42)
+                            {
+                                // ESC B 02 00 00 00 xx 10: 0x17 locks the printer (answered with 20 bytes), 0x18 subscribes.
+                                var rest = new byte[6];
+                                ReadExactly(stream, rest, 0, 6);
+                                if (rest[4] == 0x17)
+                                    Send(new byte[20]);
+                            }
+                            else if (command == 0x49)
+                            {
+                                // ESC I: the properties query.
+                                var part = Value(PiclIds.SubstratePartNumber);
+                                int.TryParse(Value(PiclIds.SubstrateYNumber).TrimStart('Y', 'y'), out var yNumber);
+                                Send(BmpStatusBlock.Build(part, yNumber));
+                            }
+                            break;
                         }
-                        else if (command == 0x49)
-                        {
-                            // ESC I: the properties query.
-                            var part = Value(PiclIds.SubstratePartNumber);
-                            int.TryParse(Value(PiclIds.SubstrateYNumber).TrimStart('Y', 'y'), out var yNumber);
-                            Send(BmpStatusBlock.Build(part, yNumber));
-                        }
-                        break;
                     }
                 }
+            }
+            finally
+            {
+                lock (_subscribers)
+                    _subscribers.Remove(subscriber);
             }
         }
 
@@ -340,8 +494,9 @@ namespace PrinterStandIn
             }
         }
 
-        /// <summary>The answers to one PICL packet (16-byte marker, 4-byte length, JSON), each a whole packet.</summary>
-        public IEnumerable<byte[]> AnswerPicl(byte[] packet)
+        /// <summary>The answers to one PICL packet (16-byte marker, 4-byte length, JSON), each a whole packet; the
+        /// subscriptions it makes are kept in <paramref name="subscriber"/>.</summary>
+        public IEnumerable<byte[]> AnswerPicl(byte[] packet, Subscriber subscriber = null)
         {
             var json = Encoding.UTF8.GetString(packet, 20, packet.Length - 20);
             lock (_requests)
@@ -368,7 +523,13 @@ namespace PrinterStandIn
             foreach (var key in new[] { "PropertyGetRequests", "PropertySubscribeRequests" })
                 if (request[key] is JsonArray gets)
                     foreach (var g in gets)
-                        answers.Add(Answer((string)g["Component"], (string)g["GUID"]));
+                    {
+                        if (key == "PropertySubscribeRequests")
+                            subscriber?.Add((string)g["Component"], (string)g["GUID"]);
+                        answers.AddRange(AnswerGet((string)g["Component"], (string)g["GUID"]));
+                    }
+            if (request["SubscribeAllCurrentAndNewProperties"]?.GetValue<bool>() == true && subscriber != null)
+                subscriber.All = true;
             if (request["SubscribeAllCurrentAndNewProperties"]?.GetValue<bool>() == true || request["GetAllProperties"]?.GetValue<bool>() == true)
             {
                 lock (_properties)
@@ -379,11 +540,27 @@ namespace PrinterStandIn
                 yield return Frame(JsonGuid, new JsonObject { ["PropertyGetResponses"] = new JsonArray(answers.ToArray()) });
         }
 
+        /// <summary>A property, or each property of a group ("group id:" asks for the whole group).</summary>
+        IEnumerable<JsonObject> AnswerGet(string component, string guid)
+        {
+            if (guid == null || !guid.EndsWith(':'))
+                return new[] { Answer(component, guid) };
+            List<PrinterProperty> group;
+            lock (_properties)
+                group = _properties.Where(p => string.Equals(p.Component, component, StringComparison.OrdinalIgnoreCase)
+                                            && p.Guid.StartsWith(guid, StringComparison.OrdinalIgnoreCase)).ToList();
+            return group.Count > 0 ? group.Select(p => Answer(p.Component, p.Guid)) : new[] { Answer(component, guid) };
+        }
+
         JsonObject Answer(string component, string guid)
         {
             PrinterProperty p;
+            string value;
             lock (_properties)
+            {
                 p = Find(component, guid);
+                value = p?.Value;
+            }
             return new JsonObject
             {
                 ["Component"] = component,
@@ -392,8 +569,36 @@ namespace PrinterStandIn
                 ["GroupString"] = null,
                 ["NameString"] = p?.Name,
                 ["Status"] = p != null ? "Successful" : "Property Not Found",
-                ["Value"] = p?.Value,
+                // A property the printer does not have reads as the printer's "Invalid Value".
+                ["Value"] = p != null ? value : "Invalid Value",
             };
+        }
+
+        /// <summary>One phone's subscriptions: every property (SubscribeAllCurrentAndNewProperties) or those it named.</summary>
+        public sealed class Subscriber
+        {
+            readonly HashSet<string> _keys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+            public Subscriber(Action<byte[]> send) => Send = send;
+
+            /// <summary>Sends a whole PICL packet to the phone.</summary>
+            public Action<byte[]> Send { get; }
+
+            public bool All { get; set; }
+
+            public void Add(string component, string guid)
+            {
+                lock (_keys)
+                    _keys.Add(component + "|" + guid);
+            }
+
+            public bool Hears(string component, string guid)
+            {
+                if (All)
+                    return true;
+                lock (_keys)
+                    return _keys.Contains(component + "|" + guid);
+            }
         }
 
         static JsonObject AnswerFileRequest(JsonObject request)

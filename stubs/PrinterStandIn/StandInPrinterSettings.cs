@@ -29,5 +29,10 @@ namespace PrinterStandIn
 
         /// <summary>BELNENOR_PRINTER_JOBS: a folder where each print job received is also written as a file (none by default).</summary>
         public static string JobDirectory { get; set; } = Env("BELNENOR_PRINTER_JOBS", null);
+
+        /// <summary>BELNENOR_PRINTER_STATE: a file of "property name=value" lines that sets the printer's state, read at
+        /// start and again whenever it changes (e.g. "Cover Open=True", "Supply Loaded=False", "Battery Charge Percentage=15",
+        /// "Substrate Width=1500"); none by default.</summary>
+        public static string StateFile { get; set; } = Env("BELNENOR_PRINTER_STATE", null);
     }
 }
