@@ -41,6 +41,8 @@ static class Program
     static void Main()
     {
         Thread.CurrentThread.Name = "main";
+        // The Bluetooth LE printers that the README's setting BELNENOR_BLE_PRINTERS puts in range of the phone.
+        BlePrinterStandIn.StandInBlePrinter.AddFromSettings();
         Android.OS.Looper.PrepareMainLooper();
         s_main = new Android.OS.Handler(Android.OS.Looper.MainLooper);
         SynchronizationContext.SetSynchronizationContext(new LooperContext(s_main));
