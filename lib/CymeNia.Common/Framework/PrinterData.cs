@@ -11,7 +11,8 @@ public class PrinterData
     public ColorType ColorType { get; init; }
 
     /// <summary>
-    /// Speaks the AEPP protocol (reached on TCP port 9102); the others speak BMP.
+    /// Speaks the AEPP protocol (PICL, reached on TCP port 9102, or the small printers' own packets over Bluetooth
+    /// LE); the others speak BMP.
     /// </summary>
     public bool IsAepp { get; init; }
 
@@ -90,17 +91,17 @@ public class PrinterData
     {
         new PrinterData
         {
-            DriverName = "MM100BT", ColorType = ColorType.MonoColor, IsBle = true, IsOnlyBle = true,
+            DriverName = "MM100BT", ColorType = ColorType.MonoColor, IsBle = true, IsAepp = true, IsOnlyBle = true,
             SaveLastUsed = true, OneToOnePrinter = true,
         },
         new PrinterData
         {
-            DriverName = "M211", ColorType = ColorType.MonoColor, IsBle = true, IsOnlyBle = true,
+            DriverName = "M211", ColorType = ColorType.MonoColor, IsBle = true, IsAepp = true, IsOnlyBle = true,
             FlushStagedData = true, MaxPrinterJobSize = 1048576, SaveLastUsed = true,
         },
         new PrinterData
         {
-            DriverName = "M511", ColorType = ColorType.MonoColor, IsBle = true, IsOnlyBle = true,
+            DriverName = "M511", ColorType = ColorType.MonoColor, IsBle = true, IsAepp = true, IsOnlyBle = true,
             FlushStagedData = true, MaxPrinterJobSize = 1048576, SaveLastUsed = true,
         },
         new PrinterData
