@@ -44,6 +44,8 @@ static class Program
         Thread.CurrentThread.Name = "main";
         AndroidLayout.Apply();
         Environment.CurrentDirectory = "/"; // an Android app's process runs in the root folder; the commands' paths stay relative to where the launcher started
+        // The Bluetooth LE printers that the README's setting BELNENOR_BLE_PRINTERS puts in range of the phone.
+        BlePrinterStandIn.StandInBlePrinter.AddFromSettings();
         Android.OS.Looper.PrepareMainLooper();
         s_main = new Android.OS.Handler(Android.OS.Looper.MainLooper);
         SynchronizationContext.SetSynchronizationContext(new LooperContext(s_main));
