@@ -9,8 +9,20 @@ namespace AndroidLauncher;
 
 sealed class HeadlessHandler : ViewHandler<IView, object>
 {
-    public HeadlessHandler() : base(new PropertyMapper<IView, HeadlessHandler>())
+    public HeadlessHandler() : base(new PropertyMapper<IView, HeadlessHandler>(),
+        new CommandMapper<IView, HeadlessHandler> { [nameof(IScrollView.RequestScrollTo)] = ScrollTo })
     {
+    }
+
+    // As Android's scroll view does: it scrolls to the requested offsets and reports the scroll done (ScrollToAsync waits for that).
+    static void ScrollTo(HeadlessHandler handler, IView view, object args)
+    {
+        if (view is IScrollView scrollView && args is ScrollToRequest request)
+        {
+            scrollView.HorizontalOffset = request.HorizontalOffset;
+            scrollView.VerticalOffset = request.VerticalOffset;
+            scrollView.ScrollFinished();
+        }
     }
 
     protected override object CreatePlatformView() => new object();
