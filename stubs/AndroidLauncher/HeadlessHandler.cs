@@ -13,10 +13,22 @@ sealed class HeadlessHandler : ViewHandler<IView, object>
     static readonly CommandMapper<IView, HeadlessHandler> s_commands = new(ViewCommandMapper)
     {
         [nameof(IView.Focus)] = (handler, view, args) => (args as FocusRequest)?.TrySetResult(true),
+        [nameof(IScrollView.RequestScrollTo)] = ScrollTo,
     };
 
     public HeadlessHandler() : base(new PropertyMapper<IView, HeadlessHandler>(), s_commands)
     {
+    }
+
+    // As Android's scroll view does: it scrolls to the requested offsets and reports the scroll done (ScrollToAsync waits for that).
+    static void ScrollTo(HeadlessHandler handler, IView view, object args)
+    {
+        if (view is IScrollView scrollView && args is ScrollToRequest request)
+        {
+            scrollView.HorizontalOffset = request.HorizontalOffset;
+            scrollView.VerticalOffset = request.VerticalOffset;
+            scrollView.ScrollFinished();
+        }
     }
 
     protected override object CreatePlatformView() => new object();
