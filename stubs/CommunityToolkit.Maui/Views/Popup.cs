@@ -54,9 +54,21 @@ public class Popup : ContentView
         }
 
         _page = null;
-        if (page.Navigation.ModalStack.LastOrDefault() == page)
+        // A popup closes wherever it is among the window's modal pages, as a phone's dialogs do (a spinner hidden
+        // under a message): the pages over it are taken off and put back.
+        var navigation = page.Window?.Navigation ?? page.Navigation;
+        var over = new Stack<Page>();
+        while (navigation.ModalStack.Contains(page) && navigation.ModalStack[^1] != page)
         {
-            await page.Navigation.PopModalAsync(false);
+            over.Push(await navigation.PopModalAsync(false));
+        }
+        if (navigation.ModalStack.LastOrDefault() == page)
+        {
+            await navigation.PopModalAsync(false);
+        }
+        while (over.Count > 0)
+        {
+            await navigation.PushModalAsync(over.Pop(), false);
         }
 
         page.Content = null;
