@@ -71,7 +71,20 @@ namespace CymeNia.LabelPartsDB
 
         public Guid Id { get; set; }
 
-        public string Name { get; set; }
+        private string _name;
+
+        /// <summary>
+        /// Tells the views that show the part (the custom supplies list) when it is renamed.
+        /// </summary>
+        public string Name
+        {
+            get => _name;
+            set
+            {
+                _name = value;
+                OnPropertyChanged(nameof(Name));
+            }
+        }
 
         public string Description { get; set; }
 
