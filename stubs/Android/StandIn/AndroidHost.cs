@@ -89,7 +89,7 @@ namespace Android.StandIn
         {
             lock (s_started)
                 s_started.Add(intent);
-            Console.WriteLine($"I/ActivityManager: START {intent.Action ?? intent.Component}");
+            Console.WriteLine($"I/ActivityManager: START {intent.Action ?? intent.Component}" + (intent.Data != null ? $" {intent.Data}" : ""));
         }
 
         /// <summary>The screen: width and height in pixels and density (1 = 160 dpi).</summary>

@@ -10,8 +10,7 @@ namespace Microsoft.Maui.ApplicationModel
     {
         static Task<bool> View(string uri)
         {
-            var intent = new Android.Content.Intent(Android.Content.Intent.ActionView);
-            intent.PutExtra("uri", uri);
+            var intent = new Android.Content.Intent(Android.Content.Intent.ActionView, Android.Net.Uri.Parse(uri));
             Android.App.Application.Context.StartActivity(intent);
             return Task.FromResult(true);
         }
