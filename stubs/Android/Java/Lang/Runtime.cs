@@ -18,6 +18,9 @@ namespace Java.Lang
         /// </summary>
         public Process Exec(string[] command)
         {
+            // logcat is Android's own: "logcat -d" dumps the log the app has written (Android.Util.Log) and ends.
+            if (command[0] == "logcat")
+                return new Process(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(Android.Util.Log.Dump())));
             var info = new System.Diagnostics.ProcessStartInfo(command[0]) { RedirectStandardOutput = true, UseShellExecute = false };
             foreach (string argument in command.Skip(1))
                 info.ArgumentList.Add(argument);
