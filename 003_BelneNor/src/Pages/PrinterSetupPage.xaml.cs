@@ -1004,10 +1004,10 @@ public partial class PrinterSetupPage : BaseContentPage
         }
 
         // Shared after-add navigation for the pushed discovery pages. If popping to the return
-        // page fails, a single pop follows.
+        // page fails, a single pop follows. Listeners are told once the pages have left the stack
+        // (the first-run setup marks its printer step done when told, which the branch below reads).
         Func<Task> printerAddedDelegate = async () =>
         {
-            PrinterAddedEvent?.Invoke(this, EventArgs.Empty);
             if (AppSettings.IsFirstTimePrinterSetupComplete)
             {
                 if (_pageToReturnToAfterAddingPrinter == null)
@@ -1047,6 +1047,7 @@ public partial class PrinterSetupPage : BaseContentPage
                     }
                 }
             }
+            PrinterAddedEvent?.Invoke(this, EventArgs.Empty);
         };
 
         // BLE-only models and unknown models use the BLE discovery page. Nothing happens if
