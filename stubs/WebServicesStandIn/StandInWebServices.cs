@@ -3,7 +3,8 @@
 // "200 Connection established" and the tunnel's TLS is ended here with a certificate of the stand-in's authority
 // (which the client trusts through SSL_CERT_FILE); the requests inside go to the cable-test cloud
 // (CableTestService) or the voice label service (VoiceLabelService). Plain HTTP requests in absolute form are
-// routed by their host the same way. Any other host gets 502.
+// routed by their host the same way. www.microsoft.com, the page the app's connectivity check (Common.ConnectedToInternet)
+// asks for, answers 200, so the phone is online. Any other host gets 502.
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -14,6 +15,7 @@ namespace WebServicesStandIn
     {
         public const string CableTestHost = "cabletest-api.example";
         public const string VoiceHost = "labelintent.example";
+        public const string ConnectivityCheckHost = "www.microsoft.com";
 
         readonly List<TcpClient> _clients = new List<TcpClient>();
         Dictionary<string, Func<StandInRequest, StandInResponse>> _routes;
@@ -42,6 +44,7 @@ namespace WebServicesStandIn
             {
                 [CableTestHost] = cableTest.Handle,
                 [VoiceHost] = voice.Handle,
+                [ConnectivityCheckHost] = _ => new StandInResponse(200, "OK"),
             };
             _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
