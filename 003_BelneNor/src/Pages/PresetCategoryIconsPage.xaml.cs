@@ -257,9 +257,11 @@ public partial class PresetCategoryIconsPage : BaseContentPage
 
     protected override bool OnBackButtonPressed()
     {
-        // pretend as if user clicked Finish button to start labelling EventArgs.Empty
+        // pretend as if user clicked Finish button to start labelling EventArgs.Empty; the finish
+        // handlers leave the page, so the back press is handled (told unhandled, the navigation
+        // page found the page already gone and the app closed)
         StartLabelingButton_OnClicked(this, EventArgs.Empty);
-        return base.OnBackButtonPressed();
+        return true;
     }
 
     protected override void OnAppearing()
