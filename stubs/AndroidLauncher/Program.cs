@@ -40,7 +40,22 @@ static class Program
 
     static void Main()
     {
-        Thread.CurrentThread.Name = "main";
+        // A phone's processor (ARM64) has 128-bit vectors, so Vector<double> holds two values, as the label editor's
+        // resize handles count on; and the Android layout of the app's handlers (AndroidLayout) must stay in the
+        // methods it patches, which a tiered re-JIT would drop. The runtime takes both from the environment, at its start.
+        if (Environment.GetEnvironmentVariable("DOTNET_MaxVectorTBitWidth") != "128" || Environment.GetEnvironmentVariable("DOTNET_TieredCompilation") != "0")
+        {
+            var commandLine = File.ReadAllText("/proc/self/cmdline").Split('\0', StringSplitOptions.RemoveEmptyEntries);
+            var phone = new System.Diagnostics.ProcessStartInfo(Environment.ProcessPath!)
+            {
+                Environment = { ["DOTNET_MaxVectorTBitWidth"] = "128", ["DOTNET_TieredCompilation"] = "0" },
+            };
+            foreach (var argument in commandLine.Skip(1))
+                phone.ArgumentList.Add(argument);
+            using var process = System.Diagnostics.Process.Start(phone)!;
+            process.WaitForExit();
+            Environment.Exit(process.ExitCode);
+        }
         AndroidLayout.Apply();
         Android.OS.Looper.PrepareMainLooper();
         s_main = new Android.OS.Handler(Android.OS.Looper.MainLooper);
@@ -177,11 +192,20 @@ static class Program
             case "intent" when words.Length > 2 && words[1] is "view" or "send":
                 Deliver(words[1], words[2]);
                 break;
+            case "drag" when Target() is View dragged && words.ElementAtOrDefault(2)?.Split(' ') is [var dx, var dy]:
+                foreach (var pan in dragged.GestureRecognizers.OfType<PanGestureRecognizer>().Cast<IPanGestureController>().ToList())
+                {
+                    pan.SendPanStarted(dragged, 1);
+                    pan.SendPan(dragged, double.Parse(dx) / 2, double.Parse(dy) / 2, 1);
+                    pan.SendPan(dragged, double.Parse(dx), double.Parse(dy), 1);
+                    pan.SendPanCompleted(dragged, 1);
+                }
+                break;
             case "png" when words.Length > 2:
                 Png((VisualElement)Target(), words[2]);
                 break;
             default:
-                throw new ArgumentException($"can't do \"{string.Join(' ', words)}\"; commands: tap N, type N text, pick N index-or-text, toggle N, back, intent view|send PATH [mime], wait [ms], show, png N path, quit");
+                throw new ArgumentException($"can't do \"{string.Join(' ', words)}\"; commands: tap N, type N text, pick N index-or-text, toggle N, drag N dx dy, back, intent view|send PATH [mime], wait [ms], show, png N path, quit");
         }
     }
 
@@ -408,7 +432,7 @@ static class Program
             _ => null,
         };
         var acts = view is Button or ImageButton or InputView or Picker or Switch or CheckBox or SKCanvasView || view.Handler?.PlatformView is Android.Views.View
-                   || (view as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().Any() == true;
+                   || (view as View)?.GestureRecognizers.Any(g => g is TapGestureRecognizer or PanGestureRecognizer) == true;
         if (text == null && !acts)
             return null;
         return (acts ? $"[{Add(view)}] " : "") + view.GetType().Name + (text != null ? " " + text : "") + (view.IsEnabled ? "" : " (disabled)");
