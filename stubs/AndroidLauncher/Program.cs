@@ -37,6 +37,7 @@ static class Program
     static Android.App.Activity s_activity;
     static IMauiContext s_context;
     static double s_width, s_height;
+    static readonly string s_startDirectory = Environment.CurrentDirectory;
 
     static void Main()
     {
@@ -57,6 +58,9 @@ static class Program
             Environment.Exit(process.ExitCode);
         }
         AndroidLayout.Apply();
+        Environment.CurrentDirectory = "/"; // an Android app's process runs in the root folder; the commands' paths stay relative to where the launcher started
+        // The Bluetooth LE printers that the README's setting BELNENOR_BLE_PRINTERS puts in range of the phone.
+        BlePrinterStandIn.StandInBlePrinter.AddFromSettings();
         Android.OS.Looper.PrepareMainLooper();
         s_main = new Android.OS.Handler(Android.OS.Looper.MainLooper);
         SynchronizationContext.SetSynchronizationContext(new LooperContext(s_main));
@@ -255,7 +259,7 @@ static class Program
     static void Deliver(string action, string args)
     {
         var parts = args.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-        var path = Path.GetFullPath(parts[0]);
+        var path = Path.GetFullPath(parts[0], s_startDirectory);
         if (!File.Exists(path))
             throw new FileNotFoundException(path);
         var uri = Android.Net.Uri.Parse("content://launcher.files" + new Uri(path).AbsolutePath);
@@ -275,7 +279,7 @@ static class Program
         int width = (int)Math.Round(view.Width * density), height = (int)Math.Round(view.Height * density);
         if (width <= 0 || height <= 0)
             throw new InvalidOperationException("the view has no size");
-        using var file = File.Create(path);
+        using var file = File.Create(Path.GetFullPath(path, s_startDirectory));
         if (view is SKCanvasView canvas)
         {
             var info = new SKImageInfo(width, height);
@@ -498,10 +502,11 @@ static class Program
         ((IView)view).Arrange(new Rect(0, 0, width, size.Height));
     }
 
-    /// <summary>Gives each view a handler as it comes on screen: the app's own where it registered one, else a headless one.</summary>
+    /// <summary>Gives each page and view a handler as it comes on screen: the app's own where it registered one, else a
+    /// headless one (a page with a handler is platform-enabled, so its alerts show as on a phone).</summary>
     static void Attach(Element element)
     {
-        if (element is View { Handler: null } view)
+        if (element is VisualElement { Handler: null } view and (View or Page))
         {
             IViewHandler handler = null;
             try
