@@ -20,7 +20,8 @@ namespace Android.Graphics
         /// <summary>Null when the stream holds no image; with InJustDecodeBounds only the options are filled.</summary>
         public static Bitmap DecodeStream(Stream stream, Rect outPadding, Options opts)
         {
-            using var codec = SkiaSharp.SKCodec.Create(stream is { CanSeek: true } ? stream : Copy(stream));
+            // Android leaves the caller's stream open (the codec is handed a wrapper that does not close it)
+            using var codec = SkiaSharp.SKCodec.Create(new SkiaSharp.SKManagedStream(stream is { CanSeek: true } ? stream : Copy(stream), false));
             if (codec == null)
                 return null;
             if (opts != null)
