@@ -98,7 +98,7 @@ namespace BelneNor.Controls
         /// <summary>
         /// The contents of all the tabs.
         /// </summary>
-        public IEnumerable<View> TabContents => stkTabs.Children.OfType<TabButton>().Select(t => t.TabContent);
+        public IEnumerable<View> TabContents => stkTabs.Children.OfType<TabButton>().Select(t => t.TabContent is ScrollView { Content: { } added } ? added : t.TabContent);
 
         public EdisonTabControl()
         {

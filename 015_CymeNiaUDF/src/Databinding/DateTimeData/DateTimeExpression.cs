@@ -43,6 +43,14 @@ namespace CymeNia.UDF.Databinding.DateTimeData
                    Tokens.Select(t => (t.TypeId, t.Text)).SequenceEqual(other.Tokens.Select(t => (t.TypeId, t.Text)));
         }
 
+        /// <summary>
+        /// The text the expression shows, as the date format picker lists it.
+        /// </summary>
+        public override string ToString()
+        {
+            return Value;
+        }
+
         public void AddToken(DateTimeToken token)
         {
             Tokens.Add(token);
