@@ -35,7 +35,9 @@ namespace Android.Graphics
 
         public static Typeface Create(string familyName, TypefaceStyle style)
         {
-            return new Typeface(SkiaSharp.SKTypeface.FromFamilyName(familyName, ToSk(style)) ?? SkiaSharp.SKTypeface.Default, style);
+            // An unknown family gives the default family in the style asked for, as on Android
+            var face = SkiaSharp.SKFontManager.Default.MatchFamily(familyName, ToSk(style)) ?? SkiaSharp.SKFontManager.Default.MatchFamily(null, ToSk(style));
+            return new Typeface(face ?? SkiaSharp.SKTypeface.Default, style);
         }
 
         /// <summary>Throws for a file that holds no font, as Android does.</summary>
