@@ -248,10 +248,35 @@ static class Program
                     single.SelectedItem = item.Item;
                 Tap(item.View);
                 break;
+            case View view when !view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && view.Handler?.PlatformView is Android.Views.View:
+                Touch(view);
+                break;
             case View view:
                 foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
                     typeof(TapGestureRecognizer).GetMethod("SendTapped", Members)!.Invoke(tap, new object[] { view, null });
                 break;
+        }
+    }
+
+    /// <summary>
+    /// A finger down and up on the middle of a view drawn by the app's Android handlers: the touch goes to the first
+    /// native view from there up that takes touches (a label editor's shape lets it through to its label), at the
+    /// point where it lands in that view.
+    /// </summary>
+    static void Touch(View view)
+    {
+        var density = Android.StandIn.AndroidHost.ScreenDensity;
+        double x = view.Width / 2, y = view.Height / 2;
+        for (Element e = view; e is VisualElement visual; e = e.Parent)
+        {
+            if (visual.Handler?.PlatformView is Android.Views.View native
+                && native.DispatchTouchEvent(Android.Views.MotionEvent.Obtain(Android.Views.MotionEventActions.Down, 0, 0, ((float)(x * density), (float)(y * density)))))
+            {
+                native.DispatchTouchEvent(Android.Views.MotionEvent.Obtain(Android.Views.MotionEventActions.Up, 0, 0, ((float)(x * density), (float)(y * density))));
+                return;
+            }
+            x += visual.X + visual.TranslationX;
+            y += visual.Y + visual.TranslationY;
         }
     }
 
