@@ -13,6 +13,9 @@ public class Popup : ContentView
     public static readonly BindableProperty CanBeDismissedByTappingOutsideOfPopupProperty =
         BindableProperty.Create(nameof(CanBeDismissedByTappingOutsideOfPopup), typeof(bool), typeof(Popup), true);
 
+    static readonly System.Reflection.FieldInfo s_hasAppeared =
+        typeof(Page).GetField("_hasAppeared", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!;
+
     PopupPage? _page;
     TaskCompletionSource<object?>? _result;
 
@@ -69,7 +72,16 @@ public class Popup : ContentView
         _page = new PopupPage(this);
         using (token.Register(() => _result.TrySetCanceled(token)))
         {
+            // On a phone a popup is a dialog over the page: the page under it neither disappears nor appears again,
+            // so it is kept "appeared" through the modal push (and the pop finds it so).
+            var window = over.Window ?? Application.Current?.Windows.FirstOrDefault();
+            var under = window?.Navigation.ModalStack.LastOrDefault() ?? window?.Page;
+            var appeared = under != null && (bool)s_hasAppeared.GetValue(under)!;
+            if (appeared)
+                s_hasAppeared.SetValue(under, false);
             await over.Navigation.PushModalAsync(_page, false);
+            if (appeared)
+                s_hasAppeared.SetValue(under, true);
             return await _result.Task;
         }
     }
