@@ -2,8 +2,10 @@
 // HttpClient reaches through HTTPS_PROXY. A CONNECT to cabletest-api.example or labelintent.example is answered
 // "200 Connection established" and the tunnel's TLS is ended here with a certificate of the stand-in's authority
 // (which the client trusts through SSL_CERT_FILE); the requests inside go to the cable-test cloud
-// (CableTestService) or the voice label service (VoiceLabelService). Plain HTTP requests in absolute form are
-// routed by their host the same way. Any other host gets 502.
+// (CableTestService) or the voice label service (VoiceLabelService). The site the app's connectivity check asks
+// after its first (www.labelmaker.example) answers any request with an empty 200, as a reachable site does, so the
+// app finds the network up. Plain HTTP requests in absolute form are routed by their host the same way. Any other
+// host gets 502.
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -14,6 +16,7 @@ namespace WebServicesStandIn
     {
         public const string CableTestHost = "cabletest-api.example";
         public const string VoiceHost = "labelintent.example";
+        public const string ConnectivityCheckHost = "www.labelmaker.example";
 
         readonly List<TcpClient> _clients = new List<TcpClient>();
         Dictionary<string, Func<StandInRequest, StandInResponse>> _routes;
@@ -42,6 +45,7 @@ namespace WebServicesStandIn
             {
                 [CableTestHost] = cableTest.Handle,
                 [VoiceHost] = voice.Handle,
+                [ConnectivityCheckHost] = _ => new StandInResponse(200, "OK"),
             };
             _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
