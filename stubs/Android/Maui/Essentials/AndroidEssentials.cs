@@ -1,6 +1,6 @@
 // Stand-in for what MAUI's Android build fills in on a phone: the Essentials services (preferences, device, display,
-// file system, connectivity, app info, secure storage, launcher, browser, share, screen reader, vibration, named font
-// sizes) and the dispatcher over the main looper. net10.0 MAUI leaves them unset and their setters are internal, so they are set
+// file system, connectivity, app info, secure storage, launcher, browser, share, web sign-in, screen reader, vibration,
+// named font sizes) and the dispatcher over the main looper. net10.0 MAUI leaves them unset and their setters are internal, so they are set
 // here by reflection, once, when the MauiApplication is created.
 using System.Reflection;
 using Microsoft.Maui.Dispatching;
@@ -30,6 +30,7 @@ namespace Microsoft.Maui.ApplicationModel
             Set(typeof(Launcher), "SetDefault", new AndroidLauncher());
             Set(typeof(Browser), "SetDefault", new AndroidLauncher());
             Set(typeof(Microsoft.Maui.ApplicationModel.DataTransfer.Share), "SetDefault", new AndroidLauncher());
+            Set(typeof(Microsoft.Maui.Authentication.WebAuthenticator), "SetDefault", new AndroidWebAuthenticator());
             Set(typeof(Microsoft.Maui.Accessibility.SemanticScreenReader), "SetDefault", new AndroidLauncher());
             Microsoft.Maui.Controls.DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new AndroidFontNamedSizeService());
         }
