@@ -50,6 +50,7 @@ namespace BelneNor.Android
             diContainer.Register<PrinterSpecificInfoDataBase>(BelneNor.Common.GetPrinterSpecificDb, Lifestyle.Singleton);
             diContainer.Register<ICultureService, CultureService>(Lifestyle.Singleton);
             diContainer.Register<IPermissionService, PermissionService>(Lifestyle.Singleton);
+            diContainer.Collection.Register<OAuth.IAuthenticator>(CloudAppConstants.StorageProviders.Where(p => p.AuthorizeUrl != null).Select(p => new OAuth.OAuthAuthenticator(p)).ToList());
         }
 
         public static void ConfigureAppPaths(Context appContext, string productNameUnLocalized)

@@ -70,6 +70,11 @@ public partial class FileLocationPage : BaseContentPage
 
     public bool ShowNonBaiduProviders => !Common.IsBaidu && IsInternetConnected;
 
+    /// <summary>
+    /// The cloud storage providers the user signs in to through their OAuth settings (LinkWare Live has its own option).
+    /// </summary>
+    public IEnumerable<StorageProviderModel> CloudStorageProviders => CloudAppConstants.StorageProviders.Where(p => p.AuthorizeUrl != null);
+
     public bool ShowBaiduProvider => Common.IsBaidu && IsInternetConnected;
 
     public bool ShowImageOption => FileTypeToOpen is FileTypeFamilies.Image;
