@@ -1,0 +1,169 @@
+using System.Text.Json;
+using BelneNor.Tests.Full;
+using BelneNor.Tests.MonitoringEngine;
+using PrinterStandIn;
+using Xunit;
+
+namespace BelneNor.Tests.Printers;
+
+/// <summary>
+/// The printer jobs as a user does them, through the program as it starts (the launcher), against the stand-in
+/// printer running in this process on 127.0.0.1, which the phone finds through the network service discovery setting.
+/// </summary>
+[Collection("Android host")]
+public class PrinterJobTests
+{
+    /// <summary>A fresh phone's first start: accept the policy; the first-time printer setup then asks for the
+    /// model (M611), the protocol (Wi-Fi) and lists the printers found; choosing the stand-in connects it.</summary>
+    static readonly string[] SetUpWifiPrinter =
+    {
+        "wait 3000", "tap 6", "wait 3000", "tap 5", "wait 1000", "tap 3", "wait 3000", "tap 3", "wait 3000",
+    };
+
+    static Phone PhoneFindingThePrinter()
+    {
+        var phone = new Phone();
+        phone.Settings["BELNENOR_NSD_SERVICES"] = "M611-StandIn=127.0.0.1:9102";
+        return phone;
+    }
+
+    static void LoadSupply(StandInPrinter printer)
+    {
+        printer.SetByName("Substrate Part Number", "M6-97");
+        printer.SetByName("Substrate Y Number", "160097");
+        printer.SetByName("Substrate Width", "1500");
+        printer.SetByName("Substrate Height", "750");
+    }
+
+    static string Screen(string output, string command)
+    {
+        var at = output.IndexOf("\n> " + command + "\n", StringComparison.Ordinal);
+        Assert.True(at >= 0, output);
+        var end = output.IndexOf("\n> ", at + 3, StringComparison.Ordinal);
+        return end < 0 ? output[at..] : output[at..end];
+    }
+
+    [Fact]
+    public void A_printer_found_on_the_wifi_network_is_listed_with_its_model_connected_and_remembered_at_the_next_start()
+    {
+        using var scope = new StandInPrinterScope();
+        LoadSupply(scope.Printer);
+        using var phone = PhoneFindingThePrinter();
+
+        var setup = phone.Run([.. SetUpWifiPrinter, "show", "tap 9", "wait 3000"]);
+        var nextStart = phone.Run("wait 3000", "tap 1", "tap 1", "wait 2000", "tap 1", "wait 3000", "show");
+
+        var connected = Screen(setup, "show");
+        Assert.Contains("PrinterSetupPrinterConnectedPage", connected);
+        Assert.Contains("\"M611-StandIn\"", connected);
+        Assert.Contains("\"Printer Model M611\"", connected);
+        Assert.Contains(scope.Printer.Requests, r => r.Contains("PropertySubscribeRequests"));
+        var status = Phone.LastScreen(nextStart);
+        Assert.StartsWith("--- BelneNor.Pages.PrinterStatusPage \"M611-StandIn\"", status);
+        Assert.Contains("\"Connected\"", status);
+        Assert.Contains("\"M6-97\"", status);
+    }
+
+    [Fact]
+    public void A_printer_that_does_not_answer_at_the_address_typed_shows_the_apps_connection_message()
+    {
+        using var scope = new StandInPrinterScope();
+        scope.Printer.Dispose();
+        using var phone = new Phone();
+
+        var output = phone.Run("wait 3000", "tap 6", "wait 3000", "tap 5", "wait 1000", "tap 3", "wait 1000", "tap 3", "wait 500",
+            "type 1 127.0.0.1", "wait 3000");
+
+        var screen = Phone.LastScreen(output);
+        Assert.Contains("\"Error\"", screen);
+        Assert.Contains("\"WifiSetup_ManualIPFailed\"", screen);
+    }
+
+    [Fact]
+    public void Two_labels_printed_from_the_editor_with_two_copies_cut_after_each_label_reach_the_printer_as_four_pages_and_the_queue_shows_the_job_done()
+    {
+        using var scope = new StandInPrinterScope();
+        LoadSupply(scope.Printer);
+        using var phone = PhoneFindingThePrinter();
+
+        var output = phone.Run([.. SetUpWifiPrinter, "tap 9", "wait 3000",
+            // the Blank app, a text on label 1 (the first add opens the drawer); the thumbnails, a second label and a text on it
+            "tap 5", "wait 3000", "tap 13", "wait 1000", "tap 13", "wait 1000", "tap 6", "wait 1000", "tap 23", "wait 1000", "tap 12", "wait 1000", "tap 15", "wait 1000", "tap 13", "wait 1000",
+            // the printer's panel: two copies, cut at the end of each label, print
+            "tap 5", "wait 2000", "tap 26", "tap 23", "wait 1000", "tap 1", "back", "wait 1000", "tap 29", "wait 4000",
+            // the printer's about page and its print queue
+            "tap 5", "wait 1000", "tap 21", "wait 1000", "tap 1", "wait 2000"]);
+
+        Assert.True(scope.Printer.WaitForJobs(1, TimeSpan.FromSeconds(5)), output);
+        var blocks = Assert.Single(scope.Printer.Jobs).JsonBlocks();
+        Assert.Equal(5, blocks.Count);
+        using (var header = JsonDocument.Parse(blocks[0]))
+        {
+            Assert.Equal(4, header.RootElement.GetProperty("NumberOfPages").GetInt32());
+            Assert.Equal("M6-97", header.RootElement.GetProperty("SubstratePart").GetString());
+            Assert.Equal("Cut;0", header.RootElement.GetProperty("UserPostPrintOperation").GetString());
+        }
+        foreach (var block in blocks.Skip(1))
+        {
+            using var page = JsonDocument.Parse(block);
+            Assert.Equal(1500, page.RootElement.GetProperty("LabelWidth").GetInt32());
+            Assert.Equal(750, page.RootElement.GetProperty("LabelHeight").GetInt32());
+        }
+        var queue = Phone.LastScreen(output);
+        Assert.StartsWith("--- BelneNor.Pages.PrintQueuePage", queue);
+        Assert.Contains("ListView 1 items", queue);
+        Assert.Contains("\"4 pages\"", queue);
+        Assert.Contains("\"Complete\"", queue);
+    }
+
+    [Fact]
+    public void The_printer_status_shows_the_supplies_and_battery_the_printer_reports_and_changes_when_its_cover_is_opened_and_its_supply_taken_out()
+    {
+        using var scope = new StandInPrinterScope();
+        LoadSupply(scope.Printer);
+        // Once the label is printed the user opens the cover and takes the supply out.
+        scope.Printer.JobReceived += (s, job) =>
+        {
+            scope.Printer.SetByName("Supply Loaded", "False");
+            scope.Printer.SetByName("Cover Open", "True");
+        };
+        using var phone = PhoneFindingThePrinter();
+
+        var output = phone.Run([.. SetUpWifiPrinter, "tap 9", "wait 3000",
+            "tap 5", "wait 3000", "tap 13", "wait 1000", "tap 13", "wait 1000", "tap 5", "wait 2000", "show", "tap 24", "wait 3000", "tap 5", "wait 2000"]);
+
+        var before = Screen(output, "show");
+        Assert.Contains("\"PrinterStatus_Initialized\"", before);
+        Assert.Contains("\"M6-97\"", before);
+        Assert.Contains("\"38.10 x 19.05\"", before);
+        Assert.Contains("\"75%\"", before);
+        Assert.Contains("\"R-100-BK\"", before);
+        Assert.Contains("\"80%\"", before);
+        var after = Phone.LastScreen(output);
+        Assert.Contains("\"Cover Open\"", after);
+        Assert.Contains("\"The printer's cover is open.\"", after);
+        Assert.DoesNotContain("\"M6-97\"", after);
+    }
+
+    [Fact]
+    public void The_auto_shut_off_chosen_in_the_printer_settings_is_set_on_the_bluetooth_le_printer()
+    {
+        using var phone = new Phone();
+        phone.Settings["BELNENOR_BLE_PRINTERS"] = "M211-StandIn=00:11:22:33:44:66";
+
+        var output = phone.Run(
+            // first-time setup: M211, the printer found over Bluetooth LE, done, the cartridge reminder
+            "wait 3000", "tap 6", "wait 3000", "tap 2", "wait 2000", "tap 2", "wait 5000", "tap 6", "wait 1000", "tap 1", "wait 2000",
+            // the printer's status page: auto shut-off after 10 minutes (the printer had 30)
+            "tap 1", "tap 1", "wait 2000", "tap 1", "wait 3000", "show", "tap 5", "wait 1000", "tap 2", "wait 2000",
+            // the printer's settings, read again from the printer, and their auto shut-off
+            "back", "wait 1000", "tap 1", "wait 3000", "tap 6", "wait 2000", "tap 1", "wait 1000");
+
+        Assert.Contains("\"PrinterStatus_AutoShutdown\"", Screen(output, "show"));
+        var choices = Phone.LastScreen(output);
+        Assert.StartsWith("--- BelneNor.Pages.AutoShutoffTimePage", choices);
+        // the second choice (10 minutes) carries the check
+        Assert.Matches(@"\[2\] Grid\s+\[3\] ImageButton ic_check_black_24dp\.png", choices);
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(choices, "ic_check_black_24dp"));
+    }
+}
