@@ -449,7 +449,7 @@ static class Program
     /// <summary>Gives each view a handler as it comes on screen: the app's own where it registered one, else a headless one.</summary>
     static void Attach(Element element)
     {
-        if (element is View { Handler: null } view)
+        if (element is VisualElement { Handler: null } view)
         {
             IViewHandler handler = null;
             try
