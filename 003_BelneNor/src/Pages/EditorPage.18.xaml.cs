@@ -293,7 +293,7 @@ public partial class EditorPage
         // below must release it.
         await _onlyAllowOneScannerPageAtATimeSemaphore.WaitAsync();
 
-        if (await PermissionHelper.RequestPermission<Permissions.Camera>(new(), "ScannerPage_CameraPermissionRationale".Localize()))
+        if (await PermissionHelper.RequestPermission<AndroidPermissions.Camera>(new(), "ScannerPage_CameraPermissionRationale".Localize()))
         {
             // A scanner page is already on top, so nothing is pushed and false is returned.
             if (Common.CustomNavigation.NavigationStack.Last() is ScannerPage)

@@ -1319,7 +1319,7 @@ namespace BelneNor.Pages
         {
             // Prevent tapping scanner button opening multiple scanner pages
             await _onlyAllowOneScannerPageAtATimeSemaphore.WaitAsync();
-            if (await PermissionHelper.RequestPermission(new Permissions.Camera(), "ScannerPage_CameraPermissionRationale".Localize()))
+            if (await PermissionHelper.RequestPermission(new AndroidPermissions.Camera(), "ScannerPage_CameraPermissionRationale".Localize()))
             {
                 // This guards against a scanner page already being on top of the stack. The
                 // semaphore is released before returning so later taps still work.

@@ -81,10 +81,10 @@ namespace BelneNor.Droid.Services
                 _voiceIntent.PutExtra(RecognizerIntent.ExtraSpeechInputCompleteSilenceLengthMillis, millisecondWait);
 
                 // Permission checks
-                var status = await Microsoft.Maui.ApplicationModel.Permissions.CheckStatusAsync<Microsoft.Maui.ApplicationModel.Permissions.Microphone>();
+                var status = await Microsoft.Maui.ApplicationModel.Permissions.CheckStatusAsync<Microsoft.Maui.ApplicationModel.AndroidPermissions.Microphone>();
                 if (status != Microsoft.Maui.ApplicationModel.PermissionStatus.Granted)
                 {
-                    status = await Microsoft.Maui.ApplicationModel.Permissions.RequestAsync<Microsoft.Maui.ApplicationModel.Permissions.Microphone>();
+                    status = await Microsoft.Maui.ApplicationModel.Permissions.RequestAsync<Microsoft.Maui.ApplicationModel.AndroidPermissions.Microphone>();
                     if (status != Microsoft.Maui.ApplicationModel.PermissionStatus.Granted)
                     {
                         TranscriptionError?.Invoke(this, "Microphone permission is required to start transcription.");
