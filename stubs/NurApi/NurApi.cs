@@ -1,6 +1,7 @@
 // Stand-in for NurApi's core: the reader API. Connect opens the transport that the URI's scheme names and follows
 // its state. The reader itself is a plain stand-in: its accessory scans report the tags that
-// NurApiDotNet.StandIn.ReaderSettings names, without a protocol on the transport.
+// NurApiDotNet.StandIn.ReaderSettings names, without a protocol on the transport, its trigger is pressed as the
+// settings say, and its beep is written to the console.
 namespace NurApiDotNet
 {
     public class NurApi : IDisposable
@@ -33,6 +34,7 @@ namespace NurApiDotNet
         readonly object _lock = new object();
         NurTransport _transport;
         CancellationTokenSource _scan;
+        Timer _trigger;
 
         public NurTransportStatus ConnectionStatus => _transport?.GetStatus() ?? NurTransportStatus.Disconnected;
 
@@ -71,6 +73,17 @@ namespace NurApiDotNet
             }
             transport.CheckPermissions(uri);
             transport.Connect(uri);
+            if (StandIn.ReaderSettings.TriggerMillis > 0)
+                _trigger = new Timer(_ => PressTrigger(), null, StandIn.ReaderSettings.TriggerMillis, StandIn.ReaderSettings.TriggerMillis);
+        }
+
+        void PressTrigger()
+        {
+            if (ConnectionStatus != NurTransportStatus.Connected)
+                return;
+            OnIOChange(AccessorySensorSource.ACC_SENSOR_TRIGGER, 1);
+            Thread.Sleep(100);
+            OnIOChange(AccessorySensorSource.ACC_SENSOR_TRIGGER, 0);
         }
 
         public void Disconnect()
@@ -80,6 +93,8 @@ namespace NurApiDotNet
             {
                 transport = _transport;
                 _scan?.Cancel();
+                _trigger?.Dispose();
+                _trigger = null;
             }
             if (transport == null)
                 return;
@@ -141,6 +156,7 @@ namespace NurApiDotNet
         public void AccBeep(int timeMs)
         {
             RequireConnection();
+            Console.WriteLine($"I/NurApi: beep {timeMs} ms");
         }
 
         public void AccImagerAim(bool aimOn)
