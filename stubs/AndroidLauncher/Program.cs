@@ -37,10 +37,15 @@ static class Program
     static Android.App.Activity s_activity;
     static IMauiContext s_context;
     static double s_width, s_height;
+    static readonly string s_startDirectory = Environment.CurrentDirectory;
 
     static void Main()
     {
         Thread.CurrentThread.Name = "main";
+        AndroidLayout.Apply();
+        Environment.CurrentDirectory = "/"; // an Android app's process runs in the root folder; the commands' paths stay relative to where the launcher started
+        // The Bluetooth LE printers that the README's setting BELNENOR_BLE_PRINTERS puts in range of the phone.
+        BlePrinterStandIn.StandInBlePrinter.AddFromSettings();
         Android.OS.Looper.PrepareMainLooper();
         s_main = new Android.OS.Handler(Android.OS.Looper.MainLooper);
         SynchronizationContext.SetSynchronizationContext(new LooperContext(s_main));
@@ -230,7 +235,7 @@ static class Program
     static void Deliver(string action, string args)
     {
         var parts = args.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-        var path = Path.GetFullPath(parts[0]);
+        var path = Path.GetFullPath(parts[0], s_startDirectory);
         if (!File.Exists(path))
             throw new FileNotFoundException(path);
         var uri = Android.Net.Uri.Parse("content://launcher.files" + new Uri(path).AbsolutePath);
@@ -250,7 +255,7 @@ static class Program
         int width = (int)Math.Round(view.Width * density), height = (int)Math.Round(view.Height * density);
         if (width <= 0 || height <= 0)
             throw new InvalidOperationException("the view has no size");
-        using var file = File.Create(path);
+        using var file = File.Create(Path.GetFullPath(path, s_startDirectory));
         if (view is SKCanvasView canvas)
         {
             var info = new SKImageInfo(width, height);
@@ -260,15 +265,42 @@ static class Program
             using var data = image.Encode(SKEncodedImageFormat.Png, 100);
             data.SaveTo(file);
         }
-        else if (view.Handler?.PlatformView is Android.Views.View platformView)
+        else if (view.Handler?.PlatformView is Android.Views.View)
         {
-            platformView.Layout(0, 0, width, height);
-            platformView.Invalidate();
-            platformView.LastDrawing.Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, file);
+            // the native views of the view and of the views in it, each drawn where (and as scaled as) it is on screen
+            var bitmap = Android.Graphics.Bitmap.CreateBitmap(width, height, Android.Graphics.Bitmap.Config.Argb8888);
+            using (var target = new Android.Graphics.Canvas(bitmap))
+                foreach (var shown in Descendants(view).Where(v => v.IsVisible && v.Width > 0 && v.Height > 0 && v.Handler?.PlatformView is Android.Views.View))
+                {
+                    var native = (Android.Views.View)shown.Handler.PlatformView;
+                    native.Layout(native.Left, native.Top, native.Left + (int)Math.Round(shown.Width * density), native.Top + (int)Math.Round(shown.Height * density));
+                    native.Invalidate();
+                    if (native.LastDrawing != null)
+                        target.DrawBitmap(native.LastDrawing, null, Place(shown, view, density), null);
+                }
+            bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, file);
         }
         else
             throw new InvalidOperationException("the view does not draw");
         Console.WriteLine($"wrote {path} ({width}x{height} px)");
+    }
+
+    static IEnumerable<VisualElement> Descendants(VisualElement view)
+        => new[] { view }.Concat(((IVisualTreeElement)view).GetVisualChildren().OfType<VisualElement>().Where(c => c.IsVisible).SelectMany(Descendants));
+
+    /// <summary>Where a view inside <paramref name="root"/> shows, in pixels: its frame through each view's translation and scale up to the root.</summary>
+    static Android.Graphics.RectF Place(VisualElement view, VisualElement root, float density)
+    {
+        double x = 0, y = 0, width = view.Width, height = view.Height;
+        for (var e = view; e != null && e != root; e = e.Parent as VisualElement)
+        {
+            double anchorX = e.AnchorX * e.Width, anchorY = e.AnchorY * e.Height;
+            x = anchorX + (x - anchorX) * e.Scale + e.X + e.TranslationX;
+            y = anchorY + (y - anchorY) * e.Scale + e.Y + e.TranslationY;
+            width *= e.Scale;
+            height *= e.Scale;
+        }
+        return new Android.Graphics.RectF((float)(x * density), (float)(y * density), (float)((x + width) * density), (float)((y + height) * density));
     }
 
     /// <summary>The pages from the window's top modal (or its page) down to the page on screen.</summary>
@@ -446,15 +478,20 @@ static class Program
         ((IView)view).Arrange(new Rect(0, 0, width, size.Height));
     }
 
-    /// <summary>Gives each view a handler as it comes on screen: the app's own where it registered one, else a headless one.</summary>
+    /// <summary>Gives each page and view a handler as it comes on screen: the app's own where it registered one, else a
+    /// headless one (a page with a handler is platform-enabled, so its alerts show as on a phone).</summary>
     static void Attach(Element element)
     {
-        if (element is VisualElement { Handler: null } view)
+        if (element is VisualElement { Handler: null } view and (View or Page))
         {
             IViewHandler handler = null;
             try
             {
-                handler = s_context.Services.GetRequiredService<IMauiHandlersFactory>().GetHandler(view.GetType()) as IViewHandler;
+                var handlers = s_context.Services.GetRequiredService<IMauiHandlersFactory>();
+                // A renderer (a native view) is made with the Android context, as MAUI's Android build makes it
+                handler = handlers.GetHandlerType(view.GetType())?.GetConstructor(new[] { typeof(Android.Content.Context) }) is { } renderer
+                    ? (IViewHandler)renderer.Invoke(new object[] { Android.App.Application.Context })
+                    : handlers.GetHandler(view.GetType()) as IViewHandler;
             }
             catch (Exception)
             {
