@@ -1,0 +1,109 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using BelneNor.Tests.Full;
+using SkiaSharp;
+using Xunit;
+
+namespace BelneNor.Tests.App;
+
+/// <summary>
+/// Issue 21's jobs through the program as it starts: voice labels (speech heard by the Android host, the label data
+/// from the voice label service's stand-in), the RFID reader's barcode trigger in the text input, and camera scanning.
+/// </summary>
+[Collection("Android host")]
+public class VoiceAndScanningJobTests
+{
+    /// <summary>The first run: the policy accepted, the app used without a printer, the presets taken, the voice bubble dismissed.</summary>
+    static readonly string[] FirstRun = { "wait 3000", "type 2 me@example.com", "tap 6", "wait 3000", "tap 1", "tap 1", "tap 11", "wait 2000", "tap 13" };
+
+    static string[] Then(params string[] commands) => FirstRun.Concat(commands).ToArray();
+
+    static WebServicesStandIn.StandInWebServices StartVoiceService(Phone phone)
+    {
+        var services = new WebServicesStandIn.StandInWebServices().Start(0, Path.Combine(phone.Folder, "cabletest"), Path.Combine(phone.Folder, "certs"));
+        phone.Settings["HTTPS_PROXY"] = $"http://127.0.0.1:{services.Port}";
+        phone.Settings["SSL_CERT_FILE"] = services.CertificatePath;
+        return services;
+    }
+
+    [Fact]
+    public void SpokenLabelIsBuiltInTheEditorFromTheVoiceServicesAnswer()
+    {
+        using var phone = new Phone();
+        using var services = StartVoiceService(phone);
+        phone.Settings["BELNENOR_SPEECH_TEXT"] = "make 2 labels that say rack two new line port 5 aligned left";
+
+        // The mic, the four walkthrough pages, then the editor the voice service opened: saved through its menu.
+        phone.Run(Then("tap 12", "tap 17", "tap 16", "tap 16", "tap 16", "wait 4000", "wait 1000",
+            "tap 6", "tap 19", "type 1 rack2.BWS", "tap 3", "wait 1000"));
+
+        var saved = File.ReadAllBytes(Directory.GetFiles(phone.Folder, "rack2.BWS", SearchOption.AllDirectories).Single());
+        var text = Encoding.Latin1.GetString(saved) + Encoding.Unicode.GetString(saved);
+        Assert.Contains("rack 2", text); // "two" written as a numeral, the app's default voice setting
+        Assert.Contains("port 5", text);
+    }
+
+    [Fact]
+    public void NothingHeardShowsTheTranscriptionServicesMessage()
+    {
+        using var phone = new Phone();
+        using var services = StartVoiceService(phone);
+
+        var output = phone.Run(Then("tap 12", "tap 16", "wait 2000"));
+
+        var screen = Phone.LastScreen(output);
+        Assert.StartsWith("--- dialog over BelneNor.Pages.HomePage \"SyranexVoice\"", screen);
+        Assert.Contains("\"No match found.\"", screen);
+    }
+
+    [Fact]
+    public void ReadersTriggerReadsBarcodesIntoTheTextBeingTyped()
+    {
+        var reader = new TcpListener(IPAddress.Loopback, 6734); // the phone's own reader service
+        reader.Start();
+        try
+        {
+            using var phone = new Phone();
+            phone.Settings["BELNENOR_ANDROID_MANUFACTURER"] = "SoltaLin";
+            phone.Settings["BELNENOR_NUR_TAGS"] = "CAB-0042;CAB-0043";
+            phone.Settings["BELNENOR_NUR_TRIGGER_MS"] = "3000";
+
+            // A blank label, a text object added, its text input open while the trigger is pressed.
+            var output = phone.Run(Then("tap 5", "wait 2000", "tap 16", "wait 500", "tap 16", "wait 2000", "wait 2000", "wait 2000", "wait 2000"));
+
+            Assert.Contains("[Nordic Barcode Reader Connected]", output);
+            Assert.Contains("EditorEx \"CAB-0042\"", output);
+            Assert.Contains("EditorEx \"CAB-0043\"", output);
+            Assert.Contains("I/NurApi: beep 50 ms", output);
+        }
+        finally
+        {
+            reader.Stop();
+        }
+    }
+
+    [Fact]
+    public void CameraScanLandsInTheNewTextObject()
+    {
+        using var phone = new Phone();
+        var image = Path.Combine(phone.Folder, "panel.png");
+        var pixels = new ZXing.BarcodeWriterPixelData
+        {
+            Format = ZXing.BarcodeFormat.CODE_128,
+            Options = new ZXing.Common.EncodingOptions { Width = 400, Height = 160, Margin = 10 },
+        }.Write("PANEL-7B");
+        using (var bitmap = new SKBitmap(new SKImageInfo(pixels.Width, pixels.Height, SKColorType.Bgra8888, SKAlphaType.Premul)))
+        using (var file = File.Create(image))
+        {
+            System.Runtime.InteropServices.Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
+            bitmap.Encode(file, SKEncodedImageFormat.Png, 100);
+        }
+        phone.Settings["BELNENOR_CAMERA_IMAGE"] = image;
+
+        // A blank label, Add, Scan Data, a text box: the scanner page opens the camera.
+        var output = phone.Run(Then("tap 5", "wait 2000", "tap 16", "wait 500", "tap 43", "wait 500", "tap 17", "wait 2000"));
+
+        Assert.Contains("EditorEx \"PANEL-7B\"", Phone.LastScreen(output));
+    }
+}
