@@ -68,7 +68,7 @@ public class AppResourcesTests
     /// Loads App.xaml the way App's constructor does (its InitializeComponent); the rest of the constructor, which
     /// wires the app's services, does not run.
     /// </summary>
-    static Application LoadApp()
+    internal static Application LoadApp()
     {
         DispatcherProvider.SetCurrent(new TestDispatcher());
         if (DependencyService.Get<IFontNamedSizeService>() == null)
