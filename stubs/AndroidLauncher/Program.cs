@@ -138,7 +138,15 @@ static class Program
         var helper = manager.GetType().GetNestedType("AlertRequestHelper", Members)!;
         var fallback = System.Linq.Expressions.Expression.Lambda(constructor.GetParameters()[3].ParameterType, System.Linq.Expressions.Expression.New(helper)).Compile();
         var subscription = constructor.Invoke(new object[] { alert, sheet, prompt, fallback });
-        manager.GetType().GetField("_subscription", Members)!.SetValue(manager, subscription);
+        var field = manager.GetType().GetField("_subscription", Members)!;
+        field.SetValue(manager, subscription);
+        // The window drops its dialogs when its page changes (the permissions page giving way to the app's pages) and
+        // takes them up again once the new page has a handler; here the dialogs are taken up again after the change.
+        window.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(Window.Page))
+                s_main.Post(() => field.SetValue(manager, subscription));
+        };
     }
 
     static Task<object> Open(string title, string message, (string, object)[] buttons, Entry input = null)
