@@ -87,12 +87,13 @@ public class PrinterJobTests
         using var phone = PhoneFindingThePrinter();
 
         var output = phone.Run([.. SetUpWifiPrinter, "tap 9", "wait 3000",
-            // the Blank app, a text on label 1 (the first add opens the drawer); the thumbnails, a second label and a text on it
-            "tap 5", "wait 3000", "tap 13", "wait 1000", "tap 13", "wait 1000", "tap 6", "wait 1000", "tap 23", "wait 1000", "tap 12", "wait 1000", "tap 15", "wait 1000", "tap 13", "wait 1000",
+            // the Blank app, a text typed on label 1 (the first add opens the drawer); the thumbnails, a second label, a text typed on it
+            "tap 5", "wait 3000", "tap 16", "wait 1000", "tap 16", "wait 1000", "type 19 A-101", "wait 500", "tap 17", "wait 1000",
+            "tap 6", "wait 1000", "tap 27", "wait 1000", "tap 18", "wait 1000", "tap 21", "wait 1000", "tap 16", "wait 1000", "type 19 B-202", "wait 500",
             // the printer's panel: two copies, cut at the end of each label, print
-            "tap 5", "wait 2000", "tap 26", "tap 23", "wait 1000", "tap 1", "back", "wait 1000", "tap 29", "wait 4000",
+            "tap 5", "wait 2000", "tap 34", "tap 31", "wait 1000", "tap 1", "back", "wait 1000", "tap 37", "wait 4000",
             // the printer's about page and its print queue
-            "tap 5", "wait 1000", "tap 21", "wait 1000", "tap 1", "wait 2000"]);
+            "tap 5", "wait 1000", "tap 29", "wait 1000", "tap 1", "wait 2000"]);
 
         Assert.True(scope.Printer.WaitForJobs(1, TimeSpan.FromSeconds(5)), output);
         var blocks = Assert.Single(scope.Printer.Jobs).JsonBlocks();
@@ -103,12 +104,18 @@ public class PrinterJobTests
             Assert.Equal("M6-97", header.RootElement.GetProperty("SubstratePart").GetString());
             Assert.Equal("Cut;0", header.RootElement.GetProperty("UserPostPrintOperation").GetString());
         }
+        var layers = new List<string>();
         foreach (var block in blocks.Skip(1))
         {
             using var page = JsonDocument.Parse(block);
             Assert.Equal(1500, page.RootElement.GetProperty("LabelWidth").GetInt32());
             Assert.Equal(750, page.RootElement.GetProperty("LabelHeight").GetInt32());
+            layers.Add(page.RootElement.GetProperty("Pages").GetProperty("Layers").GetRawText());
         }
+        // label 1 twice, then label 2 twice
+        Assert.Equal(layers[0], layers[1]);
+        Assert.Equal(layers[2], layers[3]);
+        Assert.NotEqual(layers[0], layers[2]);
         var queue = Phone.LastScreen(output);
         Assert.StartsWith("--- BelneNor.Pages.PrintQueuePage", queue);
         Assert.Contains("ListView 1 items", queue);
@@ -130,7 +137,7 @@ public class PrinterJobTests
         using var phone = PhoneFindingThePrinter();
 
         var output = phone.Run([.. SetUpWifiPrinter, "tap 9", "wait 3000",
-            "tap 5", "wait 3000", "tap 13", "wait 1000", "tap 13", "wait 1000", "tap 5", "wait 2000", "show", "tap 24", "wait 3000", "tap 5", "wait 2000"]);
+            "tap 5", "wait 3000", "tap 16", "wait 1000", "tap 16", "wait 1000", "type 19 A-101", "wait 500", "tap 5", "wait 2000", "show", "tap 28", "wait 3000", "tap 5", "wait 2000"]);
 
         var before = Screen(output, "show");
         Assert.Contains("\"PrinterStatus_Initialized\"", before);
