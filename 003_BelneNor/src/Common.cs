@@ -1403,6 +1403,7 @@ namespace BelneNor
             // Create local directory to store files in, if not exists.
             var fileService = Common.GetInstance<ILocalFileService>();
             fileService.CreateDirectory(AppSettings.ApplicationUserFilesDirectoryPath);
+            fileService.CreateDirectory(AppSettings.ApplicationFontDirectoryPath);
 
             FontHelper.AddSystemFontsToFontCache();
             await FontHelper.AddEmbeddedFontsToFontCache();
