@@ -22,8 +22,9 @@ namespace CymeNia.UDF
         CodablockF,
         MOD10103,
         /// <summary>
-        /// The barcode type's own check digit, whichever its encoder uses.
+        /// The barcode type's own check digit, whichever its encoder uses: what an unset (None) algorithm gets
+        /// from the encoders, so a type whose check digit is built in (EAN, UPC, Code 93, ITF-14) encodes with it.
         /// </summary>
-        Default
+        Default = None
     }
 }
