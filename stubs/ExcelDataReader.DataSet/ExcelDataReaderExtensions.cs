@@ -20,7 +20,8 @@ public static class ExcelDataReaderExtensions
             while (reader.Read())
             {
                 var values = new object[reader.FieldCount];
-                reader.GetValues(values);
+                for (int i = 0; i < values.Length; i++)
+                    values[i] = reader.GetValue(i); // the reader's GetValues is not supported
                 rows.Add(values);
             }
 
