@@ -86,7 +86,7 @@ public class PrinterJobTests
         LoadSupply(scope.Printer);
         using var phone = PhoneFindingThePrinter();
 
-        var output = phone.Run([.. SetUpWifiPrinter, "tap 9", "wait 3000",
+        var output = phone.Run([.. SetUpWifiPrinter, "tap 9", "wait 3000", "tap 11", "wait 1500",
             // the Blank app, a text on label 1 (the first add opens the drawer); the thumbnails, a second label and a text on it
             "tap 5", "wait 3000", "tap 13", "wait 1000", "tap 13", "wait 1000", "tap 6", "wait 1000", "tap 23", "wait 1000", "tap 12", "wait 1000", "tap 15", "wait 1000", "tap 13", "wait 1000",
             // the printer's panel: two copies, cut at the end of each label, print
@@ -129,7 +129,7 @@ public class PrinterJobTests
         };
         using var phone = PhoneFindingThePrinter();
 
-        var output = phone.Run([.. SetUpWifiPrinter, "tap 9", "wait 3000",
+        var output = phone.Run([.. SetUpWifiPrinter, "tap 9", "wait 3000", "tap 11", "wait 1500",
             "tap 5", "wait 3000", "tap 13", "wait 1000", "tap 13", "wait 1000", "tap 5", "wait 2000", "show", "tap 24", "wait 3000", "tap 5", "wait 2000"]);
 
         var before = Screen(output, "show");
@@ -154,6 +154,8 @@ public class PrinterJobTests
         var output = phone.Run(
             // first-time setup: M211, the printer found over Bluetooth LE, done, the cartridge reminder
             "wait 3000", "tap 6", "wait 3000", "tap 2", "wait 2000", "tap 2", "wait 5000", "tap 6", "wait 1000", "tap 1", "wait 2000",
+            // the presets page the first-time setup shows next: start labelling
+            "tap 11", "wait 1500",
             // the printer's status page: auto shut-off after 10 minutes (the printer had 30)
             "tap 1", "tap 1", "wait 2000", "tap 1", "wait 3000", "show", "tap 5", "wait 1000", "tap 2", "wait 2000",
             // the printer's settings, read again from the printer, and their auto shut-off
