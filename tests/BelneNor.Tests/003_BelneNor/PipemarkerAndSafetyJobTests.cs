@@ -1,0 +1,63 @@
+using System.Text;
+using BelneNor.Tests.Full;
+using Xunit;
+
+namespace BelneNor.Tests.App;
+
+/// <summary>
+/// Issue 20's jobs through the program as it starts: pipe markers and arrow tape, and safety labels, from the home
+/// page's apps that the maintenance presets offer.
+/// </summary>
+[Collection("Android host")]
+public class PipemarkerAndSafetyJobTests
+{
+    /// <summary>The first run: the policy accepted, the app used without a printer, the maintenance presets chosen.</summary>
+    static readonly string[] FirstRun = { "wait 2000", "type 2 me@example.com", "tap 6", "wait 3000", "tap 4", "tap 4", "wait 2000", "tap 7", "tap 11", "wait 1000", "tap 9" };
+
+    static string[] Then(params string[] commands) => FirstRun.Concat(commands).ToArray();
+
+    static string Saved(Phone phone, string name)
+        => Encoding.Latin1.GetString(File.ReadAllBytes(Directory.GetFiles(phone.Folder, name, SearchOption.AllDirectories).Single()));
+
+    [Fact]
+    public void PipeMarkerAndArrowTapeAreMadeFromTheStandardsContentsAndSaved()
+    {
+        using var phone = new Phone();
+
+        // A content the standard lacks, then hydrochloric acid on a 2 1/2 - 6 in pipe, 2 copies, a second legend; an
+        // arrow tape for flammable fluids; the file saved from the list's menu.
+        var output = phone.Run(Then("tap 6", "wait 2000", "tap 7", "type 7 blowdown boiler", "type 7 hydrochloric", "tap 8", "tap 10",
+            "tap 3", "wait 1000", "tap 17", "tap 6", "tap 12", "type 7 TO TANK 4", "tap 1", "wait 500",
+            "tap 7", "tap 6", "tap 8", "tap 20", "wait 1000", "tap 1", "wait 500",
+            "tap 2", "tap 13", "type 1 Plant pipes", "tap 3", "wait 1000"));
+
+        Assert.Contains("Label \"Pipemarker_NoMatchesFound\"", output);
+        var file = Saved(phone, "Plant pipes.BWS");
+        Assert.Contains("\"FirstLegendLine\":\"HYDROCHLORIC ACID\",\"SecondLegendLine\":\"TO TANK 4\"", file);
+        Assert.Contains("\"TapeColor\":\"Color [A=255, R=255, G=130, B=0]\"", file); // toxic and corrosive: orange
+        Assert.Contains("\"PipemarkerWidth\":\"2.25\"", file);
+        Assert.Contains("\"NumberOfCopies\":\"2\",\"AppType\":\"UsPipemarker\"", file);
+        Assert.Contains("\"PipemarkerOrArrowTape\":\"ArrowTape\"", file);
+        Assert.Contains("\"TapeColor\":\"Color [A=255, R=255, G=220, B=0]\"", file); // flammable: yellow
+    }
+
+    [Fact]
+    public void SafetyLabelIsMadeFromTheChosenLayoutWithHeaderSymbolAndText()
+    {
+        using var phone = new Phone();
+
+        // Two text boxes beside a symbol on the left; both lines typed, the danger header and a symbol chosen; saved.
+        phone.Run(Then("tap 7", "wait 2000", "tap 13", "wait 500", "tap 2", "tap 14", "wait 1500",
+            "tap 7", "wait 1000", "tap 25", "type 21 HIGH VOLTAGE", "tap 20", "wait 500",
+            "tap 8", "wait 500", "type 21 KEEP OUT", "tap 20", "wait 500",
+            "tap 9", "wait 800", "tap 29", "wait 500", "tap 6", "wait 1000", "tap 24", "wait 800",
+            "tap 18", "wait 1500", "tap 23", "wait 1000"));
+
+        var file = Saved(phone, "NewLabelFilename 1.BWS");
+        Assert.Contains("FullHeaderLeftSvgRightText_2", file);
+        Assert.Contains("HIGH VOLTAGE", file);
+        Assert.Contains("KEEP OUT", file);
+        Assert.Contains("BelneNor.SVG.SA002.svg", file);
+        Assert.Contains("BelneNor.SVG.SafetyHighVoltage.svg", file);
+    }
+}
