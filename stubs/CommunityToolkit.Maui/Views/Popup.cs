@@ -57,9 +57,21 @@ public class Popup : ContentView
         }
 
         _page = null;
-        if (page.Navigation.ModalStack.LastOrDefault() == page)
+        var window = page.Window ?? Application.Current?.Windows.FirstOrDefault();
+        var navigation = window?.Navigation ?? page.Navigation;
+        if (navigation.ModalStack.Contains(page))
         {
-            await page.Navigation.PopModalAsync(false);
+            // A dialog under another closes on a phone too: the popups over it come off and go back on.
+            var above = navigation.ModalStack.SkipWhile(p => p != page).Skip(1).ToList();
+            for (var i = 0; i <= above.Count; i++)
+            {
+                await navigation.PopModalAsync(false);
+            }
+
+            foreach (var popup in above)
+            {
+                await PushKeepingPageUnderAppeared(navigation, window, popup);
+            }
         }
 
         page.Content = null;
@@ -72,17 +84,23 @@ public class Popup : ContentView
         _page = new PopupPage(this);
         using (token.Register(() => _result.TrySetCanceled(token)))
         {
-            // On a phone a popup is a dialog over the page: the page under it neither disappears nor appears again,
-            // so it is kept "appeared" through the modal push (and the pop finds it so).
-            var window = over.Window ?? Application.Current?.Windows.FirstOrDefault();
-            var under = window?.Navigation.ModalStack.LastOrDefault() ?? window?.Page;
-            var appeared = under != null && (bool)s_hasAppeared.GetValue(under)!;
-            if (appeared)
-                s_hasAppeared.SetValue(under, false);
-            await over.Navigation.PushModalAsync(_page, false);
-            if (appeared)
-                s_hasAppeared.SetValue(under, true);
+            await PushKeepingPageUnderAppeared(over.Navigation, over.Window ?? Application.Current?.Windows.FirstOrDefault(), _page);
             return await _result.Task;
         }
+    }
+
+    /// <summary>
+    /// On a phone a popup is a dialog over the page: the page under it neither disappears nor appears again, so it is
+    /// kept "appeared" through the modal push (and the pop finds it so).
+    /// </summary>
+    static async Task PushKeepingPageUnderAppeared(INavigation navigation, Window? window, Page popupPage)
+    {
+        var under = window?.Navigation.ModalStack.LastOrDefault() ?? window?.Page;
+        var appeared = under != null && (bool)s_hasAppeared.GetValue(under)!;
+        if (appeared)
+            s_hasAppeared.SetValue(under, false);
+        await navigation.PushModalAsync(popupPage, false);
+        if (appeared)
+            s_hasAppeared.SetValue(under, true);
     }
 }
