@@ -86,7 +86,7 @@ public class PrinterJobTests
         LoadSupply(scope.Printer);
         using var phone = PhoneFindingThePrinter();
 
-        var output = phone.Run([.. SetUpWifiPrinter, "tap 9", "wait 3000",
+        var output = phone.Run([.. SetUpWifiPrinter, "tap 9", "wait 3000", "tap 11", "wait 1500",
             // the Blank app, a text typed on label 1 (the first add opens the drawer); the thumbnails, a second label, a text typed on it
             "tap 5", "wait 3000", "tap 16", "wait 1000", "tap 16", "wait 1000", "type 19 A-101", "wait 500", "tap 17", "wait 1000",
             "tap 6", "wait 1000", "tap 27", "wait 1000", "tap 18", "wait 1000", "tap 21", "wait 1000", "tap 16", "wait 1000", "type 19 B-202", "wait 500",
@@ -136,7 +136,7 @@ public class PrinterJobTests
         };
         using var phone = PhoneFindingThePrinter();
 
-        var output = phone.Run([.. SetUpWifiPrinter, "tap 9", "wait 3000",
+        var output = phone.Run([.. SetUpWifiPrinter, "tap 9", "wait 3000", "tap 11", "wait 1500",
             "tap 5", "wait 3000", "tap 16", "wait 1000", "tap 16", "wait 1000", "type 19 A-101", "wait 500", "tap 5", "wait 2000", "show", "tap 28", "wait 3000", "tap 5", "wait 2000"]);
 
         var before = Screen(output, "show");
@@ -161,6 +161,8 @@ public class PrinterJobTests
         var output = phone.Run(
             // first-time setup: M211, the printer found over Bluetooth LE, done, the cartridge reminder
             "wait 3000", "tap 6", "wait 3000", "tap 2", "wait 2000", "tap 2", "wait 5000", "tap 6", "wait 1000", "tap 1", "wait 2000",
+            // the presets page the first-time setup shows next: start labelling
+            "tap 11", "wait 1500",
             // the printer's status page: auto shut-off after 10 minutes (the printer had 30)
             "tap 1", "tap 1", "wait 2000", "tap 1", "wait 3000", "show", "tap 5", "wait 1000", "tap 2", "wait 2000",
             // the printer's settings, read again from the printer, and their auto shut-off
