@@ -37,7 +37,7 @@ static class Program
     static Android.App.Activity s_activity;
     static IMauiContext s_context;
     static double s_width, s_height;
-    static readonly string s_startDirectory = Environment.CurrentDirectory;
+    static string s_startDirectory;
 
     static void Main()
     {
@@ -58,6 +58,7 @@ static class Program
             Environment.Exit(process.ExitCode);
         }
         AndroidLayout.Apply();
+        s_startDirectory = Environment.CurrentDirectory;
         Environment.CurrentDirectory = "/"; // an Android app's process runs in the root folder; the commands' paths stay relative to where the launcher started
         // The Bluetooth LE printers that the README's setting BELNENOR_BLE_PRINTERS puts in range of the phone.
         BlePrinterStandIn.StandInBlePrinter.AddFromSettings();
