@@ -1,0 +1,178 @@
+using BelneNor.Tests.Full;
+using SkiaSharp;
+using Xunit;
+
+namespace BelneNor.Tests.App;
+
+/// <summary>
+/// The label editor's jobs (issue 17) as a user does them through the program as it starts (the launcher), on a fresh
+/// phone whose user has seen the input types hints (they come up on a timer and would take the taps meant for the
+/// drawer); the labels the editor draws are written to PNG files and looked at.
+/// </summary>
+[Collection("Android host")]
+public class EditorJobTests
+{
+    /// <summary>A fresh phone's first start up to the home page (policy, no printer, all presets), then the Blank app;
+    /// its first-time hint opens the add menu.</summary>
+    static readonly string[] BlankEditorWithAddMenu =
+    {
+        "wait 1500", "tap 6", "wait 3000", "tap 1", "tap 1", "wait 500", "tap 1", "tap 11", "wait 1500",
+        "tap 5", "wait 2000", "tap 18", "wait 500",
+    };
+
+    static Phone PhoneThatHasSeenTheInputTypesHints()
+    {
+        var phone = new Phone();
+        var preferences = Path.Combine(phone.Settings["BELNENOR_ANDROID_DATA"], "shared_prefs");
+        Directory.CreateDirectory(preferences);
+        File.WriteAllText(Path.Combine(preferences, "com.belnenor.app.preferences.json"),
+            "{\"_showFirstTimeInputTypesKeyBlankApp\":\"False\",\"_showFirstTimeInputTypesKeyCapsLock\":\"False\"}");
+        return phone;
+    }
+
+    /// <summary>The screen printed right after the <paramref name="nth"/> command that reads <paramref name="command"/>.</summary>
+    static string Screen(string output, string command, int nth = 1)
+    {
+        var at = -1;
+        for (var i = 0; i < nth; i++)
+        {
+            at = output.IndexOf("\n> " + command + "\n", at + 1, StringComparison.Ordinal);
+            Assert.True(at >= 0, output);
+        }
+        var end = output.IndexOf("\n> ", at + 3, StringComparison.Ordinal);
+        return end < 0 ? output[at..] : output[at..end];
+    }
+
+    /// <summary>The dark pixels of a PNG inside a rectangle.</summary>
+    static int Dark(string png, SKRectI area)
+    {
+        using var bitmap = SKBitmap.Decode(png);
+        var count = 0;
+        for (var y = area.Top; y < Math.Min(area.Bottom, bitmap.Height); y++)
+            for (var x = area.Left; x < Math.Min(area.Right, bitmap.Width); x++)
+                if (bitmap.GetPixel(x, y) is { Alpha: > 128 } c && c.Red + c.Green + c.Blue < 200)
+                    count++;
+        return count;
+    }
+
+    [Fact]
+    public void A_text_set_bold_large_and_right_and_a_rectangle_unfilled_resized_and_moved_draw_on_the_label_and_the_text_selected_by_touch_is_deleted_and_undone()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+        var designed = Path.Combine(phone.Folder, "designed.png");
+
+        var output = phone.Run([.. BlankEditorWithAddMenu,
+            // a text typed, autofit off, bold, 24 pt, aligned right and bottom, rotated and nudged; the drawer closed
+            "tap 18", "wait", "type 29 PANEL A1", "wait", "toggle 48", "wait", "tap 34", "wait", "pick 44 14", "wait",
+            "tap 32", "wait", "tap 36", "tap 39", "wait", "tap 33", "wait", "tap 39", "tap 43", "wait", "tap 27", "wait",
+            // a rectangle, unfilled, line width 2, its corner handle dragged in, the rectangle dragged down
+            "tap 26", "wait", "tap 35", "wait", "tap 20", "wait", "tap 45", "wait", "pick 42 4", "wait",
+            "drag 24 -140 -60", "wait", "drag 17 0 50", "wait", $"png 15 {designed}",
+            // the text touched (selected), deleted, and the deletion undone
+            "tap 16", "wait", "tap 7", "wait", "tap 3", "wait"]);
+
+        Assert.Contains("RectangleShape drawn 95x46", Screen(output, "drag 24 -140 -60"));
+        Assert.Contains("SelectedObjectVisual drawn 236x117", Screen(output, "tap 16"));
+        Assert.DoesNotContain("RichTextShape", Screen(output, "tap 7"));
+        Assert.Contains("RichTextShape drawn 236x117", Screen(output, "tap 3"));
+        Assert.Equal(0, Dark(designed, new SKRectI(0, 0, 100, 120)));
+        Assert.True(Dark(designed, new SKRectI(500, 0, 630, 120)) > 1000, "the bold text ends on the right");
+        Assert.True(Dark(designed, new SKRectI(0, 145, 20, 250)) > 100, "the rectangle's left edge");
+        Assert.Equal(0, Dark(designed, new SKRectI(40, 160, 220, 240)));
+    }
+
+    [Fact]
+    public void A_font_file_handed_to_the_app_is_listed_on_the_font_page_and_chosen_for_a_text_while_a_file_of_another_kind_shows_the_apps_message()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+        File.Copy("/usr/share/fonts/truetype/dejavu/DejaVuSerif-Bold.ttf", Path.Combine(phone.Folder, "LabelSerif.ttf"));
+        File.WriteAllText(Path.Combine(phone.Folder, "notes.xyz"), "not a font");
+
+        var output = phone.Run([.. BlankEditorWithAddMenu[..9],
+            "intent view notes.xyz", "wait 1500", "tap 1", "intent view LabelSerif.ttf", "wait 1500", "tap 1", "wait",
+            .. BlankEditorWithAddMenu[9..], "tap 18", "wait", "type 29 Fonts 1", "wait", "tap 40", "wait", "show", "tap 32", "wait"]);
+
+        Assert.Contains("\"Unable to open file\"", Screen(output, "wait 1500", 3));
+        Assert.Contains("\"CSVImportTitle\"", Screen(output, "wait 1500", 4));
+        Assert.True(File.Exists(Path.Combine(phone.Settings["BELNENOR_ANDROID_EXTERNAL"], "files", "Express Labels", "fonts", "LabelSerif.ttf")));
+        Assert.Contains("StyledLabel \"DejaVu Serif\"", Screen(output, "show"));
+        Assert.Contains("Label \"DejaVu Serif\"", Phone.LastScreen(output));
+    }
+
+    [Fact]
+    public void An_ean13_chosen_in_the_barcode_view_draws_from_its_typed_digits_and_letters_typed_for_it_show_the_apps_validation_message()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+        var ean = Path.Combine(phone.Folder, "ean.png");
+
+        var output = phone.Run([.. BlankEditorWithAddMenu,
+            "tap 21", "wait", "tap 25", "wait 1500", "pick 35 17", "wait", "type 29 590123412345", "wait 1000", $"png 14 {ean}",
+            "type 29 12AB", "wait 1000"]);
+
+        Assert.Contains("\"BarcodeProperties_BarcodeType_EAN13\"", Screen(output, $"png 14 {ean}"));
+        Assert.DoesNotContain("InvalidBarcodeValue_Error", Screen(output, $"png 14 {ean}"));
+        Assert.True(Dark(ean, new SKRectI(0, 0, 630, 120)) > 5000, "the bars");
+        Assert.Contains("\"InvalidBarcodeValue_Error\"", Phone.LastScreen(output));
+    }
+
+    [Fact]
+    public void A_numeric_sequence_from_100_by_5_over_4_labels_gives_4_labels_the_last_115_and_a_hex_start_of_G2_shows_the_apps_message()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+        var last = Path.Combine(phone.Folder, "last.png");
+
+        var output = phone.Run([.. BlankEditorWithAddMenu,
+            "tap 39", "wait 1500", "tap 19", "wait 1500", "tap 33", "wait", "type 1 100", "wait", "tap 39", "wait", "type 1 5", "wait",
+            "tap 37", "wait", "type 1 4", "wait", "tap 27", "wait 2000", "tap 6", "wait", "tap 6", "wait", $"png 27 {last}"]);
+        var hex = phone.Run("tap 5", "wait 2000", "tap 15", "wait", "tap 39", "wait 1500", "tap 19", "wait 1500", "pick 31 3", "wait",
+            "tap 33", "wait", "type 1 G2", "wait");
+
+        Assert.Contains("Label \"100, 105, 110, 115\"", Screen(output, "type 1 4"));
+        Assert.Equal(4, Phone.LastScreen(output).Split("PreviewLabelView").Length - 1);
+        Assert.True(Dark(last, new SKRectI(0, 0, 630, 315)) > 3000, "115 drawn");
+        Assert.Contains("Label \"SequenceTabPropertyView_Hex_StartEndValueError\"", Phone.LastScreen(hex));
+    }
+
+    [Fact]
+    public void A_csv_file_and_an_excel_file_imported_into_a_text_give_a_label_a_row_of_the_chosen_column()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+        var files = Path.Combine(phone.Settings["BELNENOR_ANDROID_EXTERNAL"], "files", "Express Labels");
+        Directory.CreateDirectory(files);
+        File.WriteAllText(Path.Combine(files, "rooms.csv"), "Name,Room\nPanel A,101\nPanel B,102\nPanel C,103\n");
+        File.WriteAllText(Path.Combine(files, "broken.xlsx"), "not a workbook");
+        WriteWorkbook(Path.Combine(files, "cables.xlsx"), ("Cable", "Length"), ("CBL-001", "12"), ("CBL-002", "7"), ("CBL-003", "25"), ("CBL-004", "3"));
+        string[] spreadsheetFrom(int file) => ["tap 42", "wait 1500", "tap 19", "wait 1500", "tap 2", "wait 1500", $"tap {file}", "wait 2000"];
+
+        var csv = phone.Run([.. BlankEditorWithAddMenu, .. spreadsheetFrom(6), "pick 36 Room", "wait", "tap 27", "wait 2000",
+            "tap 6", "wait", "tap 6", "wait"]);
+        // a broken workbook first (the app's message); the drawer's file row then takes the good one
+        var excel = phone.Run(["tap 5", "wait 2000", "tap 15", "wait", .. spreadsheetFrom(4), "tap 1", "wait",
+            "tap 29", "wait 1500", "tap 2", "wait 1500", "tap 5", "wait 2000", "tap 27", "wait 2000", "tap 6", "wait", "tap 6", "wait"]);
+
+        Assert.Contains("Label \"101, 102, 103\"", Screen(csv, "pick 36 Room"));
+        Assert.Equal(3, Phone.LastScreen(csv).Split("PreviewLabelView").Length - 1);
+        Assert.Contains("\"Error_CsvFileError\"", Screen(excel, "wait 2000", 2));
+        Assert.Contains("Label \"CBL-001, CBL-002, CBL-003, CBL-004\"", Screen(excel, "wait 2000", 3));
+        Assert.Equal(4, Phone.LastScreen(excel).Split("PreviewLabelView").Length - 1);
+    }
+
+    /// <summary>A one-sheet Excel workbook (xlsx) of inline strings.</summary>
+    static void WriteWorkbook(string path, params (string, string)[] rows)
+    {
+        using var zip = System.IO.Compression.ZipFile.Open(path, System.IO.Compression.ZipArchiveMode.Create);
+        void Add(string name, string xml)
+        {
+            using var writer = new StreamWriter(zip.CreateEntry(name).Open());
+            writer.Write("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>" + xml);
+        }
+        const string main = "http://schemas.openxmlformats.org/spreadsheetml/2006/main", rels = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+        Add("[Content_Types].xml", "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/>"
+            + "<Override PartName=\"/xl/workbook.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml\"/><Override PartName=\"/xl/worksheets/sheet1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/></Types>");
+        Add("_rels/.rels", $"<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"{rels}/officeDocument\" Target=\"xl/workbook.xml\"/></Relationships>");
+        Add("xl/workbook.xml", $"<workbook xmlns=\"{main}\" xmlns:r=\"{rels}\"><sheets><sheet name=\"Cables\" sheetId=\"1\" r:id=\"rId1\"/></sheets></workbook>");
+        Add("xl/_rels/workbook.xml.rels", $"<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"{rels}/worksheet\" Target=\"worksheets/sheet1.xml\"/></Relationships>");
+        var data = string.Concat(rows.Select((row, r) => $"<row r=\"{r + 1}\"><c r=\"A{r + 1}\" t=\"inlineStr\"><is><t>{row.Item1}</t></is></c><c r=\"B{r + 1}\" t=\"inlineStr\"><is><t>{row.Item2}</t></is></c></row>"));
+        Add("xl/worksheets/sheet1.xml", $"<worksheet xmlns=\"{main}\"><sheetData>{data}</sheetData></worksheet>");
+    }
+}
