@@ -57,21 +57,22 @@ public class Popup : ContentView
         }
 
         _page = null;
+        // A popup closes wherever it is among the window's modal pages, as a phone's dialogs do (a spinner hidden
+        // under a message): the pages over it are taken off and put back.
         var window = page.Window ?? Application.Current?.Windows.FirstOrDefault();
         var navigation = window?.Navigation ?? page.Navigation;
-        if (navigation.ModalStack.Contains(page))
+        var over = new Stack<Page>();
+        while (navigation.ModalStack.Contains(page) && navigation.ModalStack[^1] != page)
         {
-            // A dialog under another closes on a phone too: the popups over it come off and go back on.
-            var above = navigation.ModalStack.SkipWhile(p => p != page).Skip(1).ToList();
-            for (var i = 0; i <= above.Count; i++)
-            {
-                await navigation.PopModalAsync(false);
-            }
-
-            foreach (var popup in above)
-            {
-                await PushKeepingPageUnderAppeared(navigation, window, popup);
-            }
+            over.Push(await navigation.PopModalAsync(false));
+        }
+        if (navigation.ModalStack.LastOrDefault() == page)
+        {
+            await navigation.PopModalAsync(false);
+        }
+        while (over.Count > 0)
+        {
+            await PushKeepingPageUnderAppeared(navigation, window, over.Pop());
         }
 
         page.Content = null;
