@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Text;
 
 namespace BelneNor.Tests.Full;
 
@@ -18,7 +19,12 @@ sealed class Phone : IDisposable
         Settings["BELNENOR_ANDROID_EXTERNAL"] = Path.Combine(Folder, "external");
     }
 
-    /// <summary>Starts the program, feeds it the commands (one a line) and returns all it printed once it ended.</summary>
+    /// <summary>
+    /// Starts the program, feeds it the commands (one a line) and returns all it printed once it ended. A command may name
+    /// its element by a text of the screen in quotes instead of its number (tap "Text", type "NewObject_Text" A-101): it is
+    /// sent once the screen before it has been shown, with the number of the element on the first line that holds the text
+    /// (quoted as the screen quotes texts, else anywhere in the line), or of the nearest numbered element the line sits in.
+    /// </summary>
     public string Run(params string[] commands)
     {
         var bin = AppContext.BaseDirectory;
@@ -36,16 +42,66 @@ sealed class Phone : IDisposable
             start.Environment[name] = value;
         using var process = Process.Start(start)!;
         var error = process.StandardError.ReadToEndAsync();
-        var output = process.StandardOutput.ReadToEndAsync();
+        var output = new StringBuilder();
+        var reading = Task.Run(() =>
+        {
+            for (string line; (line = process.StandardOutput.ReadLine()) != null;)
+                lock (output)
+                    output.Append(line).Append('\n');
+        });
+        var sent = 0;
         foreach (var command in commands)
-            process.StandardInput.WriteLine(command);
+        {
+            process.StandardInput.WriteLine(command.Contains('"') ? ByText(command, ScreenAfter(output, sent)) : command);
+            sent += command.Trim().Length > 0 ? 1 : 0;
+        }
         process.StandardInput.Close();
-        if (!process.WaitForExit(TimeSpan.FromMinutes(2)))
+        if (!process.WaitForExit(TimeSpan.FromMinutes(3)))
         {
             process.Kill(true);
-            throw new TimeoutException("the program did not end: " + output.Result);
+            throw new TimeoutException("the program did not end: " + output);
         }
-        return output.Result + error.Result;
+        reading.Wait();
+        return output + error.Result;
+    }
+
+    /// <summary>The screen shown once the program has taken the commands sent and printed nothing more for a while.</summary>
+    static string ScreenAfter(StringBuilder output, int sent)
+    {
+        var deadline = DateTime.UtcNow.AddMinutes(2);
+        var (length, since) = (-1, DateTime.UtcNow);
+        while (DateTime.UtcNow < deadline)
+        {
+            string text;
+            lock (output)
+                text = output.ToString();
+            if (text.Length != length)
+                (length, since) = (text.Length, DateTime.UtcNow);
+            else if (DateTime.UtcNow - since > TimeSpan.FromMilliseconds(400) && text.Split('\n').Count(l => l.StartsWith("> ")) >= sent
+                     && text.IndexOf("\n---", text.LastIndexOf("\n> ", StringComparison.Ordinal) + 1, StringComparison.Ordinal) >= 0)
+                return LastScreen(text);
+            Thread.Sleep(50);
+        }
+        throw new TimeoutException("the program did not show its screen");
+    }
+
+    static string ByText(string command, string screen)
+    {
+        var text = command[(command.IndexOf('"') + 1)..command.LastIndexOf('"')];
+        var lines = screen.Split('\n');
+        var at = Array.FindIndex(lines, l => l.Contains('"' + text + '"'));
+        at = at >= 0 ? at : Array.FindIndex(lines, l => l.Contains(text));
+        for (var indent = int.MaxValue; at >= 0; at--)
+        {
+            // the line itself, then only the lines it sits in (less indented)
+            var depth = lines[at].Length - lines[at].TrimStart().Length;
+            if (depth >= indent)
+                continue;
+            indent = depth;
+            if (System.Text.RegularExpressions.Regex.Match(lines[at].TrimStart(), @"^\[(\d+)\]") is { Success: true } number)
+                return command[..command.IndexOf('"')] + number.Groups[1].Value + command[(command.LastIndexOf('"') + 1)..];
+        }
+        throw new InvalidOperationException($"no \"{text}\" to act on in the screen:\n{screen}");
     }
 
     /// <summary>The last screen the launcher printed (from its last "---" heading).</summary>
