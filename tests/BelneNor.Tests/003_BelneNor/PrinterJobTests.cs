@@ -17,8 +17,16 @@ public class PrinterJobTests
     /// model (M611), the protocol (Wi-Fi) and lists the printers found; choosing the stand-in connects it.</summary>
     static readonly string[] SetUpWifiPrinter =
     {
-        "wait 3000", "tap 6", "wait 3000", "tap 5", "wait 1000", "tap 3", "wait 3000", "tap 3", "wait 3000",
+        "wait 3000", "tap \"LicensePage_Accept\"", "wait 3000", "tap \"M611\"", "wait 1000", "tap \"WIFI\"", "wait 3000",
+        "tap \"M611-StandIn\"", "wait 3000",
     };
+
+    /// <summary>The end of the first-time setup: the printer added, the presets left as they are.</summary>
+    static readonly string[] Done = { "tap \"PrinterSetup_Done\"", "wait 3000", "tap \"Preset_StartLabeling\"", "wait 3000" };
+
+    /// <summary>The Blank app, and a text typed on its label (the first add opens the drawer of new objects).</summary>
+    static readonly string[] BlankLabelWithText = { "tap \"App_Blank\"", "wait 3000", "tap \"ic_add_white_24dp\"", "wait 1000", "tap \"Text\"",
+        "wait 1000", "type \"NewObject_Text\" A-101", "wait 500" };
 
     static Phone PhoneFindingThePrinter()
     {
@@ -50,8 +58,8 @@ public class PrinterJobTests
         LoadSupply(scope.Printer);
         using var phone = PhoneFindingThePrinter();
 
-        var setup = phone.Run([.. SetUpWifiPrinter, "show", "tap 9", "wait 3000"]);
-        var nextStart = phone.Run("wait 3000", "tap 1", "tap 1", "wait 2000", "tap 1", "wait 3000", "show");
+        var setup = phone.Run([.. SetUpWifiPrinter, "show", .. Done]);
+        var nextStart = phone.Run("wait 3000", "tap \"toolbar menu\"", "tap \"SettingsPage_Printers\"", "wait 2000", "tap \"M611-StandIn\"", "wait 3000", "show");
 
         var connected = Screen(setup, "show");
         Assert.Contains("PrinterSetupPrinterConnectedPage", connected);
@@ -71,8 +79,8 @@ public class PrinterJobTests
         scope.Printer.Dispose();
         using var phone = new Phone();
 
-        var output = phone.Run("wait 3000", "tap 6", "wait 3000", "tap 5", "wait 1000", "tap 3", "wait 1000", "tap 3", "wait 500",
-            "type 1 127.0.0.1", "wait 3000");
+        var output = phone.Run("wait 3000", "tap \"LicensePage_Accept\"", "wait 3000", "tap \"M611\"", "wait 1000", "tap \"WIFI\"", "wait 1000",
+            "tap \"WifiSetup_AddressManually\"", "wait 500", "type \"EntryEx\" 127.0.0.1", "wait 3000");
 
         var screen = Phone.LastScreen(output);
         Assert.Contains("\"Error\"", screen);
@@ -86,14 +94,15 @@ public class PrinterJobTests
         LoadSupply(scope.Printer);
         using var phone = PhoneFindingThePrinter();
 
-        var output = phone.Run([.. SetUpWifiPrinter, "tap 9", "wait 3000",
-            // the Blank app, a text typed on label 1 (the first add opens the drawer); the thumbnails, a second label, a text typed on it
-            "tap 5", "wait 3000", "tap 16", "wait 1000", "tap 16", "wait 1000", "type 19 A-101", "wait 500", "tap 17", "wait 1000",
-            "tap 6", "wait 1000", "tap 27", "wait 1000", "tap 18", "wait 1000", "tap 21", "wait 1000", "tap 16", "wait 1000", "type 19 B-202", "wait 500",
+        var output = phone.Run([.. SetUpWifiPrinter, .. Done, .. BlankLabelWithText,
+            // the drawer closed; the thumbnails, a second label, a text typed on it
+            "tap \"BoxView\"", "wait 1000", "tap \"ic_more_vert\"", "wait 1000", "tap \"EditorPage_ShowThumbnails\"", "wait 1000", "tap \"ic_add_box\"",
+            "wait 1000", "tap \"fab_add\"", "wait 1000", "tap \"Text\"", "wait 1000", "type \"NewObject_Text\" B-202", "wait 500",
             // the printer's panel: two copies, cut at the end of each label, print
-            "tap 5", "wait 2000", "tap 34", "tap 31", "wait 1000", "tap 1", "back", "wait 1000", "tap 37", "wait 4000",
+            "tap \"PrinterStatusIcon\"", "wait 2000", "tap \"+\"", "tap \"PrintOptions_CuttingOptions\"", "wait 1000",
+            "tap \"PrintOptions_CuttingOptions_EndOfLabel\"", "back", "wait 1000", "tap \"EditorPage_Print\"", "wait 4000",
             // the printer's about page and its print queue
-            "tap 5", "wait 1000", "tap 29", "wait 1000", "tap 1", "wait 2000"]);
+            "tap \"PrinterStatusIcon\"", "wait 1000", "tap \"PrinterStatus_About\"", "wait 1000", "tap \"PrinterStatus_JobsInQueue\"", "wait 2000"]);
 
         Assert.True(scope.Printer.WaitForJobs(1, TimeSpan.FromSeconds(5)), output);
         var blocks = Assert.Single(scope.Printer.Jobs).JsonBlocks();
@@ -136,8 +145,8 @@ public class PrinterJobTests
         };
         using var phone = PhoneFindingThePrinter();
 
-        var output = phone.Run([.. SetUpWifiPrinter, "tap 9", "wait 3000",
-            "tap 5", "wait 3000", "tap 16", "wait 1000", "tap 16", "wait 1000", "type 19 A-101", "wait 500", "tap 5", "wait 2000", "show", "tap 28", "wait 3000", "tap 5", "wait 2000"]);
+        var output = phone.Run([.. SetUpWifiPrinter, .. Done, .. BlankLabelWithText,
+            "tap \"PrinterStatusIcon\"", "wait 2000", "show", "tap \"EditorPage_Print\"", "wait 3000", "tap \"PrinterStatusIcon\"", "wait 2000"]);
 
         var before = Screen(output, "show");
         Assert.Contains("\"PrinterStatus_Initialized\"", before);
@@ -159,12 +168,15 @@ public class PrinterJobTests
         phone.Settings["BELNENOR_BLE_PRINTERS"] = "M211-StandIn=00:11:22:33:44:66";
 
         var output = phone.Run(
-            // first-time setup: M211, the printer found over Bluetooth LE, done, the cartridge reminder
-            "wait 3000", "tap 6", "wait 3000", "tap 2", "wait 2000", "tap 2", "wait 5000", "tap 6", "wait 1000", "tap 1", "wait 2000",
-            // the printer's status page: auto shut-off after 10 minutes (the printer had 30)
-            "tap 1", "tap 1", "wait 2000", "tap 1", "wait 3000", "show", "tap 5", "wait 1000", "tap 2", "wait 2000",
+            // first-time setup: M211, the printer found over Bluetooth LE, done, the cartridge reminder, the presets
+            "wait 3000", "tap \"LicensePage_Accept\"", "wait 3000", "tap \"M211\"", "wait 2000", "tap \"M211-StandIn\"", "wait 5000",
+            "tap \"PrinterSetup_Done\"", "wait 1000", "tap \"CloseTemplateView_GotIt\"", "wait 2000", "tap \"Preset_StartLabeling\"", "wait 3000",
+            // the printer's status page: auto shut-off after 10 minutes, the second choice (the printer had 30)
+            "tap \"toolbar menu\"", "tap \"SettingsPage_Printers\"", "wait 2000", "tap \"M211-StandIn\"", "wait 3000", "show",
+            "tap \"PrinterStatus_AutoShutdown\"", "wait 1000", "tap 2", "wait 2000",
             // the printer's settings, read again from the printer, and their auto shut-off
-            "back", "wait 1000", "tap 1", "wait 3000", "tap 6", "wait 2000", "tap 1", "wait 1000");
+            "back", "wait 1000", "tap \"M211-StandIn\"", "wait 3000", "tap \"PrinterSettings\"", "wait 2000",
+            "tap \"PrinterStatus_AutoShutdown_InMinutes\"", "wait 1000");
 
         Assert.Contains("\"PrinterStatus_AutoShutdown\"", Screen(output, "show"));
         var choices = Phone.LastScreen(output);
