@@ -89,8 +89,8 @@ public class HomeAndSettingsJobTests
 
         var output = phone.Run([.. FirstRun, "tap 1", "wait 300", "tap 4", "wait 800",
             // a file of the wrong kind, then the parts file
-            "tap 3", "wait 800", "tap 1", "wait 1500", "tap 3", "wait 1000", "tap 1", "wait 300",
-            "tap 3", "wait 800", "tap 1", "wait 1500", "tap 4", "wait 1500",
+            "tap 3", "wait 800", "tap 1", "wait 1500", "tap 4", "wait 1000", "tap 1", "wait 300",
+            "tap 3", "wait 800", "tap 1", "wait 1500", "tap 5", "wait 1500",
             // BIN-30x15 renamed to the other supply's name (refused), then to BIN-40x15; SHELF-50x20 deleted
             "tap 12", "wait 500", "tap 16", "wait 500", "type 1 SHELF-50x20", "tap 1", "wait 500", "type 1 BIN-40x15", "wait 500",
             "tap 7", "wait 500", "tap 19", "wait 500",
@@ -168,8 +168,8 @@ public class HomeAndSettingsJobTests
             "wait 1500", "tap 6", "wait 4000", "show", "tap 2", "wait 3000", "show", "tap 2", "wait 5000", "show", "tap 6", "wait 1500",
             "show", "tap 1", "wait 1500", "show", "tap 1", "tap 11", "wait 2000",
             // the Blank app, 101 copies printed from the printer's panel, home
-            "tap 5", "wait 2000", "show", "tap 5", "wait 2000", "show", "tap 25", "wait 500", "type 1 101", "tap 3", "wait 500",
-            "tap 29", "wait 5000", "tap 1", "wait 4000", "show", "wait 2000", "show", "tap 1", "wait 1000");
+            "tap 5", "wait 2000", "show", "tap 5", "wait 2000", "show", "tap 27", "wait 500", "type 1 101", "tap 3", "wait 500",
+            "tap 31", "wait 5000", "tap 1", "wait 4000", "show", "wait 2000", "show", "tap 1", "wait 1000");
 
         var prompt = Phone.LastScreen(Screen(output, "show", 9));
         Assert.StartsWith("--- BelneNor.Pages.PromptForReviewAndFeedbackPage", prompt);
