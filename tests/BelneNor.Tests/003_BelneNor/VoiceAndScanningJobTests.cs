@@ -70,7 +70,7 @@ public class VoiceAndScanningJobTests
             phone.Settings["BELNENOR_NUR_TRIGGER_MS"] = "3000";
 
             // A blank label, a text object added, its text input open while the trigger is pressed.
-            var output = phone.Run(Then("tap 5", "wait 2000", "tap 16", "wait 500", "tap 16", "wait 2000", "wait 2000", "wait 2000", "wait 2000"));
+            var output = phone.Run(Then("tap 5", "wait 2000", "tap 18", "wait 500", "tap 18", "wait 2000", "wait 2000", "wait 2000", "wait 2000"));
 
             Assert.Contains("[Nordic Barcode Reader Connected]", output);
             Assert.Contains("EditorEx \"CAB-0042\"", output);
@@ -102,7 +102,7 @@ public class VoiceAndScanningJobTests
         phone.Settings["BELNENOR_CAMERA_IMAGE"] = image;
 
         // A blank label, Add, Scan Data, a text box: the scanner page opens the camera.
-        var output = phone.Run(Then("tap 5", "wait 2000", "tap 16", "wait 500", "tap 43", "wait 500", "tap 17", "wait 2000"));
+        var output = phone.Run(Then("tap 5", "wait 2000", "tap 18", "wait 500", "tap 45", "wait 500", "tap 19", "wait 2000"));
 
         Assert.Contains("EditorEx \"PANEL-7B\"", Phone.LastScreen(output));
     }
