@@ -82,6 +82,13 @@ public class PartialViewsGraphicsTests
     [InlineData(" ", false, new string[0])]
     public void Search_FindsFilesByNameOrWord_LeavingColourOutWhenAsked(string text, bool excludeColor, string[] found)
     {
-        Assert.Equal(found, Load("en-US").GetFilesBySearchWordForExpressLabels(text, excludeColor));
+        var search = new BelneNor.ViewModels.SvgSearchViewModel(Load("en-US"), showColorGraphics: !excludeColor);
+        using var completed = new ManualResetEventSlim();
+        search.SearchCompleted += (_, _) => completed.Set();
+
+        search.SearchTextChangedCommand.Execute(new Microsoft.Maui.Controls.TextChangedEventArgs("", text));
+
+        Assert.True(completed.Wait(TimeSpan.FromSeconds(10)));
+        Assert.Equal(found, search.SvgResults);
     }
 }
