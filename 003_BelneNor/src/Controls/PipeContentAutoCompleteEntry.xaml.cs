@@ -194,9 +194,10 @@ public partial class PipeContentAutoCompleteEntry : ContentView
                     new List<ChemicalCategoriesInfoModel>(_listData.First()
                         .Where(i => i.Content.ToLower().Contains(e.NewTextValue.ToLower())))));
 
-                // A clean fluid group with no matches is removed so no empty header shows. After
+                // A clean fluid group with no matches is removed so no empty header shows, and so
+                // is a DataList's only group, which is its last too and is listed below. After
                 // this the waste water group may be the only entry, at index 0.
-                if (!filteredChemicalCategories.First().Any())
+                if (!filteredChemicalCategories.First().Any() || DataList.Count() == 1)
                     filteredChemicalCategories.Clear();
 
                 #endregion

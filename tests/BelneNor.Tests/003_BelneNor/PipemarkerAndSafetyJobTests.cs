@@ -26,12 +26,13 @@ public class PipemarkerAndSafetyJobTests
 
         // A content the standard lacks, then hydrochloric acid on a 2 1/2 - 6 in pipe, 2 copies, a second legend; an
         // arrow tape for flammable fluids; the file saved from the list's menu.
-        var output = phone.Run(Then("tap 6", "wait 2000", "tap 7", "type 7 blowdown boiler", "type 7 hydrochloric", "tap 8", "tap 10",
+        var output = phone.Run(Then("tap 6", "wait 2000", "tap 7", "type 7 blowdown boiler", "type 7 hydrochloric", "tap 8", "tap 9",
             "tap 3", "wait 1000", "tap 17", "tap 6", "tap 12", "type 7 TO TANK 4", "tap 1", "wait 500",
             "tap 7", "tap 6", "tap 8", "tap 20", "wait 1000", "tap 1", "wait 500",
             "tap 2", "tap 13", "type 1 Plant pipes", "tap 3", "wait 1000"));
 
         Assert.Contains("Label \"Pipemarker_NoMatchesFound\"", output);
+        Assert.Contains("Entry \"hydrochloric\"\n  CollectionView 1 items", output); // each content listed once
         var file = Saved(phone, "Plant pipes.BWS");
         Assert.Contains("\"FirstLegendLine\":\"HYDROCHLORIC ACID\",\"SecondLegendLine\":\"TO TANK 4\"", file);
         Assert.Contains("\"TapeColor\":\"Color [A=255, R=255, G=130, B=0]\"", file); // toxic and corrosive: orange
