@@ -359,11 +359,10 @@ public partial class SafetyEditorPage : BaseContentPage
 
         _promptToChooseAnotherPart = promptToChooseAnotherPart;
 
-        // Call this before _safetyViewModel.CreateNewSafetyLabel, since that sets the UpdateDescription and LayoutName.  
-        _newDefaultFilename = FileName;
-
         // Do not call UpdateModelFromExistingDesign in here.  This model is empty.
         await _safetyViewModel.CreateNewSafetyLabel(superTemplateFileName, yNumber);
+        // Read after _safetyViewModel.CreateNewSafetyLabel, which gives the new label its file name.
+        _newDefaultFilename = FileName;
         // Set only after the new label exists, so the setup flow tied to this flag runs for new
         // labels and not for opened ones.
         _launchTemplateSelectionSetupOnCreateNew = true;

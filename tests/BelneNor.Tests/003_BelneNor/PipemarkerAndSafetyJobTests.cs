@@ -47,14 +47,14 @@ public class PipemarkerAndSafetyJobTests
     {
         using var phone = new Phone();
 
-        // Two text boxes beside a symbol on the left; both lines typed, the danger header and a symbol chosen; saved.
+        // Two text boxes beside a symbol on the left; both lines typed, the danger header and a symbol chosen; saved under a name typed.
         phone.Run(Then("tap 7", "wait 2000", "tap 13", "wait 500", "tap 2", "tap 14", "wait 1500",
             "tap 7", "wait 1000", "tap 25", "type 21 HIGH VOLTAGE", "tap 20", "wait 500",
             "tap 8", "wait 500", "type 21 KEEP OUT", "tap 20", "wait 500",
             "tap 9", "wait 800", "tap 29", "wait 500", "tap 6", "wait 1000", "tap 24", "wait 800",
-            "tap 18", "wait 1500", "tap 23", "wait 1000"));
+            "tap 18", "wait 1500", "tap 23", "wait 1000", "type 1 Panel B", "tap 3", "wait 1000"));
 
-        var file = Saved(phone, "NewLabelFilename 1.BWS");
+        var file = Saved(phone, "Panel B.BWS");
         Assert.Contains("FullHeaderLeftSvgRightText_2", file);
         Assert.Contains("HIGH VOLTAGE", file);
         Assert.Contains("KEEP OUT", file);
