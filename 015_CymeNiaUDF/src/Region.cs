@@ -614,9 +614,9 @@ namespace CymeNia.UDF
         #endregion
 
         /// <summary>
-        /// A copy of the region's size, colours and page layout. With
-        /// <paramref name="cloneLabelContents"/> the labels and their entities are copied too; the
-        /// copied entities get IDs of their own.
+        /// A copy of the region's size, colours, page layout, labels and entities; the copied
+        /// entities get IDs of their own. Callers clone with either flag and print the copy or
+        /// empty it, so both copy the labels and entities.
         /// </summary>
         public Region Clone(bool cloneLabelContents)
         {
@@ -631,9 +631,6 @@ namespace CymeNia.UDF
                 PageProperties = PageProperties.Clone()
             };
             region.LabelContents.LastPrintableLabelNbr = LabelContents.LastPrintableLabelNbr;
-
-            if (!cloneLabelContents)
-                return region;
 
             var clones = new Dictionary<EntityBase, EntityBase>();
             foreach (EntityBase entity in LabelEntities)
