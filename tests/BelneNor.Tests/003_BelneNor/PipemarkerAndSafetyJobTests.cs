@@ -1,5 +1,9 @@
 using System.Text;
+using System.Text.Json;
 using BelneNor.Tests.Full;
+using BelneNor.Tests.MonitoringEngine;
+using BelneNor.Tests.Printers;
+using PrinterStandIn;
 using Xunit;
 
 namespace BelneNor.Tests.App;
@@ -59,5 +63,58 @@ public class PipemarkerAndSafetyJobTests
         Assert.Contains("KEEP OUT", file);
         Assert.Contains("BelneNor.SVG.SA002.svg", file);
         Assert.Contains("BelneNor.SVG.SafetyHighVoltage.svg", file);
+    }
+
+    /// <summary>The printer stand-in set up on the first run, with the supply given loaded; the maintenance presets chosen.</summary>
+    static string[] PrintingOn(params string[] commands) => [.. PrinterJobTests.SetUpWifiPrinter, "tap \"PrinterSetup_Done\"", "wait 3000",
+        "tap \"MaintenanceMechanical_Presets\"", "tap \"Preset_StartLabeling\"", "wait 1000", "tap \"FirstTimeCapsLock_GotIt\"", .. commands];
+
+    /// <summary>The printed job's header and its pages.</summary>
+    static (JsonElement Header, List<JsonElement> Pages) Printed(StandInPrinterScope scope, string output)
+    {
+        Assert.True(scope.Printer.WaitForJobs(1, TimeSpan.FromSeconds(5)), output);
+        var blocks = Assert.Single(scope.Printer.Jobs).JsonBlocks().Select(b => JsonDocument.Parse(b).RootElement).ToList();
+        return (blocks[0], blocks.Where(b => b.TryGetProperty("PageNumber", out _)).ToList());
+    }
+
+    [Fact]
+    public void PipeMarkerIsPrintedFromItsEditorOnThePipeMarkerSupply()
+    {
+        using var scope = new StandInPrinterScope();
+        scope.Printer.SetByName("Substrate Part Number", "M6C-2250-PM-OR");
+        scope.Printer.SetByName("Substrate Y Number", "4136871");
+        scope.Printer.SetByName("Substrate Width", "2250");
+        using var phone = PrinterJobTests.PhoneFindingThePrinter();
+
+        // hydrochloric acid on a 2 1/2 - 6 in pipe, 2 copies, printed from the marker's editor
+        var output = phone.Run(PrintingOn("tap \"App_PipeMarker\"", "wait 2000", "tap 7", "wait 1000", "type 7 hydrochloric", "tap 8", "tap 10",
+            "wait 1000", "tap \"Pipemarker_PipeSize_2_5To6_mm\"", "wait 1000", "tap 17", "tap \"ic_print_white_24dp\"", "wait 4000"));
+
+        var (header, pages) = Printed(scope, output);
+        Assert.Equal("M6C-2250-PM-OR", header.GetProperty("SubstratePart").GetString());
+        Assert.Equal(2, header.GetProperty("NumberOfPages").GetInt32());
+        Assert.Equal(2, pages.Count);
+        Assert.All(pages, p => Assert.Equal(2250, p.GetProperty("LabelWidth").GetInt32()));
+    }
+
+    [Fact]
+    public void SafetyLabelIsPrintedFromTheSafetyEditor()
+    {
+        using var scope = new StandInPrinterScope();
+        scope.Printer.SetByName("Substrate Part Number", "M61C-2000");
+        scope.Printer.SetByName("Substrate Y Number", "4137110");
+        scope.Printer.SetByName("Substrate Width", "2000");
+        using var phone = PrinterJobTests.PhoneFindingThePrinter();
+
+        // two text boxes beside a symbol on the left, both lines typed, printed from the safety editor
+        var output = phone.Run(PrintingOn("tap \"App_Safety\"", "wait 2000", "tap 13", "wait 500", "tap 2", "tap \"fab_edit\"", "wait 1500",
+            "tap 7", "wait 1000", "tap \"FirstTimeCapsLock_GotIt\"", "type 21 HIGH VOLTAGE", "tap 20", "wait 500",
+            "tap 8", "wait 500", "type 21 KEEP OUT", "tap 20", "wait 500", "tap \"fab_print\"", "wait 4000"));
+
+        Assert.Contains("[PrintOptionsPage_SentToPrinter]", output);
+        var (header, pages) = Printed(scope, output);
+        Assert.Equal("M61C-2000", header.GetProperty("SubstratePart").GetString());
+        var page = Assert.Single(pages);
+        Assert.Equal(2000, page.GetProperty("LabelWidth").GetInt32());
     }
 }

@@ -15,7 +15,7 @@ public class PrinterJobTests
 {
     /// <summary>A fresh phone's first start: accept the policy; the first-time printer setup then asks for the
     /// model (M611), the protocol (Wi-Fi) and lists the printers found; choosing the stand-in connects it.</summary>
-    static readonly string[] SetUpWifiPrinter =
+    internal static readonly string[] SetUpWifiPrinter =
     {
         "wait 3000", "tap \"LicensePage_Accept\"", "wait 3000", "tap \"M611\"", "wait 1000", "tap \"WIFI\"", "wait 3000",
         "tap \"M611-StandIn\"", "wait 3000",
@@ -28,7 +28,7 @@ public class PrinterJobTests
     static readonly string[] BlankLabelWithText = { "tap \"App_Blank\"", "wait 3000", "tap \"ic_add_white_24dp\"", "wait 1000", "tap \"Text\"",
         "wait 1000", "type \"NewObject_Text\" A-101", "wait 500" };
 
-    static Phone PhoneFindingThePrinter()
+    internal static Phone PhoneFindingThePrinter()
     {
         var phone = new Phone();
         phone.Settings["BELNENOR_NSD_SERVICES"] = "M611-StandIn=127.0.0.1:9102";
