@@ -88,7 +88,7 @@ public class PipemarkerAndSafetyJobTests
         using var phone = PrinterJobTests.PhoneFindingThePrinter();
 
         // hydrochloric acid on a 2 1/2 - 6 in pipe, 2 copies, printed from the marker's editor
-        var output = phone.Run(PrintingOn("tap \"App_PipeMarker\"", "wait 2000", "tap 7", "wait 1000", "type 7 hydrochloric", "tap 8", "tap 10",
+        var output = phone.Run(PrintingOn("tap \"App_PipeMarker\"", "wait 2000", "tap 7", "wait 1000", "type 7 hydrochloric", "tap 8", "tap \"fab_edit\"",
             "wait 1000", "tap \"Pipemarker_PipeSize_2_5To6_mm\"", "wait 1000", "tap 17", "tap \"ic_print_white_24dp\"", "wait 4000"));
 
         var (header, pages) = Printed(scope, output);
