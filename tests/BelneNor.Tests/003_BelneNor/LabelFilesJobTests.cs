@@ -15,31 +15,27 @@ namespace BelneNor.Tests.Jobs;
 [Collection(nameof(DI))]
 public class LabelFilesJobTests
 {
-    /// <summary>A new user's first run: the policy, no printer, the presets, the voice bubble.</summary>
-    private static readonly string[] FirstRun =
-    [
-        "wait 2000", "type 2 tech@example.com", "tap 6", "wait 2000", "tap 5", "wait", "tap 4", "wait 1000", "tap 11", "wait 1000", "tap 13",
-    ];
-
     [Fact]
     public void ALabelIsSavedUnderANameOpenedAgainRenamedDuplicatedSharedDeletedAndHandedInByAnotherApp()
     {
         using var phone = new Phone();
         var userFiles = Path.Combine(phone.Folder, "external", "files", "Express Labels");
 
-        var output = phone.Run([.. FirstRun,
+        var output = phone.Run([.. Phone.FirstRun,
             // a blank label with a text and a circle, saved: "Rack:1" is refused, "Rack1" taken
-            "tap 5", "wait 2000", "tap 13", "wait 500", "tap 18", "wait 1000", "tap 15", "wait 500", "tap 33", "wait 500", "tap 22", "wait 1000",
-            "tap 6", "wait 500", "tap 20", "wait 1000", "type 1 Rack:1", "tap 3", "wait 300", "type 1 Rack1", "tap 3", "wait 500", "tap 2",
+            "tap \"App_Blank\"", "tap \"fab_add\"", "tap \"Text\"", "wait \"TextPropertyView_ValueLabel\"", "tap \"fab_add\"", "tap \"Shape\"",
+            "tap \"ic_circle\"", "tap \"ic_more_vert_white\"", "tap \"EditorPage_SaveFile\"", "wait \"SaveLabelPopup\"",
+            "type \"NewLabelFilename 1.BWS\" Rack:1", "tap \"OK\"", "wait 300", "type \"Rack:1\" Rack1", "tap \"OK\"", "tap \"CloseTemplateView_GotIt\"",
             // opened from the recent files, saved as Rack1copy
-            "tap 1", "wait 2000", "tap 12", "wait 3000",
-            "tap 6", "wait 500", "tap 22", "wait 1000", "type 1 Rack1copy", "tap 3", "wait 500", "tap 2", "wait 500", "tap 1", "wait 2000",
-            // Rack1copy renamed: Rack1 is taken, Rack2 is not; Rack2 duplicated, shared, its copy deleted
-            "tap 13", "wait 500", "tap 18", "wait 1000", "type 1 Rack1", "tap 3", "wait 500", "tap 1", "type 1 Rack2", "tap 3", "wait 1000",
-            "tap 13", "wait 500", "tap 19", "wait 1000", "tap 15", "wait 500", "tap 23", "wait 500",
-            "tap 13", "wait 500", "tap 22", "wait 500", "tap 21", "wait 1000",
+            "tap \"baseline_home\"", "wait \"HomePage_Today\"", "tap \"Rack1.BWS\"", "tap \"ic_more_vert_white\"", "tap \"EditorPage_SaveFileAs\"",
+            "wait \"SaveLabelPopup\"", "type \"Rack1.BWS\" Rack1copy", "tap \"OK\"", "tap \"CloseTemplateView_GotIt\"", "tap \"baseline_home\"",
+            // Rack1copy (the first recent file) renamed: Rack1 is taken, Rack2 is not; Rack2 duplicated, shared (the second), its copy deleted
+            "wait \"HomePage_Today\"", "tap 13", "tap \"FileOptions_Rename\"", "wait \"SaveLabelPopup\"", "type \"Rack1copy.BWS\" Rack1", "tap \"OK\"",
+            "wait \"SaveLabelView_Overwrite\"", "tap \"OK\"", "type \"Rack1\" Rack2", "tap \"OK\"",
+            "wait \"Rack2.BWS\"", "tap 13", "tap \"FileOptions_Duplicate\"", "wait \"Rack2 - Copy.BWS\"", "tap 15", "tap \"FileOptions_Share\"",
+            "tap 13", "tap \"FileOptions_Delete\"", "tap \"DeleteFileView_Delete\"",
             // Rack1 opened from the open-label view
-            "tap 2", "wait 1500", "tap 2", "wait 1500", "tap 3", "wait 3000"]);
+            "tap \"ic_folder_white\"", "tap \"menu_btn_open\"", "tap \"Rack1.BWS\"", "wait \"EditorPage\""]);
 
         // the name with a colon stayed in the name popup through OK and after
         Assert.Equal(3, Regex.Matches(output, @"\[1\] Entry ""Rack:1""").Count);
@@ -57,7 +53,8 @@ public class LabelFilesJobTests
         File.Copy(Path.Combine(userFiles, "Rack2.BWS"), Path.Combine(handed, "Panel7.bws"));
         File.WriteAllText(Path.Combine(handed, "manual.pdf"), "%PDF-1.4");
 
-        output = phone.Run("intent view " + Path.Combine(handed, "Panel7.bws"), "wait 3000", "intent view " + Path.Combine(handed, "manual.pdf"), "wait 1000");
+        output = phone.Run("intent view " + Path.Combine(handed, "Panel7.bws"), "wait \"Panel7.bws\"", "intent view " + Path.Combine(handed, "manual.pdf"),
+            "wait \"The file could not be opened.\"");
 
         Assert.Contains("[2] Label \"Panel7.bws\"", output);
         Assert.Equal(Objects(Path.Combine(userFiles, "Rack2.BWS")), Objects(Path.Combine(userFiles, "Panel7.bws")));
@@ -75,17 +72,18 @@ public class LabelFilesJobTests
         phone.Settings["CLOUD_FILE_SERVICE_FOLDER"] = cloud;
 
         // a label of the phone's own put in the cloud folder
-        phone.Run([.. FirstRun, "tap 5", "wait 2000", "tap 6", "wait 500", "tap 20", "wait 1000", "type 1 Panel7", "tap 3", "wait 500"]);
+        phone.Run([.. Phone.FirstRun, "tap \"App_Blank\"", "tap \"ic_more_vert_white\"", "tap \"EditorPage_SaveFileAs\"", "wait \"SaveLabelPopup\"",
+            "type \"NewLabelFilename 1.BWS\" Panel7", "tap \"OK\"", "wait \"SaveFile_YourChangesHaveBeenSavedTitle\""]);
         File.Copy(Path.Combine(phone.Folder, "external", "files", "Express Labels", "Panel7.BWS"), Path.Combine(cloud, "Site-A", "Racks", "Panel7.bws"));
         File.Delete(Path.Combine(phone.Folder, "external", "files", "Express Labels", "Panel7.BWS"));
 
-        var output = phone.Run("tap 2", "wait 1500", "show",
+        var output = phone.Run("tap \"ic_folder_white\"", "wait \"LocationPage_OpenFrom\"", "show",
             // Dropbox: signed in, Site-A: the broken label refused (back to the locations), then Site-A/Racks/Panel7.bws opened
-            "tap 6", "wait 2000", "tap 2", "wait 1500", "tap 4", "wait 2000", "tap 1", "wait 500",
-            "tap 6", "wait 2000", "tap 2", "wait 1500", "tap 3", "wait 1500", "tap 4", "wait 3000",
-            // home (never saving on leaving), signed out from the settings' cloud page, then Dropbox again
-            "tap 1", "wait 1000", "tap 3", "wait 2000", "tap 1", "wait 1000", "tap 19", "wait 1500", "tap 1", "wait 1500", "tap 2", "wait 1500",
-            "tap 6", "wait 2000");
+            "tap \"menu_btn_dropbox\"", "tap \"Site-A\"", "tap \"Broken.bws\"", "tap \"OK\"",
+            "tap \"menu_btn_dropbox\"", "tap \"Site-A\"", "tap \"Racks\"", "tap \"Panel7.bws\"",
+            // home, signed out from the settings' cloud page, then Dropbox again
+            "tap \"baseline_home\"", "tap \"toolbar menu\"", "tap \"SettingsPage_Cloud\"", "tap \"Dropbox\"", "tap \"ic_folder_white\"",
+            "tap \"menu_btn_dropbox\"", "wait \"Site-A\"");
 
         var offered = Regex.Match(output, @"> show\n(.*?)\n> ", RegexOptions.Singleline).Groups[1].Value;
         Assert.All(new[] { "Dropbox", "Google Drive", "OneDrive", "Box" }, name => Assert.Contains($"Label \"{name}\"", offered));
@@ -113,13 +111,15 @@ public class LabelFilesJobTests
         File.WriteAllText(Path.Combine(cableTest, "acme", "bldg1", "cat6a", "rackA.json"), """{ "type": "Sequential", "start": "A001", "stop": "A004" }""");
         using var web = StartWebServices(phone, cableTest);
 
-        var output = phone.Run([.. FirstRun,
-            // a spreadsheet text box on a blank label, its file from LinkWare Live
-            "tap 5", "wait 2000", "tap 13", "wait 500", "tap 42", "wait 500", "tap 19", "wait 2000", "tap 21", "wait 1500", "tap 6", "wait 1500",
+        var output = phone.Run([.. Phone.FirstRun,
+            // a spreadsheet text box on a blank label (the editor opens the file locations for its file), its file from LinkWare Live
+            "tap \"App_Blank\"", "tap \"fab_add\"", "tap \"Spreadsheet\"", "tap \"NewObjectView_TextBox\"", "tap \"menu_btn_fluke\"",
             // a wrong password first
-            "type 1 tech@example.com", "type 2 wrong", "tap 3", "wait 1500", "tap 1", "type 2 Secret-42", "tap 3", "wait 2000",
-            // Acme Networks, Building 1, Cat 6A Permanent Link, A001 to A004; its first row is no header
-            "tap 1", "wait 1500", "tap 1", "wait 1500", "tap 1", "wait 1500", "tap 2", "wait 3000", "toggle 24", "wait 1000"]);
+            "type \"FlukeLinkWareAuthPage_EmailAddressPrompt\" tech@example.com", "type \"FlukeLinkWareAuthPage_PasswordPrompt\" wrong",
+            "tap \"FlukeLinkWareAuthPage_Login\"", "tap \"OK\"", "type \"FlukeLinkWareAuthPage_PasswordPrompt\" Secret-42", "tap \"FlukeLinkWareAuthPage_Login\"",
+            // Acme Networks, Building 1, Cat 6A Permanent Link, A001 to A004; its first row is no header (the first switch)
+            "tap \"Acme Networks\"", "tap \"Building 1\"", "tap \"Cat 6A Permanent Link\"", "tap \"A001 to A004\"", "wait \"A001 to A004.csv\"",
+            "toggle \"Switch on\"", "wait \"A001, A002, A003, A004\""]);
 
         Assert.Contains("Label \"Unauthorized\"", output);
         Assert.Contains("Label \"Building 2\"", output);

@@ -14,10 +14,7 @@ namespace BelneNor.Tests.App;
 [Collection("Android host")]
 public class VoiceAndScanningJobTests
 {
-    /// <summary>The first run: the policy accepted, the app used without a printer, the presets taken, the voice bubble dismissed.</summary>
-    static readonly string[] FirstRun = { "wait 3000", "type 2 me@example.com", "tap 6", "wait 3000", "tap 1", "tap 1", "tap 11", "wait 2000", "tap 13" };
-
-    static string[] Then(params string[] commands) => FirstRun.Concat(commands).ToArray();
+    static string[] Then(params string[] commands) => Phone.FirstRun.Concat(commands).ToArray();
 
     static WebServicesStandIn.StandInWebServices StartVoiceService(Phone phone)
     {

@@ -13,6 +13,15 @@ sealed class Phone : IDisposable
 
     public Dictionary<string, string> Settings { get; } = new();
 
+    /// <summary>A fresh phone's first start up to the home page: the policy accepted with an e-mail, the printer setup left
+    /// by its back button (the app's own question whether to use it without a printer, answered OK), the presets as they
+    /// come, the voice bubble dismissed.</summary>
+    public static readonly string[] FirstRun =
+    [
+        "type \"PolicyPage_EmailPlaceholder\" me@example.com", "tap \"LicensePage_Accept\"", "tap \"ic_arrow_back_white_24dp\"", "tap \"OK\"",
+        "tap \"Preset_StartLabeling\"", "tap \"FirstTimeCapsLock_GotIt\"",
+    ];
+
     public Phone()
     {
         Settings["BELNENOR_ANDROID_DATA"] = Path.Combine(Folder, "data");
@@ -22,8 +31,10 @@ sealed class Phone : IDisposable
     /// <summary>
     /// Starts the program, feeds it the commands (one a line) and returns all it printed once it ended. A command may name
     /// its element by a text of the screen in quotes instead of its number (tap "Text", type "NewObject_Text" A-101): it is
-    /// sent once the screen before it has been shown, with the number of the element on the first line that holds the text
-    /// (quoted as the screen quotes texts, else anywhere in the line), or of the nearest numbered element the line sits in.
+    /// sent once the screen before it has been shown and holds the text (until then the screen is looked at again every
+    /// <see cref="Poll"/>), with the number of the element on the first line that holds the text (quoted as the screen
+    /// quotes texts, else as a whole word anywhere in the line), or of the nearest numbered element the line sits in.
+    /// wait "Text" only waits so for a screen that holds the text anywhere.
     /// </summary>
     public string Run(params string[] commands)
     {
@@ -50,10 +61,29 @@ sealed class Phone : IDisposable
                     output.Append(line).Append('\n');
         });
         var sent = 0;
+        void Send(string command)
+        {
+            process.StandardInput.WriteLine(command);
+            sent += command.Trim().Length > 0 ? 1 : 0;
+        }
         foreach (var command in commands)
         {
-            process.StandardInput.WriteLine(command.Contains('"') ? ByText(command, ScreenAfter(output, sent)) : command);
-            sent += command.Trim().Length > 0 ? 1 : 0;
+            if (!command.Contains('"'))
+            {
+                Send(command);
+                continue;
+            }
+            var deadline = DateTime.UtcNow.AddMinutes(1);
+            string screen, numbered;
+            while ((numbered = ByText(command, screen = ScreenAfter(output, sent))) == null && DateTime.UtcNow < deadline)
+                Send(Poll);
+            if (numbered == null)
+            {
+                process.Kill(true);
+                throw new InvalidOperationException($"no {command[command.IndexOf('"')..]} to act on in the screen:\n{screen}");
+            }
+            if (!command.StartsWith("wait "))
+                Send(numbered);
         }
         process.StandardInput.Close();
         if (!process.WaitForExit(TimeSpan.FromMinutes(3)))
@@ -77,7 +107,7 @@ sealed class Phone : IDisposable
                 text = output.ToString();
             if (text.Length != length)
                 (length, since) = (text.Length, DateTime.UtcNow);
-            else if (DateTime.UtcNow - since > TimeSpan.FromMilliseconds(400) && text.Split('\n').Count(l => l.StartsWith("> ")) >= sent
+            else if (DateTime.UtcNow - since > TimeSpan.FromMilliseconds(200) && text.Split('\n').Count(l => l.StartsWith("> ")) >= sent
                      && text.IndexOf("\n---", text.LastIndexOf("\n> ", StringComparison.Ordinal) + 1, StringComparison.Ordinal) >= 0)
                 return LastScreen(text);
             Thread.Sleep(50);
@@ -85,12 +115,20 @@ sealed class Phone : IDisposable
         throw new TimeoutException("the program did not show its screen");
     }
 
+    /// <summary>The command that shows the screen again while a text is awaited.</summary>
+    public const string Poll = "wait 200";
+
+    /// <summary>The command with the number of the element its text names in the screen (wait "Text": the command itself
+    /// once the screen holds the text), or null while the screen has none.</summary>
     static string ByText(string command, string screen)
     {
         var text = command[(command.IndexOf('"') + 1)..command.LastIndexOf('"')];
+        if (command.StartsWith("wait "))
+            return screen.Contains(text) ? command : null;
         var lines = screen.Split('\n');
         var at = Array.FindIndex(lines, l => l.Contains('"' + text + '"'));
-        at = at >= 0 ? at : Array.FindIndex(lines, l => l.Contains(text));
+        var word = new System.Text.RegularExpressions.Regex($"(?<![A-Za-z0-9]){System.Text.RegularExpressions.Regex.Escape(text)}(?![A-Za-z0-9])");
+        at = at >= 0 ? at : Array.FindIndex(lines, word.IsMatch);
         for (var indent = int.MaxValue; at >= 0; at--)
         {
             // the line itself, then only the lines it sits in (less indented)
@@ -101,7 +139,7 @@ sealed class Phone : IDisposable
             if (System.Text.RegularExpressions.Regex.Match(lines[at].TrimStart(), @"^\[(\d+)\]") is { Success: true } number)
                 return command[..command.IndexOf('"')] + number.Groups[1].Value + command[(command.LastIndexOf('"') + 1)..];
         }
-        throw new InvalidOperationException($"no \"{text}\" to act on in the screen:\n{screen}");
+        return null;
     }
 
     /// <summary>The last screen the launcher printed (from its last "---" heading).</summary>
