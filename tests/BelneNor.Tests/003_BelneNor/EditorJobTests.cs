@@ -94,7 +94,7 @@ public class EditorJobTests
 
         Assert.Contains("\"Unable to open file\"", Screen(output, "wait 1500", 3));
         Assert.Contains("\"CSVImportTitle\"", Screen(output, "wait 1500", 4));
-        Assert.True(File.Exists(Path.Combine(phone.Settings["BELNENOR_ANDROID_EXTERNAL"], "files", "Express Labels", "fonts", "LabelSerif.ttf")));
+        Assert.True(File.Exists(Path.Combine(phone.UserFiles, "fonts", "LabelSerif.ttf")));
         Assert.Contains("StyledLabel \"DejaVu Serif\"", Screen(output, "show"));
         Assert.Contains("Label \"DejaVu Serif\"", Phone.LastScreen(output));
     }
@@ -137,7 +137,7 @@ public class EditorJobTests
     public void A_csv_file_and_an_excel_file_imported_into_a_text_give_a_label_a_row_of_the_chosen_column()
     {
         using var phone = PhoneThatHasSeenTheInputTypesHints();
-        var files = Path.Combine(phone.Settings["BELNENOR_ANDROID_EXTERNAL"], "files", "Express Labels");
+        var files = phone.UserFiles;
         Directory.CreateDirectory(files);
         File.WriteAllText(Path.Combine(files, "rooms.csv"), "Name,Room\nPanel A,101\nPanel B,102\nPanel C,103\n");
         File.WriteAllText(Path.Combine(files, "broken.xlsx"), "not a workbook");

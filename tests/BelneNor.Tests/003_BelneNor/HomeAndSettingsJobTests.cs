@@ -75,7 +75,7 @@ public class HomeAndSettingsJobTests
     public void Custom_supplies_imported_from_a_parts_file_are_renamed_and_deleted_and_one_is_used_in_the_sleeve_setup()
     {
         using var phone = new Phone();
-        var folder = Directory.CreateDirectory(Path.Combine(phone.Folder, "external", "files", "Express Labels")).FullName;
+        var folder = Directory.CreateDirectory(phone.UserFiles).FullName;
         File.WriteAllText(Path.Combine(folder, "Broken.xml"), "<PartsDatabase><Parts><Part>");
         File.WriteAllText(Path.Combine(folder, "MyParts.xml"), $"""
             <?xml version="1.0" encoding="utf-8"?>
@@ -148,7 +148,7 @@ public class HomeAndSettingsJobTests
 
         Assert.Contains("it is disabled", Screen(output, "tap 5"));
         var mail = output.Split('\n').Single(l => l.StartsWith("I/Email: "));
-        Assert.StartsWith("I/Email: to tech_support@vendor.example; subject \"Express Labels Log\"; body \"Name=Ada Lovelace\\r\\nAddress=12 Analytical Row, London\\r\\nPrinter model=M611\\r\\nError description=Labels print blank on the M611\\r\\n", mail);
+        Assert.StartsWith("I/Email: to tech_support@vendor.example; subject \"" + global::BelneNor.Full.MainActivity.ProductNameUnlocalized + " Log\"; body \"Name=Ada Lovelace\\r\\nAddress=12 Analytical Row, London\\r\\nPrinter model=M611\\r\\nError description=Labels print blank on the M611\\r\\n", mail);
         var attachment = mail[(mail.IndexOf("; attachments ", StringComparison.Ordinal) + "; attachments ".Length)..].Trim();
         Assert.StartsWith(Path.Combine(phone.Folder, "external", "files", "LogFiles"), attachment);
         Assert.Contains("BelneNor.Common.SetupAppCulture: Device culture: en-US", File.ReadAllText(attachment));

@@ -19,7 +19,7 @@ public class LabelFilesJobTests
     public void ALabelIsSavedUnderANameOpenedAgainRenamedDuplicatedSharedDeletedAndHandedInByAnotherApp()
     {
         using var phone = new Phone();
-        var userFiles = Path.Combine(phone.Folder, "external", "files", "Express Labels");
+        var userFiles = phone.UserFiles;
 
         var output = phone.Run([.. Phone.FirstRun,
             // a blank label with a text and a circle, saved: "Rack:1" is refused, "Rack1" taken
@@ -74,8 +74,8 @@ public class LabelFilesJobTests
         // a label of the phone's own put in the cloud folder
         phone.Run([.. Phone.FirstRun, "tap \"App_Blank\"", "tap \"ic_more_vert_white\"", "tap \"EditorPage_SaveFileAs\"", "wait \"SaveLabelPopup\"",
             "type \"NewLabelFilename 1.BWS\" Panel7", "tap \"OK\"", "wait \"SaveFile_YourChangesHaveBeenSavedTitle\""]);
-        File.Copy(Path.Combine(phone.Folder, "external", "files", "Express Labels", "Panel7.BWS"), Path.Combine(cloud, "Site-A", "Racks", "Panel7.bws"));
-        File.Delete(Path.Combine(phone.Folder, "external", "files", "Express Labels", "Panel7.BWS"));
+        File.Copy(Path.Combine(phone.UserFiles, "Panel7.BWS"), Path.Combine(cloud, "Site-A", "Racks", "Panel7.bws"));
+        File.Delete(Path.Combine(phone.UserFiles, "Panel7.BWS"));
 
         var output = phone.Run("tap \"ic_folder_white\"", "wait \"LocationPage_OpenFrom\"", "show",
             // Dropbox: signed in, Site-A: the broken label refused (back to the locations), then Site-A/Racks/Panel7.bws opened
@@ -90,7 +90,7 @@ public class LabelFilesJobTests
         Assert.Contains("There was an error loading the file.", output);
         Assert.DoesNotContain("cables.csv", output);
         Assert.Contains("[2] Label \"Panel7.bws\"", output);
-        Assert.True(File.Exists(Path.Combine(phone.Folder, "external", "files", "Express Labels", "Panel7.bws")));
+        Assert.True(File.Exists(Path.Combine(phone.UserFiles, "Panel7.bws")));
         Assert.Equal(2, Regex.Matches(output, @"I/Browser: signed in at https://www\.dropbox\.com/oauth2/authorize").Count);
         Assert.Matches(@"^--- BelneNor\.Pages\.FileBrowserPage[^\n]*\n[^\n]*\n[^\n]*\n  ListView 1 items", Phone.LastScreen(output));
     }
@@ -127,7 +127,7 @@ public class LabelFilesJobTests
         Assert.Contains("Label \"A001 to A004.csv\"", screen);
         Assert.Contains("Label \"A001, A002, A003, A004\"", screen);
         Assert.Equal(["A001", "A002", "A003", "A004"],
-            File.ReadAllLines(Path.Combine(phone.Folder, "external", "files", "Express Labels", "Building 1", "Cat 6A Permanent Link", "A001 to A004.csv")));
+            File.ReadAllLines(Path.Combine(phone.UserFiles, "Building 1", "Cat 6A Permanent Link", "A001 to A004.csv")));
     }
 
     /// <summary>The web stand-in for this phone: the cable-test cloud of the folder, and the network the app checks for.</summary>

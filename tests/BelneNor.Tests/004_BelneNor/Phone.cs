@@ -13,6 +13,9 @@ sealed class Phone : IDisposable
 
     public Dictionary<string, string> Settings { get; } = new();
 
+    /// <summary>The folder the app keeps the user's label files in: its product name in the phone's external files.</summary>
+    public string UserFiles => Path.Combine(Folder, "external", "files", global::BelneNor.Full.MainActivity.ProductNameUnlocalized);
+
     /// <summary>A fresh phone's first start up to the home page: the policy accepted with an e-mail, the printer setup left
     /// by its back button (the app's own question whether to use it without a printer, answered OK), the presets as they
     /// come, the voice bubble dismissed.</summary>
