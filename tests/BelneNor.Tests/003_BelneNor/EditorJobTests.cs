@@ -15,10 +15,9 @@ public class EditorJobTests
     /// <summary>A fresh phone's first start up to the home page (policy, no printer, all presets), then the Blank app;
     /// its first-time hint opens the add menu.</summary>
     static readonly string[] BlankEditorWithAddMenu =
-    {
-        "wait 1500", "tap 6", "wait 3000", "tap 1", "tap 1", "wait 500", "tap 1", "tap 11", "wait 1500",
-        "tap 5", "wait 2000", "tap 18", "wait 500",
-    };
+    [
+        .. Phone.FirstRunAllPresets, "tap 5", "wait 2000", "tap 18", "wait 500",
+    ];
 
     static Phone PhoneThatHasSeenTheInputTypesHints()
     {
@@ -28,19 +27,6 @@ public class EditorJobTests
         File.WriteAllText(Path.Combine(preferences, "com.belnenor.app.preferences.json"),
             "{\"_showFirstTimeInputTypesKeyBlankApp\":\"False\",\"_showFirstTimeInputTypesKeyCapsLock\":\"False\"}");
         return phone;
-    }
-
-    /// <summary>The screen printed right after the <paramref name="nth"/> command that reads <paramref name="command"/>.</summary>
-    static string Screen(string output, string command, int nth = 1)
-    {
-        var at = -1;
-        for (var i = 0; i < nth; i++)
-        {
-            at = output.IndexOf("\n> " + command + "\n", at + 1, StringComparison.Ordinal);
-            Assert.True(at >= 0, output);
-        }
-        var end = output.IndexOf("\n> ", at + 3, StringComparison.Ordinal);
-        return end < 0 ? output[at..] : output[at..end];
     }
 
     /// <summary>The dark pixels of a PNG inside a rectangle.</summary>
@@ -71,10 +57,10 @@ public class EditorJobTests
             // the text touched (selected), deleted, and the deletion undone
             "tap 16", "wait", "tap 7", "wait", "tap 3", "wait"]);
 
-        Assert.Contains("RectangleShape drawn 95x46", Screen(output, "drag 24 -140 -60"));
-        Assert.Contains("SelectedObjectVisual drawn 236x117", Screen(output, "tap 16"));
-        Assert.DoesNotContain("RichTextShape", Screen(output, "tap 7"));
-        Assert.Contains("RichTextShape drawn 236x117", Screen(output, "tap 3"));
+        Assert.Contains("RectangleShape drawn 95x46", Phone.Screen(output, "drag 24 -140 -60"));
+        Assert.Contains("SelectedObjectVisual drawn 236x117", Phone.Screen(output, "tap 16"));
+        Assert.DoesNotContain("RichTextShape", Phone.Screen(output, "tap 7"));
+        Assert.Contains("RichTextShape drawn 236x117", Phone.Screen(output, "tap 3"));
         Assert.Equal(0, Dark(designed, new SKRectI(0, 0, 100, 120)));
         Assert.True(Dark(designed, new SKRectI(500, 0, 630, 120)) > 1000, "the bold text ends on the right");
         Assert.True(Dark(designed, new SKRectI(0, 145, 20, 250)) > 100, "the rectangle's left edge");
@@ -92,10 +78,10 @@ public class EditorJobTests
             "intent view notes.xyz", "wait 1500", "tap 1", "intent view LabelSerif.ttf", "wait 1500", "tap 1", "wait",
             .. BlankEditorWithAddMenu[9..], "tap 18", "wait", "type 29 Fonts 1", "wait", "tap 40", "wait", "show", "tap 32", "wait"]);
 
-        Assert.Contains("\"Unable to open file\"", Screen(output, "wait 1500", 3));
-        Assert.Contains("\"CSVImportTitle\"", Screen(output, "wait 1500", 4));
+        Assert.Contains("\"Unable to open file\"", Phone.Screen(output, "wait 1500", 3));
+        Assert.Contains("\"CSVImportTitle\"", Phone.Screen(output, "wait 1500", 4));
         Assert.True(File.Exists(Path.Combine(phone.UserFiles, "fonts", "LabelSerif.ttf")));
-        Assert.Contains("StyledLabel \"DejaVu Serif\"", Screen(output, "show"));
+        Assert.Contains("StyledLabel \"DejaVu Serif\"", Phone.Screen(output, "show"));
         Assert.Contains("Label \"DejaVu Serif\"", Phone.LastScreen(output));
     }
 
@@ -109,8 +95,8 @@ public class EditorJobTests
             "tap 21", "wait", "tap 25", "wait 1500", "pick 35 17", "wait", "type 29 590123412345", "wait 1000", $"png 14 {ean}",
             "type 29 12AB", "wait 1000"]);
 
-        Assert.Contains("\"BarcodeProperties_BarcodeType_EAN13\"", Screen(output, $"png 14 {ean}"));
-        Assert.DoesNotContain("InvalidBarcodeValue_Error", Screen(output, $"png 14 {ean}"));
+        Assert.Contains("\"BarcodeProperties_BarcodeType_EAN13\"", Phone.Screen(output, $"png 14 {ean}"));
+        Assert.DoesNotContain("InvalidBarcodeValue_Error", Phone.Screen(output, $"png 14 {ean}"));
         Assert.True(Dark(ean, new SKRectI(0, 0, 630, 120)) > 5000, "the bars");
         Assert.Contains("\"InvalidBarcodeValue_Error\"", Phone.LastScreen(output));
     }
@@ -127,7 +113,7 @@ public class EditorJobTests
         var hex = phone.Run("tap 5", "wait 2000", "tap 15", "wait", "tap 39", "wait 1500", "tap 19", "wait 1500", "pick 31 3", "wait",
             "tap 33", "wait", "type 1 G2", "wait");
 
-        Assert.Contains("Label \"100, 105, 110, 115\"", Screen(output, "type 1 4"));
+        Assert.Contains("Label \"100, 105, 110, 115\"", Phone.Screen(output, "type 1 4"));
         Assert.Equal(4, Phone.LastScreen(output).Split("PreviewLabelView").Length - 1);
         Assert.True(Dark(last, new SKRectI(0, 0, 630, 315)) > 3000, "115 drawn");
         Assert.Contains("Label \"SequenceTabPropertyView_Hex_StartEndValueError\"", Phone.LastScreen(hex));
@@ -150,10 +136,10 @@ public class EditorJobTests
         var excel = phone.Run(["tap 5", "wait 2000", "tap 15", "wait", .. spreadsheetFrom(4), "tap 1", "wait",
             "tap 29", "wait 1500", "tap 2", "wait 1500", "tap 5", "wait 2000", "tap 27", "wait 2000", "tap 6", "wait", "tap 6", "wait"]);
 
-        Assert.Contains("Label \"101, 102, 103\"", Screen(csv, "pick 36 Room"));
+        Assert.Contains("Label \"101, 102, 103\"", Phone.Screen(csv, "pick 36 Room"));
         Assert.Equal(3, Phone.LastScreen(csv).Split("PreviewLabelView").Length - 1);
-        Assert.Contains("\"Error_CsvFileError\"", Screen(excel, "wait 2000", 2));
-        Assert.Contains("Label \"CBL-001, CBL-002, CBL-003, CBL-004\"", Screen(excel, "wait 2000", 3));
+        Assert.Contains("\"Error_CsvFileError\"", Phone.Screen(excel, "wait 2000", 2));
+        Assert.Contains("Label \"CBL-001, CBL-002, CBL-003, CBL-004\"", Phone.Screen(excel, "wait 2000", 3));
         Assert.Equal(4, Phone.LastScreen(excel).Split("PreviewLabelView").Length - 1);
     }
 

@@ -10,26 +10,6 @@ namespace BelneNor.Tests.App;
 [Collection("Android host")]
 public class HomeAndSettingsJobTests
 {
-    /// <summary>A fresh phone's first start up to the home page: accept the policy, use the app without a printer (the
-    /// app's own question, answered OK), all presets.</summary>
-    static readonly string[] FirstRun =
-    {
-        "wait 1500", "tap 6", "wait 3000", "tap 1", "tap 1", "wait 500", "tap 1", "tap 11", "wait 1500",
-    };
-
-    /// <summary>The screen printed right after the <paramref name="nth"/> command that reads <paramref name="command"/>.</summary>
-    static string Screen(string output, string command, int nth = 1)
-    {
-        var at = -1;
-        for (var i = 0; i < nth; i++)
-        {
-            at = output.IndexOf("\n> " + command + "\n", at + 1, StringComparison.Ordinal);
-            Assert.True(at >= 0, output);
-        }
-        var end = output.IndexOf("\n> ", at + 3, StringComparison.Ordinal);
-        return end < 0 ? output[at..] : output[at..end];
-    }
-
     [Fact]
     public void A_fresh_phone_asks_for_the_permissions_then_shows_the_policy_printer_and_presets_pages_and_the_home_page_offers_the_chosen_presets_apps()
     {
@@ -38,12 +18,12 @@ public class HomeAndSettingsJobTests
 
         var output = phone.Run("show", "tap 1", "wait 1500", "tap 6", "wait 3000", "tap 1", "tap 1", "wait 500", "tap 5", "tap 11", "wait 1500");
 
-        Assert.StartsWith("--- BelneNor.Pages.PermissionsPage", Phone.LastScreen(Screen(output, "show")));
+        Assert.StartsWith("--- BelneNor.Pages.PermissionsPage", Phone.LastScreen(Phone.Screen(output, "show")));
         Assert.Contains("I/PermissionController: request", output);
-        Assert.StartsWith("--- BelneNor.Pages.PolicyAcceptPage", Phone.LastScreen(Screen(output, "wait 1500")));
-        Assert.StartsWith("--- BelneNor.Pages.PrinterSetupPage", Phone.LastScreen(Screen(output, "wait 3000")));
-        Assert.Contains("\"PrinterSetupPage_UseWithoutPrinterTitle\"", Screen(output, "tap 1", 2));
-        Assert.StartsWith("--- BelneNor.Pages.PresetCategoryIconsPage \"Preset_Setup\"", Phone.LastScreen(Screen(output, "wait 500")));
+        Assert.StartsWith("--- BelneNor.Pages.PolicyAcceptPage", Phone.LastScreen(Phone.Screen(output, "wait 1500")));
+        Assert.StartsWith("--- BelneNor.Pages.PrinterSetupPage", Phone.LastScreen(Phone.Screen(output, "wait 3000")));
+        Assert.Contains("\"PrinterSetupPage_UseWithoutPrinterTitle\"", Phone.Screen(output, "tap 1", 2));
+        Assert.StartsWith("--- BelneNor.Pages.PresetCategoryIconsPage \"Preset_Setup\"", Phone.LastScreen(Phone.Screen(output, "wait 500")));
         var home = Phone.LastScreen(output);
         Assert.StartsWith("--- BelneNor.Pages.HomePage", home);
         Assert.Contains("\"App_Vial\"", home);
@@ -55,13 +35,13 @@ public class HomeAndSettingsJobTests
     {
         using var phone = new Phone();
 
-        var output = phone.Run([.. FirstRun, "tap 6", "wait 1500",
+        var output = phone.Run([.. Phone.FirstRunAllPresets, "tap 6", "wait 1500",
             // the supply: the filter, continuous supplies 38.1 mm wide
             "tap 15", "wait 800", "tap 2", "wait 300", "tap 16", "type 23 38.1", "tap 2", "wait 300",
             // M5C-1500; five breakers, the first of two poles; begin editing
             "tap 9", "wait 800", "tap 20", "tap 3", "wait 300", "tap 32", "wait 1500"]);
 
-        var filtered = Screen(output, "wait 300", 2);
+        var filtered = Phone.Screen(output, "wait 300", 2);
         Assert.Contains("\"M5C-1500\"", filtered);
         Assert.Contains("\"MC-1500\"", filtered);
         Assert.DoesNotContain("\"M6C-1000\"", filtered);
@@ -87,7 +67,7 @@ public class HomeAndSettingsJobTests
             </PartsDatabase>
             """);
 
-        var output = phone.Run([.. FirstRun, "tap 1", "wait 300", "tap 4", "wait 800",
+        var output = phone.Run([.. Phone.FirstRunAllPresets, "tap 1", "wait 300", "tap 4", "wait 800",
             // a file of the wrong kind, then the parts file
             "tap 3", "wait 800", "tap 1", "wait 1500", "tap 4", "wait 1000", "tap 1", "wait 300",
             "tap 3", "wait 800", "tap 1", "wait 1500", "tap 5", "wait 1500",
@@ -98,12 +78,12 @@ public class HomeAndSettingsJobTests
             "tap 1", "wait 800", "tap 12", "wait 1200", "tap 8", "wait 1000", "show", "tap 9", "wait 1000", "show",
             "tap 8", "tap 11", "wait 1000", "show", "tap 27", "wait 1500"]);
 
-        Assert.Contains("\"CustomParts_ErrorReadingCustomPartsFile\"", Screen(output, "wait 1000"));
-        Assert.Contains("\"SaveLabelView_Overwrite\"", Screen(output, "type 1 SHELF-50x20"));
-        var renamed = Screen(output, "type 1 BIN-40x15");
+        Assert.Contains("\"CustomParts_ErrorReadingCustomPartsFile\"", Phone.Screen(output, "wait 1000"));
+        Assert.Contains("\"SaveLabelView_Overwrite\"", Phone.Screen(output, "type 1 SHELF-50x20"));
+        var renamed = Phone.Screen(output, "type 1 BIN-40x15");
         Assert.Contains("\"BIN-40x15\"", renamed);
         Assert.Contains("\"SHELF-50x20\"", renamed);
-        var deleted = Screen(output, "tap 19");
+        var deleted = Phone.Screen(output, "tap 19");
         Assert.Contains("ListView 1 items", deleted);
         Assert.DoesNotContain("\"SHELF-50x20\"", deleted);
         var editor = Phone.LastScreen(output);
@@ -128,7 +108,7 @@ public class HomeAndSettingsJobTests
     {
         using var phone = new Phone();
 
-        phone.Run([.. FirstRun, "tap 1", "wait 300", "tap 13", "wait 800", "show", "tap 12", "wait 500"]);
+        phone.Run([.. Phone.FirstRunAllPresets, "tap 1", "wait 300", "tap 13", "wait 800", "show", "tap 12", "wait 500"]);
         var output = phone.Run("wait 1500", "tap 1", "wait 300", "tap 13", "wait 800", "show");
 
         var languages = Phone.LastScreen(output);
@@ -142,11 +122,11 @@ public class HomeAndSettingsJobTests
     {
         using var phone = new Phone();
 
-        var output = phone.Run([.. FirstRun, "tap 1", "wait 300", "tap 22", "wait 1000", "show", "tap 1", "wait 1500",
+        var output = phone.Run([.. Phone.FirstRunAllPresets, "tap 1", "wait 300", "tap 22", "wait 1000", "show", "tap 1", "wait 1500",
             "type 1 Ada Lovelace", "type 2 12 Analytical Row, London", "pick 3 M611", "tap 5",
             "type 4 Labels print blank on the M611", "tap 5", "wait 1500"]);
 
-        Assert.Contains("it is disabled", Screen(output, "tap 5"));
+        Assert.Contains("it is disabled", Phone.Screen(output, "tap 5"));
         var mail = output.Split('\n').Single(l => l.StartsWith("I/Email: "));
         Assert.StartsWith("I/Email: to tech_support@vendor.example; subject \"" + global::BelneNor.Full.MainActivity.ProductNameUnlocalized + " Log\"; body \"Name=Ada Lovelace\\r\\nAddress=12 Analytical Row, London\\r\\nPrinter model=M611\\r\\nError description=Labels print blank on the M611\\r\\n", mail);
         var attachment = mail[(mail.IndexOf("; attachments ", StringComparison.Ordinal) + "; attachments ".Length)..].Trim();
@@ -171,7 +151,7 @@ public class HomeAndSettingsJobTests
             "tap 5", "wait 2000", "show", "tap 5", "wait 2000", "show", "tap 27", "wait 500", "type 1 101", "tap 3", "wait 500",
             "tap 31", "wait 5000", "tap 1", "wait 4000", "show", "wait 2000", "show", "tap 1", "wait 1000");
 
-        var prompt = Phone.LastScreen(Screen(output, "show", 9));
+        var prompt = Phone.LastScreen(Phone.Screen(output, "show", 9));
         Assert.StartsWith("--- BelneNor.Pages.PromptForReviewAndFeedbackPage", prompt);
         Assert.Contains("\"UserReview_Over100LabelsPrinted\"", prompt);
         Assert.Contains("I/ActivityManager: START android.intent.action.VIEW https://play.google.com/store/apps/details?id=com.example.labelsapp", output);

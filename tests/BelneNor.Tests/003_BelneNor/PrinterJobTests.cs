@@ -43,14 +43,6 @@ public class PrinterJobTests
         printer.SetByName("Substrate Height", "750");
     }
 
-    static string Screen(string output, string command)
-    {
-        var at = output.IndexOf("\n> " + command + "\n", StringComparison.Ordinal);
-        Assert.True(at >= 0, output);
-        var end = output.IndexOf("\n> ", at + 3, StringComparison.Ordinal);
-        return end < 0 ? output[at..] : output[at..end];
-    }
-
     [Fact]
     public void A_printer_found_on_the_wifi_network_is_listed_with_its_model_connected_and_remembered_at_the_next_start()
     {
@@ -61,7 +53,7 @@ public class PrinterJobTests
         var setup = phone.Run([.. SetUpWifiPrinter, "show", .. Done]);
         var nextStart = phone.Run("wait 3000", "tap \"toolbar menu\"", "tap \"SettingsPage_Printers\"", "wait 2000", "tap \"M611-StandIn\"", "wait 3000", "show");
 
-        var connected = Screen(setup, "show");
+        var connected = Phone.Screen(setup, "show");
         Assert.Contains("PrinterSetupPrinterConnectedPage", connected);
         Assert.Contains("\"M611-StandIn\"", connected);
         Assert.Contains("\"Printer Model M611\"", connected);
@@ -148,7 +140,7 @@ public class PrinterJobTests
         var output = phone.Run([.. SetUpWifiPrinter, .. Done, .. BlankLabelWithText,
             "tap \"PrinterStatusIcon\"", "wait 2000", "show", "tap \"EditorPage_Print\"", "wait 3000", "tap \"PrinterStatusIcon\"", "wait 2000"]);
 
-        var before = Screen(output, "show");
+        var before = Phone.Screen(output, "show");
         Assert.Contains("\"PrinterStatus_Initialized\"", before);
         Assert.Contains("\"M6-97\"", before);
         Assert.Contains("\"38.10 x 19.05\"", before);
@@ -178,7 +170,7 @@ public class PrinterJobTests
             "back", "wait 1000", "tap \"M211-StandIn\"", "wait 3000", "tap \"PrinterSettings\"", "wait 2000",
             "tap \"PrinterStatus_AutoShutdown_InMinutes\"", "wait 1000");
 
-        Assert.Contains("\"PrinterStatus_AutoShutdown\"", Screen(output, "show"));
+        Assert.Contains("\"PrinterStatus_AutoShutdown\"", Phone.Screen(output, "show"));
         var choices = Phone.LastScreen(output);
         Assert.StartsWith("--- BelneNor.Pages.AutoShutoffTimePage", choices);
         // the second choice (10 minutes) carries the check

@@ -25,6 +25,26 @@ sealed class Phone : IDisposable
         "tap \"Preset_StartLabeling\"", "tap \"FirstTimeCapsLock_GotIt\"",
     ];
 
+    /// <summary>A fresh phone's first start up to the home page by the screens' numbers: accept the policy, use the app
+    /// without a printer (the app's own question, answered OK), all presets.</summary>
+    public static readonly string[] FirstRunAllPresets =
+    [
+        "wait 1500", "tap 6", "wait 3000", "tap 1", "tap 1", "wait 500", "tap 1", "tap 11", "wait 1500",
+    ];
+
+    /// <summary>The screen printed right after the <paramref name="nth"/> command that reads <paramref name="command"/>.</summary>
+    public static string Screen(string output, string command, int nth = 1)
+    {
+        var at = -1;
+        for (var i = 0; i < nth; i++)
+        {
+            at = output.IndexOf("\n> " + command + "\n", at + 1, StringComparison.Ordinal);
+            Xunit.Assert.True(at >= 0, output);
+        }
+        var end = output.IndexOf("\n> ", at + 3, StringComparison.Ordinal);
+        return end < 0 ? output[at..] : output[at..end];
+    }
+
     public Phone()
     {
         Settings["BELNENOR_ANDROID_DATA"] = Path.Combine(Folder, "data");
