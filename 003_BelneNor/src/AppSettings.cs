@@ -686,12 +686,12 @@ namespace BelneNor
 
                 var defaultBradyFixedSpaceFont = new FontFile
                 {
-                    FontFamily = "Brady Fixed Width Condensed",
-                    FullFontName = "Brady Fixed Width Condensed",
+                    FontFamily = "Syranex Fixed Width Condensed",
+                    FullFontName = "Syranex Fixed Width Condensed",
                     SupportsBold = false,
                     SupportsItalic = false,
                     IsEmbedded = true,
-                    Path = "Brady Fixed Width Condensed.ttf"
+                    Path = "Syranex Fixed Width Condensed.ttf"
                 };
 
                 FontFile savedFontSetting = null;

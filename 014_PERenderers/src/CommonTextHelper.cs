@@ -131,11 +131,20 @@ namespace PE.Renderers
 		}
 
 		/// <summary>
+		/// The measure that fitting (AutoFitEngine) takes: whole lines, none collapsed nor narrowed to the wrap
+		/// width, so a word wider than the box counts at its full width and the size fitted draws it whole.
+		/// </summary>
+		public static TextMetrics CalculateTextMetrics(TextFormatter formatter, RichTextDocument doc, TextWrapping textWrapping, double? wrapWidth)
+		{
+			return CalculateTextMetrics(formatter, doc, textWrapping, wrapWidth, false, false);
+		}
+
+		/// <summary>
 		/// Sums line heights and takes the widest line over all paragraphs. With NoWrap and
 		/// measureWhitespace it records the top whitespace of the very first line and the bottom
 		/// whitespace of the last paragraph's lines; the last line processed wins.
 		/// </summary>
-		public static TextMetrics CalculateTextMetrics(TextFormatter formatter, RichTextDocument doc, TextWrapping textWrapping, double? wrapWidth, bool measureWhitespace = false, bool collapse = true)
+		public static TextMetrics CalculateTextMetrics(TextFormatter formatter, RichTextDocument doc, TextWrapping textWrapping, double? wrapWidth, bool measureWhitespace, bool collapse = true)
 		{
 			lock (Locker)
 			{

@@ -47,6 +47,8 @@ namespace Android.Graphics
         public Paint(PaintFlags flags)
         {
             AntiAlias = (flags & PaintFlags.AntiAlias) != 0;
+            SubpixelText = (flags & PaintFlags.SubpixelText) != 0;
+            LinearText = (flags & PaintFlags.LinearText) != 0;
         }
 
         public Paint(Paint paint)
@@ -66,11 +68,14 @@ namespace Android.Graphics
             FakeBoldText = paint.FakeBoldText;
             UnderlineText = paint.UnderlineText;
             StrikeThruText = paint.StrikeThruText;
+            SubpixelText = paint.SubpixelText;
+            LinearText = paint.LinearText;
         }
 
         public Color Color { get; set; } = Color.Black;
         public PaintHinting Hinting { get; set; }
         public bool LinearText { get; set; }
+        public bool SubpixelText { get; set; }
         public float StrokeWidth { get; set; }
         public bool AntiAlias { get; set; }
         public float TextSize { get; set; } = 12;
@@ -92,7 +97,12 @@ namespace Android.Graphics
         public Typeface SetTypeface(Typeface typeface) { Typeface = typeface; return typeface; }
         public void SetARGB(int a, int r, int g, int b) => Color = new Color((byte)r, (byte)g, (byte)b, (byte)a);
 
-        internal SkiaSharp.SKFont ToSkFont() => new SkiaSharp.SKFont((Typeface ?? Typeface.Default).Sk, TextSize, TextScaleX, TextSkewX) { Embolden = FakeBoldText };
+        /// <summary>Linear and subpixel text (the paint's flags) measure and place glyphs at their exact widths, as on a phone;
+        /// without them widths are whole pixels.</summary>
+        internal SkiaSharp.SKFont ToSkFont() => new SkiaSharp.SKFont((Typeface ?? Typeface.Default).Sk, TextSize, TextScaleX, TextSkewX)
+        {
+            Embolden = FakeBoldText, LinearMetrics = LinearText, Subpixel = SubpixelText,
+        };
 
         internal SkiaSharp.SKPaint ToSk()
         {

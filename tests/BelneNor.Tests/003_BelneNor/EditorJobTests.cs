@@ -76,13 +76,30 @@ public class EditorJobTests
 
         var output = phone.Run([.. BlankEditorWithAddMenu[..9],
             "intent view notes.xyz", "wait 1500", "tap 1", "intent view LabelSerif.ttf", "wait 1500", "tap 1", "wait",
-            .. BlankEditorWithAddMenu[9..], "tap 18", "wait", "type 29 Fonts 1", "wait", "tap 40", "wait", "show", "tap 32", "wait"]);
+            .. BlankEditorWithAddMenu[9..], "tap 18", "wait", "type 29 Fonts 1", "wait", "tap 40", "wait", "show", "tap \"DejaVu Serif\"", "wait"]);
 
         Assert.Contains("\"Unable to open file\"", Phone.Screen(output, "wait 1500", 3));
         Assert.Contains("\"CSVImportTitle\"", Phone.Screen(output, "wait 1500", 4));
         Assert.True(File.Exists(Path.Combine(phone.UserFiles, "fonts", "LabelSerif.ttf")));
         Assert.Contains("StyledLabel \"DejaVu Serif\"", Phone.Screen(output, "show"));
         Assert.Contains("Label \"DejaVu Serif\"", Phone.LastScreen(output));
+    }
+
+    [Fact]
+    public void A_text_longer_than_the_label_typed_with_autofit_on_is_drawn_whole_inside_its_box_in_the_shipped_default_font()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+        var label = Path.Combine(phone.Folder, "label.png");
+
+        var output = phone.Run([.. BlankEditorWithAddMenu, "tap 18", "wait", "type 29 0042-1187-3309-5561", "wait", $"png 14 {label}"]);
+
+        // each of the 19 glyphs a run of dark columns: none left out, none cut at the box's edge
+        using var bitmap = SKBitmap.Decode(label);
+        var inked = Enumerable.Range(-1, bitmap.Width + 1).Select(x => x >= 0 && Enumerable.Range(0, bitmap.Height)
+            .Any(y => bitmap.GetPixel(x, y) is { Alpha: > 128 } c && c.Red + c.Green + c.Blue < 200)).ToList();
+        Assert.Equal(19, inked.Zip(inked.Skip(1)).Count(p => !p.First && p.Second));
+        Assert.DoesNotContain(true, inked[^8..]);
+        Assert.DoesNotContain("FileNotFoundException", output);
     }
 
     [Fact]
