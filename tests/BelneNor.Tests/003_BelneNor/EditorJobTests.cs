@@ -103,6 +103,20 @@ public class EditorJobTests
     }
 
     [Fact]
+    public void A_cable_wrap_on_a_continuous_supply_rotated_opens_the_editor_with_its_rows()
+    {
+        using var phone = new Phone();
+
+        var output = phone.Run([.. Phone.FirstRunAllPresets, "tap \"App_CableWrap\"", "wait 3000", "tap \"LabelSetupPage_Supply\"", "wait 3000",
+            "tap \"MM-750\"", "wait 3000", "toggle \"Switch off\"", "wait 1000", "tap \"fab_edit.png\"", "wait 5000"]);
+
+        var editor = Phone.LastScreen(output);
+        Assert.StartsWith("--- BelneNor.Pages.EditorPage", editor);
+        Assert.Contains("StackedTextShape", editor);
+        Assert.DoesNotContain("ArgumentOutOfRangeException", output);
+    }
+
+    [Fact]
     public void An_ean13_chosen_in_the_barcode_view_draws_from_its_typed_digits_and_letters_typed_for_it_show_the_apps_validation_message()
     {
         using var phone = PhoneThatHasSeenTheInputTypesHints();

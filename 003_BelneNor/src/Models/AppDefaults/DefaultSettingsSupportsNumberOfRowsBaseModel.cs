@@ -356,7 +356,7 @@ namespace BelneNor.Models.AppDefaults
             };
 
             // In portrait mode, the actual PrinterLength (or LabelLength) might have been increased to accommodate the fitting length
-            if (this.Orientation == LabelOutputOrientation.Landscape && part.IsContinuous)
+            if (this.Orientation == LabelOutputOrientation.Portrait && part.IsContinuous)
             {
                 // Continuous Across labels take their height from the chosen length, in
                 // ten-thousandths. The unprintable top is subtracted twice unless the trailer is
@@ -367,7 +367,7 @@ namespace BelneNor.Models.AppDefaults
             part.AdjustLabelPosition(ref labelPosition);
 
             // Down uses the width as the row direction, and Across uses the height.
-            return this.Orientation == LabelOutputOrientation.Portrait ?
+            return this.Orientation == LabelOutputOrientation.Landscape ?
                 labelPosition.width.PartDimensionInInches().InchesToDots() :
                 labelPosition.height.PartDimensionInInches().InchesToDots();
         }
