@@ -1457,7 +1457,7 @@ namespace PE.MonitoringEngine
                 if (bootResponse != null)
                 {
                     string archivedFolderPath = null;
-                    var response = JsonDataContractBase<JSONPICLFileObject>.DeserializeFromJson(bootResponse);
+                    var response = JsonDataContractBase<JSONPICLFileObject>.DeserializeFromJson(bootResponse, true);
                     foreach (var file in response.DirectoryBrowseResponse.DirectoryFiles)
                     {
                         if (file.Contains("Archived"))
@@ -1479,7 +1479,7 @@ namespace PE.MonitoringEngine
                             _clientConnection.IsFileUploadPacket = false;
                             if (bootResponse != null)
                             {
-                                response = JsonDataContractBase<JSONPICLFileObject>.DeserializeFromJson(bootResponse);
+                                response = JsonDataContractBase<JSONPICLFileObject>.DeserializeFromJson(bootResponse, true);
                                 if (response != null)
                                 {
                                     _packetManager.AnalyticsArchivedFiles = response.DirectoryBrowseResponse.DirectoryFiles;
