@@ -3,9 +3,10 @@
 // packets inside the 10-byte segment headers of a Bluetooth link, and the BMP queries (firmware query, lock,
 // subscribe, properties query). Its print port keeps every job it receives (and a Bluetooth link's print stream).
 // A phone that subscribed to properties hears each new value; each job received is listed in the print spooler's
-// jobs group ("Job N": status Printing, then Print Complete, its name, time and pages). Its state can be changed
-// while it runs: Set in code, or the lines "property name=value" of the file BELNENOR_PRINTER_STATE (read at start
-// and whenever it changes), where "Cover Open=True|False" and "Supply Loaded=True|False" are also understood.
+// jobs group ("Job N": status Printing, then Print Complete, its name, time and pages), and Total Jobs Queued counts
+// those still printing. Its state can be changed while it runs: Set in code, or the lines "property name=value" of
+// the file BELNENOR_PRINTER_STATE (read at start and whenever it changes), where "Cover Open=True|False" and
+// "Supply Loaded=True|False" are also understood.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -29,6 +30,7 @@ namespace PrinterStandIn
         TcpListener _statusListener;
         TcpListener _printListener;
         volatile bool _stopped;
+        int _jobsQueued;
 
         public StandInPrinter()
         {
@@ -355,9 +357,14 @@ namespace PrinterStandIn
             Set(spooler, $"{group}:{PiclIds.JobTime}", job.ReceivedAt.ToString("yyyyMMddHHmmss"), "Job Time");
             Set(spooler, $"{group}:{PiclIds.JobNumberOfPages}", pages.ToString(), "Job Number of Pages");
             Set(spooler, $"{PiclIds.AllJobsGroup}:{group}", group, group);
-            _ = Task.Delay(TimeSpan.FromMilliseconds(250 * Math.Max(1, pages)))
-                .ContinueWith(_ => Set(spooler, $"{group}:{PiclIds.ExternalJobStatus}", "Print Complete"));
-            Set(PiclIds.PrintSpoolerComponent, PiclIds.TotalJobsQueued, count.ToString());
+            // Total Jobs Queued counts the jobs it holds to print: each job from its receipt until its pages are out.
+            var queued = Interlocked.Increment(ref _jobsQueued);
+            _ = Task.Delay(TimeSpan.FromMilliseconds(250 * Math.Max(1, pages))).ContinueWith(_ =>
+            {
+                Set(spooler, $"{group}:{PiclIds.ExternalJobStatus}", "Print Complete");
+                Set(spooler, PiclIds.TotalJobsQueued, Interlocked.Decrement(ref _jobsQueued).ToString());
+            });
+            Set(spooler, PiclIds.TotalJobsQueued, queued.ToString());
             if (StandInPrinterSettings.JobDirectory is string dir)
             {
                 Directory.CreateDirectory(dir);

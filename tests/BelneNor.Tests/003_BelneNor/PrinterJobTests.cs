@@ -125,6 +125,26 @@ public class PrinterJobTests
     }
 
     [Fact]
+    public void A_printer_keeping_analytics_has_its_analytics_folder_read_connects_prints_and_its_about_page_shows_the_job_done()
+    {
+        using var scope = new StandInPrinterScope();
+        LoadSupply(scope.Printer);
+        scope.Printer.SetByName("Firmware Version", "2.4.17");
+        using var phone = PhoneFindingThePrinter();
+
+        var output = phone.Run([.. SetUpWifiPrinter, .. Done, .. BlankLabelWithText, "tap \"BoxView\"", "wait 1000",
+            "tap \"PrinterStatusIcon\"", "wait 2000", "tap \"EditorPage_Print\"", "wait 3000",
+            "tap \"PrinterStatusIcon\"", "wait 1000", "tap \"PrinterStatus_About\"", "wait 2000"]);
+
+        Assert.Contains(scope.Printer.Requests, r => r.Contains("DirectoryBrowseRequest"));
+        Assert.True(scope.Printer.WaitForJobs(1, TimeSpan.FromSeconds(5)), output);
+        var about = Phone.LastScreen(output);
+        Assert.StartsWith("--- BelneNor.Pages.PrinterStatusAboutPage", about);
+        Assert.Matches("\"PrinterStatus_JobsInQueue\"\\s+Label \"0\"", about);
+        Assert.Contains("\"2.4.17\"", about);
+    }
+
+    [Fact]
     public void The_printer_status_shows_the_supplies_and_battery_the_printer_reports_and_changes_when_its_cover_is_opened_and_its_supply_taken_out()
     {
         using var scope = new StandInPrinterScope();
