@@ -1,11 +1,11 @@
-// Stand-in only (no real printer): the 152-byte status block a BMP printer answers a properties query (ESC I)
+// Stand-in only (no real printer): the 168-byte status block a BMP printer answers a properties query (ESC I)
 // with: status, total length, machine type, three reserved bytes, cell versions, part numbers, Y numbers, supply
 // flags and sizes, four zones, label and ribbon colour, supply and ribbon lengths (little-endian).
 namespace PrinterStandIn
 {
     public static class BmpStatusBlock
     {
-        public const int Length = 152;
+        public const int Length = 168;
 
         public static byte[] Build(string partNumber, int partYNumber)
         {
@@ -37,7 +37,7 @@ namespace PrinterStandIn
             w.Write((ushort)0);          // x offset
             w.Write((ushort)0);          // y offset
             w.Write((ushort)0);          // zone count
-            w.Write(new byte[28]);       // four zones
+            w.Write(new byte[44]);       // four zones: widths, heights, x and y offsets (two bytes each), shapes, types, rotations
             w.Write(new byte[] { 255, 255, 255 }); // label colour: white
             w.Write(new byte[] { 0, 0, 0 });       // ribbon colour: black
             w.Write(1000);               // supply length

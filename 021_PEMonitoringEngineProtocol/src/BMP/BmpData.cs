@@ -456,7 +456,7 @@ namespace PE.MonitoringEngine.Protocol.BMP
             index += 2;
 
             // Always consumes four zones of fixed layout, regardless of ZoneCount, which advances
-            // index by 28 bytes.
+            // index by 44 bytes.
             DecodeZones(data, ref index);
 
             // Colours are three bytes in red, green, blue order with full opacity.
