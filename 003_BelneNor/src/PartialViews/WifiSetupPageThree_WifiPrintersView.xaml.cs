@@ -130,7 +130,7 @@ public partial class WifiSetupPageThree_WifiPrintersView : BaseSVGDrawableView
             return;
         }
 
-        // AEPP models are reached on port 9102 and all others on 9100.
+        // AEPP models are reached on port 9102 and all others (BMP protocol) on 9101, as discovery reaches them.
         var printerInfo = new WifiPrinterInformation
         {
             Id = Guid.NewGuid(),
@@ -142,7 +142,7 @@ public partial class WifiSetupPageThree_WifiPrintersView : BaseSVGDrawableView
             Port = 9100,
             IsPiclEnabled = printer.PrinterData.IsAepp,
             IsBmpProtocol = !printer.PrinterData.IsAepp,
-            PiclConnectionContext = new TcpConnectionContext(ipAddressInput.Trim(), printer.PrinterData.IsAepp ? 9102 : 9100)
+            PiclConnectionContext = new TcpConnectionContext(ipAddressInput.Trim(), printer.PrinterData.IsAepp ? 9102 : 9101)
         };
 
         try
@@ -152,6 +152,13 @@ public partial class WifiSetupPageThree_WifiPrintersView : BaseSVGDrawableView
         catch (Exception ex)
         {
             ProxyLogger.Instance.Error(GetType(), ex, $"Failed to create the printer for manual IP {ipAddressInput.Trim()}.");
+            await Common.CustomNavigation.OpenPopupMessage("Error".Localize(), "WifiSetup_ManualIPFailed".Localize());
+            return;
+        }
+
+        // As a printer tapped in the list, it is taken only once it connects.
+        if (!await PrinterConnectionHelper.ConnectToPrinter(printerInfo, showPopupOnFailure: false, showAccessoryPicker: false))
+        {
             await Common.CustomNavigation.OpenPopupMessage("Error".Localize(), "WifiSetup_ManualIPFailed".Localize());
             return;
         }

@@ -80,6 +80,26 @@ public class PrinterJobTests
     }
 
     [Fact]
+    public void A_bmp_printer_typed_by_its_address_is_reached_at_its_status_port_and_an_address_where_none_answers_is_refused()
+    {
+        using var scope = new StandInPrinterScope("BMP51(53)", 9101);
+        scope.Printer.SetByName("Substrate Part Number", "M-51-427");
+        using var phone = new Phone();
+
+        var output = phone.Run("wait 3000", "tap \"LicensePage_Accept\"", "wait 3000", "tap \"BMP51(53)\"", "wait 1000", "tap \"WIFI\"", "wait 1000",
+            "tap \"PrinterSetup_Next\"", "wait 1000", "tap \"PrinterSetup_Next\"", "wait 1000", "tap \"PrinterSetup_Next\"", "wait 2000",
+            "tap \"WifiSetup_AddressManually\"", "wait 500", "type \"EntryEx\" 127.0.0.2", "wait 3000", "show", "tap \"OK\"", "wait 500",
+            "tap \"WifiSetup_AddressManually\"", "wait 500", "type \"EntryEx\" 127.0.0.1", "wait 3000", "tap \"PrinterSetup_Done\"", "wait 3000",
+            "tap \"toolbar menu\"", "tap \"SettingsPage_Printers\"", "wait 2000", "tap \"127.0.0.1\"", "wait 3000");
+
+        Assert.Contains("\"WifiSetup_ManualIPFailed\"", Phone.Screen(output, "show"));
+        var status = Phone.LastScreen(output);
+        Assert.StartsWith("--- BelneNor.Pages.PrinterStatusPage \"127.0.0.1\"", status);
+        Assert.Contains("\"Connected\"", status);
+        Assert.Contains("\"M-51-427\"", status);
+    }
+
+    [Fact]
     public void Two_labels_printed_from_the_editor_with_two_copies_cut_after_each_label_reach_the_printer_as_four_pages_and_the_queue_shows_the_job_done()
     {
         using var scope = new StandInPrinterScope();
