@@ -1,9 +1,17 @@
 // Stand-in for Mono.Android's Android.Net.ConnectivityManager: a request for Wi-Fi is answered with the joined
-// network's capabilities (with its WifiInfo when the callback asked for location info), on the main looper.
+// network's capabilities (with its WifiInfo when the callback asked for location info), on the connectivity
+// thread, as a phone delivers network callbacks registered without a handler (not on the main thread).
 namespace Android.Net
 {
     public class ConnectivityManager : Java.Lang.Object
     {
+        static readonly Lazy<Android.OS.Looper> s_connectivityThread = new Lazy<Android.OS.Looper>(() =>
+        {
+            var thread = new Android.OS.HandlerThread("ConnectivityThread");
+            thread.Start();
+            return thread.Looper;
+        });
+
         public void RequestNetwork(NetworkRequest request, NetworkCallback networkCallback)
         {
             if (!request.Transports.Contains(TransportType.Wifi) || !Android.StandIn.NetworkHost.WifiEnabled)
@@ -11,7 +19,7 @@ namespace Android.Net
             var info = (networkCallback.Flags & 1) != 0
                 ? new Android.Net.Wifi.WifiInfo("\"" + Android.StandIn.NetworkHost.Ssid + "\"", Android.StandIn.NetworkHost.Bssid)
                 : new Android.Net.Wifi.WifiInfo("<unknown ssid>", null);
-            new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
+            new Android.OS.Handler(s_connectivityThread.Value).Post(() =>
             {
                 var network = new Network();
                 networkCallback.OnAvailable(network);
