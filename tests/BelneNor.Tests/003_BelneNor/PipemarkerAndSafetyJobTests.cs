@@ -66,6 +66,25 @@ public class PipemarkerAndSafetyJobTests
         Assert.Contains("BelneNor.SVG.SafetyHighVoltage.svg", file);
     }
 
+    [Fact]
+    public void SafetyLabelTakesAGermanAndAFrenchSignalWordSavedAndReopened()
+    {
+        using var phone = new Phone();
+
+        // The signal word language set to Deutsch, DANGER (ANSI) chosen, saved as Gefahr; then Français, WARNING (ANSI),
+        // saved as Attention; Gefahr reopened from the recent files and its menu opened.
+        var output = phone.Run(Then("tap 7", "wait 2000", "tap 2", "tap 14", "wait 1500", "tap 8", "wait 1000", "tap 19", "wait 1000",
+            "tap 30", "wait 1000", "tap 26", "wait 1000", "tap 17", "wait 1000", "tap 22", "wait 1000", "type 1 Gefahr", "tap 3", "wait 1000",
+            "tap 2", "wait 500", "tap 8", "wait 1000", "tap 19", "wait 1000", "tap 39", "wait 1000", "tap 36", "wait 1000",
+            "tap 17", "wait 1000", "tap 24", "wait 1000", "type 1 Attention", "tap 3", "wait 1000", "tap 2", "wait 500",
+            "tap 13", "wait 1500", "tap \"Gefahr.BWS\"", "wait 3000", "tap 17", "wait 1000"));
+
+        Assert.DoesNotContain("Error when trying to set a safety header image", output);
+        Assert.Contains("BelneNor.SVG.GE004.svg", Saved(phone, "Gefahr.BWS"));
+        Assert.Contains("BelneNor.SVG.SB008.svg", Saved(phone, "Attention.BWS"));
+        Assert.Matches("^--- BelneNor.Pages.SafetyEditorPage[^>]*Label \"Gefahr.BWS\"", Phone.LastScreen(output));
+    }
+
     /// <summary>The printer stand-in set up on the first run, with the supply given loaded; the maintenance presets chosen.</summary>
     static string[] PrintingOn(params string[] commands) => [.. PrinterJobTests.SetUpWifiPrinter, "tap \"PrinterSetup_Done\"", "wait 3000",
         "tap \"MaintenanceMechanical_Presets\"", "tap \"Preset_StartLabeling\"", "wait 1000", "tap \"FirstTimeCapsLock_GotIt\"", .. commands];
