@@ -1,0 +1,103 @@
+using System.Drawing;
+using System.Text.Json;
+using BelneNor.Tests.Full;
+using BelneNor.Tests.MonitoringEngine;
+using BelneNor.Tests.Udf;
+using CymeNia.UDF;
+using SkiaSharp;
+using Xunit;
+
+namespace BelneNor.Tests.Printers;
+
+/// <summary>
+/// Issue 28: a label file that says IsPromptAtPrint, handed to the app by another app, asks for its prompted values and
+/// prints them to the stand-in printer.
+/// </summary>
+[Collection("Android host")]
+public class PromptAtPrintJobTests
+{
+    /// <summary>
+    /// The label the app saved with its two texts, one above the other: written with the texts as they are, and as a
+    /// prompt-at-print label whose texts are empty placeholders prompted for in turn.
+    /// </summary>
+    static void WritePromptAtPrintLabel(string saved, string plain, string promptAtPrint)
+    {
+        UdfTestServices.Register();
+        Dictionary<string, string> headers;
+        Design design;
+        using (var stream = File.OpenRead(saved))
+            design = new UdfSerializer().Deserialize(stream, out headers);
+        var texts = design.FirstSide.LabelEntities.OfType<RichTextEntity>().ToList();
+        for (var i = 0; i < texts.Count; i++)
+        {
+            texts[i].Height /= 2;
+            texts[i].Position = new PointF(texts[i].Position.X, texts[i].Position.Y + (float)texts[i].Height * i);
+        }
+        using (var stream = File.Create(plain))
+            new UdfSerializer().Serialize(stream, design, headers);
+        for (var i = 0; i < texts.Count; i++)
+        {
+            texts[i].SetIsPlaceholder(true);
+            texts[i].SetTemplatePrompt("Prompt " + (i + 1));
+            texts[i].SetProperty("TEMPLATE_PROMPT_ORDER", i + 1);
+            texts[i].Value.Text = "";
+        }
+        headers["IsPromptAtPrint"] = "True";
+        using (var stream = File.Create(promptAtPrint))
+            new UdfSerializer().Serialize(stream, design, headers);
+    }
+
+    /// <summary>The page a print job holds: its one layer's bitmap, as sent (base64 of LZ4) and decoded.</summary>
+    static (string Sent, SKBitmap Bitmap) Page(PrinterStandIn.PrintJob job)
+    {
+        var sent = JsonDocument.Parse(job.JsonBlocks()[1]).RootElement.GetProperty("Pages").GetProperty("Layers")[0].GetProperty("Bitmap").GetString();
+        var lz4 = Convert.FromBase64String(sent);
+        var bmp = new byte[1 << 20];
+        var length = LZ4ps.LZ4Codec.Decode32(lz4, 0, lz4.Length, bmp, 0, bmp.Length, false);
+        return (sent, SKBitmap.Decode(bmp.AsSpan(0, length).ToArray()));
+    }
+
+    /// <summary>The dark dots of a page in its upper or lower half.</summary>
+    static int Dark(SKBitmap page, bool lower) => Enumerable.Range(lower ? page.Height / 2 : 0, page.Height / 2)
+        .Sum(y => Enumerable.Range(0, page.Width).Count(x => page.GetPixel(x, y).Red < 128));
+
+    [Fact]
+    public void ALabelHandedInThatPromptsAtPrintAsksForEachValueAndPrintsTheValuesTyped()
+    {
+        using var scope = new StandInPrinterScope();
+        scope.Printer.SetByName("Substrate Part Number", "M6-97");
+        scope.Printer.SetByName("Substrate Y Number", "160097");
+        scope.Printer.SetByName("Substrate Width", "1500");
+        scope.Printer.SetByName("Substrate Height", "750");
+        using var phone = PrinterJobTests.PhoneFindingThePrinter();
+        // the printer set up; a blank label with the texts CABLE and ROOM saved as Cable
+        phone.Run([.. PrinterJobTests.SetUpWifiPrinter, "tap \"PrinterSetup_Done\"", "wait 3000", "tap \"Preset_StartLabeling\"", "wait 3000",
+            "tap \"App_Blank\"", "wait 3000", "tap \"ic_add_white_24dp\"", "wait 1000", "tap \"Text\"", "wait 1000", "type \"NewObject_Text\" CABLE",
+            "tap \"BoxView\"", "wait 1000", "tap \"fab_add\"", "wait 1000", "tap \"Text\"", "wait 1000", "type \"NewObject_Text\" ROOM",
+            "tap \"BoxView\"", "wait 1000", "tap \"ic_more_vert_white\"", "tap \"EditorPage_SaveFile\"", "wait \"SaveLabelPopup\"",
+            "type \"NewLabelFilename 1.BWS\" Cable", "tap \"OK\"", "wait \"SaveFile_YourChangesHaveBeenSavedTitle\""]);
+        WritePromptAtPrintLabel(Path.Combine(phone.UserFiles, "Cable.BWS"), Path.Combine(phone.Folder, "Plain.bws"), Path.Combine(phone.Folder, "Prompted.bws"));
+
+        // Prompted.bws handed in: CABLE typed for prompt 1, printed with prompt 2 left empty, then ROOM typed for prompt 2 (a
+        // prompt is tapped, its value typed, the input closed) and printed again; then Plain.bws printed from the editor.
+        var output = phone.Run("wait 3000", "intent view Prompted.bws", "wait \"Prompt 2\"", "show", "tap 6", "wait 1000", "type 15 CABLE", "tap 13", "wait 1000",
+            "tap \"PromptAtPrint_PreviewTab\"", "wait 1500", "tap \"fab_print\"", "wait 4000", "tap \"PromptAtPrint_ContentTab\"",
+            "wait 1000", "tap 10", "wait 1000", "type 15 ROOM", "tap 13", "wait 1000", "show", "tap \"PromptAtPrint_PreviewTab\"",
+            "wait 1500", "tap \"fab_print\"", "wait 4000", "intent view Plain.bws", "wait \"Plain.bws\"", "tap \"fab_print\"", "wait 4000");
+
+        var asked = Phone.Screen(output, "show");
+        Assert.Contains("--- BelneNor.Pages.PromptAtPrintPage", asked);
+        Assert.Contains("Label \"Prompt 1\"", asked);
+        Assert.Contains("Label \"Prompt 2\"", asked);
+        Assert.Contains("[7] Entry \"CABLE\"", Phone.Screen(output, "show", 2));
+        Assert.Contains("[11] Entry \"ROOM\"", Phone.Screen(output, "show", 2));
+        Assert.True(scope.Printer.WaitForJobs(3, TimeSpan.FromSeconds(5)), output);
+        var (emptyRoom, typed, plain) = (Page(scope.Printer.Jobs[0]), Page(scope.Printer.Jobs[1]), Page(scope.Printer.Jobs[2]));
+        // prompt 2 left empty: the app prints the label with its text blank
+        Assert.Equal(0, Dark(emptyRoom.Bitmap, lower: true));
+        Assert.Equal(Dark(plain.Bitmap, lower: false), Dark(emptyRoom.Bitmap, lower: false));
+        Assert.True(Dark(plain.Bitmap, lower: true) > 100);
+        // both typed: the page the label of those texts prints
+        Assert.Equal(plain.Sent, typed.Sent);
+    }
+}
