@@ -199,10 +199,10 @@ public partial class SafetyHeaderView : ContentView
                 var hostTestFile = ShowColorGraphics
                     ? safetyHeaderData.HeaderColorImageFile
                     : safetyHeaderData.HeaderImageFile;
-                // The stored path is compared only after its first 17 characters are dropped, so
-                // the remainder must match the bare file name from the header data; a null path
-                // gives null and never matches.
-                var headerImageFile = _safetyViewModel.HeaderImageFilePath?[17..];
+                // The stored path is compared after its resource prefix (assembly name and ".SVG.") is
+                // dropped, so the remainder must match the bare file name from the header data; a null
+                // path gives null and never matches.
+                var headerImageFile = _safetyViewModel.HeaderImageFilePath?[(AppConstants.AssemblyName.Length + 5)..];
                 if (hostTestFile == headerImageFile)
                 {
                     headerText = safetyHeaderData.LocalizedHeaderTextToShowInTheDrawer;
