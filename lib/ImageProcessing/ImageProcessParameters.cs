@@ -1,13 +1,14 @@
 namespace ImageProcessing;
 
 /// <summary>
-/// The settings a monochromization uses, each from 0 to 1. 0.5 leaves brightness and contrast as
-/// they are and puts the threshold at mid grey.
+/// The settings a monochromization uses: brightness and contrast are factors (1 leaves them as they
+/// are, as the app's image settings store them: 1.5 is a contrast of 150), the threshold a grey level
+/// from 0 to 1 (0.5 is mid grey).
 /// </summary>
 public class ImageProcessParameters
 {
     public ImageProcessParameters()
-        : this(0.5, 0.5, 0.5)
+        : this(1, 1, 0.5)
     {
     }
 

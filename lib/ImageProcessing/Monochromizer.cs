@@ -82,13 +82,13 @@ public class Monochromizer
                 return luminance < 0.5;
             case MonochromizationMode.AlgorithmC:
             case MonochromizationMode.Thresholding:
-                // Brightness moves the grey level up or down; contrast stretches it about mid grey.
-                double adjusted = luminance + (parameters.BrightnessThreshold - 0.5);
-                adjusted = (adjusted - 0.5) * (parameters.ContrastThreshold * 2.0) + 0.5;
+                // Brightness scales the grey level; contrast stretches it about mid grey.
+                double adjusted = luminance * parameters.BrightnessThreshold;
+                adjusted = (adjusted - 0.5) * parameters.ContrastThreshold + 0.5;
                 return adjusted < parameters.BlackWhiteThreshold;
             case MonochromizationMode.OrderedDither:
-                double level = luminance + (parameters.BrightnessThreshold - 0.5);
-                level = (level - 0.5) * (parameters.ContrastThreshold * 2.0) + 0.5;
+                double level = luminance * parameters.BrightnessThreshold;
+                level = (level - 0.5) * parameters.ContrastThreshold + 0.5;
                 return level < (BayerMatrix[y % 4, x % 4] + 0.5) / 16.0;
             case MonochromizationMode.Google:
                 return luminance < parameters.BlackWhiteThreshold;
