@@ -33,8 +33,8 @@ namespace Android.App
         public virtual void StartActivityForResult(Android.Content.Intent intent, int requestCode)
         {
             StartActivity(intent);
-            var granted = Android.StandIn.AndroidHost.AnswerActivityRequest(intent);
-            RunOnUiThread(() => OnActivityResult(requestCode, granted ? Result.Ok : Result.Canceled, null));
+            var granted = Android.StandIn.AndroidHost.AnswerActivityRequest(intent, out var data);
+            RunOnUiThread(() => OnActivityResult(requestCode, granted ? Result.Ok : Result.Canceled, data));
         }
 
         public void RequestPermissions(string[] permissions, int requestCode)

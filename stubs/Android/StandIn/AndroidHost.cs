@@ -71,13 +71,25 @@ namespace Android.StandIn
 
         /// <summary>
         /// How the stand-in user answers an activity started for a result (turn Bluetooth on, a location settings
-        /// dialog): BELNENOR_ANDROID_USER=decline makes the user decline; by default the user agrees, and what was asked
+        /// dialog; a picker: Pick): BELNENOR_ANDROID_USER=decline makes the user decline; by default the user agrees, and what was asked
         /// for is then done (Bluetooth turns on).
         /// </summary>
         public static bool UserAgrees { get; set; } = Env("BELNENOR_ANDROID_USER", "agree") != "decline";
 
-        internal static bool AnswerActivityRequest(Android.Content.Intent intent)
+        /// <summary>BELNENOR_ANDROID_PICK: the file (its full path) the user picks in the system's document or photo picker;
+        /// unset, the user backs out of the picker.</summary>
+        public static string Pick { get; set; } = Env("BELNENOR_ANDROID_PICK", null);
+
+        internal static bool AnswerActivityRequest(Android.Content.Intent intent, out Android.Content.Intent data)
         {
+            data = null;
+            if (intent.Action is Android.Content.Intent.ActionOpenDocument or Android.Content.Intent.ActionGetContent or "android.provider.action.PICK_IMAGES")
+            {
+                Console.WriteLine($"I/Picker: {(Pick != null ? "picked " + Pick : "backed out")}");
+                if (Pick != null)
+                    data = new Android.Content.Intent().SetData(Android.Net.Uri.Parse("content://com.android.externalstorage.documents" + new Uri(Pick).AbsolutePath));
+                return Pick != null;
+            }
             if (!UserAgrees)
                 return false;
             if (intent.Action == Android.Bluetooth.BluetoothAdapter.ActionRequestEnable)

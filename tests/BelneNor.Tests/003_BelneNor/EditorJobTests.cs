@@ -42,6 +42,30 @@ public class EditorJobTests
     }
 
     [Fact]
+    public void A_photo_picked_from_Photos_is_placed_on_the_label_in_black_and_white()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+        var photo = Path.Combine(phone.Folder, "photo.png");
+        var label = Path.Combine(phone.Folder, "label.png");
+        using (var bitmap = new SKBitmap(300, 200))
+        using (var canvas = new SKCanvas(bitmap))
+        {
+            canvas.Clear(SKColors.White);
+            canvas.DrawRect(0, 100, 300, 100, new SKPaint { Color = new SKColor(40, 40, 160) }); // a dark blue lower half
+            File.WriteAllBytes(photo, bitmap.Encode(SKEncodedImageFormat.Png, 100).ToArray());
+        }
+        phone.Settings["BELNENOR_ANDROID_PICK"] = photo;
+
+        // the add menu's Image, its location page's Photos
+        var output = phone.Run([.. BlankEditorWithAddMenu, "tap 28", "wait", "tap 6", "wait 3000", $"png 15 {label}"]);
+
+        Assert.Contains("I/Picker: picked " + photo, output);
+        Assert.Contains("ImageShape drawn 173x115", Phone.Screen(output, $"png 15 {label}"));
+        Assert.Equal(0, Dark(label, new SKRectI(30, 30, 430, 140)));
+        Assert.True(Dark(label, new SKRectI(30, 170, 430, 290)) > 40000, "the photo's dark half");
+    }
+
+    [Fact]
     public void A_text_set_bold_large_and_right_and_a_rectangle_unfilled_resized_and_moved_draw_on_the_label_and_the_text_selected_by_touch_is_deleted_and_undone()
     {
         using var phone = PhoneThatHasSeenTheInputTypesHints();

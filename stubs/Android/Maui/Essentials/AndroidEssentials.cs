@@ -1,6 +1,6 @@
 // Stand-in for what MAUI's Android build fills in on a phone: the Essentials services (preferences, device, display,
 // file system, connectivity, app info, secure storage, launcher, browser, share, e-mail, web sign-in, screen reader,
-// vibration, named font sizes) and the dispatcher over the main looper. net10.0 MAUI leaves them unset and their setters are internal, so they are set
+// vibration, file and photo pickers, named font sizes) and the dispatcher over the main looper. net10.0 MAUI leaves them unset and their setters are internal, so they are set
 // here by reflection, once, when the MauiApplication is created.
 using System.Reflection;
 using Microsoft.Maui.Dispatching;
@@ -33,6 +33,8 @@ namespace Microsoft.Maui.ApplicationModel
             Set(typeof(Microsoft.Maui.ApplicationModel.Communication.Email), "SetDefault", new AndroidEmail());
             Set(typeof(Microsoft.Maui.Authentication.WebAuthenticator), "SetDefault", new AndroidWebAuthenticator());
             Set(typeof(Microsoft.Maui.Accessibility.SemanticScreenReader), "SetDefault", new AndroidLauncher());
+            Set(typeof(Microsoft.Maui.Storage.FilePicker), "SetDefault", new AndroidPickers());
+            Set(typeof(Microsoft.Maui.Media.MediaPicker), "SetDefault", new AndroidPickers());
             Microsoft.Maui.Controls.DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new AndroidFontNamedSizeService());
         }
 
