@@ -238,6 +238,9 @@ static class Program
             case CheckBox check:
                 check.IsChecked = !check.IsChecked;
                 break;
+            case RadioButton radio:
+                radio.IsChecked = true; // a finger checks it; its group unchecks the others
+                break;
             case ToolbarItem item:
                 ((IMenuItemController)item).Activate();
                 break;
@@ -462,6 +465,7 @@ static class Program
                              + (picker.Items.Count <= 12 ? string.Join(" | ", picker.Items) : $"{picker.Items.Count} choices"),
             Switch toggle => toggle.IsToggled ? "on" : "off",
             CheckBox check => check.IsChecked ? "checked" : "unchecked",
+            RadioButton radio => (radio.Content is View ? "" : $"\"{radio.Content}\" ") + (radio.IsChecked ? "checked" : "unchecked"),
             Image image => Source(image.Source),
             ImageButton imageButton => Source(imageButton.Source),
             ItemsView or ListView => $"{Items(view).Count} items",
@@ -469,7 +473,7 @@ static class Program
             _ when view.Handler?.PlatformView is Android.Views.View => $"drawn {view.Width:0}x{view.Height:0} (png)",
             _ => null,
         };
-        var acts = view is Button or ImageButton or InputView or Picker or Switch or CheckBox or SKCanvasView || view.Handler?.PlatformView is Android.Views.View
+        var acts = view is Button or ImageButton or InputView or Picker or Switch or CheckBox or RadioButton or SKCanvasView || view.Handler?.PlatformView is Android.Views.View
                    || (view as View)?.GestureRecognizers.Any(g => g is TapGestureRecognizer or PanGestureRecognizer) == true;
         if (text == null && !acts)
             return null;

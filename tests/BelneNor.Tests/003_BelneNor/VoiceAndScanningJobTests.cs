@@ -42,6 +42,24 @@ public class VoiceAndScanningJobTests
     }
 
     [Fact]
+    public void WordsChosenInTheVoiceOptionsWriteTheSpokenNumbersAsWords()
+    {
+        using var phone = new Phone();
+        using var services = StartVoiceService(phone);
+        phone.Settings["BELNENOR_SPEECH_TEXT"] = "make a label that says rack 2 new line port 15";
+
+        // The menu's voice options: words chosen; then the mic as above, the label saved.
+        var output = phone.Run(Then("tap 1", "tap \"SyranexVoice\"", "tap \"Voice_Setting_Option2\"", "back",
+            "tap 12", "tap 17", "tap 16", "tap 16", "tap 16", "wait 4000", "wait 1000", "tap 6", "tap 19", "type 1 rack2.BWS", "tap 3", "wait 1000"));
+
+        Assert.Matches("RadioButton \"Voice_Setting_Option1\" unchecked\n.*RadioButton \"Voice_Setting_Option2\" checked", Phone.Screen(output, "tap 2"));
+        var saved = File.ReadAllBytes(Directory.GetFiles(phone.Folder, "rack2.BWS", SearchOption.AllDirectories).Single());
+        var text = Encoding.Latin1.GetString(saved) + Encoding.Unicode.GetString(saved);
+        Assert.Contains("rack two", text);
+        Assert.Contains("port fifteen", text);
+    }
+
+    [Fact]
     public void NothingHeardShowsTheTranscriptionServicesMessage()
     {
         using var phone = new Phone();
