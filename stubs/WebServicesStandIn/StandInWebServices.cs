@@ -1,11 +1,11 @@
-// Stand-in only (no real cable-test cloud or voice label service): an HTTP proxy on 127.0.0.1 that the app's
-// HttpClient reaches through HTTPS_PROXY. A CONNECT to cabletest-api.example or labelintent.example is answered
-// "200 Connection established" and the tunnel's TLS is ended here with a certificate of the stand-in's authority
-// (which the client trusts through SSL_CERT_FILE); the requests inside go to the cable-test cloud
-// (CableTestService) or the voice label service (VoiceLabelService). The site the app's connectivity check asks
-// after its first (www.labelmaker.example) answers any request with an empty 200, as a reachable site does, so the
-// app finds the network up. Plain HTTP requests in absolute form are routed by their host the same way. Any other
-// host gets 502.
+// Stand-in only (no real cable-test cloud, voice label or feedback service): an HTTP proxy on 127.0.0.1 that the app's
+// HttpClient reaches through HTTPS_PROXY. A CONNECT to cabletest-api.example, labelintent.example or
+// labels-service-funcs.example is answered "200 Connection established" and the tunnel's TLS is ended here with a
+// certificate of the stand-in's authority (which the client trusts through SSL_CERT_FILE); the requests inside go to
+// the cable-test cloud (CableTestService), the voice label service (VoiceLabelService) or the feedback service
+// (FeedbackService). The site the app's connectivity check asks after its first (www.labelmaker.example) answers any
+// request with an empty 200, as a reachable site does, so the app finds the network up. Plain HTTP requests in
+// absolute form are routed by their host the same way. Any other host gets 502.
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -16,6 +16,7 @@ namespace WebServicesStandIn
     {
         public const string CableTestHost = "cabletest-api.example";
         public const string VoiceHost = "labelintent.example";
+        public const string FeedbackHost = "labels-service-funcs.example";
         public const string ConnectivityCheckHost = "www.labelmaker.example";
 
         readonly List<TcpClient> _clients = new List<TcpClient>();
@@ -32,11 +33,12 @@ namespace WebServicesStandIn
 
         /// <summary>Starts with the settings (environment variables, see WebServicesSettings).</summary>
         public StandInWebServices Start() =>
-            Start(WebServicesSettings.Port, WebServicesSettings.CableTestFolder, WebServicesSettings.CertificateFolder);
+            Start(WebServicesSettings.Port, WebServicesSettings.CableTestFolder, WebServicesSettings.CertificateFolder, WebServicesSettings.FeedbackFolder);
 
-        /// <summary>Starts listening on 127.0.0.1:port (0 picks a free port), serving the cable-test folder and keeping
-        /// its certificate authority in the certificate folder.</summary>
-        public StandInWebServices Start(int port, string cableTestFolder, string certificateFolder)
+        /// <summary>Starts listening on 127.0.0.1:port (0 picks a free port), serving the cable-test folder, keeping
+        /// its certificate authority in the certificate folder and the feedback it receives in the feedback folder
+        /// (BELNENOR_FEEDBACK_FOLDER's unless given).</summary>
+        public StandInWebServices Start(int port, string cableTestFolder, string certificateFolder, string feedbackFolder = null)
         {
             _authority = new CertificateAuthority(certificateFolder);
             var cableTest = new CableTestService(cableTestFolder);
@@ -45,6 +47,7 @@ namespace WebServicesStandIn
             {
                 [CableTestHost] = cableTest.Handle,
                 [VoiceHost] = voice.Handle,
+                [FeedbackHost] = new FeedbackService(feedbackFolder ?? WebServicesSettings.FeedbackFolder).Handle,
                 [ConnectivityCheckHost] = _ => new StandInResponse(200, "OK"),
             };
             _listener = new TcpListener(IPAddress.Loopback, port);

@@ -1,5 +1,5 @@
-// Stand-in only (no real cable-test cloud or voice label service): the settings of the web services stand-in, each
-// read from an environment variable once; a test or the launcher may also pass them to StandInWebServices.Start.
+// Stand-in only (no real cable-test cloud, voice label or feedback service): the settings of the web services stand-in,
+// each read from an environment variable once; a test or the launcher may also pass them to StandInWebServices.Start.
 namespace WebServicesStandIn
 {
     public static class WebServicesSettings
@@ -17,5 +17,8 @@ namespace WebServicesStandIn
 
         /// <summary>BELNENOR_CABLETEST_FOLDER: the folder the cable-test cloud serves (layout in CableTestService.cs).</summary>
         public static string CableTestFolder { get; set; } = Env("BELNENOR_CABLETEST_FOLDER", LocalData("CableTestService"));
+
+        /// <summary>BELNENOR_FEEDBACK_FOLDER: the folder the feedback service keeps each feedback it receives in.</summary>
+        public static string FeedbackFolder { get; set; } = Env("BELNENOR_FEEDBACK_FOLDER", LocalData("FeedbackService"));
     }
 }

@@ -156,4 +156,22 @@ public class HomeAndSettingsJobTests
         Assert.Contains("\"UserReview_Over100LabelsPrinted\"", prompt);
         Assert.Contains("I/ActivityManager: START android.intent.action.VIEW https://play.google.com/store/apps/details?id=com.example.labelsapp", output);
     }
+
+    [Fact]
+    public void Feedback_written_in_the_review_prompts_needs_work_popup_reaches_the_feedback_service()
+    {
+        using var phone = new Phone();
+        var feedback = Path.Combine(phone.Folder, "feedback");
+        using var web = new WebServicesStandIn.StandInWebServices().Start(0, Path.Combine(phone.Folder, "cabletest"), Path.Combine(phone.Folder, "certs"), feedback);
+        phone.Settings["HTTPS_PROXY"] = $"http://127.0.0.1:{web.Port}";
+        phone.Settings["SSL_CERT_FILE"] = web.CertificatePath;
+
+        // the menu's Rate this app, Needs Work: a message and an e-mail, sent
+        phone.Run([.. Phone.FirstRun, "tap 1", "tap \"RateThisApp\"", "tap \"Needs Work\"", "type 1 Pipe markers need metric sizes",
+            "type 2 me@example.com", "tap 4", "wait 2000"]);
+
+        var sent = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Assert.Single(Directory.GetFiles(feedback))));
+        Assert.Equal("Pipe markers need metric sizes", (string)sent["Message"]);
+        Assert.Equal("me@example.com", (string)sent["Email"]);
+    }
 }
