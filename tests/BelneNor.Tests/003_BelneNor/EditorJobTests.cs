@@ -14,12 +14,12 @@ public class EditorJobTests
 {
     /// <summary>A fresh phone's first start up to the home page (policy, no printer, all presets), then the Blank app;
     /// its first-time hint opens the add menu.</summary>
-    static readonly string[] BlankEditorWithAddMenu =
+    internal static readonly string[] BlankEditorWithAddMenu =
     [
         .. Phone.FirstRunAllPresets, "tap 5", "wait 2000", "tap 18", "wait 500",
     ];
 
-    static Phone PhoneThatHasSeenTheInputTypesHints()
+    internal static Phone PhoneThatHasSeenTheInputTypesHints()
     {
         var phone = new Phone();
         var preferences = Path.Combine(phone.Settings["BELNENOR_ANDROID_DATA"], "shared_prefs");
@@ -30,7 +30,7 @@ public class EditorJobTests
     }
 
     /// <summary>The dark pixels of a PNG inside a rectangle.</summary>
-    static int Dark(string png, SKRectI area)
+    internal static int Dark(string png, SKRectI area)
     {
         using var bitmap = SKBitmap.Decode(png);
         var count = 0;
