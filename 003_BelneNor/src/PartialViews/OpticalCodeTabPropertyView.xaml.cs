@@ -188,10 +188,10 @@ public partial class OpticalCodeTabPropertyView : ContentView
             _symbology = _elmLiteSymbology;
         }
 
-        // Exactly one entry must match the saved barcode type; if the saved type is absent from
-        // the active list (for example a type outside the three ELM Lite entries), Single throws
-        // and the view cannot be built.
-        _symbology.Single(b => b.BarcodeType == defaultBarcodeType).IsDefault = true;
+        // The entry of the saved barcode type is marked as the default; a saved type absent from
+        // the active list (QR or Aztec from the add menu, a type outside the three ELM Lite
+        // entries) marks none.
+        _symbology.SingleOrDefault(b => b.BarcodeType == defaultBarcodeType)?.IsDefault = true;
 
         // Each ratio becomes display text such as "2.25:1"; the Ratio setter strips ":1" and
         // parses the number back, so both sides must keep this format.
@@ -207,11 +207,11 @@ public partial class OpticalCodeTabPropertyView : ContentView
 
         // Prepopulate picker boxes with the values of the currently selected label
         int barcodeListIndex = SelectionPropertiesInstance.BarcodeProperties.BarcodeType is null? -1
-            : SymbologyPickerList.IndexOf(SymbologyPickerList.Single(c =>
+            : SymbologyPickerList.IndexOf(SymbologyPickerList.SingleOrDefault(c =>
                 c.BarcodeType == SelectionPropertiesInstance.BarcodeProperties.BarcodeType.Value));
 
-        // With no barcode type on the selection, every Show flag stays false and the pickers
-        // remain empty.
+        // With no barcode type on the selection, or one the list does not hold, every Show flag
+        // stays false and the pickers remain empty.
         if (barcodeListIndex == -1) return; //no barcode found, return
 
         // Setting the index raises the Barcode setter once; _firstTimeRun swallows that call so

@@ -58,7 +58,8 @@ namespace PE.BarcodeLibrary.Phase2Renderers
             // This must run before AdjustFontSize, which reads the cached model for UPC types.
             UpdateBarcodeModel(barcodeObject);
             var checkDigitAlgorithm = barcodeObject.CheckDigitAlgorithm;
-            var hriLocation = barcodeObject.HumanReadableLocation;
+            // Types drawn without human readable text (BarcodeTypesInfo: QR, Data Matrix) are laid out without it.
+            var hriLocation = barcodeObject.BarcodeType.IsRenderHumanReadableText() ? barcodeObject.HumanReadableLocation : PositionPoint.None;
             var data = barcodeObject.Value;
 
             var maskString = barcodeObject.Template;
@@ -199,7 +200,7 @@ namespace PE.BarcodeLibrary.Phase2Renderers
             }
 
             var checkDigitAlgorithm = barcodeObject.CheckDigitAlgorithm;
-            var hriLocation = barcodeObject.HumanReadableLocation;
+            var hriLocation = barcodeObject.BarcodeType.IsRenderHumanReadableText() ? barcodeObject.HumanReadableLocation : PositionPoint.None;
             var data = barcodeObject.Value;
             var maskString = barcodeObject.Template;
             if (maskString == string.Empty)

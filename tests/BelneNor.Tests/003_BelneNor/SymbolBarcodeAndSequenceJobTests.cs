@@ -1,5 +1,7 @@
 using BelneNor.Tests.Full;
+using SkiaSharp;
 using Xunit;
+using ZXing;
 using static BelneNor.Tests.App.EditorJobTests;
 
 namespace BelneNor.Tests.App;
@@ -23,5 +25,42 @@ public class SymbolBarcodeAndSequenceJobTests
         Assert.DoesNotContain("ImageShape", Phone.Screen(output, "wait 1400"));
         Assert.Contains("ImageShape drawn 68x68", Phone.Screen(output, "wait 1300"));
         Assert.Contains("ImageShape drawn 115x115", Phone.LastScreen(output));
+    }
+
+    /// <summary>The two-dimensional code a PNG shows, read with ZXing (dark pixels on white, a quiet zone around).</summary>
+    static string Read(string png)
+    {
+        using var bitmap = SKBitmap.Decode(png);
+        int q = 40, w = bitmap.Width + 2 * q, h = bitmap.Height + 2 * q;
+        var pixels = Enumerable.Repeat((byte)255, w * h).ToArray();
+        for (var y = 0; y < bitmap.Height; y++)
+            for (var x = 0; x < bitmap.Width; x++)
+                if (bitmap.GetPixel(x, y) is { Alpha: > 128 } c && c.Red + c.Green + c.Blue < 200)
+                    pixels[(y + q) * w + x + q] = 0;
+        var source = new RGBLuminanceSource(pixels, w, h, RGBLuminanceSource.BitmapFormat.Gray8);
+        return new MultiFormatReader().decode(new BinaryBitmap(new ZXing.Common.HybridBinarizer(source)),
+            new Dictionary<DecodeHintType, object> { { DecodeHintType.TRY_HARDER, true } })?.Text;
+    }
+
+    [Fact]
+    public void A_qr_code_of_a_url_and_a_data_matrix_draw_their_modules_and_open_their_drawer_as_a_code_128_after_them_does()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+        var (qr, dataMatrix) = (Path.Combine(phone.Folder, "qr.png"), Path.Combine(phone.Folder, "dm.png"));
+
+        // the barcode list's items after its header: Data Matrix the 11th, Code 128 the 7th
+        var output = phone.Run([.. BlankEditorWithAddMenu, "tap 21", "wait", "tap 43", "wait 1500",
+            "type \"EditorEx\" https://example.com/belnenor", "wait 1500", $"png 15 {qr}", "tap \"Ignore\"", "wait",
+            "tap \"fab_add.png\"", "wait 1000", "tap \"Barcode\"", "wait", "tap 30", "wait 1500",
+            "type \"EditorEx\" DM-0042 BELNENOR", "wait 1500", $"png 16 {dataMatrix}", "tap \"Ignore\"", "wait",
+            "tap \"fab_add.png\"", "wait 1000", "tap \"Barcode\"", "wait", "tap 27", "wait 1500"]);
+
+        Assert.DoesNotContain("ShowBottomSlideViewCommand", output);
+        // the square of modules alone, no text beside it
+        Assert.Contains("BarcodeShape drawn 145x145", Phone.Screen(output, $"png 15 {qr}"));
+        Assert.Contains("OpticalCodePropertyView_OpticalCodeTab", Phone.Screen(output, $"png 15 {qr}"));
+        Assert.Equal("https://example.com/belnenor", Read(qr));
+        Assert.Equal("DM-0042 BELNENOR", Read(dataMatrix));
+        Assert.Contains("\"BarcodeProperties_BarcodeType_Code128 Default\"", Phone.LastScreen(output));
     }
 }
