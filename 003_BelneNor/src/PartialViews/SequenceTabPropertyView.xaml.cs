@@ -114,11 +114,9 @@ public partial class SequenceTabPropertyView : BaseContentView
 
     private void OnStartValueTapped()
     {
-        // Number, LetterAndNumber and NumberAndLetter get the numeric keyboard. Every other type
+        // Numeric gets the numeric keyboard. Every other type (letters, letters and digits, hex)
         // uses the default keyboard so letters can be typed.
-        bool doUseNumericOnlyKeyboard = SequenceElementViewModel.SequenceType == BaseSequenceType.Numeric ||
-                                        SequenceElementViewModel.SequenceType == BaseSequenceType.AlphaNumeric ||
-                                        SequenceElementViewModel.SequenceType == BaseSequenceType.AlphaNumeric;
+        bool doUseNumericOnlyKeyboard = SequenceElementViewModel.SequenceType == BaseSequenceType.Numeric;
         
         var entryInputViewModel = new EntryInputViewModel("SequenceTabPropertyView_StartValue".Localize(), SequenceElementViewModel.StartValue,
             entryText =>
@@ -149,9 +147,7 @@ public partial class SequenceTabPropertyView : BaseContentView
 
     private void OnEndValueTapped()
     {
-        bool doUseNumericOnlyKeyboard = SequenceElementViewModel.SequenceType == BaseSequenceType.Numeric ||
-                                        SequenceElementViewModel.SequenceType == BaseSequenceType.AlphaNumeric ||
-                                        SequenceElementViewModel.SequenceType == BaseSequenceType.AlphaNumeric;
+        bool doUseNumericOnlyKeyboard = SequenceElementViewModel.SequenceType == BaseSequenceType.Numeric;
         
         var entryInputViewModel = new EntryInputViewModel("SequenceTabPropertyView_EndValue".Localize(), SequenceElementViewModel.EndValue,
             entryText =>

@@ -63,4 +63,16 @@ public class SymbolBarcodeAndSequenceJobTests
         Assert.Equal("DM-0042 BELNENOR", Read(dataMatrix));
         Assert.Contains("\"BarcodeProperties_BarcodeType_Code128 Default\"", Phone.LastScreen(output));
     }
+
+    [Fact]
+    public void An_alphanumeric_sequence_from_K8_over_4_labels_counts_K8_K9_KA_KB()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+
+        var output = phone.Run([.. BlankEditorWithAddMenu, "tap 39", "wait 1500", "tap 19", "wait 1500", "pick 31 2", "wait",
+            "tap 33", "wait", "type 1 K8", "wait", "tap 37", "wait", "type 1 4", "wait", "tap 27", "wait 2000", "tap 6", "wait", "tap 6", "wait"]);
+
+        Assert.Contains("Label \"K8, K9, KA, KB\"", Phone.Screen(output, "type 1 4"));
+        Assert.Equal(4, Phone.LastScreen(output).Split("PreviewLabelView").Length - 1);
+    }
 }
