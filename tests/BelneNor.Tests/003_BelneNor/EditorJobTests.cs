@@ -14,12 +14,12 @@ public class EditorJobTests
 {
     /// <summary>A fresh phone's first start up to the home page (policy, no printer, all presets), then the Blank app;
     /// its first-time hint opens the add menu.</summary>
-    static readonly string[] BlankEditorWithAddMenu =
+    internal static readonly string[] BlankEditorWithAddMenu =
     [
         .. Phone.FirstRunAllPresets, "tap 5", "wait 2000", "tap 18", "wait 500",
     ];
 
-    static Phone PhoneThatHasSeenTheInputTypesHints()
+    internal static Phone PhoneThatHasSeenTheInputTypesHints()
     {
         var phone = new Phone();
         var preferences = Path.Combine(phone.Settings["BELNENOR_ANDROID_DATA"], "shared_prefs");
@@ -30,7 +30,7 @@ public class EditorJobTests
     }
 
     /// <summary>The dark pixels of a PNG inside a rectangle.</summary>
-    static int Dark(string png, SKRectI area)
+    internal static int Dark(string png, SKRectI area)
     {
         using var bitmap = SKBitmap.Decode(png);
         var count = 0;
@@ -39,6 +39,30 @@ public class EditorJobTests
                 if (bitmap.GetPixel(x, y) is { Alpha: > 128 } c && c.Red + c.Green + c.Blue < 200)
                     count++;
         return count;
+    }
+
+    [Fact]
+    public void A_photo_picked_from_Photos_is_placed_on_the_label_in_black_and_white()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+        var photo = Path.Combine(phone.Folder, "photo.png");
+        var label = Path.Combine(phone.Folder, "label.png");
+        using (var bitmap = new SKBitmap(300, 200))
+        using (var canvas = new SKCanvas(bitmap))
+        {
+            canvas.Clear(SKColors.White);
+            canvas.DrawRect(0, 100, 300, 100, new SKPaint { Color = new SKColor(40, 40, 160) }); // a dark blue lower half
+            File.WriteAllBytes(photo, bitmap.Encode(SKEncodedImageFormat.Png, 100).ToArray());
+        }
+        phone.Settings["BELNENOR_ANDROID_PICK"] = photo;
+
+        // the add menu's Image, its location page's Photos
+        var output = phone.Run([.. BlankEditorWithAddMenu, "tap 28", "wait", "tap 6", "wait 3000", $"png 15 {label}"]);
+
+        Assert.Contains("I/Picker: picked " + photo, output);
+        Assert.Contains("ImageShape drawn 173x115", Phone.Screen(output, $"png 15 {label}"));
+        Assert.Equal(0, Dark(label, new SKRectI(30, 30, 430, 140)));
+        Assert.True(Dark(label, new SKRectI(30, 170, 430, 290)) > 40000, "the photo's dark half");
     }
 
     [Fact]

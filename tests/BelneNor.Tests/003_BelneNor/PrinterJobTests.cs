@@ -80,6 +80,26 @@ public class PrinterJobTests
     }
 
     [Fact]
+    public void A_bmp_printer_typed_by_its_address_is_reached_at_its_status_port_and_an_address_where_none_answers_is_refused()
+    {
+        using var scope = new StandInPrinterScope("BMP51(53)", 9101);
+        scope.Printer.SetByName("Substrate Part Number", "M-51-427");
+        using var phone = new Phone();
+
+        var output = phone.Run("wait 3000", "tap \"LicensePage_Accept\"", "wait 3000", "tap \"BMP51(53)\"", "wait 1000", "tap \"WIFI\"", "wait 1000",
+            "tap \"PrinterSetup_Next\"", "wait 1000", "tap \"PrinterSetup_Next\"", "wait 1000", "tap \"PrinterSetup_Next\"", "wait 2000",
+            "tap \"WifiSetup_AddressManually\"", "wait 500", "type \"EntryEx\" 127.0.0.2", "wait 3000", "show", "tap \"OK\"", "wait 500",
+            "tap \"WifiSetup_AddressManually\"", "wait 500", "type \"EntryEx\" 127.0.0.1", "wait 3000", "tap \"PrinterSetup_Done\"", "wait 3000",
+            "tap \"toolbar menu\"", "tap \"SettingsPage_Printers\"", "wait 2000", "tap \"127.0.0.1\"", "wait 3000");
+
+        Assert.Contains("\"WifiSetup_ManualIPFailed\"", Phone.Screen(output, "show"));
+        var status = Phone.LastScreen(output);
+        Assert.StartsWith("--- BelneNor.Pages.PrinterStatusPage \"127.0.0.1\"", status);
+        Assert.Contains("\"Connected\"", status);
+        Assert.Contains("\"M-51-427\"", status);
+    }
+
+    [Fact]
     public void Two_labels_printed_from_the_editor_with_two_copies_cut_after_each_label_reach_the_printer_as_four_pages_and_the_queue_shows_the_job_done()
     {
         using var scope = new StandInPrinterScope();
@@ -122,6 +142,26 @@ public class PrinterJobTests
         Assert.Contains("ListView 1 items", queue);
         Assert.Contains("\"4 pages\"", queue);
         Assert.Contains("\"Complete\"", queue);
+    }
+
+    [Fact]
+    public void A_printer_keeping_analytics_has_its_analytics_folder_read_connects_prints_and_its_about_page_shows_the_job_done()
+    {
+        using var scope = new StandInPrinterScope();
+        LoadSupply(scope.Printer);
+        scope.Printer.SetByName("Firmware Version", "2.4.17");
+        using var phone = PhoneFindingThePrinter();
+
+        var output = phone.Run([.. SetUpWifiPrinter, .. Done, .. BlankLabelWithText, "tap \"BoxView\"", "wait 1000",
+            "tap \"PrinterStatusIcon\"", "wait 2000", "tap \"EditorPage_Print\"", "wait 3000",
+            "tap \"PrinterStatusIcon\"", "wait 1000", "tap \"PrinterStatus_About\"", "wait 2000"]);
+
+        Assert.Contains(scope.Printer.Requests, r => r.Contains("DirectoryBrowseRequest"));
+        Assert.True(scope.Printer.WaitForJobs(1, TimeSpan.FromSeconds(5)), output);
+        var about = Phone.LastScreen(output);
+        Assert.StartsWith("--- BelneNor.Pages.PrinterStatusAboutPage", about);
+        Assert.Matches("\"PrinterStatus_JobsInQueue\"\\s+Label \"0\"", about);
+        Assert.Contains("\"2.4.17\"", about);
     }
 
     [Fact]

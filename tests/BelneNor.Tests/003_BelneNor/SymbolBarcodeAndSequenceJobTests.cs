@@ -1,0 +1,78 @@
+using BelneNor.Tests.Full;
+using SkiaSharp;
+using Xunit;
+using ZXing;
+using static BelneNor.Tests.App.EditorJobTests;
+
+namespace BelneNor.Tests.App;
+
+/// <summary>
+/// The editor's symbol, two-dimensional barcode and alphanumeric sequence jobs (issue 26) through the program as it
+/// starts, on a fresh phone whose user has seen the input types hints.
+/// </summary>
+[Collection("Android host")]
+public class SymbolBarcodeAndSequenceJobTests
+{
+    [Fact]
+    public void A_symbol_found_by_a_keyword_is_placed_on_the_label_and_a_search_matching_nothing_lists_none()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+
+        var output = phone.Run([.. BlankEditorWithAddMenu, "tap 24", "wait 2000", "tap 18", "wait",
+            "type 18 zebra", "wait 1400", "type 18 helmet", "wait 1300", "tap 19", "wait 1200"]);
+
+        Assert.DoesNotContain("AddSvgCommand", output);
+        Assert.DoesNotContain("ImageShape", Phone.Screen(output, "wait 1400"));
+        Assert.Contains("ImageShape drawn 68x68", Phone.Screen(output, "wait 1300"));
+        Assert.Contains("ImageShape drawn 115x115", Phone.LastScreen(output));
+    }
+
+    /// <summary>The two-dimensional code a PNG shows, read with ZXing (dark pixels on white, a quiet zone around).</summary>
+    static string Read(string png)
+    {
+        using var bitmap = SKBitmap.Decode(png);
+        int q = 40, w = bitmap.Width + 2 * q, h = bitmap.Height + 2 * q;
+        var pixels = Enumerable.Repeat((byte)255, w * h).ToArray();
+        for (var y = 0; y < bitmap.Height; y++)
+            for (var x = 0; x < bitmap.Width; x++)
+                if (bitmap.GetPixel(x, y) is { Alpha: > 128 } c && c.Red + c.Green + c.Blue < 200)
+                    pixels[(y + q) * w + x + q] = 0;
+        var source = new RGBLuminanceSource(pixels, w, h, RGBLuminanceSource.BitmapFormat.Gray8);
+        return new MultiFormatReader().decode(new BinaryBitmap(new ZXing.Common.HybridBinarizer(source)),
+            new Dictionary<DecodeHintType, object> { { DecodeHintType.TRY_HARDER, true } })?.Text;
+    }
+
+    [Fact]
+    public void A_qr_code_of_a_url_and_a_data_matrix_draw_their_modules_and_open_their_drawer_as_a_code_128_after_them_does()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+        var (qr, dataMatrix) = (Path.Combine(phone.Folder, "qr.png"), Path.Combine(phone.Folder, "dm.png"));
+
+        // the barcode list's items after its header: Data Matrix the 11th, Code 128 the 7th
+        var output = phone.Run([.. BlankEditorWithAddMenu, "tap 21", "wait", "tap 43", "wait 1500",
+            "type \"EditorEx\" https://example.com/belnenor", "wait 1500", $"png 15 {qr}", "tap \"Ignore\"", "wait",
+            "tap \"fab_add.png\"", "wait 1000", "tap \"Barcode\"", "wait", "tap 30", "wait 1500",
+            "type \"EditorEx\" DM-0042 BELNENOR", "wait 1500", $"png 16 {dataMatrix}", "tap \"Ignore\"", "wait",
+            "tap \"fab_add.png\"", "wait 1000", "tap \"Barcode\"", "wait", "tap 27", "wait 1500"]);
+
+        Assert.DoesNotContain("ShowBottomSlideViewCommand", output);
+        // the square of modules alone, no text beside it
+        Assert.Contains("BarcodeShape drawn 145x145", Phone.Screen(output, $"png 15 {qr}"));
+        Assert.Contains("OpticalCodePropertyView_OpticalCodeTab", Phone.Screen(output, $"png 15 {qr}"));
+        Assert.Equal("https://example.com/belnenor", Read(qr));
+        Assert.Equal("DM-0042 BELNENOR", Read(dataMatrix));
+        Assert.Contains("\"BarcodeProperties_BarcodeType_Code128 Default\"", Phone.LastScreen(output));
+    }
+
+    [Fact]
+    public void An_alphanumeric_sequence_from_K8_over_4_labels_counts_K8_K9_KA_KB()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+
+        var output = phone.Run([.. BlankEditorWithAddMenu, "tap 39", "wait 1500", "tap 19", "wait 1500", "pick 31 2", "wait",
+            "tap 33", "wait", "type 1 K8", "wait", "tap 37", "wait", "type 1 4", "wait", "tap 27", "wait 2000", "tap 6", "wait", "tap 6", "wait"]);
+
+        Assert.Contains("Label \"K8, K9, KA, KB\"", Phone.Screen(output, "type 1 4"));
+        Assert.Equal(4, Phone.LastScreen(output).Split("PreviewLabelView").Length - 1);
+    }
+}
