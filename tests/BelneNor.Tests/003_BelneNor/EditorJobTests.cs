@@ -79,7 +79,7 @@ public class EditorJobTests
             .. BlankEditorWithAddMenu[9..], "tap 18", "wait", "type 29 Fonts 1", "wait", "tap 40", "wait", "show", "tap 32", "wait"]);
 
         Assert.Contains("\"Unable to open file\"", Phone.Screen(output, "wait 1500", 3));
-        Assert.Contains("\"CSVImportTitle\"", Phone.Screen(output, "wait 1500", 4));
+        Assert.Contains("\"File imported\"", Phone.Screen(output, "wait 1500", 4));
         Assert.True(File.Exists(Path.Combine(phone.UserFiles, "fonts", "LabelSerif.ttf")));
         Assert.Contains("StyledLabel \"DejaVu Serif\"", Phone.Screen(output, "show"));
         Assert.Contains("Label \"DejaVu Serif\"", Phone.LastScreen(output));
@@ -95,10 +95,10 @@ public class EditorJobTests
             "tap 21", "wait", "tap 25", "wait 1500", "pick 35 17", "wait", "type 29 590123412345", "wait 1000", $"png 14 {ean}",
             "type 29 12AB", "wait 1000"]);
 
-        Assert.Contains("\"BarcodeProperties_BarcodeType_EAN13\"", Phone.Screen(output, $"png 14 {ean}"));
-        Assert.DoesNotContain("InvalidBarcodeValue_Error", Phone.Screen(output, $"png 14 {ean}"));
+        Assert.Contains("\"EAN-13\"", Phone.Screen(output, $"png 14 {ean}"));
+        Assert.DoesNotContain("The barcode value is not valid.", Phone.Screen(output, $"png 14 {ean}"));
         Assert.True(Dark(ean, new SKRectI(0, 0, 630, 120)) > 5000, "the bars");
-        Assert.Contains("\"InvalidBarcodeValue_Error\"", Phone.LastScreen(output));
+        Assert.Contains("\"The barcode value is not valid.\"", Phone.LastScreen(output));
     }
 
     [Fact]
@@ -116,7 +116,7 @@ public class EditorJobTests
         Assert.Contains("Label \"100, 105, 110, 115\"", Phone.Screen(output, "type 1 4"));
         Assert.Equal(4, Phone.LastScreen(output).Split("PreviewLabelView").Length - 1);
         Assert.True(Dark(last, new SKRectI(0, 0, 630, 315)) > 3000, "115 drawn");
-        Assert.Contains("Label \"SequenceTabPropertyView_Hex_StartEndValueError\"", Phone.LastScreen(hex));
+        Assert.Contains("Label \"Enter hexadecimal values (0-9, A-F) for the start and end values.\"", Phone.LastScreen(hex));
     }
 
     [Fact]
@@ -138,7 +138,7 @@ public class EditorJobTests
 
         Assert.Contains("Label \"101, 102, 103\"", Phone.Screen(csv, "pick 36 Room"));
         Assert.Equal(3, Phone.LastScreen(csv).Split("PreviewLabelView").Length - 1);
-        Assert.Contains("\"Error_CsvFileError\"", Phone.Screen(excel, "wait 2000", 2));
+        Assert.Contains("\"The CSV file could not be read.\"", Phone.Screen(excel, "wait 2000", 2));
         Assert.Contains("Label \"CBL-001, CBL-002, CBL-003, CBL-004\"", Phone.Screen(excel, "wait 2000", 3));
         Assert.Equal(4, Phone.LastScreen(excel).Split("PreviewLabelView").Length - 1);
     }

@@ -17,7 +17,7 @@ public class HelperRulesTests
     }
 
     [Theory]
-    [InlineData("\t", "SpreadsheetDelimiter_Tab")]
+    [InlineData("\t", "Tab")]
     [InlineData(";", ";")]
     [InlineData(null, "")]
     public void UnprintableStringConverter_ShowsATabByName_AndReadsTheNameBack(string value, string shown)

@@ -22,12 +22,12 @@ public class HomeAndSettingsJobTests
         Assert.Contains("I/PermissionController: request", output);
         Assert.StartsWith("--- BelneNor.Pages.PolicyAcceptPage", Phone.LastScreen(Phone.Screen(output, "wait 1500")));
         Assert.StartsWith("--- BelneNor.Pages.PrinterSetupPage", Phone.LastScreen(Phone.Screen(output, "wait 3000")));
-        Assert.Contains("\"PrinterSetupPage_UseWithoutPrinterTitle\"", Phone.Screen(output, "tap 1", 2));
-        Assert.StartsWith("--- BelneNor.Pages.PresetCategoryIconsPage \"Preset_Setup\"", Phone.LastScreen(Phone.Screen(output, "wait 500")));
+        Assert.Contains("\"Use without a printer?\"", Phone.Screen(output, "tap 1", 2));
+        Assert.StartsWith("--- BelneNor.Pages.PresetCategoryIconsPage \"Set up presets\"", Phone.LastScreen(Phone.Screen(output, "wait 500")));
         var home = Phone.LastScreen(output);
         Assert.StartsWith("--- BelneNor.Pages.HomePage", home);
-        Assert.Contains("\"App_Vial\"", home);
-        Assert.DoesNotContain("\"App_CableFlag\"", home);
+        Assert.Contains("\"Vial\"", home);
+        Assert.DoesNotContain("\"Cable flag\"", home);
     }
 
     [Fact]
@@ -78,8 +78,8 @@ public class HomeAndSettingsJobTests
             "tap 1", "wait 800", "tap 12", "wait 1200", "tap 8", "wait 1000", "show", "tap 9", "wait 1000", "show",
             "tap 8", "tap 11", "wait 1000", "show", "tap 27", "wait 1500"]);
 
-        Assert.Contains("\"CustomParts_ErrorReadingCustomPartsFile\"", Phone.Screen(output, "wait 1000"));
-        Assert.Contains("\"SaveLabelView_Overwrite\"", Phone.Screen(output, "type 1 SHELF-50x20"));
+        Assert.Contains("\"The custom supply file could not be read.\"", Phone.Screen(output, "wait 1000"));
+        Assert.Contains("\"The name SHELF-50x20 is already in use.\"", Phone.Screen(output, "type 1 SHELF-50x20"));
         var renamed = Phone.Screen(output, "type 1 BIN-40x15");
         Assert.Contains("\"BIN-40x15\"", renamed);
         Assert.Contains("\"SHELF-50x20\"", renamed);
@@ -112,7 +112,7 @@ public class HomeAndSettingsJobTests
         var output = phone.Run("wait 1500", "tap 1", "wait 300", "tap 13", "wait 800", "show");
 
         var languages = Phone.LastScreen(output);
-        Assert.StartsWith("--- BelneNor.Pages.Settings.SettingsDetailPage \"SettingsPage_Language\"", languages);
+        Assert.StartsWith("--- BelneNor.Pages.Settings.SettingsDetailPage \"Language\"", languages);
         Assert.Matches("ic_check_black_24dp.png\\s+StyledLabel \"Deutsch\"", languages);
         Assert.DoesNotMatch("ic_check_black_24dp.png\\s+StyledLabel \"English\"", languages);
     }
@@ -153,7 +153,7 @@ public class HomeAndSettingsJobTests
 
         var prompt = Phone.LastScreen(Phone.Screen(output, "show", 9));
         Assert.StartsWith("--- BelneNor.Pages.PromptForReviewAndFeedbackPage", prompt);
-        Assert.Contains("\"UserReview_Over100LabelsPrinted\"", prompt);
+        Assert.Contains("\"You have printed over 100 labels.\"", prompt);
         Assert.Contains("I/ActivityManager: START android.intent.action.VIEW https://play.google.com/store/apps/details?id=com.example.labelsapp", output);
     }
 }

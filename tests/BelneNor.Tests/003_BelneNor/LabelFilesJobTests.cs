@@ -23,23 +23,23 @@ public class LabelFilesJobTests
 
         var output = phone.Run([.. Phone.FirstRun,
             // a blank label with a text and a circle, saved: "Rack:1" is refused, "Rack1" taken
-            "tap \"App_Blank\"", "tap \"fab_add\"", "tap \"Text\"", "wait \"TextPropertyView_ValueLabel\"", "tap \"fab_add\"", "tap \"Shape\"",
-            "tap \"ic_circle\"", "tap \"ic_more_vert_white\"", "tap \"EditorPage_SaveFile\"", "wait \"SaveLabelPopup\"",
-            "type \"NewLabelFilename 1.BWS\" Rack:1", "tap \"OK\"", "wait 300", "type \"Rack:1\" Rack1", "tap \"OK\"", "tap \"CloseTemplateView_GotIt\"",
+            "tap \"Blank\"", "tap \"fab_add\"", "tap \"Text\"", "wait \"Value\"", "tap \"fab_add\"", "tap \"Shape\"",
+            "tap \"ic_circle\"", "tap \"ic_more_vert_white\"", "tap \"Save file\"", "wait \"SaveLabelPopup\"",
+            "type \"New label 1.BWS\" Rack:1", "tap \"OK\"", "wait 300", "type \"Rack:1\" Rack1", "tap \"OK\"", "tap \"Got it\"",
             // opened from the recent files, saved as Rack1copy
-            "tap \"baseline_home\"", "wait \"HomePage_Today\"", "tap \"Rack1.BWS\"", "tap \"ic_more_vert_white\"", "tap \"EditorPage_SaveFileAs\"",
-            "wait \"SaveLabelPopup\"", "type \"Rack1.BWS\" Rack1copy", "tap \"OK\"", "tap \"CloseTemplateView_GotIt\"", "tap \"baseline_home\"",
+            "tap \"baseline_home\"", "wait \"Recent files\"", "tap \"Rack1.BWS\"", "tap \"ic_more_vert_white\"", "tap \"Save file as\"",
+            "wait \"SaveLabelPopup\"", "type \"Rack1.BWS\" Rack1copy", "tap \"OK\"", "tap \"Got it\"", "tap \"baseline_home\"",
             // Rack1copy (the first recent file) renamed: Rack1 is taken, Rack2 is not; Rack2 duplicated, shared (the second), its copy deleted
-            "wait \"HomePage_Today\"", "tap 13", "tap \"FileOptions_Rename\"", "wait \"SaveLabelPopup\"", "type \"Rack1copy.BWS\" Rack1", "tap \"OK\"",
-            "wait \"SaveLabelView_Overwrite\"", "tap \"OK\"", "type \"Rack1\" Rack2", "tap \"OK\"",
-            "wait \"Rack2.BWS\"", "tap 13", "tap \"FileOptions_Duplicate\"", "wait \"Rack2 - Copy.BWS\"", "tap 15", "tap \"FileOptions_Share\"",
-            "tap 13", "tap \"FileOptions_Delete\"", "tap \"DeleteFileView_Delete\"",
+            "wait \"Recent files\"", "tap 13", "tap \"Rename\"", "wait \"SaveLabelPopup\"", "type \"Rack1copy.BWS\" Rack1", "tap \"OK\"",
+            "wait \"is already in use\"", "tap \"OK\"", "type \"Rack1\" Rack2", "tap \"OK\"",
+            "wait \"Rack2.BWS\"", "tap 13", "tap \"Duplicate\"", "wait \"Rack2 - Copy.BWS\"", "tap 15", "tap \"Share\"",
+            "tap 13", "tap \"Delete\"", "tap \"Delete\"",
             // Rack1 opened from the open-label view
             "tap \"ic_folder_white\"", "tap \"menu_btn_open\"", "tap \"Rack1.BWS\"", "wait \"EditorPage\""]);
 
         // the name with a colon stayed in the name popup through OK and after
         Assert.Equal(3, Regex.Matches(output, @"\[1\] Entry ""Rack:1""").Count);
-        Assert.Contains("\"SaveLabelView_Overwrite\"", output);
+        Assert.Contains("\"The name Rack1.BWS is already in use.\"", output);
         Assert.Matches(@"I/ShareSheet: shared \S+/cache/Rack2\.BWS", output);
         Assert.Equal(["Rack1.BWS", "Rack2.BWS"], Directory.GetFiles(userFiles).Select(Path.GetFileName).Order());
         // Rack2 was written by the editor from Rack1 as it opened again: the same objects
@@ -72,17 +72,17 @@ public class LabelFilesJobTests
         phone.Settings["CLOUD_FILE_SERVICE_FOLDER"] = cloud;
 
         // a label of the phone's own put in the cloud folder
-        phone.Run([.. Phone.FirstRun, "tap \"App_Blank\"", "tap \"ic_more_vert_white\"", "tap \"EditorPage_SaveFileAs\"", "wait \"SaveLabelPopup\"",
-            "type \"NewLabelFilename 1.BWS\" Panel7", "tap \"OK\"", "wait \"SaveFile_YourChangesHaveBeenSavedTitle\""]);
+        phone.Run([.. Phone.FirstRun, "tap \"Blank\"", "tap \"ic_more_vert_white\"", "tap \"Save file as\"", "wait \"SaveLabelPopup\"",
+            "type \"New label 1.BWS\" Panel7", "tap \"OK\"", "wait \"Changes saved\""]);
         File.Copy(Path.Combine(phone.UserFiles, "Panel7.BWS"), Path.Combine(cloud, "Site-A", "Racks", "Panel7.bws"));
         File.Delete(Path.Combine(phone.UserFiles, "Panel7.BWS"));
 
-        var output = phone.Run("tap \"ic_folder_white\"", "wait \"LocationPage_OpenFrom\"", "show",
+        var output = phone.Run("tap \"ic_folder_white\"", "wait \"Open from\"", "show",
             // Dropbox: signed in, Site-A: the broken label refused (back to the locations), then Site-A/Racks/Panel7.bws opened
             "tap \"menu_btn_dropbox\"", "tap \"Site-A\"", "tap \"Broken.bws\"", "tap \"OK\"",
             "tap \"menu_btn_dropbox\"", "tap \"Site-A\"", "tap \"Racks\"", "tap \"Panel7.bws\"",
             // home, signed out from the settings' cloud page, then Dropbox again
-            "tap \"baseline_home\"", "tap \"toolbar menu\"", "tap \"SettingsPage_Cloud\"", "tap \"Dropbox\"", "tap \"ic_folder_white\"",
+            "tap \"baseline_home\"", "tap \"toolbar menu\"", "tap \"Cloud\"", "tap \"Dropbox\"", "tap \"ic_folder_white\"",
             "tap \"menu_btn_dropbox\"", "wait \"Site-A\"");
 
         var offered = Regex.Match(output, @"> show\n(.*?)\n> ", RegexOptions.Singleline).Groups[1].Value;
@@ -113,10 +113,10 @@ public class LabelFilesJobTests
 
         var output = phone.Run([.. Phone.FirstRun,
             // a spreadsheet text box on a blank label (the editor opens the file locations for its file), its file from LinkWare Live
-            "tap \"App_Blank\"", "tap \"fab_add\"", "tap \"Spreadsheet\"", "tap \"NewObjectView_TextBox\"", "tap \"menu_btn_fluke\"",
+            "tap \"Blank\"", "tap \"fab_add\"", "tap \"Spreadsheet\"", "tap \"Text box\"", "tap \"menu_btn_fluke\"",
             // a wrong password first
-            "type \"FlukeLinkWareAuthPage_EmailAddressPrompt\" tech@example.com", "type \"FlukeLinkWareAuthPage_PasswordPrompt\" wrong",
-            "tap \"FlukeLinkWareAuthPage_Login\"", "tap \"OK\"", "type \"FlukeLinkWareAuthPage_PasswordPrompt\" Secret-42", "tap \"FlukeLinkWareAuthPage_Login\"",
+            "type \"Email address\" tech@example.com", "type \"Password\" wrong",
+            "tap \"Log in\"", "tap \"OK\"", "type \"Password\" Secret-42", "tap \"Log in\"",
             // Acme Networks, Building 1, Cat 6A Permanent Link, A001 to A004; its first row is no header (the first switch)
             "tap \"Acme Networks\"", "tap \"Building 1\"", "tap \"Cat 6A Permanent Link\"", "tap \"A001 to A004\"", "wait \"A001 to A004.csv\"",
             "toggle \"Switch on\"", "wait \"A001, A002, A003, A004\""]);

@@ -35,7 +35,7 @@ public class PipemarkerAndSafetyJobTests
             "tap 7", "tap 6", "tap 8", "tap 20", "wait 1000", "tap 1", "wait 500",
             "tap 2", "tap 13", "type 1 Plant pipes", "tap 3", "wait 1000"));
 
-        Assert.Contains("Label \"Pipemarker_NoMatchesFound\"", output);
+        Assert.Contains("Label \"No matches found\"", output);
         Assert.Contains("Entry \"hydrochloric\"\n  CollectionView 1 items", output); // each content listed once
         var file = Saved(phone, "Plant pipes.BWS");
         Assert.Contains("\"FirstLegendLine\":\"HYDROCHLORIC ACID\",\"SecondLegendLine\":\"TO TANK 4\"", file);
@@ -67,8 +67,8 @@ public class PipemarkerAndSafetyJobTests
     }
 
     /// <summary>The printer stand-in set up on the first run, with the supply given loaded; the maintenance presets chosen.</summary>
-    static string[] PrintingOn(params string[] commands) => [.. PrinterJobTests.SetUpWifiPrinter, "tap \"PrinterSetup_Done\"", "wait 3000",
-        "tap \"MaintenanceMechanical_Presets\"", "tap \"Preset_StartLabeling\"", "wait 1000", "tap \"FirstTimeCapsLock_GotIt\"", .. commands];
+    static string[] PrintingOn(params string[] commands) => [.. PrinterJobTests.SetUpWifiPrinter, "tap \"Done\"", "wait 3000",
+        "tap \"Maintenance and mechanical\"", "tap \"Start labeling\"", "wait 1000", "tap \"Got it\"", .. commands];
 
     /// <summary>The printed job's header and its pages.</summary>
     static (JsonElement Header, List<JsonElement> Pages) Printed(StandInPrinterScope scope, string output)
@@ -88,8 +88,8 @@ public class PipemarkerAndSafetyJobTests
         using var phone = PrinterJobTests.PhoneFindingThePrinter();
 
         // hydrochloric acid on a 2 1/2 - 6 in pipe, 2 copies, printed from the marker's editor
-        var output = phone.Run(PrintingOn("tap \"App_PipeMarker\"", "wait 2000", "tap 7", "wait 1000", "type 7 hydrochloric", "tap 8", "tap \"fab_edit\"",
-            "wait 1000", "tap \"Pipemarker_PipeSize_2_5To6_mm\"", "wait 1000", "tap 17", "tap \"ic_print_white_24dp\"", "wait 4000"));
+        var output = phone.Run(PrintingOn("tap \"Pipe marker\"", "wait 2000", "tap 7", "wait 1000", "type 7 hydrochloric", "tap 8", "tap \"fab_edit\"",
+            "wait 1000", "tap \"64 - 152 mm\"", "wait 1000", "tap 17", "tap \"ic_print_white_24dp\"", "wait 4000"));
 
         var (header, pages) = Printed(scope, output);
         Assert.Equal("M6C-2250-PM-OR", header.GetProperty("SubstratePart").GetString());
@@ -108,11 +108,11 @@ public class PipemarkerAndSafetyJobTests
         using var phone = PrinterJobTests.PhoneFindingThePrinter();
 
         // two text boxes beside a symbol on the left, both lines typed, printed from the safety editor
-        var output = phone.Run(PrintingOn("tap \"App_Safety\"", "wait 2000", "tap 13", "wait 500", "tap 2", "tap \"fab_edit\"", "wait 1500",
-            "tap 7", "wait 1000", "tap \"FirstTimeCapsLock_GotIt\"", "type 21 HIGH VOLTAGE", "tap 20", "wait 500",
+        var output = phone.Run(PrintingOn("tap \"Safety\"", "wait 2000", "tap 13", "wait 500", "tap 2", "tap \"fab_edit\"", "wait 1500",
+            "tap 7", "wait 1000", "tap \"Got it\"", "type 21 HIGH VOLTAGE", "tap 20", "wait 500",
             "tap 8", "wait 500", "type 21 KEEP OUT", "tap 20", "wait 500", "tap \"fab_print\"", "wait 4000"));
 
-        Assert.Contains("[PrintOptionsPage_SentToPrinter]", output);
+        Assert.Contains("[Sent to printer]", output);
         var (header, pages) = Printed(scope, output);
         Assert.Equal("M61C-2000", header.GetProperty("SubstratePart").GetString());
         var page = Assert.Single(pages);

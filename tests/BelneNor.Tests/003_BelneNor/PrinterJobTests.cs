@@ -17,16 +17,16 @@ public class PrinterJobTests
     /// model (M611), the protocol (Wi-Fi) and lists the printers found; choosing the stand-in connects it.</summary>
     internal static readonly string[] SetUpWifiPrinter =
     {
-        "wait 3000", "tap \"LicensePage_Accept\"", "wait 3000", "tap \"M611\"", "wait 1000", "tap \"WIFI\"", "wait 3000",
+        "wait 3000", "tap \"Accept\"", "wait 3000", "tap \"M611\"", "wait 1000", "tap \"WI-FI\"", "wait 3000",
         "tap \"M611-StandIn\"", "wait 3000",
     };
 
     /// <summary>The end of the first-time setup: the printer added, the presets left as they are.</summary>
-    static readonly string[] Done = { "tap \"PrinterSetup_Done\"", "wait 3000", "tap \"Preset_StartLabeling\"", "wait 3000" };
+    static readonly string[] Done = { "tap \"Done\"", "wait 3000", "tap \"Start labeling\"", "wait 3000" };
 
     /// <summary>The Blank app, and a text typed on its label (the first add opens the drawer of new objects).</summary>
-    static readonly string[] BlankLabelWithText = { "tap \"App_Blank\"", "wait 3000", "tap \"ic_add_white_24dp\"", "wait 1000", "tap \"Text\"",
-        "wait 1000", "type \"NewObject_Text\" A-101", "wait 500" };
+    static readonly string[] BlankLabelWithText = { "tap \"Blank\"", "wait 3000", "tap \"ic_add_white_24dp\"", "wait 1000", "tap \"Text\"",
+        "wait 1000", "type \"Text\" A-101", "wait 500" };
 
     internal static Phone PhoneFindingThePrinter()
     {
@@ -51,7 +51,7 @@ public class PrinterJobTests
         using var phone = PhoneFindingThePrinter();
 
         var setup = phone.Run([.. SetUpWifiPrinter, "show", .. Done]);
-        var nextStart = phone.Run("wait 3000", "tap \"toolbar menu\"", "tap \"SettingsPage_Printers\"", "wait 2000", "tap \"M611-StandIn\"", "wait 3000", "show");
+        var nextStart = phone.Run("wait 3000", "tap \"toolbar menu\"", "tap \"Printers\"", "wait 2000", "tap \"M611-StandIn\"", "wait 3000", "show");
 
         var connected = Phone.Screen(setup, "show");
         Assert.Contains("PrinterSetupPrinterConnectedPage", connected);
@@ -71,12 +71,12 @@ public class PrinterJobTests
         scope.Printer.Dispose();
         using var phone = new Phone();
 
-        var output = phone.Run("wait 3000", "tap \"LicensePage_Accept\"", "wait 3000", "tap \"M611\"", "wait 1000", "tap \"WIFI\"", "wait 1000",
-            "tap \"WifiSetup_AddressManually\"", "wait 500", "type \"EntryEx\" 127.0.0.1", "wait 3000");
+        var output = phone.Run("wait 3000", "tap \"Accept\"", "wait 3000", "tap \"M611\"", "wait 1000", "tap \"WI-FI\"", "wait 1000",
+            "tap \"Enter IP address manually\"", "wait 500", "type \"EntryEx\" 127.0.0.1", "wait 3000");
 
         var screen = Phone.LastScreen(output);
         Assert.Contains("\"Error\"", screen);
-        Assert.Contains("\"WifiSetup_ManualIPFailed\"", screen);
+        Assert.Contains("\"No printer was found at that IP address.\"", screen);
     }
 
     [Fact]
@@ -88,13 +88,13 @@ public class PrinterJobTests
 
         var output = phone.Run([.. SetUpWifiPrinter, .. Done, .. BlankLabelWithText,
             // the drawer closed; the thumbnails, a second label, a text typed on it
-            "tap \"BoxView\"", "wait 1000", "tap \"ic_more_vert\"", "wait 1000", "tap \"EditorPage_ShowThumbnails\"", "wait 1000", "tap \"ic_add_box\"",
-            "wait 1000", "tap \"fab_add\"", "wait 1000", "tap \"Text\"", "wait 1000", "type \"NewObject_Text\" B-202", "wait 500",
+            "tap \"BoxView\"", "wait 1000", "tap \"ic_more_vert\"", "wait 1000", "tap \"Show thumbnails\"", "wait 1000", "tap \"ic_add_box\"",
+            "wait 1000", "tap \"fab_add\"", "wait 1000", "tap \"Text\"", "wait 1000", "type \"Text\" B-202", "wait 500",
             // the printer's panel: two copies, cut at the end of each label, print
-            "tap \"PrinterStatusIcon\"", "wait 2000", "tap \"+\"", "tap \"PrintOptions_CuttingOptions\"", "wait 1000",
-            "tap \"PrintOptions_CuttingOptions_EndOfLabel\"", "back", "wait 1000", "tap \"EditorPage_Print\"", "wait 4000",
+            "tap \"PrinterStatusIcon\"", "wait 2000", "tap \"+\"", "tap \"Cutting options\"", "wait 1000",
+            "tap \"End of each label\"", "back", "wait 1000", "tap \"Print\"", "wait 4000",
             // the printer's about page and its print queue
-            "tap \"PrinterStatusIcon\"", "wait 1000", "tap \"PrinterStatus_About\"", "wait 1000", "tap \"PrinterStatus_JobsInQueue\"", "wait 2000"]);
+            "tap \"PrinterStatusIcon\"", "wait 1000", "tap \"About\"", "wait 1000", "tap \"Print queue\"", "wait 2000"]);
 
         Assert.True(scope.Printer.WaitForJobs(1, TimeSpan.FromSeconds(5)), output);
         var blocks = Assert.Single(scope.Printer.Jobs).JsonBlocks();
@@ -138,10 +138,10 @@ public class PrinterJobTests
         using var phone = PhoneFindingThePrinter();
 
         var output = phone.Run([.. SetUpWifiPrinter, .. Done, .. BlankLabelWithText,
-            "tap \"PrinterStatusIcon\"", "wait 2000", "show", "tap \"EditorPage_Print\"", "wait 3000", "tap \"PrinterStatusIcon\"", "wait 2000"]);
+            "tap \"PrinterStatusIcon\"", "wait 2000", "show", "tap \"Print\"", "wait 3000", "tap \"PrinterStatusIcon\"", "wait 2000"]);
 
         var before = Phone.Screen(output, "show");
-        Assert.Contains("\"PrinterStatus_Initialized\"", before);
+        Assert.Contains("\"Initialized\"", before);
         Assert.Contains("\"M6-97\"", before);
         Assert.Contains("\"38.10 x 19.05\"", before);
         Assert.Contains("\"75%\"", before);
@@ -161,16 +161,16 @@ public class PrinterJobTests
 
         var output = phone.Run(
             // first-time setup: M211, the printer found over Bluetooth LE, done, the cartridge reminder, the presets
-            "wait 3000", "tap \"LicensePage_Accept\"", "wait 3000", "tap \"M211\"", "wait 2000", "tap \"M211-StandIn\"", "wait 5000",
-            "tap \"PrinterSetup_Done\"", "wait 1000", "tap \"CloseTemplateView_GotIt\"", "wait 2000", "tap \"Preset_StartLabeling\"", "wait 3000",
+            "wait 3000", "tap \"Accept\"", "wait 3000", "tap \"M211\"", "wait 2000", "tap \"M211-StandIn\"", "wait 5000",
+            "tap \"Done\"", "wait 1000", "tap \"Got it\"", "wait 2000", "tap \"Start labeling\"", "wait 3000",
             // the printer's status page: auto shut-off after 10 minutes, the second choice (the printer had 30)
-            "tap \"toolbar menu\"", "tap \"SettingsPage_Printers\"", "wait 2000", "tap \"M211-StandIn\"", "wait 3000", "show",
-            "tap \"PrinterStatus_AutoShutdown\"", "wait 1000", "tap 2", "wait 2000",
+            "tap \"toolbar menu\"", "tap \"Printers\"", "wait 2000", "tap \"M211-StandIn\"", "wait 3000", "show",
+            "tap \"Auto shut-off\"", "wait 1000", "tap 2", "wait 2000",
             // the printer's settings, read again from the printer, and their auto shut-off
-            "back", "wait 1000", "tap \"M211-StandIn\"", "wait 3000", "tap \"PrinterSettings\"", "wait 2000",
-            "tap \"PrinterStatus_AutoShutdown_InMinutes\"", "wait 1000");
+            "back", "wait 1000", "tap \"M211-StandIn\"", "wait 3000", "tap \"Printer settings\"", "wait 2000",
+            "tap \"10 minutes\"", "wait 1000");
 
-        Assert.Contains("\"PrinterStatus_AutoShutdown\"", Phone.Screen(output, "show"));
+        Assert.Contains("\"Auto shut-off\"", Phone.Screen(output, "show"));
         var choices = Phone.LastScreen(output);
         Assert.StartsWith("--- BelneNor.Pages.AutoShutoffTimePage", choices);
         // the second choice (10 minutes) carries the check

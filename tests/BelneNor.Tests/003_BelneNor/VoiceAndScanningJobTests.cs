@@ -50,7 +50,7 @@ public class VoiceAndScanningJobTests
         var output = phone.Run(Then("tap 12", "tap 16", "wait 2000"));
 
         var screen = Phone.LastScreen(output);
-        Assert.StartsWith("--- dialog over BelneNor.Pages.HomePage \"SyranexVoice\"", screen);
+        Assert.StartsWith("--- dialog over BelneNor.Pages.HomePage \"Syranex Voice\"", screen);
         Assert.Contains("\"No match found.\"", screen);
     }
 

@@ -21,8 +21,8 @@ sealed class Phone : IDisposable
     /// come, the voice bubble dismissed.</summary>
     public static readonly string[] FirstRun =
     [
-        "type \"PolicyPage_EmailPlaceholder\" me@example.com", "tap \"LicensePage_Accept\"", "tap \"ic_arrow_back_white_24dp\"", "tap \"OK\"",
-        "tap \"Preset_StartLabeling\"", "tap \"FirstTimeCapsLock_GotIt\"",
+        "type \"name@example.com\" me@example.com", "tap \"Accept\"", "tap \"ic_arrow_back_white_24dp\"", "tap \"OK\"",
+        "tap \"Start labeling\"", "tap \"Got it\"",
     ];
 
     /// <summary>A fresh phone's first start up to the home page by the screens' numbers: accept the policy, use the app
@@ -53,7 +53,7 @@ sealed class Phone : IDisposable
 
     /// <summary>
     /// Starts the program, feeds it the commands (one a line) and returns all it printed once it ended. A command may name
-    /// its element by a text of the screen in quotes instead of its number (tap "Text", type "NewObject_Text" A-101): it is
+    /// its element by a text of the screen in quotes instead of its number (tap "Text", type "name@example.com" me@example.com): it is
     /// sent once the screen before it has been shown and holds the text (until then the screen is looked at again every
     /// <see cref="Poll"/>), with the number of the element on the first line that holds the text (quoted as the screen
     /// quotes texts, else as a whole word anywhere in the line), or of the nearest numbered element the line sits in.

@@ -13,6 +13,6 @@ public class StartTests
 
         var screen = Phone.LastScreen(output);
         Assert.StartsWith("--- BelneNor.Pages.HomePage", screen);
-        Assert.Contains("\"App_CableFlag\"", screen);
+        Assert.Contains("\"Cable flag\"", screen);
     }
 }
