@@ -167,7 +167,7 @@ public class HomeAndSettingsJobTests
         phone.Settings["SSL_CERT_FILE"] = web.CertificatePath;
 
         // the menu's Rate this app, Needs Work: a message and an e-mail, sent
-        phone.Run([.. Phone.FirstRun, "tap 1", "tap \"RateThisApp\"", "tap \"Needs Work\"", "type 1 Pipe markers need metric sizes",
+        phone.Run([.. Phone.FirstRun, "tap 1", "tap \"Rate this app\"", "tap \"Needs Work\"", "type 1 Pipe markers need metric sizes",
             "type 2 me@example.com", "tap 4", "wait 2000"]);
 
         var sent = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Assert.Single(Directory.GetFiles(feedback))));

@@ -71,18 +71,18 @@ public class PromptAtPrintJobTests
         scope.Printer.SetByName("Substrate Height", "750");
         using var phone = PrinterJobTests.PhoneFindingThePrinter();
         // the printer set up; a blank label with the texts CABLE and ROOM saved as Cable
-        phone.Run([.. PrinterJobTests.SetUpWifiPrinter, "tap \"PrinterSetup_Done\"", "wait 3000", "tap \"Preset_StartLabeling\"", "wait 3000",
-            "tap \"App_Blank\"", "wait 3000", "tap \"ic_add_white_24dp\"", "wait 1000", "tap \"Text\"", "wait 1000", "type \"NewObject_Text\" CABLE",
-            "tap \"BoxView\"", "wait 1000", "tap \"fab_add\"", "wait 1000", "tap \"Text\"", "wait 1000", "type \"NewObject_Text\" ROOM",
-            "tap \"BoxView\"", "wait 1000", "tap \"ic_more_vert_white\"", "tap \"EditorPage_SaveFile\"", "wait \"SaveLabelPopup\"",
-            "type \"NewLabelFilename 1.BWS\" Cable", "tap \"OK\"", "wait \"SaveFile_YourChangesHaveBeenSavedTitle\""]);
+        phone.Run([.. PrinterJobTests.SetUpWifiPrinter, "tap \"Done\"", "wait 3000", "tap \"Start labeling\"", "wait 3000",
+            "tap \"Blank\"", "wait 3000", "tap \"ic_add_white_24dp\"", "wait 1000", "tap \"Text\"", "wait 1000", "type \"Text\" CABLE",
+            "tap \"BoxView\"", "wait 1000", "tap \"fab_add\"", "wait 1000", "tap \"Text\"", "wait 1000", "type \"Text\" ROOM",
+            "tap \"BoxView\"", "wait 1000", "tap \"ic_more_vert_white\"", "tap \"Save file\"", "wait \"SaveLabelPopup\"",
+            "type \"New label 1.BWS\" Cable", "tap \"OK\"", "wait \"Changes saved\""]);
         WritePromptAtPrintLabel(Path.Combine(phone.UserFiles, "Cable.BWS"), Path.Combine(phone.Folder, "Plain.bws"), Path.Combine(phone.Folder, "Prompted.bws"));
 
         // Prompted.bws handed in: CABLE typed for prompt 1, printed with prompt 2 left empty, then ROOM typed for prompt 2 (a
         // prompt is tapped, its value typed, the input closed) and printed again; then Plain.bws printed from the editor.
         var output = phone.Run("wait 3000", "intent view Prompted.bws", "wait \"Prompt 2\"", "show", "tap 6", "wait 1000", "type 15 CABLE", "tap 13", "wait 1000",
-            "tap \"PromptAtPrint_PreviewTab\"", "wait 1500", "tap \"fab_print\"", "wait 4000", "tap \"PromptAtPrint_ContentTab\"",
-            "wait 1000", "tap 10", "wait 1000", "type 15 ROOM", "tap 13", "wait 1000", "show", "tap \"PromptAtPrint_PreviewTab\"",
+            "tap \"Preview\"", "wait 1500", "tap \"fab_print\"", "wait 4000", "tap \"Content\"",
+            "wait 1000", "tap 10", "wait 1000", "type 15 ROOM", "tap 13", "wait 1000", "show", "tap \"Preview\"",
             "wait 1500", "tap \"fab_print\"", "wait 4000", "intent view Plain.bws", "wait \"Plain.bws\"", "tap \"fab_print\"", "wait 4000");
 
         var asked = Phone.Screen(output, "show");

@@ -49,10 +49,10 @@ public class VoiceAndScanningJobTests
         phone.Settings["BELNENOR_SPEECH_TEXT"] = "make a label that says rack 2 new line port 15";
 
         // The menu's voice options: words chosen; then the mic as above, the label saved.
-        var output = phone.Run(Then("tap 1", "tap \"SyranexVoice\"", "tap \"Voice_Setting_Option2\"", "back",
+        var output = phone.Run(Then("tap 1", "tap \"Syranex Voice\"", "tap \"Words - numbers are shown as words\"", "back",
             "tap 12", "tap 17", "tap 16", "tap 16", "tap 16", "wait 4000", "wait 1000", "tap 6", "tap 19", "type 1 rack2.BWS", "tap 3", "wait 1000"));
 
-        Assert.Matches("RadioButton \"Voice_Setting_Option1\" unchecked\n.*RadioButton \"Voice_Setting_Option2\" checked", Phone.Screen(output, "tap 2"));
+        Assert.Matches("RadioButton \"Digits - numbers are shown as digits\" unchecked\n.*RadioButton \"Words - numbers are shown as words\" checked", Phone.Screen(output, "tap 2"));
         var saved = File.ReadAllBytes(Directory.GetFiles(phone.Folder, "rack2.BWS", SearchOption.AllDirectories).Single());
         var text = Encoding.Latin1.GetString(saved) + Encoding.Unicode.GetString(saved);
         Assert.Contains("rack two", text);
