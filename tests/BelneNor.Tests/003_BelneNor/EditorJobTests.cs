@@ -131,7 +131,7 @@ public class EditorJobTests
     {
         using var phone = new Phone();
 
-        var output = phone.Run([.. Phone.FirstRunAllPresets, "tap \"App_CableWrap\"", "wait 3000", "tap \"LabelSetupPage_Supply\"", "wait 3000",
+        var output = phone.Run([.. Phone.FirstRunAllPresets, "tap \"Cable wrap\"", "wait 3000", "tap \"Supply\"", "wait 3000",
             "tap \"MM-750\"", "wait 3000", "toggle \"Switch off\"", "wait 1000", "tap \"fab_edit.png\"", "wait 5000"]);
 
         var editor = Phone.LastScreen(output);

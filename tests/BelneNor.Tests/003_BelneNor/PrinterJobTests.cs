@@ -86,13 +86,13 @@ public class PrinterJobTests
         scope.Printer.SetByName("Substrate Part Number", "M-51-427");
         using var phone = new Phone();
 
-        var output = phone.Run("wait 3000", "tap \"LicensePage_Accept\"", "wait 3000", "tap \"BMP51(53)\"", "wait 1000", "tap \"WIFI\"", "wait 1000",
-            "tap \"PrinterSetup_Next\"", "wait 1000", "tap \"PrinterSetup_Next\"", "wait 1000", "tap \"PrinterSetup_Next\"", "wait 2000",
-            "tap \"WifiSetup_AddressManually\"", "wait 500", "type \"EntryEx\" 127.0.0.2", "wait 3000", "show", "tap \"OK\"", "wait 500",
-            "tap \"WifiSetup_AddressManually\"", "wait 500", "type \"EntryEx\" 127.0.0.1", "wait 3000", "tap \"PrinterSetup_Done\"", "wait 3000",
-            "tap \"toolbar menu\"", "tap \"SettingsPage_Printers\"", "wait 2000", "tap \"127.0.0.1\"", "wait 3000");
+        var output = phone.Run("wait 3000", "tap \"Accept\"", "wait 3000", "tap \"BMP51(53)\"", "wait 1000", "tap \"WI-FI\"", "wait 1000",
+            "tap \"Next\"", "wait 1000", "tap \"Next\"", "wait 1000", "tap \"Next\"", "wait 2000",
+            "tap \"Enter IP address manually\"", "wait 500", "type \"EntryEx\" 127.0.0.2", "wait 3000", "show", "tap \"OK\"", "wait 500",
+            "tap \"Enter IP address manually\"", "wait 500", "type \"EntryEx\" 127.0.0.1", "wait 3000", "tap \"Done\"", "wait 3000",
+            "tap \"toolbar menu\"", "tap \"Printers\"", "wait 2000", "tap \"127.0.0.1\"", "wait 3000");
 
-        Assert.Contains("\"WifiSetup_ManualIPFailed\"", Phone.Screen(output, "show"));
+        Assert.Contains("\"No printer was found at that IP address.\"", Phone.Screen(output, "show"));
         var status = Phone.LastScreen(output);
         Assert.StartsWith("--- BelneNor.Pages.PrinterStatusPage \"127.0.0.1\"", status);
         Assert.Contains("\"Connected\"", status);
@@ -153,14 +153,14 @@ public class PrinterJobTests
         using var phone = PhoneFindingThePrinter();
 
         var output = phone.Run([.. SetUpWifiPrinter, .. Done, .. BlankLabelWithText, "tap \"BoxView\"", "wait 1000",
-            "tap \"PrinterStatusIcon\"", "wait 2000", "tap \"EditorPage_Print\"", "wait 3000",
-            "tap \"PrinterStatusIcon\"", "wait 1000", "tap \"PrinterStatus_About\"", "wait 2000"]);
+            "tap \"PrinterStatusIcon\"", "wait 2000", "tap \"Print\"", "wait 3000",
+            "tap \"PrinterStatusIcon\"", "wait 1000", "tap \"About\"", "wait 2000"]);
 
         Assert.Contains(scope.Printer.Requests, r => r.Contains("DirectoryBrowseRequest"));
         Assert.True(scope.Printer.WaitForJobs(1, TimeSpan.FromSeconds(5)), output);
         var about = Phone.LastScreen(output);
         Assert.StartsWith("--- BelneNor.Pages.PrinterStatusAboutPage", about);
-        Assert.Matches("\"PrinterStatus_JobsInQueue\"\\s+Label \"0\"", about);
+        Assert.Matches("\"Print queue\"\\s+Label \"0\"", about);
         Assert.Contains("\"2.4.17\"", about);
     }
 

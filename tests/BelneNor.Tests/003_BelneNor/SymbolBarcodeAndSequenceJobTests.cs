@@ -58,10 +58,10 @@ public class SymbolBarcodeAndSequenceJobTests
         Assert.DoesNotContain("ShowBottomSlideViewCommand", output);
         // the square of modules alone, no text beside it
         Assert.Contains("BarcodeShape drawn 145x145", Phone.Screen(output, $"png 15 {qr}"));
-        Assert.Contains("OpticalCodePropertyView_OpticalCodeTab", Phone.Screen(output, $"png 15 {qr}"));
+        Assert.Contains("\"Barcode\"", Phone.Screen(output, $"png 15 {qr}"));
         Assert.Equal("https://example.com/belnenor", Read(qr));
         Assert.Equal("DM-0042 BELNENOR", Read(dataMatrix));
-        Assert.Contains("\"BarcodeProperties_BarcodeType_Code128 Default\"", Phone.LastScreen(output));
+        Assert.Contains("\"Code 128 Default\"", Phone.LastScreen(output));
     }
 
     [Fact]
