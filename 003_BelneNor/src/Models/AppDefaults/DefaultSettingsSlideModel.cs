@@ -24,7 +24,7 @@ namespace BelneNor.Models.AppDefaults
 
             // Fit to content defaults on only for a known continuous part printed in the Down
             // orientation.
-            FitToContent = partDetails != null && partDetails.IsContinuous && partDetails.OutputOrientation == LabelOutputOrientation.Portrait;
+            FitToContent = partDetails != null && partDetails.IsContinuous && partDetails.OutputOrientation == LabelOutputOrientation.Landscape;
             LabelLength = AppSettings.IsUnitOfMeasureInInches ? 2.0 : 50.0.MMToInches();
         }
 
@@ -76,7 +76,7 @@ namespace BelneNor.Models.AppDefaults
 
             // Breaking change - In Portrait mode, the part number and system don't affect the contents. However, changing label length does.
             // If the LabelLength is the same, then we're not going to modify the original model.
-            if (Orientation == LabelOutputOrientation.Landscape && LabelLength != originalModel.LabelLength)
+            if (Orientation == LabelOutputOrientation.Portrait && LabelLength != originalModel.LabelLength)
             {
                 // If the design is in graphical mode, we can scale the design for the user. Breaking otherwise.
                 return IsGraphicMode ? ModelChangeType.Scalable : ModelChangeType.Breaking;

@@ -340,7 +340,7 @@ namespace BelneNor.Models.AppDefaults
             }
 
             // For Comparison to PE - Don't Print Trailer should be mandatory and not impacted by defaults
-            part.DontPrintTrailer = AppSettings.DontPrintTrailerKey || (IsWiremarkMode && this.Orientation == LabelOutputOrientation.Landscape);
+            part.DontPrintTrailer = AppSettings.DontPrintTrailerKey || (IsWiremarkMode && this.Orientation == LabelOutputOrientation.Portrait);
 
             // Uses the printer length instead of the standard label length
             part.PrinterLength = PartDefinitionHelper.GetPrinterLength(part, this.UsePrinterLength);
