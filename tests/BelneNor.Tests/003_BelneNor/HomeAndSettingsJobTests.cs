@@ -75,8 +75,8 @@ public class HomeAndSettingsJobTests
             "tap 12", "wait 500", "tap 16", "wait 500", "type 1 SHELF-50x20", "tap 1", "wait 500", "type 1 BIN-40x15", "wait 500",
             "tap 7", "wait 500", "tap 19", "wait 500",
             // home, the sleeve app's setup, the custom supply, begin editing
-            "tap 1", "wait 800", "tap 12", "wait 1200", "tap 8", "wait 1000", "show", "tap 9", "wait 1000", "show",
-            "tap 8", "tap 11", "wait 1000", "show", "tap 27", "wait 1500"]);
+            "tap 1", "wait 800", "tap 12", "wait 1200", "tap 8", "wait 1000", "show", "tap \"Supply\"", "wait 1000", "show",
+            "tap 8", "tap 11", "wait 1000", "show", "tap \"fab_edit.png\"", "wait 1500"]);
 
         Assert.Contains("\"The custom supply file could not be read.\"", Phone.Screen(output, "wait 1000"));
         Assert.Contains("\"The name SHELF-50x20 is already in use.\"", Phone.Screen(output, "type 1 SHELF-50x20"));
