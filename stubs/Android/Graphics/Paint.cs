@@ -99,10 +99,14 @@ namespace Android.Graphics
 
         /// <summary>Linear and subpixel text (the paint's flags) measure and place glyphs at their exact widths, as on a phone;
         /// without them widths are whole pixels.</summary>
-        internal SkiaSharp.SKFont ToSkFont() => new SkiaSharp.SKFont((Typeface ?? Typeface.Default).Sk, TextSize, TextScaleX, TextSkewX)
+        internal SkiaSharp.SKFont ToSkFont()
         {
-            Embolden = FakeBoldText, LinearMetrics = LinearText, Subpixel = SubpixelText,
-        };
+            var typeface = Typeface ?? Typeface.Default;
+            return new SkiaSharp.SKFont(typeface.Sk, TextSize, TextScaleX, TextSkewX + (typeface.FakeItalic ? -0.25f : 0))
+            {
+                Embolden = FakeBoldText || typeface.FakeBold, LinearMetrics = LinearText, Subpixel = SubpixelText,
+            };
+        }
 
         internal SkiaSharp.SKPaint ToSk()
         {

@@ -15,6 +15,10 @@ namespace Android.Graphics
         public bool IsBold => (Style & TypefaceStyle.Bold) != 0 || Sk.FontWeight >= 600;
         public bool IsItalic => (Style & TypefaceStyle.Italic) != 0 || Sk.IsItalic;
 
+        /// <summary>A style asked for that the font itself lacks is drawn synthetically, as on Android.</summary>
+        internal bool FakeBold => (Style & TypefaceStyle.Bold) != 0 && Sk.FontWeight < 600;
+        internal bool FakeItalic => (Style & TypefaceStyle.Italic) != 0 && !Sk.IsItalic;
+
         public static Typeface Default { get; } = new Typeface(SkiaSharp.SKTypeface.Default, TypefaceStyle.Normal);
         public static Typeface DefaultBold { get; } = Create(Default, TypefaceStyle.Bold);
 

@@ -73,7 +73,7 @@ public class EditorJobTests
 
         var output = phone.Run([.. BlankEditorWithAddMenu,
             // a text typed, autofit off, bold, 24 pt, aligned right and bottom, rotated and nudged; the drawer closed
-            "tap 18", "wait", "type 29 PANEL A1", "wait", "toggle 48", "wait", "tap 34", "wait", "pick 44 14", "wait",
+            "tap 18", "wait", "type 29 A1", "wait", "toggle 48", "wait", "tap 34", "wait", "pick 44 14", "wait",
             "tap 32", "wait", "tap 36", "tap 39", "wait", "tap 33", "wait", "tap 39", "tap 43", "wait", "tap 27", "wait",
             // a rectangle, unfilled, line width 2, its corner handle dragged in, the rectangle dragged down
             "tap 26", "wait", "tap 35", "wait", "tap 20", "wait", "tap 45", "wait", "pick 42 4", "wait",
@@ -86,7 +86,7 @@ public class EditorJobTests
         Assert.DoesNotContain("RichTextShape", Phone.Screen(output, "tap 7"));
         Assert.Contains("RichTextShape drawn 236x117", Phone.Screen(output, "tap 3"));
         Assert.Equal(0, Dark(designed, new SKRectI(0, 0, 100, 120)));
-        Assert.True(Dark(designed, new SKRectI(500, 0, 630, 120)) > 1000, "the bold text ends on the right");
+        Assert.True(Dark(designed, new SKRectI(500, 150, 630, 300)) > 1000, "the bold text ends on the right, at the bottom");
         Assert.True(Dark(designed, new SKRectI(0, 145, 20, 250)) > 100, "the rectangle's left edge");
         Assert.Equal(0, Dark(designed, new SKRectI(40, 160, 220, 240)));
     }
