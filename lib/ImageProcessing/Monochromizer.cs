@@ -72,6 +72,10 @@ public class Monochromizer
         { 15, 7, 13, 5 }
     };
 
+    /// <summary>The grey level with the brightness and contrast applied: brightness scales it; contrast stretches it about mid grey.</summary>
+    private static double Adjusted(double luminance, ImageProcessParameters parameters)
+        => (luminance * parameters.BrightnessThreshold - 0.5) * parameters.ContrastThreshold + 0.5;
+
     private static bool IsBlack(MonochromizationMode mode, byte b, byte g, byte r, ImageProcessParameters parameters, int x, int y)
     {
         double luminance = (0.299 * r + 0.587 * g + 0.114 * b) / 255.0;
@@ -82,14 +86,9 @@ public class Monochromizer
                 return luminance < 0.5;
             case MonochromizationMode.AlgorithmC:
             case MonochromizationMode.Thresholding:
-                // Brightness scales the grey level; contrast stretches it about mid grey.
-                double adjusted = luminance * parameters.BrightnessThreshold;
-                adjusted = (adjusted - 0.5) * parameters.ContrastThreshold + 0.5;
-                return adjusted < parameters.BlackWhiteThreshold;
+                return Adjusted(luminance, parameters) < parameters.BlackWhiteThreshold;
             case MonochromizationMode.OrderedDither:
-                double level = luminance * parameters.BrightnessThreshold;
-                level = (level - 0.5) * parameters.ContrastThreshold + 0.5;
-                return level < (BayerMatrix[y % 4, x % 4] + 0.5) / 16.0;
+                return Adjusted(luminance, parameters) < (BayerMatrix[y % 4, x % 4] + 0.5) / 16.0;
             case MonochromizationMode.Google:
                 return luminance < parameters.BlackWhiteThreshold;
             case MonochromizationMode.ColorMono:

@@ -58,8 +58,7 @@ namespace PE.BarcodeLibrary.Phase2Renderers
             // This must run before AdjustFontSize, which reads the cached model for UPC types.
             UpdateBarcodeModel(barcodeObject);
             var checkDigitAlgorithm = barcodeObject.CheckDigitAlgorithm;
-            // Types drawn without human readable text (BarcodeTypesInfo: QR, Data Matrix) are laid out without it.
-            var hriLocation = barcodeObject.BarcodeType.IsRenderHumanReadableText() ? barcodeObject.HumanReadableLocation : PositionPoint.None;
+            var hriLocation = HumanReadableLocationToDraw(barcodeObject);
             var data = barcodeObject.Value;
 
             var maskString = barcodeObject.Template;
@@ -200,7 +199,7 @@ namespace PE.BarcodeLibrary.Phase2Renderers
             }
 
             var checkDigitAlgorithm = barcodeObject.CheckDigitAlgorithm;
-            var hriLocation = barcodeObject.BarcodeType.IsRenderHumanReadableText() ? barcodeObject.HumanReadableLocation : PositionPoint.None;
+            var hriLocation = HumanReadableLocationToDraw(barcodeObject);
             var data = barcodeObject.Value;
             var maskString = barcodeObject.Template;
             if (maskString == string.Empty)
@@ -436,6 +435,10 @@ namespace PE.BarcodeLibrary.Phase2Renderers
             }
             return retVal + stringToAdd;
         }
+
+        /// <summary>Types drawn without human readable text (BarcodeTypesInfo: QR, Data Matrix) are laid out without it.</summary>
+        private static PositionPoint HumanReadableLocationToDraw(BarcodeEntity barcodeObject)
+            => barcodeObject.BarcodeType.IsRenderHumanReadableText() ? barcodeObject.HumanReadableLocation : PositionPoint.None;
 
         private double AdjustFontSize(BarcodeEntity barcodeObject)
         {

@@ -14,7 +14,7 @@ namespace Microsoft.Maui.ApplicationModel
     {
         const int RequestCodeFilePicker = 11001, RequestCodeMediaPicker = 11002;
 
-        static readonly Func<string, string, FileResult> s_newFileResult = DefineFileResult();
+        static readonly Lazy<Func<string, string, FileResult>> s_newFileResult = new Lazy<Func<string, string, FileResult>>(DefineFileResult);
 
         public async Task<FileResult> PickAsync(PickOptions options)
         {
@@ -66,7 +66,7 @@ namespace Microsoft.Maui.ApplicationModel
             using (var content = resolver.OpenInputStream(uri))
             using (var file = File.Create(copy))
                 await content.CopyToAsync(file);
-            return s_newFileResult(copy, resolver.GetType(uri));
+            return s_newFileResult.Value(copy, resolver.GetType(uri));
         }
 
         /// <summary>
