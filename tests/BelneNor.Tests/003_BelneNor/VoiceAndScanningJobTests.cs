@@ -49,7 +49,7 @@ public class VoiceAndScanningJobTests
         phone.Settings["BELNENOR_SPEECH_TEXT"] = "make a label that says rack 2 new line port 15";
 
         // The menu's voice options: words chosen; then the mic as above, the label saved.
-        var output = phone.Run(Then("tap 1", "tap \"Syranex Voice\"", "tap \"Words - numbers are shown as words\"", "back",
+        var output = phone.Run(Then("tap 1", "tap \"Voice labeling\"", "tap \"Words - numbers are shown as words\"", "back",
             "tap 12", "tap 17", "tap 16", "tap 16", "tap 16", "wait 4000", "wait 1000", "tap 6", "tap 19", "type 1 rack2.BWS", "tap 3", "wait 1000"));
 
         Assert.Matches("RadioButton \"Digits - numbers are shown as digits\" unchecked\n.*RadioButton \"Words - numbers are shown as words\" checked", Phone.Screen(output, "tap 2"));
@@ -68,7 +68,7 @@ public class VoiceAndScanningJobTests
         var output = phone.Run(Then("tap 12", "tap 16", "wait 2000"));
 
         var screen = Phone.LastScreen(output);
-        Assert.StartsWith("--- dialog over BelneNor.Pages.HomePage \"Syranex Voice\"", screen);
+        Assert.StartsWith("--- dialog over BelneNor.Pages.HomePage \"Voice labeling\"", screen);
         Assert.Contains("\"No match found.\"", screen);
     }
 

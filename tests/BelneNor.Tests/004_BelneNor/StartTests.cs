@@ -11,7 +11,8 @@ public class StartTests
 
         var output = phone.Run("show");
 
-        var screen = Phone.LastScreen(output);
+        // the first screen printed, before the policy page comes over it
+        var screen = output[output.IndexOf("--- ", StringComparison.Ordinal)..output.IndexOf("\n> ", StringComparison.Ordinal)];
         Assert.StartsWith("--- BelneNor.Pages.HomePage", screen);
         Assert.Contains("\"Cable flag\"", screen);
     }
