@@ -22,7 +22,7 @@ public class PrinterJobTests
     };
 
     /// <summary>The end of the first-time setup: the printer added, the presets left as they are.</summary>
-    static readonly string[] Done = { "tap \"Done\"", "wait 3000", "tap \"Start labeling\"", "wait 3000" };
+    internal static readonly string[] Done = { "tap \"Done\"", "wait 3000", "tap \"Start labeling\"", "wait 3000" };
 
     /// <summary>The Blank app, and a text typed on its label (the first add opens the drawer of new objects).</summary>
     static readonly string[] BlankLabelWithText = { "tap \"Blank\"", "wait 3000", "tap \"ic_add_white_24dp\"", "wait 1000", "tap \"Text\"",
@@ -35,7 +35,7 @@ public class PrinterJobTests
         return phone;
     }
 
-    static void LoadSupply(StandInPrinter printer)
+    internal static void LoadSupply(StandInPrinter printer)
     {
         printer.SetByName("Substrate Part Number", "M6-97");
         printer.SetByName("Substrate Y Number", "160097");

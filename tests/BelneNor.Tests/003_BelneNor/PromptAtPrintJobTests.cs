@@ -65,13 +65,10 @@ public class PromptAtPrintJobTests
     public void ALabelHandedInThatPromptsAtPrintAsksForEachValueAndPrintsTheValuesTyped()
     {
         using var scope = new StandInPrinterScope();
-        scope.Printer.SetByName("Substrate Part Number", "M6-97");
-        scope.Printer.SetByName("Substrate Y Number", "160097");
-        scope.Printer.SetByName("Substrate Width", "1500");
-        scope.Printer.SetByName("Substrate Height", "750");
+        PrinterJobTests.LoadSupply(scope.Printer);
         using var phone = PrinterJobTests.PhoneFindingThePrinter();
         // the printer set up; a blank label with the texts CABLE and ROOM saved as Cable
-        phone.Run([.. PrinterJobTests.SetUpWifiPrinter, "tap \"Done\"", "wait 3000", "tap \"Start labeling\"", "wait 3000",
+        phone.Run([.. PrinterJobTests.SetUpWifiPrinter, .. PrinterJobTests.Done,
             "tap \"Blank\"", "wait 3000", "tap \"ic_add_white_24dp\"", "wait 1000", "tap \"Text\"", "wait 1000", "type \"Text\" CABLE",
             "tap \"BoxView\"", "wait 1000", "tap \"fab_add\"", "wait 1000", "tap \"Text\"", "wait 1000", "type \"Text\" ROOM",
             "tap \"BoxView\"", "wait 1000", "tap \"ic_more_vert_white\"", "tap \"Save file\"", "wait \"SaveLabelPopup\"",
