@@ -371,8 +371,10 @@ namespace PE.Ble
                     }
                     else
                     {
-                        _connected.TrySetResult(new BleConnectResult(false, connectError.Value));
+                        // The reason is set before the failure is published, so a caller that disconnects
+                        // on it finds the session already ended as a ConnectionError.
                         TrySetUserDisconnectResult(new BleDisconnectResult(false, DisconnectReason.ConnectionError));
+                        _connected.TrySetResult(new BleConnectResult(false, connectError.Value));
                     }
 
                     // Subscribe to the desired property changes
