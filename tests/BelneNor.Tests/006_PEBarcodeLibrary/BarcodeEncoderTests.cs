@@ -117,6 +117,35 @@ public class BarcodeEncoderTests
         Assert.ThrowsAny<ArgumentException>(() => BarcodeEncoder.Encode(type, data));
     }
 
+    /// <summary>
+    /// MicroPDF417, which ZXing does not read, against zint 2.11.1 (`zint -b 84 --cols=N -d DATA
+    /// --dump`, each row's hex without spaces): text (2 x 8), numeric (3 x 8) and byte (4 x 4)
+    /// compaction.
+    /// </summary>
+    [Theory]
+    [InlineData(2, "Hello World", "C8A18C9EC9CC8A E8BD1B164FCE8A ECA7DA13D8CECA CCA2141A18ECCA DCBD865FB94DCA DEA3EED1F68DEA CEA22413608CEA EEB91CDE504EEA")]
+    [InlineData(3, "12345678901234567890", "CEA7BD10B49983C5799D4 EEBECCD0964E83F699DD4 E6A382D0D5B1E31F25CD4 F6A18C91D766721199ED4 F2BF7491957883CB0DE54 E2AF361115E0DA0CB9C54 C2AD82131482837681854 C6B1BC9397E753E2B18D4")]
+    [InlineData(4, "ÄÖÜäöü", "D3A7E8D6F849DB8C7547C6D22 D32377D46F89D31F258F92D62 D1237B908D8993B9418518D72 D1A1D7DA3CC99BC245767ED7A")]
+    public void Encode_MicroPDF417_MatchesAnIndependentEncoding(int columns, string data, string rows)
+    {
+        var model = (MatrixBarcodeModel)BarcodeEncoder.Encode(BarcodeType.MicroPDF417, $"{{ROWLEN={columns}}}{data}");
+
+        string Hex(BitArray row) => string.Concat(Enumerable.Range(0, (row.Length + 3) / 4)
+            .Select(n => "0123456789ABCDEF"[Enumerable.Range(0, 4).Sum(b => 4 * n + b < row.Length && row[4 * n + b] ? 8 >> b : 0)]));
+        Assert.Equal(rows, string.Join(" ", model.DataMatrix.Select(Hex)));
+    }
+
+    /// <summary>
+    /// The largest MicroPDF417 symbol (4 x 44) holds 126 data codewords: the text latch and 250
+    /// capitals, two to a codeword, but not 251.
+    /// </summary>
+    [Fact]
+    public void IsValid_MicroPDF417_RefusesDataBeyondTheLargestSymbol()
+    {
+        Assert.True(BarcodeEncoder.IsValid(BarcodeType.MicroPDF417, new string('A', 250)));
+        Assert.False(BarcodeEncoder.IsValid(BarcodeType.MicroPDF417, new string('A', 251)));
+    }
+
     private static string Decode(IList<BitArray> rows, BarcodeFormat format, int rowHeight) => Read(rows, format, rowHeight).Text;
 
     private static Result Read(IList<BitArray> rows, BarcodeFormat format, int rowHeight)
