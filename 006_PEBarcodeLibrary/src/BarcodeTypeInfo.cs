@@ -53,6 +53,8 @@ namespace PE.BarcodeLibrary
                 {BarcodeType.Code128B, code128Info},
                 {BarcodeType.Code128C, code128Info},
                 {BarcodeType.GS1128, new GS1128Info()},
+                {BarcodeType.GS1Databar, new GS1DatabarInfo()},
+                {BarcodeType.Gs1DatabarExpanded, new GS1DatabarInfo()},
                 {BarcodeType.Code39, new Code39Info()},
                 {BarcodeType.Code39FullASCII, new Code39FullASCIIInfo()},
                 {BarcodeType.Code93, new Code93Info()},

@@ -5,6 +5,7 @@ using PE.BarcodeLibrary.Encoders.Composite.Encoders;
 using PE.BarcodeLibrary.Encoders.Linear;
 using PE.BarcodeLibrary.Encoders.Linear.Code128;
 using PE.BarcodeLibrary.Encoders.Linear.Eanandupc;
+using PE.BarcodeLibrary.Encoders.Linear.Gs1Databar;
 using PE.BarcodeLibrary.Encoders.Linear.Encoders;
 using PE.BarcodeLibrary.Encoders.Linear.Twooffive;
 using PE.BarcodeLibrary.Encoders.Linear_With_Addon;
@@ -65,6 +66,8 @@ namespace PE.BarcodeLibrary.Encoders {
          _encoders.Add(BarcodeType.Code128B, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Code128BEncoder), null));
          _encoders.Add(BarcodeType.Code128C, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Code128CEncoder), null));
          _encoders.Add(BarcodeType.GS1128, new SimpleKeyValuePair < System.Type, Encoder >(typeof (GS1128EncoderEncoder), null));
+         _encoders.Add(BarcodeType.GS1Databar, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Gs1DatabarEncoder), null));
+         _encoders.Add(BarcodeType.Gs1DatabarExpanded, new SimpleKeyValuePair < System.Type, Encoder >(typeof (Gs1DatabarExpandedEncoder), null));
 
          // STACKED
          _encoders.Add(BarcodeType.PDF417, new SimpleKeyValuePair < System.Type, Encoder >(typeof (PDF417Encoder), null));

@@ -138,4 +138,61 @@ public class BarcodeEncoderTests
         Assert.NotNull(result);
         return result;
     }
+
+    /// <summary>
+    /// GS1 DataBar Omnidirectional reads back (ZXing's RSS-14 reader) as the GTIN: a short item
+    /// number padded with zeros, "(01)" taken off, the GS1 mod 10 check digit (6, 2, 7) added.
+    /// </summary>
+    [Theory]
+    [InlineData("123", "00000000001236")]
+    [InlineData("(01)09506000134352", "09506000134352")]
+    [InlineData("9999999999999", "99999999999997")]
+    public void Encode_Gs1Databar_ReadsBackAsTheGtin(string data, string gtin)
+    {
+        var model = (LinearBarcodeModel)BarcodeEncoder.Encode(BarcodeType.GS1Databar, data);
+
+        Assert.Equal(gtin, Decode([Row(model)], BarcodeFormat.RSS_14, 30));
+        Assert.Equal("(01)" + gtin, model.GetHumanReadableTextWithCheckDigit());
+    }
+
+    /// <summary>
+    /// GS1 DataBar Expanded reads back (ZXing's RSS Expanded reader) as the element strings: a
+    /// leading GTIN compacted, digits, a last digit alone, lower case and marks, an FNC1 after the
+    /// variable length (21), upper case, and more than 14 symbol characters.
+    /// </summary>
+    [Theory]
+    [InlineData("(01)09506000134352(10)ABC123")]
+    [InlineData("(01)09506000134352(3103)001750")]
+    [InlineData("(01)09506000134352(10)1")]
+    [InlineData("(21)x%1234(10)AB-12/")]
+    [InlineData("(90)ABCDEFGHIJKLMNOPQRSTUVWXYZ0123")]
+    public void Encode_Gs1DatabarExpanded_ReadsBackAsTheElementStrings(string data)
+    {
+        BarcodeModel model = BarcodeEncoder.Encode(BarcodeType.Gs1DatabarExpanded, data);
+
+        Assert.Equal(data, Decode([Row(model)], BarcodeFormat.RSS_EXPANDED, 30));
+    }
+
+    /// <summary>
+    /// Refused: a wrong GTIN check digit, letters or more than 14 digits in a GS1 DataBar; an
+    /// unknown AI, data the AI does not allow, text before the first AI, a wrong (01) check digit
+    /// or more than 21 data characters in a GS1 DataBar Expanded.
+    /// </summary>
+    [Theory]
+    [InlineData(BarcodeType.GS1Databar, "12345678901234")]
+    [InlineData(BarcodeType.GS1Databar, "12A")]
+    [InlineData(BarcodeType.GS1Databar, "123456789012345")]
+    [InlineData(BarcodeType.Gs1DatabarExpanded, "(19)123")]
+    [InlineData(BarcodeType.Gs1DatabarExpanded, "(11)99123")]
+    [InlineData(BarcodeType.Gs1DatabarExpanded, "X(10)A")]
+    [InlineData(BarcodeType.Gs1DatabarExpanded, "(01)09506000134353")]
+    [InlineData(BarcodeType.Gs1DatabarExpanded, "(90)%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%")]
+    public void Encode_Gs1DatabarInvalidValue_IsRefused(BarcodeType type, string data)
+    {
+        Assert.False(BarcodeEncoder.IsValid(type, data));
+        Assert.ThrowsAny<ArgumentException>(() => BarcodeEncoder.Encode(type, data));
+    }
+
+    private static BitArray Row(BarcodeModel model) =>
+        new(((LinearBarcodeModel)model).GetBlocks().Select(b => b.IsFilled()).ToArray());
 }
