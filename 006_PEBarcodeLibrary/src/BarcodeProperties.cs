@@ -221,6 +221,7 @@ namespace PE.BarcodeLibrary
                     dataString = data.ToUpper();
                     break;
                 case BarcodeType.Code128C:
+                case BarcodeType.Cumtd128C:
                     // each part between escape sequences must have an even length
                     Regex r = new Regex(@"\{[a-zA-Z0-9]+\}");
                     string[] cont = r.Split(data);
@@ -606,6 +607,10 @@ namespace PE.BarcodeLibrary
                 case BarcodeType.GS1128:
                 case BarcodeType.Code93:
                 case BarcodeType.Code93FullASCII:
+                case BarcodeType.Cumtd128:
+                case BarcodeType.Cumtd128A:
+                case BarcodeType.Cumtd128B:
+                case BarcodeType.Cumtd128C:
                     return false;
             }
 

@@ -67,7 +67,18 @@ namespace PE.BarcodeLibrary
                 {BarcodeType.CodablockF, new CodablockFInfo()},
                 {BarcodeType.HIBC, new HIBCInfo()},
                 {BarcodeType.QR, new QRInfo()},
-                {BarcodeType.Aztec, new AztecInfo()}
+                {BarcodeType.Aztec, new AztecInfo()},
+                {BarcodeType.Code11, new Code11Info()},
+                {BarcodeType.PharmaCode, new PharmacodeInfo()},
+                {BarcodeType.Dutch_post, new KixInfo()},
+                // Named by the pickers alone: drawn as the Code 39 and Code 128 they are named for.
+                {BarcodeType.Code39ISBT, new Code39Info()},
+                {BarcodeType.Code39NoAIDC, new Code39Info()},
+                {BarcodeType.Code39NoIntChar, new Code39Info()},
+                {BarcodeType.Cumtd128, code128Info},
+                {BarcodeType.Cumtd128A, code128Info},
+                {BarcodeType.Cumtd128B, code128Info},
+                {BarcodeType.Cumtd128C, code128Info}
             };
         }
          

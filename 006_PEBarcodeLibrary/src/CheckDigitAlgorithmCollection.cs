@@ -72,6 +72,10 @@ namespace PE.BarcodeLibrary
         /// Adds four more characters at indexes 43 to 46 so the check can range over 47 values.
         /// </summary>
         internal static readonly string MOD47Chars = MOD43Chars + "\x000B\x000C\x000D\x000E";
+        /// <summary>
+        /// Code 11's characters, each at the index of its value.
+        /// </summary>
+        internal static readonly string MOD11Chars = "0123456789-";
 
         public static string MOD10(string input)
         {
@@ -128,20 +132,31 @@ namespace PE.BarcodeLibrary
             return check.ToString(CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// Code 11's C check character: weights 1 to 10 from the right, then again from 1.
+        /// </summary>
         public static string MOD11(string input)
+        {
+            return MOD11WithMaxWeight(input, 10);
+        }
+
+        /// <summary>
+        /// Code 11's characters by value, the '-' counting 10, so a check worth 10 is written '-'.
+        /// Any character outside them throws.
+        /// </summary>
+        public static string MOD11WithMaxWeight(string input, int maxWeight)
         {
             int weight = 1;
             int result = 0;
-            byte[] values = input.ToByteArray();
             for (int i = input.Length - 1; i >= 0; i--)
             {
-                // Weights run 1 to 10 from the right and then restart at 1. A '-' counts as 10.
-                result = result + weight * ((input[i] == '-') ? 10 : (int)values[i]);
-                weight = ((weight + 1) > 10) ? 1 : ++weight;
+                int value = MOD11Chars.IndexOf(input[i]);
+                if (value < 0)
+                    throw new ArgumentException("Input is invalid");
+                result += weight * value;
+                weight = (weight == maxWeight) ? 1 : weight + 1;
             }
-            result = result % 11;
-            // A remainder of 10 has no single-digit check and gives an empty string.
-            return ((result == 10) ? "" : result.ToString(CultureInfo.InvariantCulture));
+            return MOD11Chars[result % 11].ToString(CultureInfo.InvariantCulture);
         }
 
         public static string MOD11IBM(string input)
@@ -161,13 +176,13 @@ namespace PE.BarcodeLibrary
         }
 
         /// <summary>
-        /// The second check is computed over the input with the first check appended, so it also
-        /// covers the first.
+        /// Code 11's C and K check characters: K is computed over the input with C appended, so it
+        /// also covers C, with weights 1 to 9.
         /// </summary>
         public static string BIMOD11(string input)
         {
             string first = MOD11(input);
-            string second = MOD11(input + first);
+            string second = MOD11WithMaxWeight(input + first, 9);
             return first + second;
         }
 

@@ -60,7 +60,9 @@ namespace CymeNia.UDF
         /// </summary>
         NorthStar = 1005,
         /// <summary>
-        /// Symbologies the app's barcode pickers offer; no encoder here draws them.
+        /// Symbologies the app's barcode pickers offer. The barcode library draws Code11, Dutch_post
+        /// (KIX) and PharmaCode, and the Code 39 and Code 128 variants named here as the Code 39 and
+        /// Code 128 they are named for; no encoder draws the others.
         /// </summary>
         Code11 = 1006,
         Code39ISBT,

@@ -79,6 +79,17 @@ namespace PE.BarcodeLibrary.Encoders {
          _encoders.Add(BarcodeType.GS1DataMatrix, new SimpleKeyValuePair < System.Type, Encoder >(typeof (GS1DataMatrixEncoder), null));
 		 _encoders.Add(BarcodeType.Aztec, new SimpleKeyValuePair<System.Type, Encoder>(typeof(AztecEncoder), null));
          _encoders.Add(BarcodeType.Codabar, new SimpleKeyValuePair<System.Type, Encoder>(typeof(CodabarEncoder), null));
+         _encoders.Add(BarcodeType.Code11, new SimpleKeyValuePair<System.Type, Encoder>(typeof(Code11Encoder), null));
+         _encoders.Add(BarcodeType.PharmaCode, new SimpleKeyValuePair<System.Type, Encoder>(typeof(PharmacodeEncoder), null));
+         _encoders.Add(BarcodeType.Dutch_post, new SimpleKeyValuePair<System.Type, Encoder>(typeof(KixEncoder), null));
+         // Named by the pickers alone: drawn as the Code 39 and Code 128 they are named for.
+         _encoders.Add(BarcodeType.Code39ISBT, new SimpleKeyValuePair<System.Type, Encoder>(typeof(Code39Encoder), null));
+         _encoders.Add(BarcodeType.Code39NoAIDC, new SimpleKeyValuePair<System.Type, Encoder>(typeof(Code39Encoder), null));
+         _encoders.Add(BarcodeType.Code39NoIntChar, new SimpleKeyValuePair<System.Type, Encoder>(typeof(Code39Encoder), null));
+         _encoders.Add(BarcodeType.Cumtd128, new SimpleKeyValuePair<System.Type, Encoder>(typeof(Code128Encoder), null));
+         _encoders.Add(BarcodeType.Cumtd128A, new SimpleKeyValuePair<System.Type, Encoder>(typeof(Code128AEncoder), null));
+         _encoders.Add(BarcodeType.Cumtd128B, new SimpleKeyValuePair<System.Type, Encoder>(typeof(Code128BEncoder), null));
+         _encoders.Add(BarcodeType.Cumtd128C, new SimpleKeyValuePair<System.Type, Encoder>(typeof(Code128CEncoder), null));
       }
 
       /// <summary>

@@ -102,9 +102,36 @@ namespace PE.BarcodeLibrary.Renderers
                     break;
                 default:
                     IList<Block> blocks = linearBarcodeModel.GetBlocks();
+                    if (linearBarcodeModel.GetMaxBarHeight() > 0)
+                    {
+                        DrawFourState(drawingContext, brush, pen, blocks);
+                        break;
+                    }
                     SegmentRenderer segmentRenderer = new SegmentRenderer(_thinBlockWidth, _wideBlockWidth, _blockHeight);
                     segmentRenderer.Draw(drawingContext, brush, pen, blocks);
                     break;
+            }
+        }
+
+        /// <summary>
+        /// A 4-state model's bars (a model whose blocks carry heights): each bar covers the middle
+        /// third of the block height, the tracker, and reaches up to the top when its height has
+        /// bit 1 and down to the bottom when it has bit 2.
+        /// </summary>
+        public virtual void DrawFourState(DrawingContext drawingContext, Brush brush, Pen pen, IList<Block> blocks)
+        {
+            double x = 0;
+            double third = _blockHeight / 3;
+            foreach (Block block in blocks)
+            {
+                double width = block.IsWide() ? _wideBlockWidth : _thinBlockWidth;
+                if (block.IsFilled())
+                {
+                    double top = (block.GetHeight() & 1) != 0 ? 0 : third;
+                    double bottom = (block.GetHeight() & 2) != 0 ? _blockHeight : 2 * third;
+                    drawingContext.DrawRectangle(brush, pen, new RectangleF((float)x, (float)top, (float)width, (float)(bottom - top)));
+                }
+                x += width;
             }
         }
 

@@ -5,6 +5,11 @@ using PE.BarcodeLibrary.Encoders;
 using PE.BarcodeLibrary.Encoders.Barcodemodel;
 using PE.BarcodeLibrary.Encoders.Linear;
 using PE.BarcodeLibrary.Encoders.TwoDimensional;
+using PE.BarcodeLibrary.Renderers;
+using PE.Renderers;
+using BelneNor.Tests.Renderers;
+using SkiaSharp;
+using System.Drawing;
 using Xunit;
 using ZXing;
 using ZXing.Common;
@@ -111,10 +116,76 @@ public class BarcodeEncoderTests
     [InlineData(BarcodeType.Code128, "ÄÖÜ")]
     [InlineData(BarcodeType.Interleaved2of5, "12AB")]
     [InlineData(BarcodeType.Code39, "A#B")]
+    [InlineData(BarcodeType.Code11, "12A4")]
+    [InlineData(BarcodeType.PharmaCode, "2")]
+    [InlineData(BarcodeType.PharmaCode, "131071")]
+    [InlineData(BarcodeType.Dutch_post, "1231fz13")]
+    [InlineData(BarcodeType.Dutch_post, "1231 FZ")]
     public void Encode_InvalidValue_IsRefused(BarcodeType type, string data)
     {
         Assert.False(BarcodeEncoder.IsValid(type, data));
         Assert.ThrowsAny<ArgumentException>(() => BarcodeEncoder.Encode(type, data));
+    }
+
+    /// <summary>
+    /// Code 11, Pharmacode and KIX, which ZXing does not read, against zint 2.11.1's encodings
+    /// (zint -b 1 [--vers=1], -b 51, -b 90 -d DATA --dump): Code 11's modules with a wide element of
+    /// two, its C (--vers=1) and past 10 characters K too ("107": a C worth 10 is '-'); Pharmacode's
+    /// narrow bar, space and wide bar of 1, 2 and 3 modules; KIX's bars as T(racker), A(scender),
+    /// D(escender) or F(ull), read from zint's top and bottom rows.
+    /// </summary>
+    [Theory]
+    [InlineData(BarcodeType.Code11, "123-45", "5", "1011001011010110100101101100101010110101011011011011010110110101011001")]
+    [InlineData(BarcodeType.Code11, "107", "-", "101100101101011010101101010011010110101011001")]
+    [InlineData(BarcodeType.Code11, "0123456789-12", "71", "101100101010110110101101001011011001010101101101101101010011010101001101101001011010101011010110101101001011010100110110101101011001")]
+    [InlineData(BarcodeType.PharmaCode, "91", "", "1001110011100111001001")]
+    [InlineData(BarcodeType.PharmaCode, "131070", "", "111001110011100111001110011100111001110011100111001110011100111001110011100111")]
+    [InlineData(BarcodeType.Dutch_post, "1231FZ13XHS", "", "TDAFTDFADTAFTDAFDAADFFTTTDAFDTAFFATDDFATFTFT")]
+    public void Encode_TypesZXingDoesNotRead_MatchZint(BarcodeType type, string data, string check, string drawn)
+    {
+        var model = (LinearBarcodeModel)BarcodeEncoder.Encode(type, data, type == BarcodeType.Code11 ? CheckDigitAlgorithm.MOD11 : CheckDigitAlgorithm.None);
+
+        Assert.Equal(check, model.CheckDigit);
+        Assert.Equal(drawn, model.GetMaxBarHeight() > 0
+            ? string.Concat(model.GetBlocks().Where(b => b.IsFilled()).Select(b => "TADF"[b.GetHeight()]))
+            : string.Concat(model.GetBlocks().Select(b => new string(b.IsFilled() ? '1' : '0', b.IsWide() ? 2 : 1))));
+    }
+
+    /// <summary>
+    /// A 4-state model's bars: the tracker is the middle third of the height, an ascender reaches
+    /// the top, a descender the bottom, a full bar both. "0A": T T F F D A D A.
+    /// </summary>
+    [Fact]
+    public void Draw_FourStateModel_DrawsItsBarsAtTheirFourHeights()
+    {
+        using var bitmap = new SKBitmap(30, 30);
+        using (var context = new SkiaDrawingContext(bitmap, 96, 96))
+            new LinearBarcodeRenderer(2, 2, 30, 0).Draw(context, new SolidColorBrush(Color.Black), null, BarcodeEncoder.Encode(BarcodeType.Dutch_post, "0A"));
+
+        var bars = Enumerable.Range(0, 8).Select(i => Enumerable.Range(0, 30).Where(y => bitmap.GetPixel(4 * i, y).Alpha > 0).ToList())
+            .Select(ink => (ink.Min(), ink.Max()));
+        Assert.Equal([(10, 19), (10, 19), (0, 29), (0, 29), (10, 29), (0, 19), (10, 29), (0, 19)], bars);
+    }
+
+    /// <summary>
+    /// A type the pickers name alone draws as the type it is named for: Cumtd 128 C pads an odd run
+    /// of digits and leaves the check character out of its text as Code 128 C does.
+    /// </summary>
+    [Fact]
+    public void Render_Cumtd128C_DrawsAsCode128C()
+    {
+        RenderTestServices.Register();
+        SKBitmap Drawn(BarcodeType type)
+        {
+            BarcodeEntity barcode = MakeCoreEntities.CreateBarcode(RenderTestServices.NewRegion(), new RectangleF(0.25f, 0.25f, 2f, 0.6f));
+            barcode.BarcodeType = type;
+            barcode.Value = "12345";
+            return RenderTestServices.Render([barcode], 3, 1);
+        }
+
+        using SKBitmap code128C = Drawn(BarcodeType.Code128C), cumtd128C = Drawn(BarcodeType.Cumtd128C);
+        Assert.False(RenderTestServices.InkBounds(code128C, new RectangleF(0, 0, 288, 96)).IsEmpty);
+        Assert.Equal(code128C.Bytes, cumtd128C.Bytes);
     }
 
     private static string Decode(IList<BitArray> rows, BarcodeFormat format, int rowHeight) => Read(rows, format, rowHeight).Text;

@@ -13,7 +13,8 @@ namespace PE.BarcodeLibrary.Encoders.Barcodemodel
 		private readonly bool _isWide;
 		/// <summary>
 		/// This comes from a 2-bit field of a Segment height mask, so the range is 0 to 3. It is 0
-		/// when the segment has no height mask.
+		/// when the segment has no height mask. A 4-state bar reads it as two bits: 1 when it
+		/// reaches up from the tracker, 2 when it reaches down (LinearBarcodeRenderer.DrawFourState).
 		/// </summary>
 		private readonly byte _height;
 
