@@ -73,8 +73,7 @@ public partial class NewTextOrBarcodeView : ContentView
             new BarcodeListItemViewModel((BarcodeType)30),
             new BarcodeListItemViewModel((BarcodeType)36),
             new BarcodeListItemViewModel((BarcodeType)33),
-            new BarcodeListItemViewModel(BarcodeType.GS1Databar),
-            new BarcodeListItemViewModel(BarcodeType.GS1128)
+            new BarcodeListItemViewModel(BarcodeType.GS1Databar)
         };
 
     public ObservableCollection<ImageWithTextListItemViewModel> ELMLiteItemList { get; } = new ()
