@@ -64,6 +64,31 @@ public class SymbolBarcodeAndSequenceJobTests
         Assert.Contains("\"Code 128 Default\"", Phone.LastScreen(output));
     }
 
+    /// <summary>
+    /// The barcode types the library did not draw (issue 32): a GS1 DataBar and a MicroPDF417 from the add menu, a
+    /// Code 11 from the drawer's symbology picker; the add menu's list still opens once GS1-128 is its default.
+    /// </summary>
+    [Fact]
+    public void A_gs1_databar_and_a_micro_pdf417_from_the_add_menu_and_a_code_11_from_the_symbology_picker_draw_and_the_list_opens_after_a_gs1_128()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+        var dataBar = Path.Combine(phone.Folder, "databar.png");
+
+        var output = phone.Run([.. BlankEditorWithAddMenu, "tap 21", "wait", "tap \"GS1 DataBar\"", "wait 1500",
+            // its density raised four steps, for modules wide enough to read on the drawing
+            "tap 40", "tap 40", "tap 40", "tap 40", "wait 1500", $"png 15 {dataBar}", "pick 35 Code 11", "wait 1500",
+            "tap \"fab_add.png\"", "wait 1000", "tap \"Barcode\"", "wait", "tap \"MicroPDF417\"", "wait 1500",
+            // a GS1-128, then the barcode list once more, which opens with GS1-128 as its default
+            "tap \"fab_add.png\"", "wait 1000", "tap \"Barcode\"", "wait", "tap \"GS1-128\"", "wait 1500",
+            "tap \"fab_add.png\"", "wait 1000", "tap \"Barcode\"", "wait"]);
+
+        Assert.Equal("00000000001236", Read(dataBar));
+        Assert.Contains("Picker \"\": \"Code 11\"", Phone.Screen(output, "pick 35 Code 11"));
+        Assert.DoesNotContain("Exception", output.Replace("HttpRequestException", ""));
+        Assert.Equal(3, Phone.LastScreen(output).Split("BarcodeShape drawn").Length - 1);
+        Assert.Contains("Label \"GS1 DataBar\"", Phone.LastScreen(output));
+    }
+
     [Fact]
     public void An_alphanumeric_sequence_from_K8_over_4_labels_counts_K8_K9_KA_KB()
     {
