@@ -121,6 +121,14 @@ public class BarcodeEncoderTests
     [InlineData(BarcodeType.PharmaCode, "131071")]
     [InlineData(BarcodeType.Dutch_post, "1231fz13")]
     [InlineData(BarcodeType.Dutch_post, "1231 FZ")]
+    [InlineData(BarcodeType.GS1Databar, "12345678901234")]
+    [InlineData(BarcodeType.GS1Databar, "12A")]
+    [InlineData(BarcodeType.GS1Databar, "123456789012345")]
+    [InlineData(BarcodeType.Gs1DatabarExpanded, "(19)123")]
+    [InlineData(BarcodeType.Gs1DatabarExpanded, "(11)99123")]
+    [InlineData(BarcodeType.Gs1DatabarExpanded, "X(10)A")]
+    [InlineData(BarcodeType.Gs1DatabarExpanded, "(01)09506000134353")]
+    [InlineData(BarcodeType.Gs1DatabarExpanded, "(90)%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%")]
     public void Encode_InvalidValue_IsRefused(BarcodeType type, string data)
     {
         Assert.False(BarcodeEncoder.IsValid(type, data));
@@ -271,26 +279,6 @@ public class BarcodeEncoderTests
         BarcodeModel model = BarcodeEncoder.Encode(BarcodeType.Gs1DatabarExpanded, data);
 
         Assert.Equal(data, Decode([Row(model)], BarcodeFormat.RSS_EXPANDED, 30));
-    }
-
-    /// <summary>
-    /// Refused: a wrong GTIN check digit, letters or more than 14 digits in a GS1 DataBar; an
-    /// unknown AI, data the AI does not allow, text before the first AI, a wrong (01) check digit
-    /// or more than 21 data characters in a GS1 DataBar Expanded.
-    /// </summary>
-    [Theory]
-    [InlineData(BarcodeType.GS1Databar, "12345678901234")]
-    [InlineData(BarcodeType.GS1Databar, "12A")]
-    [InlineData(BarcodeType.GS1Databar, "123456789012345")]
-    [InlineData(BarcodeType.Gs1DatabarExpanded, "(19)123")]
-    [InlineData(BarcodeType.Gs1DatabarExpanded, "(11)99123")]
-    [InlineData(BarcodeType.Gs1DatabarExpanded, "X(10)A")]
-    [InlineData(BarcodeType.Gs1DatabarExpanded, "(01)09506000134353")]
-    [InlineData(BarcodeType.Gs1DatabarExpanded, "(90)%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%")]
-    public void Encode_Gs1DatabarInvalidValue_IsRefused(BarcodeType type, string data)
-    {
-        Assert.False(BarcodeEncoder.IsValid(type, data));
-        Assert.ThrowsAny<ArgumentException>(() => BarcodeEncoder.Encode(type, data));
     }
 
     private static BitArray Row(BarcodeModel model) =>
