@@ -14,7 +14,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Gs1Databar
     /// GS1 DataBar Expanded in one row (ISO/IEC 24724). Element strings written with their
     /// application identifiers in parentheses, "(01)...(10)...", are checked against the AI
     /// definitions and joined with an FNC1 after each variable length element; data without them
-    /// is taken as one element string, as GS1-128 takes it. A leading (01) is compacted (method
+    /// is refused, as it holds no element string. A leading (01) is compacted (method
     /// 1), anything else goes in the general purpose numeric, alphanumeric and ISO/IEC 646 modes
     /// (method 00). The 12-bit symbol characters follow a check character, and the finder
     /// patterns between them tell their number.
@@ -114,13 +114,8 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Gs1Databar
         /// <summary>The binary data of the symbol characters after the check character.</summary>
         private string ToBits(string input)
         {
-            string data = base.Validate(input);
-            bool gtin = false;
-            if (Regex.IsMatch(data, @"\(\d{2,4}\)"))
-            {
-                data = ToElementStrings(data);
-                gtin = data.StartsWith("01");
-            }
+            string data = ToElementStrings(base.Validate(input));
+            bool gtin = data.StartsWith("01");
 
             // No composite component follows (linkage flag 0); the two bits after the method tell
             // the number of symbol characters, filled in at the end.
@@ -163,7 +158,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Gs1Databar
             for (int i = 1; i < parts.Length; i += 2)
             {
                 var info = AIElementHelper.GetAiElementInfo(new Dictionary<string, string> { { parts[i], parts[i + 1] } }).SingleOrDefault();
-                if (info == null || !info.IsDataValid)
+                if (info == null || !info.IsDataValid || parts[i + 1].Length == 0)
                     throw new ArgumentException($"({parts[i]}){parts[i + 1]} is not a valid GS1 element string");
                 if (info.AINumber == "01" && CheckDigitAlgorithmCollection.MOD10(info.AIData.Substring(0, 13)) != info.AIData.Substring(13))
                     throw new ArgumentException("wrong GS1 check digit");
