@@ -214,6 +214,7 @@ public class TextRenderer
                 drawingOrigin.X = (float)(availableSpace.Left + ((availableSpace.Width - measuredTextSize.Width) / 2.0));
                 break;
             case PositionPoint.TopRight:
+            case PositionPoint.BottomRight:
             case PositionPoint.None:
                 drawingOrigin.X = (float)(availableSpace.Left + availableSpace.Width - measuredTextSize.Width);
                 break;
