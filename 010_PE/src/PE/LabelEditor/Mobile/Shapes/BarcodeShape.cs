@@ -190,7 +190,7 @@ namespace PE.LabelEditor.Mobile.Shapes
             if (barcodeEntity.BarcodeType == BarcodeType.QR ||
                 barcodeEntity.BarcodeType == BarcodeType.Aztec ||
                 barcodeEntity.BarcodeType == BarcodeType.DataMatrix ||
-                barcodeEntity.BarcodeType == BarcodeType.DataMatrix ||
+                barcodeEntity.BarcodeType == BarcodeType.MicroPDF417 ||
                 barcodeEntity.BarcodeType == BarcodeType.PDF417 ||
                 barcodeEntity.BarcodeType == BarcodeType.GS1DataMatrix)
                 barcodeEntity.Height = barcodeSizeInDots.Height / 96.0;
