@@ -127,6 +127,8 @@ public class BarcodeEncoderTests
     [InlineData(BarcodeType.Gs1DatabarExpanded, "(19)123")]
     [InlineData(BarcodeType.Gs1DatabarExpanded, "(11)99123")]
     [InlineData(BarcodeType.Gs1DatabarExpanded, "X(10)A")]
+    [InlineData(BarcodeType.Gs1DatabarExpanded, "ABC")]
+    [InlineData(BarcodeType.Gs1DatabarExpanded, "(99)")]
     [InlineData(BarcodeType.Gs1DatabarExpanded, "(01)09506000134353")]
     [InlineData(BarcodeType.Gs1DatabarExpanded, "(90)%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%")]
     public void Encode_InvalidValue_IsRefused(BarcodeType type, string data)
@@ -223,6 +225,27 @@ public class BarcodeEncoderTests
         using SKBitmap code128C = Drawn(BarcodeType.Code128C), cumtd128C = Drawn(BarcodeType.Cumtd128C);
         Assert.False(RenderTestServices.InkBounds(code128C, new RectangleF(0, 0, 288, 96)).IsEmpty);
         Assert.Equal(code128C.Bytes, cumtd128C.Bytes);
+    }
+
+    /// <summary>
+    /// A short human readable text set to the bottom right stands under the right half of the bars,
+    /// to the bottom left under the left half.
+    /// </summary>
+    [Theory]
+    [InlineData(PositionPoint.BottomRight)]
+    [InlineData(PositionPoint.BottomLeft)]
+    public void Render_HumanReadableText_IsAlignedToItsCorner(PositionPoint location)
+    {
+        RenderTestServices.Register();
+        BarcodeEntity barcode = MakeCoreEntities.CreateBarcode(RenderTestServices.NewRegion(), new RectangleF(0.25f, 0.25f, 2.5f, 0.6f));
+        barcode.BarcodeType = BarcodeType.Code128;
+        barcode.Value = "1";
+        barcode.HumanReadableLocation = location;
+        using SKBitmap drawn = RenderTestServices.Render([barcode], 3, 1);
+
+        Rectangle bars = RenderTestServices.InkBounds(drawn, new RectangleF(0, 0, 288, 40));
+        Rectangle text = RenderTestServices.InkBounds(drawn, new RectangleF(0, 72, 288, 24));
+        Assert.Equal(location == PositionPoint.BottomRight, text.Left + text.Width / 2 > bars.Left + bars.Width / 2);
     }
 
     private static string Decode(IList<BitArray> rows, BarcodeFormat format, int rowHeight) => Read(rows, format, rowHeight).Text;

@@ -57,6 +57,23 @@ public class EditorTests
         Assert.Equal(new RectangleF(0.1f, 0.8f, 0.5f, 0.4f), _design.Find(rectangle.LabelEntity.ID).GetBounds());
     }
 
+    /// <summary>A MicroPDF417, like the other two-dimensional types, takes its height from its rows as its value grows.</summary>
+    [Fact]
+    public void AMicroPdf417ShapeTakesItsHeightFromItsContent()
+    {
+        var barcode = (BarcodeShape)_surface.CreateNewShapeAndAddToSelectedLabel(BarcodeTool, new RectangleF(0.1f, 0.4f, 0.6f, 0.3f), "123");
+        var entity = (BarcodeEntity)barcode.LabelEntity;
+        entity.BarcodeType = BarcodeType.MicroPDF417;
+        entity.XYRatio = 1;
+        barcode.UpdateLabelEntitySize();
+        double rowsOf123 = entity.Height;
+
+        entity.Value = "BELNENOR MICRO-0042 RACK 7";
+        barcode.UpdateLabelEntitySize();
+
+        Assert.True(entity.Height > rowsOf123, $"{entity.Height} > {rowsOf123}");
+    }
+
     [Fact]
     public void UndoTakesTheNewestShapeOffTheDesignAndRedoPutsItBack()
     {
