@@ -144,7 +144,7 @@ namespace PE.BarcodeLibrary
         /// Code 11's characters by value, the '-' counting 10, so a check worth 10 is written '-'.
         /// Any character outside them throws.
         /// </summary>
-        public static string MOD11WithMaxWeight(string input, int maxWeight)
+        private static string MOD11WithMaxWeight(string input, int maxWeight)
         {
             int weight = 1;
             int result = 0;

@@ -52,7 +52,7 @@ namespace PE.BarcodeLibrary.Encoders.Linear.Encoders
                     checkChar = handle(input);
                     // Past 10 data characters the check character C is followed by K.
                     if (checkChar.Length == 1 && input.Length > 10)
-                        checkChar += CheckDigitAlgorithmCollection.MOD11WithMaxWeight(input + checkChar, 9);
+                        checkChar = CheckDigitAlgorithmCollection.BIMOD11(input);
                 }
                 catch (Exception ex)
                 {
