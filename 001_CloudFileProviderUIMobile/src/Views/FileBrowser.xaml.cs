@@ -85,7 +85,7 @@ public partial class FileBrowser : VerticalStackLayout
 				// Ensure the spinner is shown or hidden on the main thread
 				Dispatcher.Dispatch(() =>
 				{
-					if (_loading)
+					if (value)
 					{
                         _spinnerService.ShowSpinner(LoadingString);
                     }
