@@ -466,7 +466,7 @@ namespace CymeNia.BuildUDF
 
             foreach (var relatedCopiedEntity in copiedEntities)
             {
-                foreach (var region in design.Regions)
+                foreach (var region in design.Regions.Where(r => r == relatedCopiedEntity.ParentRegion))
                 {
                     if (relatedCopiedEntity.HasHumanReadableEntities()) // remove human readable items
                     {
@@ -616,6 +616,10 @@ namespace CymeNia.BuildUDF
 
                 entity.ParentRegion.AddLabelEntity(entity, labelNumbers[iter]);
                 createdDeletedEntitiesTuple.CreatedEntities.Add(new DeletedEntity(entity, entity.ParentRegion, labelNumbers[iter])); // add command for each newly created entity
+                if (iter < labelNumbers.Count - 1)
+                {
+                    ++iter;
+                }
             }
 
             CopyObjectGraphicMode(design, sourceEntitiesTypeCasted, TargetLabelNumbers, layoutType, objectCopyStepNumber, createdDeletedEntitiesTuple);
