@@ -447,9 +447,13 @@ namespace BelneNor
                         }
                         else
                         {
-                            // When the user says no, the flag stays set, so later state changes
-                            // and permission checks return early until something clears it.
+                            // When the user says no, the flag is cleared, so later state changes
+                            // and permission checks can run again.
                             ProxyLogger.Instance.Warn(GetType(), "User denied turning Bluetooth back on.");
+                            lock (_checkBtPermissionsLock)
+                            {
+                                _isCheckingBtPermissions = false;
+                            }
                         }
                     }
                 };
@@ -629,7 +633,7 @@ namespace BelneNor
         /// <summary>
         /// Returns right away if another check is running. Starts scanning only for a BLE printer
         /// or no printer, only once per wake, and only with permission; the flag is cleared at the
-        /// end unless an exception skips that step.
+        /// end, even when an exception is thrown.
         /// </summary>
         async Task CheckForPermissionAndStartBleProcesses()
         {
@@ -644,6 +648,8 @@ namespace BelneNor
                 _isCheckingBtPermissions = true;
             }
 
+            try
+            {
             //we should only turn on bluetooth if a ble printer is selected or no printer is selected yet
             var selectedPrinter = AppSettings.SelectedPrinterInformation;
             if ( selectedPrinter == null || BleGenericPrinterInformationHelper.IsBlePrinter(selectedPrinter) )
@@ -671,9 +677,13 @@ namespace BelneNor
                 }
             }
 
-            lock (_checkBtPermissionsLock)
+            }
+            finally
             {
-                _isCheckingBtPermissions = false;
+                lock (_checkBtPermissionsLock)
+                {
+                    _isCheckingBtPermissions = false;
+                }
             }
         }
     }
