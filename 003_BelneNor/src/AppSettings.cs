@@ -599,6 +599,7 @@ namespace BelneNor
             }
             set
             {
+                _previouslyIgnoredPrintersList = value;
                 var val = JsonConvert.SerializeObject(_previouslyIgnoredPrintersList.ToList(), _defaultJsonSerializerSettings);
                 Settings.SetSettings(_previouslyIgnoredPrintersListKey, val);
             }
