@@ -64,7 +64,7 @@ public class BaiduFileServiceApiClient
 
         if (pathSegments.Count == 0) //Root
         {
-            rootFile = _myDriveFolder;
+            rootFile = new FileModel { Id = _myDriveFolder.Id, IsFolder = _myDriveFolder.IsFolder, Path = _myDriveFolder.Path };
             // For the root, the "/" segment leaves Count at 1, so no lookup is done and the root
             // model is returned directly.
             pathSegments.Add(_myDriveFolder.Path);
@@ -124,8 +124,8 @@ public class BaiduFileServiceApiClient
                 offset = pageSize * page - pageSize;
             }
 
-            // Gives "//a" for ["/", "a"], which GetFileListByFolderPath reduces to "/" + "/a".
-            var pathRelativeToRootFolder = string.Join("/", pathSegments);
+            // Gives "/a" for ["/", "a"], which GetFileListByFolderPath reduces to "/" + "a".
+            var pathRelativeToRootFolder = _myDriveFolder.Path + string.Join("/", pathSegments.Skip(1));
             var children = await GetFileListByFolderPath(token, pathRelativeToRootFolder, limit, offset).ConfigureAwait(false);
             foreach (var file in children.FilesList)
             {
