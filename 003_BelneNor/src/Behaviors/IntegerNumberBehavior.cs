@@ -111,14 +111,14 @@ public class IntegerNumberBehavior : Behavior<Entry>
             entry.Text = Minimum.ToString();
         }
         else if (KeepLeadingZeros) {
-            // Counts the zeros before the first other digit and skips a leading "-" when negatives
+            // Counts the zeros before the first other digit or the last digit, skips a leading "-" when negatives
             // are allowed. For example, "007" gives 2, int.Parse gives 7, and the result is "00" +
             // "7" = "007".
             int leadingZerosCount = 0;
 
             for (int i = 0; i < value.Length; i++) {
                 if (!(i == 0 && AllowNegativeNumber && value[i] == '-')) {
-                    if (value[i] == '0') {
+                    if (value[i] == '0' && i < value.Length - 1) {
                         leadingZerosCount += 1;
                     }
                     else {
@@ -127,7 +127,8 @@ public class IntegerNumberBehavior : Behavior<Entry>
                 }
             }
 
-            entry.Text = new string('0', leadingZerosCount) + int.Parse(value);
+            var number = int.Parse(value);
+            entry.Text = (number < 0 ? "-" : "") + new string('0', leadingZerosCount) + number.ToString().TrimStart('-');
         }
         else {
             // Normalises text already known to be valid. For example, "0042" becomes "42".
