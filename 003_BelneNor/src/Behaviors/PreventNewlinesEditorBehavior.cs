@@ -21,7 +21,7 @@ public class PreventNewlinesEditorBehavior : Behavior<Editor>
     {
         // Reverts the whole change when it contains Environment.NewLine, so pasted multi-line text
         // is rejected rather than stripped.
-        if (e.NewTextValue.Contains(Environment.NewLine)) {
+        if (e.NewTextValue != null && e.NewTextValue.Contains(Environment.NewLine)) {
             ((Editor)sender!).Text = e.OldTextValue;
         }
     }
