@@ -222,7 +222,7 @@ namespace BelneNor
                     string directory = type == FileTypeFamilies.Font ? AppSettings.ApplicationFontDirectoryPath : AppSettings.ApplicationUserFilesDirectoryPath;
                     fullFilePath = Path.Combine(directory, Path.GetFileName(filename));
 
-                    var exists = await localFileService.FileExists(new PathRequest { Path = fullFilePath }).ConfigureAwait(false);
+                    var exists = await localFileService.FileExists(new PathRequest { Path = fullFilePath });
 
                     // Only design and template files get a new numbered name. Any other existing
                     // file of the same name is overwritten by File.Create.
