@@ -356,7 +356,7 @@ namespace BelneNor.Controls
                         }
 
                         var printerPreviewControl =
-                            previewControlsList.FirstOrDefault(ppc => ppc.Printer.InitialPrinterName == pairedPrinter.InitialPrinterName);
+                            VerticalStackLayoutControl.Children.OfType<PrinterPreviewControl>().FirstOrDefault(ppc => ppc.Printer.InitialPrinterName == pairedPrinter.InitialPrinterName);
 
                         if (printerPreviewControl == null)
                         {
