@@ -35,8 +35,8 @@ public partial class BaseStepperView : Grid
         BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(BaseStepperView));
     
     /// <summary>
-    /// Holds the value from before the last button step. It is compared with _newValue to decide
-    /// whether to notify.
+    /// Holds the value from before the last button step, or the last value reported. It is compared
+    /// with _newValue to decide whether to notify.
     /// </summary>
     private double _oldValue;
     private double _newValue;
@@ -220,18 +220,21 @@ public partial class BaseStepperView : Grid
         if (ItemsSource.Count == 0)
             return;
 
-        if (selectedIndex > 0 && ItemsSource.Count > selectedIndex)
+        if (selectedIndex >= 0 && ItemsSource.Count > selectedIndex)
             _newValue = ItemsSource.ElementAtOrDefault(selectedIndex);
 
         // Listeners are notified only when the new value differs from the value captured before
-        // the last button step.
+        // the last button step or the last value reported.
         if (Math.Abs(_newValue - _oldValue) > 0)
         {
+            var oldValue = _oldValue;
+            var newValue = _newValue;
+            _oldValue = newValue;
             // The event is raised on a thread-pool thread, so handlers that touch UI must marshal
             // back to the main thread themselves.
             Task.Run(() =>
             {
-                _valueChangedEvent?.Invoke(sender, new ValueChangedEventArgs(_oldValue, _newValue));
+                _valueChangedEvent?.Invoke(sender, new ValueChangedEventArgs(oldValue, newValue));
             });
 
             // Re-raising these notifications refreshes the Picker bindings after the change.
