@@ -23,9 +23,9 @@ public partial class BorderedButton : ContentView
     public BorderedButton()
     {
         InitializeComponent();
-        // Binding to itself lets the XAML bind Text, TextColor, HighlightColor and TappedCommand
+        // Binding the content to this control lets the XAML bind Text, TextColor, HighlightColor and TappedCommand
         // directly to this control's own properties.
-        BindingContext = this;
+        Content.BindingContext = this;
     }
 
     public bool IsSelected
