@@ -138,6 +138,10 @@ public partial class BreakerSetupPreviewControl
                 AdjustNumberOfBreakersHorizontal(_verticalPoleConfiguration.Count);
                 AdjustNumberOfUiBreakerControlsToMatchList<BreakerPoleVerticalControl>(_horizontalPoleConfiguration);
             }
+            else if (_isVertical)
+                AdjustNumberOfUiBreakerControlsToMatchList<BreakerPoleHorizontalControl>(_verticalPoleConfiguration);
+            else
+                AdjustNumberOfUiBreakerControlsToMatchList<BreakerPoleVerticalControl>(_horizontalPoleConfiguration);
 
             OnPropertyChanged(nameof(NumberOfBreakers));
 
