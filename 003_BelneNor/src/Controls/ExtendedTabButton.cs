@@ -14,13 +14,13 @@ namespace BelneNor.Controls
         /// null until a command is bound or assigned.
         /// </summary>
         public static readonly BindableProperty OnTappedProperty = BindableProperty.Create(
-            "TabCommand", typeof(Command<TabItemSelectedArgs>),
+            "TabCommand", typeof(Command),
             typeof(ExtendedTabButton), null,
             BindingMode.OneWay);
 
         public Command TabCommand
         {
-            get { return (Command<TabItemSelectedArgs>)GetValue(OnTappedProperty); }
+            get { return (Command)GetValue(OnTappedProperty); }
             set
             {
                 SetValue(OnTappedProperty, value);
