@@ -276,7 +276,7 @@ public partial class FontControlPage : BaseContentPage
 				OnPropertyChanged(nameof(MappedFontsTabTextColor));
 				OnPropertyChanged(nameof(MappedFontsTabHighlightColor));
 
-				var currentFontSize = double.Parse(AppSettings.SavedFontSize);
+				var currentFontSize = double.Parse(AppSettings.SavedFontSize, CultureInfo.InvariantCulture);
 
 				var fontSizePicker = new BaseStepperView(FontsViewModel.FontSizePickerList.Min(), FontsViewModel.FontSizePickerList.Max(), currentFontSize, 1)
 				{
@@ -340,11 +340,14 @@ public partial class FontControlPage : BaseContentPage
 						});
 					}
 
-					// This expects exactly one selected item in ItemsSource. First throws if
-					// nothing is selected, so the default-text flag moves from the old selection
-					// to the tapped item only while that rule holds.
-					ViewModel.ItemsSource.First(t => t.IsSelected).ShowDefaultText = false;
-					ViewModel.ItemsSource.First(t => t.IsSelected).IsSelected = false;
+					// This expects at most one selected item in ItemsSource. The default-text flag
+					// moves from the old selection, if there is one, to the tapped item.
+					var previousFontItem = ViewModel.ItemsSource.FirstOrDefault(t => t.IsSelected);
+					if (previousFontItem != null)
+					{
+						previousFontItem.ShowDefaultText = false;
+						previousFontItem.IsSelected = false;
+					}
 					ViewModel.ItemsSource.First(t => t.Index == c1.Index).IsSelected = true;
 
 					ViewModel.ItemsSource.First(t => t.IsSelected).ShowDefaultText = true;
