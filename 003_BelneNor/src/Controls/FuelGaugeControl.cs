@@ -62,9 +62,9 @@ namespace BelneNor.Controls
             }
             else
             {
-                // Without a positive width or a percentage, the gauge reports an infinite size and
+                // Without a positive width or a percentage, the gauge reports an empty size and
                 // leaves the fill unmeasured.
-                return new Size(double.PositiveInfinity, double.PositiveInfinity);
+                return Size.Zero;
             }
         }
 
