@@ -119,7 +119,13 @@ public partial class MulticolorRectangleControl : AbsoluteLayout
         InitializeComponent();
         // The XAML bindings for Badge and DrawBadge resolve against this control's own properties.
         // Without this, they would look at whatever context is inherited from the page.
-        BindingContext = this;
+        foreach (var child in Children)
+        {
+            if (child is BindableObject view)
+            {
+                view.BindingContext = this;
+            }
+        }
     }
 
     /// <summary>
