@@ -86,7 +86,7 @@ public class PageSelectControl : Layout, ILayoutManager
             var children = Children.OfType<PreviewLabelView>();
             foreach (var child in children)
             {
-                child.IsDeleteLabelAllowed = value;
+                child.IsDeleteLabelAllowed = value && ActiveRegion is not null && ActiveRegion.LabelContents.Count > 1;
             }
         }
     }
