@@ -156,9 +156,9 @@ public partial class PatchPanelSetupPreviewControl : ContentView
         {
             for (var i = 0; i < numberOfPorts -num; i++)
             {
-                // New ports take the current distance in inches. Removal below goes from the end,
-                // so existing ports keep their values.
-                portConfiguration.Add(ConvertedDistance);
+                // New ports take the current distance, in the same unit as the existing ports.
+                // Removal below goes from the end, so existing ports keep their values.
+                portConfiguration.Add(DistanceBetweenPorts);
             }
         }
         else
