@@ -234,14 +234,14 @@ public partial class PipeContentAutoCompleteEntry : ContentView
                 // empty selection, so subscribers receive null.
                 DataListView.SelectedItem = null;
 
-                // Blank text gives null, meaning no active search. Otherwise the count comes from
-                // the last group only. For example, 3 clean matches and 2 waste water matches give
-                // 2.
+                // Blank text gives null, meaning no active search. Otherwise the count covers all
+                // groups. For example, 3 clean matches and 2 waste water matches give
+                // 5.
                 NumberOfSearchResults = string.IsNullOrWhiteSpace(e.NewTextValue)
                     ? null
                     : filteredChemicalCategories.Count == 0
                         ? 0
-                        : filteredChemicalCategories.Last().Count;
+                        : filteredChemicalCategories.Sum(g => g.Count);
 
                 if (!filteredChemicalCategories.Any())
                 {

@@ -143,7 +143,7 @@ public class ControlsTests
     }
 
     [Fact]
-    public void PipeContentEntry_ListsTheContentsThatHoldTheTypedText_AndCountsTheLastGroupsMatches()
+    public void PipeContentEntry_ListsTheContentsThatHoldTheTypedText_AndCountsTheMatchesOfAllGroups()
     {
         ControlsTestApp.Start();
         ChemicalCategoriesInfoModel Content(string text) => new() { Content = text };
@@ -161,7 +161,7 @@ public class ControlsTests
         text.Text = "wat";
         var groups = (IEnumerable<PipeContentAutoCompleteEntry.ChemicalCategoriesInfoModelGroup>)list.ItemsSource;
         Assert.Equal(new[] { "Clean: WATER", "Waste: WASTE WATER" }, groups.SelectMany(g => g.Select(c => $"{g.Name}: {c.Content}")));
-        Assert.Equal(1, entry.NumberOfSearchResults);
+        Assert.Equal(2, entry.NumberOfSearchResults);
         Assert.True(list.IsVisible);
 
         text.Text = "sew";
