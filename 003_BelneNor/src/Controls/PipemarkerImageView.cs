@@ -51,10 +51,10 @@ namespace BelneNor.Controls
 				return _;
 			}
 
-			if (IsDisplayingPipemarker)
+			if ((IsDisplayingPipemarker && !double.IsPositiveInfinity(widthConstraint)) || double.IsPositiveInfinity(heightConstraint))
 			{
-				// Markers fill the available width and take their height from the ratio, e.g. 300
-				// wide with a 2 by 8 inch marker gives 300 by 75.
+				// Markers, and views given an unbounded height, fill the available width and take
+				// their height from the ratio, e.g. 300 wide with a 2 by 8 inch marker gives 300 by 75.
 				var suitableDesiredSize = new Size(widthConstraint, widthConstraint * widthByHeightRatio);
 				DesiredSize = suitableDesiredSize;
 				return new SizeRequest(suitableDesiredSize);
