@@ -25,13 +25,12 @@ public partial class PrinterDataItem : ContentView
     }
 
     /// <summary>
-    /// The stored type is Command, so only a Command instance can be assigned here, even though the
-    /// property is exposed as ICommand.
+    /// The stored type is ICommand, so any ICommand implementation can be assigned here.
     /// </summary>
-    public static readonly BindableProperty TappedCommandProperty = BindableProperty.Create(nameof(TappedCommand), typeof(Command), typeof(PrinterDataItem));
+    public static readonly BindableProperty TappedCommandProperty = BindableProperty.Create(nameof(TappedCommand), typeof(ICommand), typeof(PrinterDataItem));
     public ICommand TappedCommand
     {
-        get => (Command)GetValue(TappedCommandProperty);
+        get => (ICommand)GetValue(TappedCommandProperty);
         set => SetValue(TappedCommandProperty, value);
     }
 
