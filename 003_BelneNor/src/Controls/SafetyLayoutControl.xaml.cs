@@ -11,7 +11,7 @@ public partial class SafetyLayoutControl : ContentView
 {
     /// <summary>
     /// These properties are bound from the control's own XAML, because the constructor makes the
-    /// control its own binding context.
+    /// control the binding context of its content.
     /// </summary>
     public static readonly BindableProperty ThumbnailImageFileNameProperty =
     BindableProperty.Create(nameof(ThumbnailImageFileName), typeof(string), typeof(SafetyLayoutControl), null, BindingMode.TwoWay);
@@ -68,6 +68,6 @@ public partial class SafetyLayoutControl : ContentView
         InitializeComponent();
         // Bindings inside the control resolve against its own properties, so a BindingContext set
         // by a parent page does not reach the inner elements.
-        BindingContext = this;
+        Content.BindingContext = this;
     }
 }
