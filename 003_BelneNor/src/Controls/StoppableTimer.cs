@@ -34,8 +34,8 @@ public class StoppableTimer
         {
             if (cts.IsCancellationRequested)
             {
-                // A cancelled repeating timer keeps ticking but skips the callback.
-                return continueTimerAfterElapse;
+                // A cancelled timer stops ticking and skips the callback.
+                return false;
             }
 
             _callback();
