@@ -159,9 +159,10 @@ public partial class TabButton : ContentView
     private void TabSelected(Tuple<TabButton, bool> tupleOfTabButtonAndBoolToTriggerSelectedEvent)
     {
         IsSelected = true;
-        if (TabSelectedCommand != null && TabSelectedCommand.CanExecute(this))
+        var selectedTuple = new Tuple<TabButton, bool>(this, true);
+        if (TabSelectedCommand != null && TabSelectedCommand.CanExecute(selectedTuple))
         {
-            TabSelectedCommand.Execute(new Tuple<TabButton, bool>(this, true));
+            TabSelectedCommand.Execute(selectedTuple);
         }
     }
 
