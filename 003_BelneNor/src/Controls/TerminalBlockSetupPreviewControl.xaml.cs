@@ -106,8 +106,9 @@ public partial class TerminalBlockSetupPreviewControl : Grid
         {
             // The incoming list is copied into the owned list rather than kept, so the caller's
             // later edits to it do not reach this control.
+            var newPitches = value.ToList();
             _pitchConfiguration.Clear();
-            _pitchConfiguration.AddRange(value);
+            _pitchConfiguration.AddRange(newPitches);
             
             if (IsVertical)
             {
@@ -241,8 +242,9 @@ public partial class TerminalBlockSetupPreviewControl : Grid
         {
             if (i < terminalBlockControls.Count)
             {
-                // Existing controls are reused and repitched, which raises PitchChangedEvent and
+                // Existing controls are reused, resized and repitched, which raises PitchChangedEvent and
                 // writes the same value back into the list.
+                terminalBlockControls[i].BaseControlSizeInScreenDots = TerminalBlockControlMultiplierSizeInScreenDots;
                 terminalBlockControls[i].Pitch = pitchConfigurationList[i];
             }
             else
