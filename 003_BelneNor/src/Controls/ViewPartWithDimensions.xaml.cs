@@ -142,7 +142,7 @@ public partial class ViewPartWithDimensions : ContentView
 		}
 		else
 		{
-			EditorControlInstance.WidthRequest += Math.Min(EditorControlInstance.WidthRequest, editorCover.Width);
+			EditorControlInstance.WidthRequest = Math.Min(EditorControlInstance.WidthRequest, editorCover.Width);
 		}
 
 		if (EditorControlInstance.HeightRequest == -1)
@@ -151,7 +151,7 @@ public partial class ViewPartWithDimensions : ContentView
 		}
 		else
 		{
-			EditorControlInstance.HeightRequest += Math.Min(EditorControlInstance.HeightRequest, editorCover.Height);
+			EditorControlInstance.HeightRequest = Math.Min(EditorControlInstance.HeightRequest, editorCover.Height);
 		}
 	}
 
