@@ -239,11 +239,17 @@ namespace BelneNor.Data
         public static void InvalidateCachedPartsLists()
         {
             // Clearing a field makes the next call for that app type rebuild its list from the
-            // parts database. The remaining lists keep their cached values.
+            // parts database. Every cached list is cleared.
             _cableFlagParts = null;
             _cableWrapParts = null;
             _patchPanelParts = null;
             _sleeveParts = null;
+            _vialParts = null;
+            _slideParts = null;
+            _tubeParts = null;
+            _safetyParts = null;
+            _breakerBoxParts = null;
+            _terminalBlockParts = null;
         }
 
         private static IEnumerable<LabelPartInfo> GetSleeveParts()
