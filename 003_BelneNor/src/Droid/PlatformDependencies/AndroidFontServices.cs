@@ -197,7 +197,7 @@ namespace BelneNor.Droid.PlatformDependencies
                             // Name records begin after a 6-byte header and are 12 bytes each:
                             // platform, encoding, language, name ID, length and offset.
                             var recordOffset = j * 12 + 6;
-                            var platformId = GetWord(tableBytes, recordOffset + 2);
+                            var platformId = GetWord(tableBytes, recordOffset);
                             var nameId = GetWord(tableBytes, recordOffset + 6);
                             if (nameId == 1)
                             {
@@ -211,9 +211,9 @@ namespace BelneNor.Droid.PlatformDependencies
                                     continue;
                                 }
 
-                                // Platform 0 strings are decoded as ASCII, and all others as
-                                // UTF-16 big-endian.
-                                fontFamily = platformId == 0 ? Encoding.ASCII.GetString(tableBytes, offset, length) : Encoding.BigEndianUnicode.GetString(tableBytes, offset, length);
+                                // Platform 1 (Macintosh) strings are decoded as ASCII, and all
+                                // others as UTF-16 big-endian.
+                                fontFamily = platformId == 1 ? Encoding.ASCII.GetString(tableBytes, offset, length) : Encoding.BigEndianUnicode.GetString(tableBytes, offset, length);
                             }
                             else if (nameId == 4)
                             {
@@ -225,7 +225,7 @@ namespace BelneNor.Droid.PlatformDependencies
                                     continue;
                                 }
 
-                                fullFontName = platformId == 0 ? Encoding.ASCII.GetString(tableBytes, offset, length) : Encoding.BigEndianUnicode.GetString(tableBytes, offset, length);
+                                fullFontName = platformId == 1 ? Encoding.ASCII.GetString(tableBytes, offset, length) : Encoding.BigEndianUnicode.GetString(tableBytes, offset, length);
                             }
 
                             if (fontFamily != null && fullFontName != null)
