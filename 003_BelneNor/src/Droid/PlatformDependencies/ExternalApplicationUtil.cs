@@ -67,6 +67,7 @@ namespace BelneNor.Droid.PlatformDependencies
         public void LaunchBluetoothSettings()
         {
             var settingIntent = new Intent(Settings.ActionBluetoothSettings);
+            settingIntent.AddFlags(ActivityFlags.NewTask);
             _context.StartActivity(settingIntent);
         }
 
