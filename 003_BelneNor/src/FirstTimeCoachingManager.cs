@@ -361,6 +361,13 @@ namespace BelneNor
 
                     if (existingView != null)
                     {
+                        foreach (var box in scrimsList.Where(b => b != scrim))
+                        {
+                            mainLayout.Children.Remove(box);
+                        }
+                        scrimsList.RemoveAll(b => b != scrim);
+                        mainLayout.Children.Remove(existingView);
+                        mainLayout.Children.Add(existingView);
                         existingView.ClearElements();
                         existingView.LayoutElements(popoverTopLocation.X, popoverTopLocation.Y, popoverHeight);
                     }
@@ -401,6 +408,13 @@ namespace BelneNor
 
             if (existingPortraitView != null)
             {
+                foreach (var box in scrimsList.Where(b => b != scrimPortrait))
+                {
+                    mainLayout.Children.Remove(box);
+                }
+                scrimsList.RemoveAll(b => b != scrimPortrait);
+                mainLayout.Children.Remove(existingPortraitView);
+                mainLayout.Children.Add(existingPortraitView);
                 existingPortraitView.ClearElements();
                 existingPortraitView.LayoutElements(popoverPortraitTopLocation.X, popoverPortraitTopLocation.Y, popoverPortraitWidth);
             }
@@ -489,6 +503,13 @@ namespace BelneNor
 
                     if (existingView != null)
                     {
+                        foreach (var box in scrimsList.Where(b => b != scrim))
+                        {
+                            mainLayout.Children.Remove(box);
+                        }
+                        scrimsList.RemoveAll(b => b != scrim);
+                        mainLayout.Children.Remove(existingView);
+                        mainLayout.Children.Add(existingView);
                         existingView.ClearElements();
                         existingView.LayoutElements(popoverTopLocation.X, popoverTopLocation.Y, popoverHeight);
                     }
@@ -525,6 +546,13 @@ namespace BelneNor
 
             if (existingPortraitView != null)
             {
+                foreach (var box in scrimsList.Where(b => b != scrimPortrait))
+                {
+                    mainLayout.Children.Remove(box);
+                }
+                scrimsList.RemoveAll(b => b != scrimPortrait);
+                mainLayout.Children.Remove(existingPortraitView);
+                mainLayout.Children.Add(existingPortraitView);
                 existingPortraitView.ClearElements();
                 existingPortraitView.LayoutElements(popoverPortraitTopLocation.X, popoverPortraitTopLocation.Y, popoverPortraitWidth);
             }
@@ -602,6 +630,13 @@ namespace BelneNor
             }
             else
             {
+                foreach (var box in scrimsList.Where(b => b != scrim))
+                {
+                    mainLayout.Children.Remove(box);
+                }
+                scrimsList.RemoveAll(b => b != scrim);
+                mainLayout.Children.Remove(multiLabelButtonCoachingView);
+                mainLayout.Children.Add(multiLabelButtonCoachingView);
                 multiLabelButtonCoachingView.ClearElements();
                 multiLabelButtonCoachingView.LayoutElements(multiLabelButtonLocation.X, multiLabelButtonLocation.Y);
 
