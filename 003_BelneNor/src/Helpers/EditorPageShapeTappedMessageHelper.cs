@@ -15,8 +15,9 @@ internal class EditorPageShapeTappedMessageHelper
 
     private readonly Queue<Tuple<ShapeBase, Label>> _messageQueue = new Queue<Tuple<ShapeBase, Label>>();
     private readonly SemaphoreSlim _messageHandlerSemaphore = new SemaphoreSlim(0);
+    private readonly object _queueLock = new object();
     /// <summary>
-    /// Read and written by both the caller's thread and the background loop without a lock.
+    /// Read and written by both the caller's thread and the background loop under _queueLock.
     /// </summary>
     private bool _isProcessingMessage = false;
 
@@ -35,10 +36,17 @@ internal class EditorPageShapeTappedMessageHelper
                     {
                         // A release that arrives while a message is still being handled does
                         // nothing, so the message waits for the release from MessageProcessed.
-                        if (!_isProcessingMessage && _messageQueue.Count > 0)
+                        Tuple<ShapeBase, Label> message = null;
+                        lock (_queueLock)
                         {
-                            _isProcessingMessage = true;
-                            Tuple<ShapeBase, Label> message = _messageQueue.Dequeue();
+                            if (!_isProcessingMessage && _messageQueue.Count > 0)
+                            {
+                                _isProcessingMessage = true;
+                                message = _messageQueue.Dequeue();
+                            }
+                        }
+                        if (message != null)
+                        {
                             // Handlers run on the background thread and must call
                             // MessageProcessed, or the queue stalls.
                             ShapeTappedMessage?.Invoke(this, message);
@@ -48,6 +56,7 @@ internal class EditorPageShapeTappedMessageHelper
                     {
                         // Logged per message so that one failing handler does not stop the loop.
                         ProxyLogger.Instance.Error(GetType(), e, $"Error occurred within shape tapped message handler queue.");
+                        MessageProcessed();
                     }
                 }
             }
@@ -64,18 +73,24 @@ internal class EditorPageShapeTappedMessageHelper
 
     public void AddMessage(ShapeBase arg, Label sender)
     {
-        _messageQueue.Enqueue(new Tuple<ShapeBase, Label>(arg, sender));
-
-        if (!_isProcessingMessage)
+        lock (_queueLock)
         {
-            // Only wakes the loop when it is idle; while busy, MessageProcessed does the wake-up.
-            _messageHandlerSemaphore.Release();
+            _messageQueue.Enqueue(new Tuple<ShapeBase, Label>(arg, sender));
+
+            if (!_isProcessingMessage)
+            {
+                // Only wakes the loop when it is idle; while busy, MessageProcessed does the wake-up.
+                _messageHandlerSemaphore.Release();
+            }
         }
     }
 
     public void MessageProcessed()
     {
-        _isProcessingMessage = false;
+        lock (_queueLock)
+        {
+            _isProcessingMessage = false;
+        }
         // Wakes the loop even if the queue is empty; in that case it just waits again.
         _messageHandlerSemaphore.Release();
     }
