@@ -127,18 +127,6 @@ namespace BelneNor.Helpers
                     break;
             }
 
-            if (partInfo.OutputOrientation == LabelOutputOrientation.Portrait)
-            {
-                // The web is wider than the label by the side margin, the horizontal gap and a
-                // fixed 100. For example, width 500, margin 20 and gap 30 give 650. Landscape uses
-                // the top margin in place of the left one.
-                partInfo.WebWidth = partInfo.Width + partInfo.MarginLeft + partInfo.GapHorizontal + 100;
-            }
-            else if (partInfo.OutputOrientation == LabelOutputOrientation.Landscape)
-            {
-                partInfo.WebWidth = partInfo.Width + partInfo.MarginTop + partInfo.GapHorizontal + 100;
-            }
-
             // Min trackers start at int.MaxValue so the first zone always sets them. Max trackers
             // start at 0, so a zone ending at or below 0 never sets its max object.
             int minZoneOffsetX = int.MaxValue;
@@ -237,6 +225,18 @@ namespace BelneNor.Helpers
                 zone.ParentLabelPart = partInfo;
                 zone.Shape = ZoneShape.Rectangle;
                 partInfo.Zones.Add(zone);
+            }
+
+            if (partInfo.OutputOrientation == LabelOutputOrientation.Portrait)
+            {
+                // The web is wider than the label by the side margin, the horizontal gap and a
+                // fixed 100. For example, width 500, margin 20 and gap 30 give 650. Landscape uses
+                // the top margin in place of the left one.
+                partInfo.WebWidth = partInfo.Width + partInfo.MarginLeft + partInfo.GapHorizontal + 100;
+            }
+            else if (partInfo.OutputOrientation == LabelOutputOrientation.Landscape)
+            {
+                partInfo.WebWidth = partInfo.Width + partInfo.MarginTop + partInfo.GapHorizontal + 100;
             }
 
             // The part size is trimmed by the same minimum offsets the zones were shifted by. It
@@ -757,6 +757,11 @@ namespace BelneNor.Helpers
             // The web width comes directly from the liner width, not from the label width and
             // margins as on the BMP path.
             partInfo.WebWidth = linerWidth.Value * 10;
+
+            if (areaCount == null)
+            {
+                return null;
+            }
 
             int zonesUsed = areaCount.Value;
             int maxRotation = 0;
