@@ -211,12 +211,13 @@ namespace BelneNor.Helpers
                         if (filePath.EndsWith("lz4"))
                         {
                             byte[] remEventsfile = File.ReadAllBytes(filePath);
-                            byte[] uncompressed = new byte[48000];
                             int sourceLength = BitConverter.ToInt32(remEventsfile);
+                            byte[] uncompressed = new byte[Math.Max(48000, sourceLength * 255)];
+                            int decodedLength;
 
                             try
                             {
-                                LZ4ps.LZ4Codec.Decode32(remEventsfile, 4, sourceLength, uncompressed, 0, uncompressed.Length, false);
+                                decodedLength = LZ4ps.LZ4Codec.Decode32(remEventsfile, 4, sourceLength, uncompressed, 0, uncompressed.Length, false);
                             }
                             catch (Exception ex)
                             {
@@ -225,7 +226,7 @@ namespace BelneNor.Helpers
                                 throw;
                             }
                             
-                            analyticsText = Encoding.ASCII.GetString(uncompressed);
+                            analyticsText = Encoding.ASCII.GetString(uncompressed, 0, decodedLength);
                         }
                         else
                         {
