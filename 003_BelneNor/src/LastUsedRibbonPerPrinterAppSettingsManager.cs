@@ -34,7 +34,7 @@ namespace BelneNor
                 try
                 {
                     // The custom converter is needed only for reading, because Color is rebuilt
-                    // from its R, G, B and A fields as written by the default serializer.
+                    // from the hex string the default serializer writes, or from R, G, B and A fields.
                     _appDefaultSettingsLastUsedRibbonPerPrinterDictionary = 
                         JsonConvert.DeserializeObject<Dictionary<string, Microsoft.Maui.Graphics.Color>>(serializedRecentDictionary, new JsonSerializerSettings()
                         {
@@ -147,7 +147,8 @@ namespace BelneNor
         }
 
         /// <summary>
-        /// Reads a Color from an object with float fields R, G, B and A, each in the 0 to 1 range.
+        /// Reads a Color from the hex string the default serializer writes (#RRGGBB, or #RRGGBBAA), or from
+        /// an object with float fields R, G, B and A, each in the 0 to 1 range.
         /// A missing field throws, and the caller's catch then resets the dictionary.
         /// </summary>
         private class JsonColorConverter : JsonConverter
@@ -162,6 +163,9 @@ namespace BelneNor
                 // A JSON null maps to a null Color rather than an error.
                 if (reader.TokenType == JsonToken.Null)
                     return null;
+
+                if (reader.TokenType == JsonToken.String)
+                    return Microsoft.Maui.Graphics.Color.FromRgba((string)reader.Value!);
 
                 var jObject = JObject.Load(reader);
                 float r = (float)jObject["R"]!;
