@@ -387,11 +387,12 @@ namespace BelneNor.Models.AppDefaults
                 partClone = Common.GetPartsDb().GetLabelPartByYNumber(YNumber)?.Clone();
             }
 
-            // A missing part is only logged, and the lines that follow dereference partClone
-            // without checking it.
+            // A missing part is logged and reported as an invalid operation, since a label
+            // cannot be built without it.
             if (partClone == null)
             {
                 ProxyLogger.Instance.Warn(GetType(), $"Failed to find part with YNumber: {YNumber}.");
+                throw new InvalidOperationException($"Failed to find part with YNumber: {YNumber}.");
             }
 
             // Horizontal wiremark labels never print a trailer, and the app-wide key can also turn
