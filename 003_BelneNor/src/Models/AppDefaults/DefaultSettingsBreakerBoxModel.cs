@@ -349,9 +349,9 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 			region.LabelContents.DeleteLabel(num);
 			list2.Add(num);
 		}
-		// This reassigns deletedEntities, so the list collected from deleted labels above is not
-		// part of the returned history data.
-		deletedEntities = UpdateModelDualEntities(breakerBoxModel, labelDesign, labelNumber, label, labelPosition, part);
+		// The entities removed by the model update are appended to those collected from deleted
+		// labels above, so both are part of the returned history data.
+		deletedEntities = deletedEntities.Concat(UpdateModelDualEntities(breakerBoxModel, labelDesign, labelNumber, label, labelPosition, part)).ToList();
 		return new BreakerBoxModelChangedHistoryItemData
 		{
 			LabelDesign = labelDesign,
@@ -388,9 +388,9 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 			region.LabelContents.DeleteLabel(num);
 			list2.Add(num);
 		}
-		// As in the vertical die-cut case, this replaces the entities recorded from removed
+		// As in the vertical die-cut case, this appends to the entities recorded from removed
 		// labels.
-		deletedEntities = UpdateModelDualEntities(breakerBoxModel, labelDesign, labelNumber, label, labelPosition, part);
+		deletedEntities = deletedEntities.Concat(UpdateModelDualEntities(breakerBoxModel, labelDesign, labelNumber, label, labelPosition, part)).ToList();
 		return new BreakerBoxModelChangedHistoryItemData
 		{
 			LabelDesign = labelDesign,
