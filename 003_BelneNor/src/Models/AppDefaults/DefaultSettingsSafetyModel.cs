@@ -34,7 +34,7 @@ namespace BelneNor.Models.AppDefaults
         }
 
         public DefaultSettingsSafetyModel(LabelDesignFile labelDesignFile)
-            : base(AppType.Custom, labelDesignFile)
+            : base(AppType.Safety, labelDesignFile)
         {
             IsGraphicMode = true;
 
