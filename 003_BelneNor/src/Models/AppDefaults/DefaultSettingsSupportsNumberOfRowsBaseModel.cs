@@ -170,8 +170,13 @@ namespace BelneNor.Models.AppDefaults
                         var existingProductionBoundsForOutput = GetLargestPrintableZoneInInches(existingPart, false, outputContentFromExistingDesign);
                         float scaleFactor = CalculateScaleFactorForNewDesign(productionBounds.Size, existingProductionBoundsForOutput.Size);
 
-                        // Copy existing UDF entities to new design from each output
-                        CopyLayoutEntitiesToNewDesign(outputContentFromExistingDesign, existingDesign, labelDesign, ribbonColor);
+                        // When the design is kept, its entities are scaled in place rather
+                        // than copied.
+                        if (!keepSameLabelAndDesign)
+                        {
+                            // Copy existing UDF entities to new design from each output
+                            CopyLayoutEntitiesToNewDesign(outputContentFromExistingDesign, existingDesign, labelDesign, ribbonColor);
+                        }
 
                         // Scale the UDF entities to conform to current user selections.
                         ScaleEntitiesOnNewDesign(
