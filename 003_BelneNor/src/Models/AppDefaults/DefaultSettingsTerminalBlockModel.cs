@@ -410,9 +410,9 @@ namespace BelneNor.Models.AppDefaults
 			};
 			
 
-			// Only zones with a non-negative OffsetX are read as pitches, and sorting by OffsetY
+			// Only printable zones with a non-negative OffsetX are read as pitches, and sorting by OffsetY
 			// keeps the pitches in top-to-bottom order whatever order the file lists them in.
-			var printableZones = labelDesignFile.PartInfo.Zones.Where(z => z.OffsetX >= 0).OrderBy(z => z.OffsetY);
+			var printableZones = labelDesignFile.PartInfo.Zones.Where(z => z.ZoneType == ZoneType.Printable && z.OffsetX >= 0).OrderBy(z => z.OffsetY);
 			foreach (var zoneInfo in printableZones)
 			{
 				// Zone heights are stored in ten-thousandths of an inch, so dividing by 10000.0
