@@ -38,13 +38,14 @@ namespace BelneNor.Models.AppLaunchers
         public virtual async Task LaunchAppAsync(bool forceGraphicsMode = false)
         {
             await _semaphoreSlim.WaitAsync();
+            // A second tap during a launch returns at once instead of opening a second editor.
+            if (IsLaunchingApp)
+            {
+                _semaphoreSlim.Release();
+                return;
+            }
             try
             {
-                // A second tap during a launch returns at once instead of opening a second editor.
-                if (IsLaunchingApp)
-                {
-                    return;
-                }
                 IsLaunchingApp = true;
                 bool showIncompatiblePartMessage = false;
                 bool showDoubleSidedPartMessage = false;

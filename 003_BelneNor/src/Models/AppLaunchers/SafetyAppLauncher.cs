@@ -26,12 +26,13 @@ namespace BelneNor.Models.AppLaunchers
         public override async Task LaunchAppAsync(bool forceGraphicsMode = false)
         {
             await _semaphoreSlim.WaitAsync();
+            if (IsLaunchingApp)
+            {
+                _semaphoreSlim.Release();
+                return;
+            }
             try
             {
-                if (IsLaunchingApp)
-                {
-                    return;
-                }
                 IsLaunchingApp = true;
                 string yNumberToUse = null;
                 LabelPartInfo part = null;
