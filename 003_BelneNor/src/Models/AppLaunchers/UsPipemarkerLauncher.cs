@@ -19,6 +19,7 @@ namespace BelneNor.Models.AppLaunchers
         public override async Task LaunchAppAsync(bool forceGraphicsMode = false) // forceGraphicsMode is ignored for Pipemarker
         {
             await _semaphoreSlim.WaitAsync();
+            bool ownsLaunchFlag = false;
             try
             {
                 if (IsLaunchingApp)
@@ -26,6 +27,7 @@ namespace BelneNor.Models.AppLaunchers
                     return;
                 }
                 IsLaunchingApp = true;
+                ownsLaunchFlag = true;
                 // The page is pushed before initialisation, so it is already on screen while the
                 // new pipemarker is set up.
                 var editorPage = new PipemarkerListPage();
@@ -42,7 +44,10 @@ namespace BelneNor.Models.AppLaunchers
             {
                 // Cleared in finally so a failure during initialisation does not block later
                 // launches.
-                IsLaunchingApp = false;
+                if (ownsLaunchFlag)
+                {
+                    IsLaunchingApp = false;
+                }
                 _semaphoreSlim.Release();
             }
         }
