@@ -122,7 +122,7 @@ public class ArrowTapePrinterPartSizesModel
 			LeftImageMargin = size.LeftImageMargin,
 			MinLength = size.MinLength,
 			MaxLength = size.MaxLength
-		}).OrderBy(a => a.MaterialSize));
+		}).OrderBy(a => a.MaterialSize).ToArray());
 		return _cachedSizes[printerId];
 	}
 }
