@@ -27,9 +27,9 @@ namespace BelneNor.Models
 
 		public void Undo()
 		{
-			// The model is appended to the end of the list, not reinserted at LabelNumber, so list
-			// order after undo can differ from before the delete.
-			BreakerBoxModelAppData.GetAppDataInstance(_data.Design, false).BreakerBoxModels.Add(_data.BreakerBoxModel);
+			// The model is reinserted at LabelNumber, so list order after undo matches the order
+			// before the delete.
+			BreakerBoxModelAppData.GetAppDataInstance(_data.Design, false).BreakerBoxModels.Insert(_data.LabelNumber, _data.BreakerBoxModel);
 			// Find must return a label for LabelNumber here; unlike the changed-model redo, there
 			// is no null check.
 			_data.Design.Regions[0].LabelContents.Find(_data.LabelNumber).OverrideLabelLength = _data.LabelLength;
