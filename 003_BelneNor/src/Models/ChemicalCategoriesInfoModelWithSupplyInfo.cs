@@ -14,7 +14,7 @@ namespace BelneNor.Models
 		/// <summary>
 		/// Pure white foreground gets the white arrow image, any other colour the dark one.
 		/// </summary>
-		public ImageSource ArrowImage => (ForegroundColor == System.Drawing.Color.FromArgb(255, 255, 255, 255)) ? "right_arrow_white.png" : "right_arrow.png";
+		public ImageSource ArrowImage => (ForegroundColor.ToArgb() == System.Drawing.Color.FromArgb(255, 255, 255, 255).ToArgb()) ? "right_arrow_white.png" : "right_arrow.png";
 
 		private string _supplyName;
 		public string SupplyName
