@@ -331,8 +331,8 @@ namespace BelneNor.Models
             // options can change the header that gets saved.
             get
             {
-                // The cached object lives until this instance is replaced. Switching designs in
-                // SetActiveMultiDesignAndHeader keeps using the same cached options.
+                // The cached object lives until this instance is replaced or
+                // SetActiveMultiDesignAndHeader switches designs, which clears it.
                 if (_persistedPrintOptions != null)
                 {
                     return _persistedPrintOptions;
@@ -506,7 +506,7 @@ namespace BelneNor.Models
 
         public void RemoveTerminalBlockAppId()
         {
-            if (GetHeaderValue(_appIdHeaderKey).Equals(_terminalBlockAppId, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(GetHeaderValue(_appIdHeaderKey), _terminalBlockAppId, StringComparison.OrdinalIgnoreCase))
             {
                 RemoveHeaderValue(_appIdHeaderKey);
             }
@@ -609,6 +609,7 @@ namespace BelneNor.Models
             // writes into the current header.
             UdfDesign = MultiPartDesigns[index];
             HeaderData = MultiPartFileInfo.Headers[index];
+            _persistedPrintOptions = null;
             PartInfo = LabelPartInfo.CreateFromBasicData(HeaderData[PartInfoHeaderKey]);
             PartInfo.LoadTapeColors();
 
@@ -1395,6 +1396,10 @@ namespace BelneNor.Models
             {
                 SetHeaderValue(UsePrinterLengthHeaderKey, UsePrinterLengthHeaderKey);
             }
+            else
+            {
+                RemoveHeaderValue(UsePrinterLengthHeaderKey);
+            }
             if (IsVoiceCreatedLabel)
             {
                 SetHeaderValue(IsVoiceCreatedLabelKey, IsVoiceCreatedLabelKey);
@@ -1451,9 +1456,17 @@ namespace BelneNor.Models
             Dictionary<string, string> headerData;
 
             Design design;
+            var otherDesigns = new List<Design>();
             using (var inputStream = File.OpenRead(fullFilePath))
             {
                 design = serializer.Deserialize(inputStream, out headerData);
+                var designCount = headerData.TryGetValue(_multiDesignHeaderKey, out var multiDesign) && !string.IsNullOrEmpty(multiDesign)
+                    ? JsonConvert.DeserializeObject<MultiPartFileInfo>(multiDesign).NumberOfDesigns
+                    : (headerData.TryGetValue(_wireMarkerPartInfoHeaderKey, out var wireMarker) && !string.IsNullOrEmpty(wireMarker) ? 2 : 1);
+                for (int i = 1; i < designCount; i++)
+                {
+                    otherDesigns.Add(serializer.Deserialize(inputStream));
+                }
             }
 
             if (headerData.ContainsKey(_hasElmUpdatedThumbnailKey))
@@ -1470,6 +1483,10 @@ namespace BelneNor.Models
             using (var outputStream = File.Create(fullFilePath))
             {
                 serializer.Serialize(outputStream, design, headerData);
+                foreach (var otherDesign in otherDesigns)
+                {
+                    serializer.Serialize(outputStream, otherDesign);
+                }
             }
         }
 
@@ -1985,7 +2002,7 @@ namespace BelneNor.Models
                             if (nav.MoveToAttribute("Horizontal", string.Empty))
                             {
                                 var h = 0.0;
-                                if (double.TryParse(nav.Value, out h))
+                                if (double.TryParse(nav.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out h))
                                 {
                                     po.PrintAdjustmentHorizontal = h;
                                 }
@@ -1996,7 +2013,7 @@ namespace BelneNor.Models
                             if (nav.MoveToAttribute("Vertical", string.Empty))
                             {
                                 var v = 0.0;
-                                if (double.TryParse(nav.Value, out v))
+                                if (double.TryParse(nav.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                                 {
                                     po.PrintAdjustmentVertical = v;
                                 }
