@@ -30,9 +30,8 @@ namespace BelneNor.Models.PatchPanel_Undo_Commands
             // Assumes the app data already exists; a design without it would throw here.
             PatchPanelModelAppData appData = PatchPanelModelAppData.GetAppDataInstance(_data.Design, createIfNotExists: false);
 
-            // Add appends to the end, so the restored model's index may differ from the one Redo
-            // removes by LabelNumber.
-            appData.PatchPanelModels.Add(_data.PatchPanelModel);
+            // Inserts at LabelNumber, the same index Redo removes.
+            appData.PatchPanelModels.Insert(_data.LabelNumber, _data.PatchPanelModel);
             // Throws if no label content has LabelNumber; unlike the change item there is no null
             // check.
             _data.Design.Regions[0].LabelContents.Find(_data.LabelNumber).OverrideLabelLength = _data.LabelLength;
