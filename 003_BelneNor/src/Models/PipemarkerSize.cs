@@ -155,8 +155,8 @@ namespace BelneNor.Models
 
             maximimumLength = this.PipemarkerMaximumLength;
 
-            // Compared after Parse, which truncates to a whole number when DecimalPlaces is set,
-            // so 254.9 is checked as 254.
+            // Compared after Parse, which keeps the value rounded to DecimalPlaces when that is set,
+            // so 254.9 is checked as 254.9.
             if (this.Parse(tapeLength) > maximimumLength)
             {
                 message = string.Format("Pipemarker_MaxLengthMessage".Localize(), maximimumLength);
@@ -219,8 +219,8 @@ namespace BelneNor.Models
                 return numberValue;
             }
 
-            // Truncates toward zero rather than rounding: 12.7 becomes 12.
-            return (int)numberValue;
+            // Already rounded to DecimalPlaces by TryParse: 12.7 stays 12.7.
+            return numberValue;
         }
 
         /// <summary>
