@@ -110,7 +110,7 @@ namespace BelneNor.Models.Safety_App_Undo_Commands
             SafetyViewModel.HeaderImageFilePath = null;
             SafetyViewModel.HeaderLanguage = null;
 
-            _customHeaderEntity.Value = _newCustomHeader; //sets the values to the _newCustomHeader (after the change)
+            _customHeaderEntity.Value = _newCustomHeader.Clone(); //sets the values to the _newCustomHeader (after the change)
             // The view model gets a clone, so later edits there do not change the stored document.
             SafetyViewModel.CustomHeaderText = _customHeaderEntity.Value.Clone();
             ((RichTextProperties)EditorSurface.SelectionPropertiesInstance.RichTextProperties).Value = _newCustomHeader.Text;
