@@ -24,9 +24,8 @@ namespace BelneNor.Models
         public void Undo()
         {
             var llc = TerminalBlockModelAppData.GetAppDataInstance(_data.Design, false);
-            // Undo appends the model at the end, while Redo removes it by LabelNumber, so undo
-            // then redo only lines up when it was the last label.
-            llc.TerminalBlockModels.Add(_data.TerminalBlockModel);
+            // Undo inserts the model back at LabelNumber, matching the index Redo removes.
+            llc.TerminalBlockModels.Insert(_data.LabelNumber, _data.TerminalBlockModel);
             // Throws if no label with that number exists in the first region.
             _data.Design.Regions[0].LabelContents.Find(_data.LabelNumber).OverrideLabelLength = _data.LabelLength;
 
