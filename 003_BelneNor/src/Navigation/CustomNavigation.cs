@@ -500,6 +500,14 @@ public class CustomNavigation
         await MainThread.InvokeOnMainThreadAsync(async () =>
         {
             var popupContent = new BasicPopup(vm);
+            popupContent.Closed += (_, _) =>
+            {
+                if (awaitPopupClose && !actionIsRunning)
+                {
+                    actionIsRunning = true;
+                    waitSemaphore.Release();
+                }
+            };
             await OpenPopup(popupContent, new Thickness(24,20,24,6));
             if (awaitPopupClose)
             {
@@ -592,8 +600,8 @@ public class CustomNavigation
             {
                 // With no type given, the top modal page is popped if there is one. With a type
                 // given, it is popped only when the top modal page has that type.
-                if ((pageTypeToBePopped == null && ModalStack.Any()) ||
-                    (ModalStack.Last().GetType() == pageTypeToBePopped))
+                if (ModalStack.Any() &&
+                    (pageTypeToBePopped == null || ModalStack.Last().GetType() == pageTypeToBePopped))
                 {
                     try
                     {
@@ -631,6 +639,8 @@ public class CustomNavigation
             var defaultKey = nameof(AppResource.Spinner_Loading);
             await ShowLoadingSpinner(customLoadingLocalizationKey ?? defaultKey);
 
+            try
+            {
             //Close all popups with this instance
             CloseAllPopups();
 
@@ -643,11 +653,15 @@ public class CustomNavigation
             await navigationAction();
 
             _afterNavigation?.Invoke(this, actionArgs);
+            }
+            finally
+            {
             // When false the spinner stays up for the caller to hide, for example when more
             // navigation follows.
             if (hideLoadingAfter)
             {
                 await HideLoadingSpinner();
+            }
             }
         });
     }

@@ -20,6 +20,11 @@ public class Popup : ContentView
     TaskCompletionSource<object?>? _result;
 
     /// <summary>
+    /// Raised once the popup has gone, however it was closed.
+    /// </summary>
+    public event EventHandler? Closed;
+
+    /// <summary>
     /// Colour of the popup's background.
     /// </summary>
     public Color Color
@@ -77,6 +82,7 @@ public class Popup : ContentView
 
         page.Content = null;
         _result?.TrySetResult(result);
+        Closed?.Invoke(this, EventArgs.Empty);
     }
 
     internal async Task<object?> Show(Page over, CancellationToken token)
