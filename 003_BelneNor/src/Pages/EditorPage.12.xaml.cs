@@ -289,7 +289,7 @@ public partial class EditorPage : BaseContentPage
     {
         // Returning true keeps the dispatcher timer running until layout has given the button a
         // position.
-        if (AddButton.X < 0 || AddButton.Y < 0)
+        if (AddButton.X <= 0 || AddButton.Y <= 0)
         {
             return true;
         }
