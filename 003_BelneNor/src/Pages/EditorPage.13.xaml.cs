@@ -47,6 +47,8 @@ namespace BelneNor.Pages
     /// </summary>
     public partial class EditorPage : BaseContentPage
     {
+        private PropertyChangedEventHandler _settingsModelPropertyChangedHandler;
+
                 /// <summary>
         /// Initial Hide FirstTimeElmLiteInsertDrawerArea Area.
         /// </summary> 
@@ -572,7 +574,8 @@ namespace BelneNor.Pages
 
                 // Changes to fit-to-content or orientation re-evaluate whether typed text should
                 // trigger zoom-to-fit.
-                CurrentSettingsModel.PropertyChanged += (s, e) =>
+                CurrentSettingsModel.PropertyChanged -= _settingsModelPropertyChangedHandler;
+                _settingsModelPropertyChangedHandler = (s, e) =>
                 {
                     if (e.PropertyName == nameof(CurrentSettingsModel.FitToContent))
                     {
@@ -583,6 +586,7 @@ namespace BelneNor.Pages
                         SetUpTextChange(tiv);
                     }
                 };
+                CurrentSettingsModel.PropertyChanged += _settingsModelPropertyChangedHandler;
 
                 SetUpTextChange(tiv);
             }
