@@ -247,6 +247,7 @@ public partial class EditorPage : BaseContentPage
             await TopBarContentPresenter.TranslateTo(0, -54, 0);
             TopBarContentPresenter.Content = null;
             TopBarContentPresenter.Content = contentView;
+            TopBarContentPresenter.IsVisible = true;
             await TopBarContentPresenter.TranslateTo(0, 0, 0);
             _isAnimatingTopDrawer = false;
         }
@@ -397,7 +398,7 @@ public partial class EditorPage : BaseContentPage
         try
         {
             Monitor.TryEnter(_bottomDrawerAnimationLock, ref lockTaken);
-        if (Monitor.TryEnter(_bottomDrawerAnimationLock))
+        if (lockTaken)
         {
             //Close the thumbnail presenter if open
             VerticalThumbnailPresenter.IsVisible = false;
@@ -473,7 +474,7 @@ public partial class EditorPage : BaseContentPage
         {
             var lockTaken = false;
             Monitor.TryEnter(_bottomDrawerAnimationLock, ref lockTaken);
-            if (Monitor.TryEnter(_bottomDrawerAnimationLock))
+            if (lockTaken)
             {
                 try
                 {
@@ -597,7 +598,7 @@ public partial class EditorPage : BaseContentPage
         
         var lockTaken = false;
         Monitor.TryEnter(_bottomDrawerAnimationLock, ref lockTaken);
-        if (Monitor.TryEnter(_bottomDrawerAnimationLock))
+        if (lockTaken)
         {
             try
             {
@@ -658,7 +659,7 @@ public partial class EditorPage : BaseContentPage
         try
         {
             Monitor.TryEnter(_bottomDrawerAnimationLock, ref lockTaken);
-        if (Monitor.TryEnter(_bottomDrawerAnimationLock))
+        if (lockTaken)
         {
             _doNotShowFirstTimeTapToEditBubble = false;
             HideFirstTimeTapAgainToEditBubble();
