@@ -137,6 +137,7 @@ namespace BelneNor.Pages
                     if (_fileSaveNeeded || !labelDesignFileExists)
                     {
                         attemptedShare = await SaveLabel(true);
+                        fullLocalFilePath = fileService.GetPathRelativeToUserFilesDirectory(LabelDesignFile.Instance.FileName);
                     }
                 }
 
