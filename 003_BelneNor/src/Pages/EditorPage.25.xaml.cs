@@ -557,19 +557,19 @@ public partial class EditorPage : BaseContentPage
                 {
                     EditorControlInstance.EditorSurfaceInstance.Frame = frameType;
 
-                    if (frameValues.Length > 1)
+                    if (frameValues.Length > 1 && double.TryParse(frameValues[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var frameWidth))
                     {
-                        EditorControl.EditorSurfaceInstance.FrameWidth = Convert.ToDouble(frameValues[1]);
+                        EditorControl.EditorSurfaceInstance.FrameWidth = frameWidth;
                     }
 
-                    if (frameValues.Length > 2)
+                    if (frameValues.Length > 2 && bool.TryParse(frameValues[2], out var isFramePrint))
                     {
-                        EditorControl.EditorSurfaceInstance.IsFramePrint = Convert.ToBoolean(frameValues[2]);
+                        EditorControl.EditorSurfaceInstance.IsFramePrint = isFramePrint;
                     }
 
-                    if (frameValues.Length > 3)
+                    if (frameValues.Length > 3 && bool.TryParse(frameValues[3], out var isFrameCut))
                     {
-                        EditorControl.EditorSurfaceInstance.IsFrameCut = Convert.ToBoolean(frameValues[3]);
+                        EditorControl.EditorSurfaceInstance.IsFrameCut = isFrameCut;
                     }
                 }
             }
