@@ -412,13 +412,15 @@ public partial class EditorPage : BaseContentPage
         CheckIfShouldShowThumbnails(LabelDesignFile.Instance);
     }
 
+    private int _printStartInProgress;
+
     private async Task OnPrintStart()
     {
         if (EnablePrintButton)
         {
-            // When the lock is already held, a second tap is ignored instead of waiting for the
-            // first.
-            if (Monitor.TryEnter(SingleUiPropertyLockObject))
+            // When a print start is already running, a second tap is ignored instead of waiting
+            // for the first.
+            if (Interlocked.CompareExchange(ref _printStartInProgress, 1, 0) == 0)
             {
                 try
                 {
@@ -458,9 +460,9 @@ public partial class EditorPage : BaseContentPage
                 }
                 finally
                 {
-                    // The lock is released in finally so that a failed connection or a popup does
+                    // The flag is cleared in finally so that a failed connection or a popup does
                     // not leave printing blocked.
-                    Monitor.Exit(SingleUiPropertyLockObject);
+                    Interlocked.Exchange(ref _printStartInProgress, 0);
                 }
             }
         }
