@@ -304,12 +304,13 @@ namespace BelneNor.Pages
 
         async Task ElmLiteCheckForSave()
         {
+            _cancelToExit = false;
+
             //User has the option to save on exit, so check for needed save
             if (_fileSaveNeeded)
             {
-                // _cancelToExit is reset on every check that needs a save, so a cancel from an
-                // earlier run does not block this one. When no save is needed it keeps its
-                // previous value.
+                // _cancelToExit is reset on every check, so a cancel from an
+                // earlier run does not block this one.
                 _continueFileSaveTimer = false;
                 _cancelToExit = false;
 
@@ -408,6 +409,8 @@ namespace BelneNor.Pages
             await HideSpinner();
         }
 
+        private bool _printTapInProgress;
+
         private async Task OnPrintButtonTapped()
         {
             if (EnablePrintButton == false)
@@ -416,8 +419,9 @@ namespace BelneNor.Pages
             // A second tap while the lock is held is dropped rather than queued, so only one print
             // or connect attempt runs at a time. Any other code that takes
             // SingleUiPropertyLockObject also makes this tap do nothing.
-            if (Monitor.TryEnter(SingleUiPropertyLockObject))
+            if (!_printTapInProgress && Monitor.TryEnter(SingleUiPropertyLockObject))
             {
+                _printTapInProgress = true;
                 try
                 {
                     if (CanPrint)
@@ -453,6 +457,7 @@ namespace BelneNor.Pages
                 {
                     // The lock is released in finally so a failed connection or print leaves the
                     // button usable afterwards.
+                    _printTapInProgress = false;
                     Monitor.Exit(SingleUiPropertyLockObject);
                 }
             }
