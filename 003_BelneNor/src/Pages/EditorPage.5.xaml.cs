@@ -238,7 +238,7 @@ namespace BelneNor.Pages
                         }
                         else
                         {
-                            BreakerBoxModelAppData.GetAppDataInstance(data.LabelDesign).BreakerBoxModels.Add(data.NewModel);
+                            BreakerBoxModelAppData.GetAppDataInstance(data.LabelDesign).BreakerBoxModels.Insert(data.LabelNumber, data.NewModel);
                         }
 
                         if (currentSurface.CurrentSelectedLabelNumber == data.LabelNumber)
@@ -273,7 +273,7 @@ namespace BelneNor.Pages
                         }
                         else
                         {
-                            TerminalBlockModelAppData.GetAppDataInstance(data.LabelDesign).TerminalBlockModels.Add(data.NewModel);
+                            TerminalBlockModelAppData.GetAppDataInstance(data.LabelDesign).TerminalBlockModels.Insert(data.LabelNumber, data.NewModel);
                         }
 
                         if (currentSurface.CurrentSelectedLabelNumber == data.LabelNumber)
@@ -307,7 +307,7 @@ namespace BelneNor.Pages
                         }
                         else
                         {
-                            PatchPanelModelAppData.GetAppDataInstance(data.LabelDesign).PatchPanelModels.Add(data.NewModel);
+                            PatchPanelModelAppData.GetAppDataInstance(data.LabelDesign).PatchPanelModels.Insert(data.LabelNumber, data.NewModel);
                         }
 
                         if (currentSurface.CurrentSelectedLabelNumber == data.LabelNumber)
