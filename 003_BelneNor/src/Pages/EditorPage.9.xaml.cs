@@ -623,7 +623,7 @@ public partial class EditorPage
         }
         else
         {
-            var selectedEntity = e.SelectedEntities.FirstOrDefault().Value?.Entity;
+            var selectedEntity = e.SelectedEntities.Values.Select(v => v.Entity).FirstOrDefault(ent => ent is not ZoneContainerEntity);
 
             _currentlySelectedEntity = selectedEntity;
             // A dual entity is only selected when the entity carries a TextEntity index property.
