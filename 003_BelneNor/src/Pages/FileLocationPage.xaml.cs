@@ -178,10 +178,10 @@ public partial class FileLocationPage : BaseContentPage
                 // later pick with the same name writes into that same file.
                 string newFile = System.IO.Path.Combine(FileSystem.CacheDirectory, System.IO.Path.GetFileName(result.FileName));
 
-                // OpenWrite does not truncate, so if a longer file already exists its extra bytes
+                // Create truncates an existing file, so no bytes of an earlier, longer file
                 // remain after the copy.
                 await using (var stream = await result.OpenReadAsync())
-                await using (var newStream = File.OpenWrite(newFile))
+                await using (var newStream = File.Create(newFile))
                 {
                     await stream.CopyToAsync(newStream);
                 }
