@@ -27,8 +27,8 @@ public partial class FlukeLinkWareAuthPage : global::BelneNor.BaseClasses.BaseCo
 			// The spinner hides in a continuation, so it closes whether ValidateToken succeeds or
 			// throws.
 			await Common.CustomNavigation.ShowLoadingSpinner("Spinner_Loading");
-			((Task)Task.Run(async () => await ViewModel.ValidateToken())
-				.ContinueWith(async _ => await Common.CustomNavigation.HideLoadingSpinner()))
+			Task.Run(async () => await ViewModel.ValidateToken())
+				.ContinueWith(async t => { await Common.CustomNavigation.HideLoadingSpinner(); await t; }).Unwrap()
 				.SafeFireAndForget(ex => ProxyLogger.Instance.Error(ex), false);
 		}
 	}
