@@ -258,6 +258,7 @@ namespace BelneNor.Pages
             if (!AppSettings.IsFirstTimeVoiceInstructionSeen)
             {
                 ShowFirstTimeVoice();
+                return;
             }
 
             if (AppSettings.IsFirstTimeVoiceInstructionSeen)

@@ -32,7 +32,7 @@ public class VoiceAndScanningJobTests
         phone.Settings["BELNENOR_SPEECH_TEXT"] = "make 2 labels that say rack two new line port 5 aligned left";
 
         // The mic, the four walkthrough pages, then the editor the voice service opened: saved through its menu.
-        phone.Run(Then("tap 12", "tap 17", "tap 16", "tap 16", "tap 16", "wait 4000", "wait 1000",
+        phone.Run(Then("tap 12", "tap 15", "tap 14", "tap 14", "tap 14", "wait 4000", "wait 1000",
             "tap 6", "tap 19", "type 1 rack2.BWS", "tap 3", "wait 1000"));
 
         var saved = File.ReadAllBytes(Directory.GetFiles(phone.Folder, "rack2.BWS", SearchOption.AllDirectories).Single());
@@ -50,7 +50,7 @@ public class VoiceAndScanningJobTests
 
         // The menu's voice options: words chosen; then the mic as above, the label saved.
         var output = phone.Run(Then("tap 1", "tap \"Voice labeling\"", "tap \"Words - numbers are shown as words\"", "back",
-            "tap 12", "tap 17", "tap 16", "tap 16", "tap 16", "wait 4000", "wait 1000", "tap 6", "tap 19", "type 1 rack2.BWS", "tap 3", "wait 1000"));
+            "tap 12", "tap 15", "tap 14", "tap 14", "tap 14", "wait 4000", "wait 1000", "tap 6", "tap 19", "type 1 rack2.BWS", "tap 3", "wait 1000"));
 
         Assert.Matches("RadioButton \"Digits - numbers are shown as digits\" unchecked\n.*RadioButton \"Words - numbers are shown as words\" checked", Phone.Screen(output, "tap 2"));
         var saved = File.ReadAllBytes(Directory.GetFiles(phone.Folder, "rack2.BWS", SearchOption.AllDirectories).Single());
@@ -65,7 +65,7 @@ public class VoiceAndScanningJobTests
         using var phone = new Phone();
         using var services = StartVoiceService(phone);
 
-        var output = phone.Run(Then("tap 12", "tap 16", "wait 2000"));
+        var output = phone.Run(Then("tap 12", "tap 14", "wait 2000"));
 
         var screen = Phone.LastScreen(output);
         Assert.StartsWith("--- dialog over BelneNor.Pages.HomePage \"Voice labeling\"", screen);
