@@ -605,7 +605,7 @@ public partial class HomePage : BaseContentPage
                     Source = ImageSource.FromFile("ic_menu_white.png")
                 };
 
-                imagebutton.SetBinding(ImageButton.CommandProperty, "MenuCommand");
+                imagebutton.SetBinding(ImageButton.CommandProperty, new Binding(nameof(MenuCommand), source: this));
 
                 grid2.Children.Add(imagebutton);
 
@@ -695,6 +695,7 @@ public partial class HomePage : BaseContentPage
                     Padding = new Thickness(0),
                 };
 
+                imagebutton.CommandParameter = iombframe;
                 grid2.Children.Add(iombframe);
                 grid.Children.Add(grid2);
                 b.Content = grid;
@@ -734,11 +735,12 @@ public partial class HomePage : BaseContentPage
 
         if (DeviceInfo.Platform == DevicePlatform.Android || DeviceInfo.Platform == DevicePlatform.iOS)
         {
-            ReadableText = label.Print(PrintResolution.med, labelPreviewMode: true);
+            var readableText = label.Print(PrintResolution.med, labelPreviewMode: true);
+            ReadableText = readableText;
             thumbnailImageSource = ImageSource.FromStream(() =>
             {
                 MemoryStream stream = new MemoryStream();
-                ReadableText.Save(stream, 75);
+                readableText.Save(stream, 75);
                 stream.Position = 0;
                 return stream;
             });
@@ -834,11 +836,18 @@ public partial class HomePage : BaseContentPage
 
     private async void ThumbnailsList_ItemSelected(System.Object sender, Microsoft.Maui.Controls.SelectedItemChangedEventArgs e)
     {
+        if (e.SelectedItem == null)
+            return;
         OpenLabel(((ThumbnailData)e.SelectedItem).ThumbnailPath);
     }
 
     private async void ThumbnailsList_ItemTapped(System.Object sender, ItemTappedEventArgs e)
     {
+        if (sender is ListView list && list.SelectedItem == e.Item)
+        {
+            list.SelectedItem = null;
+            return;
+        }
         OpenLabel(((ThumbnailData)e.Item).ThumbnailPath);
     }
     #endregion
@@ -922,7 +931,7 @@ public partial class HomePage : BaseContentPage
         label.IsTemplate = false;
         label.HasChanges = false;
 
-        if (Path.GetExtension(filePath).ToLower().Contains(".lm") || Path.GetExtension(filePath).Contains(".sll"))
+        if (Path.GetExtension(filePath).Contains(".sll"))
         {
             label = NotSavedTemplate(filePath);
             _isLabelSaved = false;
@@ -1010,7 +1019,7 @@ public partial class HomePage : BaseContentPage
         if (_isFirstLoad)
         {
             _isFirstLoad = false;
-            var labelRoll_SizeMatch = Utils.CheckCartridgeForSize(
+            var labelRoll_SizeMatch = LabelCache.Instance.SelectedRoll != null && Utils.CheckCartridgeForSize(
                LabelCache.Instance.SelectedRoll.RollID.ToString());
 
             if ((labelRoll_SizeMatch == false
@@ -1305,12 +1314,15 @@ public partial class HomePage : BaseContentPage
 
         MainPreferenceData.OpenLabel(null);
 
-        Utils.Unsubscribe(Resources["ResetUILanguageMessageControl"] as ResetUILanguageMessageControl, ConfirmDialogControl.ArgsLocation.OnResponse.ToString());
-        Utils.Subscribe(Resources["ResetUILanguageMessageControl"] as ResetUILanguageMessageControl, ConfirmDialogControl.ArgsLocation.OnResponse.ToString(), (s, a) =>
+        if (Resources.TryGetValue("ResetUILanguageMessageControl", out var resetUILanguageMessageControl))
         {
-            l.SetUsesCategory(MainPreferenceData.IsCategorizedMode ? MainPreferenceData.UsesCategory : LabelTemplateSelectionCategory.None);
-            refreshPage();
-        });
+            Utils.Unsubscribe(resetUILanguageMessageControl as ResetUILanguageMessageControl, ConfirmDialogControl.ArgsLocation.OnResponse.ToString());
+            Utils.Subscribe(resetUILanguageMessageControl as ResetUILanguageMessageControl, ConfirmDialogControl.ArgsLocation.OnResponse.ToString(), (s, a) =>
+            {
+                l.SetUsesCategory(MainPreferenceData.IsCategorizedMode ? MainPreferenceData.UsesCategory : LabelTemplateSelectionCategory.None);
+                refreshPage();
+            });
+        }
 
         _cancelSaving = true;
 
@@ -1344,6 +1356,7 @@ public partial class HomePage : BaseContentPage
             var _currentlabel = currentlabel;
 
             int count = 0;
+            if (_currentlabel.GraphicWorkspace != null)
             foreach (var item in _currentlabel.GraphicWorkspace.Select(graphic_view_mode.Objects))
             {
                 //if we've changed the product family, we'll update the graphics.
