@@ -333,6 +333,9 @@ public partial class HomePage : BaseContentPage
             }
 
             UpdateLabelGalleryGridRowHeight();
+            // Ads that target apps are filtered against labelGalleryItems, so they are refreshed
+            // once the gallery has been filled.
+            UpdateAdData(this, EventArgs.Empty);
         });
     }
 
