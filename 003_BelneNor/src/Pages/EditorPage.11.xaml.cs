@@ -410,6 +410,9 @@ public partial class EditorPage : BaseContentPage
     /// </summary>
     bool PerformFileSaveOnTimer()
     {
+        // Returning false ends the dispatcher timer; ResumeFileSaveTimer starts it again.
+        _fileSaveTimerStopped = !_continueFileSaveTimer;
+
         // Read-only files, templates and unchanged designs are never autosaved, but the timer
         // keeps running according to the flag.
         if (IsReadOnly
@@ -430,6 +433,17 @@ public partial class EditorPage : BaseContentPage
         }
 
         return _continueFileSaveTimer;
+    }
+
+    void ResumeFileSaveTimer()
+    {
+        _continueFileSaveTimer = true;
+
+        if (_fileSaveTimerStopped)
+        {
+            _fileSaveTimerStopped = false;
+            Dispatcher.StartTimer(TimeSpan.FromSeconds(5), PerformFileSaveOnTimer);
+        }
     }
     
     /// <summary>

@@ -25,6 +25,7 @@ public partial class EditorPage : BaseClasses.BaseContentPage
     readonly bool _isTablet = DeviceInfo.Idiom.Equals(DeviceIdiom.Tablet);
 
     bool _continueFileSaveTimer = true;
+    bool _fileSaveTimerStopped;
     double _width = 1.0;
     double _height = 1.0;
     bool _needToDisplayAddObjectsDrawerOnNewLabelCreation = true;

@@ -221,8 +221,8 @@ namespace BelneNor.Pages
                 // leaving.
                 _continueFileSaveTimer = false;
 
-                // A null preference skips both saving and exiting, so the page stays open. Note
-                // that the autosave timer stays off on this path.
+                // A null preference skips both saving and exiting, so the page stays open and the
+                // autosave timer resumes.
                 var saveOnExitPreference = await _saveFileHelper.GetSaveFileOnExitPreference();
 
                 if (saveOnExitPreference != null)
@@ -243,7 +243,7 @@ namespace BelneNor.Pages
 
                             // The save did not succeed, so the autosave timer is turned back on
                             // and the editor stays open, keeping the unsaved work reachable.
-                            _continueFileSaveTimer = true;
+                            ResumeFileSaveTimer();
                             return;
 
                         case SaveSettingEnum.SaveSetting_Ask:
@@ -258,7 +258,7 @@ namespace BelneNor.Pages
                                         break;
 
                                     case SaveFileHelper.AskToSaveFileResult.Cancel:
-                                        _continueFileSaveTimer = true;
+                                        ResumeFileSaveTimer();
                                         return;
 
                                     case SaveFileHelper.AskToSaveFileResult.Save:
@@ -269,7 +269,7 @@ namespace BelneNor.Pages
                                             break;
                                         }
 
-                                        _continueFileSaveTimer = true;
+                                        ResumeFileSaveTimer();
                                         return;
 
                                     // Any answer other than Discard, Cancel or Save leaves the
@@ -282,6 +282,7 @@ namespace BelneNor.Pages
                             {
                                 // A null answer from the save prompt is treated like a dismissal:
                                 // the page stays open.
+                                ResumeFileSaveTimer();
                                 return;
                             }
 
@@ -294,6 +295,10 @@ namespace BelneNor.Pages
                     // This is reached only through a break: Never, a successful Always save,
                     // Discard, or a successful Save.
                     await ExitEditorPage();
+                }
+                else
+                {
+                    ResumeFileSaveTimer();
                 }
             }
             else
@@ -327,7 +332,7 @@ namespace BelneNor.Pages
                             break;
                         }
 
-                        _continueFileSaveTimer = true;
+                        ResumeFileSaveTimer();
                         return;
 
                     case Enumeration.SaveSettingEnum.SaveSetting_Ask:
@@ -352,7 +357,7 @@ namespace BelneNor.Pages
                                 // _cancelToExit is what tells OnApplyTemplateCommand to stop.
                                 // Cancel is the only answer that sets it.
                                 _cancelToExit = true;
-                                _continueFileSaveTimer = true;
+                                ResumeFileSaveTimer();
                                 return;
 
                             case SaveFileHelper.AskToSaveFileResult.Save:
@@ -365,7 +370,7 @@ namespace BelneNor.Pages
                                 }
                                 else if (!await SaveLabel(true))
                                 {
-                                    _continueFileSaveTimer = true;
+                                    ResumeFileSaveTimer();
                                 }
 
                                 break;

@@ -45,6 +45,10 @@ public partial class PipemarkerListPage : BaseContentPage
     /// </summary>
     private bool _continueFileSaveTimer = true;
     /// <summary>
+    /// True once the auto-save timer has ended because the callback returned false.
+    /// </summary>
+    private bool _fileSaveTimerStopped;
+    /// <summary>
     /// The first OnSizeAllocated pass only records the orientation. Later passes reposition or hide
     /// the first-time coaching view.
     /// </summary>
@@ -329,23 +333,25 @@ public partial class PipemarkerListPage : BaseContentPage
                                 case SaveFileHelper.AskToSaveFileResult.Discard:
                                     break;
                                 case SaveFileHelper.AskToSaveFileResult.Cancel:
-                                    _continueFileSaveTimer = true;
+                                    ResumeFileSaveTimer();
                                     return;
                                 case SaveFileHelper.AskToSaveFileResult.Save:
                                     // If the save fails or is cancelled, the editor stays open and
                                     // auto-save resumes.
                                     if (!await SaveLabel(true))
                                     {
-                                        _continueFileSaveTimer = true;
+                                        ResumeFileSaveTimer();
                                         return;
                                     }
                                     break;
                                 default:
+                                    ResumeFileSaveTimer();
                                     return;
                             }
                         }
                         else
                         {
+                            ResumeFileSaveTimer();
                             return;
                         }
                         break;
@@ -354,16 +360,18 @@ public partial class PipemarkerListPage : BaseContentPage
                     case SaveSettingEnum.SaveSetting_Always:
                         if (!await SaveLabel(true))
                         {
-                            _continueFileSaveTimer = true;
+                            ResumeFileSaveTimer();
                             return;
                         }
                         break;
                     default:
+                        ResumeFileSaveTimer();
                         return;
                 }
             }
             else
             {
+                ResumeFileSaveTimer();
                 return;
             }
         }
@@ -754,7 +762,19 @@ public partial class PipemarkerListPage : BaseContentPage
         }
 
         // Returning false ends the dispatcher timer.
+        _fileSaveTimerStopped = !_continueFileSaveTimer;
         return _continueFileSaveTimer;
+    }
+
+    private void ResumeFileSaveTimer()
+    {
+        _continueFileSaveTimer = true;
+
+        if (_fileSaveTimerStopped)
+        {
+            _fileSaveTimerStopped = false;
+            Dispatcher.StartTimer(TimeSpan.FromSeconds(5), PerformFileSaveOnTimer);
+        }
     }
 
     /// <summary>
@@ -765,7 +785,9 @@ public partial class PipemarkerListPage : BaseContentPage
     private async Task ExitEditorPage()
     {
         // The view model is cleaned up before the shared design file is reset, and both happen
-        // before the page is popped. The image cache is cleared after the pop.
+        // before the page is popped. The image cache is cleared after the pop. The auto-save timer
+        // ends at its next tick, even if another close that stayed on the page resumed it.
+        _continueFileSaveTimer = false;
         PipemarkerList.PipemarkerViewModel?.Cleanup();
         LabelDesignFile.Instance.Reset();
         

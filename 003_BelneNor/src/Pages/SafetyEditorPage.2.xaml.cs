@@ -77,7 +77,7 @@ namespace BelneNor.Pages
                             if (saveResult)
                                 await ExitSafetyEditorPage();
                             else
-                                _continueFileSaveTimer = true;
+                                ResumeFileSaveTimer();
                             break;
                         }
                         case SaveSettingEnum.SaveSetting_Ask:
@@ -90,7 +90,7 @@ namespace BelneNor.Pages
                                         await ExitSafetyEditorPage();
                                         break;
                                     case SaveFileHelper.AskToSaveFileResult.Cancel:
-                                        _continueFileSaveTimer = true;
+                                        ResumeFileSaveTimer();
                                         break;
                                     case SaveFileHelper.AskToSaveFileResult.Save:
                                     {
@@ -98,14 +98,20 @@ namespace BelneNor.Pages
                                         if (saveDialogSaveResult)
                                             await ExitSafetyEditorPage();
                                         else
-                                            _continueFileSaveTimer = true;
+                                            ResumeFileSaveTimer();
                                         break;
                                     }
                                 }
+                            else
+                                ResumeFileSaveTimer();
 
                             break;
                         }
                     }
+                }
+                else
+                {
+                    ResumeFileSaveTimer();
                 }
             }
             else
@@ -117,6 +123,9 @@ namespace BelneNor.Pages
 
         private async Task ExitSafetyEditorPage()
         {
+            // The auto-save timer ends at its next tick, even if another close that stayed on the
+            // page resumed it.
+            _continueFileSaveTimer = false;
             _editorPageShapeTappedMessageHelperCancellationTokenSource.Cancel();
 
             HandleMessageSubscriptions(false);

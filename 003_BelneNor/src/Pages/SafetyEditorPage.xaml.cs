@@ -60,6 +60,7 @@ public partial class SafetyEditorPage : BaseContentPage
     private EntityBase _currentlySelectedEntity;
     private bool _setFileSaveToNotNeededAfterInitialSetup = true;
     private bool _continueFileSaveTimer = true;
+    private bool _fileSaveTimerStopped;
 
     private readonly bool _oldUseRichTextEntityColorForHintText;
     private readonly bool _oldCopyImageEntityColor;
@@ -400,6 +401,9 @@ public partial class SafetyEditorPage : BaseContentPage
     /// </summary>
     private bool PerformFileSaveOnTimer()
     {
+        // Returning false ends the dispatcher timer; ResumeFileSaveTimer starts it again.
+        _fileSaveTimerStopped = !_continueFileSaveTimer;
+
         // No need to interrupt shape processing to proceed with file save
         if (_isEditingText || !_safetyViewModel.FileSaveNeeded)
         {
@@ -416,6 +420,17 @@ public partial class SafetyEditorPage : BaseContentPage
         }
 
         return _continueFileSaveTimer;
+    }
+
+    private void ResumeFileSaveTimer()
+    {
+        _continueFileSaveTimer = true;
+
+        if (_fileSaveTimerStopped)
+        {
+            _fileSaveTimerStopped = false;
+            Dispatcher.StartTimer(TimeSpan.FromSeconds(5), PerformFileSaveOnTimer);
+        }
     }
 
     private async Task OnSafetySetupTapped()
