@@ -159,12 +159,12 @@ public partial class PrintOptionsPage : BaseContentPage
     }
 
     /// <summary>
-    /// Returning true consumes the hardware back press, so the page is not popped here; only the
-    /// handlers are detached.
+    /// Returning true consumes the hardware back press; the back command detaches the handlers
+    /// and pops the page.
     /// </summary>
     protected override bool OnBackButtonPressed()
     {
-        UnhookMessages();
+        BackCommand.Execute(null);
         return true;
     }
 
