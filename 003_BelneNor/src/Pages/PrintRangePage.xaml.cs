@@ -346,7 +346,8 @@ namespace BelneNor.Pages
         /// Turns text such as "1-3,7" into the ranges (1,3) and (7,7): a part without '-' becomes a
         /// single-label range because First and Last of a one-element split are the same. Any part
         /// that fails to parse, including an empty string or a blank part from "1,,2", makes the
-        /// whole result an error with no ranges. A label past TotalLabelCount does the same.
+        /// whole result an error with no ranges. A label below 1 or past TotalLabelCount does the same;
+        /// a range may run backwards ("3-1"), as the paginator prints it.
         /// </summary>
         private PrintRangeResult PrintRangeParser(string printRangeString)
         {
@@ -359,7 +360,7 @@ namespace BelneNor.Pages
                 {
                     // Throwing here sends an out-of-count label down the same error path as a
                     // parse failure, so the caller gets one error flag.
-                    if (p.EndLabel > TotalLabelCount)
+                    if (p.StartLabel < 1 || p.EndLabel < 1 || p.StartLabel > TotalLabelCount || p.EndLabel > TotalLabelCount)
                     {
                         throw new Exception();
                     }
