@@ -935,6 +935,7 @@ public partial class PrinterSetupPage : BaseContentPage
         {
             if (args.SelectedItem is PrinterInformation printer)
             {
+                _printerAddedManually = null;
                 // The connection runs off the UI thread. The wizard advances only if the printer
                 // connects, so a failed tap leaves the list showing.
                 var connected = await Task.Run(async () =>
