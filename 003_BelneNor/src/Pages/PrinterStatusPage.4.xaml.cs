@@ -84,9 +84,11 @@ public partial class PrinterStatusPage : BaseContentPage
             if (printerInfoMetaData != null)
             {
                 // Invariant culture means the entry must hold plain ASCII digits, e.g. "15". A
-                // blank or non-numeric entry makes int.Parse throw and ends the command before
-                // anything is saved or sent.
-                var i = int.Parse(this.autoShutOffEntry.Text, CultureInfo.InvariantCulture);
+                // blank or non-numeric entry ends the command before anything is saved or sent.
+                if (!int.TryParse(this.autoShutOffEntry.Text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var i))
+                {
+                    return;
+                }
 
                 printerInfoMetaData.AutoShutOffAfterMinutes = i;
                 await DependencyService.Get<ISDBContext>().InsertOrUpdatePrinterInfoMetaDataAsync(printerInfoMetaData);
@@ -94,7 +96,10 @@ public partial class PrinterStatusPage : BaseContentPage
 
             // The printer call is discarded rather than awaited, so its failures are never seen
             // here.
-            _ = DependencyService.Get<IBluetoothManager>().SetAutoShutoffIntervalInMinutesAsync(int.Parse(this.autoShutOffEntry.Text, CultureInfo.InvariantCulture));
+            if (int.TryParse(this.autoShutOffEntry.Text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var minutes))
+            {
+                _ = DependencyService.Get<IBluetoothManager>().SetAutoShutoffIntervalInMinutesAsync(minutes);
+            }
         });
 
         // The view model must exist before polling starts, or the loop condition is false at once
