@@ -322,7 +322,7 @@ public partial class PrintersPage : BaseContentPage
 
     private async Task OnPrinterTapped(PrinterPreviewControl? preview)
     {
-        var isCurrentPrinterAndIdle = true;
+        var isCurrentPrinterAndIdle = AppSettings.SelectedPrinterInformation != null;
         var currentPrinter = AppSettings.SelectedPrinterInformation;
         // preview is dereferenced without a check. Tapping another printer stops monitoring of the
         // current one before switching.
@@ -434,7 +434,7 @@ public partial class PrintersPage : BaseContentPage
     private async void OnPrintersChanged(object sender, PrinterInformation e)
     {
         await HideAllSlideViews();
-        LoadAddedPrinters();
+        LoadPrinters();
     }
 
     private void OnBlePrintersListChanged(object sender, IEnumerable<BleGenericPrinterInformation> printers)
