@@ -333,6 +333,8 @@ namespace BelneNor.Pages
         private void ShowBorderOnCurrentlySelectedEntity()
         {
             RemoveBorderOnAllEntities();
+            if (_currentlySelectedEntity is null)
+                return;
             _currentlySelectedEntity.DrawBorder = true;
             _currentlySelectedEntity.BorderColor = EditorControl.EditorSurfaceInstance.HandleColor.ToCymeNiaColor();
 
@@ -364,7 +366,7 @@ namespace BelneNor.Pages
             await HideBottomDrawer();
 
             _currentlySelectedEntity = LabelDesignFile.Instance.UdfDesign.FirstSide.LabelEntities
-                .FirstOrDefault(e => e.Name.Equals(_safetyViewModel.CustomHeaderID, StringComparison.OrdinalIgnoreCase));
+                .FirstOrDefault(e => string.Equals(e.Name, _safetyViewModel.CustomHeaderID, StringComparison.OrdinalIgnoreCase));
 
             ShowBorderOnCurrentlySelectedEntity();
             var drawerHeight = CalculateBottomDrawerHeight(_currentlySelectedEntity);
@@ -380,7 +382,7 @@ namespace BelneNor.Pages
             await HideBottomDrawer();
 
             _currentlySelectedEntity = LabelDesignFile.Instance.UdfDesign.FirstSide.LabelEntities
-                .FirstOrDefault(e => e.Name.Equals(_safetyViewModel.CustomHeaderID, StringComparison.OrdinalIgnoreCase));
+                .FirstOrDefault(e => string.Equals(e.Name, _safetyViewModel.CustomHeaderID, StringComparison.OrdinalIgnoreCase));
             
             ShowBorderOnCurrentlySelectedEntity();
             var drawerHeight = CalculateBottomDrawerHeight(_currentlySelectedEntity);
