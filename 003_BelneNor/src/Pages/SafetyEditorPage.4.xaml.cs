@@ -101,33 +101,37 @@ public partial class SafetyEditorPage
             printOptionsViewModel.PrintOptions.SubstratePart = LabelDesignFile.Instance.PartInfo.RelatedParts.FirstOrDefault(p => p.YNumber == LabelDesignFile.Instance.PartInfo.DefaultYNumber)?.PartName;
         }
 
-        // Everything after this await, including restoring CanPrint and hiding the spinner, is
-        // skipped if SendToPrinter throws, which leaves hidden entities and headers marked as not
-        // printable.
-        await printOptionsViewModel.SendToPrinter(false);
-
-        // Restore any entities flagged as to not be printed (non-displaying)
-        foreach (var entity in LabelDesignFile.Instance.UdfDesign.Regions.First().LabelEntities)
+        // Restoring CanPrint and hiding the spinner run in the finally block, so they also happen
+        // when SendToPrinter throws.
+        try
         {
-            var shape = EditorControl.EditorSurfaceInstance.CurrentSelectedLabel.GetShapeFromEntity(entity);
-            if (shape != null && !shape.IsVisible)
+            await printOptionsViewModel.SendToPrinter(false);
+        }
+        finally
+        {
+            // Restore any entities flagged as to not be printed (non-displaying)
+            foreach (var entity in LabelDesignFile.Instance.UdfDesign.Regions.First().LabelEntities)
             {
-                entity.CanPrint = true;
+                var shape = EditorControl.EditorSurfaceInstance.CurrentSelectedLabel.GetShapeFromEntity(entity);
+                if (shape != null && !shape.IsVisible)
+                {
+                    entity.CanPrint = true;
+                }
             }
-        }
 
-        // restore any entities that were flagged as not to print for this print
-        if (resetGraphicHeader)
-        {
-            graphicHeaderEntity.CanPrint = true;
-        }
+            // restore any entities that were flagged as not to print for this print
+            if (resetGraphicHeader)
+            {
+                graphicHeaderEntity.CanPrint = true;
+            }
 
-        if (resetCustomHeader)
-        {
-            customHeaderEntity.CanPrint = true;
-        }
+            if (resetCustomHeader)
+            {
+                customHeaderEntity.CanPrint = true;
+            }
 
-        await Common.CustomNavigation.HideLoadingSpinner();
+            await Common.CustomNavigation.HideLoadingSpinner();
+        }
     }
 
     private async Task OnPrintButtonTapped()
