@@ -293,7 +293,7 @@ public partial class SafetyEditorPage : BaseContentPage
         // Additional logic to cache the copied templates "Templates.db" was also added.  Now it will use a static copy
         // of Templates.db - with the data rows copied.  If there are new templates & databases in the code repository
         // then this has to be updated!
-        if (_safetyViewModel.MayNeedToCreateNewEditor && !AppSettings.SelectedSafetyPartWasSelectedFromBrowseFilesPage)
+        if (_safetyViewModel.MayNeedToCreateNewEditor && _safetyViewModel.IsEditorAlreadyLoaded)
         {
             try
             {
@@ -469,8 +469,10 @@ public partial class SafetyEditorPage : BaseContentPage
                         catch (Exception ex)
                         {
                             ProxyLogger.Instance.Error(GetType(), ex, "Exception Loading data label!");
-                            // If the data label fails to load, no prompt or setup is shown. This
-                            // early return bypasses the BusyPopup.Hide call further down.
+                            // If the data label fails to load, no prompt or setup is shown. The
+                            // busy popup is hidden here because this early return bypasses the
+                            // BusyPopup.Hide call further down.
+                            BusyPopup.Hide();
                             return;
                         }
 
