@@ -283,8 +283,9 @@ public partial class ScannerPage : BaseContentPage
             return;
         }
 
-        // This is the layout's height from before this pass. Every mask below is sized from it.
-        double currentHeightOfScannerView = ScannerViewAbsLayout.Height;
+        // This is the newly allocated height less the header's row above the scanner layout.
+        // Every mask below is sized from it.
+        double currentHeightOfScannerView = height - BlueHeader.HeightRequest;
 
         if (width > height)
         {
