@@ -75,7 +75,7 @@ namespace BelneNor.PartialViews
         /// </summary>
         public ChemicalCategoriesInfoModel ChemicalInfo => ViewModel.ChemicalInfoModel ?? new ChemicalCategoriesInfoModel
         {
-            Classification = ViewModel.ChemicalInfoModel.Classification,
+            Classification = default,
             BackgroundColor = ((BelneNor.Models.ArrowTapeInstanceModel)ViewModel.ActiveArrowOrPipemarker).BuilderModel.TapeColor,
             ForegroundColor = ((BelneNor.Models.ArrowTapeInstanceModel)ViewModel.ActiveArrowOrPipemarker).BuilderModel.RibbonColor,
             IsCustom = true
@@ -182,7 +182,7 @@ namespace BelneNor.PartialViews
 
             // A step that would pass the maximum is rejected, not clamped. For example, a diameter
             // 0.5 in below the maximum cannot step up by 1 in.
-            if (value > arrowTapeSize.MaxPipeDiameter) return;
+            if (value > (arrowTapeSize.UnitOfMeasure == UnitOfMeasure.Inches ? arrowTapeSize.MaxPipeDiameter : arrowTapeSize.MaxPipeDiameter?.MMToInches())) return;
 
             arrowTapeSize.PipeDiameter = value;
             ViewModel.ArrowTapeSize = arrowTapeSize;
@@ -193,7 +193,7 @@ namespace BelneNor.PartialViews
             var arrowTapeSize = ViewModel.ArrowTapeSize;
             var value = arrowTapeSize.PipeDiameter.Value - (AppSettings.IsUnitOfMeasureInInches ? 1 : 25d.MMToInches());
 
-            if (value < arrowTapeSize.MinPipeDiameter) return;
+            if (value < (arrowTapeSize.UnitOfMeasure == UnitOfMeasure.Inches ? arrowTapeSize.MinPipeDiameter : arrowTapeSize.MinPipeDiameter?.MMToInches())) return;
 
             arrowTapeSize.PipeDiameter = value;
             ViewModel.ArrowTapeSize = arrowTapeSize;
@@ -251,7 +251,7 @@ namespace BelneNor.PartialViews
             var arrowTapeSize = ViewModel.ArrowTapeSize;
             var value = arrowTapeSize.MarkerLength.Value + (AppSettings.IsUnitOfMeasureInInches ? 1 : 25d.MMToInches());
 
-            if (value > arrowTapeSize.MaxLength) return;
+            if (value > (arrowTapeSize.UnitOfMeasure == UnitOfMeasure.Inches ? arrowTapeSize.MaxLength : arrowTapeSize.MaxLength?.MMToInches())) return;
 
             arrowTapeSize.MarkerLength = value;
             ViewModel.ArrowTapeSize = arrowTapeSize;
@@ -262,7 +262,7 @@ namespace BelneNor.PartialViews
             var arrowTapeSize = ViewModel.ArrowTapeSize;
             var value = arrowTapeSize.MarkerLength.Value - (AppSettings.IsUnitOfMeasureInInches ? 1 : 25d.MMToInches());
 
-            if (value < arrowTapeSize.MinLength) return;
+            if (value < (arrowTapeSize.UnitOfMeasure == UnitOfMeasure.Inches ? arrowTapeSize.MinLength : arrowTapeSize.MinLength?.MMToInches())) return;
 
             arrowTapeSize.MarkerLength = value;
             ViewModel.ArrowTapeSize = arrowTapeSize;
