@@ -118,7 +118,7 @@ namespace BelneNor.PartialViews
 
 					for (int i = 0; i < arrowTapeList.Count && !foundMatch; i++)
 					{
-						foundMatch = Common.IsPartMismatchWithNewYNumber(arrowTapeList[i].DefaultYNumber, loadedSupplyLabel.YNumber);
+						foundMatch = !Common.IsPartMismatchWithNewYNumber(arrowTapeList[i].DefaultYNumber, loadedSupplyLabel.YNumber);
 					}
 
 					if (!foundMatch)
