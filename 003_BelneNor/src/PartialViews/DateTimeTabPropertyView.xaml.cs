@@ -359,7 +359,7 @@ namespace BelneNor.PartialViews
                             if (deletedEntities.Count(de => de.LabelEntity == Entity) > 1)
                             {
                                 var duplicate = deletedEntities.FirstOrDefault(de => de.LabelEntity == Entity && de.LabelNumber != affectedLabelNumbers.First());
-                                deletedEntities.Remove(duplicate ?? deletedEntities.First());
+                                deletedEntities.Remove(duplicate ?? deletedEntities.Last(de => de.LabelEntity == Entity));
                             }
                         }
                     }
