@@ -119,17 +119,19 @@ public class FirstTimeCapsLockView : AbsoluteLayout
         AbsoluteLayout.SetLayoutBounds(_capsLockButton, new Rect(xPos, yPos - heightHack, 48, 48));
         
         AbsoluteLayout.SetLayoutFlags(_addContentLabel, AbsoluteLayoutFlags.None);
-        AbsoluteLayout.SetLayoutBounds(_addContentLabel, new Rect(Math.Max(12, xPos - 230 - 12), yPos + 100, AutoSize, AutoSize));
+        var contentX = Math.Max(12, xPos - 230 - 12);
+        var contentY = yPos + 100;
+        AbsoluteLayout.SetLayoutBounds(_addContentLabel, new Rect(contentX, contentY, AutoSize, AutoSize));
         
         AbsoluteLayout.SetLayoutFlags(_gotItLabel, AbsoluteLayoutFlags.None);
         if (DeviceInfo.Idiom.Equals(DeviceIdiom.Tablet))
         {
-            AbsoluteLayout.SetLayoutBounds(_gotItLabel, new Rect(_addContentLabel.X + 400, _addContentLabel.Y + 120, _addContentLabel.Width,
+            AbsoluteLayout.SetLayoutBounds(_gotItLabel, new Rect(contentX + 400, contentY + 120, _addContentLabel.WidthRequest,
                 AutoSize));
         }
         else
         {
-            AbsoluteLayout.SetLayoutBounds(_gotItLabel, new Rect(_addContentLabel.X, _addContentLabel.Y + 120, _addContentLabel.Width,
+            AbsoluteLayout.SetLayoutBounds(_gotItLabel, new Rect(contentX, contentY + 120, _addContentLabel.WidthRequest,
                 AutoSize));
         }
     }
