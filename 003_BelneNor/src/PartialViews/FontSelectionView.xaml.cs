@@ -28,7 +28,7 @@ public partial class FontSelectionView : ContentView
     /// Built once on first use; with a null back action the command does nothing.
     /// </summary>
     public ICommand BackToNewCommand =>
-        _backToNewCommand ??= new Command(_backAction);
+        _backToNewCommand ??= new Command(_backAction ?? (() => { }));
 
     public FontSelectionView(
         Action backAction,
