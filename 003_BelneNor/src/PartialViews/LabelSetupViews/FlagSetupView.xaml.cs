@@ -380,7 +380,7 @@ namespace BelneNor.PartialViews.LabelSetupViews
 				FlagModel.YNumber = e.LabelPartInfo.DefaultYNumber;
 				if (e.LabelPartInfo.IsPrePrinted || e.LabelPartInfo.IsSelfLamWrapPart())
 				{
-					FlagModel.Orientation = LabelPartsDB.LabelOutputOrientation.Portrait;
+					IsOrientationPortrait = true;
 				}
 			}
 
