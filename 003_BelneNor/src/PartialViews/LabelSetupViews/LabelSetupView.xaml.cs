@@ -454,17 +454,17 @@ public partial class LabelSetupView : LabelSetupViewBase
             // color can only be chosen if the selected application is tube or vial and a part has been chosen.
             if (Model.ApplicationType is AppType.Tube or AppType.Vial)
             {
-                // This lookup assumes the part for the current YNumber exists and has at least one
-                // related part. First() throws on an empty list, and the null check on YNumber
-                // only runs after this lookup.
+                // Zone colours are looked up only when there is a YNumber. A missing part or an
+                // empty list of related parts means there are no zone colours.
                 bool hasZoneColors =
+                    Model?.YNumber != null &&
                     Common
                     .GetPartsDb()
-                    .GetLabelPartByYNumber(Model.YNumber, true)
+                    .GetLabelPartByYNumber(Model.YNumber, true)?
                     .RelatedParts
-                    .First()
+                    .FirstOrDefault()?
                     .ZoneColors
-                    .Any();
+                    .Any() == true;
                 return Model?.YNumber != null && hasZoneColors;
             }
 
@@ -492,9 +492,9 @@ public partial class LabelSetupView : LabelSetupViewBase
     {
         get
         {
-            // This assumes a part exists for the current YNumber. A null result throws here.
-            LabelPartInfo partInfo = Common.GetPartsDb().GetLabelPartByYNumber(Model.YNumber, true);
-            return partInfo.IsPrePrinted;
+            // Without a YNumber or a matching part, the preprint cannot be changed.
+            LabelPartInfo partInfo = Model?.YNumber == null ? null : Common.GetPartsDb().GetLabelPartByYNumber(Model.YNumber, true);
+            return partInfo?.IsPrePrinted == true;
         }
     }
 
