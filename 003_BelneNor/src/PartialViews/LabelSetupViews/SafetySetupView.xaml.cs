@@ -143,12 +143,12 @@ namespace BelneNor.PartialViews.LabelSetupViews
             // Height comes from the top page of the navigation stack, not from this view.
             var heightAvailableForTopView = Common.CustomNavigation.NavigationStack.Last().Height;
 
-            AbsoluteLayout.SetLayoutFlags(TopView, AbsoluteLayoutFlags.All);
-            // With AbsoluteLayoutFlags.All the height is read as a proportion, while the value
-            // passed is the absolute difference of two heights.
+            AbsoluteLayout.SetLayoutFlags(TopView, AbsoluteLayoutFlags.WidthProportional);
+            // Only the width is proportional; the height passed is the absolute difference of
+            // two heights.
             AbsoluteLayout.SetLayoutBounds(TopView, new Rect(0, 0, 1, (heightAvailableForTopView - bottomHeight) ));
 
-            AbsoluteLayout.SetLayoutFlags(BottomView, AbsoluteLayoutFlags.All);
+            AbsoluteLayout.SetLayoutFlags(BottomView, AbsoluteLayoutFlags.WidthProportional);
             AbsoluteLayout.SetLayoutBounds(BottomView, new Rect(0, heightAvailableForTopView - bottomHeight , 1, bottomHeight));
 
             AbsoluteLayout.SetLayoutFlags(EditButton, AbsoluteLayoutFlags.None);
