@@ -192,11 +192,12 @@ public partial class NewObjectView : ContentView
         await _hideMenu();
 
         // Monitor.TryEnter skips the add entirely when another UI operation holds
-        // SingleUiPropertyLockObject, so a double tap never adds two text objects. Monitor.Exit is
-        // never called here, so on a later tap the lock only succeeds again on the same thread
-        // through reentrancy.
+        // SingleUiPropertyLockObject, so a double tap never adds two text objects. The lock is
+        // released once the add completes.
         if (Monitor.TryEnter(EditorPage.SingleUiPropertyLockObject))
         {
+            try
+            {
             using (EditorSurfaceInstance.DeclareChangeBlock())
             {
                 ShapeBase newTextShape;
@@ -273,6 +274,11 @@ public partial class NewObjectView : ContentView
                     EditorSurfaceInstance.UpdateFormatLinkedEntitiesFromSelectedShape(false);
                 }
             }
+            }
+            finally
+            {
+                Monitor.Exit(EditorPage.SingleUiPropertyLockObject);
+            }
         }
     }
 
@@ -308,9 +314,8 @@ public partial class NewObjectView : ContentView
             await _editorPage.HideBottomDrawer();
         }
 
-        // The purpose is stored in a field and read later by EntityActionWrapper. It is never set
-        // back to None, so objects added afterwards by any other command are still reported with
-        // the last data purpose chosen.
+        // The purpose is stored in a field and read later by EntityActionWrapper. It is set back
+        // to None when going back from the sub-view.
         _purposeForEntityAdded = InputDataType.Sequence;
 
         _originalView = Content;
@@ -530,10 +535,10 @@ public partial class NewObjectView : ContentView
                     fileService = Common.GetInstance<ICloudFileService>();
                 }
 
-                // ConfigureAwait(false) means the code after this await may run off the UI thread,
-                // which is why the shape creation below is marshalled back to the main thread.
+                // The code after this await resumes on the calling context; the shape creation
+                // below is still marshalled to the main thread.
                 using var fileStream =
-                        await fileService.OpenFile(new PathRequest { Path = fileModel.Path }).ConfigureAwait(false);
+                        await fileService.OpenFile(new PathRequest { Path = fileModel.Path });
 
                 // The cloud file is copied under its own file name into the user files directory,
                 // so a later cloud image with the same name overwrites this copy.
@@ -676,6 +681,7 @@ public partial class NewObjectView : ContentView
         //If this UI is the ELM Lite UI then the border events
         //subscribed when the borders list was opened are removed.
         Content = _originalView;
+        _purposeForEntityAdded = InputDataType.None;
         // Border handlers are only removed in ELM Lite, and only when going back. Elsewhere they
         // stay attached after returning.
         if (_editorPage.IsELMLite)
