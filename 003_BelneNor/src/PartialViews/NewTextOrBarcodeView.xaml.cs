@@ -89,6 +89,7 @@ public partial class NewTextOrBarcodeView : ContentView
     private readonly Func<Task> _addTextFunc;
     private readonly EditorPage _editorPage;
     private ICommand? _backToNewCommand;
+    private bool _isHandlingTap;
 
     public NewTextOrBarcodeView(
         Action backAction,
@@ -156,9 +157,10 @@ public partial class NewTextOrBarcodeView : ContentView
         
         // TryEnter does not wait, so a tap that arrives while another add is still holding the
         // shared UI lock is dropped rather than queued.
-        if (!System.Threading.Monitor.TryEnter(EditorPage.SingleUiPropertyLockObject))
+        if (_isHandlingTap || !System.Threading.Monitor.TryEnter(EditorPage.SingleUiPropertyLockObject))
             return;
 
+        _isHandlingTap = true;
         try
         {
             var selectedItem = listView.SelectedItem;
@@ -182,6 +184,7 @@ public partial class NewTextOrBarcodeView : ContentView
         }
         finally
         {
+            _isHandlingTap = false;
             System.Threading.Monitor.Exit(EditorPage.SingleUiPropertyLockObject);
         }
     }
