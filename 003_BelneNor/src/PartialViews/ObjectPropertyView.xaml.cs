@@ -348,11 +348,11 @@ public partial class ObjectPropertyView : ContentView
 
             // While a slider drag is under way (_startBrightnessVaue set), each step only records
             // the latest value, so the drag is pushed as one undo item when it ends. A change
-            // outside a drag, such as a tap, is pushed at once. currentMonoValue.Value throws if
-            // the entity had no brightness set.
+            // outside a drag, such as a tap, is pushed at once. With no brightness set, the
+            // previous value is taken as 1, as the getter shows it.
             if (!_startBrightnessVaue.HasValue)
             {
-                var historyItem = new ImageBrightnessChangedHistoryItem(imageEntity, currentMonoValue.Value,
+                var historyItem = new ImageBrightnessChangedHistoryItem(imageEntity, currentMonoValue ?? 1,
                     roundedValue);
                 EditorSurfaceInstance.PushUndoItem(historyItem);
             }
@@ -373,10 +373,10 @@ public partial class ObjectPropertyView : ContentView
 
     public double LineWidth
     {
-        // Line width is kept in inches and shown in 1/96-inch units, rounded to whole numbers: a
-        // thickness of 0.015625 shows as 1.5 * 96 / 96 ... that is 0.015625 * 96 = 1.5, rounded to
-        // 2. With no polyline selection the display falls back to 1.
-        get => Math.Round(EditorSurfaceInstance.SelectionPropertiesInstance.PolyLineProperties?.LineThickness * 96.0 ?? 1.0, 0);
+        // Line width is kept in inches and shown in 1/96-inch units, rounded to two decimal
+        // places: a thickness of 0.015625 shows as 0.015625 * 96 = 1.5. With no polyline
+        // selection the display falls back to 1.
+        get => Math.Round(EditorSurfaceInstance.SelectionPropertiesInstance.PolyLineProperties?.LineThickness * 96.0 ?? 1.0, 2);
         set{
 
             if (this.LineWidth != value)
