@@ -430,11 +430,10 @@ public partial class OpticalCodeTabPropertyView : ContentView
                 try
                 {
                     SelectionPropertiesInstance.BarcodeProperties.BarcodeType = value.BarcodeType;
-                    // The cast throws if the new type has no density default; density is written
-                    // here even when the earlier null check skipped it.
-                    SelectionPropertiesInstance.BarcodeProperties.Density = (double)SymbologyPickerList
+                    // When the new type has no density default, the current density is kept.
+                    SelectionPropertiesInstance.BarcodeProperties.Density = SymbologyPickerList
                         .First(s => s.BarcodeType == value.BarcodeType)
-                        .BarcodeInfo.DensityProperty.DefaultValue;
+                        .BarcodeInfo.DensityProperty.DefaultValue as double? ?? SelectionPropertiesInstance.BarcodeProperties.Density;
 
                     SelectionPropertiesInstance.ApplyChanges(false);
                 }
@@ -612,8 +611,8 @@ public partial class OpticalCodeTabPropertyView : ContentView
             if (value == null)
                 return;
 
-            // A selection with no shape set is never given one through this setter.
-            if (SelectionPropertiesInstance.BarcodeProperties.DmxShape is null)
+            // A selection with no shape set is given one only while the shape picker is shown.
+            if (SelectionPropertiesInstance.BarcodeProperties.DmxShape is null && !ShowDmxShape)
                 return;
 
             if (SelectionPropertiesInstance.BarcodeProperties.DmxShape.HasValue && 
