@@ -338,7 +338,7 @@ namespace BelneNor.PartialViews
 
             // The status view's copy count wins only when that view reports that its count was
             // changed. Otherwise the count set here is kept.
-            if (_printerStatusView?.PrintOptions.LabelCopies != ViewModel.PrintOptions.LabelCopies)
+            if (_printerStatusView is not null && _printerStatusView.PrintOptions.LabelCopies != ViewModel.PrintOptions.LabelCopies)
             {
                 if (_printerStatusView.NumberOfCopiesChanged == true)
                 {
@@ -346,11 +346,14 @@ namespace BelneNor.PartialViews
                 }
             }
 
-            // Mirror, collation and cut option always come from the status view's PrintOptions, so
-            // _printerStatusView must not be null by this point.
-            ViewModel.PrintOptions.MirrorPrint = _printerStatusView.PrintOptions.MirrorPrint;
-            ViewModel.PrintOptions.Collate = _printerStatusView.PrintOptions.Collate;
-            ViewModel.PrintOptions.EndOfJobCutOption = _printerStatusView.PrintOptions.EndOfJobCutOption;
+            // Mirror, collation and cut option come from the status view's PrintOptions when that
+            // view is present.
+            if (_printerStatusView is not null)
+            {
+                ViewModel.PrintOptions.MirrorPrint = _printerStatusView.PrintOptions.MirrorPrint;
+                ViewModel.PrintOptions.Collate = _printerStatusView.PrintOptions.Collate;
+                ViewModel.PrintOptions.EndOfJobCutOption = _printerStatusView.PrintOptions.EndOfJobCutOption;
+            }
 
             // The print options must all be copied into ViewModel.PrintOptions before this runs,
             // because the command reads them when it executes.
