@@ -313,10 +313,6 @@ public partial class SafetyHeaderView : ContentView
                 _safetyViewModel.CustomHeaderText = new RichTextDocument();
                 richTextEntity.Value.Text = string.Empty;
             }
-
-            // Unregisters the editor surface from design-change messages once the graphic is
-            // applied.
-            WeakReferenceMessenger.Default.Unregister<EditorDesignChangedMessage>(_editorControl.EditorSurfaceInstance);
         }
         catch (Exception ex)
         {
