@@ -266,7 +266,7 @@ public partial class ObjectPropertyView
     {
         // At the largest width there is nothing bigger to step to; without this check Min over an
         // empty sequence would throw. The same holds for the smallest width in LineWidthDown.
-        if (LineWidth != LineWidthPickerList.Max())
+        if (LineWidth < LineWidthPickerList.Max())
         {
             // Steps to the next listed width, not by a fixed amount; with widths 1, 2 and 4 and a
             // current 2, the result is 4.
@@ -276,7 +276,7 @@ public partial class ObjectPropertyView
 
     private void LineWidthDown()
     {
-        if (LineWidth != LineWidthPickerList.Min())
+        if (LineWidth > LineWidthPickerList.Min())
         {
             LineWidth = LineWidthPickerList.Where(x => x < LineWidth).Max();
         }

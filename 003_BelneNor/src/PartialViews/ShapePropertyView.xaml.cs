@@ -132,7 +132,7 @@ public partial class ShapePropertyView : PropertyViewBase
     {
         // The current width is tested against the ends of the list, because Min or Max over an
         // empty selection would throw.
-        if (LineWidth != LineWidthPickerList.Max())
+        if (LineWidth < LineWidthPickerList.Max())
         {
             // The next larger list value is taken, so a width outside the list such as 0 moves to
             // 1.
@@ -144,7 +144,7 @@ public partial class ShapePropertyView : PropertyViewBase
 
     void LineWidthDown_OnClicked(object sender, EventArgs e)
     {
-        if (LineWidth != LineWidthPickerList.Min())
+        if (LineWidth > LineWidthPickerList.Min())
         {
             LineWidth =
                 (from value in LineWidthPickerList where value < LineWidth select value)
