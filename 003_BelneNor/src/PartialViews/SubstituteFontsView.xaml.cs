@@ -106,8 +106,8 @@ public partial class SubstituteFontsView : Popup
         // If nothing is selected, whatever GetSelectedMappedFont returns is stored as the mapping.
         FontMapper.AddOrReplaceFontMapping(_currentFont, selectedFontMap, true);
         AnalyticsHelper.TryLogAnalytics(() => Common.Analytics?.LogEvent("Error", "Missing Font", CurrentViewModel.MissingFontName));
-        // SetResult throws if the same task is completed twice, for example by a second click
+        // TrySetResult ignores a second completion of the same task, for example by a second click
         // before the next font is shown.
-        _tcsFontSubstituted.SetResult(null);
+        _tcsFontSubstituted.TrySetResult(null);
     }
 }
