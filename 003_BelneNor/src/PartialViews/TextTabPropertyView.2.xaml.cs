@@ -258,10 +258,12 @@ public partial class TextTabPropertyView : ContentView, IRefreshableView
         {
             if (SelectionPropertiesInstance.FontProperties.FontSize is double currentFontSize)
             {
-                // Where() leaves nothing if the current size is already at or beyond the last list
-                // value, and Min() then throws on the empty sequence.
-                FontSize = BelneNor.ViewModels.FontsViewModel.FontSizePickerList.Where(x => x > currentFontSize).Min().ToString();
-                FontSizePickIndex = _fontSizeStrings.IndexOf(FontSize);
+                // Nothing changes if the current size is already at or beyond the last list value.
+                if (BelneNor.ViewModels.FontsViewModel.FontSizePickerList.Any(x => x > currentFontSize))
+                {
+                    FontSize = BelneNor.ViewModels.FontsViewModel.FontSizePickerList.Where(x => x > currentFontSize).Min().ToString();
+                    FontSizePickIndex = _fontSizeStrings.IndexOf(FontSize);
+                }
             }
             return;
         }
@@ -282,8 +284,11 @@ public partial class TextTabPropertyView : ContentView, IRefreshableView
         {
             if (SelectionPropertiesInstance.FontProperties.FontSize is double currentFontSize)
             {
-                FontSize = BelneNor.ViewModels.FontsViewModel.FontSizePickerList.Where(x => x < currentFontSize).Max().ToString();
-                FontSizePickIndex = _fontSizeStrings.IndexOf(FontSize);
+                if (BelneNor.ViewModels.FontsViewModel.FontSizePickerList.Any(x => x < currentFontSize))
+                {
+                    FontSize = BelneNor.ViewModels.FontsViewModel.FontSizePickerList.Where(x => x < currentFontSize).Max().ToString();
+                    FontSizePickIndex = _fontSizeStrings.IndexOf(FontSize);
+                }
             }
             return;
         }
