@@ -246,12 +246,16 @@ namespace BelneNor.PartialViews
             {
                 // The entity stores size in dots; the picker lists points. The next picker size at
                 // or above the converted size is chosen, so 11.3 pt selects 12 if 12 is the next
-                // entry. Min throws if the size is above every entry.
+                // entry. If the size is above every entry the picker keeps its old selection.
                 double fontSize = firstEntityInChain.Value.Font.Size.DotsToPoints();
                 // Converting with ToString must produce the same text as the entries in
                 // _fontSizeStrings, or IndexOf returns -1 and clears the picker.
-                string pickerStr = FontsViewModel.FontSizePickerList.Where(x => x >= fontSize).Min().ToString();
-                FontSizePickIndex = _fontSizeStrings.IndexOf(pickerStr);
+                var largerSizes = FontsViewModel.FontSizePickerList.Where(x => x >= fontSize).ToList();
+                if (largerSizes.Count > 0)
+                {
+                    string pickerStr = largerSizes.Min().ToString();
+                    FontSizePickIndex = _fontSizeStrings.IndexOf(pickerStr);
+                }
             }
 
             if (_expandCondenseValues.Contains(firstEntityInChain.ExpandCondensePercentage))
