@@ -140,16 +140,16 @@ namespace BelneNor
                         TypeNameHandling = TypeNameHandling.Auto
                     });
 
-                    if (recentPartsPerAppDictionary.Count > 0)
+                    if (recentPartsPerAppDictionary.Any(p => p.Value.Count > 0))
                     {
                         try
                         {
                             var partsDb = Common.GetPartsDb();
-                            // If the first stored value resolves as a part name, the stored lists
+                            // If the first value of the first non-empty stored list resolves as a part name, the stored lists
                             // are taken to hold names, not Y numbers. Every entry is then replaced
                             // by the Y number of its first related part and the result saved, so
                             // this conversion runs only once.
-                            if (partsDb.GetLabelPartByName(recentPartsPerAppDictionary.First().Value.First(), true) is not null)
+                            if (partsDb.GetLabelPartByName(recentPartsPerAppDictionary.First(p => p.Value.Count > 0).Value.First(), true) is not null)
                             {
                                 foreach (var appType in recentPartsPerAppDictionary)
                                 {
