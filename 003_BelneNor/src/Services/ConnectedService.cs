@@ -83,20 +83,20 @@ namespace BelneNor.Services
                 }
 
                 var uri = builder.Uri;
+                using var request = new HttpRequestMessage(HttpMethod.Get, uri);
 
                 if (headers != null)
                 {
                     foreach (var header in headers)
                     {
-                        // Headers are added to the shared client's defaults, so they stay on every
-                        // later request from any service sharing this client.
-                        _httpClient.DefaultRequestHeaders.Add(header.Key, header.Value);
+                        // Headers are added to this request only, not to the shared client's defaults.
+                        request.Headers.Add(header.Key, header.Value);
                     }
                 }
 
                 try
                 {
-                    var response = await _httpClient.GetAsync(uri);
+                    var response = await _httpClient.SendAsync(request);
                     return await response.Content.ReadAsStringAsync();
                 }
                 catch(HttpRequestException ex)
@@ -157,12 +157,13 @@ namespace BelneNor.Services
                 }
 
                 var uri = builder.Uri;
+                using var request = new HttpRequestMessage(HttpMethod.Post, uri);
 
                 if (headers != null)
                 {
                     foreach (var header in headers)
                     {
-                        _httpClient.DefaultRequestHeaders.Add(header.Key, header.Value);
+                        request.Headers.Add(header.Key, header.Value);
                     }
                 }
 
@@ -172,7 +173,8 @@ namespace BelneNor.Services
                     // no-cache.
                     _httpClient.DefaultRequestHeaders.CacheControl = CacheControlHeaderValue.Parse("no-cache");
                     var content = new StringContent(stringContent, Encoding.UTF8, "application/json");
-                    var response = await _httpClient.PostAsync(uri, content);
+                    request.Content = content;
+                    var response = await _httpClient.SendAsync(request);
                     return await response.Content.ReadAsStringAsync();
                 }
                 catch(HttpRequestException ex)
