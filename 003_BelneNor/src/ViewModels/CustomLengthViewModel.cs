@@ -14,7 +14,7 @@ public class CustomLengthViewModel : PopupMessageViewModel
 	private Style _okButtonStyle;
 	public Button OkButton { get; set; }
 
-	public EntryEx EntryField;
+	public EntryEx EntryField = new EntryEx();
 
     public event EventHandler<double> SavedLengthEvent;
     public event EventHandler CancelEvent;
