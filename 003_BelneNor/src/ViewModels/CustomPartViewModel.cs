@@ -371,19 +371,25 @@ namespace BelneNor.ViewModels
         
         private async Task RenameAndAddCustomPart(LabelPartInfo labelPartInfo)
         {
-            // Completed only on accept, which lets the import loop wait for the rename. Cancel
-            // never completes it.
+            // Completed on accept, once the part has been added, and on cancel, so the import
+            // loop waits for the rename and goes on when it is cancelled.
             var tcs = new TaskCompletionSource<object>();
             
             SelectedLabelPartInfo = labelPartInfo;
-            var vm = new EntryInputViewModel("CustomSupplies_RenameSupply".Localize(), labelPartInfo.Name, newName =>
+            var vm = new EntryInputViewModel("CustomSupplies_RenameSupply".Localize(), labelPartInfo.Name, async newName =>
             {
-                ApplyRenameAndAdd(newName, labelPartInfo);
-                // Completed after ApplyRenameAndAdd has run only up to its first await. On an
-                // invalid name, that means the reprompt popup has opened but the outer wait is
-                // already released.
+                if (!string.IsNullOrEmpty(newName) && !CustomDb.Parts.Any(e => e.Name == newName))
+                {
+                    ApplyRenameAndAdd(newName, labelPartInfo);
+                }
+                else
+                {
+                    await RenameAndAddCustomPart(labelPartInfo);
+                }
+                // Completed only after the part has been added or the reprompt has finished, so
+                // the outer wait is not released early.
                 tcs.SetResult(null);
-            }, Keyboard.Default, false, false, 25);
+            }, Keyboard.Default, false, false, 25, cancelAction: () => tcs.TrySetResult(null));
             var popup = new EntryInputPopup(vm);
             await Common.CustomNavigation.OpenPopup(popup);
             
