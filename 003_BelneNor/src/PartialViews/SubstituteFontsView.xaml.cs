@@ -62,7 +62,7 @@ public partial class SubstituteFontsView : Popup
     {
         base.OnParentSet();
 
-        var selectedItem = CurrentViewModel.ItemsSource.OfType<FontListItem>().FirstOrDefault(i => i.Title == AppSettings.DefaultFontSetting.FullFontName);
+        var selectedItem = CurrentViewModel.ItemsSource.OfType<FontListItem>().FirstOrDefault(i => i.Title == AppSettings.DefaultFontSetting.FontFamily);
         if (selectedItem != null)
         {
             // The scroll is delayed and posted to the main thread, presumably so the list has laid

@@ -113,12 +113,9 @@ namespace BelneNor.ViewModels
                 BaseSettingItemModel selectedItem;
                 if (DefaultFontFamily is null)
                 {
-                    // On iOS the list titles hold font family names, so the default is matched by
-                    // family; elsewhere it is matched by full font name against the same
-                    // family-based titles.
-                    var titleToMatch = DeviceInfo.Platform == DevicePlatform.iOS
-                        ? AppSettings.DefaultFontSetting.FontFamily
-                        : AppSettings.DefaultFontSetting.FullFontName;
+                    // The list titles hold font family names on every platform, so the default is
+                    // matched by family.
+                    var titleToMatch = AppSettings.DefaultFontSetting.FontFamily;
                     
                     selectedItem = ItemsSource.FirstOrDefault(t => titleToMatch == t.Title);
                 }
