@@ -202,7 +202,7 @@ namespace BelneNor.ViewModels
 
 		public string FontName => "TextTabPropertyView_Font".Localize();
 
-		public string SettingsPage_Printers => "SettingsPage_Printers";
+		public string SettingsPage_Printers => "SettingsPage_Printers".Localize();
 
 		public string SettingsPage_Editor => "SettingsPage_Editor".Localize();
 
