@@ -196,18 +196,20 @@ public class PartSelectionViewModel : ViewModel
         List<LabelPartInfo> filteredPartInfos = new List<LabelPartInfo>();
         foreach (LabelPartInfo labelPartInfo in fullPartInfos)
         {
+            bool added = false;
             foreach (PrinterTypeInfo printerT in labelPartInfo.PrinterTypes)
             {
                 foreach (string setting in _selectedPrinters)
                 {
                     // A printer driver name matches when it starts with the part's printer type
                     // name, ignoring case.
-                    if (setting.StartsWith(printerT.Name, StringComparison.OrdinalIgnoreCase))
+                    if (!added && setting.StartsWith(printerT.Name, StringComparison.OrdinalIgnoreCase))
                     {
                         filteredPartInfos.Add(labelPartInfo);
-                        // The break only leaves the loop over selected printers. A part that
-                        // matches through more than one printer type is added once per matching
-                        // type.
+                        added = true;
+                        // The break only leaves the loop over selected printers. The flag keeps a
+                        // part that matches through more than one printer type from being added
+                        // again.
                         break;
                     }
                 }
