@@ -200,6 +200,7 @@ namespace BelneNor.ViewModels
             set
             {
                 SetProperty(ref _numberOfCopies, value);
+                PrintOptions.LabelCopies = value;
                 (DecrementNumberOfCopies as Command).ChangeCanExecute();
             }
         }
@@ -269,6 +270,10 @@ namespace BelneNor.ViewModels
         public async Task SendToPrinter(bool waitForResponse = false)
         {
             string tempPath = null;
+            // curently used when the print job is actucally success,
+            // or when any exception is thrown, and we are about to show the toast message
+            PrintJobStatus resultStatus = PrintJobStatus.Unknown;
+            Exception exception = null;
             // A zero timeout makes this a try-lock: a second tap while a job is running returns at
             // once instead of queueing a second print. The lock is released only in the finally
             // block below.
@@ -277,6 +282,8 @@ namespace BelneNor.ViewModels
                 return; // dont do anything if there is a print onprogress  
             }
 
+            try
+            {
             PrintStatusChanged?.Invoke(this, new PrintJobStatusEventArgs { PrintJobStatus = PrintJobStatus.Printing });
 
             // The job works on a clone so the part, ribbon, cut and document changes below never
@@ -292,18 +299,11 @@ namespace BelneNor.ViewModels
                 printOptions.PrintAdjustmentVertical = PrintOptions.PrintAdjustmentHorizontal;
             }
 
-            // curently used when the print job is actucally success,
-            // or when any exception is thrown, and we are about to show the toast message
-            PrintJobStatus resultStatus = PrintJobStatus.Unknown;
-            Exception exception = null;
-
             // Update date time tags to reflect time of print
             DateTimeUtilities.UpdateDateTimeEntities(LabelRegion.OwnerDesign, LabelRegion, true);
 
             this.UpdateLinemodeTextForPrint(LabelRegion);
 
-            try
-            {
                 PrinterInformation printerInfo = AppSettings.SelectedPrinterInformation;
 
                 // NOTE: the printer is loaded with the part we want to print on
@@ -331,12 +331,12 @@ namespace BelneNor.ViewModels
                         // DefaultYNumber use the bare number, so the prefix is stripped here.
                         partInOtherColor = partInOtherColor.Replace("Y", "");
                         // Differentiate using YNumber for getting the proper label part 
-                        printOptions.LabelPartInfo = Common.GetPartsDb().GetLabelPartByYNumber(partInOtherColor);
+                        printOptions.LabelPartInfo = Common.GetPartsDb().GetLabelPartByYNumber(partInOtherColor)?.Clone();
                         printOptions.LabelPartInfo.DefaultYNumber = partInOtherColor;
                     }
                     else
                     {
-                        printOptions.LabelPartInfo = Common.GetPartsDb().GetLabelPartByName(_printerStatusViewModel.SupplyName);
+                        printOptions.LabelPartInfo = Common.GetPartsDb().GetLabelPartByName(_printerStatusViewModel.SupplyName)?.Clone();
                         printOptions.LabelPartInfo.DefaultYNumber = _printerStatusViewModel.SupplyYNumber;
                     }
 
@@ -348,7 +348,7 @@ namespace BelneNor.ViewModels
                     && partInOtherColorForPartInPrinter != null
                     && partInOtherColorForPartInPrinter == $"Y{LabelPartInfo.DefaultYNumber}")
                 {
-                    printOptions.LabelPartInfo = Common.GetPartsDb().GetLabelPartByName(_printerStatusViewModel.SupplyName);
+                    printOptions.LabelPartInfo = Common.GetPartsDb().GetLabelPartByName(_printerStatusViewModel.SupplyName)?.Clone();
                     printOptions.LabelPartInfo.DefaultYNumber = _printerStatusViewModel.SupplyYNumber;
                     printOptions.LabelPartInfo.OutputOrientation = LabelPartInfo.OutputOrientation;
                     printOptions.LabelPartInfo.Height = LabelPartInfo.Height;
@@ -477,11 +477,11 @@ namespace BelneNor.ViewModels
                             }
                         }
 
-                        // A failed result with no exception attached does not throw, so it falls
-                        // through and is reported as a success.
-                        if (!printResult.ReturnCode && printResult.Exception != null)
+                        // A failed result throws its exception, or a general one when none is
+                        // attached.
+                        if (!printResult.ReturnCode)
                         {
-                            throw printResult.Exception;
+                            throw printResult.Exception ?? new InvalidOperationException("Print Failed");
                         }
 
                         // Success is recorded before analytics run, so a failure in the analytics
