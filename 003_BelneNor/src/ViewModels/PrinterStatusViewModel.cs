@@ -2476,11 +2476,12 @@ public class PrinterStatusViewModel : ViewModel
 
     private static PrinterStatusDetailsModel.PrinterStatus UserErrorSeverityToPrinterStatus(string userErrorSeverity)
     {
-        // Only an exact "Error" becomes an Error status. Every other value, including null,
-        // becomes Warning.
+        // Only an exact "Error", or its localized text, becomes an Error status. Every other
+        // value, including null, becomes Warning.
         return userErrorSeverity switch
         {
             "Error" => PrinterStatusDetailsModel.PrinterStatus.Error,
+            var severity when severity == "Error".Localize() => PrinterStatusDetailsModel.PrinterStatus.Error,
             "Warning" => PrinterStatusDetailsModel.PrinterStatus.Warning,
             "Question" => PrinterStatusDetailsModel.PrinterStatus.Warning,
             "Info" => PrinterStatusDetailsModel.PrinterStatus.Warning,
