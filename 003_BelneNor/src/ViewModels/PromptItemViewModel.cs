@@ -181,8 +181,12 @@ namespace BelneNor.ViewModels
                 }
 
                 // The result has the form "<invalid entry> A, B." and is built only when some
-                // validation fails. Otherwise the earlier ErrorText is left unchanged.
+                // validation fails. Otherwise ErrorText is cleared.
                 this.ErrorText = "DataValidation_InvalidEntry".Localize() + " " + string.Join(", ", errorTexts) + ".";
+            }
+            else
+            {
+                this.ErrorText = string.Empty;
             }
 
             // A cancel icon appears only when there is something to clear: non-blank text, a
