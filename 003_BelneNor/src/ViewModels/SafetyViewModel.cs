@@ -356,7 +356,10 @@ namespace BelneNor.ViewModels
                             // One template region is made to exist with emptied contents and
                             // entities. UpdatePreprintedImage then places the pre-printed image
                             // into it.
-                            LabelDesignFile.Instance.UdfDesign.TemplateRegions.Add(region);
+                            if (!LabelDesignFile.Instance.UdfDesign.TemplateRegions.Contains(region))
+                            {
+                                LabelDesignFile.Instance.UdfDesign.TemplateRegions.Add(region);
+                            }
 
                             // update Pictogram to new one (but don't refresh it on the surface, just yet)
                             // this is the PrePrint photo downloaded form the API backend (and cached locally afterwards)
@@ -918,10 +921,10 @@ namespace BelneNor.ViewModels
         /// Handler for a part or printer change. It picks a template for the new combination and
         /// moves the current content into it.
         /// </summary>
-        public void UpdatePart(object sender, EventArgs eventArgs)
+        public async void UpdatePart(object sender, EventArgs eventArgs)
         {
             var templateFileName = GetTemplateBasedOnPrinterAndPart(AppSettings.SelectedPrinterInformation?.DriverName, YNumber);
-            CopyExistingDesignToNewTemplate(templateFileName);
+            await CopyExistingDesignToNewTemplate(templateFileName);
             OnDesignChanged();
         }
 
@@ -1089,7 +1092,10 @@ namespace BelneNor.ViewModels
                     var region = labelDesignFile.UdfDesign.TemplateRegions.FirstOrDefault() ?? LabelDesignFile.Instance.UdfDesign.Regions[0].Clone(false);
                     region.LabelContents.Clear();
                     region.LabelEntities.Clear();
-                    LabelDesignFile.Instance.UdfDesign.TemplateRegions.Add(region);
+                    if (!LabelDesignFile.Instance.UdfDesign.TemplateRegions.Contains(region))
+                    {
+                        LabelDesignFile.Instance.UdfDesign.TemplateRegions.Add(region);
+                    }
 
                     // update Pictogram to new one (but don't refresh it on the surface, just yet)
                     EditorSurface.UpdatePreprintedImage(labelDesignFile.UdfDesign, prePrintFilePath);
@@ -1220,43 +1226,48 @@ namespace BelneNor.ViewModels
 
                     // the thumbnail-making process accesses the UI, which causes changes to System.IO.FileIO at Android platform
                     // so these codes should run on main thread (UI thread)
-                    await DeviceHelper.RunOnMainThreadAsync(() =>
-                    {
-                        // The thumbnail is 128 by 128. swapHeightWidth is true only for
-                        // Portrait_Rotated output, so that thumbnail matches the printed
-                        // orientation.
-                        _editorControl.EditorSurfaceInstance.MakeThumbnail(128, 128, swapHeightWidth, true);
-                    });
-
-                    // now re-add these entities to the original design
-                    if (entitiesRemovedForThumbnail.Any())
+                    try
                     {
                         await DeviceHelper.RunOnMainThreadAsync(() =>
                         {
-                            // Re-added entities go to the end of LabelEntities, not back to their
-                            // old positions. Visibility and z-order are then recomputed from the
-                            // layout rather than restored from the list order.
-                            foreach (var removedEntity in entitiesRemovedForThumbnail)
-                            {
-                                LabelDesignFile.Instance?.UdfDesign?.FirstSide?.LabelContents[0].LabelEntities.Add(removedEntity);
-                            }
-
-                            // FirstOrDefault may give null here; UpdateLayoutElementsVisibility
-                            // returns early on null.
-                            var safetyLayout = AllSafetyLayouts.FirstOrDefault(l => l.Name == LayoutName);
-                            UpdateLayoutElementsVisibility(safetyLayout);
+                            // The thumbnail is 128 by 128. swapHeightWidth is true only for
+                            // Portrait_Rotated output, so that thumbnail matches the printed
+                            // orientation.
+                            _editorControl.EditorSurfaceInstance.MakeThumbnail(128, 128, swapHeightWidth, true);
                         });
                     }
-
-                    // restore border flag on shape, if need be
-                    // handle above
-                    if (entityWithBorder != null)
+                    finally
                     {
-                        var borderedEntity = LabelDesignFile.Instance?.UdfDesign?.FirstSide
-                            ?.LabelContents[0].LabelEntities.FirstOrDefault(e => e.Name == entityWithBorder);
-                        // FirstOrDefault looks the entity up by name again after the remove and
-                        // re-add, instead of keeping a reference across those steps.
-                        borderedEntity.DrawBorder = true;
+                        // now re-add these entities to the original design
+                        if (entitiesRemovedForThumbnail.Any())
+                        {
+                            await DeviceHelper.RunOnMainThreadAsync(() =>
+                            {
+                                // Re-added entities go to the end of LabelEntities, not back to their
+                                // old positions. Visibility and z-order are then recomputed from the
+                                // layout rather than restored from the list order.
+                                foreach (var removedEntity in entitiesRemovedForThumbnail)
+                                {
+                                    LabelDesignFile.Instance?.UdfDesign?.FirstSide?.LabelContents[0].LabelEntities.Add(removedEntity);
+                                }
+
+                                // FirstOrDefault may give null here; UpdateLayoutElementsVisibility
+                                // returns early on null.
+                                var safetyLayout = AllSafetyLayouts.FirstOrDefault(l => l.Name == LayoutName);
+                                UpdateLayoutElementsVisibility(safetyLayout);
+                            });
+                        }
+
+                        // restore border flag on shape, if need be
+                        // handle above
+                        if (entityWithBorder != null)
+                        {
+                            var borderedEntity = LabelDesignFile.Instance?.UdfDesign?.FirstSide
+                                ?.LabelContents[0].LabelEntities.FirstOrDefault(e => e.Name == entityWithBorder);
+                            // FirstOrDefault looks the entity up by name again after the remove and
+                            // re-add, instead of keeping a reference across those steps.
+                            borderedEntity.DrawBorder = true;
+                        }
                     }
                 }
                 catch (Exception ex)
