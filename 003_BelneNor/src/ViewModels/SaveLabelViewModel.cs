@@ -184,7 +184,7 @@ public class SaveLabelViewModel : PopupMessageViewModel
                 // A hard refusal with only an OK button. FileMustNotExistUnlessMatchesOriginal
                 // still allows overwriting the file the label came from.
                 if ((_filenameRestriction == FilenameRestriction.FileMustNotExist) ||
-                    ((_filenameRestriction == FilenameRestriction.FileMustNotExistUnlessMatchesOriginal) && (filename != Path.GetFileName(OriginalFilename))))
+                    ((_filenameRestriction == FilenameRestriction.FileMustNotExistUnlessMatchesOriginal) && (filename != (Common.IsELMLite ? Path.GetFileNameWithoutExtension(OriginalFilename) : Path.GetFileName(OriginalFilename)))))
                 {
                     await Common.CustomNavigation.NavigationStack.First().DisplayAlert(
                         appName,
