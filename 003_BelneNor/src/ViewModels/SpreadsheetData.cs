@@ -771,6 +771,7 @@ namespace BelneNor.ViewModels
                                 StartRowPickerList.Count > _scheme.SelectedRecords.FirstOrDefault())
                             {
                                 SelectedStartRow = StartRowPickerList.ElementAt(_scheme.SelectedRecords.FirstOrDefault());
+                                RefreshEndRows();
                             }
                             // The last saved record becomes the end row. It is looked up in the
                             // start row list because both lists hold the same row numbers as text.
@@ -833,7 +834,7 @@ namespace BelneNor.ViewModels
                     if (FileExists)
                         DataTable = excelAdapter.GetDataTable(SelectedSheet, _scheme);
                     else
-                        DataTable = _scheme.ResultTable;
+                        DataTable = _scheme?.ResultTable;
 
                     if (FileExists)
                     {
@@ -843,6 +844,7 @@ namespace BelneNor.ViewModels
                                 StartRowPickerList.Count > _scheme.SelectedRecords.FirstOrDefault())
                             {
                                 SelectedStartRow = StartRowPickerList.ElementAt(_scheme.SelectedRecords.FirstOrDefault());
+                                RefreshEndRows();
                             }
                             if (_scheme.SelectedRecords.Count > 0 &&
                                 StartRowPickerList.Count > _scheme.SelectedRecords.LastOrDefault())
