@@ -536,6 +536,9 @@ namespace BelneNor.ViewModels
             _arrowAndPipeInstanceModels.Remove(ActiveArrowOrPipemarker);
             LabelDesignFile.DeleteMultiDesignAndHeader(index);
 
+            _activeArrowOrPipemarker = null;
+            _editorControl.EditorSurfaceInstance.ClearUndoHistory();
+
             FileSaveNeeded = true;
         }
 
