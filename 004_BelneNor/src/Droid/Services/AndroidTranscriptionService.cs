@@ -164,6 +164,7 @@ namespace BelneNor.Droid.Services
 
             // Any error ends the session, including the Client case handled below.
             IsTranscribing = false;
+            _partialResults = string.Empty;
 
             if (error == SpeechRecognizerError.Client)
             {
@@ -201,9 +202,9 @@ namespace BelneNor.Droid.Services
 
             if (matches != null && matches.Count > 0)
             {
-                // Appends each partial hypothesis and trims the trailing space, e.g. "print" then
-                // "label" gives "print label".
-                _partialResults += matches[0] + " ";
+                // Keeps the latest partial hypothesis, which already holds the whole utterance so
+                // far, e.g. "print" then "print label" gives "print label".
+                _partialResults = matches[0];
                 _partialResults = _partialResults.Trim();
                 TranscriptionProgress?.Invoke(this, _partialResults);
             }
