@@ -67,6 +67,7 @@ namespace BelneNor.Full
 		private readonly string _productNameLocalized = ProductNameUnlocalized;
 
 		private CrashConfigurationService _crashService;
+		private Intent _processedIntent;
 
 		/// <summary>
 		/// Constructor
@@ -188,10 +189,14 @@ namespace BelneNor.Full
 					eventHandler.OnResume();
 				}
 
-				// The launch Intent is processed again on every resume, and this call isn't
-				// awaited, so the import runs in the background. Its errors are handled inside
-				// ProcessNewIntent.
-				ProcessNewIntent(Intent);
+				// The current Intent is processed once, on the first resume that sees it, and this
+				// call isn't awaited, so the import runs in the background. Its errors are handled
+				// inside ProcessNewIntent.
+				if (!Equals(Intent, _processedIntent))
+				{
+					_processedIntent = Intent;
+					ProcessNewIntent(Intent);
+				}
 			}
 			catch (Microsoft.Maui.Controls.InvalidNavigationException)
 			{
@@ -243,6 +248,8 @@ namespace BelneNor.Full
 		{
 			base.OnNewIntent(intent);
 
+			Intent = intent;
+			_processedIntent = intent;
 			await ProcessNewIntent(intent);
 		}
 		
