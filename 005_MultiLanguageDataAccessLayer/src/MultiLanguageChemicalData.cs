@@ -146,6 +146,8 @@ namespace MultiLanguageDataAccessLayer
             // values in file order.
             var localizedStringsElements = doc.Descendants("LocalizedStrings");
 
+            List<int> sortOrder = null;
+
             foreach (var localizedStringsElement in localizedStringsElements)
             {
                 // A missing Language attribute makes loading fail. A language repeated in the same
@@ -160,10 +162,14 @@ namespace MultiLanguageDataAccessLayer
 
                 if (isSortingNeeded)
                 {
-                    var sortedValues = new List<T>(values);
-                    // Strings sort with the default culture-aware comparer, so the order of each
-                    // language is decided on its own.
-                    sortedValues.Sort();
+                    var sourceValues = values;
+                    // Strings sort with the default culture-aware comparer by the first language in
+                    // the file, and every other language takes the same order.
+                    if (sortOrder == null)
+                        sortOrder = Enumerable.Range(0, sourceValues.Count).OrderBy(i => sourceValues[i], Comparer<T>.Default).ToList();
+                    // A shorter language skips the positions it lacks, and a longer one keeps its
+                    // extra values at the end in file order.
+                    var sortedValues = new List<T>(sortOrder.Where(i => i < sourceValues.Count).Select(i => sourceValues[i]).Concat(sourceValues.Skip(sortOrder.Count)));
                     values = sortedValues;
                 }
 
