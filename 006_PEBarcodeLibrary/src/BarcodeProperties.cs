@@ -290,6 +290,7 @@ namespace PE.BarcodeLibrary
                                 // comparison uses the HR length.
                                 string leadingZeros = string.Empty.PadLeft(parenCount - dataString.Length, '0');
                                 dataString = leadingZeros + dataString;
+                                hrLength = GetHRLength(dataString);
                             }
 
                             if (hrLength < maskCount)
