@@ -131,26 +131,29 @@ namespace PE.BarcodeLibrary
 
         public static BigInteger operator *(BigInteger x, BigInteger y)
         {
-            var newData = new List<uint>();
+            var newData = new List<uint>(new uint[x.data.Length + y.data.Length]);
             uint rem = 0;
 
             for (var i = 0; i < x.data.Length; i++)
             {
                 var x1 = (ulong)x.data[i];
+                rem = 0;
 
                 for (int j = 0; j < y.data.Length; j++)
                 {
                     var y1 = (ulong)y.data[j];
 
-                    ulong r = (x1 * y1) + rem;
+                    ulong r = (x1 * y1) + newData[i + j] + rem;
                     rem = (uint)(r >> 32);
-                    newData.Add((uint)r);
+                    newData[i + j] = (uint)r;
                 }
+
+                newData[i + y.data.Length] = rem;
             }
 
-            if (rem != 0)
+            if (newData.Count > 1 && newData[newData.Count - 1] == 0)
             {
-                newData.Add(rem);
+                newData.RemoveAt(newData.Count - 1);
             }
 
             return new BigInteger(newData);
