@@ -111,7 +111,7 @@ namespace PE.BarcodeLibrary.Encoders.Barcodemodel
             {
                 // The mask is cast to uint before the shift, so the shift is logical and a set
                 // sign bit does not spread.
-                byte blockHeight = (byte)(((int)((uint)(heightMask & (3 << bits))) >> bits));
+                byte blockHeight = (byte)(((uint)(heightMask & (3 << bits))) >> bits);
                 maxBarHeight = Math.Max(maxBarHeight, blockHeight);
                 blockHeightArray[length - i - 1] = blockHeight;
             }
