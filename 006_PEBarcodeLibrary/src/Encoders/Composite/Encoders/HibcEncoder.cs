@@ -23,7 +23,7 @@ namespace PE.BarcodeLibrary.Encoders.Composite.Encoders
         /// This fragment is searched for as literal text inside each full pattern to decide whether
         /// that pattern can carry a settings block.
         /// </summary>
-        private static string settingsPattern = "([A-Z][0-9A-Z]{3})";
+        private static string settingsPattern = "(?<Settings>\\x7B.+\\x7D)?";
         private static string primaryPattern = "(?<I>[A-Z][0-9A-Z]{3})(?<P>" + generalDataPattern + "{1,13})(?<U>\\d)(?<L>L|/)?";
         private static string secondaryPattern1 = "(?<R>\\d{5})(?<Data>" + generalDataPattern + "{1,13})$";
         private static string secondaryPattern2 = "(?<R>\\x24)(?<Data>" + generalDataPattern + "{1,13})$";
@@ -189,6 +189,10 @@ namespace PE.BarcodeLibrary.Encoders.Composite.Encoders
                             var in1 = new Extractor();
                             input = in1.Extract(input);
                             symbology = in1.GetHIBCSymbology();
+                            // The sections below are cut by group positions, so they are taken
+                            // again from the text without the settings block.
+                            inputMatcher = Sharpen.Pattern.Compile(pattern).Matcher(input);
+                            inputMatcher.Matches();
                         }
                     }
                 }
@@ -213,7 +217,7 @@ namespace PE.BarcodeLibrary.Encoders.Composite.Encoders
                         // the secondary data.
                         LinearBarcodeModel primaryModel = (LinearBarcodeModel)CreateSingleModel(symbology, primaryStr);
                         //Extract secondary section /+
-                        string secondaryStr = "+" + Sharpen.Runtime.Substring(input, inputMatcher.Start(valIndex) + 2) + primaryModel.GetCheckDigit();
+                        string secondaryStr = "+" + Sharpen.Runtime.Substring(input, inputMatcher.Start(valIndex) + 1) + primaryModel.GetCheckDigit();
                         BarcodeModel secondaryModel = CreateSingleModel(symbology, secondaryStr);
                         //Create the composite model from both symbols
                         model = new CompositeBarcodeModel(BarcodeType.HIBC, Sharpen.Arrays.AsList(primaryModel, secondaryModel));
