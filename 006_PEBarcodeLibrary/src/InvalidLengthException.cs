@@ -52,7 +52,7 @@ namespace PE.BarcodeLibrary
                 throw new ArgumentNullException("info");
             }
             base.GetObjectData(info, context);
-            info.AddValue("RequiredLength", RequiredLength, typeof(int[]));
+            info.AddValue("RequiredLength", RequiredLength, typeof(int));
             info.AddValue("ActualLength", ActualLength, typeof(int));
         }
     }
