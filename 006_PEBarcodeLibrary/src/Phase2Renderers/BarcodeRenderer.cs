@@ -160,9 +160,8 @@ public class BarcodeRenderer : RendererBase
 
         var barcodeEntity = (BarcodeEntity)labelObject;
 
-        // Rotation is always applied here, whatever includeRotation says, because true is passed
-        // on.
-        return CalculateBounds(barcodeEntity, barcodeEntity.Value, true);
+        // Rotation is applied only when includeRotation asks for it.
+        return CalculateBounds(barcodeEntity, barcodeEntity.Value, includeRotation);
     }
 
     public override RectangleF CalculateBounds(EntityBase labelObject,
