@@ -509,12 +509,14 @@ namespace PE.BarcodeLibrary.Phase2Renderers
                     continue;
 
                 textEntity.Value.Paragraphs[0].Text = splittedText[i];
+                // Setting the text gives the run a copy of the font, so the run is pointed at
+                // hriFont again for each step below to measure the smaller size.
+                textEntity.Value.Paragraphs[0].Runs[0].Font = hriFont;
 
                 var size = textRenderer.Measure(textEntity);
 
-                // Steps down by 2/3 point per try. A segment that never fits would loop without
-                // end.
-                while (size.Width > spaces[i].Width)
+                // Steps down by 2/3 point per try. It stops before the size would reach zero.
+                while (size.Width > spaces[i].Width && hriFont.Size - 2.0 / 3.0 > 0)
                 {
                     hriFont.Size -= 2.0 / 3.0;
                     size = textRenderer.Measure(textEntity);
