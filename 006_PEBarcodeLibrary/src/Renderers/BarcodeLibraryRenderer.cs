@@ -229,8 +229,8 @@ namespace PE.BarcodeLibrary.Renderers
                 RectangleF textSpace;
                 CalculateBarcodePositionAndTextSpace(barcodeModel, barcodeRenderer, textRenderer, out barcodePoint, out textSpace);
                 // Width is the wider of text and barcode; height stacks both. The text offset is
-                // not part of this height.
-                SizeF result = new SizeF((float)Math.Max(textSpace.Width, barcodeSizeF.Width), (float)(barcodeSizeF.Height + textSpace.Height));
+                // part of this height.
+                SizeF result = new SizeF((float)Math.Max(textSpace.Width, barcodeSizeF.Width), (float)(barcodeSizeF.Height + textRenderer.TextOffset + textSpace.Height));
                 return result;
             }
         }
