@@ -186,7 +186,7 @@ namespace PE.BarcodeLibrary.Renderers
 
             // Bottom and auto positions put the text below the bars, so the bars start at the top.
             // For other positions the data bars drop by the scaled offset plus the text height,
-            // and the guards drop by half that, so both end together while the guards stay taller.
+            // and the guards drop by half a text height less, so both end together while the guards stay taller.
             bool showTextTop = textPosition == PositionPoint.BottomMiddle || textPosition == PositionPoint.AutoText;
 
             double xPosition = 0;
@@ -196,9 +196,9 @@ namespace PE.BarcodeLibrary.Renderers
             {
                 if (segment.GetSegmentType() == SegmentType.Guard)
                 {
-                    // Guards drop by half the data shift; with their extra half text height their
-                    // bottom lines up with the data bars.
-                    drawingContext.PushTransform(new TranslateTransform(xPosition, yPosition / 2));
+                    // Guards drop by the data shift less half a text height; with their extra half
+                    // text height their bottom lines up with the data bars.
+                    drawingContext.PushTransform(new TranslateTransform(xPosition, showTextTop ? 0 : yPosition - textHeight / 2));
                     guardSegmentRenderer.Draw(drawingContext, brush, pen, Arrays.AsList(segment.ToArray()));
                     drawingContext.Pop();
                     xPosition += guardSegmentRenderer.Measure(segment).Width;
