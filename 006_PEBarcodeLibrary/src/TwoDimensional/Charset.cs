@@ -79,10 +79,10 @@ namespace PE.BarcodeLibrary.TwoDimensional
                 length += item.Length;
 
             var bits = new BitArray(length);
-            var count = length;
+            var count = 0;
             foreach (var item in list)
-                for (int i = item.Length - 1; i >= 0; i--)
-                    bits.Set(--count, item.Get(i));
+                for (int i = 0; i < item.Length; i++)
+                    bits.Set(count++, item.Get(i));
 
             return bits;
         }
