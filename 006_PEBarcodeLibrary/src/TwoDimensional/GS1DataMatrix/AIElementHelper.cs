@@ -28,13 +28,13 @@ namespace PE.BarcodeLibrary.TwoDimensional.GS1DataMatrix
             {
                 // Value start = position of the code plus its length. For "(10)" at position 18,
                 // the value starts at 22.
-                length = hrText.IndexOf(matches[i].Value) + matches[i].Length;
+                length = matches[i].Index + matches[i].Length;
                 // With no following code, the value runs to the end of the string. For the example
                 // in the summary, that gives Substring(22, 3) = "ABC".
                 int next = hrText.Length;
                 if (i + 1 < matches.Count)
                 {
-                    next = hrText.IndexOf(matches[i + 1].Value);
+                    next = matches[i + 1].Index;
                 }
                 // The key is the bare digits without parentheses, because GetAiElementInfo
                 // searches the definitions for "^" + key + "(".
