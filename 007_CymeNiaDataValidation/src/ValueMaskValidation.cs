@@ -109,11 +109,10 @@ namespace CymeNia.DataValidation
                 }
                 else
                 {
-                    // After an escape, the value character must be one of
-                    // ValidSpecialMaskCharacters; the escaped mask character itself is not
-                    // compared.
+                    // After an escape, the value character must equal the escaped mask
+                    // character literally.
                     specialCharacter = false;
-                    isValid = ValueMaskValidationProperties.ValidSpecialMaskCharacters.Contains(valueCharacter);
+                    isValid = mask == valueCharacter;
                     valueCounter++;
                 }
 
