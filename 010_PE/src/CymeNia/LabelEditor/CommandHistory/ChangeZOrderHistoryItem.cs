@@ -55,12 +55,15 @@ public class ChangeZOrderHistoryItem : IHistoryItem
 
             if (entity != null)
             {
-                // Only the direction of change is used: a higher target pulls to front, anything
-                // else drops to back, and the stored value is never set directly.
+                // The entity is moved to the front or back in the direction of change, and an
+                // unchanged one stays where it is; the stored value is then set directly, so it
+                // returns to its recorded z-order, at that end of the entities that share it.
                 if (entity.ZOrder < pair.Value)
                     _region.LabelContents.PullToFront(entity);
-                else
+                else if (entity.ZOrder > pair.Value)
                     _region.LabelContents.DropToBack(entity);
+
+                entity.ZOrder = pair.Value;
             }
         }
 
