@@ -61,7 +61,7 @@ namespace CymeNia.LabelEditor.CommandHistory
 
                         // Reached when no matching zone exists too, so zoneContainer can be null
                         // here.
-                        zoneContainer.ArrangeTextItems();
+                        zoneContainer?.ArrangeTextItems();
                     }
                 }
             }
