@@ -39,6 +39,7 @@ namespace CymeNia.LabelEditor.CommandHistory
                 rec.ToPreviousSize();
                 changedEntities.Add(rec.LabelEntity);
 
+                if (EditorSurface == null) continue;
                 // Copies are looked up at replay time, not stored, so a link added or removed
                 // since the resize changes which shapes follow.
                 foreach (var objCopy in ObjectCopiesHelper.GetRelatedEntities(EditorSurface.LabelDesign, rec.LabelEntity))
@@ -75,6 +76,7 @@ namespace CymeNia.LabelEditor.CommandHistory
                 rec.ToNewSize();
                 changedEntities.Add(rec.LabelEntity);
 
+                if (EditorSurface == null) continue;
                 // Same ordering as Undo: source first, then its copies, so copies take their
                 // geometry from the recorded values, not from the source.
                 foreach (var objCopy in ObjectCopiesHelper.GetRelatedEntities(EditorSurface.LabelDesign, rec.LabelEntity))
