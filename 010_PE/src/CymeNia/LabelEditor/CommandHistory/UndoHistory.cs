@@ -120,7 +120,7 @@ namespace CymeNia.LabelEditor.CommandHistory
                 // Go to the preceding label in the set
                 if (undoStack.Count != 0 && isUndoSelection)
                 {
-                    editorSurface.UpdateLabelsToUdf();
+                    if (editorSurface != null) editorSurface.UpdateLabelsToUdf();
                     _historyItem = undoStack.Peek();
                     GoToLastLabelInSet(_historyItem);
                 }
@@ -157,7 +157,7 @@ namespace CymeNia.LabelEditor.CommandHistory
                     result.Add(_historyItem);
                 }
 
-                editorSurface.UpdateLabelsToUdf();
+                if (editorSurface != null) editorSurface.UpdateLabelsToUdf();
                 GoToLastLabelInSet(_historyItem);
             }
 
