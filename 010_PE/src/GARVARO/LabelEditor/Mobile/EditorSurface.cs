@@ -316,6 +316,7 @@ namespace PE.LabelEditor.Mobile
 
             var tool = new DateTimeObjectTool();
             IShape normalShape;
+            IShape mirroredShape = null;
             using (DeclareChangeBlock())
             {
                 normalShape = tool.CreateDateTimeShape(label, defaultBoundsInInches, dateTime, dateTimeFormatString, PartInfo.ColumnsPerSheet, refreshDateTimeOnOpen, refreshDateTimeOnPrint, GetDefaultProperties());
@@ -345,7 +346,7 @@ namespace PE.LabelEditor.Mobile
                 {
                     var rotation = rotateMirroredShape ? 180 : 0;
 
-                    var mirroredShape = tool.CreateDateTimeShape(label, defaultBoundsInInches, dateTime, dateTimeFormatString, PartInfo.ColumnsPerSheet, refreshDateTimeOnOpen, refreshDateTimeOnPrint, GetDefaultProperties());
+                    mirroredShape = tool.CreateDateTimeShape(label, defaultBoundsInInches, dateTime, dateTimeFormatString, PartInfo.ColumnsPerSheet, refreshDateTimeOnOpen, refreshDateTimeOnPrint, GetDefaultProperties());
 
                     // Signifies a linked shape
                     AddMirroredLinkedShape((ShapeBase) normalShape, (ShapeBase) mirroredShape, label, rotation);
@@ -356,6 +357,13 @@ namespace PE.LabelEditor.Mobile
 
                 PushUndoItem(new CreateShapeHistoryItem(IsLineMode, normalShape.Region, normalShape.LabelEntity,
                     normalShape.OwnerLabelNumber, normalShape.Region.LabelContents.FindZoneIdByLabelEntity(normalShape.LabelEntity)));
+
+                // Push mirrored item
+                if (mirroredShape != null)
+                {
+                    PushUndoItem(new CreateShapeHistoryItem(IsLineMode, mirroredShape.Region, mirroredShape.LabelEntity,
+                        mirroredShape.OwnerLabelNumber, mirroredShape.Region.LabelContents.FindZoneIdByLabelEntity(mirroredShape.LabelEntity)));
+                }
             }
 
 
