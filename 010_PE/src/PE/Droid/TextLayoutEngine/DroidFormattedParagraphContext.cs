@@ -163,7 +163,7 @@ namespace PE.Droid.TextLayoutEngine
 
 			// Left, top and width come from the whole span, while height comes from the segment
 			// loop.
-			fontStyleContext.TextPaint.GetTextBounds(text, start, length, rectangle);
+			fontStyleContext.TextPaint.GetTextBounds(text, start, start + length, rectangle);
 
 			return new RectangleF(rectangle.Left, rectangle.Top, rectangle.Width(), (float)height);
 		}
