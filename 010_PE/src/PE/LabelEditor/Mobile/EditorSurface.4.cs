@@ -116,9 +116,9 @@ namespace PE.LabelEditor.Mobile
 
 			if (target == null) return;
 
-			// An entity that holds a format-link key but is not itself format-linked is left
-			// alone.
-			if (target.HasFormatLinkedEntityKey() && !target.IsFormatLinkedEntity()) return;
+			// An entity that holds no format-link key, or holds one but is not itself
+			// format-linked, is left alone.
+			if (!target.HasFormatLinkedEntityKey() || !target.IsFormatLinkedEntity()) return;
 
 			var allFormatLinkedEntity = ActiveRegion.GetAllFormatLinkedEntities().OfType<EntityWithDynamicProperties>().ToList();
 
