@@ -73,16 +73,9 @@ namespace PE.LabelEditor.Mobile
         private void PushUndoItemsOnPropertyChanged(PropertiesChangedHistoryItem historyItem,
             IEnumerable<EntityBase> entities, bool updateValue = true)
         {
-            // Every entity pushes the same history item, so the item is pushed once per entity.
-            // The first branch skips a null item; the second pushes it even when it is null.
-            foreach (var e in entities)
-                if (e is not RichTextEntity entity || entity.IsDataBound)
-                {
-                    if (historyItem is not null)
-                        PushUndoItem(historyItem);
-                }
-                else
-                    PushUndoItem(historyItem);
+            // The history item covers all changed entities, so it is pushed once; a null item is skipped.
+            if (historyItem is not null && entities.Any())
+                PushUndoItem(historyItem);
         }
 
         private bool CheckForLinesNotOnLabelAfterPropertyChanged(List<EntityBase> entities)
