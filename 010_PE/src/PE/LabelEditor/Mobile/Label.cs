@@ -1863,12 +1863,12 @@ namespace PE.LabelEditor.Mobile
         private ZoneItem FindClosestPrintZone(RectangleF boundRect)
         {
             ZoneItem closePrintZoneByArea = null;
-            var minArea = double.MaxValue;
+            var minArea = double.MinValue;
             foreach (ZoneItem zone in this.Zones.Where(z => z.Type == ZoneType.Printable))
             {
                 double zoneArea;
                 // A zone that fully holds the shape is picked at once; otherwise the loop keeps
-                // the zone with the smallest overlap area.
+                // the zone with the largest overlap area.
                 if (zone.BoundsRectInInches.InchesToScreenDots().ContainsWithRound(boundRect))
                 {
                     closePrintZoneByArea = zone;
@@ -1880,7 +1880,7 @@ namespace PE.LabelEditor.Mobile
                 // When there is no overlap, Intersect gives an empty rectangle with area 0.
                 zoneArea = intersectRect.Width * intersectRect.Height;
 
-                if (zoneArea < minArea)
+                if (zoneArea > minArea)
                 {
                     minArea = zoneArea;
                     closePrintZoneByArea = zone;
