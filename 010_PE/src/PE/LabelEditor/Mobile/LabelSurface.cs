@@ -297,7 +297,7 @@ namespace PE.LabelEditor.Mobile
             {
                 for (int i = 0; i < EditorSurfaceProperties.LabelDesign.Regions.Count; i++)
                 {
-                    labelSurface.Arrange(new Rect(LabelOffsetLeft, LabelOffsetTop, width, height - 3));
+                    Children.OfType<Label>().ElementAtOrDefault(i)?.Arrange(new Rect(LabelOffsetLeft, LabelOffsetTop, width, height - 3));
                 }
             }
             return ret;
