@@ -277,7 +277,7 @@ namespace PE.LabelEditor.Mobile
             var zoneId = columnFormat?.ZoneId;
             // Without a zone from the format, the zone of the default prototype's parent container
             // is used.
-            if (!zoneId.HasValue && _defaultEntityProtoType.Parent is ZoneContainerEntity)
+            if (!zoneId.HasValue && _defaultEntityProtoType?.Parent is ZoneContainerEntity)
                 zoneId = ((ZoneContainerEntity)_defaultEntityProtoType.Parent).ZoneId;
 
             int? lineNumber = null;
@@ -315,15 +315,14 @@ namespace PE.LabelEditor.Mobile
                             zoneContainer.LineNumberOfLastOriginalText = lineNumber.Value;
                         }
 
-                        // The new text is added to the container only when it replaces existing
-                        // text on the same line.
+                        // Existing text on the same line is replaced by the new text.
                         if (oldText != null)
                         {
                             region.RemoveLabelEntity(oldText, labelNumber, zoneId.Value);
                             deletedEntities.Add(oldText.CreateDeletedEntity(region, labelNumber));
-                            zoneContainer.AddLabelEntity(entityBase);
-                            region.AddLabelEntity(zoneContainer, labelNumber);
                         }
+                        zoneContainer.AddLabelEntity(entityBase);
+                        region.AddLabelEntity(zoneContainer, labelNumber);
                     }
                 }
                 else
@@ -403,8 +402,13 @@ namespace PE.LabelEditor.Mobile
                     }
 
                     if (prototype != null) entity = prototype.Clone();
-                    // Also runs when no template object was found, in which case entity is still
-                    // null.
+                    else
+                    {
+                        entity = EntityFactory.GetLabelObject(columnFormat.EntityTypeId);
+                        entity.Initialize();
+                    }
+                    // Also runs when no template object was found, in which case the entity is
+                    // built from the format's entity type.
                     entity.TemplateObjectId = columnFormat.TemplateObjectId;
                 }
                 else
