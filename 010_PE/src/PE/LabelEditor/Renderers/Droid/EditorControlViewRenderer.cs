@@ -27,6 +27,7 @@ namespace PE.LabelEditor.Renderers.Droid
         private float PinchDist { get; set; }
         private bool IsPanning { get; set; }
         private bool IsPinching { get; set; }
+        private bool SuppressTap { get; set; }
 
         /// <summary>
         /// Last raw screen position; pan deltas are taken from raw coordinates so they stay in
@@ -70,6 +71,7 @@ namespace PE.LabelEditor.Renderers.Droid
 
                     _lastRawX = e.Event.RawX;
                     _lastRawY = e.Event.RawY;
+                    SuppressTap = false;
                     break;
 
                 // Only one outcome per lift: a finished pan, a finished pinch, or otherwise a
@@ -88,7 +90,7 @@ namespace PE.LabelEditor.Renderers.Droid
                         _editorControl.Pinched(new PinchGestureArg() { PinchStatus = Microsoft.Maui.GestureStatus.Completed, PinchDist = 0.001f });
                         IsPinching = false;
                     }
-                    else
+                    else if (!SuppressTap)
                     {
                         _editorControl.Touched(new TouchGestureArg() 
                         { 
@@ -185,6 +187,7 @@ namespace PE.LabelEditor.Renderers.Droid
                     {
                         _editorControl.Pinched(new PinchGestureArg() { PinchStatus = Microsoft.Maui.GestureStatus.Completed, PinchDist = 0.001f });
                         IsPinching = false;
+                        SuppressTap = true;
                     }
 
                     break;

@@ -41,6 +41,7 @@ namespace PE.LabelEditor.Mobile.Platforms.Android
         private float DownRawX2 { get; set; }
         private float DownRawY2 { get; set; }
         private bool IsPinching { get; set; }
+        private bool SuppressTap { get; set; }
 
         protected override object CreatePlatformView()
         {
@@ -96,6 +97,7 @@ namespace PE.LabelEditor.Mobile.Platforms.Android
 
                     DownRawX1 = e.Event.RawX;
                     DownRawY1 = e.Event.RawY;
+                    SuppressTap = false;
 
                     break;
                 case MotionEventActions.Up:
@@ -106,7 +108,7 @@ namespace PE.LabelEditor.Mobile.Platforms.Android
                         _label.Pinched(new PinchGestureArg {PinchStatus = GestureStatus.Completed, PinchDist = 0.001f});
                         IsPinching = false;
                     }
-                    else
+                    else if (!SuppressTap)
                         _label.Touched(new TouchGestureArg
                         { X = e.Event.GetX() / (float)DisplayProperties.Display.Scale, Y = e.Event.GetY() / (float)DisplayProperties.Display.Scale, TouchNumber = 1, IsLongPress = false });
 
@@ -125,10 +127,10 @@ namespace PE.LabelEditor.Mobile.Platforms.Android
                         DownX2 = e.Event.GetX(1);
                         DownY2 = e.Event.GetY(1);
 
-                        // The distance uses the first finger's raw position against the second
-                        // finger's estimated raw down position.
-                        float rawDeltaX = rawNewX1 - DownRawX2;
-                        float rawDeltaY = rawNewY1 - DownRawY2;
+                        // The distance uses the current positions of the first and the second
+                        // finger.
+                        float rawDeltaX = deltaX1 - DownX2;
+                        float rawDeltaY = deltaY1 - DownY2;
 
                         double distance = Math.Sqrt(Math.Abs(rawDeltaX) * Math.Abs(rawDeltaX) + Math.Abs(rawDeltaY) * Math.Abs(rawDeltaY));
                         distance = distance / DisplayProperties.Display.Scale; 
@@ -153,11 +155,10 @@ namespace PE.LabelEditor.Mobile.Platforms.Android
                     DownX2 = e.Event.GetX(1);
                     DownY2 = e.Event.GetY(1);
 
-                    // The raw screen position of the second finger is estimated by scaling its
-                    // view position by the first finger's raw-to-view ratio; this divides by
-                    // DownX1 and DownY1.
-                    DownRawX2 = DownX2 * (DownRawX1 / DownX1);
-                    DownRawY2 = DownY2 * (DownRawY1 / DownY1);
+                    // The raw screen position of the second finger is estimated by offsetting its
+                    // view position by the first finger's raw-to-view offset.
+                    DownRawX2 = DownX2 + (DownRawX1 - DownX1);
+                    DownRawY2 = DownY2 + (DownRawY1 - DownY1);
 
                     PinchDist = (float)Math.Sqrt(Math.Abs(DownRawX1 - DownRawX2) * Math.Abs(DownRawX1 - DownRawX2)
                                 + Math.Abs(DownRawY1 - DownRawY2) * Math.Abs(DownRawY1 - DownRawY2));
@@ -172,6 +173,7 @@ namespace PE.LabelEditor.Mobile.Platforms.Android
 
                     _label.Pinched(new PinchGestureArg { PinchStatus = GestureStatus.Completed, PinchDist = 0.001f });
                     IsPinching = false;
+                    SuppressTap = true;
                     break;
             }
         }
