@@ -73,8 +73,8 @@ namespace PE.LabelEditor.Mobile.Shapes
             double newHeight = newShapeBounds.Height;
 
             //calculate scale factor
-            double scaleFactorWidth = newWidth / LabelEntity.Width;
-            double scaleFactorHeight = newHeight / LabelEntity.Height;
+            double scaleFactorWidth = LabelEntity.Width == 0 ? 1 : newWidth / LabelEntity.Width;
+            double scaleFactorHeight = LabelEntity.Height == 0 ? 1 : newHeight / LabelEntity.Height;
 
             //resize the entity
             LabelEntity.Resize(scaleFactorWidth, scaleFactorHeight);
