@@ -181,12 +181,12 @@ public class RichTextShape : ShapeBase, IRichTextShape
             }
 
             // On a rotated element the position is shifted by half the size change so the text
-            // stays centred where it was. The Y shift also subtracts half the width change.
+            // stays centred where it was. Each axis shifts by half its own size change.
             if (richTextEntity.Rotation != 0)
             {
                 richTextEntity.Position = new PointF(
                 (float)(richTextEntity.Position.X - (richTextEntity.Width - oldWidth) / 2),
-                (float)(richTextEntity.Position.Y - (richTextEntity.Height - oldHeight) / 2 - (richTextEntity.Width - oldWidth) / 2));
+                (float)(richTextEntity.Position.Y - (richTextEntity.Height - oldHeight) / 2));
             }
 
             actionPerformed = true;
