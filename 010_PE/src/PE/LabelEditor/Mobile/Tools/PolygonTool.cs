@@ -32,6 +32,14 @@ namespace PE.LabelEditor.Mobile.Tools
 			// falls short of its extents.
 			polyline.ScaleToFit(boundsInInches);
 
+			// As with the star, a box too small gives NaN points; a single point at the box's
+			// location is kept then.
+			if (polyline.Points.Any(x => double.IsNaN(x.X) || double.IsNaN(x.Y)))
+			{
+				polyline = new PolyLine();
+				polyline.Points.Add(boundsInInches.Location);
+			}
+
 			PolyPolyLineEntity entity = UdfObjectCreationHelper.CreatePolyPolyLineEntity(
 														label.EditorSurfaceProperties.ActiveRegion,
 														label.EditorSurfaceProperties.GetDefaultProperties(),
