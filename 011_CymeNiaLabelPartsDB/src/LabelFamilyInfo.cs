@@ -139,8 +139,7 @@ namespace CymeNia.LabelPartsDB
     }
 
     /// <summary>
-    /// Equality is by Id only, but GetHashCode stays reference-based, so two equal instances can
-    /// land in different hash buckets.
+    /// Equality is by Id only, and GetHashCode is derived from Id as well.
     /// </summary>
     public override bool Equals(object obj)
     {
@@ -154,7 +153,7 @@ namespace CymeNia.LabelPartsDB
 
     public override int GetHashCode()
     {
-      return base.GetHashCode();
+      return Id.GetHashCode();
     }
   }
 }
