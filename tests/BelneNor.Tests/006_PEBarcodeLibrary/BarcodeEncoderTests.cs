@@ -248,6 +248,28 @@ public class BarcodeEncoderTests
         Assert.Equal(location == PositionPoint.BottomRight, text.Left + text.Width / 2 > bars.Left + bars.Width / 2);
     }
 
+    /// <summary>
+    /// A UPC-A at 10 mil, whose 12 point digits are wider than the room between its guards, is
+    /// drawn with its digits made smaller until they fit: still there to read under the bars.
+    /// </summary>
+    [Fact]
+    public void Render_UpcaWhoseDigitsDoNotFit_DrawsThemSmallerUnderTheBars()
+    {
+        RenderTestServices.Register();
+        BarcodeEntity barcode = MakeCoreEntities.CreateBarcode(RenderTestServices.NewRegion(), new RectangleF(0.25f, 0.25f, 2f, 0.6f));
+        barcode.BarcodeType = BarcodeType.UPCA;
+        barcode.Value = "03600029145";
+        barcode.Density = 0.01;
+        Task<SKBitmap> drawing = Task.Run(() => RenderTestServices.Render([barcode], 3, 1));
+
+        Assert.True(drawing.Wait(TimeSpan.FromSeconds(30)), "the drawing never ended");
+        using SKBitmap drawn = drawing.Result;
+        Rectangle bars = RenderTestServices.InkBounds(drawn, new RectangleF(0, 0, 288, 62));
+        Rectangle text = RenderTestServices.InkBounds(drawn, new RectangleF(0, 62, 288, 34));
+        Assert.False(bars.IsEmpty);
+        Assert.InRange(text.Height, 10, 20);
+    }
+
     private static string Decode(IList<BitArray> rows, BarcodeFormat format, int rowHeight) => Read(rows, format, rowHeight).Text;
 
     private static Result Read(IList<BitArray> rows, BarcodeFormat format, int rowHeight)
