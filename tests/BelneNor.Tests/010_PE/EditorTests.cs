@@ -123,6 +123,33 @@ public class EditorTests
     }
 
     [Fact]
+    public void BringToFrontIsUndoneToTheShapesOwnPlaceInTheDrawingOrder()
+    {
+        ShapeBase a = _surface.CreateNewShapeAndAddToSelectedLabel(RectangleTool, new RectangleF(0.1f, 0.1f, 0.5f, 0.4f));
+        ShapeBase b = _surface.CreateNewShapeAndAddToSelectedLabel(RectangleTool, new RectangleF(0.2f, 0.2f, 0.5f, 0.4f));
+        ShapeBase c = _surface.CreateNewShapeAndAddToSelectedLabel(RectangleTool, new RectangleF(0.3f, 0.3f, 0.5f, 0.4f));
+        void BringToFront(ShapeBase shape)
+        {
+            _surface.CurrentSelectedLabel.SelectShape(shape);
+            _surface.SelectionChangeZOrder(true);
+        }
+
+        // the back one of three new shapes (all of one z-order) to the front, undone
+        BringToFront(a);
+        Assert.Equal(new[] { b.LabelEntity, c.LabelEntity, a.LabelEntity }, LabelEntities.ToArray());
+        _surface.Undo();
+        Assert.Equal(new[] { a.LabelEntity, b.LabelEntity, c.LabelEntity }, LabelEntities.ToArray());
+
+        // the middle one of c, a, b to the front, undone
+        _surface.Redo();
+        BringToFront(b);
+        BringToFront(a);
+        Assert.Equal(new[] { c.LabelEntity, b.LabelEntity, a.LabelEntity }, LabelEntities.ToArray());
+        _surface.Undo();
+        Assert.Equal(new[] { c.LabelEntity, a.LabelEntity, b.LabelEntity }, LabelEntities.ToArray());
+    }
+
+    [Fact]
     public void AChangeBlockThatChangesNothingLeavesNothingToUndo()
     {
         ShapeBase rectangle = _surface.CreateNewShapeAndAddToSelectedLabel(RectangleTool, new RectangleF(0.1f, 0.8f, 0.5f, 0.4f));
