@@ -127,6 +127,27 @@ public class EditorJobTests
     }
 
     [Fact]
+    public void The_ribbon_colour_the_app_saved_for_the_phone_without_a_printer_is_the_colour_a_new_labels_text_is_drawn_in()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+        var label = Path.Combine(phone.Folder, "label.png");
+        // the last ribbon colour as the app saves it: a red ribbon used on an earlier start, no printer set up
+        var preferences = Path.Combine(phone.Settings["BELNENOR_ANDROID_DATA"], "shared_prefs", "com.belnenor.app.preferences.json");
+        File.WriteAllText(preferences, File.ReadAllText(preferences)[..^1]
+            + ",\"_appDefaultSettingsLastUsedRibbonPerPrinterDictionaryKey\":\"{\\\"NoPrinters\\\":\\\"#FF0000\\\"}\"}");
+
+        phone.Run([.. BlankEditorWithAddMenu, "tap 18", "wait", "type 29 A1", "wait", $"png 14 {label}"]);
+
+        using var bitmap = SKBitmap.Decode(label);
+        var red = 0;
+        for (var y = 0; y < bitmap.Height; y++)
+            for (var x = 0; x < bitmap.Width; x++)
+                if (bitmap.GetPixel(x, y) is { Alpha: > 128 } c && c.Red > 200 && c.Green < 60 && c.Blue < 60)
+                    red++;
+        Assert.True(red > 5000, $"the text drawn in the saved ribbon's red ({red} red pixels)");
+    }
+
+    [Fact]
     public void A_cable_wrap_on_a_continuous_supply_rotated_opens_the_editor_with_its_rows()
     {
         using var phone = new Phone();
