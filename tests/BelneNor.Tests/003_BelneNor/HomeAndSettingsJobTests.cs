@@ -52,6 +52,23 @@ public class HomeAndSettingsJobTests
     }
 
     [Fact]
+    public void The_patch_panel_set_up_with_a_longer_distance_and_one_port_more_opens_the_editor_with_a_label_of_seven_ports_at_that_distance()
+    {
+        using var phone = new Phone();
+
+        var output = phone.Run([.. Phone.FirstRunAllPresets, "tap 9", "wait 1500",
+            // the distance one step up (15.49 to 18.03 mm), then a seventh port; begin editing
+            "tap 15", "tap 10", "tap 24", "wait 1500"]);
+
+        var setup = Phone.Screen(output, "tap 10");
+        Assert.Contains("\"7\"", setup);
+        Assert.Contains("\"18.03 mm\"", setup);
+        var editor = Phone.LastScreen(output);
+        Assert.StartsWith("--- BelneNor.Pages.EditorPage", editor);
+        Assert.Contains("\"12.65 x 131.29\"", editor);
+    }
+
+    [Fact]
     public void Custom_supplies_imported_from_a_parts_file_are_renamed_and_deleted_and_one_is_used_in_the_sleeve_setup()
     {
         using var phone = new Phone();
