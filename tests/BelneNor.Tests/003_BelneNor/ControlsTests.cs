@@ -143,6 +143,28 @@ public class ControlsTests
     }
 
     [Fact]
+    public void Stepper_ReportsTheValuesPickedInItsPicker_TheFirstOneAndTheOneBeforeAStepToo()
+    {
+        ControlsTestApp.Start();
+        var reported = new System.Collections.Concurrent.BlockingCollection<double>();
+        var stepper = new BaseStepperView();
+        stepper.ValueChanged += (_, e) => reported.Add(e.NewValue);
+        stepper.ItemsSource = new ObservableCollection<double> { 1, 2, 3 };
+        stepper.Value = 2;
+        var picker = stepper.Descendants().OfType<Picker>().Single();
+        var increment = (IImageButton)stepper.Descendants().OfType<ImageButton>().ElementAt(2);
+        double Next() => reported.TryTake(out var value, 5000) ? value : double.NaN;
+        Assert.Equal(2, Next());
+
+        increment.Clicked();
+        Assert.Equal(3, Next());
+        picker.SelectedIndex = 1;
+        Assert.Equal(2, Next());
+        picker.SelectedIndex = 0;
+        Assert.Equal(1, Next());
+    }
+
+    [Fact]
     public void PipeContentEntry_ListsTheContentsThatHoldTheTypedText_AndCountsTheMatchesOfAllGroups()
     {
         ControlsTestApp.Start();
