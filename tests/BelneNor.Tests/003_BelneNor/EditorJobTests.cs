@@ -196,6 +196,19 @@ public class EditorJobTests
     }
 
     [Fact]
+    public void A_text_added_after_backing_out_of_the_sequence_list_opens_the_text_drawer_not_the_sequence()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+
+        // the add menu's Sequence, its list's back arrow, then the add menu's Text
+        var output = phone.Run([.. BlankEditorWithAddMenu, "tap 39", "wait 1500", "tap 18", "wait", "tap 18", "wait 2000"]);
+
+        Assert.Contains("RichTextShape drawn", Phone.LastScreen(output));
+        Assert.Contains("EditorEx \"Text\"", Phone.LastScreen(output));
+        Assert.DoesNotContain("\"Start value\"", Phone.LastScreen(output));
+    }
+
+    [Fact]
     public void A_csv_file_and_an_excel_file_imported_into_a_text_give_a_label_a_row_of_the_chosen_column()
     {
         using var phone = PhoneThatHasSeenTheInputTypesHints();
