@@ -74,15 +74,7 @@ public class HomeAndSettingsJobTests
         using var phone = new Phone();
         var folder = Directory.CreateDirectory(phone.UserFiles).FullName;
         File.WriteAllText(Path.Combine(folder, "Broken.xml"), "<PartsDatabase><Parts><Part>");
-        File.WriteAllText(Path.Combine(folder, "MyParts.xml"), $"""
-            <?xml version="1.0" encoding="utf-8"?>
-            <PartsDatabase FileSchemaVersion="1.0">
-              <TapeColors><TapeColorType ID="{WhiteId}" rgb="255,255,255"><English>White</English></TapeColorType></TapeColors>
-              <PrinterTypes><PrinterType ID="{M610Id}"><Name>M610</Name></PrinterType></PrinterTypes>
-              <Families><PartFamily ID="{DieCutId}"><Name>Die-Cut</Name></PartFamily></Families>
-              <Parts>{CustomPart(1, "SHELF-50x20", 19685, 7874)}{CustomPart(2, "BIN-30x15", 11811, 5906)}</Parts>
-            </PartsDatabase>
-            """);
+        File.WriteAllText(Path.Combine(folder, "MyParts.xml"), PartsFile(CustomPart(1, "SHELF-50x20", 19685, 7874) + CustomPart(2, "BIN-30x15", 11811, 5906)));
 
         var output = phone.Run([.. Phone.FirstRunAllPresets, "tap 1", "wait 300", "tap 4", "wait 800",
             // a file of the wrong kind, then the parts file
@@ -107,6 +99,40 @@ public class HomeAndSettingsJobTests
         Assert.StartsWith("--- BelneNor.Pages.EditorPage", editor);
         Assert.Contains("\"30.00 x 15.00\"", editor);
     }
+
+    [Fact]
+    public void A_custom_supply_renamed_again_after_a_name_in_use_is_kept_at_the_next_start_and_a_cancelled_rename_lets_the_import_end()
+    {
+        using var phone = new Phone();
+        var folder = Directory.CreateDirectory(phone.UserFiles).FullName;
+        File.WriteAllText(Path.Combine(folder, "MyParts.xml"), PartsFile(CustomPart(1, "SHELF-50x20", 19685, 7874) + CustomPart(2, "BIN-30x15", 11811, 5906)));
+        File.WriteAllText(Path.Combine(folder, "More.xml"), PartsFile(CustomPart(3, "BIN-30x15", 11811, 5906) + CustomPart(4, "TRAY-60x25", 23622, 9843)));
+        File.WriteAllText(Path.Combine(folder, "Other.xml"), PartsFile(CustomPart(5, "BIN-30x15", 11811, 5906)));
+        string[] import(string file) => ["tap \"fab_import.png\"", "wait 800", "tap 1", "wait 1500", $"tap \"{file}\"", "wait 1500"];
+
+        phone.Run([.. Phone.FirstRunAllPresets, "tap 1", "wait 300", "tap 4", "wait 800", .. import("MyParts.xml"),
+            // BIN-30x15 again beside a new supply: renamed to the other supply's name (asked again), then cancelled
+            .. import("More.xml"), "tap \"RENAME\"", "wait 800", "type 1 SHELF-50x20", "wait 1000", "tap \"CANCEL\"", "wait 1500",
+            // BIN-30x15 once more: renamed to the other supply's name, then to BIN-40x15
+            .. import("Other.xml"), "tap \"RENAME\"", "wait 800", "type 1 SHELF-50x20", "wait 1000", "type 1 BIN-40x15", "wait 1500"]);
+        var output = phone.Run("wait 1500", "tap 1", "wait 300", "tap 4", "wait 800");
+
+        var supplies = Phone.LastScreen(output);
+        Assert.StartsWith("--- BelneNor.Pages.Settings.CustomPartSettingsPage", supplies);
+        Assert.Contains("ListView 4 items", supplies);
+        Assert.Contains("\"TRAY-60x25\"", supplies);
+        Assert.Contains("\"BIN-40x15\"", supplies);
+    }
+
+    static string PartsFile(string parts) => $"""
+        <?xml version="1.0" encoding="utf-8"?>
+        <PartsDatabase FileSchemaVersion="1.0">
+          <TapeColors><TapeColorType ID="{WhiteId}" rgb="255,255,255"><English>White</English></TapeColorType></TapeColors>
+          <PrinterTypes><PrinterType ID="{M610Id}"><Name>M610</Name></PrinterType></PrinterTypes>
+          <Families><PartFamily ID="{DieCutId}"><Name>Die-Cut</Name></PartFamily></Families>
+          <Parts>{parts}</Parts>
+        </PartsDatabase>
+        """;
 
     const string WhiteId = "{7c000001-5a11-4e0b-9d4a-000000000001}";
     const string M610Id = "{6a1f0d11-5a11-4e0b-9d4a-000000000008}";
