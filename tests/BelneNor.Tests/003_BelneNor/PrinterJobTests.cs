@@ -1,6 +1,7 @@
 using System.Text.Json;
 using BelneNor.Tests.Full;
 using BelneNor.Tests.MonitoringEngine;
+using BelneNor.Tests.Udf;
 using PrinterStandIn;
 using Xunit;
 
@@ -142,6 +143,41 @@ public class PrinterJobTests
         Assert.Contains("ListView 1 items", queue);
         Assert.Contains("\"4 pages\"", queue);
         Assert.Contains("\"Complete\"", queue);
+    }
+
+    [Fact]
+    public void A_label_handed_in_with_its_print_position_moved_prints_moved_on_a_phone_set_to_german()
+    {
+        using var scope = new StandInPrinterScope();
+        LoadSupply(scope.Printer);
+        using var phone = PhoneFindingThePrinter();
+        // a label with a text saved as Cable; written again as Plain.bws, and as Moved.bws with its print position moved
+        // 0.05 in to the right, as the app writes it
+        phone.Run([.. SetUpWifiPrinter, .. Done, .. BlankLabelWithText, "tap \"BoxView\"", "wait 1000", "tap \"ic_more_vert_white\"",
+            "tap \"Save file\"", "wait \"SaveLabelPopup\"", "type \"New label 1.BWS\" Cable", "tap \"OK\"", "wait \"Changes saved\""]);
+        UdfTestServices.Register();
+        Dictionary<string, string> headers;
+        CymeNia.UDF.Design design;
+        using (var stream = File.OpenRead(Path.Combine(phone.UserFiles, "Cable.BWS")))
+            design = new CymeNia.UDF.UdfSerializer().Deserialize(stream, out headers);
+        using (var stream = File.Create(Path.Combine(phone.Folder, "Plain.bws")))
+            new CymeNia.UDF.UdfSerializer().Serialize(stream, design, headers);
+        headers["PrintOptions"] = headers["PrintOptions"].Replace("Horizontal=\"0\"", "Horizontal=\"0.05\"");
+        using (var stream = File.Create(Path.Combine(phone.Folder, "Moved.bws")))
+            new CymeNia.UDF.UdfSerializer().Serialize(stream, design, headers);
+
+        // the phone set to German; both handed in and printed from the editor
+        phone.Settings["BELNENOR_ANDROID_LOCALE"] = "de-DE";
+        var output = phone.Run("wait 3000", "intent view Plain.bws", "wait \"Plain.bws\"", "tap \"fab_print\"", "wait 4000",
+            "intent view Moved.bws", "wait \"Moved.bws\"", "tap \"fab_print\"", "wait 4000");
+
+        Assert.True(scope.Printer.WaitForJobs(2, TimeSpan.FromSeconds(5)), output);
+        var (plain, moved) = (PromptAtPrintJobTests.Page(scope.Printer.Jobs[0]), PromptAtPrintJobTests.Page(scope.Printer.Jobs[1]));
+        var dark = PromptAtPrintJobTests.Dark(plain.Bitmap, lower: false) + PromptAtPrintJobTests.Dark(plain.Bitmap, lower: true);
+        Assert.True(dark > 100, output);
+        // the text 15 dots to the right, whole on the label (read as 5 in, it fell off it)
+        Assert.NotEqual(plain.Sent, moved.Sent);
+        Assert.Equal(dark, PromptAtPrintJobTests.Dark(moved.Bitmap, lower: false) + PromptAtPrintJobTests.Dark(moved.Bitmap, lower: true));
     }
 
     [Fact]

@@ -48,7 +48,7 @@ public class PromptAtPrintJobTests
     }
 
     /// <summary>The page a print job holds: its one layer's bitmap, as sent (base64 of LZ4) and decoded.</summary>
-    static (string Sent, SKBitmap Bitmap) Page(PrinterStandIn.PrintJob job)
+    internal static (string Sent, SKBitmap Bitmap) Page(PrinterStandIn.PrintJob job)
     {
         var sent = JsonDocument.Parse(job.JsonBlocks()[1]).RootElement.GetProperty("Pages").GetProperty("Layers")[0].GetProperty("Bitmap").GetString();
         var lz4 = Convert.FromBase64String(sent);
@@ -58,7 +58,7 @@ public class PromptAtPrintJobTests
     }
 
     /// <summary>The dark dots of a page in its upper or lower half.</summary>
-    static int Dark(SKBitmap page, bool lower) => Enumerable.Range(lower ? page.Height / 2 : 0, page.Height / 2)
+    internal static int Dark(SKBitmap page, bool lower) => Enumerable.Range(lower ? page.Height / 2 : 0, page.Height / 2)
         .Sum(y => Enumerable.Range(0, page.Width).Count(x => page.GetPixel(x, y).Red < 128));
 
     [Fact]
