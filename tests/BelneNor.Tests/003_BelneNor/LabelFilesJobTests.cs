@@ -62,6 +62,23 @@ public class LabelFilesJobTests
     }
 
     [Fact]
+    public void ANewLabelSharedWhileSavingIsAlwaysIsSavedUnderTheNameTypedAndThatFileShared()
+    {
+        using var phone = new Phone();
+
+        var output = phone.Run([.. Phone.FirstRun,
+            // a blank label with a text left by the back button: saving set to always, the label saved as Rack3
+            "tap \"Blank\"", "tap \"fab_add\"", "tap \"Text\"", "wait \"Value\"", "back", "tap \"ALWAYS\"",
+            "wait \"SaveLabelPopup\"", "type \"New label 1.BWS\" Rack3", "tap \"OK\"",
+            // another blank label with a text shared from the editor's menu: saved first, as Rack4
+            "tap \"Blank\"", "tap \"fab_add\"", "tap \"Text\"", "wait \"Value\"", "tap \"ic_more_vert_white\"", "tap \"Share\"",
+            "wait \"SaveLabelPopup\"", "type \"New label 1.BWS\" Rack4", "tap \"OK\"", "wait 1500"]);
+
+        Assert.Matches(@"I/ShareSheet: shared \S+/cache/Rack4\.BWS", output);
+        Assert.Equal(["Rack3.BWS", "Rack4.BWS"], Directory.GetFiles(phone.UserFiles).Select(Path.GetFileName).Order());
+    }
+
+    [Fact]
     public void CloudStorageOffersTheProvidersSignsInBrowsesOpensALabelAndAsksAgainAfterSigningOut()
     {
         using var phone = new Phone();
