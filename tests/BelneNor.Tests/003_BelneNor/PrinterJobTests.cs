@@ -201,6 +201,20 @@ public class PrinterJobTests
     }
 
     [Fact]
+    public void The_print_preview_opened_from_the_printers_panel_is_left_by_the_back_button_for_the_editor()
+    {
+        using var scope = new StandInPrinterScope();
+        LoadSupply(scope.Printer);
+        using var phone = PhoneFindingThePrinter();
+
+        var output = phone.Run([.. SetUpWifiPrinter, .. Done, .. BlankLabelWithText,
+            "tap \"PrinterStatusIcon\"", "wait 2000", "tap \"Print preview\"", "wait 2000", "show", "back", "wait 1000"]);
+
+        Assert.Contains("--- BelneNor.Pages.PrintOptionsPage", Phone.Screen(output, "show"));
+        Assert.StartsWith("--- BelneNor.Pages.EditorPage", Phone.LastScreen(output));
+    }
+
+    [Fact]
     public void The_printer_status_shows_the_supplies_and_battery_the_printer_reports_and_changes_when_its_cover_is_opened_and_its_supply_taken_out()
     {
         using var scope = new StandInPrinterScope();
