@@ -361,13 +361,7 @@ namespace BelneNor
 
                     if (existingView != null)
                     {
-                        foreach (var box in scrimsList.Where(b => b != scrim))
-                        {
-                            mainLayout.Children.Remove(box);
-                        }
-                        scrimsList.RemoveAll(b => b != scrim);
-                        mainLayout.Children.Remove(existingView);
-                        mainLayout.Children.Add(existingView);
+                        KeepOnlyScrimUnderGuide(mainLayout, scrimsList, scrim, existingView);
                         existingView.ClearElements();
                         existingView.LayoutElements(popoverTopLocation.X, popoverTopLocation.Y, popoverHeight);
                     }
@@ -408,13 +402,7 @@ namespace BelneNor
 
             if (existingPortraitView != null)
             {
-                foreach (var box in scrimsList.Where(b => b != scrimPortrait))
-                {
-                    mainLayout.Children.Remove(box);
-                }
-                scrimsList.RemoveAll(b => b != scrimPortrait);
-                mainLayout.Children.Remove(existingPortraitView);
-                mainLayout.Children.Add(existingPortraitView);
+                KeepOnlyScrimUnderGuide(mainLayout, scrimsList, scrimPortrait, existingPortraitView);
                 existingPortraitView.ClearElements();
                 existingPortraitView.LayoutElements(popoverPortraitTopLocation.X, popoverPortraitTopLocation.Y, popoverPortraitWidth);
             }
@@ -429,6 +417,20 @@ namespace BelneNor
             }
 
             ElmLiteFirstTimeCoaching.IsRightSidePanelOpen = false;
+        }
+
+        /// <summary>
+        /// A guide laid out again keeps only the scrim just added, and comes back on top of it.
+        /// </summary>
+        private static void KeepOnlyScrimUnderGuide(AbsoluteLayout mainLayout, List<BoxView> scrimsList, BoxView scrim, View guide)
+        {
+            foreach (var box in scrimsList.Where(b => b != scrim))
+            {
+                mainLayout.Children.Remove(box);
+            }
+            scrimsList.RemoveAll(b => b != scrim);
+            mainLayout.Children.Remove(guide);
+            mainLayout.Children.Add(guide);
         }
 
         /// <summary>
@@ -503,13 +505,7 @@ namespace BelneNor
 
                     if (existingView != null)
                     {
-                        foreach (var box in scrimsList.Where(b => b != scrim))
-                        {
-                            mainLayout.Children.Remove(box);
-                        }
-                        scrimsList.RemoveAll(b => b != scrim);
-                        mainLayout.Children.Remove(existingView);
-                        mainLayout.Children.Add(existingView);
+                        KeepOnlyScrimUnderGuide(mainLayout, scrimsList, scrim, existingView);
                         existingView.ClearElements();
                         existingView.LayoutElements(popoverTopLocation.X, popoverTopLocation.Y, popoverHeight);
                     }
@@ -546,13 +542,7 @@ namespace BelneNor
 
             if (existingPortraitView != null)
             {
-                foreach (var box in scrimsList.Where(b => b != scrimPortrait))
-                {
-                    mainLayout.Children.Remove(box);
-                }
-                scrimsList.RemoveAll(b => b != scrimPortrait);
-                mainLayout.Children.Remove(existingPortraitView);
-                mainLayout.Children.Add(existingPortraitView);
+                KeepOnlyScrimUnderGuide(mainLayout, scrimsList, scrimPortrait, existingPortraitView);
                 existingPortraitView.ClearElements();
                 existingPortraitView.LayoutElements(popoverPortraitTopLocation.X, popoverPortraitTopLocation.Y, popoverPortraitWidth);
             }
@@ -630,13 +620,7 @@ namespace BelneNor
             }
             else
             {
-                foreach (var box in scrimsList.Where(b => b != scrim))
-                {
-                    mainLayout.Children.Remove(box);
-                }
-                scrimsList.RemoveAll(b => b != scrim);
-                mainLayout.Children.Remove(multiLabelButtonCoachingView);
-                mainLayout.Children.Add(multiLabelButtonCoachingView);
+                KeepOnlyScrimUnderGuide(mainLayout, scrimsList, scrim, multiLabelButtonCoachingView);
                 multiLabelButtonCoachingView.ClearElements();
                 multiLabelButtonCoachingView.LayoutElements(multiLabelButtonLocation.X, multiLabelButtonLocation.Y);
 
