@@ -364,11 +364,11 @@ namespace CymeNia.LabelPartsDB
             {
                 // One-entry cache: a repeat lookup with the same Y number (case-insensitive)
                 // returns the previous result without scanning. It is filled only on a hit, so
-                // misses are never cached. It is never reset by ClearData or Load, so a reload can
-                // leave a stale part here.
+                // misses are never cached. It is reset by ClearData, and so by Load and the
+                // optimized reader, and a cached part since removed from Parts is looked up again.
                 if (_lastYNumber != null)
                 {
-                    if (string.Compare(_lastYNumber, yNumber, StringComparison.OrdinalIgnoreCase) == 0)
+                    if (string.Compare(_lastYNumber, yNumber, StringComparison.OrdinalIgnoreCase) == 0 && Parts.Contains(_lastLabelPartInfo))
                     {
                         return _lastLabelPartInfo;
                     }
@@ -426,9 +426,9 @@ namespace CymeNia.LabelPartsDB
             LabelPartInfo partInfo = null;
 
             // One-entry cache keyed by id. Before any hit _lastById is Guid.Empty, so a lookup for
-            // Guid.Empty returns null without scanning. Like the Y number cache it survives
-            // ClearData.
-            if (_lastById == id) return _lastLabelPartInfoById;
+            // Guid.Empty returns null without scanning. Like the Y number cache it is reset by
+            // ClearData, and a cached part since removed from Parts is looked up again.
+            if (_lastById == id && (_lastLabelPartInfoById == null || Parts.Contains(_lastLabelPartInfoById))) return _lastLabelPartInfoById;
 
             foreach (LabelPartInfo part in Parts.Where(item => item.Id == id))
             {
@@ -565,6 +565,10 @@ namespace CymeNia.LabelPartsDB
             PrinterTypes.Clear();
             Families.Clear();
             Parts.Clear();
+            _lastYNumber = null;
+            _lastLabelPartInfo = null;
+            _lastById = Guid.Empty;
+            _lastLabelPartInfoById = null;
             TapeColors.Clear();
             RibbonColors.Clear();
         }
