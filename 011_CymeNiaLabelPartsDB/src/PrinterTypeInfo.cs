@@ -92,8 +92,7 @@ namespace CymeNia.LabelPartsDB
         }
 
         /// <summary>
-        /// Colour element names come from the colour's Name, so a name that is not a valid XML name
-        /// throws XmlException.
+        /// Colour element names come from the colour's Name, encoded as a valid XML name.
         /// </summary>
         public void SaveToXml(XElement printerTypesElement)
         {
@@ -107,7 +106,7 @@ namespace CymeNia.LabelPartsDB
             foreach (var rc in RibbonColors)
             {
                 // Each child holds the GUID in braces as its text, not an ID attribute.
-                printerRibbonsElement.Add(new XElement(rc.Name, rc.Id.ToString("B")));
+                printerRibbonsElement.Add(new XElement(XmlConvert.EncodeLocalName(rc.Name), rc.Id.ToString("B")));
             }
 
             XElement printerTapesElement = new XElement("PrinterTapeColors");
@@ -115,7 +114,7 @@ namespace CymeNia.LabelPartsDB
 
             foreach (var tc in TapeColors)
             {
-                printerTapesElement.Add(new XElement(tc.Name, tc.Id.ToString("B")));
+                printerTapesElement.Add(new XElement(XmlConvert.EncodeLocalName(tc.Name), tc.Id.ToString("B")));
             }
 
             printerTypesElement.Add(printerTypeElement);
@@ -177,13 +176,14 @@ namespace CymeNia.LabelPartsDB
             {
                 foreach (XElement printerTapeElement in printerTapesElement.Elements())
                 {
-                    // Tape entries are read from an ID attribute, while SaveToXml writes the GUID
-                    // as element text; entries without the attribute are skipped, so saved tape
-                    // colours do not reload.
-                    if (printerTapeElement.Attribute("ID") != null)
-                        TapeColors.Add(
-                            database.GetTapeColorById(
-                            XmlConvert.ToGuid(printerTapeElement.Attribute("ID").Value)));
+                    // Tape entries are read from an ID attribute when present, otherwise from the
+                    // element text that SaveToXml writes.
+                    string tapeId = printerTapeElement.Attribute("ID") != null
+                        ? printerTapeElement.Attribute("ID").Value
+                        : printerTapeElement.Value;
+                    TapeColors.Add(
+                        database.GetTapeColorById(
+                        XmlConvert.ToGuid(tapeId)));
                 }
             }
         }
