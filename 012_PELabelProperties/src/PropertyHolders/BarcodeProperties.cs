@@ -221,11 +221,9 @@ public class BarcodeProperties : IEntityProperties, ICloneable, INotifyPropertyC
 
 		set
 		{
-			// Null and empty both become an empty string, so Value never reads null after any
-			// assignment through this setter.
-			this.value = string.IsNullOrEmpty( value )
-				             ? string.Empty
-				             : value;
+			// Null is kept as null, marking differing values, so ApplyTo leaves each barcode's
+			// value untouched.
+			this.value = value;
 
 			OnPropertyChanged( nameof( Value ) );
 		}
@@ -410,9 +408,9 @@ public class BarcodeProperties : IEntityProperties, ICloneable, INotifyPropertyC
 
 	public override bool Equals( object? obj )
 	{
-		// IsDataBound and Height are not compared, so a change to either alone does not make two
-		// instances unequal.
-		return obj is BarcodeProperties properties && properties.BarcodeType == BarcodeType && properties.CheckDigitAlgorithm == CheckDigitAlgorithm && properties.Columns == Columns && properties.Density == Density && properties.DmxErrorCorrection == DmxErrorCorrection && properties.DmxShape == DmxShape && properties.IsBearerBox == IsBearerBox && properties.HumanReadableLocation == HumanReadableLocation && properties.PdfSecurity == PdfSecurity && properties.Ratio == Ratio && properties.Rows == Rows && properties.Template == Template && properties.Truncated == Truncated && properties.Value == Value && properties.XYRatio == XYRatio && properties.IsUnique == IsUnique;
+		// IsDataBound is not compared, so a change to it alone does not make two instances
+		// unequal.
+		return obj is BarcodeProperties properties && properties.BarcodeType == BarcodeType && properties.CheckDigitAlgorithm == CheckDigitAlgorithm && properties.Columns == Columns && properties.Density == Density && properties.DmxErrorCorrection == DmxErrorCorrection && properties.DmxShape == DmxShape && properties.IsBearerBox == IsBearerBox && properties.HumanReadableLocation == HumanReadableLocation && properties.PdfSecurity == PdfSecurity && properties.Ratio == Ratio && properties.Rows == Rows && properties.Template == Template && properties.Truncated == Truncated && properties.Value == Value && properties.XYRatio == XYRatio && properties.IsUnique == IsUnique && properties.Height == Height;
 	}
 
 	public override int GetHashCode()

@@ -92,8 +92,8 @@ public class BarcodePropertyHolder : BarcodeProperties, IPropertyHolder
 
 	public void ApplyChangesToEntities()
 	{
-		// Nothing is written when the values match the baseline; Height and IsDataBound edits
-		// alone do not count as a change.
+		// Nothing is written when the values match the baseline; an IsDataBound edit alone does
+		// not count as a change.
 		if ( !IsChanged() )
 			return;
 
