@@ -592,6 +592,9 @@ namespace PE.LabelProperties.PropertyHolders
 			canResize = entity.CanResize;
 			resizePattern = entity.ResizePattern;
 			foreColor = entity.ForeColor;
+			height = entity.Height;
+			width = entity.Width;
+			canShowOnScreen = entity.CanShowOnScreen;
 			position = entity.Position;
 			canPrint = entity.CanPrint;
 			canCut = entity.CanCut;
