@@ -254,8 +254,8 @@ namespace PE.LabelProperties.PropertyHolders
                 // absolutely. Going from an original width of 10 to 15 gives scaleX 1.5. An
                 // unchanged dimension keeps factor 1, which also covers the case where both values
                 // are null and would otherwise throw on .Value.
-                double scaleX = (m_original.Width == Width)?1 : Width.Value / m_original.Width.Value;
-                double scaleY = (m_original.Height == Height)?1 : Height.Value / m_original.Height.Value;
+                double scaleX = (m_original.Width == Width || !Width.HasValue)?1 : Width.Value / (m_original.Width ?? polyTmp.Width);
+                double scaleY = (m_original.Height == Height || !Height.HasValue)?1 : Height.Value / (m_original.Height ?? polyTmp.Height);
 
                 polyTmp.Resize(scaleX, scaleY);
                 return;
