@@ -45,6 +45,7 @@ namespace PE.LabelProperties.PropertyHolders
             superscript = isSuperscript;
             var distinctColor1 = fonts.GetDistinctValue(font => font.Color);
             color = distinctColor1;
+            allCaps = fonts.GetDistinctValue(font => font.AllCaps);
         }
 
         /// <summary>
