@@ -19,9 +19,9 @@ namespace PE.LabelProperties.PropertyHolders
 			set
 			{
 				monochormizeImage = value;
-				// The event name differs from the property name, so listeners bound to
-				// "MonochromizeImage" do not receive this change.
-				OnPropertyChanged("MonochormizeImage");
+				// The event name matches the property name, so listeners bound to
+				// "MonochromizeImage" receive this change.
+				OnPropertyChanged("MonochromizeImage");
 			}
 		}
 		private bool? monochormizeImage;
