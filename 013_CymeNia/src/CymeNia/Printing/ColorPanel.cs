@@ -201,9 +201,10 @@ namespace CymeNia.Printing
             if (m_cWritten == 0)
                 m_cFirstWritten = nIndex;
             m_RasterLineData[nIndex] |= mask;
-            // Records the index of the last call, not the highest one, so a SetPixel further left
-            // shortens the span that is sent.
-            m_cWritten = nIndex+1;	// index to last written byte+1
+            // Keeps the highest index seen, so a SetPixel further left never shortens the span
+            // that is sent.
+            if (nIndex + 1 > m_cWritten)
+                m_cWritten = nIndex+1;	// index to highest written byte+1
             m_bWrittenMask = mask;
         }
 
@@ -230,6 +231,8 @@ namespace CymeNia.Printing
                         for (int i = 0; i < nLineRepeatCount; i++)
                             CompressAddLine(renderData, m_RasterLineData, (short)m_cWritten);
                     }
+                    else
+                        m_nRepeatLineCount += nLineRepeatCount - 1;
 
                     for (int i = 0; i < m_nRasterLineByteCount; i++)
                         m_RasterLineData[i] = 0;
@@ -377,6 +380,8 @@ namespace CymeNia.Printing
                 m_nEmptyLineCount = 0;
                 m_nRasterLineCount = 0;
                 m_nRepeatLineCount = 0;
+                m_nRepeatLineByteCnt = 0;
+                m_PrintJobOutputStream.SetLength(0);
                 m_panelHasWrittenPixel = false;
                 return true;
             }
@@ -436,8 +441,9 @@ namespace CymeNia.Printing
                 }
             }
 
-            // Clears the counters but not the memory stream, so anything written for this panel
-            // stays in it for the next spool.
+            // Clears the counters and the memory stream, so the next spool starts with an empty
+            // panel.
+            m_PrintJobOutputStream.SetLength(0);
             m_nRasterLineCount = 0;
             m_panelHasWrittenPixel = false;
             return bSpooled;
@@ -608,7 +614,7 @@ namespace CymeNia.Printing
             // Each output byte holds up to 128 pixels, so a run of n pixels takes (n-1)/128+1
             // bytes; for example 300 pixels take 3.
             for (; uiDataBufCount < uiWordCnt; uiDataBufCount++)
-                nybbleCount += (((dataBuf[(int)uiDataBufCount] & 0x7FFF) - 1) >> 7) + 1;
+                nybbleCount += ((dataBuf[(int)uiDataBufCount] & 0x7FFF) + 127) >> 7;
             this.StartRunLengthLine(renderData, (int)nybbleCount);
        
             uiDataBufCount = 0;
