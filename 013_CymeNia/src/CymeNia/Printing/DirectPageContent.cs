@@ -67,15 +67,14 @@ namespace CymeNia.Printing
         public bool ContainsCutEntities()
         {
             bool ret = false;
-            // Each label overwrites the result, so only the last label found decides it, not any
-            // label.
+            // Any label found with cut entities makes the result true.
             foreach (int labelNumber in m_labelSet)
             {
                 if(m_region.LabelContents.Count > 0)
                 {
                     LabelContent labelContent = m_region.LabelContents.Find(labelNumber);
                     if (labelContent != null)
-                        ret = labelContent.LabelEntities.ContainsCutEntities();
+                        ret |= labelContent.LabelEntities.ContainsCutEntities();
                 }
             }
 
@@ -91,7 +90,7 @@ namespace CymeNia.Printing
                 {
                     LabelContent labelContent = m_region.LabelContents.Find(labelNumber);
                     if (labelContent != null)
-                        ret = labelContent.LabelEntities.ContainsPrintEntities();
+                        ret |= labelContent.LabelEntities.ContainsPrintEntities();
                 }
             }
             return ret;
