@@ -64,8 +64,9 @@ namespace CymeNia.Printing
 
             List<ushort> JsonData = new List<ushort>();
 
-            foreach (Point point in points)
+            for (int n = 0; n < nNumPoints; n++)
             {
+                Point point = points[n];
                 // Each point is stored as an offset from the one before it, starting from (0,0). A
                 // negative offset wraps around in ushort, so -1 is stored as 65535.
                 JsonData.Add((ushort)(point.X - prevPoint.X));
@@ -81,7 +82,7 @@ namespace CymeNia.Printing
             XYCuts.Add(JsonData);
 
             // CutLine runs for each segment to update the cutter position. The stored offsets
-            // above cover every point in the array, including any beyond nNumPoints.
+            // above cover only the first nNumPoints points in the array.
             for (int i = 1; i < nNumPoints; i++)
             {
                 CutLine(renderData, points[i - 1], points[i], clipTopLeft, clipBottomRight);

@@ -355,8 +355,9 @@ namespace CymeNia.Printing
             // Points are stored as deltas from the previous point, with the first one relative to
             // origin. Points (10,5) then (30,5) become 10,5,20,0. Casting to ushort wraps negative
             // deltas, so -20 is stored as 65516.
-            foreach (Point point in points)
+            for (int n = 0; n < nNumPoints; n++)
             {
+                Point point = points[n];
                 XYCuts.Add((ushort)(point.X - offsetPoint.X));
                 XYCuts.Add((ushort)(point.Y - offsetPoint.Y));
                 offsetPoint = point;
