@@ -641,6 +641,7 @@ public class PrintOptions : INotifyPropertyChanged, ICloneable
 
     po.ColorType = ColorType;
     po.ColorQuality = ColorQuality;
+    po.m_selectedPrinter = this.m_selectedPrinter;
     po.m_printToFile = this.m_printToFile;
     po.m_printFileName = this.m_printFileName;
     po.m_printJobCreator = this.m_printJobCreator;
