@@ -19,9 +19,8 @@ public class PrintRange : INotifyPropertyChanged, ICloneable
       // uses the absolute difference.
       m_startLabel = value < 1 ? 1 : value;
       NotifyPropertyChanged("StartLabel");
-      // The notification raises "SubTotal", but the property is named Subtotal, so bindings to
-      // Subtotal do not refresh from these events.
-      NotifyPropertyChanged("SubTotal");
+      // Subtotal depends on this value, so its change is raised as well.
+      NotifyPropertyChanged("Subtotal");
     }
   }
   private int m_startLabel = 1;
@@ -33,7 +32,7 @@ public class PrintRange : INotifyPropertyChanged, ICloneable
     {
       m_endLabel = value < 1 ? 1 : value;
       NotifyPropertyChanged("EndLabel");
-      NotifyPropertyChanged("SubTotal");
+      NotifyPropertyChanged("Subtotal");
     }
   }
   private int m_endLabel = 1;
@@ -49,7 +48,7 @@ public class PrintRange : INotifyPropertyChanged, ICloneable
         m_copies = value;
 
       NotifyPropertyChanged("Copies");
-      NotifyPropertyChanged("SubTotal");
+      NotifyPropertyChanged("Subtotal");
     }
   }
   private int m_copies = 1;
@@ -64,7 +63,7 @@ public class PrintRange : INotifyPropertyChanged, ICloneable
       else
         m_labelCopies = value;
 
-      NotifyPropertyChanged("SubTotal");
+      NotifyPropertyChanged("Subtotal");
       NotifyPropertyChanged("LabelCopies");
     }
   }
