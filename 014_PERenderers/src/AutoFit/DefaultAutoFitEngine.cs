@@ -288,7 +288,9 @@ public class DefaultAutoFitEngine : AutoFitEngine
 
         if (currentFontSize != initialFontSizeOfAutoSizeDelta)
         {
-            ApplyFontSize(doc, in currentFontSize, ref smallestFontSize);
+            double finalScale = currentFontSize / initialFontSizeOfAutoSizeDelta;
+            doc.Font.Size *= finalScale;
+            ApplyFontScale(doc, finalScale, minFontSize);
             // AutoSizeDelta builds up across calls. For example, with an old delta of 2, a start
             // of 12 and a result of 10, the new delta is 0. Values within 0.001 of zero snap to
             // exactly 0, so OriginalFontSizeReached is still detected.
