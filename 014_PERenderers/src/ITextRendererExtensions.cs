@@ -23,12 +23,12 @@ namespace PE.Renderers
             var margins = renderer.CalculateWhitespace(labelObject, false);
             measureSize.Height += (float)(margins.Bottom + margins.Top);
 
-            if (includeTrimVerticalMarginsAndTemplate)
+            if (includeTrimVerticalMarginsAndTemplate && labelObject.GetTemplateEntity<RichTextEntity>() != null)
             {
                 // Temporarily swap out template value text to get true vertical centering measurement
                 var pseudoRichTextEntity = (RichTextEntity)labelObject.Clone();
                 string currentValueText = string.Empty;
-                // This code assumes the template entity exists; a null template throws here.
+                // The template entity is known to exist here; without one this block is skipped.
                 var templateRichTextEntity = labelObject.GetTemplateEntity<RichTextEntity>();
                 if (templateRichTextEntity.ContainsStringPropertyKey("TemplateValueText"))
                 {
@@ -75,8 +75,8 @@ namespace PE.Renderers
         /// <summary>
         /// Calculates the whitespace at the top and bottom of the Text based on
         /// the fontset on this object.
-        /// The return value should never have negative values.
-        /// Negative values are changed to an "spacing" of zero.
+        /// With TrimVerticalMargins the font's whitespace is taken off the margins, so a margin
+        /// can be negative.
         /// </summary>
         /// <param name="labelObject"></param>
         /// <param name="includeTemplate">Compensate for whitespace in template for tweak-able templates.</param>
@@ -120,8 +120,9 @@ namespace PE.Renderers
 
                 var textMetrics = CommonTextHelper.CalculateTextMetrics(tempTextObject.Value, textWrapping, restrict, true);
 
-                // Subtracting the font's built-in whitespace can make a margin negative; the
-                // summary promises zero in that case, but no clamp is applied here.
+                // Subtracting the font's built-in whitespace can make a margin negative. That is
+                // meant: the callers add it as is, so trimmed text moves up by its whitespace and
+                // its bounds shrink to the ink.
                 updatedMargins.Top -= textMetrics.TopWhitespace;
                 updatedMargins.Bottom -= textMetrics.BottomWhitespace;
             }

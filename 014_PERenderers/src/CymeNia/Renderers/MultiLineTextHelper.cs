@@ -117,7 +117,7 @@ namespace CymeNia.Renderers
                 RectangleF rFull = new RectangleF((float)xPos,(float) yPos,(float)(textObject.Width * TranslationHelper.DOTS_PER_INCH),(float)(textObject.Height * TranslationHelper.DOTS_PER_INCH));
 
                 //template objects
-                if (textObject.IsTemplate & trimMargins)
+                if (textObject.IsTemplate & trimMargins && textObject.GetTemplateEntity<RichTextEntity>() != null)
                 {
                     // The template entity is cloned so that setting its text and margin flag
                     // leaves the shared template unchanged.
