@@ -155,7 +155,7 @@ namespace PE.Renderers
                     // If the monochrome conversion throws, the unconverted bitmap is drawn
                     // instead.
                     bitmapOutput = imageObject.GetBitmapImage(true,
-                                                    imageObject.ForeColor,
+                                                    forColor,
                                                     backColor);
                 }
                 catch (Exception)
