@@ -162,10 +162,10 @@ namespace PE.Renderers
             if (includeRotation)
             {
                 var rectCenter = bounds.GetCenter();
-                // A LowerLeft anchor rotates about the bounds Location, which is the top-left of
-                // the RectangleF, not its centre.
+                // A LowerLeft anchor rotates about the lower-left corner of the bounds, not its
+                // centre.
                 if (textObject.RotationAnchor == PositionPoint.LowerLeft)
-                    rectCenter = bounds.Location;
+                    rectCenter = new PointF(bounds.Left, bounds.Bottom);
 
                 var transform = new RotateTransform(textObject.Rotation, rectCenter.X, rectCenter.Y);
                 bounds = transform.TransformBounds(bounds);
