@@ -76,6 +76,8 @@ namespace PE.Renderers
                 }
             }
 
+            if (renderOverrides == null) renderOverrides = new RenderOverride();
+
             bool showLines;
             // Print and preview show guide lines only when the override explicitly asks for them.
             // All other draw modes always show them. A null override counts as no request.
