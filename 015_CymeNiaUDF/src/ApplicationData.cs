@@ -116,10 +116,12 @@ namespace CymeNia.UDF
                 DataStream = new MemoryStream();
             }
 
-            // Seeks to the start but does not truncate, so a shorter save leaves old trailing
-            // bytes in the reused stream and Length counts them.
             DataStream.Seek(0, System.IO.SeekOrigin.Begin);
             this.SaveToStream(this.DataStream, context);
+            // A save that writes something ends the payload there, so bytes left over from a
+            // longer earlier save or load are not counted in Length. A save that writes nothing
+            // (a type with no registered factory) keeps the payload as it was loaded.
+            if (DataStream.Position > 0) DataStream.SetLength(DataStream.Position);
             // An empty stream writes length 0 and no payload, which Deserialize reads back as no
             // data.
             long msLength = this.DataStream.Length;
