@@ -134,7 +134,7 @@ namespace CymeNia.UDF.Databinding.LayoutManagers
                                 // On mirror-linked regions with zones, a second copy is placed in
                                 // another zone on the same label and the two entities are linked
                                 // by ID in both directions.
-                                if (targetRegion.HasMirrorLinkedEntities && targetRegion.LabelEntities.OfType<ZoneContainerEntity>().Any())
+                                if (targetRegion.HasMirrorLinkedEntities && udfDataColumnFormat?.ZoneId != null && targetRegion.LabelEntities.OfType<ZoneContainerEntity>().Any())
                                 {
                                     ZoneContainerEntity originalZoneContainer = targetRegion.LabelEntities.OfType<ZoneContainerEntity>()
                                                                                                           .Where(zce => zce.LabelEntities.Where(rte => rte.ID == entityToAdd.ID).Any()).FirstOrDefault();
@@ -285,7 +285,7 @@ namespace CymeNia.UDF.Databinding.LayoutManagers
                                 ((EntityWithDynamicProperties)entityBase).SetProperty("MirrorLinksToEntities", id);
                             }
                             //  the target entity was found, so replace it with our entity
-                            zoneContainerEntity.LabelEntities[columnFormat.LineNumber.Value] = entityBase;
+                            zoneContainerEntity.LabelEntities[targetLineNumber] = entityBase;
                             // Obtaining deleted entities to track the deletion for KIV data purposes
                             var deletedEntity = new DeletedEntity(originalTextEntity, originalTextEntity.ParentRegion, labelNumber, new Guid(columnFormat.ZoneId.Value.ToString()),
                                                             zoneContainerEntity.IsWiremarked?zoneContainerEntity.LineNumberOfLastOriginalText: (int?)null);
