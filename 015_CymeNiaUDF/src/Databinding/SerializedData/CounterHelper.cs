@@ -51,8 +51,9 @@ namespace CymeNia.UDF.Databinding.SerializedData
 			}
 
 			// Left-pads with zeros to the minimum length; for example "7" with minimum length 3
-			// becomes "007".
-			if (counter.CurrentValue.Length < counter.GetMinimumLength())
+			// becomes "007". A base without a zero digit (A to Z, where A is 1) is not padded,
+			// since a leading symbol there would change the value.
+			if (counter.CurrentValue.Length < counter.GetMinimumLength() && counter.GetBaseSequence().StartsWith("0"))
 				counter.CurrentValue = new string('0', counter.GetMinimumLength() - counter.CurrentValue.Length) + counter.CurrentValue;
 		}
 		public static List<KeyValuePair<int, string>> GetCounterCurrentValues(UdfDataScheme udfDataScheme)
