@@ -570,8 +570,9 @@ namespace CymeNia.UDF
         }
 
         /// <summary>
-        /// Every object-copy key is removed through the string-property store, including
-        /// "CopyToAllLabels", which IsCopiedToAllLabels reads as a boolean property.
+        /// Every object-copy key is removed through the string-property store, and
+        /// "CopyToAllLabels", which IsCopiedToAllLabels reads as a boolean property, is also
+        /// removed from the boolean-property store.
         /// </summary>
         public static void RemoveObjectCopiedPropertiesFromEntity(this EntityBase entity)
         {
@@ -582,6 +583,8 @@ namespace CymeNia.UDF
             edwp.RemoveStringProperty("ObjectCopyLayoutType");
             edwp.RemoveStringProperty("ObjectCopyStepNumber");
             edwp.RemoveStringProperty("CopyToAllLabels");
+            if (edwp.ContainsBooleanPropertyKey("CopyToAllLabels"))
+                edwp.RemoveBoolProperty("CopyToAllLabels");
         }
 
         public static bool IsLinked(this EntityBase eb)
