@@ -240,21 +240,21 @@ namespace CymeNia.UDF
         {
             get
             {
-                // Keys are unique only within one map, so the same key in two maps throws
-                // ArgumentException from Add here.
-                var properties = new Dictionary<string, object>();
+                // Keys are unique only within one map, so the same key may come once from each
+                // map; the setter puts each pair back into the map of its value's type.
+                var properties = new List<KeyValuePair<string, object>>();
                 foreach(var key in _propBoolColl.Keys)
-                    properties.Add(key, _propBoolColl[key]);
+                    properties.Add(new KeyValuePair<string, object>(key, _propBoolColl[key]));
                 foreach(var key in _propDoubleColl.Keys)
-                    properties.Add(key, _propDoubleColl[key]);
+                    properties.Add(new KeyValuePair<string, object>(key, _propDoubleColl[key]));
                 foreach(var key in _propColorColl.Keys)
-                    properties.Add(key, _propColorColl[key]);
+                    properties.Add(new KeyValuePair<string, object>(key, _propColorColl[key]));
                 foreach(var key in _propIntColl.Keys)
-                    properties.Add(key, _propIntColl[key]);
+                    properties.Add(new KeyValuePair<string, object>(key, _propIntColl[key]));
                 foreach(var key in _propPointColl.Keys)
-                    properties.Add(key, _propPointColl[key]);
+                    properties.Add(new KeyValuePair<string, object>(key, _propPointColl[key]));
                 foreach(var key in _propStringColl.Keys)
-                    properties.Add(key, _propStringColl[key]);
+                    properties.Add(new KeyValuePair<string, object>(key, _propStringColl[key]));
 				return properties;
             }
             set
@@ -498,8 +498,8 @@ namespace CymeNia.UDF
         {
             string propertyValueKey = GetPropertyValueKey(property, labelNumer);
 
-            // The class name is recorded only on first registration; a later value of another type
-            // is stored in its own map but is still looked up in the map of the first type.
+            // The class name is recorded on every registration, so a later value of another type
+            // is looked up in its own map.
             RegisterLabelDependentProperty(property, value.GetType().Name);
             RegisterPropertyValueKey(property, propertyValueKey);
             SetLabelDependentValue(propertyValueKey, value);
@@ -556,13 +556,13 @@ namespace CymeNia.UDF
         /// <summary> Registers a new property as containing label dependent values. </summary>
         private void RegisterLabelDependentProperty(string property, string className)
         {
+            string propertyClassNameKey = GetPropertyClassNameKey(property);
+            SetProperty(propertyClassNameKey, className);
+
             List<string> properties = GetLabelDependentProperties();
             if (properties.Contains(property)) return;
             properties.Add(property);
             SetLabelDependentProperties(properties);
-
-            string propertyClassNameKey = GetPropertyClassNameKey(property);
-            SetProperty(propertyClassNameKey, className);
         }
 
         /// <summary> Removes a property as containing label dependent values. </summary>
