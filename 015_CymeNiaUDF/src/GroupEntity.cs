@@ -215,7 +215,9 @@ namespace CymeNia.UDF
         {
             // The entity's position is treated as an offset from the group's top-left corner and
             // turned into an absolute position.
-            entity.Position = new PointF(Position.X + entity.Position.X, Position.Y + entity.Position.Y);
+            // An empty child-dependent group has no derived position, so its stored position is used.
+            var groupPosition = IsChildDepended && m_InternalEntityList.Count == 0 ? base.Position : Position;
+            entity.Position = new PointF(groupPosition.X + entity.Position.X, groupPosition.Y + entity.Position.Y);
             AddEntity(entity);
         }
 
