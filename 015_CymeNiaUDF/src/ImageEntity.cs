@@ -273,13 +273,13 @@ namespace CymeNia.UDF
             ImageEntity clone = destination as ImageEntity;
             if (clone != null)
             {
-                // Goes through the property, so on a change it may resize the clone before the
-                // original size fields below are copied.
+                // The original size fields are copied first, because the property may resize the
+                // clone from them on a change.
+                clone.m_originalBitmapWidth = OriginalBitmapWidth;
+                clone.m_originalBitmapHeight = OriginalBitmapHeight;
                 clone.SizeType = SizeType;
                 clone.m_filePath = new String(m_filePath.ToCharArray());
                 clone.MonochormizeImage = MonochormizeImage;
-                clone.m_originalBitmapWidth = OriginalBitmapWidth;
-                clone.m_originalBitmapHeight = OriginalBitmapHeight;
                 clone.m_isLoaded = m_isLoaded;
                 clone._fullColorImageHashCode = _fullColorImageHashCode;
                 if (IsDataBound)
@@ -574,9 +574,13 @@ namespace CymeNia.UDF
             {
                 using (var imageStream = reader.ReadMemoryStream())
                 {
-                    // The hash is not yet set at this point, because nothing earlier in the method
-                    // assigns it, so the stream is stored under the current, possibly null, key.
-                    this.ParentRegion.OwnerDesign.AddImage(_fullColorImageHashCode, imageStream);
+                    // The hash is computed from the inline bytes, and the stream is stored under it.
+                    // An empty stream stores no image, as Load does for empty data.
+                    if (imageStream.Length > 0)
+                    {
+                        _fullColorImageHashCode = GetFullColorHash(imageStream.ToArray());
+                        this.ParentRegion.OwnerDesign.AddImage(_fullColorImageHashCode, imageStream);
+                    }
                 }
             }
             else
