@@ -420,8 +420,8 @@ namespace CymeNia.UDF
         private static int GetVerticalAdjustment(Region region, LabelProcessingDirection direction, 
             StartLabelPos startLabelPos, int overrideVerticalLabelsPerPage, int startingLabelNbr)
         {
-            // Only vertical fill needs a row shift; other directions return 0.
-            if(direction == LabelProcessingDirection.Vertical)
+            // Only vertical fill with an override needs a row shift; otherwise return 0.
+            if(direction == LabelProcessingDirection.Vertical && overrideVerticalLabelsPerPage > 1)
             {
                //See where the starting label number lands on one cycle -- we need to shift it down
                int vertOffset = startingLabelNbr % (region.PageProperties.HorizontalQty * overrideVerticalLabelsPerPage);
