@@ -116,7 +116,7 @@ namespace CymeNia.UDF
             {
                 lock (m_lockObj)
                 {
-                    if (value != m_height)
+                    if (value != Math.Abs(m_points[1].Y - m_points[0].Y))
                     {
                         if (m_points[0].Y < m_points[1].Y)
                         {
@@ -152,7 +152,7 @@ namespace CymeNia.UDF
             {
                 lock (m_lockObj)
                 {
-                    if (value != m_width)
+                    if (value != Math.Abs(m_points[1].X - m_points[0].X))
                     {
                         if (m_points[0].X < m_points[1].X)
                         {
