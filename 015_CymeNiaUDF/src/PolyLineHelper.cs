@@ -345,10 +345,10 @@ public static class PolyLineHelper
 
         // Percentage = (L + dist) / L * 100. The result therefore lies dist beyond pt2 on the
         // pt1→pt2 direction, not dist from pt1. For example, L = 10 and dist = 5 gives 150%, which
-        // is 5 past pt2. L is truncated to an int, and the percentage is rounded to a whole
+        // is 5 past pt2. The percentage is rounded to a whole
         // number. pt1 and pt2 must differ.
-        int percentage = (int)Math.Round((SegmentLength(pt1, pt2) + (double)dist)
-           / SegmentLength(pt1, pt2) * 100);
+        int percentage = (int)Math.Round((SegmentLengthFloat(pt1, pt2) + (double)dist)
+           / SegmentLengthFloat(pt1, pt2) * 100);
 
         pt3 = PercentagePointOnLine(pt1, pt2, percentage);
         return pt3;
