@@ -77,7 +77,7 @@ namespace CymeNia.UDF
                     if (value != m_filled)
                     {
                         m_filled = value;
-                        NotifyPropertyChanged("Filled");
+                        NotifyPropertyChanged("IsFilled");
                     }
                 }
             }
