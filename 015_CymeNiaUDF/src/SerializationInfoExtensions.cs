@@ -16,9 +16,17 @@ namespace CymeNia.UDF
 
 			using (MemoryStream stream = new MemoryStream())
 			{
-				// This clears the parent region on the caller's own entity, not on a copy.
+				// The parent region is cleared for serialization and restored on the caller's entity afterwards.
+				var parentRegion = value.ParentRegion;
 				value.ParentRegion = null;
-				value.Serialize(new UdfBinaryWriter(stream), new UdfSerializationContext() { UdfSchemaVersion = Design.UdfSchemaVersion });
+				try
+				{
+					value.Serialize(new UdfBinaryWriter(stream), new UdfSerializationContext() { UdfSchemaVersion = Design.UdfSchemaVersion });
+				}
+				finally
+				{
+					value.ParentRegion = parentRegion;
+				}
 				stream.Position = 0;
 
 				serializationInfo.AddValue(name, stream.ToArray());
@@ -36,7 +44,8 @@ namespace CymeNia.UDF
 				string typeName = serializationInfo.GetString(name + "Type");
 				// The entity is created from the stored type name and initialized before its data
 				// is read.
-				EntityBase entity = (EntityBase)Activator.CreateInstance(Type.GetType(typeName));
+				string typeAssembly = serializationInfo.GetString(name + "TypeAssembly");
+				EntityBase entity = (EntityBase)Activator.CreateInstance(Type.GetType(typeName + ", " + typeAssembly));
 				entity.Initialize();
 				entity.Deserialize(new UdfBinaryReader(stream), new UdfSerializationContext() { UdfSchemaVersion = Design.UdfSchemaVersion });
 
