@@ -46,7 +46,7 @@ namespace CymeNia.UDF
 			// A rectangle can be stored as either an empty structure, or as the
 			// rectangle
 
-			if(value.IsEmpty)
+			if(value == RectangleF.Empty)
 				base.Write(true);
 			else
 			{
