@@ -70,7 +70,7 @@ namespace CymeNia.UDF
             }
 
             /// <summary>
-            /// The hash assumes FontFamily is not null and throws if it is. Multiplying by 397 and
+            /// A null FontFamily hashes as zero. Multiplying by 397 and
             /// XOR-ing mixes each field into the running value, and unchecked lets the
             /// multiplication wrap around instead of throwing.
             /// </summary>
@@ -78,7 +78,7 @@ namespace CymeNia.UDF
             {
                 unchecked
                 {
-                    int hashCode = FontFamily.GetHashCode();
+                    int hashCode = FontFamily?.GetHashCode() ?? 0;
                     hashCode = (hashCode * 397) ^ Size.GetHashCode();
                     hashCode = (hashCode * 397) ^ Bold.GetHashCode();
                     hashCode = (hashCode * 397) ^ Italic.GetHashCode();
@@ -394,12 +394,12 @@ namespace CymeNia.UDF
         }
 
         /// <summary>
-        /// The hash is based on identity while Equals compares values, so two equal fonts can
-        /// produce different hashes.
+        /// The hash is based on the same values that Equals compares, so two equal fonts
+        /// produce the same hash.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return values.Value.GetHashCode();
         }
 
         public virtual object Clone()
