@@ -470,22 +470,23 @@ namespace CymeNia.UDF
                         int startingLabelNumber = el.Contents.First().LabelNumber;
                         // The clone's label number comes from the first collected entity, so label
                         // numbers congruent to it modulo the step get the copy. Example: step 3
-                        // with the source on label 2 puts copies on labels 5, 8, 11. A null or
-                        // zero step throws here.
-                        if (labelNumber % tuple.Item4.Value == startingLabelNumber % tuple.Item4.Value)
+                        // with the source on label 2 puts copies on labels 5, 8, 11. A null step
+                        // skips the copy; a zero step throws here.
+                        if (tuple.Item4.HasValue && labelNumber % tuple.Item4.Value == startingLabelNumber % tuple.Item4.Value)
                         {
                             if (parentZone != null && lbe.ParentRegion == region)
                             {
                                 ZoneContainerEntity newParentZone = lbe.ParentRegion.GetZoneContainer(parentZone.ZoneId, labelNumber, false);
                                 lbe.Parent = newParentZone;
-                                // Adds the copy only when the new zone holds enough entities to
-                                // reach the copy's line number. The wire mark below is still
-                                // restarted even when the copy is skipped.
-                                if ((newParentZone.LabelEntities.Count - 1) >= ((RichTextEntity)lbe).LineNumber) // if the zone does not have any entities (due to line mode), skip adding the entity!
+                                // Adds the copy only when the new zone exists and, for rich text,
+                                // holds enough entities to reach the copy's line number. The wire
+                                // mark below is still restarted when the zone exists, even when the
+                                // copy is skipped.
+                                if (newParentZone != null && (!(lbe is RichTextEntity) || (newParentZone.LabelEntities.Count - 1) >= ((RichTextEntity)lbe).LineNumber)) // if the zone does not have any entities (due to line mode), skip adding the entity!
                                 {
                                     region.AddLabelEntity(lbe, labelNumber, parentZone.ZoneId);
                                 }
-                                if (newParentZone.IsWiremarked)
+                                if (newParentZone != null && newParentZone.IsWiremarked)
                                 {
                                     newParentZone.StartWireMark();
                                 }
@@ -513,9 +514,9 @@ namespace CymeNia.UDF
                         {
                             lbe.Parent = lbe.ParentRegion.GetZoneContainer(parentZone.ZoneId, labelNumber, false);
                             region.AddLabelEntity(lbe, labelNumber, parentZone.ZoneId);
-                            // Unlike the inserted label path, this casts without a null check, so
-                            // a missing zone container on the new label throws here.
-                            if (((ZoneContainerEntity)lbe.Parent).IsWiremarked)
+                            // Like the inserted label path, the wire mark restart is skipped when
+                            // the new label has no matching zone container.
+                            if (lbe.Parent != null && ((ZoneContainerEntity)lbe.Parent).IsWiremarked)
                             {
                                 ((ZoneContainerEntity)lbe.Parent).StartWireMark();
                             }
