@@ -121,10 +121,10 @@ namespace CymeNia.UDF
                         {
                             //line area label # 0
                             designRegion.LabelContents.Remove(designLabelContent);
-                            // Rebuilds the destination label from startLabelNumber, so zones
+                            // Rebuilds the destination label from label 0, so zones
                             // present on label 0 also reach the new label before template items
                             // are compared.
-                            designRegion.LabelContents.InsertLabelFromLabel(designRegion, startLabelNumber, destLabelNumber);
+                            designRegion.LabelContents.InsertLabelFromLabel(designRegion, 0, destLabelNumber);
                         }
 
                         foreach (EntityBase entity in tempLabelContent.LabelEntities)
