@@ -105,6 +105,12 @@ namespace CymeNia.UDF
                                 continue;
                             }
 
+                            if (!fill.StartsWith("#") || fill.Length == 4)
+                            {
+                                fillColorToUse = ColorTranslator.FromHtml(fill);
+                                continue;
+                            }
+
                             string input = fill;
                             string text = input.Substring(1, 2);
                             string s = input.Substring(3, 2);
@@ -119,6 +125,13 @@ namespace CymeNia.UDF
                         if (item2.Name == "stroke")
                         {
                             stroke = item2.Value;
+                            if (stroke == "none")
+                                continue;
+                            if (!stroke.StartsWith("#") || stroke.Length == 4)
+                            {
+                                strokeColor = ColorTranslator.FromHtml(stroke);
+                                continue;
+                            }
                             string input = stroke;
                             string text = input.Substring(1, 2);
                             string s = input.Substring(3, 2);
@@ -197,6 +210,8 @@ namespace CymeNia.UDF
                                     polyLine.Points.Add(pointF);
                                 }
                             }
+                            if (polyLine is null)
+                                continue;
                             polyLine.FillColor = fillColorToUse;
                             polyLine.StrokeColor = strokeColor;
                             polyLine.Filled = true;
@@ -242,6 +257,12 @@ namespace CymeNia.UDF
                                 continue;
                             }
 
+                            if (!fill.StartsWith("#") || fill.Length == 4)
+                            {
+                                fillColorToUse = ColorTranslator.FromHtml(fill);
+                                continue;
+                            }
+
                             string input = fill;
                             string text = input.Substring(1, 2);
                             string s = input.Substring(3, 2);
@@ -256,6 +277,13 @@ namespace CymeNia.UDF
                         if (item3.Name == "stroke")
                         {
                             stroke = item3.Value;
+                            if (stroke == "none")
+                                continue;
+                            if (!stroke.StartsWith("#") || stroke.Length == 4)
+                            {
+                                strokeColor = ColorTranslator.FromHtml(stroke);
+                                continue;
+                            }
                             string input = stroke;
                             string text = input.Substring(1, 2);
                             string s = input.Substring(3, 2);
@@ -334,6 +362,8 @@ namespace CymeNia.UDF
                                     polyLine.Points.Add(pointF);
                                 }
                             }
+                            if (polyLine is null)
+                                continue;
                             polyLine.FillColor = fillColorToUse;
                             polyLine.StrokeColor = strokeColor;
                             polyLine.Filled = true;
@@ -387,9 +417,10 @@ namespace CymeNia.UDF
                                 case 'm':
                                 case 'L':
                                 case 'l':
-                                    var numberStart = currentIndex + 1;
+                                    var numberStart = value[currentIndex] == '-' ? currentIndex : currentIndex + 1;
                                     var numberEnd = numberStart;
                                     while (numberEnd < length && value[numberEnd] != ',' &&
+                                           (value[numberEnd] != ' ' || numberEnd == numberStart) &&
                                            (value[numberEnd] != '-' || numberEnd == numberStart))
                                         numberEnd++;
                                     var numberAfterX = value[numberEnd];
@@ -582,6 +613,12 @@ namespace CymeNia.UDF
                         if (fill == "none")
                         {
                             fillColorToUse2 = labelColor;
+                            continue;
+                        }
+
+                        if (!fill.StartsWith("#") || fill.Length == 4)
+                        {
+                            fillColorToUse2 = ColorTranslator.FromHtml(fill);
                             continue;
                         }
 
