@@ -176,7 +176,7 @@ namespace Pipemarkers.AustralianStandard
 
         protected static RichTextEntity MakeTextEntity(RichTextEntity entity, string legendLine, string entityName, double height, bool isFontBold)
         {
-            entity.Value = CreateDocument(height.InchesToDots(), legendLine, false);
+            entity.Value = CreateDocument(height.InchesToDots(), legendLine, isFontBold);
             UpdateTextEntitySize(entity, updateWidth: true, updateHeight: true);
             entity.Name = entityName;
             return entity;
