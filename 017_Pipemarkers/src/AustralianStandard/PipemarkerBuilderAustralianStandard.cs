@@ -267,7 +267,7 @@ namespace Pipemarkers.AustralianStandard
                     lastImagesCount = ImagePathCollection.Count();
                 }
             }
-            else if (AreEquals(lastImagesCount, 1) && !ImagePathCollection.Any())
+            else if (lastImagesCount > 0 && !ImagePathCollection.Any())
             {
                 PipemarkerLength -= layout.ImageWidth + (layout.MarginImages * ImagePathCollection.Count());
                 lastImagesCount = ImagePathCollection.Count();
