@@ -245,6 +245,7 @@ public abstract class PipemarkerBuilderBase
         entity.Width = boundingRect.Width;
         entity.Height = boundingRect.Height;
         entity.IsWrapText = isMultiline;
+        entity.AutoFit = autoFit;
         entity.DisableMultiLine = !isMultiline;
         entity.CanSelect = IsElementsDraggable;
         entity.VerticalTextAlignment = VerticalAlignment.Center;
