@@ -55,7 +55,7 @@ public class PipemarkerBuilderClpRollform : PipemarkerBuilderRollform
         if (!string.IsNullOrEmpty(FirstLegendLine))
         {
             var setBold = false;
-            if(!_AsianCultures.Contains(CultureInfo.CurrentUICulture))
+            if(!_AsianCultures.Any(c => c.TwoLetterISOLanguageName == CultureInfo.CurrentUICulture.TwoLetterISOLanguageName))
                 setBold = true;
             firstLine = CreateRollfromTextEntity(region, bounds, RibbonColor, TextHeight, FirstLegendLine, false, setBold);
             frameTotalTextHeight += firstLine.Height;
