@@ -61,7 +61,7 @@ namespace Pipemarkers.ClpRollform
 					var imageBounds = LayoutImageZone(imageZoneCopy, numberOfImages, 0, /*xOffset*/
 						frameLength * i, /*yOffset*/
 						imageSection % 2 == 0);
-					for (var j = 0; j < numberOfImages; j++)
+					for (var j = 0; j < imageBounds.Count; j++)
 						BuildImage(region, imageBounds[j], ImagePathCollection[j],isThereATitledImage, imageSection % 2 == 0);
 				});
 			}
