@@ -100,6 +100,7 @@ namespace Pipemarkers.ClpRollform
       double num5 = 0.0;
       RichTextEntity richtextentity1 = (RichTextEntity) null;
       RichTextEntity richtextentity2 = (RichTextEntity) null;
+      RichTextEntity richtextentity3 = (RichTextEntity) null;
       if (!string.IsNullOrEmpty(this.FirstLegendLine))
       {
         richtextentity1 = PipemarkerBuilderRollform.CreateRollfromTextEntity(region, rectangleF, this.RibbonColor, this.TextHeight, this.FirstLegendLine, true);
@@ -110,13 +111,16 @@ namespace Pipemarkers.ClpRollform
         richtextentity2 = PipemarkerBuilderRollform.CreateRollfromTextEntity(region, rectangleF, this.RibbonColor, this.TextHeight / 2.0, this.SecondLegendLine);
         num5 += ((EntityBase) richtextentity2).Height;
       }
-      // The supplemental line reuses richtextentity2, so if both the second legend and
-      // supplemental lines are set, only the supplemental entity is placed, while num5 counts both
-      // heights.
+      // The supplemental line takes richtextentity2 when there is no second legend line; when both
+      // are set it is placed below the second legend line, and num5 counts both heights.
       if (!string.IsNullOrEmpty(this.SupplementalDataLine))
       {
-        richtextentity2 = PipemarkerBuilderRollform.CreateRollfromTextEntity(region, rectangleF, this.RibbonColor, this.TextHeight / 2.0, this.SupplementalDataLine);
-        num5 += ((EntityBase) richtextentity2).Height;
+        RichTextEntity supplementalEntity = PipemarkerBuilderRollform.CreateRollfromTextEntity(region, rectangleF, this.RibbonColor, this.TextHeight / 2.0, this.SupplementalDataLine);
+        if (richtextentity2 == null)
+          richtextentity2 = supplementalEntity;
+        else
+          richtextentity3 = supplementalEntity;
+        num5 += ((EntityBase) supplementalEntity).Height;
       }
       // Rebuilt with the measured line heights; the first build in this method has heights of zero
       // and serves only for SideMargin and SmallMargin, which do not depend on them. Later steps
@@ -136,8 +140,14 @@ namespace Pipemarkers.ClpRollform
       }
       if (richtextentity2 == null)
         return;
+      double num7 = richtextentity3 != null ? ((EntityBase) richtextentity3).Height : 0.0;
+      double num8 = ((EntityBase) richtextentity2).Height;
       richtextentity2.Position = new PointF((float) ((double) this.PipemarkerWidth / 2.0 - ((EntityBase) richtextentity2).Width / 2.0), (float) textHeight);
-      this.BuildRollformTextEntity(region, rectangleF, richtextentity2, this.RollformLayoutDimensions.SecondLegendLineReflectionDistance, this.RollformLayoutDimensions.SecondLegendLinePairDistance);
+      this.BuildRollformTextEntity(region, rectangleF, richtextentity2, this.RollformLayoutDimensions.SecondLegendLineReflectionDistance + num7, this.RollformLayoutDimensions.SecondLegendLinePairDistance - num7);
+      if (richtextentity3 == null)
+        return;
+      richtextentity3.Position = new PointF((float) ((double) this.PipemarkerWidth / 2.0 - ((EntityBase) richtextentity3).Width / 2.0), (float) (textHeight + num8));
+      this.BuildRollformTextEntity(region, rectangleF, richtextentity3, this.RollformLayoutDimensions.SecondLegendLineReflectionDistance - num8, this.RollformLayoutDimensions.SecondLegendLinePairDistance + num8);
     }
 
     private void BuildRollformTextEntity(
