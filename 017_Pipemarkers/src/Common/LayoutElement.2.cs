@@ -57,7 +57,7 @@ namespace Pipemarkers.Common
             Entity.Height = Bounds.Height;
         }
 
-        public override void Render(Region region)
+        public override void Render(CymeNia.UDF.Region region)
         {
             if (Entity != null)
             {
