@@ -100,9 +100,9 @@ namespace Pipemarkers.Common
         protected static void CenterHorizontally(EntityBase entity, RectangleF bounds, RectangleF frameRectangle)
         {
             PointF location = bounds.Location;
-            // Math.Abs means an element wider than the frame is still shifted right, never left.
-            // Example: frame 4 wide, element 6 wide gives Left + 1.
-            location.X = frameRectangle.Left + (Math.Abs(frameRectangle.Width - bounds.Width) / 2);
+            // An element wider than the frame overhangs it equally on both sides.
+            // Example: frame 4 wide, element 6 wide gives Left - 1.
+            location.X = frameRectangle.Left + ((frameRectangle.Width - bounds.Width) / 2);
             entity.Position = location;
         }
     }

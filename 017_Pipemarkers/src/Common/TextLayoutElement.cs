@@ -183,7 +183,7 @@ namespace Pipemarkers.Common
         {
             var bounds = Bounds;
             PointF location = bounds.Location;
-            location.X = frameRectangle.Left + (Math.Abs(frameRectangle.Width - TextSizeF.Width) / 2);
+            location.X = frameRectangle.Left + ((frameRectangle.Width - TextSizeF.Width) / 2);
             this.ResetLocation(location);
         }
         #endregion
