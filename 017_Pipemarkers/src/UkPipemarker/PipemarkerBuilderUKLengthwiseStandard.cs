@@ -186,7 +186,7 @@ namespace Pipemarkers.UkPipemarker
                                                               PE.UDF.Enumerations.TextAlignment textAlignment)
         {
             // The checks run in order and the first match wins. The callers here only reach this
-            // when the first legend line is set, so the last fallback covers all three lines.
+            // when at least one line is set, so the last fallback covers all three lines.
             if (FirstLineOnly)
             {
                 return new[] {BuildFirstSingleLine(boundingRect, region, textAlignment)};
@@ -753,7 +753,7 @@ namespace Pipemarkers.UkPipemarker
             // With text on the left the lines are built before the bands, and the band frame then
             // starts past the text. Otherwise the bands are built first and the text starts at
             // their right edge.
-            if (textOnTheLeft && !string.IsNullOrEmpty(FirstLegendLine))
+            if (textOnTheLeft && (!string.IsNullOrEmpty(FirstLegendLine) || !string.IsNullOrEmpty(SecondLegendLine) || !string.IsNullOrEmpty(SupplementalDataLine)))
             {
                 // build and put first line
                 var tmpBounds = new RectangleF(new PointF(imageBoundingRect == null ? (float) potentialTextFrame.Left : (float) imageBoundingRect.Value.Right, (float) lineColorMargin),
@@ -767,7 +767,7 @@ namespace Pipemarkers.UkPipemarker
 
                 var maxTextWidth = GetWidestTextLine(TextLines).Value.Width;
 
-                potentialTextFrame = new RectangleF((float)(TextStartPoint.Value + textWidth), frameRectangle.Y, frameRectangle.Width,
+                potentialTextFrame = new RectangleF((float)(textStartPoint + textWidth), frameRectangle.Y, frameRectangle.Width,
                                              frameRectangle.Height);
             }
 
@@ -797,7 +797,7 @@ namespace Pipemarkers.UkPipemarker
                 SafetyColorAndCodeRect = safetyColorCodeRectBoundingRect;
             }
 
-            if (!textOnTheLeft && !string.IsNullOrEmpty(FirstLegendLine))
+            if (!textOnTheLeft && (!string.IsNullOrEmpty(FirstLegendLine) || !string.IsNullOrEmpty(SecondLegendLine) || !string.IsNullOrEmpty(SupplementalDataLine)))
             {
                 // build and put first line
                 var tmpPotentialBounds = new RectangleF(new PointF(SafetyColorAndCodeRect.Right, (float)lineColorMargin),
