@@ -220,7 +220,7 @@ namespace Pipemarkers.UsPipemarker.AmmoniaStandard
                 }
             }
 
-            if (this.IncludeLeftArrow)
+            if (this.IncludeLeftArrow && !this.IncludeRightArrow)
             {
                 var abbreviations = this.CreateAbbreviationText(region, textSizeF);
                 if (abbreviations != null)
@@ -546,7 +546,8 @@ namespace Pipemarkers.UsPipemarker.AmmoniaStandard
         {
             var arrowData = GetArrowData(this.ArrowDirection, this.PipemarkerWidth, this.PipemarkerHeight, this.ImageHeight, this.LeftImageMargin);
 
-            if (this.IncludeRightArrow)
+            // The left arrow is always built first, while _contents is still empty.
+            if (this.IncludeRightArrow && (!this.IncludeLeftArrow || this._contents.Any()))
             {
                 this.ArrowDirection = ArrowDirection.Right;
                 var entity = this.CreateArrowEntity(arrowData);
@@ -605,19 +606,19 @@ namespace Pipemarkers.UsPipemarker.AmmoniaStandard
                     currentElement.CenterVertically(frameRectangle);
                 }
 
+                if (currentElement.HorizontalAlignment == HorizontalAlignment.LeftTop && currentElement is GroupLayoutElement)
+                {
+                    index++;
+
+                    // Only the first left-top group is kept as the element that is
+                    // positioned around the ammonia text, and only when there are at most six
+                    // elements.
+                    if (index == 1 && textElements.Length <= 6)
+                        ammoniaEntity = currentElement as GroupLayoutElement;
+                }
+
                 if (currentElement.LayoutMode == LayoutOptions.Absolute && currentElement.HorizontalAlignment == HorizontalAlignment.LeftTop)
                 {
-                    if (currentElement is GroupLayoutElement)
-                    {
-                        index++;
-
-                        // Only the first absolute left-top group is kept as the element that is
-                        // positioned around the ammonia text, and only when there are at most six
-                        // elements.
-                        if (index == 1 && textElements.Length <= 6)
-                            ammoniaEntity = currentElement as GroupLayoutElement;
-                    }
-
                     this.AlignLeft(currentElement, previousElement, frameRectangle);
                     continue;
                 }
