@@ -197,7 +197,12 @@ namespace NurApiDotNet.Android
         public override int WriteData(byte[] Buffer, int Len)
         {
             lock (mTxBuf)
+            {
                 mTxBuf.Write(Buffer, Len);
+                // A write in flight sends the queued bytes from its completion callback.
+                if (mTxActive)
+                    return Len;
+            }
 
             WriteRXCharacteristic();
 
@@ -354,6 +359,7 @@ namespace NurApiDotNet.Android
                 // Clears state left by a previous connection before a new attempt starts.
                 mClosed = false;
                 mTxFailCount = 0;
+                mTxActive = false;
                 mTxBuf.Reset();
                 OnTransportStatusChanged(NurTransportStatus.Connecting);
                 ConnectGatt(mAddr);
@@ -510,7 +516,7 @@ namespace NurApiDotNet.Android
         /// <summary>
         /// The link only counts as connected once the UART service, both characteristics and the
         /// notification descriptor write have all succeeded; otherwise the connection is closed. A
-        /// failed discovery status leaves the jam check to close it.
+        /// failed discovery status also closes it.
         /// </summary>
         private void BluetoothGattCallback_OnServicesDiscovered(BluetoothGatt gatt, [GeneratedEnum] GattStatus status)
         {
@@ -552,6 +558,13 @@ namespace NurApiDotNet.Android
                         }, 1);
                     }
                 }
+                else
+                {
+                    mHandler.PostDelayed(() =>
+                    {
+                        Disconnect();
+                    }, 1);
+                }
             }
         }
 
@@ -586,6 +599,7 @@ namespace NurApiDotNet.Android
             }
             else
             {
+                mTxActive = false;
                 ELog(() => "BluetoothGattCallback_OnCharacteristicWrite() status " + status.ToString());
             }
         }
