@@ -242,8 +242,10 @@ namespace SoltaLin.NurApi.Android
                 }
                 _deviceConnection = null;
                 // Joins after closing, which lets a blocked read return; a Disconnect called from
-                // the reading thread joins itself.
-                _readingThread?.Join();
+                // the reading thread skips the join.
+                var readingThread = _readingThread;
+                if (readingThread != null && readingThread != Thread.CurrentThread)
+                    readingThread.Join();
             }
             catch (Exception e)
             {
