@@ -44,7 +44,7 @@ namespace SoltaLin.NurApi.Android
             if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
                 flags = PendingIntentFlags.Mutable;
             // Request code 0 with the same action means repeated requests share one PendingIntent.
-            PendingIntent permissionIntent = PendingIntent.GetBroadcast(_context, 0, new Intent(USBDevicePermissionBroadcastReceiver.ACTION_USB_PERMISSION), flags);
+            PendingIntent permissionIntent = PendingIntent.GetBroadcast(_context, 0, new Intent(USBDevicePermissionBroadcastReceiver.ACTION_USB_PERMISSION).SetPackage(_context.PackageName), flags);
 
             // request permission:
             usbManager.RequestPermission(device, permissionIntent);
