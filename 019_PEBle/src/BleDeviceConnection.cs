@@ -308,7 +308,14 @@ namespace PE.Ble
         
         protected async void MainConnectionTask(string deviceName)
         {
-            var disconnectResult = await MainConnectionTaskImplementationAsync();
+            BleDisconnectResult disconnectResult = null;
+            try
+            {
+                disconnectResult = await MainConnectionTaskImplementationAsync();
+            }
+            catch (Exception)
+            {
+            }
 
             if (disconnectResult == null)
                 disconnectResult = new BleDisconnectResult(false, DisconnectReason.Unknown);
@@ -1387,11 +1394,12 @@ namespace PE.Ble
                 }
                 else
                 {
-                    // Write status 17 waits and rewinds without using up a retry. Any other
-                    // failure counts toward the limit of 10 retries, after which the send fails.
-                    if (writeCharacteristicValueTaskWriteError == 17)
+                    // Write status 17 waits longer before rewinding. Every failure counts toward
+                    // the limit of 10 retries, after which the send fails.
+                    if (writeCharacteristicValueTaskWriteError == 17 && retryCount < 10)
                     {
-                        Task.Delay(5000);
+                        Thread.Sleep(5000);
+                        retryCount++;
                     }
                     else if (retryCount < 10)
                     {
