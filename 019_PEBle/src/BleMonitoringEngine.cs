@@ -42,6 +42,7 @@ namespace PE.Ble
                 string sessionOwnershipGuid = blePrinterInfo.SessionOwnershipGuid.ToString();
 
                 CurrentPiclBmpService = piclBmpService;
+                Task< BleConnectResult > startedTask;
                 lock( _bleMonitoringEngineLock )
                 {
                     // A printer whose ownership was taken away under this same session guid is
@@ -58,6 +59,7 @@ namespace PE.Ble
                     {
                         blePrinterInfo.AppIniting = appIniting;
                         SetupNewConnection( printerInfo, firstTime: true );
+                        startedTask = _monitoringStartedEvent.Task;
                     }
                     else
                     {
@@ -78,10 +80,14 @@ namespace PE.Ble
                 // set up; every other path has returned by here.
                 Task task = new Task( MainMonitoringEngineTask );
                 task.Start();
+                return startedTask;
             }
             // A printerInfo that is not BLE starts nothing and returns the current start task,
             // which may be null.
-            return _monitoringStartedEvent.Task;
+            lock( _bleMonitoringEngineLock )
+            {
+                return _monitoringStartedEvent?.Task;
+            }
         }
 
         /// <summary>
