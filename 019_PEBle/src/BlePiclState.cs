@@ -215,6 +215,7 @@ namespace PE.Ble {
     /// part. Unknown identifiers are ignored. An empty list still re-runs identification.
     /// </summary>
     public int AddOrUpdatePiclValues(List<CompactPropertyGetResponse> responses) {
+      int analyticsValue = 0;
       // Update existing properties
       foreach (var property in responses) {
         string id = property.ID;
@@ -261,7 +262,7 @@ namespace PE.Ble {
 
           // temporal calculated values
           if (propertyKey == PropertyKey.PrinterAnalyticsSnapshot || propertyKey == PropertyKey.PrinterAnalyticsLifetime) {
-            return value;
+            analyticsValue = value;
           }
         }
         else if (propertyType == typeof(bool))
@@ -280,7 +281,7 @@ namespace PE.Ble {
       }
 
       TryToIdentifyPart();
-      return 0;
+      return analyticsValue;
     }
        
     /// <summary>
