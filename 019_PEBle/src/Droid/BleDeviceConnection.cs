@@ -114,6 +114,8 @@ namespace PE.Ble.Droid
                 // start API connection sequence
                 var bluetoothDevice = _connectionContext.BluetoothDevice;
                 var bluetoothGatt = AndroidBleApi.ConnectGatt(_context, bluetoothDevice, bleDeviceEventHandler);
+                _connectionContext.BleDisconnectRequest = bleDisconnectRequest;
+                _connectionContext.BluetoothGatt = bluetoothGatt;
                 var significantError = bluetoothGatt != null;
                 if (significantError)
                 {
@@ -245,8 +247,8 @@ namespace PE.Ble.Droid
             }
             catch (Exception ex)
             {
-                // Any exception turns into Unknown, and the context fields from this attempt are
-                // not assigned.
+                // Any exception turns into Unknown; only the GATT object and disconnect request
+                // from this attempt are assigned to the context.
                 ProxyLogger.Instance.Error(this.GetType(), ex, "Unknown error.");
                 result = BleConnectError.Unknown;
             }
