@@ -99,10 +99,13 @@ namespace PE.Ble
                     LZ4ps.LZ4Codec.Decode32(compressedPayload, 0, totalLength, piclBytes, 0, _payloadLength, true);
                     Buffer.BlockCopy(piclBytes, 0, _piclGuid, 0, _piclGuid.Length);
                     HeaderType = PICLType.None;
-                    // The whole buffer is cleared here, so bytes received after a compressed
-                    // packet are not kept for the next call.
+                    // Bytes received after a compressed packet are kept for the next call.
+                    var remainingCompressedLength = (int)(_inputStream.Length - _inputStream.Position);
+                    var remainingCompressedData = new byte[remainingCompressedLength];
+                    _inputStream.Read(remainingCompressedData, 0, remainingCompressedLength);
                     _inputStream.Position = 0;
                     _inputStream.SetLength(0);
+                    _inputStream.Write(remainingCompressedData, 0, remainingCompressedLength);
                     return piclBytes;
                 }
                 // Uncompressed packet: 16-byte identifier, then a 4-byte payload length at offset
