@@ -92,8 +92,9 @@ namespace PE.MonitoringEngine.Droid
 
         /// <summary>
         /// Reconnects on demand. Returns null if there is no link, if nothing arrives within 5 s,
-        /// or if the header read throws. Unlike Bluetooth, the header is read with one Read call,
-        /// which may fill it only partly.
+        /// or if the header read throws or the stream closes before the header is complete.
+        /// A packet header is read in full before it is parsed; a BMP boot reply, whose length
+        /// varies, is taken from one Read call, which may fill its buffer only partly.
         /// </summary>
         public override byte[] Read(bool isBmpBootPacket = false, bool isNewPacketFormat = false, int fileUploadSize = 0)
         {
@@ -130,7 +131,15 @@ namespace PE.MonitoringEngine.Droid
             {
                 try
                 {
-                    int i = stream.Read(headerBytes, 0, isBmpBootPacket ? (isNewPacketFormat? 120 : 20) : HeaderLength);
+                    int i = 0;
+                    do
+                    {
+                        int n = stream.Read(headerBytes, i, headerBytes.Length - i);
+                        if (n == 0)
+                            return null;
+                        i += n;
+                    }
+                    while (!isBmpBootPacket && i < headerBytes.Length);
                 }
                 catch (Exception)
                 {
