@@ -564,7 +564,9 @@ namespace PE.MonitoringEngine {
                     analyticsFileName = AnalyticsArchivedFiles?.First();
                     AnalyticsArchivedFiles?.Remove(analyticsFileName);
                 }
-                if(analyticsFileName == null)
+                // Without a session the command is a 4-character property ID, which the BLE link
+                // wraps in a get request; a longer name gives no command.
+                if(analyticsFileName == null || analyticsFileName.Length > 4)
                     return null;
 
                 //if file path is not passed then pick this default path
