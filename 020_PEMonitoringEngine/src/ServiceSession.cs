@@ -327,12 +327,18 @@ namespace PE.MonitoringEngine
                 throw;
             }
 
-            SetupSessionImpl();
-            // With RequiresConnectBeforeWrite, the link is only open around each exchange. It is
-            // reopened for setup and closed again after it.
-            if (_packetManager.RequiresConnectBeforeWrite)
+            try
             {
-                _clientConnection.Disconnect();
+                SetupSessionImpl();
+            }
+            finally
+            {
+                // With RequiresConnectBeforeWrite, the link is only open around each exchange. It is
+                // reopened for setup and closed again after it, also when setup fails.
+                if (_packetManager.RequiresConnectBeforeWrite)
+                {
+                    _clientConnection.Disconnect();
+                }
             }
             // SetupSessionImpl always settles this source in its finally block, so Result does not
             // block here. It is true only when every setup step reached FullyConnected.
@@ -705,6 +711,17 @@ namespace PE.MonitoringEngine
                     catch (Exception e)
                     {
                         Exception unexpectedReadError = e;
+                        if (enteredSessionConnectLock && _packetManager.RequiresConnectBeforeWrite)
+                        {
+                            try
+                            {
+                                _clientConnection.Disconnect();
+                            }
+                            catch (Exception closeError)
+                            {
+                                ProxyLogger.Instance.Error(GetType(), closeError, "Client Connection Disconnect error");
+                            }
+                        }
                         // Outside a disconnect, an error only flags PrinterNotResponding and
                         // polling continues. During a disconnect, the rethrow ends the loop, and
                         // the outer catch absorbs it.
@@ -770,7 +787,14 @@ namespace PE.MonitoringEngine
                                     _uploadFile.Close();
                                     _uploadFile = null;
 
-                                    _uploadSemaphore.Release();
+                                    try
+                                    {
+                                        _uploadSemaphore.Release();
+                                    }
+                                    catch (ObjectDisposedException)
+                                    {
+                                        // The waiting request already ended by timeout or disconnect.
+                                    }
 
 
                                     // Once an archived .lz4 file is stored locally, its copy under
