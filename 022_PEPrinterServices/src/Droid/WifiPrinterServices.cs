@@ -124,6 +124,8 @@ namespace PE.PrinterServices.Droid
                         // time, the name is empty.
                         tcs.Task.Wait(500);
 
+                        connManager.UnregisterNetworkCallback(networkCallback);
+
                         var ssid = tcs.Task.IsCompleted ? tcs.Task.Result : null;
 
                         if (ssid == null || ssid.StartsWith("<unknown") || ssid.Equals("0x", StringComparison.OrdinalIgnoreCase))
