@@ -97,7 +97,7 @@ namespace PE.Ble
                         printJobBytes = new byte[printJobLength];
                     }
 
-                    binaryReader.Read(printJobBytes, 0, printJobLength);
+                    binaryReader.BaseStream.ReadAtLeast(printJobBytes.AsSpan(0, printJobLength), printJobLength, throwOnEndOfStream: false);
                     System.Buffer.BlockCopy(printJobGuidBytes, 0, printJobBytes, offsetForGuid, printJobGuidBytes.Length);
                     return Tuple.Create(printJobGuid, printJobBytes, (PrintOptions) null);
                 }
@@ -189,7 +189,7 @@ namespace PE.Ble
                                 printJobBytes = new byte[printJobLength];
                             }
 
-                            binaryReader.Read(printJobBytes, 0, printJobLength);
+                            binaryReader.BaseStream.ReadAtLeast(printJobBytes.AsSpan(0, printJobLength), printJobLength, throwOnEndOfStream: false);
                             System.Buffer.BlockCopy(printJobGuidBytes, 0, printJobBytes, offsetForGuid, printJobGuidBytes.Length);
                             System.Buffer.BlockCopy(printJobBytes, 0, printJobTotalBytes, totalPrintJobLength, printJobLength);
                             totalPrintJobLength += printJobLength;
@@ -255,9 +255,9 @@ namespace PE.Ble
                     {
                         printJobBytes = new byte[printJobLength];
                     }
-                    // The returned buffer may be longer than the stream if it was reused, and a
-                    // single Read call may return fewer bytes than requested.
-                    printJob.Read(printJobBytes, 0, printJobLength);
+                    // The returned buffer may be longer than the stream if it was reused. The
+                    // stream is read until the job is in or the stream ends.
+                    printJob.ReadAtLeast(printJobBytes.AsSpan(0, printJobLength), printJobLength, throwOnEndOfStream: false);
                     return Tuple.Create(printJobGuid, printJobBytes, printOptions);
                 }
             });

@@ -275,7 +275,10 @@ namespace PE.PrinterServices
                 // that exception.
                 byte[] printDataBytes = new byte[printerDataStream.Length];
                 
-                printerDataStream.Read(printDataBytes, 0, (int)printerDataStream.Length);
+                printerDataStream.Position = 0;
+                int offset = 0, read;
+                while (offset < printDataBytes.Length && (read = printerDataStream.Read(printDataBytes, offset, printDataBytes.Length - offset)) > 0)
+                    offset += read;
                 
                 // Initiate the Print Here..
                 retCode = _piclBmpService.SendPrintData(printDataBytes, documentName, substratePart, totalLabelCount, waitForResponse);
