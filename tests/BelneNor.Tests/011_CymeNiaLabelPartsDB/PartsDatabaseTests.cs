@@ -99,4 +99,21 @@ public class PartsDatabaseTests
         Assert.Equal((10000, 15000, 2), (flag.Width, flag.Height, flag.Zones.Count));
         Assert.Same(reloaded.GetTapeColorById(PartsFixture.White), flag.RelatedParts.Single().Color);
     }
+
+    [Fact]
+    public void APrinterTypesTapeColoursSurviveSavingAndReloading()
+    {
+        PartsDatabase database = PartsFixture.Load();
+        var lightBlue = new TapeColor { Id = Guid.NewGuid(), Name = "Light Blue" };
+        database.TapeColors.Add(lightBlue);
+        database.GetPrinterTypeInfoById(PartsFixture.M610).TapeColors.Add(lightBlue);
+        using var stream = new MemoryStream();
+        database.SaveToStream(stream);
+
+        var reloaded = new PartsDatabase(System.Xml.Linq.XDocument.Load(stream));
+        reloaded.Load();
+
+        Assert.Equal("Light Blue", reloaded.GetPrinterTypeInfoById(PartsFixture.M610).TapeColors.Single().Name);
+    }
+
 }
