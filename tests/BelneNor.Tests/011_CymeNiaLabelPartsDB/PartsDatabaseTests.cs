@@ -116,4 +116,20 @@ public class PartsDatabaseTests
         Assert.Equal("Light Blue", reloaded.GetPrinterTypeInfoById(PartsFixture.M610).TapeColors.Single().Name);
     }
 
+    [Fact]
+    public void AYNumberLookedUpAgainAfterAReloadOrAReplacedPartGivesThePartNowHeld()
+    {
+        PartsDatabase database = PartsFixture.Load();
+        database.GetLabelPartByYNumber("100002");
+        database.GetLabelPartById(PartsFixture.Tape);
+        database.Load();
+        Assert.Same(database.Parts[0], database.GetLabelPartByYNumber("100002"));
+        Assert.Same(database.Parts[0], database.GetLabelPartById(PartsFixture.Tape));
+
+        LabelPartInfo replacement = database.Parts[0].Clone();
+        database.Parts.RemoveAt(0);
+        database.Parts.Add(replacement);
+        Assert.Same(replacement, database.GetLabelPartByYNumber("100002"));
+        Assert.Same(replacement, database.GetLabelPartById(PartsFixture.Tape));
+    }
 }
