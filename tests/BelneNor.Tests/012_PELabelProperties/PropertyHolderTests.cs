@@ -143,4 +143,19 @@ public class PropertyHolderTests
 
         Assert.Equal(BaselineAlignment.Baseline, text.Value.Paragraphs[0].Runs[0].Font.BaselineAlignment);
     }
+
+    [Fact]
+    public void BarcodeHolder_AHeightEditReachesBarcodesWhoseDifferingValuesItKeeps()
+    {
+        var a = new BarcodeEntity { Value = "123" };
+        var b = new BarcodeEntity { Value = "456" };
+        var holder = new BarcodePropertyHolder();
+        holder.LoadFromEntities(new EntityBase[] { a, b });
+
+        holder.Height = 0.5;
+        holder.ApplyChangesToEntities();
+
+        Assert.Equal((0.5, 0.5), (a.Height, b.Height));
+        Assert.Equal(("123", "456"), (a.Value, b.Value));
+    }
 }
