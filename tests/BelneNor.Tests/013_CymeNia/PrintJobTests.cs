@@ -98,6 +98,21 @@ public class PrintJobTests
     }
 
     [Fact]
+    public void A_page_of_two_labels_has_something_to_print_when_only_its_first_label_does()
+    {
+        Region design = RenderTestServices.NewRegion();
+        design.PageProperties.HorizontalQty = 2;
+        design.AddLabelEntity(MakeCoreEntities.CreateRectangle(design, new RectangleF(0.1f, 0.1f, 0.3f, 0.2f)), 0);
+        EntityBase unprinted = MakeCoreEntities.CreateRectangle(design, new RectangleF(0.1f, 0.1f, 0.3f, 0.2f));
+        unprinted.CanPrint = false;
+        design.AddLabelEntity(unprinted, 1);
+
+        var page = new DirectPageContent(new PrintOptions(), design, null) { LabelSet = new List<int> { 0, 1 } };
+
+        Assert.True(page.ContainsPrintEntities());
+    }
+
+    [Fact]
     public async Task A_design_printed_to_a_printer_found_on_the_wifi_network_reaches_the_stand_in_printer()
     {
         using var scope = new StandInPrinterScope(register: RenderTestServices.Register);
