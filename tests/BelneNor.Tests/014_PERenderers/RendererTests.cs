@@ -39,4 +39,24 @@ public class RendererTests
         Assert.False(RenderTestServices.InkBounds(bitmap, barcodeBounds).IsEmpty);
         Assert.Equal(0, RenderTestServices.InkOutside(bitmap, textBounds, frameBounds, barcodeBounds));
     }
+
+    [Fact]
+    public void AutoFit_ShrinkingTextKeepsTheRunsInProportion()
+    {
+        Region region = RenderTestServices.NewRegion();
+        RichTextEntity text = MakeCoreEntities.CreateRichText(region, new PointF(0.25f, 0.2f), "BIG");
+        RichTextRun big = text.Value.Paragraphs[0].Runs[0];
+        big.Font.Size = 24;
+        RichTextRun small = big.Clone();
+        small.Text = " small";
+        small.Font.Size = 12;
+        text.Value.Paragraphs[0].Runs.Add(small);
+        var renderer = (ITextRenderer)RendererFactory.GetRenderer(text.TypeId);
+        SizeF size = renderer.CalculateBounds(text).Size;
+
+        renderer.AutoFitTextToBounds(text, new SizeF(size.Width / 2, size.Height / 2));
+
+        Assert.True(big.Font.Size < 24);
+        Assert.Equal(2.0, big.Font.Size / small.Font.Size, 3);
+    }
 }
