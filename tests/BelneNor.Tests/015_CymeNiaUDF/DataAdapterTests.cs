@@ -60,6 +60,15 @@ public class DataAdapterTests
     }
 
     [Fact]
+    public void Counter_ShortValuesInABaseWithoutZeroStayInItsSymbols()
+    {
+        SerializedCounterDataAdapter adapter = MakeCounters(
+            new SerializedCounter { StartValue = "AB", EndValue = "Y", BaseSequenceType = BaseSequenceType.Alphabetic, Priority = 1 });
+
+        Assert.Equal(new[] { "AB", "AA", "Z", "Y", "AB" }, NextValues(adapter, 5));
+    }
+
+    [Fact]
     public void CounterHelper_RestoresTheCurrentValuesAfterAReset()
     {
         SerializedCounterDataAdapter adapter = MakeCounters(new SerializedCounter { StartValue = "1", EndValue = "9", Priority = 1 });
