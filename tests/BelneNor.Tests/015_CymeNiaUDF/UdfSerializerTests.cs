@@ -223,4 +223,37 @@ public class UdfSerializerTests
         Assert.Equal("M21-750", header["Part"]);
         Assert.Equal(4, read.FirstSide.LabelContents.Find(0).LabelEntities.Count);
     }
+
+    [Fact]
+    public void ImageOfASchema49File_KeepsItsInlinePicture()
+    {
+        ImageEntity image = BuildSample().Image;
+        byte[] picture = UdfTestServices.MakeImage(200, 100, 7);
+        var current = new MemoryStream();
+        image.Serialize(new UdfBinaryWriter(current), new UdfSerializationContext { UdfSchemaVersion = Design.UdfSchemaVersion });
+        // Schema 49 ends the image with the picture's bytes where a newer file has the hash and
+        // the binding fields.
+        var newTail = new MemoryStream();
+        var tail = new UdfBinaryWriter(newTail);
+        tail.Write(image.GetHashes().Single());
+        tail.Write(image.DataSchemeId);
+        tail.Write(image.DataColumn);
+        tail.Write(image.DataRow);
+        tail.Write(image.ColumnFormatIndex);
+        tail.Write(image.IsUnique);
+        var old = new MemoryStream();
+        old.Write(current.ToArray(), 0, (int)(current.Length - newTail.Length));
+        new UdfBinaryWriter(old).Write(new MemoryStream(picture));
+        old.Position = 0;
+
+        Region region = MakeCoreEntities.CreateNewRegion();
+        region.OwnerDesign = new Design();
+        var read = new ImageEntity { ParentRegion = region };
+        read.Initialize();
+        read.Deserialize(new UdfBinaryReader(old), new UdfSerializationContext { UdfSchemaVersion = 49 });
+
+        Assert.False(read.IsEmpty);
+        Assert.Equal(picture, read.GetBitmapImage(false, null, null).ImageAsPng);
+    }
+
 }
