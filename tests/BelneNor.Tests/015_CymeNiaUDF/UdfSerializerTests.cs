@@ -256,4 +256,15 @@ public class UdfSerializerTests
         Assert.Equal(picture, read.GetBitmapImage(false, null, null).ImageAsPng);
     }
 
+    [Fact]
+    public void CopyOfAnImageAtItsOriginalSize_KeepsThatSize()
+    {
+        // 200 x 100 pixels at 100 dpi.
+        ImageEntity image = BuildSample().Image;
+        image.SizeType = SizingType.KeepOriginalSize;
+
+        var copy = (ImageEntity)image.Clone();
+
+        Assert.Equal((2.0, 1.0), (copy.Width, copy.Height));
+    }
 }
