@@ -143,4 +143,22 @@ public class RegionTests
         Assert.Equal(ZoneId, zoneCopy.ZoneId);
         Assert.Equal(string.Empty, ((RichTextEntity)Assert.Single(zoneCopy.LabelEntities)).Value.Text);
     }
+
+    [Fact]
+    public void TemplateItemsAddedToANewLabel_ComeWithTheZonesOfLabel0()
+    {
+        Region region = NewRegion();
+        AddZone(region, 0, 2);
+        AddLine(region, 0, 0, "text");
+        Region template = MakeCoreEntities.CreateNewRegion();
+        template.OwnerDesign = region.OwnerDesign;
+        region.OwnerDesign.TemplateRegions.Add(template);
+        template.AddLabelEntity(MakeCoreEntities.CreateLine(template, new PointF(0, 0), new PointF(1, 1)), 0);
+
+        region.OwnerDesign.AddTemplateItemsToNewLabels(1, 1, false);
+
+        LabelContent label1 = region.LabelContents.Find(1);
+        Assert.Equal(ZoneId, label1.LabelEntities.OfType<ZoneContainerEntity>().Single().ZoneId);
+        Assert.Single(label1.LabelEntities.OfType<LineEntity>());
+    }
 }
