@@ -132,6 +132,36 @@ public class PipemarkerStandardsTests
         Assert.True(arrow.Position.X >= bands[2].Position.X + 1 && arrow.Position.X + arrow.Width <= 12);
     }
 
+    [Fact]
+    public void UkMarker_ShowsASecondLegendLineGivenWithoutAFirst()
+    {
+        Region region = NewRegion(2, 12);
+        var builder = new PipemarkerBuilderUKLengthwiseStandard
+        {
+            Region = region,
+            SecondLegendLine = "CHILLED WATER",
+            TapeColor = Color.FromArgb(255, 0, 122, 61),
+            RibbonColor = Color.FromArgb(255, 255, 255, 255),
+            ImagePathCollection = new List<string>(),
+            PipemarkerNamingConvention = PipemarkerEntitiesNames.DeserializePipemarkerEntitiesNames(),
+            PipemarkerWidth = 2,
+            PipemarkerHeight = 2,
+            PipemarkerLength = 12,
+            PipemarkerMaximumLength = 24,
+            TextHeight = 0.7,
+            ImageHeight = 1.5,
+            LeftImageMargin = 0.25,
+            ArrowDirection = global::Pipemarkers.ArrowDirection.Right,
+            IncludeRightArrow = true,
+        };
+
+        builder.Build();
+
+        var legend = Entities(region).OfType<RichTextEntity>().Single(e => e.Name == builder.PipemarkerNamingConvention.SecondLegendLine);
+        Assert.Equal("CHILLED WATER", legend.Value.Text);
+        Assert.Equal(builder.RibbonColor, legend.ForeColor);
+    }
+
 #pragma warning disable CS0612 // the Australian builder is marked obsolete and is the one there is
     [Fact]
     public void AustralianMarker_TakesItsSizeFromThePipeDiameterAndItsColoursFromTheContent()
