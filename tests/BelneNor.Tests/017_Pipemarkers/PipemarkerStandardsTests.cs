@@ -162,6 +162,38 @@ public class PipemarkerStandardsTests
         Assert.Equal(builder.RibbonColor, legend.ForeColor);
     }
 
+    [Fact]
+    public void Rollform_RepeatsBothTheSecondLegendAndTheSupplementalLineInEveryFrame()
+    {
+        var builder = new global::Pipemarkers.ClpRollform.PipemarkerBuilderUsRollform
+        {
+            FirstLegendLine = "STEAM",
+            SecondLegendLine = "TO BOILER",
+            SupplementalDataLine = "LINE 7",
+            TapeColor = Color.FromArgb(255, 255, 210, 0),
+            RibbonColor = Color.FromArgb(255, 0, 0, 0),
+            ImagePathCollection = new List<string>(),
+            PipemarkerNamingConvention = global::Pipemarkers.ClpRollform.PipemarkerEntitiesNames.DeserializePipemarkerEntitiesNames(),
+            PipemarkerWidth = 4,
+            PipemarkerLength = 30,
+            SymbolClpRollformLength = 30,
+            TextHeight = 1.1,
+        };
+        Region region = NewRegion(4, 30);
+
+        builder.Build(region);
+
+        RichTextEntity[] Copies(string text) => Entities(region).OfType<RichTextEntity>().Where(e => e.Value.Text == text).ToArray();
+        RichTextEntity[] second = Copies("TO BOILER"), supplemental = Copies("LINE 7");
+        // Two frames, each with an upright and a turned copy; the supplemental line stands right
+        // under the second line, and above it once turned.
+        Assert.Equal(2, Copies("STEAM").Length);
+        Assert.Equal(2, second.Length);
+        Assert.Equal(2, supplemental.Length);
+        Assert.Equal(second[0].Position.Y + second[0].Height, supplemental[0].Position.Y, 3);
+        Assert.Equal(supplemental[1].Position.Y + supplemental[1].Height, second[1].Position.Y, 3);
+    }
+
 #pragma warning disable CS0612 // the Australian builder is marked obsolete and is the one there is
     [Fact]
     public void AustralianMarker_TakesItsSizeFromThePipeDiameterAndItsColoursFromTheContent()
