@@ -115,4 +115,39 @@ public class UsPipemarkerTests
         EntityBase arrow = entities.Single(e => e.Name == builder.PipemarkerNamingConvention.SingleRightRightSideArrow);
         Assert.True(arrow.Position.X > pressure.Position.X + pressure.Width && arrow.Position.X + arrow.Width <= 24);
     }
+
+    [Fact]
+    public void AmmoniaMarker_WithArrowsAtBothEndsShowsTheAbbreviationsOnceAndALeftArrowOnTheLeft()
+    {
+        var builder = new global::Pipemarkers.UsPipemarker.AmmoniaStandard.PipemarkerAmmoniaBuilder
+        {
+            State = global::Pipemarkers.UsPipemarker.AmmoniaStandard.PhysicalStates.Liquid,
+            PressureLevel = global::Pipemarkers.UsPipemarker.AmmoniaStandard.PressureLevels.High,
+            Abbreviations = "HTD",
+            SizeGroup = "2-7",
+            IsInchesMeasure = true,
+            ImagePathCollection = new List<string>(),
+            PipemarkerNamingConvention = PipemarkerEntitiesNames.DeserializePipemarkerEntitiesNames(),
+            PipemarkerWidth = 2.25,
+            PipemarkerHeight = 2.25,
+            PipemarkerLength = 24,
+            TextHeight = 1.25,
+            ImageHeight = 1.5,
+            LeftImageMargin = 0.25,
+            ArrowDirection = ArrowDirection.Right,
+            IncludeLeftArrow = true,
+            IncludeRightArrow = true,
+        };
+        Region region = MakeCoreEntities.CreateNewRegion();
+        MakeCoreEntities.SetupDefaultRegion(2.25, 24, region);
+
+        builder.Build(region);
+
+        var entities = region.LabelEntities.GetAllEntities().ToList();
+        Assert.Single(entities.OfType<RichTextEntity>(), e => e.Name == "abbreviations");
+        EntityBase right = entities.Single(e => e.Name == builder.PipemarkerNamingConvention.SingleRightRightSideArrow);
+        EntityBase left = entities.OfType<PolyPolyLineEntity>().Single(e => e != right);
+        Assert.Equal(180, left.Rotation);
+        Assert.True(left.Position.X + left.Width < right.Position.X);
+    }
 }
