@@ -53,4 +53,15 @@ public class BlePiclStateTests
         Assert.False(state.IsPropertyTrue(BlePiclState.PropertyKey.SubstrateIsBlackStriped));
         Assert.False(state.IsPropertyTrue(BlePiclState.PropertyKey.CutError));
     }
+
+    [Fact]
+    public void An_analytics_size_is_returned_and_the_values_after_it_are_still_taken()
+    {
+        var state = new BlePiclState();
+
+        Assert.Equal(512, state.AddOrUpdatePiclValues(Responses("009A=512 000C=50 000D=9 000E=0 0013=False")));
+
+        Assert.Equal(50, state.IntegerValueOf(BlePiclState.PropertyKey.SubstratePrintableWidth));
+        Assert.Equal("M21-500-403", state.IdentifiedPart.PartNames?.FirstOrDefault()?.PartName);
+    }
 }
