@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using PE.MonitoringEngine;
 using PE.MonitoringEngine.Droid;
 using Xunit;
@@ -40,6 +42,35 @@ public class PacketHeaderTests
         Assert.Equal(12, client.ParseHeader(PiclHeader(PacketIdentiferGUID.JSONFileTransferGUID, 12)));
         Assert.True(client.IsFileUploadPacket);
         Assert.Throws<Exception>(() => client.ParseHeader(PiclHeader(new byte[16], 500)));
+    }
+
+    [Fact]
+    public async Task A_json_packet_whose_header_comes_in_two_pieces_is_read_whole()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var packet = PiclHeader(PacketIdentiferGUID.JSONIdentifierGUID, 160).Concat(Enumerable.Repeat((byte)'x', 160)).ToArray();
+        var printer = Task.Run(async () =>
+        {
+            using var peer = await listener.AcceptTcpClientAsync();
+            var stream = peer.GetStream();
+            stream.Write(packet, 0, 8);
+            await Task.Delay(300);
+            stream.Write(packet, 8, packet.Length - 8);
+            stream.Read(new byte[1], 0, 1);
+        });
+        var client = new DroidTcpConnectionClient(new TcpConnectionContext("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port), isPiclEnabled: true);
+        try
+        {
+            client.Connect();
+            Assert.Equal(packet, client.Read());
+        }
+        finally
+        {
+            client.Disconnect();
+            listener.Stop();
+        }
+        await printer;
     }
 
     [Theory]
