@@ -68,6 +68,26 @@ public class PrinterServicesTests
         Assert.Equal(SessionState.FullyConnected, scope.Service.ServiceState);
     }
 
+    /// <summary>A stream that gives at most four bytes a read, as a file or network stream may.</summary>
+    sealed class FourBytesAReadStream(byte[] data) : MemoryStream(data)
+    {
+        public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 4));
+    }
+
+    [Fact]
+    public async Task Print_data_read_from_a_stream_in_pieces_reaches_the_printer_whole()
+    {
+        using var scope = new StandInPrinterScope(statusPort: 0);
+        var info = new WifiPrinterInformation { Name = "M611-StandIn", DriverName = "M611", IsPiclEnabled = true, PiclConnectionContext = new TcpConnectionContext("127.0.0.1", scope.Printer.Port) };
+        var printData = Encoding.ASCII.GetBytes("a label of some length");
+
+        var result = await DI.Container.GetInstance<IPrinterFactory>().CreatePrinter(info).PrintToPrinter(new FourBytesAReadStream(printData), "Doc", "", 1);
+
+        Assert.True(result.ReturnCode, result.Exception?.ToString());
+        Assert.True(scope.Printer.WaitForJobs(1, TimeSpan.FromSeconds(10)));
+        Assert.Equal(printData, scope.Printer.Jobs[0].Data);
+    }
+
     [Theory]
     [InlineData("i7500-01", "i7500", 9102, true)]
     [InlineData("BMP51-01", "BMP51(53)", 9101, false)]
