@@ -105,20 +105,7 @@ namespace CymeNia.UDF
                                 continue;
                             }
 
-                            if (!fill.StartsWith("#") || fill.Length == 4)
-                            {
-                                fillColorToUse = ColorTranslator.FromHtml(fill);
-                                continue;
-                            }
-
-                            string input = fill;
-                            string text = input.Substring(1, 2);
-                            string s = input.Substring(3, 2);
-                            string s2 = input.Substring(5, 2);
-                            byte red = byte.Parse(text, System.Globalization.NumberStyles.HexNumber);
-                            byte green = byte.Parse(s, System.Globalization.NumberStyles.HexNumber);
-                            byte blue = byte.Parse(s2, System.Globalization.NumberStyles.HexNumber);
-                            fillColorToUse = Color.FromArgb(red, green, blue);
+                            fillColorToUse = ParseSvgColor(fill);
                             continue;
                         }
 
@@ -127,19 +114,7 @@ namespace CymeNia.UDF
                             stroke = item2.Value;
                             if (stroke == "none")
                                 continue;
-                            if (!stroke.StartsWith("#") || stroke.Length == 4)
-                            {
-                                strokeColor = ColorTranslator.FromHtml(stroke);
-                                continue;
-                            }
-                            string input = stroke;
-                            string text = input.Substring(1, 2);
-                            string s = input.Substring(3, 2);
-                            string s2 = input.Substring(5, 2);
-                            byte r = byte.Parse(text, System.Globalization.NumberStyles.HexNumber);
-                            byte g = byte.Parse(s, System.Globalization.NumberStyles.HexNumber);
-                            byte b = byte.Parse(s2, System.Globalization.NumberStyles.HexNumber);
-                            strokeColor = Color.FromArgb(r, g, b);
+                            strokeColor = ParseSvgColor(stroke);
                             continue;
                         }
 
@@ -257,20 +232,7 @@ namespace CymeNia.UDF
                                 continue;
                             }
 
-                            if (!fill.StartsWith("#") || fill.Length == 4)
-                            {
-                                fillColorToUse = ColorTranslator.FromHtml(fill);
-                                continue;
-                            }
-
-                            string input = fill;
-                            string text = input.Substring(1, 2);
-                            string s = input.Substring(3, 2);
-                            string s2 = input.Substring(5, 2);
-                            byte r = byte.Parse(text, System.Globalization.NumberStyles.HexNumber);
-                            byte g = byte.Parse(s, System.Globalization.NumberStyles.HexNumber);
-                            byte b = byte.Parse(s2, System.Globalization.NumberStyles.HexNumber);
-                            fillColorToUse = Color.FromArgb(r, g, b);
+                            fillColorToUse = ParseSvgColor(fill);
                             continue;
                         }
 
@@ -279,19 +241,7 @@ namespace CymeNia.UDF
                             stroke = item3.Value;
                             if (stroke == "none")
                                 continue;
-                            if (!stroke.StartsWith("#") || stroke.Length == 4)
-                            {
-                                strokeColor = ColorTranslator.FromHtml(stroke);
-                                continue;
-                            }
-                            string input = stroke;
-                            string text = input.Substring(1, 2);
-                            string s = input.Substring(3, 2);
-                            string s2 = input.Substring(5, 2);
-                            byte r = byte.Parse(text, System.Globalization.NumberStyles.HexNumber);
-                            byte g = byte.Parse(s, System.Globalization.NumberStyles.HexNumber);
-                            byte b = byte.Parse(s2, System.Globalization.NumberStyles.HexNumber);
-                            strokeColor = Color.FromArgb(r, g, b);
+                            strokeColor = ParseSvgColor(stroke);
                             continue;
                         }
 
@@ -616,20 +566,7 @@ namespace CymeNia.UDF
                             continue;
                         }
 
-                        if (!fill.StartsWith("#") || fill.Length == 4)
-                        {
-                            fillColorToUse2 = ColorTranslator.FromHtml(fill);
-                            continue;
-                        }
-
-                        string input = fill;
-                        string text = input.Substring(1, 2);
-                        string s = input.Substring(3, 2);
-                        string s2 = input.Substring(5, 2);
-                        byte r = byte.Parse(text, System.Globalization.NumberStyles.HexNumber);
-                        byte g = byte.Parse(s, System.Globalization.NumberStyles.HexNumber);
-                        byte b = byte.Parse(s2, System.Globalization.NumberStyles.HexNumber);
-                        fillColorToUse2 = Color.FromArgb(r, g, b);
+                        fillColorToUse2 = ParseSvgColor(fill);
                     }
                 }
             }
@@ -700,6 +637,24 @@ namespace CymeNia.UDF
             RectangleF rectangleBack3 = boundingBox;
             InscribeIntoBoundingBox(groupEntity, boundingBox);
             return groupEntity;
+        }
+
+        /// <summary>
+        /// Reads an SVG colour: #rrggbb is parsed here, while short hex (#rgb) and named colours
+        /// go to ColorTranslator.
+        /// </summary>
+        private static Color ParseSvgColor(string input)
+        {
+            if (!input.StartsWith("#") || input.Length == 4)
+                return ColorTranslator.FromHtml(input);
+
+            string text = input.Substring(1, 2);
+            string s = input.Substring(3, 2);
+            string s2 = input.Substring(5, 2);
+            byte r = byte.Parse(text, System.Globalization.NumberStyles.HexNumber);
+            byte g = byte.Parse(s, System.Globalization.NumberStyles.HexNumber);
+            byte b = byte.Parse(s2, System.Globalization.NumberStyles.HexNumber);
+            return Color.FromArgb(r, g, b);
         }
 
         private static void InscribeIntoBoundingBox(GroupEntity groupEntity, RectangleF boundingBox)
