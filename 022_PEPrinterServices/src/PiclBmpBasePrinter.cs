@@ -276,9 +276,7 @@ namespace PE.PrinterServices
                 byte[] printDataBytes = new byte[printerDataStream.Length];
                 
                 printerDataStream.Position = 0;
-                int offset = 0, read;
-                while (offset < printDataBytes.Length && (read = printerDataStream.Read(printDataBytes, offset, printDataBytes.Length - offset)) > 0)
-                    offset += read;
+                printerDataStream.ReadAtLeast(printDataBytes, printDataBytes.Length, throwOnEndOfStream: false);
                 
                 // Initiate the Print Here..
                 retCode = _piclBmpService.SendPrintData(printDataBytes, documentName, substratePart, totalLabelCount, waitForResponse);
