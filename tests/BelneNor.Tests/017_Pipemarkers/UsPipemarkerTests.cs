@@ -74,27 +74,8 @@ public class UsPipemarkerTests
     [Fact]
     public void AmmoniaMarker_ShowsTheStateAndPressureBoxesInTheirColours()
     {
-        var builder = new global::Pipemarkers.UsPipemarker.AmmoniaStandard.PipemarkerAmmoniaBuilder
-        {
-            State = global::Pipemarkers.UsPipemarker.AmmoniaStandard.PhysicalStates.Liquid,
-            PressureLevel = global::Pipemarkers.UsPipemarker.AmmoniaStandard.PressureLevels.High,
-            SizeGroup = "2-7",
-            IsInchesMeasure = true,
-            ImagePathCollection = new List<string>(),
-            PipemarkerNamingConvention = PipemarkerEntitiesNames.DeserializePipemarkerEntitiesNames(),
-            PipemarkerWidth = 2.25,
-            PipemarkerHeight = 2.25,
-            PipemarkerLength = 24,
-            TextHeight = 1.25,
-            ImageHeight = 1.5,
-            LeftImageMargin = 0.25,
-            ArrowDirection = ArrowDirection.Right,
-            IncludeRightArrow = true,
-        };
-        Region region = MakeCoreEntities.CreateNewRegion();
-        MakeCoreEntities.SetupDefaultRegion(2.25, 24, region);
-
-        builder.Build(region);
+        var builder = NewAmmoniaBuilder();
+        Region region = BuildOnA24InchMarker(builder);
 
         var entities = region.LabelEntities.GetAllEntities().SelectMany(e => e is GroupEntity g ? g.EntityList.Prepend(e) : new[] { e }).ToList();
         string Letters(string name) => string.Concat(entities.OfType<RichTextEntity>().Single(e => e.Name == name).Value.Text.Where(char.IsLetter));
@@ -119,29 +100,10 @@ public class UsPipemarkerTests
     [Fact]
     public void AmmoniaMarker_WithArrowsAtBothEndsShowsTheAbbreviationsOnceAndALeftArrowOnTheLeft()
     {
-        var builder = new global::Pipemarkers.UsPipemarker.AmmoniaStandard.PipemarkerAmmoniaBuilder
-        {
-            State = global::Pipemarkers.UsPipemarker.AmmoniaStandard.PhysicalStates.Liquid,
-            PressureLevel = global::Pipemarkers.UsPipemarker.AmmoniaStandard.PressureLevels.High,
-            Abbreviations = "HTD",
-            SizeGroup = "2-7",
-            IsInchesMeasure = true,
-            ImagePathCollection = new List<string>(),
-            PipemarkerNamingConvention = PipemarkerEntitiesNames.DeserializePipemarkerEntitiesNames(),
-            PipemarkerWidth = 2.25,
-            PipemarkerHeight = 2.25,
-            PipemarkerLength = 24,
-            TextHeight = 1.25,
-            ImageHeight = 1.5,
-            LeftImageMargin = 0.25,
-            ArrowDirection = ArrowDirection.Right,
-            IncludeLeftArrow = true,
-            IncludeRightArrow = true,
-        };
-        Region region = MakeCoreEntities.CreateNewRegion();
-        MakeCoreEntities.SetupDefaultRegion(2.25, 24, region);
-
-        builder.Build(region);
+        var builder = NewAmmoniaBuilder();
+        builder.Abbreviations = "HTD";
+        builder.IncludeLeftArrow = true;
+        Region region = BuildOnA24InchMarker(builder);
 
         var entities = region.LabelEntities.GetAllEntities().ToList();
         Assert.Single(entities.OfType<RichTextEntity>(), e => e.Name == "abbreviations");
@@ -149,5 +111,32 @@ public class UsPipemarkerTests
         EntityBase left = entities.OfType<PolyPolyLineEntity>().Single(e => e != right);
         Assert.Equal(180, left.Rotation);
         Assert.True(left.Position.X + left.Width < right.Position.X);
+    }
+
+    /// <summary>An ammonia marker for a high-pressure liquid, its flow arrow at the right end.</summary>
+    private static global::Pipemarkers.UsPipemarker.AmmoniaStandard.PipemarkerAmmoniaBuilder NewAmmoniaBuilder() => new()
+    {
+        State = global::Pipemarkers.UsPipemarker.AmmoniaStandard.PhysicalStates.Liquid,
+        PressureLevel = global::Pipemarkers.UsPipemarker.AmmoniaStandard.PressureLevels.High,
+        SizeGroup = "2-7",
+        IsInchesMeasure = true,
+        ImagePathCollection = new List<string>(),
+        PipemarkerNamingConvention = PipemarkerEntitiesNames.DeserializePipemarkerEntitiesNames(),
+        PipemarkerWidth = 2.25,
+        PipemarkerHeight = 2.25,
+        PipemarkerLength = 24,
+        TextHeight = 1.25,
+        ImageHeight = 1.5,
+        LeftImageMargin = 0.25,
+        ArrowDirection = ArrowDirection.Right,
+        IncludeRightArrow = true,
+    };
+
+    private static Region BuildOnA24InchMarker(global::Pipemarkers.UsPipemarker.AmmoniaStandard.PipemarkerAmmoniaBuilder builder)
+    {
+        Region region = MakeCoreEntities.CreateNewRegion();
+        MakeCoreEntities.SetupDefaultRegion(2.25, 24, region);
+        builder.Build(region);
+        return region;
     }
 }
