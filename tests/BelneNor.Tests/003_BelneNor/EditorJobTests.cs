@@ -5,7 +5,7 @@ using Xunit;
 namespace BelneNor.Tests.App;
 
 /// <summary>
-/// The label editor's jobs (issue 17) as a user does them through the program as it starts (the launcher), on a fresh
+/// The label editor's jobs as a user does them through the program as it starts (the launcher), on a fresh
 /// phone whose user has seen the input types hints (they come up on a timer and would take the taps meant for the
 /// drawer); the labels the editor draws are written to PNG files and looked at.
 /// </summary>

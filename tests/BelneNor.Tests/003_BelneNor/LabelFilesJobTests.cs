@@ -9,7 +9,7 @@ using Xunit;
 namespace BelneNor.Tests.Jobs;
 
 /// <summary>
-/// Issue 18, driven through the program as it starts: label files saved and opened on the phone, in cloud storage, and
+/// Label files, driven through the program as it starts: saved and opened on the phone, in cloud storage, and
 /// imported from a cable-test project. The UDF reading of the saved files shares the one DI container.
 /// </summary>
 [Collection(nameof(DI))]

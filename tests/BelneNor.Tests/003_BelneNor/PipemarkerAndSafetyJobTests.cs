@@ -9,7 +9,7 @@ using Xunit;
 namespace BelneNor.Tests.App;
 
 /// <summary>
-/// Issue 20's jobs through the program as it starts: pipe markers and arrow tape, and safety labels, from the home
+/// Jobs through the program as it starts: pipe markers and arrow tape, and safety labels, from the home
 /// page's apps that the maintenance presets offer.
 /// </summary>
 [Collection("Android host")]

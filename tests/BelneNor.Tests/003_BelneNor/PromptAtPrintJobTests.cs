@@ -10,7 +10,7 @@ using Xunit;
 namespace BelneNor.Tests.Printers;
 
 /// <summary>
-/// Issue 28: a label file that says IsPromptAtPrint, handed to the app by another app, asks for its prompted values and
+/// A label file that says IsPromptAtPrint, handed to the app by another app, asks for its prompted values and
 /// prints them to the stand-in printer.
 /// </summary>
 [Collection("Android host")]

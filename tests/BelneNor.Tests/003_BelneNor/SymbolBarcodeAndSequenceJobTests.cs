@@ -7,7 +7,7 @@ using static BelneNor.Tests.App.EditorJobTests;
 namespace BelneNor.Tests.App;
 
 /// <summary>
-/// The editor's symbol, two-dimensional barcode and alphanumeric sequence jobs (issue 26) through the program as it
+/// The editor's symbol, two-dimensional barcode and alphanumeric sequence jobs through the program as it
 /// starts, on a fresh phone whose user has seen the input types hints.
 /// </summary>
 [Collection("Android host")]
@@ -65,7 +65,7 @@ public class SymbolBarcodeAndSequenceJobTests
     }
 
     /// <summary>
-    /// The barcode types the library did not draw (issue 32): a GS1 DataBar and a MicroPDF417 from the add menu, a
+    /// The barcode types the library did not draw: a GS1 DataBar and a MicroPDF417 from the add menu, a
     /// Code 11 from the drawer's symbology picker; the add menu's list still opens once GS1-128 is its default.
     /// </summary>
     [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 namespace BelneNor.Tests.App;
 
 /// <summary>
-/// Issue 21's jobs through the program as it starts: voice labels (speech heard by the Android host, the label data
+/// Voice and scanning jobs through the program as it starts: voice labels (speech heard by the Android host, the label data
 /// from the voice label service's stand-in), the RFID reader's barcode trigger in the text input, and camera scanning.
 /// </summary>
 [Collection("Android host")]
