@@ -210,9 +210,9 @@ namespace BelneNor.Pages
                     {
                         ProxyLogger.Instance.Error(GetType(), ex, $"Error when tapping to close the template.");
                     });
-                var c = new CloseTemplateView(vm);
+                var closeTemplateView = new CloseTemplateView(vm);
 
-                await Common.CustomNavigation.OpenPopup(c, new Microsoft.Maui.Thickness(25, 100, 25, 50));
+                await Common.CustomNavigation.OpenPopup(closeTemplateView, new Microsoft.Maui.Thickness(25, 100, 25, 50));
             }
             else if (_fileSaveNeeded && !IsReadOnly && !LabelDesignFile.Instance.IsTemplate)
             {
@@ -645,7 +645,7 @@ namespace BelneNor.Pages
                     // We really don't have to worry about the X and Y position because GetDefaultBoundsForNewShape() calls
                     // RectangleExtensions.DeflateEntityBounds() at the end of the function.
                     bounds = new RectangleF(
-                        x: nonFrameEntities != 0 ? (float)printableZone.BoundsRectInInches.Width : 0,
+                        x: nonFrameEntities != 0 ? printableZone.BoundsRectInInches.Width : 0,
                         y: printableZone.BoundsRectInInches.Y,
                         width: printableZone.BoundsRectInInches.Height,
                         height: printableZone.BoundsRectInInches.Height);
