@@ -64,8 +64,8 @@ namespace BelneNor.Pages
 
             if (MainLayout.Children.OfType<FirstTimeElmLiteInsertDrawerView>().Any())
             {
-                var s = MainLayout.Children.FirstOrDefault(s => s.GetType() == typeof(FirstTimeElmLiteInsertDrawerView));
-                MainLayout.Children.Remove(s);
+                var insertDrawerView = MainLayout.Children.FirstOrDefault(s => s.GetType() == typeof(FirstTimeElmLiteInsertDrawerView));
+                MainLayout.Children.Remove(insertDrawerView);
             }
 
             foreach (var boxView in _firstTimeBubbleScrims)
@@ -675,7 +675,7 @@ namespace BelneNor.Pages
             }
         }
 
-        private void TextInputViewPropertyChanged(object s, PropertyChangedEventArgs e)
+        private void TextInputViewPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(TextInputPreviewAreaView.TextValue))
             {
