@@ -343,7 +343,7 @@ namespace BelneNor.Pages
             });
         }
 
-        private void OnLabelPreviewSelected(object o, PreviewLabelView labelPreviewView)
+        private void OnLabelPreviewSelected(object sender, PreviewLabelView labelPreviewView)
 		{
 			if (RibbonFooter is null)
 			{
