@@ -404,7 +404,7 @@ namespace BelneNor.Pages
             HideBottomDrawer();
         }
 
-        private async Task OnBeginEditingAfterFlagSetup(FlagSetupView a, DefaultSettingsCableFlagModel flagModel, bool doClearUndoHistory)
+        private async Task OnBeginEditingAfterFlagSetup(FlagSetupView flagSetupView, DefaultSettingsCableFlagModel flagModel, bool doClearUndoHistory)
         {
             // For flags, a breaking change when undo history is to be cleared rebuilds the label
             // without asking, because there is no prior work to protect. Otherwise the user is
