@@ -397,7 +397,7 @@ namespace BelneNor.Pages
 
             try
             {
-                double left2 = 0, top2 = 0;
+                double shapeLeft = 0, shapeTop = 0;
                 // This is the same parent walk as DrawRulers, but it starts at the shape. It also
                 // scales the shape's own X and Y inside a scaled ancestor.
                 VisualElement el = shape;
@@ -406,17 +406,17 @@ namespace BelneNor.Pages
                     double scale = el.Scale;
                     if (scale == 1)
                     {
-                        left2 += el.X + el.TranslationX;
-                        top2 += el.Y + el.TranslationY;
+                        shapeLeft += el.X + el.TranslationX;
+                        shapeTop += el.Y + el.TranslationY;
                     }
                     else
                     {
-                        left2 += el.X - (el.Bounds.Center.X - el.X) * (scale - 1) + el.TranslationX;
-                        top2 += el.Y - (el.Bounds.Center.Y - el.Y) * (scale - 1) + el.TranslationY;
-                        left2 += shape.X * (scale - 1);
-                        top2 += shape.Y * (scale - 1);
-                        left2 += EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabelSurface.LabelOffsetLeft * (scale - 1);
-                        top2 += EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabelSurface.LabelOffsetTop * (scale - 1);
+                        shapeLeft += el.X - (el.Bounds.Center.X - el.X) * (scale - 1) + el.TranslationX;
+                        shapeTop += el.Y - (el.Bounds.Center.Y - el.Y) * (scale - 1) + el.TranslationY;
+                        shapeLeft += shape.X * (scale - 1);
+                        shapeTop += shape.Y * (scale - 1);
+                        shapeLeft += EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabelSurface.LabelOffsetLeft * (scale - 1);
+                        shapeTop += EditorControlInstance.EditorSurfaceInstance.CurrentSelectedLabelSurface.LabelOffsetTop * (scale - 1);
                     }
                     el = el.Parent as VisualElement;
                 }
@@ -427,13 +427,13 @@ namespace BelneNor.Pages
                 // right edge of 140.
                 if (EditorControlInstance.ZoomFactor == 1)
                 {
-                    right = left2 + shape.Width;
-                    bottom = top2 + shape.Height;
+                    right = shapeLeft + shape.Width;
+                    bottom = shapeTop + shape.Height;
                 }
                 else
                 {
-                    right = left2 + shape.Width * EditorControlInstance.ZoomFactor;
-                    bottom = top2 + shape.Height * EditorControlInstance.ZoomFactor;
+                    right = shapeLeft + shape.Width * EditorControlInstance.ZoomFactor;
+                    bottom = shapeTop + shape.Height * EditorControlInstance.ZoomFactor;
                 }
 
                 // The layout changes are posted to the main thread. The ruler and layout bounds
@@ -446,7 +446,7 @@ namespace BelneNor.Pages
                     // Each guide is 2 units thick. The vertical guides run from the bottom of the
                     // top ruler to the bottom of the layout.
                     AbsoluteLayout.SetLayoutBounds(ShapeGuideLeft, 
-                        new Microsoft.Maui.Graphics.Rect(left2, RulerTop.Bounds.Bottom, 2, MainLayout.Height - RulerTop.Bounds.Bottom));
+                        new Microsoft.Maui.Graphics.Rect(shapeLeft, RulerTop.Bounds.Bottom, 2, MainLayout.Height - RulerTop.Bounds.Bottom));
                     AbsoluteLayout.SetLayoutFlags(ShapeGuideRight, AbsoluteLayoutFlags.None);
                     AbsoluteLayout.SetLayoutBounds(ShapeGuideRight, 
                         new Microsoft.Maui.Graphics.Rect(right, RulerTop.Bounds.Bottom, 2, MainLayout.Height - RulerTop.Bounds.Bottom));
@@ -454,7 +454,7 @@ namespace BelneNor.Pages
                     // The horizontal guides run from the right edge of the side ruler to the right
                     // edge of the layout.
                     AbsoluteLayout.SetLayoutBounds(ShapeGuideTop, 
-                        new Microsoft.Maui.Graphics.Rect(RulerSide.Bounds.Right, top2, MainLayout.Width - RulerSide.Bounds.Right, 2));
+                        new Microsoft.Maui.Graphics.Rect(RulerSide.Bounds.Right, shapeTop, MainLayout.Width - RulerSide.Bounds.Right, 2));
                     AbsoluteLayout.SetLayoutFlags(ShapeGuideBottom, AbsoluteLayoutFlags.None);
                     AbsoluteLayout.SetLayoutBounds(ShapeGuideBottom, 
                         new Microsoft.Maui.Graphics.Rect(RulerSide.Bounds.Right, bottom, MainLayout.Width - RulerSide.Bounds.Right, 2));
