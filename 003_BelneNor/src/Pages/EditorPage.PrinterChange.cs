@@ -81,7 +81,7 @@ namespace BelneNor.Pages
                             return ShowCreateNewLabelPopUp("CreateNewLabel_SupplyDetected_Title".Localize(), "CreateNewLabel_SupplyChanged_Message".Localize(), newAppDefaultSettings,
                                 EditorControlInstance.EditorSurfaceInstance.Frame,
                                     EditorControlInstance.EditorSurfaceInstance.FrameWidth, EditorControlInstance.EditorSurfaceInstance.IsFramePrint, EditorControlInstance.EditorSurfaceInstance.IsFrameCut);
-                        })).SafeFireAndForget(); //#1063743: Do not await this method so the user can continue editing the layout
+                        })).SafeFireAndForget(); // Do not await this method so the user can continue editing the layout
 
                     return;
                     }
