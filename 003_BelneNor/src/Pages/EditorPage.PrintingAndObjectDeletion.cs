@@ -178,11 +178,11 @@ public partial class EditorPage
         PrintOptionsPage printOptions =
             new(viewModel, _printerStatusView.ViewModel, _printerStatusView);
         await CustomNavigation.PushAsync(printOptions);
-        // The flag is false for app type 0. For BWS data comm port ID designs it is true only
+        // The flag is false for cable flags. For BWS data comm port ID designs it is true only
         // while patch panel wire marker labels are shown.
         printOptions.ShowPrintPreview(designClone,
             EditorControlInstance.EditorSurfaceInstance.PartInfo,
-            (int)CurrentAppType != 0 &&
+            CurrentAppType != AppType.CableFlag &&
             (!LabelDesignFile.Instance.IsBwsDataCommPortIdApp || _isShowingPatchPanelWiremarkLabels));
 
         if (AppSettings.SelectedPrinterInformation != null)
