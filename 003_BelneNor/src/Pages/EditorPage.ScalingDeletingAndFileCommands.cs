@@ -260,7 +260,7 @@ namespace BelneNor.Pages
         private void PositionTabletLabelSetupView()
         {
             // Only the first setup view found in MainLayout is positioned.
-            LabelSetupViewBase labelSetupViewInChildren = ((AbsoluteLayout)MainLayout).Children.OfType<LabelSetupViewBase>().FirstOrDefault();
+            LabelSetupViewBase labelSetupViewInChildren = MainLayout.Children.OfType<LabelSetupViewBase>().FirstOrDefault();
 
             if (labelSetupViewInChildren != null)
             {
@@ -290,11 +290,11 @@ namespace BelneNor.Pages
             }
             else
             {
-                var labelSetupView = ((AbsoluteLayout)MainLayout).Children.OfType<LabelSetupViewBase>().FirstOrDefault();
+                var labelSetupView = MainLayout.Children.OfType<LabelSetupViewBase>().FirstOrDefault();
 
                 if (labelSetupView != null)
                 {
-                    ((AbsoluteLayout)MainLayout).Children.Remove(labelSetupView);
+                    MainLayout.Children.Remove(labelSetupView);
                     FullPageDarkScrim.IsVisible = false;
                 }
             }
