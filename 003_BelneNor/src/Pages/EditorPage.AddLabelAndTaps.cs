@@ -444,7 +444,7 @@ namespace BelneNor.Pages
 							// we turn on "copy to all labels" for newly added text or barcodes if "Add to All labels" is turned on in template editing mode
 							if (_copyNewObjectsToAllLabels && IsTemplate && 
 									(IsEmptyText(arg.LabelEntity) || 
-											(arg.LabelEntity is BarcodeEntity barcodeEntity && ((EntityBase)barcodeEntity).IsTemplateEntityWithDefaultValue())))
+											(arg.LabelEntity is BarcodeEntity barcodeEntity && barcodeEntity.IsTemplateEntityWithDefaultValue())))
 							{
 								arg.LabelEntity.TurnOnObjectCopyToAllLabels(EditorControlInstance.EditorSurfaceInstance);
 							}
