@@ -657,7 +657,7 @@ public partial class EditorPage : BaseContentPage
         // The shift is applied to Position as a delta between the rotated bounds, because Position
         // and the rotated bounds need not coincide. Example: bounds at X 0.2 moved to zone left
         // 0.5 add 0.3 in to Position.X.
-        entity.Position = new PointF((float)(entity.Position.X + finalBounds.Left - entityBoundsInInches.Left), (float)(entity.Position.Y + finalBounds.Top - entityBoundsInInches.Top));
+        entity.Position = new PointF(entity.Position.X + finalBounds.Left - entityBoundsInInches.Left, entity.Position.Y + finalBounds.Top - entityBoundsInInches.Top);
 
         editorSurfaceInstance.PushUndoItem(new MoveSelectionHistoryItem(new MovedEntity(entity, initialPoint, entity.Position)));
 
