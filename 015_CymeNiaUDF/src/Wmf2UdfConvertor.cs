@@ -72,7 +72,7 @@ namespace CymeNia.UDF
             foreach (XElement item in descendants)
             {
                 XName itemName = item.Name;
-                string str = itemName.ToString();
+                string expandedName = itemName.ToString();
                 string localName = itemName.LocalName;
                 if (localName == "polyline")
                 {
@@ -88,17 +88,17 @@ namespace CymeNia.UDF
                     Color fillColorToUse = Color.FromArgb(255, 0, 0, 0);
                     Color strokeColor = Color.FromArgb(255, 0, 0, 0);
                     IEnumerable<XAttribute> attributes = item.Attributes().Select(r => r);
-                    foreach (XAttribute item2 in attributes)
+                    foreach (XAttribute attribute in attributes)
                     {
-                        if (item2.Name == "fill-rule")
+                        if (attribute.Name == "fill-rule")
                         {
-                            fillRule = item2.Value;
+                            fillRule = attribute.Value;
                             continue;
                         }
 
-                        if (item2.Name == "fill")
+                        if (attribute.Name == "fill")
                         {
-                            fill = item2.Value;
+                            fill = attribute.Value;
                             if (fill == "none")
                             {
                                 fillColorToUse = labelColor;
@@ -109,79 +109,79 @@ namespace CymeNia.UDF
                             continue;
                         }
 
-                        if (item2.Name == "stroke")
+                        if (attribute.Name == "stroke")
                         {
-                            stroke = item2.Value;
+                            stroke = attribute.Value;
                             if (stroke == "none")
                                 continue;
                             strokeColor = ParseSvgColor(stroke);
                             continue;
                         }
 
-                        if (item2.Name == "stroke-width")
+                        if (attribute.Name == "stroke-width")
                         {
-                            strokeWidth = item2.Value;
+                            strokeWidth = attribute.Value;
                             thickness = Convert.ToDouble(strokeWidth, System.Globalization.CultureInfo.InvariantCulture);
                             continue;
                         }
 
-                        if (item2.Name == "stroke-linecap")
+                        if (attribute.Name == "stroke-linecap")
                         {
-                            strokeLinecap = item2.Value;
+                            strokeLinecap = attribute.Value;
                             continue;
                         }
 
-                        if (item2.Name == "stroke-miterlimit")
+                        if (attribute.Name == "stroke-miterlimit")
                         {
-                            strokeMiterlimit = item2.Value;
+                            strokeMiterlimit = attribute.Value;
                             continue;
                         }
 
-                        if (item2.Name == "clip-rule")
+                        if (attribute.Name == "clip-rule")
                         {
-                            clipRule = item2.Value;
+                            clipRule = attribute.Value;
                             continue;
                         }
 
-                        if (item2.Name == "points")
+                        if (attribute.Name == "points")
                         {
-                            string text2 = item2.Value.Trim();
-                            string[] array = text2.Split(' ');
+                            string pointsText = attribute.Value.Trim();
+                            string[] pointTexts = pointsText.Split(' ');
                             PolyLine polyLine = null;
-                            for (int i = 0; i < array.Count(); i++)
+                            for (int i = 0; i < pointTexts.Count(); i++)
                             {
-                                string text3 = null;
-                                string text4 = null;
-                                string[] array2 = array[i].Split(',');
+                                string xText = null;
+                                string yText = null;
+                                string[] coordinates = pointTexts[i].Split(',');
                                 int j = 0;
-                                while (j < array2.Count())
+                                while (j < coordinates.Count())
                                 {
                                     switch (j)
                                     {
                                         case 0:
-                                            text3 = array2[j];
+                                            xText = coordinates[j];
                                             break;
                                         case 1:
-                                            text4 = array2[j];
+                                            yText = coordinates[j];
                                             break;
                                     }
                                     j++;
                                 }
-                                if (!(text3 is null) && !(text4 is null))
+                                if (!(xText is null) && !(yText is null))
                                 {
                                     if (polyLine is null)
                                         polyLine = new PolyLine();
-                                    double x = Convert.ToDouble(text3, System.Globalization.CultureInfo.InvariantCulture);
-                                    double num2 = Convert.ToDouble(text4, System.Globalization.CultureInfo.InvariantCulture);
-                                    PointF pointF = new PointF((float)x, (float)num2);
+                                    double x = Convert.ToDouble(xText, System.Globalization.CultureInfo.InvariantCulture);
+                                    double y = Convert.ToDouble(yText, System.Globalization.CultureInfo.InvariantCulture);
+                                    PointF pointF = new PointF((float)x, (float)y);
                                     if (x < xMin)
                                         xMin = x;
                                     if (x > xMax)
                                         xMax = x;
-                                    if (num2 < yMin)
-                                        yMin = num2;
-                                    if (num2 > yMax)
-                                        yMax = num2;
+                                    if (y < yMin)
+                                        yMin = y;
+                                    if (y > yMax)
+                                        yMax = y;
                                     polyLine.Points.Add(pointF);
                                 }
                             }
@@ -215,17 +215,17 @@ namespace CymeNia.UDF
                     Color fillColorToUse = Color.FromArgb(255, 0, 0, 0);
                     Color strokeColor = Color.FromArgb(255, 0, 0, 0);
                     IEnumerable<XAttribute> attributes = item.Attributes().Select(r => r);
-                    foreach (XAttribute item3 in attributes)
+                    foreach (XAttribute attribute in attributes)
                     {
-                        if (item3.Name == "fill-rule")
+                        if (attribute.Name == "fill-rule")
                         {
-                            fillRule = item3.Value;
+                            fillRule = attribute.Value;
                             continue;
                         }
 
-                        if (item3.Name == "fill")
+                        if (attribute.Name == "fill")
                         {
-                            fill = item3.Value;
+                            fill = attribute.Value;
                             if (fill == "none")
                             {
                                 fillColorToUse = labelColor;
@@ -236,79 +236,79 @@ namespace CymeNia.UDF
                             continue;
                         }
 
-                        if (item3.Name == "stroke")
+                        if (attribute.Name == "stroke")
                         {
-                            stroke = item3.Value;
+                            stroke = attribute.Value;
                             if (stroke == "none")
                                 continue;
                             strokeColor = ParseSvgColor(stroke);
                             continue;
                         }
 
-                        if (item3.Name == "stroke-width")
+                        if (attribute.Name == "stroke-width")
                         {
-                            strokeWidth = item3.Value;
+                            strokeWidth = attribute.Value;
                             thickness = Convert.ToDouble(strokeWidth, System.Globalization.CultureInfo.InvariantCulture);
                             continue;
                         }
 
-                        if (item3.Name == "stroke-linecap")
+                        if (attribute.Name == "stroke-linecap")
                         {
-                            strokeLinecap = item3.Value;
+                            strokeLinecap = attribute.Value;
                             continue;
                         }
 
-                        if (item3.Name == "stroke-miterlimit")
+                        if (attribute.Name == "stroke-miterlimit")
                         {
-                            strokeMiterlimit = item3.Value;
+                            strokeMiterlimit = attribute.Value;
                             continue;
                         }
 
-                        if (item3.Name == "clip-rule")
+                        if (attribute.Name == "clip-rule")
                         {
-                            clipRule = item3.Value;
+                            clipRule = attribute.Value;
                             continue;
                         }
 
-                        if (item3.Name == "points")
+                        if (attribute.Name == "points")
                         {
-                            string text2 = item3.Value;
-                            string[] array = text2.Split(' ');
+                            string pointsText = attribute.Value;
+                            string[] pointTexts = pointsText.Split(' ');
                             PolyLine polyLine = null;
-                            for (int i = 0; i < array.Count(); i++)
+                            for (int i = 0; i < pointTexts.Count(); i++)
                             {
-                                string text3 = null;
-                                string text4 = null;
-                                string[] array2 = array[i].Split(',');
+                                string xText = null;
+                                string yText = null;
+                                string[] coordinates = pointTexts[i].Split(',');
                                 int j = 0;
-                                while (j < array2.Count())
+                                while (j < coordinates.Count())
                                 {
                                     switch (j)
                                     {
                                         case 0:
-                                            text3 = array2[j];
+                                            xText = coordinates[j];
                                             break;
                                         case 1:
-                                            text4 = array2[j];
+                                            yText = coordinates[j];
                                             break;
                                     }
                                     j++;
                                 }
-                                if (!(text3 is null) && !(text4 is null))
+                                if (!(xText is null) && !(yText is null))
                                 {
                                     if (polyLine is null)
                                         polyLine = new PolyLine();
-                                    double x = Convert.ToDouble(text3, System.Globalization.CultureInfo.InvariantCulture);
-                                    double num = Convert.ToDouble(text4, System.Globalization.CultureInfo.InvariantCulture);
-                                    PointF pointF = new PointF((float)x, (float)num);
+                                    double x = Convert.ToDouble(xText, System.Globalization.CultureInfo.InvariantCulture);
+                                    double y = Convert.ToDouble(yText, System.Globalization.CultureInfo.InvariantCulture);
+                                    PointF pointF = new PointF((float)x, (float)y);
                                     if (x < xMin)
                                         xMin = x;
                                     if (x > xMax)
                                         xMax = x;
-                                    if (num < yMin)
-                                        yMin = num;
-                                    if (num > yMax)
-                                        yMax = num;
+                                    if (y < yMin)
+                                        yMin = y;
+                                    if (y > yMax)
+                                        yMax = y;
                                     polyLine.Points.Add(pointF);
                                 }
                             }
@@ -332,16 +332,16 @@ namespace CymeNia.UDF
                 if (localName != "path")
                     continue;
 
-                Color fillColorToUse2 = Color.FromArgb(255, 0, 0, 0);
+                Color pathFillColor = Color.FromArgb(255, 0, 0, 0);
                 bool hasNewColor = true;
-                IEnumerable<XAttribute> attributes2 = item.Attributes().Select(r => r);
-                foreach (XAttribute item4 in attributes2)
+                IEnumerable<XAttribute> pathAttributes = item.Attributes().Select(r => r);
+                foreach (XAttribute pathAttribute in pathAttributes)
                 {
                     hasNewColor = true;
-                    if (item4.Name == "d")
+                    if (pathAttribute.Name == "d")
                     {
                         PolyLine polyLine = null;
-                        string value = item4.Value;
+                        string value = pathAttribute.Value;
                         int length = value.Length;
                         int currentIndex = 0;
                         char lastCommand = ' ';
@@ -491,19 +491,19 @@ namespace CymeNia.UDF
                                 case 'm':
                                     if (!(polyLine is null))
                                     {
-                                        polyLine.FillColor = fillColorToUse2;
-                                        polyLine.StrokeColor = fillColorToUse2;
+                                        polyLine.FillColor = pathFillColor;
+                                        polyLine.StrokeColor = pathFillColor;
                                         polyLine.Filled = true;
                                         polyLine.Thickness = 0;
                                         polylines.Add(polyLine);
-                                        fillColors.Add(fillColorToUse2);
-                                        strokeColors.Add(fillColorToUse2);
+                                        fillColors.Add(pathFillColor);
+                                        strokeColors.Add(pathFillColor);
                                         filled.Add(hasNewColor);
                                         hasNewColor = false;
                                         thicknesses.Add(1);
                                     }
                                     polyLine = new PolyLine();
-                                    PointF nextPointF = new PointF((float)lastX, (float)lastY);
+                                    PointF moveToPoint = new PointF((float)lastX, (float)lastY);
                                     if (lastX < xMin)
                                         xMin = lastX;
                                     if (lastX > xMax)
@@ -512,7 +512,7 @@ namespace CymeNia.UDF
                                         yMin = lastY;
                                     if (lastY > yMax)
                                         yMax = lastY;
-                                    polyLine.Points.Add(nextPointF);
+                                    polyLine.Points.Add(moveToPoint);
                                     lastStartX = lastX;
                                     lastStartY = lastY;
                                     break;
@@ -526,7 +526,7 @@ namespace CymeNia.UDF
                                 case 'z':
                                     if (polyLine is null)
                                         polyLine = new PolyLine();
-                                    PointF nextPointF2 = new PointF((float)lastX, (float)lastY);
+                                    PointF lineToPoint = new PointF((float)lastX, (float)lastY);
                                     if (lastX < xMin)
                                         xMin = lastX;
                                     if (lastX > xMax)
@@ -535,7 +535,7 @@ namespace CymeNia.UDF
                                         yMin = lastY;
                                     if (lastY > yMax)
                                         yMax = lastY;
-                                    polyLine.Points.Add(nextPointF2);
+                                    polyLine.Points.Add(lineToPoint);
                                     break;
                                 case ' ':
                                     break;
@@ -543,13 +543,13 @@ namespace CymeNia.UDF
                         }
                         if (!(polyLine is null))
                         {
-                            polyLine.FillColor = fillColorToUse2;
-                            polyLine.StrokeColor = fillColorToUse2;
+                            polyLine.FillColor = pathFillColor;
+                            polyLine.StrokeColor = pathFillColor;
                             polyLine.Filled = true;
                             polyLine.Thickness = 0;
                             polylines.Add(polyLine);
-                            fillColors.Add(fillColorToUse2);
-                            strokeColors.Add(fillColorToUse2);
+                            fillColors.Add(pathFillColor);
+                            strokeColors.Add(pathFillColor);
                             filled.Add(hasNewColor);
                             hasNewColor = false;
                             thicknesses.Add(1);
@@ -557,25 +557,25 @@ namespace CymeNia.UDF
                         }
                         continue;
                     }
-                    if (item4.Name == "fill")
+                    if (pathAttribute.Name == "fill")
                     {
-                        string fill = item4.Value;
+                        string fill = pathAttribute.Value;
                         if (fill == "none")
                         {
-                            fillColorToUse2 = labelColor;
+                            pathFillColor = labelColor;
                             continue;
                         }
 
-                        fillColorToUse2 = ParseSvgColor(fill);
+                        pathFillColor = ParseSvgColor(fill);
                     }
                 }
             }
             Color color = Color.FromArgb(255, 0, 0, 0);
             Color color2 = color;
             Color color3 = color;
-            int num3 = polylines.Count();
+            int polylineCount = polylines.Count();
             polyPolyLineEntity.FillRule = FillRule.EvenOdd;
-            for (int k = 0; k < num3; k++)
+            for (int k = 0; k < polylineCount; k++)
             {
                 double firstX = polylines[k].Points[0].X;
                 double firstY = polylines[k].Points[0].Y;
@@ -624,13 +624,13 @@ namespace CymeNia.UDF
             }
             else if (boundingBoxAR < wmfAR)
             {
-                RectangleF rectangleBack2 = boundingBox;
+                RectangleF rectangleBack = boundingBox;
                 if (MaintainImageAspectRatioLoadingIntoBoundingBox)
                 {
                     boundingBox.Height = (float)(boundingBox.Width / wmfAR);
                     if (centerImageInBoundingBox)
                     {
-                        boundingBox.Location = new PointF((float)boundingBox.Left, (float)((rectangleBack2.Top + rectangleBack2.Bottom) / 2.0 - (double)boundingBox.Height / 2.0));
+                        boundingBox.Location = new PointF((float)boundingBox.Left, (float)((rectangleBack.Top + rectangleBack.Bottom) / 2.0 - (double)boundingBox.Height / 2.0));
                     }
                 }
             }
@@ -648,12 +648,12 @@ namespace CymeNia.UDF
             if (!input.StartsWith("#") || input.Length == 4)
                 return ColorTranslator.FromHtml(input);
 
-            string text = input.Substring(1, 2);
-            string s = input.Substring(3, 2);
-            string s2 = input.Substring(5, 2);
-            byte r = byte.Parse(text, System.Globalization.NumberStyles.HexNumber);
-            byte g = byte.Parse(s, System.Globalization.NumberStyles.HexNumber);
-            byte b = byte.Parse(s2, System.Globalization.NumberStyles.HexNumber);
+            string redHex = input.Substring(1, 2);
+            string greenHex = input.Substring(3, 2);
+            string blueHex = input.Substring(5, 2);
+            byte r = byte.Parse(redHex, System.Globalization.NumberStyles.HexNumber);
+            byte g = byte.Parse(greenHex, System.Globalization.NumberStyles.HexNumber);
+            byte b = byte.Parse(blueHex, System.Globalization.NumberStyles.HexNumber);
             return Color.FromArgb(r, g, b);
         }
 
@@ -685,43 +685,43 @@ namespace CymeNia.UDF
             {
                 list.Add(GetBoundingRect(entity));
             }
-            float num = list[0].Left;
-            float num2 = list[0].Right;
-            float num3 = list[0].Top;
-            float num4 = list[0].Bottom;
+            float left = list[0].Left;
+            float right = list[0].Right;
+            float top = list[0].Top;
+            float bottom = list[0].Bottom;
             foreach (RectangleF item in list)
             {
-                if (item.Left < num)
-                    num = item.Left;
-                if (item.Right > num2)
-                    num2 = item.Right;
-                if (item.Top < num3)
-                    num3 = item.Top;
-                if (item.Bottom > num4)
-                    num4 = item.Bottom;
+                if (item.Left < left)
+                    left = item.Left;
+                if (item.Right > right)
+                    right = item.Right;
+                if (item.Top < top)
+                    top = item.Top;
+                if (item.Bottom > bottom)
+                    bottom = item.Bottom;
             }
-            return new RectangleF(num, num3, num2 - num, num4 - num3);
+            return new RectangleF(left, top, right - left, bottom - top);
         }
 
         private static RectangleF GetBoundingRect(PolyPolyLineEntity polyPolyLineEntity)
         {
             RectangleF rectangleF = default(RectangleF);
-            List<float> list = new List<float>();
-            List<float> list2 = new List<float>();
+            List<float> xValues = new List<float>();
+            List<float> yValues = new List<float>();
             foreach (PolyLine polyLine in polyPolyLineEntity.PolyLines)
             {
                 for (int i = 0; i < polyLine.Points.Count; i++)
                 {
-                    list.Add(polyLine.Points[i].X);
-                    list2.Add(polyLine.Points[i].Y);
+                    xValues.Add(polyLine.Points[i].X);
+                    yValues.Add(polyLine.Points[i].Y);
                 }
             }
-            list.Sort();
-            list2.Sort();
-            if (list.Count >= 1)
-                rectangleF.Width = list[list.Count - 1];
-            if (list2.Count >= 1)
-                rectangleF.Height = list2[list2.Count - 1];
+            xValues.Sort();
+            yValues.Sort();
+            if (xValues.Count >= 1)
+                rectangleF.Width = xValues[xValues.Count - 1];
+            if (yValues.Count >= 1)
+                rectangleF.Height = yValues[yValues.Count - 1];
             return rectangleF;
         }
     }
