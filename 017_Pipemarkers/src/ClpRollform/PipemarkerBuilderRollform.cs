@@ -52,8 +52,8 @@ namespace Pipemarkers.ClpRollform
     protected virtual void BuildRollformImages(Region region, bool isBackgroundColorPrinted)
     {
       // Images sit below the arrow band: head width plus a small margin on each side.
-      double num = this.RollformLayoutDimensions.ArrowHeadWidth + 2.0 * this.RollformLayoutDimensions.SmallMargin;
-      RectangleF boundingRect = new RectangleF((float) this.RollformLayoutDimensions.SideMargin, (float) (num + this.RollformLayoutDimensions.SideMargin), (float) this.RollformLayoutDimensions.ImageWidth, (float) this.RollformLayoutDimensions.ImageHeight);
+      double arrowBandHeight = this.RollformLayoutDimensions.ArrowHeadWidth + 2.0 * this.RollformLayoutDimensions.SmallMargin;
+      RectangleF boundingRect = new RectangleF((float) this.RollformLayoutDimensions.SideMargin, (float) (arrowBandHeight + this.RollformLayoutDimensions.SideMargin), (float) this.RollformLayoutDimensions.ImageWidth, (float) this.RollformLayoutDimensions.ImageHeight);
       int index = 0;
       // The first path goes at the left edge and the last at the right; with one path the same
       // image is drawn on both sides.
@@ -88,66 +88,66 @@ namespace Pipemarkers.ClpRollform
       this.RollformLayoutDimensions = new PipemarkerBuilderRollform.RollformLayoutData(this.PipemarkerWidth, this.TextHeight, 0.0, 0.0, this.PipemarkerLayoutStandard, this.SymbolClpRollformLength, this.ImagePathCollection);
       double sideMargin = this.RollformLayoutDimensions.SideMargin;
       RectangleF rectangleF = new RectangleF(0.0f, 0.0f, (float) ((double) this.PipemarkerWidth - 2.0 * sideMargin), (float) this.SymbolClpRollformLength);
-      double num1 = this.RollformLayoutDimensions.ArrowHeadWidth + 2.0 * this.RollformLayoutDimensions.SmallMargin;
-      double num2 = 0.0;
-      double num3 = 0.0;
+      double arrowBandHeight = this.RollformLayoutDimensions.ArrowHeadWidth + 2.0 * this.RollformLayoutDimensions.SmallMargin;
+      double imageHeight = 0.0;
+      double imageGap = 0.0;
       if (this.ImagePathCollection.Count > 0)
       {
-        num2 = this.RollformLayoutDimensions.ImageHeight;
-        num3 = this.RollformLayoutDimensions.SmallMargin;
+        imageHeight = this.RollformLayoutDimensions.ImageHeight;
+        imageGap = this.RollformLayoutDimensions.SmallMargin;
       }
-      double num4 = 0.0;
-      double num5 = 0.0;
-      RichTextEntity richtextentity1 = (RichTextEntity) null;
-      RichTextEntity richtextentity2 = (RichTextEntity) null;
-      RichTextEntity richtextentity3 = (RichTextEntity) null;
+      double firstLegendLineHeight = 0.0;
+      double lowerBlockHeight = 0.0;
+      RichTextEntity firstLineEntity = (RichTextEntity) null;
+      RichTextEntity secondLineEntity = (RichTextEntity) null;
+      RichTextEntity thirdLineEntity = (RichTextEntity) null;
       if (!string.IsNullOrEmpty(this.FirstLegendLine))
       {
-        richtextentity1 = PipemarkerBuilderRollform.CreateRollfromTextEntity(region, rectangleF, this.RibbonColor, this.TextHeight, this.FirstLegendLine, true);
-        num4 += ((EntityBase) richtextentity1).Height;
+        firstLineEntity = PipemarkerBuilderRollform.CreateRollfromTextEntity(region, rectangleF, this.RibbonColor, this.TextHeight, this.FirstLegendLine, true);
+        firstLegendLineHeight += ((EntityBase) firstLineEntity).Height;
       }
       if (!string.IsNullOrEmpty(this.SecondLegendLine))
       {
-        richtextentity2 = PipemarkerBuilderRollform.CreateRollfromTextEntity(region, rectangleF, this.RibbonColor, this.TextHeight / 2.0, this.SecondLegendLine);
-        num5 += ((EntityBase) richtextentity2).Height;
+        secondLineEntity = PipemarkerBuilderRollform.CreateRollfromTextEntity(region, rectangleF, this.RibbonColor, this.TextHeight / 2.0, this.SecondLegendLine);
+        lowerBlockHeight += ((EntityBase) secondLineEntity).Height;
       }
-      // The supplemental line takes richtextentity2 when there is no second legend line; when both
-      // are set it is placed below the second legend line, and num5 counts both heights.
+      // The supplemental line takes secondLineEntity when there is no second legend line; when both
+      // are set it is placed below the second legend line, and lowerBlockHeight counts both heights.
       if (!string.IsNullOrEmpty(this.SupplementalDataLine))
       {
         RichTextEntity supplementalEntity = PipemarkerBuilderRollform.CreateRollfromTextEntity(region, rectangleF, this.RibbonColor, this.TextHeight / 2.0, this.SupplementalDataLine);
-        if (richtextentity2 == null)
-          richtextentity2 = supplementalEntity;
+        if (secondLineEntity == null)
+          secondLineEntity = supplementalEntity;
         else
-          richtextentity3 = supplementalEntity;
-        num5 += ((EntityBase) supplementalEntity).Height;
+          thirdLineEntity = supplementalEntity;
+        lowerBlockHeight += ((EntityBase) supplementalEntity).Height;
       }
       // Rebuilt with the measured line heights; the first build in this method has heights of zero
       // and serves only for SideMargin and SmallMargin, which do not depend on them. Later steps
       // (images, arrows, frames) read this second version.
-      this.RollformLayoutDimensions = new PipemarkerBuilderRollform.RollformLayoutData(this.PipemarkerWidth, this.TextHeight, num4, num5, this.PipemarkerLayoutStandard, this.SymbolClpRollformLength, this.ImagePathCollection);
+      this.RollformLayoutDimensions = new PipemarkerBuilderRollform.RollformLayoutData(this.PipemarkerWidth, this.TextHeight, firstLegendLineHeight, lowerBlockHeight, this.PipemarkerLayoutStandard, this.SymbolClpRollformLength, this.ImagePathCollection);
       // Vertical start of the text: below the arrow head band, the side margin, and the image row
       // with its gap if any.
-      double num6 = num1 + this.RollformLayoutDimensions.SideMargin + num2 + num3;
-      double textHeight = num6;
-      if (richtextentity1 != null)
+      double textTop = arrowBandHeight + this.RollformLayoutDimensions.SideMargin + imageHeight + imageGap;
+      double secondLineTop = textTop;
+      if (firstLineEntity != null)
       {
-        richtextentity1.Position = new PointF((float) ((double) this.PipemarkerWidth / 2.0 - ((EntityBase) richtextentity1).Width / 2.0), (float) num6);
-        this.BuildRollformTextEntity(region, rectangleF, richtextentity1, this.RollformLayoutDimensions.FirstLegendLineReflectionDistance, this.RollformLayoutDimensions.FirstLegendLinePairDistance);
-        // The lower line starts one half text height below the first line, or at num6 when there
+        firstLineEntity.Position = new PointF((float) ((double) this.PipemarkerWidth / 2.0 - ((EntityBase) firstLineEntity).Width / 2.0), (float) textTop);
+        this.BuildRollformTextEntity(region, rectangleF, firstLineEntity, this.RollformLayoutDimensions.FirstLegendLineReflectionDistance, this.RollformLayoutDimensions.FirstLegendLinePairDistance);
+        // The lower line starts one half text height below the first line, or at textTop when there
         // is no first line.
-        textHeight += ((EntityBase) richtextentity1).Height + this.TextHeight / 2.0;
+        secondLineTop += ((EntityBase) firstLineEntity).Height + this.TextHeight / 2.0;
       }
-      if (richtextentity2 == null)
+      if (secondLineEntity == null)
         return;
-      double num7 = richtextentity3 != null ? ((EntityBase) richtextentity3).Height : 0.0;
-      double num8 = ((EntityBase) richtextentity2).Height;
-      richtextentity2.Position = new PointF((float) ((double) this.PipemarkerWidth / 2.0 - ((EntityBase) richtextentity2).Width / 2.0), (float) textHeight);
-      this.BuildRollformTextEntity(region, rectangleF, richtextentity2, this.RollformLayoutDimensions.SecondLegendLineReflectionDistance + num7, this.RollformLayoutDimensions.SecondLegendLinePairDistance - num7);
-      if (richtextentity3 == null)
+      double thirdLineHeight = thirdLineEntity != null ? ((EntityBase) thirdLineEntity).Height : 0.0;
+      double secondLineHeight = ((EntityBase) secondLineEntity).Height;
+      secondLineEntity.Position = new PointF((float) ((double) this.PipemarkerWidth / 2.0 - ((EntityBase) secondLineEntity).Width / 2.0), (float) secondLineTop);
+      this.BuildRollformTextEntity(region, rectangleF, secondLineEntity, this.RollformLayoutDimensions.SecondLegendLineReflectionDistance + thirdLineHeight, this.RollformLayoutDimensions.SecondLegendLinePairDistance - thirdLineHeight);
+      if (thirdLineEntity == null)
         return;
-      richtextentity3.Position = new PointF((float) ((double) this.PipemarkerWidth / 2.0 - ((EntityBase) richtextentity3).Width / 2.0), (float) (textHeight + num8));
-      this.BuildRollformTextEntity(region, rectangleF, richtextentity3, this.RollformLayoutDimensions.SecondLegendLineReflectionDistance - num8, this.RollformLayoutDimensions.SecondLegendLinePairDistance + num8);
+      thirdLineEntity.Position = new PointF((float) ((double) this.PipemarkerWidth / 2.0 - ((EntityBase) thirdLineEntity).Width / 2.0), (float) (secondLineTop + secondLineHeight));
+      this.BuildRollformTextEntity(region, rectangleF, thirdLineEntity, this.RollformLayoutDimensions.SecondLegendLineReflectionDistance - secondLineHeight, this.RollformLayoutDimensions.SecondLegendLinePairDistance + secondLineHeight);
     }
 
     private void BuildRollformTextEntity(
@@ -272,22 +272,22 @@ namespace Pipemarkers.ClpRollform
     {
       // Arrow length spans the space between the two image columns; the stem takes ArrowStemLength
       // of it and the head the rest.
-      double num1 = (double) this.PipemarkerWidth - 2.0 * (this.RollformLayoutDimensions.SideMargin + this.RollformLayoutDimensions.ImageWidth);
-      double num2 = this.RollformLayoutDimensions.ArrowHeadWidth / 3.0;
-      double num3 = num1 * (1.0 - this.RollformLayoutDimensions.ArrowStemLength);
-      ArrowData data = new ArrowData(num1, num1 * this.RollformLayoutDimensions.ArrowStemLength, num2, num3, num2, 0.0, 0.0);
-      double num4 = this.RollformLayoutDimensions.SmallMargin;
-      double num5 = this.RollformLayoutDimensions.SideMargin + this.RollformLayoutDimensions.ImageWidth;
+      double arrowSize = (double) this.PipemarkerWidth - 2.0 * (this.RollformLayoutDimensions.SideMargin + this.RollformLayoutDimensions.ImageWidth);
+      double stemHeight = this.RollformLayoutDimensions.ArrowHeadWidth / 3.0;
+      double headLength = arrowSize * (1.0 - this.RollformLayoutDimensions.ArrowStemLength);
+      ArrowData data = new ArrowData(arrowSize, arrowSize * this.RollformLayoutDimensions.ArrowStemLength, stemHeight, headLength, stemHeight, 0.0, 0.0);
+      double arrowTop = this.RollformLayoutDimensions.SmallMargin;
+      double arrowLeft = this.RollformLayoutDimensions.SideMargin + this.RollformLayoutDimensions.ImageWidth;
       for (int index = 0; index < this.RollformLayoutDimensions.ArrowFrameCount; ++index)
       {
         EntityBase entity = CreateArrowEntity(data);
-        entity.Position = new PointF((float) num5, (float) num4);
+        entity.Position = new PointF((float) arrowLeft, (float) arrowTop);
         entity.BackColor = this.RibbonColor;
         entity.ForeColor = this.RibbonColor;
         entity.ParentRegion = region;
         entity.CanSelect = false;
         MakeCoreEntities.AddEntityToRegion(entity, region);
-        num4 += this.RollformLayoutDimensions.ArrowFrameHeight;
+        arrowTop += this.RollformLayoutDimensions.ArrowFrameHeight;
       }
     }
 
@@ -299,7 +299,7 @@ namespace Pipemarkers.ClpRollform
       entity.LineThickness = 0.02;
       entity.CanSelect = false;
       double x = entity.Position.X;
-      double num = entity.Position.Y;
+      double y = entity.Position.Y;
       // The first rectangle is added at its own position; each pass then builds the next one an
       // ArrowFrameHeight lower. The rectangle built on the last pass is never added, so
       // ArrowFrameCount frames are drawn.
@@ -310,8 +310,8 @@ namespace Pipemarkers.ClpRollform
         entity.ForeColor = this.RibbonColor;
         entity.CanSelect = false;
         entity.LineThickness = 0.02;
-        num += this.RollformLayoutDimensions.ArrowFrameHeight;
-        entity.Position = new PointF((float) x, (float) num);
+        y += this.RollformLayoutDimensions.ArrowFrameHeight;
+        entity.Position = new PointF((float) x, (float) y);
       }
     }
 
@@ -350,7 +350,7 @@ namespace Pipemarkers.ClpRollform
       {
         // Text block height: both line heights plus half a text height of gap. For textHeight 1,
         // lines of 1 and 0.5 give 2.0.
-        double num = firstLegendLineHeight + secondLegendLineHeight + textHeight * 0.5;
+        double textBlockHeight = firstLegendLineHeight + secondLegendLineHeight + textHeight * 0.5;
         // With textHeight 1.1, BigMargin is 0.5 and SmallMargin 0.25.
         this.BigMargin = textHeight / 2.2;
         this.SmallMargin = this.BigMargin / 2.0;
@@ -375,7 +375,7 @@ namespace Pipemarkers.ClpRollform
           // the same value GetSideMargin returns.
           this.SideMargin = this.SmallMargin + this.BigMargin;
         }
-        this.FrameHeight = 2.0 * this.SideMargin + num;
+        this.FrameHeight = 2.0 * this.SideMargin + textBlockHeight;
         if (imagePathCollection.Count > 0)
         {
           this.FrameHeight += this.ImageHeight + this.SmallMargin;
@@ -401,8 +401,8 @@ namespace Pipemarkers.ClpRollform
         }
         // The lower text block (second legend or supplemental line) is offset from the first by
         // the full text block height.
-        this.SecondLegendLineReflectionDistance = this.FirstLegendLineReflectionDistance - num;
-        this.SecondLegendLinePairDistance = this.FirstLegendLinePairDistance + num;
+        this.SecondLegendLineReflectionDistance = this.FirstLegendLineReflectionDistance - textBlockHeight;
+        this.SecondLegendLinePairDistance = this.FirstLegendLinePairDistance + textBlockHeight;
         // Whole repeats only: a roll length of 10 with an ArrowFrameHeight of 3 gives 3 copies,
         // and any partial copy at the end is dropped. A roll shorter than one frame gives 0, so no
         // text, arrows or frames are drawn.
@@ -411,9 +411,9 @@ namespace Pipemarkers.ClpRollform
 
       public double GetSideMargin(double textHeight)
       {
-        double num1 = textHeight / 2.2;
-        double num2 = num1 / 2.0;
-        return num2 + num1;
+        double bigMargin = textHeight / 2.2;
+        double smallMargin = bigMargin / 2.0;
+        return smallMargin + bigMargin;
       }
     }
   }
