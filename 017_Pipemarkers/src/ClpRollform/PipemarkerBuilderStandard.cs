@@ -14,27 +14,27 @@ namespace Pipemarkers.ClpRollform
       RectangleF boundingRect,
       Region region)
     {
-      bool flag1 = !string.IsNullOrEmpty(this.FirstLegendLine);
+      bool hasFirstLine = !string.IsNullOrEmpty(this.FirstLegendLine);
       PipemarkerStandard pipemarkerLayoutStandard = this.PipemarkerLayoutStandard;
       // Under EuropeanHSID the second legend line is treated as absent, so its text is never laid
       // out.
-      bool flag2 = !string.IsNullOrEmpty(this.SecondLegendLine) && PipemarkerStandard.EuropeanHSID != pipemarkerLayoutStandard;
-      bool flag3 = !string.IsNullOrEmpty(this.SupplementalDataLine);
+      bool hasSecondLine = !string.IsNullOrEmpty(this.SecondLegendLine) && PipemarkerStandard.EuropeanHSID != pipemarkerLayoutStandard;
+      bool hasSupplementalLine = !string.IsNullOrEmpty(this.SupplementalDataLine);
       // The combination tests below are exclusive: exactly one branch runs for any mix of lines,
       // and with no lines the list stays empty.
-      bool flag4 = flag1 && flag2 && flag3;
+      bool hasAllThreeLines = hasFirstLine && hasSecondLine && hasSupplementalLine;
       List<RichTextEntity> richTextEntityList = new List<RichTextEntity>();
-      if (flag1 && !flag2 && !flag3)
+      if (hasFirstLine && !hasSecondLine && !hasSupplementalLine)
         richTextEntityList.Add(this.BuildAndLayoutFirstSingleLine(boundingRect, region));
-      if (!flag1 & flag2 && !flag3)
+      if (!hasFirstLine & hasSecondLine && !hasSupplementalLine)
         richTextEntityList.Add(this.BuildAndLayoutSecondSingleLine(boundingRect, region));
-      if (!flag1 && !flag2 & flag3)
+      if (!hasFirstLine && !hasSecondLine & hasSupplementalLine)
         richTextEntityList.Add(this.BuildAndLayoutSupplementalSingleLine(boundingRect, region));
-      if (flag1 & flag2 && !flag3)
+      if (hasFirstLine & hasSecondLine && !hasSupplementalLine)
         richTextEntityList.AddRange((IEnumerable<RichTextEntity>) this.BuildAndLayoutFirstAndSecondLineOnly(boundingRect, region));
-      if ((flag1 | flag2) & flag3 && !flag4)
+      if ((hasFirstLine | hasSecondLine) & hasSupplementalLine && !hasAllThreeLines)
         richTextEntityList.AddRange((IEnumerable<RichTextEntity>) this.BuildAndLayoutFirstOrSecondAndSupplementalLine(boundingRect, region));
-      if (flag4)
+      if (hasAllThreeLines)
         richTextEntityList.AddRange((IEnumerable<RichTextEntity>) this.BuildAndLayoutThreeLines(boundingRect, region));
       return richTextEntityList;
     }
