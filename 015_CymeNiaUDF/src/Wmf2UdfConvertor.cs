@@ -618,7 +618,7 @@ namespace CymeNia.UDF
                     boundingBox.Width = (float)(boundingBox.Height * wmfAR);
                     if (centerImageInBoundingBox)
                     {
-                        boundingBox.Location = new PointF((float)((rectangleBack.Left + rectangleBack.Right) / 2.0 - (double)boundingBox.Width / 2.0), (float)boundingBox.Top);
+                        boundingBox.Location = new PointF((float)((rectangleBack.Left + rectangleBack.Right) / 2.0 - boundingBox.Width / 2.0), boundingBox.Top);
                     }
                 }
             }
@@ -630,7 +630,7 @@ namespace CymeNia.UDF
                     boundingBox.Height = (float)(boundingBox.Width / wmfAR);
                     if (centerImageInBoundingBox)
                     {
-                        boundingBox.Location = new PointF((float)boundingBox.Left, (float)((rectangleBack.Top + rectangleBack.Bottom) / 2.0 - (double)boundingBox.Height / 2.0));
+                        boundingBox.Location = new PointF(boundingBox.Left, (float)((rectangleBack.Top + rectangleBack.Bottom) / 2.0 - boundingBox.Height / 2.0));
                     }
                 }
             }
@@ -674,7 +674,7 @@ namespace CymeNia.UDF
                 RectangleF boundingRect = GetBoundingRect(entity);
                 entity.Width = boundingRect.Width;
                 entity.Height = boundingRect.Height;
-                entity.Position = new PointF((float)boundingBox.X, (float)boundingBox.Y);
+                entity.Position = new PointF(boundingBox.X, boundingBox.Y);
             }
         }
 
