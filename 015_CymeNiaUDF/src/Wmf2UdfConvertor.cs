@@ -72,7 +72,6 @@ namespace CymeNia.UDF
             foreach (XElement item in descendants)
             {
                 XName itemName = item.Name;
-                string expandedName = itemName.ToString();
                 string localName = itemName.LocalName;
                 if (localName == "polyline")
                 {
@@ -570,9 +569,6 @@ namespace CymeNia.UDF
                     }
                 }
             }
-            Color color = Color.FromArgb(255, 0, 0, 0);
-            Color color2 = color;
-            Color color3 = color;
             int polylineCount = polylines.Count();
             polyPolyLineEntity.FillRule = FillRule.EvenOdd;
             for (int k = 0; k < polylineCount; k++)
@@ -634,7 +630,6 @@ namespace CymeNia.UDF
                     }
                 }
             }
-            RectangleF rectangleBack3 = boundingBox;
             InscribeIntoBoundingBox(groupEntity, boundingBox);
             return groupEntity;
         }
