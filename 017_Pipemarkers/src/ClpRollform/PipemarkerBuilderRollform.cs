@@ -26,13 +26,13 @@ namespace Pipemarkers.ClpRollform
       {
         // Filled backing inset by 0.05 from the top-left corner; it is not selectable, so it stays
         // fixed behind the content.
-        RectangleF boundingRect = new RectangleF(new PointF(0.05f, 0.05f), new SizeF((float) ((double) this.PipemarkerWidth - 0.125), (float) ((double) this.PipemarkerLength - 0.1)));
+        RectangleF boundingRect = new RectangleF(new PointF(0.05f, 0.05f), new SizeF((float) (this.PipemarkerWidth - 0.125), (float) (this.PipemarkerLength - 0.1)));
         RectangleEntity entity = MakeCoreEntities.CreateRectangle(region, boundingRect);
         entity.BackColor = this.TapeColor;
         entity.IsFilled = true;
         entity.LineThickness = 0.0;
         entity.CanSelect = false;
-        MakeCoreEntities.AddEntityToRegion((EntityBase) entity, region);
+        MakeCoreEntities.AddEntityToRegion(entity, region);
       }
       this.BuildRollformText(region, this.IsBackgroundColorPrinted);
       if (this.ImagePathCollection.Count > 0)
@@ -45,7 +45,7 @@ namespace Pipemarkers.ClpRollform
         this.BuildRollformFrames(region, this.IsBackgroundColorPrinted);
       }
       // Every label content is forced to the pipemarker length, stated in ten-thousandths.
-      foreach (LabelContent labelContent in (IEnumerable<LabelContent>) region.LabelContents)
+      foreach (LabelContent labelContent in region.LabelContents)
         labelContent.OverrideLabelLength = new int?(DoubleExtensions.PartDimensionInTenThousandths(this.PipemarkerLength));
     }
 
@@ -58,7 +58,7 @@ namespace Pipemarkers.ClpRollform
       // The first path goes at the left edge and the last at the right; with one path the same
       // image is drawn on both sides.
       this.BuildRollformImage(region, boundingRect, this.ImagePathCollection[index]);
-      boundingRect.X = (float) ((double) this.PipemarkerWidth - (this.RollformLayoutDimensions.SideMargin + this.RollformLayoutDimensions.ImageWidth));
+      boundingRect.X = (float) (this.PipemarkerWidth - (this.RollformLayoutDimensions.SideMargin + this.RollformLayoutDimensions.ImageWidth));
       index = this.ImagePathCollection.Count - 1;
       this.BuildRollformImage(region, boundingRect, this.ImagePathCollection[index]);
       // Only with 3 or 4 paths are the inner positions filled; for 3 the middle path is drawn in
@@ -73,7 +73,7 @@ namespace Pipemarkers.ClpRollform
         index = 1;
       else if (this.ImagePathCollection.Count == 4)
         index = 2;
-      boundingRect.X = (float) ((double) this.PipemarkerWidth - (this.RollformLayoutDimensions.SideMargin + 2.0 * this.RollformLayoutDimensions.ImageWidth + this.RollformLayoutDimensions.SmallMargin));
+      boundingRect.X = (float) (this.PipemarkerWidth - (this.RollformLayoutDimensions.SideMargin + 2.0 * this.RollformLayoutDimensions.ImageWidth + this.RollformLayoutDimensions.SmallMargin));
       this.BuildRollformImage(region, boundingRect, this.ImagePathCollection[index]);
     }
 
@@ -87,7 +87,7 @@ namespace Pipemarkers.ClpRollform
       // RollformLayoutDimensions.
       this.RollformLayoutDimensions = new PipemarkerBuilderRollform.RollformLayoutData(this.PipemarkerWidth, this.TextHeight, 0.0, 0.0, this.PipemarkerLayoutStandard, this.SymbolClpRollformLength, this.ImagePathCollection);
       double sideMargin = this.RollformLayoutDimensions.SideMargin;
-      RectangleF rectangleF = new RectangleF(0.0f, 0.0f, (float) ((double) this.PipemarkerWidth - 2.0 * sideMargin), (float) this.SymbolClpRollformLength);
+      RectangleF rectangleF = new RectangleF(0.0f, 0.0f, (float) (this.PipemarkerWidth - 2.0 * sideMargin), (float) this.SymbolClpRollformLength);
       double arrowBandHeight = this.RollformLayoutDimensions.ArrowHeadWidth + 2.0 * this.RollformLayoutDimensions.SmallMargin;
       double imageHeight = 0.0;
       double imageGap = 0.0;
@@ -98,18 +98,18 @@ namespace Pipemarkers.ClpRollform
       }
       double firstLegendLineHeight = 0.0;
       double lowerBlockHeight = 0.0;
-      RichTextEntity firstLineEntity = (RichTextEntity) null;
-      RichTextEntity secondLineEntity = (RichTextEntity) null;
-      RichTextEntity thirdLineEntity = (RichTextEntity) null;
+      RichTextEntity firstLineEntity = null;
+      RichTextEntity secondLineEntity = null;
+      RichTextEntity thirdLineEntity = null;
       if (!string.IsNullOrEmpty(this.FirstLegendLine))
       {
         firstLineEntity = PipemarkerBuilderRollform.CreateRollfromTextEntity(region, rectangleF, this.RibbonColor, this.TextHeight, this.FirstLegendLine, true);
-        firstLegendLineHeight += ((EntityBase) firstLineEntity).Height;
+        firstLegendLineHeight += firstLineEntity.Height;
       }
       if (!string.IsNullOrEmpty(this.SecondLegendLine))
       {
         secondLineEntity = PipemarkerBuilderRollform.CreateRollfromTextEntity(region, rectangleF, this.RibbonColor, this.TextHeight / 2.0, this.SecondLegendLine);
-        lowerBlockHeight += ((EntityBase) secondLineEntity).Height;
+        lowerBlockHeight += secondLineEntity.Height;
       }
       // The supplemental line takes secondLineEntity when there is no second legend line; when both
       // are set it is placed below the second legend line, and lowerBlockHeight counts both heights.
@@ -120,7 +120,7 @@ namespace Pipemarkers.ClpRollform
           secondLineEntity = supplementalEntity;
         else
           thirdLineEntity = supplementalEntity;
-        lowerBlockHeight += ((EntityBase) supplementalEntity).Height;
+        lowerBlockHeight += supplementalEntity.Height;
       }
       // Rebuilt with the measured line heights; the first build in this method has heights of zero
       // and serves only for SideMargin and SmallMargin, which do not depend on them. Later steps
@@ -132,21 +132,21 @@ namespace Pipemarkers.ClpRollform
       double secondLineTop = textTop;
       if (firstLineEntity != null)
       {
-        firstLineEntity.Position = new PointF((float) ((double) this.PipemarkerWidth / 2.0 - ((EntityBase) firstLineEntity).Width / 2.0), (float) textTop);
+        firstLineEntity.Position = new PointF((float) (this.PipemarkerWidth / 2.0 - firstLineEntity.Width / 2.0), (float) textTop);
         this.BuildRollformTextEntity(region, rectangleF, firstLineEntity, this.RollformLayoutDimensions.FirstLegendLineReflectionDistance, this.RollformLayoutDimensions.FirstLegendLinePairDistance);
         // The lower line starts one half text height below the first line, or at textTop when there
         // is no first line.
-        secondLineTop += ((EntityBase) firstLineEntity).Height + this.TextHeight / 2.0;
+        secondLineTop += firstLineEntity.Height + this.TextHeight / 2.0;
       }
       if (secondLineEntity == null)
         return;
-      double thirdLineHeight = thirdLineEntity != null ? ((EntityBase) thirdLineEntity).Height : 0.0;
-      double secondLineHeight = ((EntityBase) secondLineEntity).Height;
-      secondLineEntity.Position = new PointF((float) ((double) this.PipemarkerWidth / 2.0 - ((EntityBase) secondLineEntity).Width / 2.0), (float) secondLineTop);
+      double thirdLineHeight = thirdLineEntity != null ? thirdLineEntity.Height : 0.0;
+      double secondLineHeight = secondLineEntity.Height;
+      secondLineEntity.Position = new PointF((float) (this.PipemarkerWidth / 2.0 - secondLineEntity.Width / 2.0), (float) secondLineTop);
       this.BuildRollformTextEntity(region, rectangleF, secondLineEntity, this.RollformLayoutDimensions.SecondLegendLineReflectionDistance + thirdLineHeight, this.RollformLayoutDimensions.SecondLegendLinePairDistance - thirdLineHeight);
       if (thirdLineEntity == null)
         return;
-      thirdLineEntity.Position = new PointF((float) ((double) this.PipemarkerWidth / 2.0 - ((EntityBase) thirdLineEntity).Width / 2.0), (float) (secondLineTop + secondLineHeight));
+      thirdLineEntity.Position = new PointF((float) (this.PipemarkerWidth / 2.0 - thirdLineEntity.Width / 2.0), (float) (secondLineTop + secondLineHeight));
       this.BuildRollformTextEntity(region, rectangleF, thirdLineEntity, this.RollformLayoutDimensions.SecondLegendLineReflectionDistance - secondLineHeight, this.RollformLayoutDimensions.SecondLegendLinePairDistance + secondLineHeight);
     }
 
@@ -169,7 +169,7 @@ namespace Pipemarkers.ClpRollform
       bool isTextBold,
       int frameCount)
     {
-      double x = ((EntityBase) textEntity).Position.X;
+      double x = textEntity.Position.X;
       // Each pass adds a copy at the current position and then moves the template: even passes
       // rotate it 180 and step by the reflection distance, odd passes restore 0 and step by the
       // pair distance, so copies alternate upright and flipped along the roll.
@@ -177,11 +177,11 @@ namespace Pipemarkers.ClpRollform
       {
         // The clone is added, not the template, so the one entity can keep being moved for the
         // next copy; frameCount 0 adds nothing.
-        MakeCoreEntities.AddEntityToRegion(((EntityBase) textEntity).Clone(), region);
-        ((EntityBase) textEntity).ParentRegion = region;
-        double y = ((EntityBase) textEntity).Position.Y;
-        ((EntityBase) textEntity).Rotation = (double) (index % 2 == 0 ? 180 : 0);
-        ((EntityBase) textEntity).Position = new PointF((float) x, (float) (y + (index % 2 == 0 ? textReflectionDistance : textPairDistance)));
+        MakeCoreEntities.AddEntityToRegion(textEntity.Clone(), region);
+        textEntity.ParentRegion = region;
+        double y = textEntity.Position.Y;
+        textEntity.Rotation = index % 2 == 0 ? 180 : 0;
+        textEntity.Position = new PointF((float) x, (float) (y + (index % 2 == 0 ? textReflectionDistance : textPairDistance)));
       }
     }
 
@@ -243,22 +243,22 @@ namespace Pipemarkers.ClpRollform
         PipemarkerBuilderBase.Renderer = RendererFactory.GetRenderer(new Guid("CFBE4EB0-037B-11DE-8C30-0800200C9A66"));
       // Shrinks the horizontal scale in 5-point steps until the measured text fits the bound
       // width, never going to 25 or below; text still too wide at that floor stays overflowing.
-      for (; (double) textEntity.ExpandCondensePercentage > 25.0 && (double) bound.Width < PipemarkerBuilderBase.Renderer.Measure((EntityBase) textEntity).Width.DotsToInches(); textEntity.ExpandCondensePercentage -= 5.0)
+      for (; textEntity.ExpandCondensePercentage > 25.0 && bound.Width < PipemarkerBuilderBase.Renderer.Measure(textEntity).Width.DotsToInches(); textEntity.ExpandCondensePercentage -= 5.0)
         ;
-      ((EntityBase) textEntity).Width = (double) bound.Width;
-      ((EntityBase) textEntity).Height = (double) bound.Height;
+      textEntity.Width = bound.Width;
+      textEntity.Height = bound.Height;
       if (textEntity.AutoFit)
       {
-        ((RichTextRenderer) PipemarkerBuilderBase.Renderer).AutoFitTextToBounds((EntityBase) textEntity, new SizeF((float) bound.Width.InchesToDots(), (float) bound.Height.InchesToDots()));
+        ((RichTextRenderer) PipemarkerBuilderBase.Renderer).AutoFitTextToBounds(textEntity, new SizeF(bound.Width.InchesToDots(), bound.Height.InchesToDots()));
         // Auto-fit runs once here and is then switched off, so later measuring keeps the fitted
         // size.
         textEntity.AutoFit = false;
       }
       // The width stays fixed to the bound; the height is set to the measured text so callers can
       // stack lines by Height.
-      SizeF sizeF = PipemarkerBuilderBase.Renderer.Measure((EntityBase) textEntity);
-      ((EntityBase) textEntity).Width = (double) bound.Width;
-      ((EntityBase) textEntity).Height = (double) sizeF.Height.DotsToInches();
+      SizeF sizeF = PipemarkerBuilderBase.Renderer.Measure(textEntity);
+      textEntity.Width = bound.Width;
+      textEntity.Height = sizeF.Height.DotsToInches();
     }
 
     public bool IsRollformTextFitting()
@@ -272,7 +272,7 @@ namespace Pipemarkers.ClpRollform
     {
       // Arrow length spans the space between the two image columns; the stem takes ArrowStemLength
       // of it and the head the rest.
-      double arrowSize = (double) this.PipemarkerWidth - 2.0 * (this.RollformLayoutDimensions.SideMargin + this.RollformLayoutDimensions.ImageWidth);
+      double arrowSize = this.PipemarkerWidth - 2.0 * (this.RollformLayoutDimensions.SideMargin + this.RollformLayoutDimensions.ImageWidth);
       double stemHeight = this.RollformLayoutDimensions.ArrowHeadWidth / 3.0;
       double headLength = arrowSize * (1.0 - this.RollformLayoutDimensions.ArrowStemLength);
       ArrowData data = new ArrowData(arrowSize, arrowSize * this.RollformLayoutDimensions.ArrowStemLength, stemHeight, headLength, stemHeight, 0.0, 0.0);
@@ -305,7 +305,7 @@ namespace Pipemarkers.ClpRollform
       // ArrowFrameCount frames are drawn.
       for (int index = 0; index < this.RollformLayoutDimensions.ArrowFrameCount; ++index)
       {
-        MakeCoreEntities.AddEntityToRegion((EntityBase) entity, region);
+        MakeCoreEntities.AddEntityToRegion(entity, region);
         entity = MakeCoreEntities.CreateRectangle(region, frameBounding);
         entity.ForeColor = this.RibbonColor;
         entity.CanSelect = false;
