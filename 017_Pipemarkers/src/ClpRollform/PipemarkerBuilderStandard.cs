@@ -31,11 +31,11 @@ namespace Pipemarkers.ClpRollform
       if (!hasFirstLine && !hasSecondLine & hasSupplementalLine)
         richTextEntityList.Add(this.BuildAndLayoutSupplementalSingleLine(boundingRect, region));
       if (hasFirstLine & hasSecondLine && !hasSupplementalLine)
-        richTextEntityList.AddRange((IEnumerable<RichTextEntity>) this.BuildAndLayoutFirstAndSecondLineOnly(boundingRect, region));
+        richTextEntityList.AddRange(this.BuildAndLayoutFirstAndSecondLineOnly(boundingRect, region));
       if ((hasFirstLine | hasSecondLine) & hasSupplementalLine && !hasAllThreeLines)
-        richTextEntityList.AddRange((IEnumerable<RichTextEntity>) this.BuildAndLayoutFirstOrSecondAndSupplementalLine(boundingRect, region));
+        richTextEntityList.AddRange(this.BuildAndLayoutFirstOrSecondAndSupplementalLine(boundingRect, region));
       if (hasAllThreeLines)
-        richTextEntityList.AddRange((IEnumerable<RichTextEntity>) this.BuildAndLayoutThreeLines(boundingRect, region));
+        richTextEntityList.AddRange(this.BuildAndLayoutThreeLines(boundingRect, region));
       return richTextEntityList;
     }
 
@@ -43,7 +43,7 @@ namespace Pipemarkers.ClpRollform
       RectangleF boundingRect,
       Region region)
     {
-      return (IEnumerable<RichTextEntity>) new List<RichTextEntity>();
+      return new List<RichTextEntity>();
     }
 
     protected IEnumerable<RichTextEntity> BuildAndLayoutThreeLines(
@@ -55,20 +55,20 @@ namespace Pipemarkers.ClpRollform
       // Centers the whole three-line block vertically. The first line's height scaled by
       // sum/corection[0] estimates the block height, which assumes line heights are proportional
       // to their correction factors.
-      entities.Add(PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.FirstLegendLine, PipemarkerNamingConvention.FirstLegendLine, this.TextHeight * corection[0], (Func<RichTextEntity, PointF>) (entity => new PointF(0.0f, (float) ((double) boundingRect.Y + ((double) boundingRect.Height - entity.Height * ((IEnumerable<double>) corection).Sum() / corection[0]) / 2.0))), true));
+      entities.Add(PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.FirstLegendLine, PipemarkerNamingConvention.FirstLegendLine, this.TextHeight * corection[0], entity => new PointF(0.0f, (float) (boundingRect.Y + (boundingRect.Height - entity.Height * corection.Sum() / corection[0]) / 2.0)), true));
       // The second line starts right under the first; the lambda reads the list, so the first
       // entity must already be added.
-      entities.Add(PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.SecondLegendLine, PipemarkerNamingConvention.SecondLegendLine, this.TextHeight * corection[1], (Func<RichTextEntity, PointF>) (e => new PointF(0.0f, (float) (entities.First<RichTextEntity>().Position.Y + entities.First<RichTextEntity>().Height))), true));
+      entities.Add(PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.SecondLegendLine, PipemarkerNamingConvention.SecondLegendLine, this.TextHeight * corection[1], e => new PointF(0.0f, (float) (entities.First<RichTextEntity>().Position.Y + entities.First<RichTextEntity>().Height)), true));
       // The supplemental line goes below the lines already in the list, the first and second.
-      entities.Add(PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.SupplementalDataLine, PipemarkerNamingConvention.SupplementalDataLine, this.TextHeight * corection[2], (Func<RichTextEntity, PointF>) (entity => new PointF(0.0f, (float) ((double) entities.First<RichTextEntity>().Position.Y + entities.Sum<RichTextEntity>((Func<RichTextEntity, double>) (x => x.Height))))), false));
-      return (IEnumerable<RichTextEntity>) entities;
+      entities.Add(PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.SupplementalDataLine, PipemarkerNamingConvention.SupplementalDataLine, this.TextHeight * corection[2], entity => new PointF(0.0f, (float) (entities.First<RichTextEntity>().Position.Y + entities.Sum<RichTextEntity>(x => x.Height))), false));
+      return entities;
     }
 
     protected virtual IEnumerable<RichTextEntity> BuildAndLayoutFirstOrSecondAndSupplementalLine(
       RectangleF boundingRect,
       Region region)
     {
-      return (IEnumerable<RichTextEntity>) new List<RichTextEntity>();
+      return new List<RichTextEntity>();
     }
 
     protected virtual IEnumerable<RichTextEntity> BuildAndLayoutFirstOrSecondAndSupplementalLine(
@@ -76,32 +76,32 @@ namespace Pipemarkers.ClpRollform
       Region region,
       double[] corection)
     {
-      Func<RichTextEntity, double> firstLineVertAlign = (Func<RichTextEntity, double>) (entity => (double) boundingRect.Y);
-      Func<RichTextEntity, double> secondLineVertAlign = (Func<RichTextEntity, double>) (enity => (double) (boundingRect.Y + boundingRect.Height / 2f));
+      Func<RichTextEntity, double> firstLineVertAlign = entity => boundingRect.Y;
+      Func<RichTextEntity, double> secondLineVertAlign = enity => boundingRect.Y + boundingRect.Height / 2f;
       List<RichTextEntity> entities = new List<RichTextEntity>();
       // Only one of the first and second lines is built here: the first sits at the top of the
       // area, the second at its middle.
-      entities.Add(!string.IsNullOrEmpty(this.FirstLegendLine) ? PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.FirstLegendLine, PipemarkerNamingConvention.FirstLegendLine, this.TextHeight * corection[0], (Func<RichTextEntity, PointF>) (entity => new PointF(0.0f, (float) firstLineVertAlign(entity))), true) : PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.SecondLegendLine, PipemarkerNamingConvention.SecondLegendLine, this.TextHeight * corection[1], (Func<RichTextEntity, PointF>) (entity => new PointF(0.0f, (float) secondLineVertAlign(entity))), true));
+      entities.Add(!string.IsNullOrEmpty(this.FirstLegendLine) ? PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.FirstLegendLine, PipemarkerNamingConvention.FirstLegendLine, this.TextHeight * corection[0], entity => new PointF(0.0f, (float) firstLineVertAlign(entity)), true) : PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.SecondLegendLine, PipemarkerNamingConvention.SecondLegendLine, this.TextHeight * corection[1], entity => new PointF(0.0f, (float) secondLineVertAlign(entity)), true));
       // The supplemental line is centered in the space left below the line just placed.
-      double entityMargin = (double) entities.First<RichTextEntity>().Position.Y + (double) entities.First<RichTextEntity>().Height;
+      double entityMargin = entities.First<RichTextEntity>().Position.Y + entities.First<RichTextEntity>().Height;
       double leftSpace = boundingRect.Y + boundingRect.Height - entityMargin;
-      Func<RichTextEntity, double> supplementalLineVertAlign = (Func<RichTextEntity, double>) (entity => entityMargin + (leftSpace - entity.Height) / 2.0);
-      entities.Add(PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.SupplementalDataLine, PipemarkerNamingConvention.SupplementalDataLine, this.TextHeight * corection[2], (Func<RichTextEntity, PointF>) (entity => new PointF(0.0f, (float) supplementalLineVertAlign(entity))), false));
-      return (IEnumerable<RichTextEntity>) entities;
+      Func<RichTextEntity, double> supplementalLineVertAlign = entity => entityMargin + (leftSpace - entity.Height) / 2.0;
+      entities.Add(PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.SupplementalDataLine, PipemarkerNamingConvention.SupplementalDataLine, this.TextHeight * corection[2], entity => new PointF(0.0f, (float) supplementalLineVertAlign(entity)), false));
+      return entities;
     }
 
     protected virtual IEnumerable<RichTextEntity> BuildAndLayoutFirstAndSecondLineOnly(
       RectangleF boundingRect,
       Region region)
     {
-      return (IEnumerable<RichTextEntity>) new List<RichTextEntity>();
+      return new List<RichTextEntity>();
     }
 
     protected virtual RichTextEntity BuildAndLayoutSupplementalSingleLine(
       RectangleF boundingRect,
       Region region)
     {
-      return (RichTextEntity) null;
+      return null;
     }
 
     protected RichTextEntity BuildAndLayoutSupplementalSingleLine(
@@ -111,14 +111,14 @@ namespace Pipemarkers.ClpRollform
     {
       // correction[1] is the divisor of the free space, so 2 centers the line and larger values
       // move it toward the top.
-      return PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.SupplementalDataLine, PipemarkerNamingConvention.SupplementalDataLine, this.TextHeight * correction[0], (Func<RichTextEntity, PointF>) (entity => new PointF(0.0f, (float) ((double) boundingRect.Y + ((double) boundingRect.Height - entity.Height) / correction[1]))), false);
+      return PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.SupplementalDataLine, PipemarkerNamingConvention.SupplementalDataLine, this.TextHeight * correction[0], entity => new PointF(0.0f, (float) (boundingRect.Y + (boundingRect.Height - entity.Height) / correction[1])), false);
     }
 
     protected virtual RichTextEntity BuildAndLayoutSecondSingleLine(
       RectangleF boundingRect,
       Region region)
     {
-      return (RichTextEntity) null;
+      return null;
     }
 
     protected RichTextEntity BuildAndLayoutSecondSingleLine(
@@ -126,7 +126,7 @@ namespace Pipemarkers.ClpRollform
       RectangleF boundingRect,
       double correction)
     {
-      return PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.SecondLegendLine, PipemarkerNamingConvention.SecondLegendLine, this.TextHeight * correction, (Func<RichTextEntity, PointF>) (entity => new PointF(0.0f, (float) ((double) boundingRect.Y + ((double) boundingRect.Height - entity.Height) / 2.0))), true);
+      return PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.SecondLegendLine, PipemarkerNamingConvention.SecondLegendLine, this.TextHeight * correction, entity => new PointF(0.0f, (float) (boundingRect.Y + (boundingRect.Height - entity.Height) / 2.0)), true);
     }
 
     private RichTextEntity BuildAndLayoutFirstSingleLine(
@@ -134,7 +134,7 @@ namespace Pipemarkers.ClpRollform
       Region region)
     {
       // The first legend line alone uses the unscaled text height and is centered vertically.
-      return PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.FirstLegendLine, PipemarkerNamingConvention.FirstLegendLine, this.TextHeight, (Func<RichTextEntity, PointF>) (entity => new PointF(0.0f, (float) ((double) boundingRect.Y + ((double) boundingRect.Height - entity.Height) / 2.0))), false);
+      return PipemarkerBuilderBase.MakeTextEntity(PipemarkerBuilderBase.CreateRichTextEntity(region, boundingRect), this.FirstLegendLine, PipemarkerNamingConvention.FirstLegendLine, this.TextHeight, entity => new PointF(0.0f, (float) (boundingRect.Y + (boundingRect.Height - entity.Height) / 2.0)), false);
     }
   }
 }
