@@ -133,48 +133,48 @@ namespace Pipemarkers.ClpRollform
                 paragraph.Font = udfFont;
                 var index = 0;
                 var startIndex = 0;
-                Match match = null;
+                Match endCaret = null;
                 // Each pass consumes one start/end pair, so matches[index + 1] exists because
                 // IsSubscriptingText only lets through an even number of caret matches.
                 while (index < matches.Count)
                 {
-                    var match0 = matches[index];
-                    match = matches[index + 1];
+                    var startCaret = matches[index];
+                    endCaret = matches[index + 1];
 
-                    if ((match0.Index - startIndex) > 0)
+                    if ((startCaret.Index - startIndex) > 0)
                     {
-                        var runatt0Value = text.Substring(startIndex, match0.Index - startIndex);
-                        var run0 = new RichTextRun { Font = udfFont, Text = runatt0Value };
-                        paragraph.Runs.Add(run0);
+                        var plainText = text.Substring(startIndex, startCaret.Index - startIndex);
+                        var plainRun = new RichTextRun { Font = udfFont, Text = plainText };
+                        paragraph.Runs.Add(plainRun);
                     }
 
                     // The subscript text starts right after the start caret. The end caret is one
                     // character longer than the start caret, so its length minus one gives the
                     // start caret's length: "</Subscript>" is 12, and 12 - 1 = 11 = "<Subscript>".
-                    var index2 = match0.Index + match.Length - 1;
+                    var subscriptStart = startCaret.Index + endCaret.Length - 1;
                     // The run ends where the closing caret begins, so neither tag reaches the
                     // rendered text.
-                    var length2 = match.Index - index2;
-                    var runAttValue = text.Substring(index2, length2);
+                    var subscriptLength = endCaret.Index - subscriptStart;
+                    var subscriptText = text.Substring(subscriptStart, subscriptLength);
                     // Plain text after this pair resumes past the closing caret. The next pass
                     // emits it as a normal-font run.
-                    startIndex = match.Index + match.Length;
-                    var run = new RichTextRun { Font = superSubScriptFont, Text = runAttValue };
-                    run.Font.BaselineAlignment = BaselineAlignment.Subscript;
-                    paragraph.Runs.Add(run);
+                    startIndex = endCaret.Index + endCaret.Length;
+                    var subscriptRun = new RichTextRun { Font = superSubScriptFont, Text = subscriptText };
+                    subscriptRun.Font.BaselineAlignment = BaselineAlignment.Subscript;
+                    paragraph.Runs.Add(subscriptRun);
 
                     index = index + 2;
                 }
 
                 // Emits the tail after the last closing caret. This can be an empty run when the
                 // text ends with the caret.
-                if (match != null)
+                if (endCaret != null)
                 {
-                    var index3 = match.Index + match.Length;
-                    var length3 = text.Length - index3;
-                    var runAtt2Value = text.Substring(index3, length3);
-                    var run2 = new RichTextRun { Font = udfFont, Text = runAtt2Value };
-                    paragraph.Runs.Add(run2);
+                    var tailStart = endCaret.Index + endCaret.Length;
+                    var tailLength = text.Length - tailStart;
+                    var tailText = text.Substring(tailStart, tailLength);
+                    var tailRun = new RichTextRun { Font = udfFont, Text = tailText };
+                    paragraph.Runs.Add(tailRun);
                 }
                 document.Paragraphs.Add(paragraph);
             }
@@ -298,21 +298,19 @@ namespace Pipemarkers.ClpRollform
             if (Renderer as RichTextRenderer == null)
                 Renderer = RendererFactory.GetRenderer(new Guid("CFBE4EB0-037B-11DE-8C30-0800200C9A66"));
 
-            var inchMeasure = Renderer.Measure(textEntity).DotsToInches();
-
-            return inchMeasure;
+            return Renderer.Measure(textEntity).DotsToInches();
         }
 
         protected static void BuildRect(Region region, RectangleF boundingRect, double borderThickness,
             string entityName, Color color)
         {
-            var rectangle0 = region.CreateRectangle(boundingRect);
-            rectangle0.ForeColor = color;
-            rectangle0.LineThickness = borderThickness;
-            rectangle0.CanSelect = IsElementsDraggable;
+            var rectangle = region.CreateRectangle(boundingRect);
+            rectangle.ForeColor = color;
+            rectangle.LineThickness = borderThickness;
+            rectangle.CanSelect = IsElementsDraggable;
             if (!string.IsNullOrEmpty(entityName))
-                rectangle0.Name = entityName;
-            MakeCoreEntities.AddEntityToRegion(rectangle0, region);
+                rectangle.Name = entityName;
+            MakeCoreEntities.AddEntityToRegion(rectangle, region);
         }
 
         protected RectangleF GetBoundRect(double pointX, double pointY, double curTotalWidth, SizeF imageSizeF)
