@@ -356,17 +356,17 @@ namespace Pipemarkers.ArrowTape
         /// <summary>
         /// Returns true value when matches subscripting end caret {""</Subscript>""}
         /// </summary>
-        private static bool MatchesEndCaret(Match group2)
+        private static bool MatchesEndCaret(Match caret)
         {
-            return string.Equals(group2.Value, GetEndCaret(), StringComparison.OrdinalIgnoreCase);
+            return string.Equals(caret.Value, GetEndCaret(), StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
         /// Returns true whjen found match in a first grouping with value  {""<Subscript>""}
         /// </summary>
-        private static bool MatchesStartCaret(Match group)
+        private static bool MatchesStartCaret(Match caret)
         {
-            return string.Equals(group.Value, GetStartCaret(), StringComparison.OrdinalIgnoreCase);
+            return string.Equals(caret.Value, GetStartCaret(), StringComparison.OrdinalIgnoreCase);
         }
 
         private static bool IsSubscriptingText(string value)
