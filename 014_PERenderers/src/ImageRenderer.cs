@@ -99,9 +99,9 @@ namespace PE.Renderers
             // context to be a RasterizedDrawingContext.
             if (drawMode != DrawMode.Print)
             {
-                var drawingContext1 = drawingContext as RasterizedDrawingContext;
-                var width = drawingContext1.Width / drawingContext1.ScaleX;
-                var height = drawingContext1.Height / drawingContext1.ScaleY;
+                var rasterizedContext = drawingContext as RasterizedDrawingContext;
+                var width = rasterizedContext.Width / rasterizedContext.ScaleX;
+                var height = rasterizedContext.Height / rasterizedContext.ScaleY;
                 // On iOS the logical view size is multiplied by the display scale so that centring
                 // is done in the same units as the image size.
                 if (DI.Container.GetInstance<IDevice>().IsiOS())
