@@ -174,12 +174,12 @@ namespace PE.Renderers
             // makes it visible on any background.
             if (((drawMode == DrawMode.Design)|| (drawMode == DrawMode.Preview)) && labelObject.CanCut)
             {
-                var penColor1 = System.Drawing.Color.FromArgb(255, 0, 0, 0);
-                pen = new Pen(new SolidColorBrush(penColor1), 1);
+                var outlineColor = System.Drawing.Color.FromArgb(255, 0, 0, 0);
+                pen = new Pen(new SolidColorBrush(outlineColor), 1);
                 drawingContext.DrawRectangle(null, pen, bounds);
                 
-                penColor1 = System.Drawing.Color.Yellow;
-                pen = new Pen(new SolidColorBrush(penColor1), 2);
+                outlineColor = System.Drawing.Color.Yellow;
+                pen = new Pen(new SolidColorBrush(outlineColor), 2);
                 pen.DashStyle = DashStyles.Dot;
                 drawingContext.DrawRectangle(null, pen, bounds);
             }
