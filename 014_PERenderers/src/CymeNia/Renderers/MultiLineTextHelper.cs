@@ -296,16 +296,16 @@ namespace CymeNia.Renderers
                             templateValue = templateEntity.GetStringProperty("TemplateValueText");
                         }
                         copyEntity.Value.Text = templateValue;
-                        TextMetrics tw = CommonTextHelper.CalculateTextMetrics(copyEntity.Value, textWrapping, wrapWidthDotsPerInch, true);
+                        TextMetrics objectMetrics = CommonTextHelper.CalculateTextMetrics(copyEntity.Value, textWrapping, wrapWidthDotsPerInch, true);
 
                         RichTextDocument valueCopy = textObject.GetTemplateEntity<RichTextEntity>().Value.Clone();
                         valueCopy.Text = templateValue;
-                        TextMetrics tw2 = CommonTextHelper.CalculateTextMetrics(valueCopy, textWrapping, wrapWidthDotsPerInch, true);
+                        TextMetrics templateMetrics = CommonTextHelper.CalculateTextMetrics(valueCopy, textWrapping, wrapWidthDotsPerInch, true);
                         // This is half the difference in ink height, without top and bottom
                         // whitespace, between the template's own document and this object's
                         // document holding the template text. For example, ink heights of 40 and
                         // 30 move the text down by 5 dots.
-                        double translateBuffer = (tw2.Height - tw2.TopWhitespace - tw2.BottomWhitespace - (tw.Height - tw.TopWhitespace - tw.BottomWhitespace)) / 2;
+                        double translateBuffer = (templateMetrics.Height - templateMetrics.TopWhitespace - templateMetrics.BottomWhitespace - (objectMetrics.Height - objectMetrics.TopWhitespace - objectMetrics.BottomWhitespace)) / 2;
                         yPos += translateBuffer;
                     }
                     yPos -= translation;
