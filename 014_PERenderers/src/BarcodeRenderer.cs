@@ -158,10 +158,10 @@ namespace PE.Renderers
             System.Drawing.RectangleF bounds = CommonBarcodeRenderer.CalculateBounds(labelObject);
             // Only the size is kept; the position is rebuilt from the entity so the result is in
             // label coordinates.
-            System.Drawing.RectangleF bounds1 = RectangleExtensions.CreateFromSize(bounds.Size);
+            System.Drawing.RectangleF sizeBounds = RectangleExtensions.CreateFromSize(bounds.Size);
             barcodeObject.Value = backup;
             System.Drawing.PointF location = new System.Drawing.PointF((barcodeObject.Position.X * 96f), (barcodeObject.Position.Y * 96f));
-            System.Drawing.SizeF size = new System.Drawing.SizeF((bounds1.Width*96f), (bounds1.Height*96f));
+            System.Drawing.SizeF size = new System.Drawing.SizeF((sizeBounds.Width*96f), (sizeBounds.Height*96f));
             System.Drawing.RectangleF newBounds = new System.Drawing.RectangleF(location, size);
             if (includeRotation)
             {
