@@ -222,7 +222,7 @@ public class DefaultAutoFitEngine : AutoFitEngine
             {
                 // Too big, or a case not listed above. The size is reduced, and if it falls below
                 // the minimum the last size before the reduction is restored.
-                double currentFontSize2 = currentFontSize;
+                double previousFontSize = currentFontSize;
                 maxReducedSize = currentFontSize;
                 if (minIncreasedSize.HasValue)
                 {
@@ -239,7 +239,7 @@ public class DefaultAutoFitEngine : AutoFitEngine
                 if (smallestFontSize <= minFontSize)
                 {
                     autoFitResult |= AutoFitResult.MinimumFontSizeReached;
-                    currentFontSize = currentFontSize2;
+                    currentFontSize = previousFontSize;
                     bSkipCalculations = true;
                     continue;
                 }
@@ -381,21 +381,21 @@ public class DefaultAutoFitEngine : AutoFitEngine
             {
                 allotedZoneBounds = largestZone.BoundsRect;
                 // Normalises the combined rotation to the range 0 to 360.
-                double rotation2 = zoneRotation + labelObject.Rotation;
-                while (rotation2 > 360.0)
+                double combinedRotation = zoneRotation + labelObject.Rotation;
+                while (combinedRotation > 360.0)
                 {
-                    rotation2 -= 360.0;
+                    combinedRotation -= 360.0;
                 }
 
-                while (rotation2 < 0.0)
+                while (combinedRotation < 0.0)
                 {
-                    rotation2 += 360.0;
+                    combinedRotation += 360.0;
                 }
 
                 // Centres the measured text in the zone and finds the largest scale whose rotated
                 // bounds still fit the zone. That scaled size is the target for fitting.
                 RectangleF currentPosition = new RectangleF(allotedZoneBounds.Width / 2f - measuredSize.Width / 2f, allotedZoneBounds.Height / 2f - measuredSize.Height / 2f, measuredSize.Width, measuredSize.Height);
-                autosizeToFitBounds = ScaleRotatedBounds(currentPosition, new RotateTransform(rotation2, currentPosition.Left + currentPosition.Width / 2f, currentPosition.Top + currentPosition.Height / 2f), allotedZoneBounds.Size.CreateFromSize()).Size;
+                autosizeToFitBounds = ScaleRotatedBounds(currentPosition, new RotateTransform(combinedRotation, currentPosition.Left + currentPosition.Width / 2f, currentPosition.Top + currentPosition.Height / 2f), allotedZoneBounds.Size.CreateFromSize()).Size;
             }
         }
 
