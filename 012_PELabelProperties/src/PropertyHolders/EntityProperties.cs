@@ -366,9 +366,9 @@ namespace PE.LabelProperties.PropertyHolders
 				{
 					if (item is GroupEntity)
 					{
-						foreach (var item2 in (item as GroupEntity).EntityList)
+						foreach (var child in (item as GroupEntity).EntityList)
 						{
-							ApplyTo(item2, true);
+							ApplyTo(child, true);
 						}
 						ApplyTo(item, item.IsInGroup);
 					}
@@ -428,9 +428,9 @@ namespace PE.LabelProperties.PropertyHolders
 					// both loops.
 					for (int j = i - 1; j >= 0; j--)
 					{
-						PolyLine polyline2 = polypolyLine.PolyLines[j];
-						Color polyline2Color = polyline2.FillColor;
-						if (polylineColor != polyline2Color)
+						PolyLine earlierPolyline = polypolyLine.PolyLines[j];
+						Color earlierPolylineColor = earlierPolyline.FillColor;
+						if (polylineColor != earlierPolylineColor)
 						{
 							allPolylinesIsHaveSameColor = false;
 							break;
@@ -532,14 +532,14 @@ namespace PE.LabelProperties.PropertyHolders
 				width = 0.01;
 			if (height < 0.01)
 				height = 0.01;
-			double width1 = entity.Width;
-			double height1 = entity.Height;
+			double targetWidth = entity.Width;
+			double targetHeight = entity.Height;
 			bool isWidthChanged = width.HasValue && (entity.Width != width);
 			bool isHeightChanged = height.HasValue && (entity.Height != height);
 			if (isWidthChanged)
-				width1 = width.Value;
+				targetWidth = width.Value;
 			if (isHeightChanged)
-				height1 = height.Value;
+				targetHeight = height.Value;
 			var imageEntity = entity as ImageEntity;
 			// Images that are not stretched keep their current aspect ratio. Example: with a
 			// 200x100 image (aspect 2), a new width of 300 gives a height of 150. If only the
@@ -550,31 +550,31 @@ namespace PE.LabelProperties.PropertyHolders
 				// A 0x0 entity gives 0/0, which is NaN, so the aspect is set to 0 instead.
 				if (double.IsNaN(aspect)) aspect = 0;
 
-				double newHeight = width1 / aspect;
-				double newWidth = height1 * aspect;
+				double newHeight = targetWidth / aspect;
+				double newWidth = targetHeight * aspect;
 
 				if (isWidthChanged)
 				{
-					height1 = newHeight;
+					targetHeight = newHeight;
 				}
 				else if (isHeightChanged)
 				{
-					width1 = newWidth;
+					targetWidth = newWidth;
 				}
-				else if (newHeight <= height1)
+				else if (newHeight <= targetHeight)
 				{
-					height1 = newHeight;
+					targetHeight = newHeight;
 				}
 				else
 				{
-					width1 = newWidth;
+					targetWidth = newWidth;
 				}
 			}
 
-			if (entity.Width != width1)
-				entity.Width = width1;
-			if (entity.Height != height1)
-				entity.Height = height1;
+			if (entity.Width != targetWidth)
+				entity.Width = targetWidth;
+			if (entity.Height != targetHeight)
+				entity.Height = targetHeight;
 		}
 
 		/// <summary>
