@@ -556,8 +556,7 @@ namespace CymeNia.LabelPartsDB
 
         public TapeColor GetTapeColorByColor(Color color)
         {
-            TapeColor color1 = m_tapeColors.FirstOrDefault(tapeColor => tapeColor.BrushColor == color);
-            return color1;
+            return m_tapeColors.FirstOrDefault(tapeColor => tapeColor.BrushColor == color);
         }
 
         public void ClearData()
