@@ -111,9 +111,9 @@ namespace CymeNia.LabelPartsDB
             foreach (var zoneColorElement in zonesNode.Elements("ZoneColor"))
             {
                 Guid zoneId = Guid.Parse(zoneColorElement.Attribute("ZoneId").Value);
-                Guid colorId2 = Guid.Parse(zoneColorElement.Attribute("Color").Value);
+                Guid zoneColorId = Guid.Parse(zoneColorElement.Attribute("Color").Value);
                 // Duplicate zone IDs keep the last entry; colours hold only the ID.
-                ZoneColors[zoneId] = new TapeColor() { Id = colorId2 };
+                ZoneColors[zoneId] = new TapeColor() { Id = zoneColorId };
             }
         }
 
