@@ -150,11 +150,11 @@ public static class TemplateObjectHelper
     /// </summary>
     public static void SetTemplatePromptOrder(this EntityBase entity, int value)
     {
-        var entity1 = entity as EntityWithDynamicProperties;
+        var dynamicEntity = entity as EntityWithDynamicProperties;
 
-        if (entity1 is null) return;
+        if (dynamicEntity is null) return;
 
-        entity1.SetProperty("TEMPLATE_PROMPT_ORDER", value);
+        dynamicEntity.SetProperty("TEMPLATE_PROMPT_ORDER", value);
     }
 
     /// <summary>
@@ -181,11 +181,11 @@ public static class TemplateObjectHelper
         // A null value leaves any stored flag untouched rather than clearing it.
         if (value is null) return;
 
-        var entity1 = entity as EntityWithDynamicProperties;
+        var dynamicEntity = entity as EntityWithDynamicProperties;
 
-        if (entity1 is null) return;
+        if (dynamicEntity is null) return;
 
-        entity1.SetProperty("IS_TEMPLATE_PRIMARY_PROMPT", value.Value);
+        dynamicEntity.SetProperty("IS_TEMPLATE_PRIMARY_PROMPT", value.Value);
     }
 
     public static bool? GetIsTemplatePrimaryPrompt(this EntityBase source)
