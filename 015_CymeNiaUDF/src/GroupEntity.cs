@@ -304,18 +304,18 @@ namespace CymeNia.UDF
             writer.Write(m_InternalEntityList.Count);
 
             // Store the ids and types of the entities to be written
-            foreach (var entity1 in m_InternalEntityList)
+            foreach (var childEntity in m_InternalEntityList)
             {
                 // All ids and types come before any child data so a reader can create each child
                 // before reading its contents.
-                writer.Write(entity1.ID); 
-                writer.Write(entity1.TypeId);
+                writer.Write(childEntity.ID); 
+                writer.Write(childEntity.TypeId);
             }
 
             // Store entities    
-            foreach (var entity1 in m_InternalEntityList)
+            foreach (var childEntity in m_InternalEntityList)
             {          
-                entity1.Serialize(writer, fileContext);
+                childEntity.Serialize(writer, fileContext);
             }
 
             writer.Write(DataSchemeId);
