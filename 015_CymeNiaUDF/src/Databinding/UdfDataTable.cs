@@ -327,9 +327,9 @@ namespace CymeNia.UDF.Databinding
 				for (int rowCount = 0; rowCount < RowCount; rowCount++)
 				{
 					RichTextDocument val = GetRecord(oldIndex, rowCount);
-					RichTextDocument val2 = otherTable.GetRecord(colIndex, rowCount);
+					RichTextDocument otherVal = otherTable.GetRecord(colIndex, rowCount);
 					// Throws if a stored value is null.
-					if (!val.Equals(val2))
+					if (!val.Equals(otherVal))
 					{
 						return false;
 					}
