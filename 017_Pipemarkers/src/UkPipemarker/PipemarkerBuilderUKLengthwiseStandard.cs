@@ -381,8 +381,8 @@ namespace Pipemarkers.UkPipemarker
                     oldWidth = Math.Max(oldWidth - reduceWidth, MINIMUM_TEXT_WIDTH);
 
                     textStartPoint = toWidth - frameRectangle.Width - frameRectangle.Left - reduceWidth;
-                    var reduceWidth2 = layout.LineThickness;
-                    oldWidth = Math.Max(oldWidth - reduceWidth2, MINIMUM_TEXT_WIDTH);
+                    var lineThickness = layout.LineThickness;
+                    oldWidth = Math.Max(oldWidth - lineThickness, MINIMUM_TEXT_WIDTH);
                 }
 
                 TextRenderer.AutoFitTextToBounds(line1,
@@ -1143,8 +1143,7 @@ namespace Pipemarkers.UkPipemarker
 
             // The returned rectangle starts at the last band's right edge. Its width is the three
             // bands plus one LeftMargin, which callers use as the space the bands take up.
-            var region1 = new RectangleF(thirdRectBoundingRect.Right, boundingRect.Y, (float)(secondRectBoundingRect.Width + primaryRectBoundingRect.Width + thirdRectBoundingRect.Width + (layout.LeftMargin)), (float) boundingRect.Height);
-            return region1;
+            return new RectangleF(thirdRectBoundingRect.Right, boundingRect.Y, (float)(secondRectBoundingRect.Width + primaryRectBoundingRect.Width + thirdRectBoundingRect.Width + (layout.LeftMargin)), (float) boundingRect.Height);
         }
 
         private void AdjustSafetyRect(bool textOnTheLeft)
@@ -1158,17 +1157,17 @@ namespace Pipemarkers.UkPipemarker
                 // Example: length 10, no images, SafetyColorWidth 1 gives (10 - 0 - 0.5) / 2 =
                 // 4.75. Half an arrow width comes off when either arrow is shown, and the result
                 // is clamped at 0 so the bands never move left of where they were built.
-                var pos2 = (PipemarkerLength - ImageWidth - (SafetyColorWidth/2))/2;
+                var bandOffset = (PipemarkerLength - ImageWidth - (SafetyColorWidth/2))/2;
                 if (IncludeLeftArrow || IncludeRightArrow)
-                    pos2 -= layout.ArrowWidth/2;
+                    bandOffset -= layout.ArrowWidth/2;
 
-                if (pos2 < 0)
-                    pos2 = 0;
+                if (bandOffset < 0)
+                    bandOffset = 0;
 
                 foreach (var entity in SafetyColorAndCodeRectEntities)
                 {
                     var ent = entity.GetBounds();
-                    entity.Position = new PointF((float) (ent.X + pos2), (float) ent.Y);
+                    entity.Position = new PointF((float) (ent.X + bandOffset), (float) ent.Y);
                 }
             }
 
@@ -1183,7 +1182,7 @@ namespace Pipemarkers.UkPipemarker
                 var overlap = textLine.Width - textLineSize.Width.DotsToInches();
                 if (overlap < 0)
                     overlap = 0;
-                var overlap2 = overlap/3;
+                var shift = overlap/3;
 
                 // With text on the left only the bands move, towards the text. Otherwise the bands
                 // and this line both move right by the same amount, so the gap between them stays
@@ -1193,7 +1192,7 @@ namespace Pipemarkers.UkPipemarker
                     foreach (var entity in SafetyColorAndCodeRectEntities)
                     {
                         var ent = entity.GetBounds();
-                        entity.Position = new PointF((float) (ent.X - overlap2), (float) ent.Y);
+                        entity.Position = new PointF((float) (ent.X - shift), (float) ent.Y);
                     }
                 }
                 else
@@ -1201,15 +1200,15 @@ namespace Pipemarkers.UkPipemarker
                     foreach (var entity in SafetyColorAndCodeRectEntities)
                     {
                         var ent = entity.GetBounds();
-                        entity.Position = new PointF((float) (ent.X + overlap2), (float) ent.Y);
+                        entity.Position = new PointF((float) (ent.X + shift), (float) ent.Y);
                     }
 
-                    textLine.Position = new PointF((float) (textLine.Position.X + overlap2), (float) textLine.Position.Y);
+                    textLine.Position = new PointF((float) (textLine.Position.X + shift), (float) textLine.Position.Y);
                 }
 
                 // The line is narrowed by the amount it was shifted. Its right edge therefore
                 // stays where it was.
-                textLine.Width = textLine.Width - overlap2;
+                textLine.Width = textLine.Width - shift;
             }
         }
 
