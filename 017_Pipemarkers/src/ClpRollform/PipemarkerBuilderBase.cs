@@ -566,7 +566,7 @@ namespace Pipemarkers.ClpRollform
             if (maxAllowedHeight == 0)
                 return false;
 
-            if (!condenseText && (maxAllowedHeight - TextBoundingRectangle.Width).InchesToDots() < 1) // Bug # 23279 rounding error in reading the images used as text strings for Pipemarkers; therefore making the condition as 1  
+            if (!condenseText && (maxAllowedHeight - TextBoundingRectangle.Width).InchesToDots() < 1) // Rounding error in reading the images used as text strings for Pipemarkers; therefore making the condition as 1  
                 return false;
            
             return true;
