@@ -57,7 +57,7 @@ public class DefaultAutoFitEngine : AutoFitEngine
             bounds.Width -= 0.5f;
         }
 
-        if (maxLineWidth.HasValue && maxLineWidth.Value > (double)bounds.Width)
+        if (maxLineWidth.HasValue && maxLineWidth.Value > bounds.Width)
         {
             maxLineWidth = bounds.Width;
         }
@@ -72,7 +72,7 @@ public class DefaultAutoFitEngine : AutoFitEngine
         double measuredHeight = textMetrics.Height;
         // The measured width is scaled by the expand/condense percentage. For example, 200 wide at
         // 80% counts as 160.
-        double measuredWidth = textMetrics.Width * (double)textObject.ExpandCondensePercentage / 100.0;
+        double measuredWidth = textMetrics.Width * textObject.ExpandCondensePercentage / 100.0;
         // For wrapping text, the size doubles while the height is short and the width still fits,
         // before the main search runs. This gets a lower bound quickly when the box is much taller
         // than the text.
@@ -89,10 +89,10 @@ public class DefaultAutoFitEngine : AutoFitEngine
             bool isHeightAlreadyBigEnough = TheseAreEqual(textMetrics.Height, bounds.Height);
             if (!arePrettyMuchTheSame && !isHeightAlreadyBigEnough)
             {
-                while ((double)textMetrics.Height < (double)bounds.Height)
+                while (textMetrics.Height < bounds.Height)
                 {
                     iteratorCount++;
-                    if (measuredWidth <= (double)bounds.Width)
+                    if (measuredWidth <= bounds.Width)
                     {
                         minIncreasedSize = currentFontSize;
                     }
@@ -105,7 +105,7 @@ public class DefaultAutoFitEngine : AutoFitEngine
                     ApplyFontSize(autoFitDocument, in currentFontSize, ref smallestFontSize);
                     textMetrics = CommonTextHelper.CalculateTextMetrics(null, autoFitDocument, textWrapping, maxLineWidth);
                     measuredHeight = textMetrics.Height;
-                    measuredWidth = textMetrics.Width * (double)textObject.ExpandCondensePercentage / 100.0;
+                    measuredWidth = textMetrics.Width * textObject.ExpandCondensePercentage / 100.0;
                 }
             }
         }
@@ -118,7 +118,7 @@ public class DefaultAutoFitEngine : AutoFitEngine
             iteratorCount++;
             double textWidth = textMetrics.Width;
             measuredHeight = textMetrics.Height;
-            measuredWidth = textWidth * (double)textObject.ExpandCondensePercentage / 100.0;
+            measuredWidth = textWidth * textObject.ExpandCondensePercentage / 100.0;
             if (TheseAreEqual(measuredWidth, bounds.Width) && TheseAreEqual(measuredHeight, bounds.Height))
             {
                 bSkipCalculations = true;
@@ -128,7 +128,7 @@ public class DefaultAutoFitEngine : AutoFitEngine
             // Wrapped text whose width matches but which has height to spare grows in 5% steps,
             // capped at halfway to the known too-big size. If a step overflows, the previous size
             // is restored and the search stops.
-            if (TheseAreEqual(measuredWidth, bounds.Width) && measuredHeight < (double)bounds.Height)
+            if (TheseAreEqual(measuredWidth, bounds.Width) && measuredHeight < bounds.Height)
             {
                 if (textWrapping == TextWrapping.Wrap)
                 {
@@ -151,8 +151,8 @@ public class DefaultAutoFitEngine : AutoFitEngine
                         ApplyFontSize(autoFitDocument, in currentFontSize, ref smallestFontSize);
                         textMetrics = CommonTextHelper.CalculateTextMetrics(null, autoFitDocument, textWrapping, maxLineWidth);
                         measuredHeight = textMetrics.Height;
-                        measuredWidth = textMetrics.Width * (double)textObject.ExpandCondensePercentage / 100.0;
-                        if (measuredHeight < (double)bounds.Height && measuredWidth < (double)bounds.Width)
+                        measuredWidth = textMetrics.Width * textObject.ExpandCondensePercentage / 100.0;
+                        if (measuredHeight < bounds.Height && measuredWidth < bounds.Width)
                         {
                             bTryNextBigger = true;
                         }
@@ -174,11 +174,11 @@ public class DefaultAutoFitEngine : AutoFitEngine
                     continue;
                 }
             }
-            else if (measuredWidth < (double)bounds.Width && TheseAreEqual(measuredHeight, bounds.Height))
+            else if (measuredWidth < bounds.Width && TheseAreEqual(measuredHeight, bounds.Height))
             {
                 break;
             }
-            else if (measuredWidth < (double)bounds.Width && measuredHeight < (double)bounds.Height)
+            else if (measuredWidth < bounds.Width && measuredHeight < bounds.Height)
             {
                 minIncreasedSize = currentFontSize;
                 if (maxReducedSize.HasValue)
@@ -197,12 +197,12 @@ public class DefaultAutoFitEngine : AutoFitEngine
                 textMetrics = CommonTextHelper.CalculateTextMetrics(null, autoFitDocument, textWrapping, maxLineWidth);
                 autoFitResult |= AutoFitResult.FontSizeIncreased;
             }
-            else if (onlyAutosizeVertically && measuredWidth > (double)bounds.Width && TheseAreEqual(measuredHeight, bounds.Height))
+            else if (onlyAutosizeVertically && measuredWidth > bounds.Width && TheseAreEqual(measuredHeight, bounds.Height))
             {
                 bSkipCalculations = true;
                 continue;
             }
-            else if (onlyAutosizeVertically && measuredWidth > (double)bounds.Width && measuredHeight < (double)bounds.Height)
+            else if (onlyAutosizeVertically && measuredWidth > bounds.Width && measuredHeight < bounds.Height)
             {
                 minIncreasedSize = currentFontSize;
                 if (maxReducedSize.HasValue)
@@ -249,7 +249,7 @@ public class DefaultAutoFitEngine : AutoFitEngine
             // dropped by 0.75 and the search continues. Otherwise it stops.
             if (!bSkipCalculations && minIncreasedSize.HasValue && maxReducedSize.HasValue && Math.Abs(minIncreasedSize.Value - maxReducedSize.Value) < 0.01)
             {
-                if (measuredWidth > (double)bounds.Width || measuredHeight > (double)bounds.Height)
+                if (measuredWidth > bounds.Width || measuredHeight > bounds.Height)
                 {
                     if (currentFontSize > 0.75)
                     {
