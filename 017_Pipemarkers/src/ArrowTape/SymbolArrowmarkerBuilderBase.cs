@@ -423,7 +423,7 @@ namespace Pipemarkers.ArrowTape
 
             if (textEntity.AutoFit)
             {
-                ((RichTextRenderer)Renderer).AutoFitTextToBounds(textEntity, new SizeF((float)((double)textEntity.Width).InchesToDots(), (float)((double)textEntity.Height).InchesToDots()));
+                ((RichTextRenderer)Renderer).AutoFitTextToBounds(textEntity, new SizeF((float)textEntity.Width.InchesToDots(), (float)textEntity.Height.InchesToDots()));
                 // AutoFit is a one-shot request. Clearing it makes later calls measure the entity
                 // instead of refitting it.
                 textEntity.AutoFit = false;
