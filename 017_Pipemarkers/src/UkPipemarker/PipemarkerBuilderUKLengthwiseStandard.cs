@@ -561,7 +561,7 @@ namespace Pipemarkers.UkPipemarker
                 // This divides the entity height by the font size in inches. Above 1 the box is
                 // taller than the font, and then the label goes to its maximum length, unless it
                 // was already resized or the length was chosen by the user.
-                var fontHeightInInches = (textEntity.Height/ (((double) textEntity.Value.Font.Size).PointsToDots()).DotsToInches());
+                var fontHeightInInches = (textEntity.Height/ textEntity.Value.Font.Size.PointsToDots().DotsToInches());
                 
                 if (fontHeightInInches > 1.0 && !isUserDesired && !resized)
                     Region.OwnerDesign.FirstSide.Height = PipemarkerMaximumLength;
@@ -639,7 +639,7 @@ namespace Pipemarkers.UkPipemarker
                                                    new SizeF((float) textEntity.Width.InchesToDots(),
                                                              (float) textEntity.Height.InchesToDots()));
 
-                var fontHeightInInches = (textEntity.Height/ (((double) textEntity.Value.Font.Size).PointsToDots()).DotsToInches());
+                var fontHeightInInches = (textEntity.Height/ textEntity.Value.Font.Size.PointsToDots().DotsToInches());
                 if (fontHeightInInches > 1.0 && !isUserDesired && !resized)
                     Region.OwnerDesign.FirstSide.Height = PipemarkerMaximumLength;
 
