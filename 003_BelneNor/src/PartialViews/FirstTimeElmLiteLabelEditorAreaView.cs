@@ -101,7 +101,7 @@ public class FirstTimeElmLiteLabelEditorAreaView : AbsoluteLayout
         AbsoluteLayout.SetLayoutFlags(container, AbsoluteLayoutFlags.All);
         AbsoluteLayout.SetLayoutBounds(container, new Rect(0, 0, 1, 1));
 
-        var text = new Label
+        var messageLabel = new Label
         {
             Text = "FirstTimeElmLiteEditorView_Message".Localize(),
             Style = Microsoft.Maui.Controls.Application.Current.Resources["WhiteTextValueFontSizeStyle"] as Style,
@@ -112,10 +112,10 @@ public class FirstTimeElmLiteLabelEditorAreaView : AbsoluteLayout
             BackgroundColor = Colors.Transparent
 
         };
-        container.Children.Add(text);
-        Grid.SetRow(text, 0);
+        container.Children.Add(messageLabel);
+        Grid.SetRow(messageLabel, 0);
 
-        var text2 = new Label
+        var gotItLabel = new Label
         {
             Text = "FirstTimeCapsLock_GotIt".Localize(),
             Style = Microsoft.Maui.Controls.Application.Current.Resources["WhiteTextHeaderFontSizeStyle"] as Style,
@@ -125,12 +125,12 @@ public class FirstTimeElmLiteLabelEditorAreaView : AbsoluteLayout
             BackgroundColor = Colors.Transparent,
             Margin = new Thickness(0, 0, 0, 30)
         };
-        container.Children.Add(text2);
-        Grid.SetRow(text2, 1);
+        container.Children.Add(gotItLabel);
+        Grid.SetRow(gotItLabel, 1);
 
         // The tap goes to the label because it is a Label, not a Button. The event is raised on
         // the UI thread with empty args.
-        text2.GestureRecognizers.Add(new TapGestureRecognizer
+        gotItLabel.GestureRecognizers.Add(new TapGestureRecognizer
         {
             Command = new Command(() => { AddGotItButtonTappedEvent?.Invoke(this, EventArgs.Empty); })
         });
@@ -180,7 +180,7 @@ public class FirstTimeElmLiteLabelEditorAreaView : AbsoluteLayout
         AbsoluteLayout.SetLayoutFlags(container, AbsoluteLayoutFlags.All);
         AbsoluteLayout.SetLayoutBounds(container, new Rect(0, 0, 1, 1));
 
-        var text = new Label
+        var messageLabel = new Label
         {
             Text = "FirstTimeElmLiteEditorView_Message".Localize(),
             Style = Microsoft.Maui.Controls.Application.Current.Resources["WhiteTextValueFontSizeStyle"] as Style,
@@ -192,10 +192,10 @@ public class FirstTimeElmLiteLabelEditorAreaView : AbsoluteLayout
             BackgroundColor = Colors.Transparent
 
         };
-        container.Children.Add(text);
-        Grid.SetRow(text, 0);
+        container.Children.Add(messageLabel);
+        Grid.SetRow(messageLabel, 0);
 
-        var text2 = new Label
+        var gotItLabel = new Label
         {
             Text = "FirstTimeCapsLock_GotIt".Localize(),
             Style = Microsoft.Maui.Controls.Application.Current.Resources["WhiteTextHeaderFontSizeStyle"] as Style,
@@ -204,10 +204,10 @@ public class FirstTimeElmLiteLabelEditorAreaView : AbsoluteLayout
             VerticalTextAlignment = TextAlignment.Start,
             BackgroundColor = Colors.Transparent
         };
-        container.Children.Add(text2);
-        Grid.SetRow(text2, 1);
+        container.Children.Add(gotItLabel);
+        Grid.SetRow(gotItLabel, 1);
 
-        text2.GestureRecognizers.Add(new TapGestureRecognizer
+        gotItLabel.GestureRecognizers.Add(new TapGestureRecognizer
         {
             Command = new Command(() => { AddGotItButtonTappedEvent?.Invoke(this, EventArgs.Empty); })
         });
@@ -256,7 +256,7 @@ public class FirstTimeElmLiteLabelEditorAreaView : AbsoluteLayout
         AbsoluteLayout.SetLayoutFlags(container, AbsoluteLayoutFlags.All);
         AbsoluteLayout.SetLayoutBounds(container, new Rect(0, 0, 1, 1));
 
-        var text = new Label
+        var messageLabel = new Label
         {
             Text = "FirstTimeElmLiteEditorView_Message".Localize(),
             Style = Microsoft.Maui.Controls.Application.Current.Resources["WhiteTextValueFontSizeStyle"] as Style,
@@ -267,10 +267,10 @@ public class FirstTimeElmLiteLabelEditorAreaView : AbsoluteLayout
             BackgroundColor = Colors.Transparent
 
         };
-        container.Children.Add(text);
-        Grid.SetRow(text, 0);
+        container.Children.Add(messageLabel);
+        Grid.SetRow(messageLabel, 0);
 
-        var text2 = new Label
+        var gotItLabel = new Label
         {
             Text = "FirstTimeCapsLock_GotIt".Localize(),
             Style = Microsoft.Maui.Controls.Application.Current.Resources["WhiteTextHeaderFontSizeStyle"] as Style,
@@ -280,10 +280,10 @@ public class FirstTimeElmLiteLabelEditorAreaView : AbsoluteLayout
             BackgroundColor = Colors.Transparent,
             Margin = new Thickness(0,0,0,10)
         };
-        container.Children.Add(text2);
-        Grid.SetRow(text2, 1);
+        container.Children.Add(gotItLabel);
+        Grid.SetRow(gotItLabel, 1);
 
-        text2.GestureRecognizers.Add(new TapGestureRecognizer
+        gotItLabel.GestureRecognizers.Add(new TapGestureRecognizer
         {
             Command = new Command(() => { AddGotItButtonTappedEvent?.Invoke(this, EventArgs.Empty); })
         });
