@@ -77,7 +77,7 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 			// The derived length multiplies the box count by the width. It does not round
 			// half-pole boxes up the way the layout length does, and assigning to it has no
 			// effect.
-			return BoxWidth * (double)NumberOfBoxes;
+			return BoxWidth * NumberOfBoxes;
 		}
 		set
 		{
@@ -110,14 +110,14 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 		// BuildLabel and UpdateDesignForNewLabel use the same mapping, so they must stay in step.
 		base.Orientation = (AppSettings.LastUsedOrDefaultBreakerBoxModelSettings.IsVertical ? LabelOutputOrientation.Landscape : LabelOutputOrientation.Portrait);
 		NumberOfBoxes = AppSettings.LastUsedOrDefaultBreakerBoxModelSettings.PoleConfiguration.Count();
-		int num = breakerBoxModels.Count;
+		int numberOfLabels = breakerBoxModels.Count;
 		// On die-cut parts each pole is its own label, so the entity lookup is sized by the first
 		// model's pole count rather than by the number of models.
 		if (!labelDesignFile.PartInfo.IsContinuous)
 		{
-			num = breakerBoxModels[0].PoleConfiguration.Count;
+			numberOfLabels = breakerBoxModels[0].PoleConfiguration.Count;
 		}
-		List<IEnumerable<EntityWithDynamicProperties>> list = FindEntitiesOnSavedLabelDesign(num, labelDesignFile.UdfDesign);
+		List<IEnumerable<EntityWithDynamicProperties>> listEntitiesOnSavedDesign = FindEntitiesOnSavedLabelDesign(numberOfLabels, labelDesignFile.UdfDesign);
 		LabelPosition partPosition = GetLabelPosition(labelDesignFile.PartInfo);
 		// Die-cut labels are appended until there is one per pole of the first model. Existing
 		// labels are never removed here.
@@ -131,24 +131,24 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 		}
 		for (int j = 0; j < breakerBoxModels.Count; j++)
 		{
-			double num3 = 0.0;
+			double dualEntityBoundsOffset = 0.0;
 			for (int k = 0; k < breakerBoxModels[j].PoleConfiguration.Count(); k++)
 			{
 				DualEntity dualEntity = new DualEntity(k);
 				// Continuous boxes span BreakerWidth × poles. Die-cut boxes fill the printable
 				// length of their own label.
 				float width = (labelDesignFile.PartInfo.IsContinuous ? ((float)(breakerBoxModels[j].BreakerWidth * breakerBoxModels[j].PoleConfiguration[k])) : ((float)labelDesignFile.PartInfo.LabelPagePrintableLength));
-				SetDualEntityBounds(dualEntity, breakerBoxModels[j].IsVertical, width, num3, partPosition);
+				SetDualEntityBounds(dualEntity, breakerBoxModels[j].IsVertical, width, dualEntityBoundsOffset, partPosition);
 				if (labelDesignFile.PartInfo.IsContinuous)
 				{
-					SetDualEntitiesOfLabel(list[j], k, dualEntity, breakerBoxModels[j]);
-					num3 += breakerBoxModels[j].BreakerWidth * breakerBoxModels[j].PoleConfiguration[k];
+					SetDualEntitiesOfLabel(listEntitiesOnSavedDesign[j], k, dualEntity, breakerBoxModels[j]);
+					dualEntityBoundsOffset += breakerBoxModels[j].BreakerWidth * breakerBoxModels[j].PoleConfiguration[k];
 				}
 				else
 				{
 					// For die-cut parts the entity list and the label are chosen by pole index k,
 					// not by model index j.
-					SetDualEntitiesOfLabel(list[k], k, dualEntity, breakerBoxModels[j]);
+					SetDualEntitiesOfLabel(listEntitiesOnSavedDesign[k], k, dualEntity, breakerBoxModels[j]);
 					dualEntity.Label = k;
 				}
 			}
@@ -207,46 +207,46 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 		// The label length rounds each pole count up before summing, so a half-pole box still
 		// takes a full breaker width. Poles [1, 0.5, 2] at width 0.75 give (1 + 1 + 2) × 0.75 =
 		// 3.0 inches, stored in ten-thousandths as 30000.
-		int num = (breakerBoxModel.PoleConfiguration.Sum(Math.Ceiling) * breakerBoxModel.BreakerWidth).PartDimensionInTenThousandths();
+		int newLabelLength = (breakerBoxModel.PoleConfiguration.Sum(Math.Ceiling) * breakerBoxModel.BreakerWidth).PartDimensionInTenThousandths();
 		// The old override is kept before it is replaced so the history item can restore it on
 		// undo.
 		int? overrideLabelLength = firstSide.LabelContents.Find(labelNumber).OverrideLabelLength;
-		firstSide.LabelContents.Find(labelNumber).OverrideLabelLength = num;
+		firstSide.LabelContents.Find(labelNumber).OverrideLabelLength = newLabelLength;
 		LabelPosition labelPosition = GetLabelPosition(part);
 		part.AdjustLabelPosition(ref labelPosition);
 		double length = labelPosition.width.PartDimensionInInches();
 		double xOffsetInInches = labelPosition.offsetX.PartDimensionInInches();
-		(IEnumerable<CreatedEntity>, IEnumerable<DeletedEntity>) data = AddVerticalModeSeparators(breakerBoxModel, length, xOffsetInInches, labelDesign, labelNumber);
-		IEnumerable<DeletedEntity> item = UpdateModelDualEntities(breakerBoxModel, labelDesign, labelNumber, label, labelPosition, part);
+		(IEnumerable<CreatedEntity>, IEnumerable<DeletedEntity>) separatorChangeData = AddVerticalModeSeparators(breakerBoxModel, length, xOffsetInInches, labelDesign, labelNumber);
+		IEnumerable<DeletedEntity> deletedDualEntities = UpdateModelDualEntities(breakerBoxModel, labelDesign, labelNumber, label, labelPosition, part);
 		return new BreakerBoxModelChangedHistoryItemData
 		{
 			LabelDesign = labelDesign,
 			PartInfo = part,
 			LabelNumber = labelNumber,
 			PreviousLabelLength = overrideLabelLength,
-			NewLabelLength = num,
-			CreatedEntities = data.Item1,
-			DeletedEntities = data.Item2.Concat(item)
+			NewLabelLength = newLabelLength,
+			CreatedEntities = separatorChangeData.Item1,
+			DeletedEntities = separatorChangeData.Item2.Concat(deletedDualEntities)
 		};
 	}
 
 	protected override IEnumerable<DeletedEntity> UpdateModelDualEntities(IDualEntityModel newBoxModel, Design labelDesign, int labelNumber, Label label, LabelPosition labelPosition, LabelPartInfo part)
 	{
-		List<DeletedEntity> list = new List<DeletedEntity>();
+		List<DeletedEntity> deletedEntities = new List<DeletedEntity>();
 		if (!(newBoxModel is BreakerBoxModel newBreakerBoxModel))
 		{
 			throw new ArgumentException($"Expected model type to be {typeof(BreakerBoxModel)}");
 		}
-		IEnumerable<EntityWithDynamicProperties> enumerable = FindEntitiesOnDesign(labelNumber, labelDesign);
+		IEnumerable<EntityWithDynamicProperties> labelEntities = FindEntitiesOnDesign(labelNumber, labelDesign);
 		// Text entities whose index is at or beyond the new pole count no longer have a box. They
 		// are removed and recorded so undo can bring them back.
-		List<EntityWithDynamicProperties> list2 = enumerable.Where((EntityWithDynamicProperties e) => e.ContainsDoublePropertyKey("TextEntity") && e.GetDoubleProperty("TextEntity") >= (double)newBreakerBoxModel.PoleConfiguration.Count).ToList();
-		if (list2.Any())
+		List<EntityWithDynamicProperties> entitiesToRemove = labelEntities.Where((EntityWithDynamicProperties e) => e.ContainsDoublePropertyKey("TextEntity") && e.GetDoubleProperty("TextEntity") >= newBreakerBoxModel.PoleConfiguration.Count).ToList();
+		if (entitiesToRemove.Any())
 		{
-			labelDesign.FirstSide.RemoveLabelEntites(list2);
-			foreach (EntityWithDynamicProperties item in list2)
+			labelDesign.FirstSide.RemoveLabelEntites(entitiesToRemove);
+			foreach (EntityWithDynamicProperties entity in entitiesToRemove)
 			{
-				list.Add(new DeletedEntity(item, labelDesign.FirstSide, labelNumber));
+				deletedEntities.Add(new DeletedEntity(entity, labelDesign.FirstSide, labelNumber));
 			}
 		}
 		// The position is adjusted only while it still spans the full part width, so a position a
@@ -255,20 +255,20 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 		{
 			part.AdjustLabelPosition(ref labelPosition);
 		}
-		double num = 0.0;
+		double dualEntityBoundsOffset = 0.0;
 		for (int i = 0; i < newBreakerBoxModel.PoleConfiguration.Count; i++)
 		{
 			float width = (part.IsContinuous ? ((float)(newBreakerBoxModel.BreakerWidth * newBreakerBoxModel.PoleConfiguration[i])) : ((float)part.LabelPagePrintableLength));
 			DualEntity dualEntity = new DualEntity(i);
 			if (part.IsContinuous)
 			{
-				SetDualEntityBounds(dualEntity, newBreakerBoxModel.IsVertical, width, num, labelPosition);
+				SetDualEntityBounds(dualEntity, newBreakerBoxModel.IsVertical, width, dualEntityBoundsOffset, labelPosition);
 			}
 			else
 			{
 				SetDualEntityBounds(dualEntity, newBreakerBoxModel.IsVertical, width, 0.0, labelPosition);
 			}
-			SetDualEntitiesOfLabel(enumerable, i, dualEntity, newBreakerBoxModel);
+			SetDualEntitiesOfLabel(labelEntities, i, dualEntity, newBreakerBoxModel);
 			// A box with two entities splits into top and bottom bounds. A box with a single
 			// entity takes the whole bounds, and an empty box is skipped.
 			if (dualEntity.Entity2 != null)
@@ -286,9 +286,9 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 			}
 			// The offset advances even on die-cut parts, where it is not used, because each box
 			// there starts at 0.
-			num += newBreakerBoxModel.BreakerWidth * newBreakerBoxModel.PoleConfiguration[i];
+			dualEntityBoundsOffset += newBreakerBoxModel.BreakerWidth * newBreakerBoxModel.PoleConfiguration[i];
 		}
-		return list;
+		return deletedEntities;
 	}
 
 	private BreakerBoxModelChangedHistoryItemData UpdateHorizontalDesignForNewLabel(BreakerBoxModel breakerBoxModel, LabelPartInfo part, Design labelDesign, int labelNumber, Label label)
@@ -296,35 +296,34 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 		Region firstSide = labelDesign.FirstSide;
 		// This uses the same rounded-up length as the vertical layout. Here it also becomes the
 		// part height, because the run goes along the other axis.
-		int num = (breakerBoxModel.PoleConfiguration.Sum(Math.Ceiling) * breakerBoxModel.BreakerWidth).PartDimensionInTenThousandths();
+		int newLabelLength = (breakerBoxModel.PoleConfiguration.Sum(Math.Ceiling) * breakerBoxModel.BreakerWidth).PartDimensionInTenThousandths();
 		int? overrideLabelLength = firstSide.LabelContents.Find(labelNumber).OverrideLabelLength;
-		part.Height = num;
-		firstSide.LabelContents.Find(labelNumber).OverrideLabelLength = num;
+		part.Height = newLabelLength;
+		firstSide.LabelContents.Find(labelNumber).OverrideLabelLength = newLabelLength;
 		LabelPosition labelPosition = GetLabelPosition(part);
 		part.AdjustLabelPosition(ref labelPosition);
 		double length = labelPosition.width.PartDimensionInInches();
 		double xOffsetInInches = labelPosition.offsetX.PartDimensionInInches();
-		(IEnumerable<CreatedEntity>, IEnumerable<DeletedEntity>) tuple = AddHorizontalModeSeparators(breakerBoxModel, length, xOffsetInInches, labelDesign, labelNumber);
-		IEnumerable<CreatedEntity> item = tuple.Item1;
-		IEnumerable<DeletedEntity> item2 = tuple.Item2;
-		IEnumerable<DeletedEntity> item3 = new List<DeletedEntity>();
-		item3 = UpdateModelDualEntities(breakerBoxModel, labelDesign, labelNumber, label, labelPosition, part);
+		(IEnumerable<CreatedEntity>, IEnumerable<DeletedEntity>) separatorChangeData = AddHorizontalModeSeparators(breakerBoxModel, length, xOffsetInInches, labelDesign, labelNumber);
+		IEnumerable<CreatedEntity> createdEntities = separatorChangeData.Item1;
+		IEnumerable<DeletedEntity> deletedEntities = separatorChangeData.Item2;
+		IEnumerable<DeletedEntity> deletedDualEntities = UpdateModelDualEntities(breakerBoxModel, labelDesign, labelNumber, label, labelPosition, part);
 		return new BreakerBoxModelChangedHistoryItemData
 		{
 			LabelDesign = labelDesign,
 			PartInfo = part,
 			LabelNumber = labelNumber,
 			PreviousLabelLength = overrideLabelLength,
-			NewLabelLength = num,
-			CreatedEntities = item,
-			DeletedEntities = item2.Concat(item3)
+			NewLabelLength = newLabelLength,
+			CreatedEntities = createdEntities,
+			DeletedEntities = deletedEntities.Concat(deletedDualEntities)
 		};
 	}
 
 	private BreakerBoxModelChangedHistoryItemData UpdateVerticalDesignForNewDieCutLabel(BreakerBoxModel breakerBoxModel, LabelPartInfo part, Design labelDesign, int labelNumber, Label label)
 	{
-		List<int> list = new List<int>();
-		List<int> list2 = new List<int>();
+		List<int> createdLabels = new List<int>();
+		List<int> deletedLabels = new List<int>();
 		IEnumerable<CreatedEntity> createdEntities = new List<CreatedEntity>();
 		IEnumerable<DeletedEntity> deletedEntities = new List<DeletedEntity>();
 		Region region = labelDesign.FirstSide;
@@ -336,18 +335,18 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 		for (int i = region.LabelContents.Count; i < breakerBoxModel.PoleConfiguration.Count; i++)
 		{
 			region.LabelContents.InsertLabel(i);
-			list.Add(i);
+			createdLabels.Add(i);
 		}
-		for (int num = region.LabelContents.Count - 1; num > breakerBoxModel.PoleConfiguration.Count - 1; num--)
+		for (int labelIndex = region.LabelContents.Count - 1; labelIndex > breakerBoxModel.PoleConfiguration.Count - 1; labelIndex--)
 		{
-			(from e in region.LabelContents[num].LabelEntities.OfType<EntityWithDynamicProperties>()
+			(from e in region.LabelContents[labelIndex].LabelEntities.OfType<EntityWithDynamicProperties>()
 				where e.ContainsBooleanPropertyKey("TextEntity")
 				select e).ToList().ForEach(delegate(EntityWithDynamicProperties e)
 			{
-				((List<DeletedEntity>)deletedEntities).Add(new DeletedEntity(e, region, num));
+				((List<DeletedEntity>)deletedEntities).Add(new DeletedEntity(e, region, labelIndex));
 			});
-			region.LabelContents.DeleteLabel(num);
-			list2.Add(num);
+			region.LabelContents.DeleteLabel(labelIndex);
+			deletedLabels.Add(labelIndex);
 		}
 		// The entities removed by the model update are appended to those collected from deleted
 		// labels above, so both are part of the returned history data.
@@ -358,15 +357,15 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 			PartInfo = part,
 			CreatedEntities = createdEntities,
 			DeletedEntities = deletedEntities,
-			CreatedLabels = list,
-			DeletedLabels = list2
+			CreatedLabels = createdLabels,
+			DeletedLabels = deletedLabels
 		};
 	}
 
 	private BreakerBoxModelChangedHistoryItemData UpdateHorizontalDesignForNewDieCutLabel(BreakerBoxModel breakerBoxModel, LabelPartInfo part, Design labelDesign, int labelNumber, Label label)
 	{
-		List<int> list = new List<int>();
-		List<int> list2 = new List<int>();
+		List<int> createdLabels = new List<int>();
+		List<int> deletedLabels = new List<int>();
 		IEnumerable<CreatedEntity> createdEntities = new List<CreatedEntity>();
 		IEnumerable<DeletedEntity> deletedEntities = new List<DeletedEntity>();
 		Region region = labelDesign.FirstSide;
@@ -375,18 +374,18 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 		for (int i = region.LabelContents.Count; i < breakerBoxModel.PoleConfiguration.Count; i++)
 		{
 			region.LabelContents.InsertLabel(i);
-			list.Add(i);
+			createdLabels.Add(i);
 		}
-		for (int num = region.LabelContents.Count - 1; num > breakerBoxModel.PoleConfiguration.Count - 1; num--)
+		for (int labelIndex = region.LabelContents.Count - 1; labelIndex > breakerBoxModel.PoleConfiguration.Count - 1; labelIndex--)
 		{
-			(from e in region.LabelContents[num].LabelEntities.OfType<EntityWithDynamicProperties>()
+			(from e in region.LabelContents[labelIndex].LabelEntities.OfType<EntityWithDynamicProperties>()
 				where e.ContainsBooleanPropertyKey("TextEntity")
 				select e).ToList().ForEach(delegate(EntityWithDynamicProperties e)
 			{
-				((List<DeletedEntity>)deletedEntities).Add(new DeletedEntity(e, region, num));
+				((List<DeletedEntity>)deletedEntities).Add(new DeletedEntity(e, region, labelIndex));
 			});
-			region.LabelContents.DeleteLabel(num);
-			list2.Add(num);
+			region.LabelContents.DeleteLabel(labelIndex);
+			deletedLabels.Add(labelIndex);
 		}
 		// As in the vertical die-cut case, this appends to the entities recorded from removed
 		// labels.
@@ -397,29 +396,29 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 			PartInfo = part,
 			CreatedEntities = createdEntities,
 			DeletedEntities = deletedEntities,
-			CreatedLabels = list,
-			DeletedLabels = list2
+			CreatedLabels = createdLabels,
+			DeletedLabels = deletedLabels
 		};
 	}
 
 	private static (IEnumerable<CreatedEntity>, IEnumerable<DeletedEntity>) AddVerticalModeSeparators(BreakerBoxModel breakerBoxModel, double partWidthInInches, double xOffsetInInches, Design labelDesign, int labelNumber)
 	{
-		List<CreatedEntity> list = new List<CreatedEntity>();
+		List<CreatedEntity> createdEntities = new List<CreatedEntity>();
 		List<DeletedEntity> deletedEntities = new List<DeletedEntity>();
 		Region region = labelDesign.FirstSide;
 		// All existing separators on the label are removed and recorded before new ones are drawn,
 		// so changing the separator type or None never leaves stale lines.
-		List<EntityWithDynamicProperties> list2 = (from e in region.LabelContents[labelNumber].LabelEntities.OfType<EntityWithDynamicProperties>()
+		List<EntityWithDynamicProperties> entitiesToRemove = (from e in region.LabelContents[labelNumber].LabelEntities.OfType<EntityWithDynamicProperties>()
 			where e.ContainsBooleanPropertyKey("SepartorEntity")
 			select e).ToList();
-		list2.ForEach(delegate(EntityWithDynamicProperties e)
+		entitiesToRemove.ForEach(delegate(EntityWithDynamicProperties e)
 		{
 			deletedEntities.Add(new DeletedEntity(e, region, labelNumber));
 		});
-		region.RemoveLabelEntites(list2);
+		region.RemoveLabelEntites(entitiesToRemove);
 		if (breakerBoxModel.Separator == BreakerSeparatorType.None)
 		{
-			return (list, deletedEntities);
+			return (createdEntities, deletedEntities);
 		}
 		// A full frame draws an outer rectangle spanning the rounded-up length and then the same
 		// inner lines as Solid.
@@ -430,9 +429,9 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 			RectangleEntity rectangleEntity = MakeCoreEntities.CreateRectangle(region, rect);
 			DualEntitySettingsBaseModel.ConfigureSeparatorEntity(rectangleEntity);
 			region.AddLabelEntity(rectangleEntity, labelNumber);
-			list.Add(new CreatedEntity(region, rectangleEntity, labelNumber));
+			createdEntities.Add(new CreatedEntity(region, rectangleEntity, labelNumber));
 		}
-		double num = 0.0;
+		double cumulativeYOffset = 0.0;
 		for (int i = 0; i < breakerBoxModel.PoleConfiguration.Count; i++)
 		{
 			// A half-pole entry gets two separators, one at its midpoint and one at its far edge,
@@ -441,64 +440,64 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 			// follows the last box.
 			if (breakerBoxModel.PoleConfiguration[i] == 0.5)
 			{
-				num += breakerBoxModel.BreakerWidth * 0.5;
-				CreateAndAddSeparatorEntity(xOffsetInInches, num, partWidthInInches, breakerBoxModel, region, labelNumber, list);
-				num += breakerBoxModel.BreakerWidth * 0.5;
-				CreateAndAddSeparatorEntity(xOffsetInInches, num, partWidthInInches, breakerBoxModel, region, labelNumber, list);
+				cumulativeYOffset += breakerBoxModel.BreakerWidth * 0.5;
+				CreateAndAddSeparatorEntity(xOffsetInInches, cumulativeYOffset, partWidthInInches, breakerBoxModel, region, labelNumber, createdEntities);
+				cumulativeYOffset += breakerBoxModel.BreakerWidth * 0.5;
+				CreateAndAddSeparatorEntity(xOffsetInInches, cumulativeYOffset, partWidthInInches, breakerBoxModel, region, labelNumber, createdEntities);
 			}
 			else if (i < breakerBoxModel.PoleConfiguration.Count - 1)
 			{
-				num += breakerBoxModel.BreakerWidth * breakerBoxModel.PoleConfiguration[i];
-				CreateAndAddSeparatorEntity(xOffsetInInches, num, partWidthInInches, breakerBoxModel, region, labelNumber, list);
+				cumulativeYOffset += breakerBoxModel.BreakerWidth * breakerBoxModel.PoleConfiguration[i];
+				CreateAndAddSeparatorEntity(xOffsetInInches, cumulativeYOffset, partWidthInInches, breakerBoxModel, region, labelNumber, createdEntities);
 			}
 		}
-		return (list, deletedEntities);
+		return (createdEntities, deletedEntities);
 	}
 
 	private static void CreateAndAddSeparatorEntity(double xOffset, double yOffset, double length, BreakerBoxModel breakerBoxModel, Region region, int labelNumber, List<CreatedEntity> createdEntities)
 	{
-		List<PolyPolyLineEntity> list2;
+		List<PolyPolyLineEntity> separatorEntities;
 		switch (breakerBoxModel.Separator)
 		{
 		case BreakerSeparatorType.FullFrame:
 		case BreakerSeparatorType.Solid:
-			list2 = DualEntitySettingsBaseModel.CreateSolidLine(xOffset, yOffset, length, region, breakerBoxModel.IsVertical);
+			separatorEntities = DualEntitySettingsBaseModel.CreateSolidLine(xOffset, yOffset, length, region, breakerBoxModel.IsVertical);
 			break;
 		case BreakerSeparatorType.Dashed:
-			list2 = DualEntitySettingsBaseModel.CreateDashedLines(xOffset, yOffset, length, region, breakerBoxModel.IsVertical);
+			separatorEntities = DualEntitySettingsBaseModel.CreateDashedLines(xOffset, yOffset, length, region, breakerBoxModel.IsVertical);
 			break;
 		case BreakerSeparatorType.Ticks:
-			list2 = DualEntitySettingsBaseModel.CreateTickLines(xOffset, yOffset, length, region, breakerBoxModel.IsVertical);
+			separatorEntities = DualEntitySettingsBaseModel.CreateTickLines(xOffset, yOffset, length, region, breakerBoxModel.IsVertical);
 			break;
 		// Any value that does not draw lines, including None, throws here. Callers return early
 		// for None before reaching this point.
 		default:
 			throw new ArgumentOutOfRangeException();
 		}
-		foreach (PolyPolyLineEntity item in list2)
+		foreach (PolyPolyLineEntity separatorEntity in separatorEntities)
 		{
-			DualEntitySettingsBaseModel.ConfigureSeparatorEntity(item);
-			region.AddLabelEntity(item, labelNumber);
-			createdEntities.Add(new CreatedEntity(region, item, labelNumber));
+			DualEntitySettingsBaseModel.ConfigureSeparatorEntity(separatorEntity);
+			region.AddLabelEntity(separatorEntity, labelNumber);
+			createdEntities.Add(new CreatedEntity(region, separatorEntity, labelNumber));
 		}
 	}
 
 	private static (IEnumerable<CreatedEntity>, IEnumerable<DeletedEntity>) AddHorizontalModeSeparators(BreakerBoxModel breakerBoxModel, double partHeightInInches, double yOffsetInInches, Design labelDesign, int labelNumber)
 	{
-		List<CreatedEntity> list = new List<CreatedEntity>();
+		List<CreatedEntity> createdEntities = new List<CreatedEntity>();
 		List<DeletedEntity> deletedEntities = new List<DeletedEntity>();
 		Region region = labelDesign.FirstSide;
-		List<EntityWithDynamicProperties> list2 = (from e in region.LabelContents[labelNumber].LabelEntities.OfType<EntityWithDynamicProperties>()
+		List<EntityWithDynamicProperties> entitiesToRemove = (from e in region.LabelContents[labelNumber].LabelEntities.OfType<EntityWithDynamicProperties>()
 			where e.ContainsBooleanPropertyKey("SepartorEntity")
 			select e).ToList();
-		list2.ForEach(delegate(EntityWithDynamicProperties e)
+		entitiesToRemove.ForEach(delegate(EntityWithDynamicProperties e)
 		{
 			deletedEntities.Add(new DeletedEntity(e, region, labelNumber));
 		});
-		region.RemoveLabelEntites(list2);
+		region.RemoveLabelEntites(entitiesToRemove);
 		if (breakerBoxModel.Separator == BreakerSeparatorType.None)
 		{
-			return (list, deletedEntities);
+			return (createdEntities, deletedEntities);
 		}
 		if (breakerBoxModel.Separator == BreakerSeparatorType.FullFrame)
 		{
@@ -509,26 +508,26 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 			RectangleEntity rectangleEntity = MakeCoreEntities.CreateRectangle(region, rect);
 			DualEntitySettingsBaseModel.ConfigureSeparatorEntity(rectangleEntity);
 			region.AddLabelEntity(rectangleEntity, labelNumber);
-			list.Add(new CreatedEntity(region, rectangleEntity, labelNumber));
+			createdEntities.Add(new CreatedEntity(region, rectangleEntity, labelNumber));
 		}
-		double num = 0.0;
+		double cumulativeXOffset = 0.0;
 		for (int i = 0; i < breakerBoxModel.PoleConfiguration.Count; i++)
 		{
 			if (breakerBoxModel.PoleConfiguration[i] == 0.5)
 			{
-				num += breakerBoxModel.BreakerWidth * 0.5;
+				cumulativeXOffset += breakerBoxModel.BreakerWidth * 0.5;
 				// Horizontal separators run along y at the running x position, with the
 				// coordinates swapped compared to vertical mode.
-				CreateAndAddSeparatorEntity(num, yOffsetInInches, partHeightInInches, breakerBoxModel, region, labelNumber, list);
-				num += breakerBoxModel.BreakerWidth * 0.5;
-				CreateAndAddSeparatorEntity(num, yOffsetInInches, partHeightInInches, breakerBoxModel, region, labelNumber, list);
+				CreateAndAddSeparatorEntity(cumulativeXOffset, yOffsetInInches, partHeightInInches, breakerBoxModel, region, labelNumber, createdEntities);
+				cumulativeXOffset += breakerBoxModel.BreakerWidth * 0.5;
+				CreateAndAddSeparatorEntity(cumulativeXOffset, yOffsetInInches, partHeightInInches, breakerBoxModel, region, labelNumber, createdEntities);
 			}
 			else if (i < breakerBoxModel.PoleConfiguration.Count - 1)
 			{
-				num += breakerBoxModel.BreakerWidth * breakerBoxModel.PoleConfiguration[i];
-				CreateAndAddSeparatorEntity(num, yOffsetInInches, partHeightInInches, breakerBoxModel, region, labelNumber, list);
+				cumulativeXOffset += breakerBoxModel.BreakerWidth * breakerBoxModel.PoleConfiguration[i];
+				CreateAndAddSeparatorEntity(cumulativeXOffset, yOffsetInInches, partHeightInInches, breakerBoxModel, region, labelNumber, createdEntities);
 			}
 		}
-		return (list, deletedEntities);
+		return (createdEntities, deletedEntities);
 	}
 }
