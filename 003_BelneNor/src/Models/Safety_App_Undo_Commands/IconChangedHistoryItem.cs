@@ -47,9 +47,9 @@ namespace BelneNor.Models.Safety_App_Undo_Commands
             // Does nothing when there is no new file name or image entity.
             if (!string.IsNullOrEmpty(_newFileName) && _imageEntity != null)
             {
-                using (Stream str = GetType().GetTypeInfo().Assembly.GetManifestResourceStream(_newFileName))
+                using (Stream svgStream = GetType().GetTypeInfo().Assembly.GetManifestResourceStream(_newFileName))
                 {
-                    SafetyViewModel.UpdateSVG(_imageEntity, _oldBounds, str, _newFileName, _newMonochrome);
+                    SafetyViewModel.UpdateSVG(_imageEntity, _oldBounds, svgStream, _newFileName, _newMonochrome);
                 }
             }
         }
@@ -62,9 +62,9 @@ namespace BelneNor.Models.Safety_App_Undo_Commands
                 // Without an image entity, undo does nothing in this branch.
                 if (_imageEntity != null)
                 {
-                    using (Stream str2 = GetType().GetTypeInfo().Assembly.GetManifestResourceStream(_oldFileName))
+                    using (Stream svgStream = GetType().GetTypeInfo().Assembly.GetManifestResourceStream(_oldFileName))
                     {
-                        SafetyViewModel.UpdateSVG(_imageEntity, _oldBounds, str2, _oldFileName, _oldMonochrome);
+                        SafetyViewModel.UpdateSVG(_imageEntity, _oldBounds, svgStream, _oldFileName, _oldMonochrome);
                     }
                 }
             }
@@ -75,9 +75,9 @@ namespace BelneNor.Models.Safety_App_Undo_Commands
                 // With no earlier icon, the embedded placeholder is loaded always in monochrome
                 // and the stored SVG path is cleared so the placeholder is not taken for a chosen
                 // icon.
-                using (Stream str = GetType().GetTypeInfo().Assembly.GetManifestResourceStream(imageName))
+                using (Stream svgStream = GetType().GetTypeInfo().Assembly.GetManifestResourceStream(imageName))
                 {
-                    SafetyViewModel.UpdateSVG(_imageEntity, _oldBounds, str, imageName, true);
+                    SafetyViewModel.UpdateSVG(_imageEntity, _oldBounds, svgStream, imageName, true);
                 }
                 SafetyViewModel.SVGImageFilePath = string.Empty;
             }
