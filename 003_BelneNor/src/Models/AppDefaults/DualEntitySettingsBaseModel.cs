@@ -291,17 +291,17 @@ public abstract class DualEntitySettingsBaseModel : DefaultSettingsBaseModel
             .InchesToScreenDots(true)
             .ToMauiRectangle();
 
-        var tuple = shape.LabelEntity as EntityWithDynamicProperties;
+        var symbolEntity = shape.LabelEntity as EntityWithDynamicProperties;
         // Locked bounds are stored in screen dots, converted from the inch bounds above. They pin
         // the shape to its slot, and CanMove and CanResize stop the user from dragging it out.
-        tuple.SetProperty("IsBoundsLocked", true);
-        tuple.SetProperty("TopBounds", mauiRect.Top);
-        tuple.SetProperty("LeftBounds", mauiRect.Left);
-        tuple.SetProperty("RightBounds", mauiRect.Right);
-        tuple.SetProperty("BottomBounds", mauiRect.Bottom);
+        symbolEntity.SetProperty("IsBoundsLocked", true);
+        symbolEntity.SetProperty("TopBounds", mauiRect.Top);
+        symbolEntity.SetProperty("LeftBounds", mauiRect.Left);
+        symbolEntity.SetProperty("RightBounds", mauiRect.Right);
+        symbolEntity.SetProperty("BottomBounds", mauiRect.Bottom);
 
-        tuple.CanMove = false;
-        tuple.CanResize = false;
+        symbolEntity.CanMove = false;
+        symbolEntity.CanResize = false;
 
         if (shape is ShapeBase shapeBase)
         {
@@ -313,8 +313,8 @@ public abstract class DualEntitySettingsBaseModel : DefaultSettingsBaseModel
             shape.Region.LabelContents.FindZoneIdByLabelEntity(shape.LabelEntity)));
         // The symbol joins the cell before the twin is refitted. Its undo item comes after the
         // shape-creation undo item.
-        this.SelectedDualEntity.AddEntity(tuple);
-        editorSurface.PushUndoItem(new AddToDualEntityHistoryItem(this.SelectedDualEntity, tuple));
+        this.SelectedDualEntity.AddEntity(symbolEntity);
+        editorSurface.PushUndoItem(new AddToDualEntityHistoryItem(this.SelectedDualEntity, symbolEntity));
 
         if (widestIfDual != null)
         {
@@ -541,15 +541,15 @@ public abstract class DualEntitySettingsBaseModel : DefaultSettingsBaseModel
         // 1.
         if (entitiesList.Count() == 1)
         {
-            var tuple = entitiesList.First();
-            tuple.SetProperty("DualEntityVerticalPositionProperty", 1);
+            var singleEntity = entitiesList.First();
+            singleEntity.SetProperty("DualEntityVerticalPositionProperty", 1);
             var mauiRect = dualEntity.Bounds.DeflateEntityBounds().InchesToScreenDots(true).ToMauiRectangle();
-            tuple.SetProperty("IsBoundsLocked", true);
-            tuple.SetProperty("TopBounds", mauiRect.Top);
-            tuple.SetProperty("LeftBounds", mauiRect.Left);
-            tuple.SetProperty("RightBounds", mauiRect.Right);
-            tuple.SetProperty("BottomBounds", mauiRect.Bottom);
-            dualEntity.AddEntity(tuple);
+            singleEntity.SetProperty("IsBoundsLocked", true);
+            singleEntity.SetProperty("TopBounds", mauiRect.Top);
+            singleEntity.SetProperty("LeftBounds", mauiRect.Left);
+            singleEntity.SetProperty("RightBounds", mauiRect.Right);
+            singleEntity.SetProperty("BottomBounds", mauiRect.Bottom);
+            dualEntity.AddEntity(singleEntity);
         }
         else if (entitiesList.Count() == 2)
         {
@@ -575,7 +575,7 @@ public abstract class DualEntitySettingsBaseModel : DefaultSettingsBaseModel
 
     protected List<IEnumerable<EntityWithDynamicProperties>> FindEntitiesOnSavedLabelDesign(double count, Design labelDesign)
     {
-        var list = new List<IEnumerable<EntityWithDynamicProperties>>();
+        var entitiesPerLabel = new List<IEnumerable<EntityWithDynamicProperties>>();
         // An empty list is added for a label with no entities, which keeps list indexes aligned
         // with label numbers.
         for (int i = 0; i < count; i++)
@@ -606,16 +606,16 @@ public abstract class DualEntitySettingsBaseModel : DefaultSettingsBaseModel
                     }
                 }
 
-                list.Add(entities);
+                entitiesPerLabel.Add(entities);
             }
             else
             {
                 var entities = new List<EntityWithDynamicProperties>();
-                list.Add(entities);
+                entitiesPerLabel.Add(entities);
             }
         }
 
-        return list;
+        return entitiesPerLabel;
     }
 
     protected IEnumerable<EntityWithDynamicProperties> FindEntitiesOnDesign(int labelNumber, Design labelDesign)
