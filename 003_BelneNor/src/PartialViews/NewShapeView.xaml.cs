@@ -53,7 +53,7 @@ public partial class NewShapeView : ContentView
     {
         // The menu is hidden before the shape is created, and creation waits for it to finish.
         await _hideMenu();
-        ShapeBase obj;
+        ShapeBase newShape;
         // Creation runs inside one change block, so adding the shape counts as a single change on
         // the surface.
         using (_editorSurface.DeclareChangeBlock())
@@ -62,62 +62,62 @@ public partial class NewShapeView : ContentView
             // rotate-ends defaults; every other model passes false for both.
             if (_editorPage.CurrentSettingsModel is DefaultSettingsCableFlagModel cableModel)
             {
-                obj = _editorSurface.CreateNewShapeAndAddToSelectedLabel(shapeId, _editorPage.GetDefaultBoundsForNewShape(), null,
+                newShape = _editorSurface.CreateNewShapeAndAddToSelectedLabel(shapeId, _editorPage.GetDefaultBoundsForNewShape(), null,
                     false, false, cableModel.DoDuplicateEnds, cableModel.DoRotateEnds, false);
             }
             else
             {
-                obj = _editorSurface.CreateNewShapeAndAddToSelectedLabel(shapeId, _editorPage.GetDefaultBoundsForNewShape(), null,
+                newShape = _editorSurface.CreateNewShapeAndAddToSelectedLabel(shapeId, _editorPage.GetDefaultBoundsForNewShape(), null,
                     false, false, false, false, false);
             }
         }
         // The callback runs only after the change block is disposed, so it sees the completed
         // addition.
-        _shapeAddedAction?.Invoke(obj);
+        _shapeAddedAction?.Invoke(newShape);
         // Analytics runs last, only after the shape was added without throwing.
         AnalyticsHelper.TryLogAnalytics(() =>
         {
-            string text = string.Empty;
+            string shapeName = string.Empty;
             switch (shapeId)
             {
                 // These IDs must match the CommandParameter strings in the XAML grid; an ID
                 // missing here still adds the shape but logs "Added Shape: " with an empty name.
                 case "2B0AA1D3-9929-4DCA-8D3D-278440B6CAD6":
-                    text = "Rectangle";
+                    shapeName = "Rectangle";
                     break;
                 case "319EB7FC-6DF1-4B24-867E-E1A7C7209921":
-                    text = "Rounded Rectangle";
+                    shapeName = "Rounded Rectangle";
                     break;
                 case "C01BD149-5545-42E4-B1BA-F1D6A3F9286B":
-                    text = "Square";
+                    shapeName = "Square";
                     break;
                 case "42E4C69D-05E6-4FA1-9935-E4B3BDCD35F6":
-                    text = "Circle";
+                    shapeName = "Circle";
                     break;
                 case "B189B123-0199-4ECA-9824-A3EB05D939B4":
-                    text = "Ellipse";
+                    shapeName = "Ellipse";
                     break;
                 case "278185D4-8DD1-4630-A917-D7E67B726543":
-                    text = "Diamond";
+                    shapeName = "Diamond";
                     break;
                 case "62A6B413-AABA-4BEB-AEDB-157C2D4FC92C":
-                    text = "Triangle";
+                    shapeName = "Triangle";
                     break;
                 case "8AEEC083-B35F-4C2C-8045-579CAD1D234E":
-                    text = "Polygon";
+                    shapeName = "Polygon";
                     break;
                 case "91A6BE04-8A46-4D05-8F0B-D96724889881":
-                    text = "Star";
+                    shapeName = "Star";
                     break;
                 case "7876E665-BDC8-402B-956E-E7C2B93F08B7":
-                    text = "Seal";
+                    shapeName = "Seal";
                     break;
                 case "1B5D2F3F-2967-4F5E-89E9-BCC2DEC25FCC":
-                    text = "Arrow";
+                    shapeName = "Arrow";
                     break;
             }
 
-            string eventNote = "Added Shape: " + text;
+            string eventNote = "Added Shape: " + shapeName;
             Common.Analytics?.LogEvent("Editing", "Graphic Object Added", eventNote);
         });
     }
