@@ -50,8 +50,8 @@ namespace CymeNia.LabelEditor.CommandHistory
         {
             get
             {
-                IList<EntityBase> list = new List<EntityBase>(_deletedEntities.Select((DeletedEntity x) => x.LabelEntity));
-                return new ReadOnlyCollection<EntityBase>(list);
+                IList<EntityBase> entities = new List<EntityBase>(_deletedEntities.Select((DeletedEntity x) => x.LabelEntity));
+                return new ReadOnlyCollection<EntityBase>(entities);
             }
         }
 
@@ -60,9 +60,8 @@ namespace CymeNia.LabelEditor.CommandHistory
         public void Undo()
         {
             // Once set, this stays true for every remaining entity in the loop; it is never reset.
-            bool flag = false;
-            DeletedEntity[] deletedEntities = _deletedEntities;
-            foreach (DeletedEntity deletedEntity in deletedEntities)
+            bool isLineMode = false;
+            foreach (DeletedEntity deletedEntity in _deletedEntities)
             {
                 deletedEntity.AddEntityToRegion();
                 
@@ -73,10 +72,10 @@ namespace CymeNia.LabelEditor.CommandHistory
                 
                 if (EditorSurface.IsLineMode)
                 {
-                    flag = true;
+                    isLineMode = true;
                 }
 
-                if (flag && deletedEntity.LabelEntity is RichTextEntity entity)
+                if (isLineMode && deletedEntity.LabelEntity is RichTextEntity entity)
                 {
                     // Finds the label this entity was deleted from; if that label no longer exists
                     // the entity is left in the region but not rejoined to a zone.
@@ -86,25 +85,25 @@ namespace CymeNia.LabelEditor.CommandHistory
                         continue;
                     }
 
-                    foreach (ZoneContainerEntity item in labelContent.LabelEntities.OfType<ZoneContainerEntity>())
+                    foreach (ZoneContainerEntity zoneContainer in labelContent.LabelEntities.OfType<ZoneContainerEntity>())
                     {
                         // Only the zone container that already lists the entity becomes its parent
                         // again; the search stops at the first match.
-                        if (item.LabelEntities.Contains(entity))
+                        if (zoneContainer.LabelEntities.Contains(entity))
                         {
-                            entity.Parent = item;
+                            entity.Parent = zoneContainer;
 
-                            if (item.IsWiremarked)
+                            if (zoneContainer.IsWiremarked)
                             {
                                 // Wire marking is stopped and restarted so it is rebuilt with the
                                 // restored text included.
-                                item.StopWireMark(false);
-                                item.StartWireMark();
+                                zoneContainer.StopWireMark(false);
+                                zoneContainer.StartWireMark();
                             }
                             // Stacked lines are adjusted before the text items are arranged, so
                             // arranging works on the final line set.
-                            item.AddRemoveLinesToStackedText();
-                            item.ArrangeTextItems();
+                            zoneContainer.AddRemoveLinesToStackedText();
+                            zoneContainer.ArrangeTextItems();
                             break;
                         }
                     }
@@ -116,9 +115,9 @@ namespace CymeNia.LabelEditor.CommandHistory
             // entity has a fixed data-set key.
             if (_deletedEntities.Any((DeletedEntity de) => de.LabelEntity.HasFixedDataSetKey()))
             {
-                foreach (RichTextEntity item2 in _deletedEntities.Select((DeletedEntity de) => de.LabelEntity).OfType<RichTextEntity>())
+                foreach (RichTextEntity richTextEntity in _deletedEntities.Select((DeletedEntity de) => de.LabelEntity).OfType<RichTextEntity>())
                 {
-                    ((EditorSurface)EditorSurface).UpdateRichtextEntityBasedOnAutofitProperties(item2);
+                    ((EditorSurface)EditorSurface).UpdateRichtextEntityBasedOnAutofitProperties(richTextEntity);
                 }
 
                 ((EditorSurface)EditorSurface).ResizeContinuousFitToContentLabelContents();
@@ -128,7 +127,7 @@ namespace CymeNia.LabelEditor.CommandHistory
             // Only the first entity's region is used for duplicate-line cleanup, even if the
             // entities came from several regions.
             Region region = _deletedEntities.Select((DeletedEntity e) => e.Region).FirstOrDefault();
-            if (region is not null && flag && _deleteDuplicateLines)
+            if (region is not null && isLineMode && _deleteDuplicateLines)
             {
                 LabelContentHelper.DeleteDuplicateLines(region, _deletedEntities.Select((DeletedEntity e) => e.LabelEntity));
             }
@@ -138,23 +137,23 @@ namespace CymeNia.LabelEditor.CommandHistory
         {
             // Entities are removed region by region, in the order each region first appears in the
             // array.
-            IEnumerable<IGrouping<Region, DeletedEntity>> enumerable = from x in _deletedEntities
+            IEnumerable<IGrouping<Region, DeletedEntity>> entitiesByRegion = from x in _deletedEntities
                 group x by x.Region;
-            foreach (IGrouping<Region, DeletedEntity> item in enumerable)
+            foreach (IGrouping<Region, DeletedEntity> regionEntities in entitiesByRegion)
             {
-                foreach (DeletedEntity item2 in item)
+                foreach (DeletedEntity deletedEntity in regionEntities)
                 {
-                    item2.RemoveEntityFromRegion();
+                    deletedEntity.RemoveEntityFromRegion();
                     // The data column is removed right after each entity leaves its region.
-                    PlaceAllRemoveColumn(item2);
+                    PlaceAllRemoveColumn(deletedEntity);
                 }
             }
 
             if (_deletedEntities.Any((DeletedEntity de) => de.LabelEntity.HasFixedDataSetKey()))
             {
-                foreach (RichTextEntity item2 in _deletedEntities.Select((DeletedEntity de) => de.LabelEntity).OfType<RichTextEntity>())
+                foreach (RichTextEntity richTextEntity in _deletedEntities.Select((DeletedEntity de) => de.LabelEntity).OfType<RichTextEntity>())
                 {
-                    ((EditorSurface)EditorSurface).UpdateRichtextEntityBasedOnAutofitProperties(item2);
+                    ((EditorSurface)EditorSurface).UpdateRichtextEntityBasedOnAutofitProperties(richTextEntity);
                 }
 
                 ((EditorSurface)EditorSurface).ResizeContinuousFitToContentLabelContents();
