@@ -17,9 +17,8 @@ namespace CymeNia.LabelEditor.CommandHistory
         {
             get
             {
-                IList<EntityBase> list = new List<EntityBase>(_movedObjects.Select((MovedEntity x) => x.LabelEntity));
-                ReadOnlyCollection<EntityBase> result = new ReadOnlyCollection<EntityBase>(list);
-                return result;
+                IList<EntityBase> entities = new List<EntityBase>(_movedObjects.Select((MovedEntity x) => x.LabelEntity));
+                return new ReadOnlyCollection<EntityBase>(entities);
             }
         }
 
@@ -37,11 +36,11 @@ namespace CymeNia.LabelEditor.CommandHistory
 
         public void Undo()
         {
-            List<EntityBase> list = new List<EntityBase>();
+            List<EntityBase> movedEntities = new List<EntityBase>();
             foreach (MovedEntity movedObject in _movedObjects)
             {
                 movedObject.LabelEntity.Position = movedObject.PreviousPosition;
-                list.Add(movedObject.LabelEntity);
+                movedEntities.Add(movedObject.LabelEntity);
 
                 // Related copies get the same previous position as the moved entity, not their own
                 // earlier position.
@@ -49,7 +48,7 @@ namespace CymeNia.LabelEditor.CommandHistory
                 {
                     MovedEntity movedEntity = new MovedEntity(relatedEntity, movedObject.PreviousPosition, movedObject.NewPosition);
                     movedEntity.ToPreviousPosition();
-                    list.Add(relatedEntity);
+                    movedEntities.Add(relatedEntity);
                 }
             }
 
@@ -57,32 +56,32 @@ namespace CymeNia.LabelEditor.CommandHistory
             // already reads EditorSurface, so a null surface fails before this check.
             if (EditorSurface != null)
             {
-                EditorSurface.NotifyShapesOfPropertyChange(list);
+                EditorSurface.NotifyShapesOfPropertyChange(movedEntities);
                 EditorSurface.SelectionPropertiesInstance.Reload();
             }
         }
 
         public void Redo()
         {
-            List<EntityBase> list = new List<EntityBase>();
+            List<EntityBase> movedEntities = new List<EntityBase>();
 
             foreach (MovedEntity movedObject in _movedObjects)
             {
                 movedObject.LabelEntity.Position = movedObject.NewPosition;
 
-                list.Add(movedObject.LabelEntity);
+                movedEntities.Add(movedObject.LabelEntity);
 
                 foreach (EntityBase relatedEntity in ObjectCopiesHelper.GetRelatedEntities(EditorSurface.LabelDesign, movedObject.LabelEntity))
                 {
                     MovedEntity movedEntity = new MovedEntity(relatedEntity, movedObject.PreviousPosition, movedObject.NewPosition);
                     movedEntity.ToNewPosition();
-                    list.Add(relatedEntity);
+                    movedEntities.Add(relatedEntity);
                 }
             }
 
             if (EditorSurface != null)
             {
-                EditorSurface.NotifyShapesOfPropertyChange(list);
+                EditorSurface.NotifyShapesOfPropertyChange(movedEntities);
                 EditorSurface.SelectionPropertiesInstance.Reload();
             }
         }
