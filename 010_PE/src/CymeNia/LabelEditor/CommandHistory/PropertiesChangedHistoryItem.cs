@@ -56,7 +56,7 @@ namespace CymeNia.LabelEditor.CommandHistory
             if (UndoMirrorEntities())
                 return;
 
-            List<EntityBase> list = new List<EntityBase>();
+            List<EntityBase> changedEntities = new List<EntityBase>();
 
             var entityDictionary = GetAllEntities().ToDictionary(x => x.ID);
 
@@ -83,7 +83,7 @@ namespace CymeNia.LabelEditor.CommandHistory
 
                     UpdateLineModeItems(entity);
 
-                    list.Add(entity);
+                    changedEntities.Add(entity);
                 }
             }
 
@@ -92,7 +92,7 @@ namespace CymeNia.LabelEditor.CommandHistory
             // In line mode the shapes are not notified here; zone containers were already notified
             // per entity.
             if (!EditorSurface.IsLineMode)
-                EditorSurface.NotifyShapesOfPropertyChange(list);
+                EditorSurface.NotifyShapesOfPropertyChange(changedEntities);
             EditorSurface.SelectionPropertiesInstance.Reload();
         }
 
@@ -102,7 +102,7 @@ namespace CymeNia.LabelEditor.CommandHistory
             if (RedoMirrorEntities())
                 return;
 
-            List<EntityBase> list = new List<EntityBase>();
+            List<EntityBase> changedEntities = new List<EntityBase>();
 
             var entityDictionary = GetAllEntities().ToDictionary(x => x.ID);
 
@@ -125,14 +125,14 @@ namespace CymeNia.LabelEditor.CommandHistory
                 {
                     propertyHolder.ApplyTo(entity);
                     UpdateLineModeItems(entity);
-                    list.Add(entity);
+                    changedEntities.Add(entity);
                 }
             }
 
             EditorSurface.UpdateCombinedFieldsForTemplates();
 
             if (!EditorSurface.IsLineMode)
-                EditorSurface.NotifyShapesOfPropertyChange(list);
+                EditorSurface.NotifyShapesOfPropertyChange(changedEntities);
             EditorSurface.SelectionPropertiesInstance.Reload();
         }
 
