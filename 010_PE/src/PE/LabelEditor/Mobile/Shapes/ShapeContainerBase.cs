@@ -69,15 +69,15 @@ namespace PE.LabelEditor.Mobile.Shapes
             {
                 // Movable only when every child can move; one unmovable child pins the whole
                 // container.
-                bool val = true;
+                bool canMove = true;
                 foreach (ShapeBase shape in Shapes)
                 {
                     if (!shape.CanMove)
                     {
-                        val = false;
+                        canMove = false;
                     }
                 }
-                return val;
+                return canMove;
             }
         }
 
