@@ -166,8 +166,7 @@ namespace PE.LabelEditor.Mobile.Shapes
 
         public override IShape HitTestInShape(PointF hitPoint)
         {
-            var val = base.HitTestInShape(hitPoint);
-            return val;
+            return base.HitTestInShape(hitPoint);
         }
 
         public ZoneContainerEntity GetZoneContainer()
