@@ -178,7 +178,7 @@ namespace PE.Droid.TextLayoutEngine
 
 			// Set the color of the font to be drawn and draw it.
 			fontStyleContext.TextPaint.Color = new Android.Graphics.Color { A = textColor.A, R = textColor.R, G = textColor.G, B = textColor.B };
-			droidDrawingContext.DrawString(fontStyleContext.TextPaint, text, (float)left, (float)(top + baselineOffset), startIndex, stopIndex, measurementDPI);
+			droidDrawingContext.DrawString(fontStyleContext.TextPaint, text, left, top + baselineOffset, startIndex, stopIndex, measurementDPI);
 
 			// Reset the color of the font to be drawn.
 			fontStyleContext.TextPaint.Color = originalColor;
