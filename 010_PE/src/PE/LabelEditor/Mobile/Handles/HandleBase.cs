@@ -209,72 +209,70 @@ namespace PE.LabelEditor.Mobile.Handles
             // unrotated bounds.
             RotateResizeing(ref resizeX, ref resizeY);
 
-            var points = new Point(Shape.BoundsInScreenDots.X, Shape.BoundsInScreenDots.Y);
-            var points1 = new Point(Shape.BoundsInScreenDots.X + Shape.BoundsInScreenDots.Width, Shape.BoundsInScreenDots.Y + Shape.BoundsInScreenDots.Height);
+            var topLeft = new Point(Shape.BoundsInScreenDots.X, Shape.BoundsInScreenDots.Y);
+            var bottomRight = new Point(Shape.BoundsInScreenDots.X + Shape.BoundsInScreenDots.Width, Shape.BoundsInScreenDots.Y + Shape.BoundsInScreenDots.Height);
 
             // geometric center of shape
-            var middle = CalculateMiddle(points, points1);
+            var middle = CalculateMiddle(topLeft, bottomRight);
 
             // translate anchorPoint to top left corner of bow bounding box
-            var temp = new Matrix();
-            temp.RotateAt(-Shape.ShapeRotation, middle.X, middle.Y);
-            var anchorPoint1 = temp.Transform(anchorPoint);
+            var transform = new Matrix();
+            transform.RotateAt(-Shape.ShapeRotation, middle.X, middle.Y);
+            var unrotatedAnchorPoint = transform.Transform(anchorPoint);
 
             // resize from top left corner
-            temp = new Matrix();
-            temp.Translate(-anchorPoint1.X, -anchorPoint1.Y);
-            temp.Scale(resizeX, resizeY);
-            points = temp.Transform(points);
-            points1 = temp.Transform(points1);
+            transform = new Matrix();
+            transform.Translate(-unrotatedAnchorPoint.X, -unrotatedAnchorPoint.Y);
+            transform.Scale(resizeX, resizeY);
+            topLeft = transform.Transform(topLeft);
+            bottomRight = transform.Transform(bottomRight);
 
             // update geometric center of shape after resizing
-            var middle1 = CalculateMiddle(points, points1);
+            var scaledMiddle = CalculateMiddle(topLeft, bottomRight);
 
             // translate center of shape to rotational center
-            temp = new Matrix();
-            temp.RotateAt(Shape.ShapeRotation, middle1.X, middle1.Y);
-            var middle2 = temp.Transform(new Point(0, 0));
+            transform = new Matrix();
+            transform.RotateAt(Shape.ShapeRotation, scaledMiddle.X, scaledMiddle.Y);
+            var rotatedOrigin = transform.Transform(new Point(0, 0));
 
-            var middle3 = new[] { anchorPoint1.X + middle2.X, anchorPoint1.Y + middle2.Y };
+            var rotatedAnchor = new[] { unrotatedAnchorPoint.X + rotatedOrigin.X, unrotatedAnchorPoint.Y + rotatedOrigin.Y };
 
-            var anchorPoint2 = new[] { anchorPoint.X, anchorPoint.Y };
+            var anchorCoordinates = new[] { anchorPoint.X, anchorPoint.Y };
 
-            var translate = new Vector<double>(middle3);
+            var rotatedAnchorVector = new Vector<double>(rotatedAnchor);
 
-            var translate1 = new Vector<double>(anchorPoint2) - translate;
+            var translation = new Vector<double>(anchorCoordinates) - rotatedAnchorVector;
 
-            var temp2 = new[] { anchorPoint1.X, anchorPoint1.Y };
+            var unrotatedAnchorCoordinates = new[] { unrotatedAnchorPoint.X, unrotatedAnchorPoint.Y };
 
-            var temp3 = new Vector<double>(temp2);
+            var unrotatedAnchorVector = new Vector<double>(unrotatedAnchorCoordinates);
 
-            points.X += temp3[0];
+            topLeft.X += unrotatedAnchorVector[0];
 
-            points.Y += temp3[1];
+            topLeft.Y += unrotatedAnchorVector[1];
 
-            points1.X += temp3[0];
+            bottomRight.X += unrotatedAnchorVector[0];
 
-            points1.Y += temp3[1];
+            bottomRight.Y += unrotatedAnchorVector[1];
 
-            var middle4 = CalculateMiddle(points, points1);
+            var movedMiddle = CalculateMiddle(topLeft, bottomRight);
 
-            temp = new Matrix();
-            temp.RotateAt(Shape.ShapeRotation, middle4.X, middle4.Y);
-            temp.Translate(translate1[0], translate1[1]);
+            transform = new Matrix();
+            transform.RotateAt(Shape.ShapeRotation, movedMiddle.X, movedMiddle.Y);
+            transform.Translate(translation[0], translation[1]);
 
-            var point = new Point(middle4.X + translate1[0], middle4.Y + translate1[1]);
+            var translatedMiddle = new Point(movedMiddle.X + translation[0], movedMiddle.Y + translation[1]);
 
-            temp.RotateAt(-Shape.ShapeRotation, point.X, point.Y);
+            transform.RotateAt(-Shape.ShapeRotation, translatedMiddle.X, translatedMiddle.Y);
 
-            var point1 = temp.Transform(points);
+            var newTopLeft = transform.Transform(topLeft);
 
             // The width and height come from the scaled corner points, before they are translated.
-            var resizeY1 = points1.Y - points.Y;
+            var newHeight = bottomRight.Y - topLeft.Y;
 
-            var resizeX1 = points1.X - points.X;
+            var newWidth = bottomRight.X - topLeft.X;
 
-            var shapeBounds = new Rect(point1.X, point1.Y, resizeX1, resizeY1);
-
-            return shapeBounds;
+            return new Rect(newTopLeft.X, newTopLeft.Y, newWidth, newHeight);
         }
 
         /// <summary>
