@@ -706,7 +706,7 @@ namespace PE.LabelEditor.Mobile
         private PointF GetCenterPositionForShape(IShape shape, CenterObject centerType, Microsoft.Maui.Graphics.Rect? restrictedBounds = null)
         {
             ZoneItem printZone = this.FindClosestPrintZone(shape.BoundsInScreenDots);
-            double temp;
+            double coordinate;
 
             if (centerType == PE.LabelEditor.Mobile.Enums.CenterObject.Horizontal)
             {
@@ -714,36 +714,36 @@ namespace PE.LabelEditor.Mobile
                 var restrictedRight = restrictedBounds?.ScreenDotsToInches().Right;
                 // With no restricted bounds these stay null, and the ?? chain moves on to the
                 // print zone and then to the label size.
-                var toFind = restrictedLeft + restrictedRight;
+                var restrictedSum = restrictedLeft + restrictedRight;
                 var div = 2;
-                var findAvg = toFind / div;
+                var restrictedCenter = restrictedSum / div;
                 var left = printZone?.BoundsRectInInches.Left;
                 var right = printZone?.BoundsRectInInches.Right;
-                var total = left + right;
-                var total2 = total / div;
-                temp = findAvg ?? total2 ?? this.Bounds.Width.ScreenDotsToInches() / 2.0;
+                var zoneSum = left + right;
+                var zoneCenter = zoneSum / div;
+                coordinate = restrictedCenter ?? zoneCenter ?? this.Bounds.Width.ScreenDotsToInches() / 2.0;
 
                 // Centers the shape on the restricted bounds if given, otherwise on the nearest
                 // printable zone, otherwise on the label. Abs keeps the result from going negative
                 // when the shape is larger than the area.
-                temp = Math.Abs(temp - shape.LabelEntity.Width / 2.0);
-                return new PointF((float)temp, shape.LabelEntity.Position.Y);
+                coordinate = Math.Abs(coordinate - shape.LabelEntity.Width / 2.0);
+                return new PointF((float)coordinate, shape.LabelEntity.Position.Y);
             }
             else
             {
                 var restrictedbottom = restrictedBounds?.ScreenDotsToInches().Bottom;
                 var restrictedTop = restrictedBounds?.ScreenDotsToInches().Top;
-                var toFind = restrictedbottom + restrictedTop;
+                var restrictedSum = restrictedbottom + restrictedTop;
                 var div = 2;
-                var findAvg = toFind / div;
+                var restrictedCenter = restrictedSum / div;
                 var bottom = printZone?.BoundsRectInInches.Bottom;
                 var top = printZone?.BoundsRectInInches.Top;
-                var total = bottom + top;
-                var total2 = total / div;
-                temp = findAvg ?? total2 ?? this.Bounds.Height.ScreenDotsToInches() / 2.0;
+                var zoneSum = bottom + top;
+                var zoneCenter = zoneSum / div;
+                coordinate = restrictedCenter ?? zoneCenter ?? this.Bounds.Height.ScreenDotsToInches() / 2.0;
 
-                temp = Math.Abs(temp - shape.LabelEntity.Height / 2.0);
-                return new PointF(shape.LabelEntity.Position.X, (float)temp);
+                coordinate = Math.Abs(coordinate - shape.LabelEntity.Height / 2.0);
+                return new PointF(shape.LabelEntity.Position.X, (float)coordinate);
             }
         }
 
