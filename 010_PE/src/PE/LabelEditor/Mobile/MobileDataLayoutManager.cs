@@ -231,10 +231,10 @@ namespace PE.LabelEditor.Mobile
             {
                 // Only the first region's zone containers take on the vertical alignment of their
                 // first rich text.
-                foreach (var t1 in design.Regions[0].LabelEntities.OfType<ZoneContainerEntity>())
+                foreach (var zoneContainer in design.Regions[0].LabelEntities.OfType<ZoneContainerEntity>())
                 {
-                    var t = t1.LabelEntities.FirstOrDefault() as RichTextEntity;
-                    if (t != null) t1.VerticalAlignment = t.VerticalTextAlignment;
+                    var firstRichText = zoneContainer.LabelEntities.FirstOrDefault() as RichTextEntity;
+                    if (firstRichText != null) zoneContainer.VerticalAlignment = firstRichText.VerticalTextAlignment;
                 }
             }
             
