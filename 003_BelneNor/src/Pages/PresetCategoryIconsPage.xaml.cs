@@ -111,17 +111,17 @@ public partial class PresetCategoryIconsPage : BaseContentPage
     {
         // Distinct removes names shared by several categories, so an app listed under two
         // categories appears only once on the All card.
-        var apps = Common.GetAppCategories().AppCategoriesList.SelectMany(ac => ac.AppsData.Select(ad => ad.LocalizationKey.Localize())).Distinct();
-        var apps2 = new ObservableCollection<string>(apps);
+        var appNames = Common.GetAppCategories().AppCategoriesList.SelectMany(ac => ac.AppsData.Select(ad => ad.LocalizationKey.Localize())).Distinct();
+        var appNamesCollection = new ObservableCollection<string>(appNames);
 
-        var categoryHeight = (int)Math.Ceiling(apps2.Count / 2.0);
+        var categoryHeight = (int)Math.Ceiling(appNamesCollection.Count / 2.0);
 
         var categoryItem = new PresetCategoryCardControl
         {
             CategoryImage = "preset_all.png",
             CategoryText = "Preset_All".Localize(),
             CollectionViewHeightRequest = categoryHeight * 25,
-            AppsCollection = apps2,
+            AppsCollection = appNamesCollection,
             AutomationId = "AllPresetsButton",
             TappedCommand = new Command(OnAllPresetsTapped),
             Category = AppResource.Preset_All,
