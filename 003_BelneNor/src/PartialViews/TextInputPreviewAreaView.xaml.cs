@@ -772,9 +772,9 @@ public partial class TextInputPreviewAreaView : InputPreviewAreaBase
             ProcessDataValidations();
             WeakReferenceMessenger.Default.Send(new InputTextChangedMessage());
         }
-        catch (Exception e2)
+        catch (Exception ex)
         {
-            ProxyLogger.Instance.Error(GetType(), e2, "An error was caught while attempting to perform data validation.");
+            ProxyLogger.Instance.Error(GetType(), ex, "An error was caught while attempting to perform data validation.");
         }
 
         // Text changes can add lines to the entry, so the height is rechecked after layout
