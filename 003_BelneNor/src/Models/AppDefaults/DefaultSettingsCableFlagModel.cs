@@ -40,7 +40,7 @@ public sealed class DefaultSettingsCableFlagModel : DefaultSettingsSupportsNumbe
 
 	private const double _minimumFlagLength = 0.25;
 
-	private double _flagLengthInInchesInInches;
+	private double _flagLengthInInches;
 
 	private double _cableDiameterInInches;
 
@@ -61,9 +61,9 @@ public sealed class DefaultSettingsCableFlagModel : DefaultSettingsSupportsNumbe
 			// margin. E.g. a 3.0 in minimum length and a 0.25 in cable give (3.0 − 0.785) / 2 ≈
 			// 1.107 in before the margin. The result is floored at 0.25 in.
 			double continuousFlagLength = (printableWidth - CableDiameterInInches * Math.PI) / 2.0 + labelPartInfo.UnPrintableTop.PartDimensionInInches();
-			if (continuousFlagLength < 0.25)
+			if (continuousFlagLength < _minimumFlagLength)
 			{
-				continuousFlagLength = 0.25;
+				continuousFlagLength = _minimumFlagLength;
 			}
 			return continuousFlagLength;
 		}
@@ -87,33 +87,33 @@ public sealed class DefaultSettingsCableFlagModel : DefaultSettingsSupportsNumbe
 	{
 		get
 		{
-			return _flagLengthInInchesInInches;
+			return _flagLengthInInches;
 		}
 		set
 		{
 			LabelPartInfo labelPartInfo = Common.GetPartsDb().GetLabelPartByYNumber(YNumber, true);
 			labelPartInfo.PrinterLength = global::BelneNor.Helpers.PartDefinitionHelper.GetPrinterLength(labelPartInfo, UsePrinterLength);
-			if (_flagLengthInInchesInInches != value)
+			if (_flagLengthInInches != value)
 			{
-				_flagLengthInInchesInInches = value;
+				_flagLengthInInches = value;
 				// Flags shorter than 0.25 in are raised to 0.25 in, whatever value was assigned.
-				if (_flagLengthInInchesInInches < 0.25)
+				if (_flagLengthInInches < _minimumFlagLength)
 				{
-					_flagLengthInInchesInInches = 0.25;
+					_flagLengthInInches = _minimumFlagLength;
 				}
 				if (!labelPartInfo.IsContinuous)
 				{
 					// On a pre-sized part the height is fixed, so the cable diameter is what
 					// remains after both flags, unwrapped by π. The result is capped at 0.25 and
 					// never goes below 0.
-					double num = ((double)labelPartInfo.Height.PartDimensionInInches() - 2.0 * FlagLengthInInches) / Math.PI;
-					if (num > 0.25)
+					double cableDiameter = (labelPartInfo.Height.PartDimensionInInches() - 2.0 * FlagLengthInInches) / Math.PI;
+					if (cableDiameter > 0.25)
 					{
 						CableDiameterInInches = 0.25;
 					}
 					else
 					{
-						CableDiameterInInches = Math.Max(num, 0.0);
+						CableDiameterInInches = Math.Max(cableDiameter, 0.0);
 					}
 				}
 				OnPropertyChanged("FlagLengthInInches");
@@ -130,7 +130,7 @@ public sealed class DefaultSettingsCableFlagModel : DefaultSettingsSupportsNumbe
 			labelPartInfo.PrinterLength = global::BelneNor.Helpers.PartDefinitionHelper.GetPrinterLength(labelPartInfo, UsePrinterLength);
 			// This is the part of each flag that can be printed: the flag length minus the part's
 			// unprintable top margin.
-			return _flagLengthInInchesInInches - labelPartInfo.UnPrintableTop.PartDimensionInInches();
+			return _flagLengthInInches - labelPartInfo.UnPrintableTop.PartDimensionInInches();
 		}
 	}
 
@@ -153,7 +153,7 @@ public sealed class DefaultSettingsCableFlagModel : DefaultSettingsSupportsNumbe
 					// On a pre-sized part a new diameter recomputes the flag length from the fixed
 					// height. If that would leave flags shorter than the supported minimum, the
 					// old diameter is restored and the flag length stays unchanged.
-					double continuousFlagLength = ((double)labelPartInfo.Height.PartDimensionInInches() - value * Math.PI) / 2.0;
+					double continuousFlagLength = (labelPartInfo.Height.PartDimensionInInches() - value * Math.PI) / 2.0;
 					if (continuousFlagLength < MinimumSupportedFlagLength)
 					{
 						_cableDiameterInInches = Math.Max(prevCableDiameter, 0.0);
@@ -280,7 +280,7 @@ public sealed class DefaultSettingsCableFlagModel : DefaultSettingsSupportsNumbe
 		}
 		else
 		{
-			double cableDiameter = Math.Round(((double)labelDesignFile.PartInfo.Height.PartDimensionInInches() - 2.0 * FlagLengthInInches) / Math.PI, 2);
+			double cableDiameter = Math.Round((labelDesignFile.PartInfo.Height.PartDimensionInInches() - 2.0 * FlagLengthInInches) / Math.PI, 2);
 			if (cableDiameter > 0.25)
 			{
 				CableDiameterInInches = 0.25;
@@ -405,8 +405,8 @@ public sealed class DefaultSettingsCableFlagModel : DefaultSettingsSupportsNumbe
 		}
 		// Flag types are tried in enum order, and the first family whose related parts include
 		// this YNumber wins.
-		FlagTypes[] array = (FlagTypes[])Enum.GetValues(typeof(FlagTypes));
-		foreach (FlagTypes flagType in array)
+		FlagTypes[] flagTypes = (FlagTypes[])Enum.GetValues(typeof(FlagTypes));
+		foreach (FlagTypes flagType in flagTypes)
 		{
 			if (ExtraFamilyFiltering(AppDefaultsPartsFilter.GetAppDefaultsParts(ApplicationType), flagType).Any((LabelPartInfo p) => p.RelatedParts.Any((RelatedPart rp) => rp.YNumber.Equals(yNumber, StringComparison.OrdinalIgnoreCase))))
 			{
@@ -475,7 +475,7 @@ public sealed class DefaultSettingsCableFlagModel : DefaultSettingsSupportsNumbe
 	{
 		DefaultSettingsCableFlagModel model = (DefaultSettingsCableFlagModel)base.Clone();
 		model._flagType = _flagType;
-		model._flagLengthInInchesInInches = _flagLengthInInchesInInches;
+		model._flagLengthInInches = _flagLengthInInches;
 		model._cableDiameterInInches = _cableDiameterInInches;
 		model._doDuplicateEnds = _doDuplicateEnds;
 		model._doRotateEnds = _doRotateEnds;
@@ -504,7 +504,7 @@ public sealed class DefaultSettingsCableFlagModel : DefaultSettingsSupportsNumbe
 
 	private static RichTextEntity CreateRichTextEntity(int rowNum, string textSuffix, bool doRotate, RectangleF zoneBoundsInInches, double lineHeightInInches, global::CymeNia.UDF.Region parentRegion, global::PE.LabelProperties.DefaultProperties editorDefaultProperties)
 	{
-		RectangleF rowZoneBoundsInInches = new RectangleF(zoneBoundsInInches.X, (float)((double)zoneBoundsInInches.Y + (double)rowNum * lineHeightInInches), zoneBoundsInInches.Width, (float)lineHeightInInches);
+		RectangleF rowZoneBoundsInInches = new RectangleF(zoneBoundsInInches.X, (float)(zoneBoundsInInches.Y + rowNum * lineHeightInInches), zoneBoundsInInches.Width, (float)lineHeightInInches);
 		// The localized label is prepended only when the row is at least four times wider than it
 		// is tall. Otherwise the text is just the number.
 		string newRichTextEntityContent = ((!(rowZoneBoundsInInches.Width >= rowZoneBoundsInInches.Height * 4f)) ? textSuffix : ("NewObject_Text".Localize() + " " + textSuffix));
