@@ -87,7 +87,7 @@ namespace BelneNor.Controls
                 {
                     // Counts below 1 (the half pole) step straight to 1 rather than adding 1, so
                     // 0.5 goes to 1, not 1.5.
-                    if (PoleCount < (double)(1))
+                    if (PoleCount < 1)
                     {
                         PoleCount = 1;
                     }
@@ -99,7 +99,7 @@ namespace BelneNor.Controls
                     }
                     else
                     {
-                        PoleCount += (double)(1);
+                        PoleCount += 1;
                     }
 
                 }));
@@ -126,7 +126,7 @@ namespace BelneNor.Controls
                     {
                         // Exact equality is safe here because coercion only ever stores 0.5 or
                         // whole numbers.
-                        PoleCount -= (double)(1);
+                        PoleCount -= 1;
                     }
                 }));
             }
