@@ -347,7 +347,7 @@ namespace BelneNor
                     // runs the full height to the right of the ribbon. For example, a 1200-wide
                     // layout with a 200-wide ribbon gives a scrim from x 200 that is 1000 wide.
                     AbsoluteLayout.SetLayoutFlags(scrim, Microsoft.Maui.Layouts.AbsoluteLayoutFlags.YProportional | Microsoft.Maui.Layouts.AbsoluteLayoutFlags.HeightProportional);
-                    AbsoluteLayout.SetLayoutBounds(scrim, new Rect(ribbon.Width, (double)0, mainLayout.Width - ribbon.Width, (double)1));
+                    AbsoluteLayout.SetLayoutBounds(scrim, new Rect(ribbon.Width, 0, mainLayout.Width - ribbon.Width, 1));
 
                     // With a layout height of 800, the popover is 640 high, and its reference Y is
                     // 400 + 320 = 720.
@@ -391,7 +391,7 @@ namespace BelneNor
             // Position and width are proportional, so (0, 0, 1, Y) means full width from the top
             // down to the ribbon's Y. Everything above the ribbon is dimmed.
             AbsoluteLayout.SetLayoutFlags(scrimPortrait, Microsoft.Maui.Layouts.AbsoluteLayoutFlags.PositionProportional | Microsoft.Maui.Layouts.AbsoluteLayoutFlags.WidthProportional);
-            AbsoluteLayout.SetLayoutBounds(scrimPortrait, new Rect((double)0, (double)0, (double)1, ribbonLocation.Y));
+            AbsoluteLayout.SetLayoutBounds(scrimPortrait, new Rect(0, 0, 1, ribbonLocation.Y));
 
             // The guide is centred horizontally. For a width of 400, it is 320 wide at x 40, and
             // it sits 5 above the ribbon's top edge.
@@ -494,7 +494,7 @@ namespace BelneNor
                     scrimsList.Add(scrim);
                     mainLayout.Children.Add(scrim);
                     AbsoluteLayout.SetLayoutFlags(scrim, Microsoft.Maui.Layouts.AbsoluteLayoutFlags.YProportional | Microsoft.Maui.Layouts.AbsoluteLayoutFlags.HeightProportional);
-                    AbsoluteLayout.SetLayoutBounds(scrim, new Rect(ribbon.Width, (double)0, mainLayout.Width - ribbon.Width, (double)1));
+                    AbsoluteLayout.SetLayoutBounds(scrim, new Rect(ribbon.Width, 0, mainLayout.Width - ribbon.Width, 1));
 
                     var popoverHeight = mainLayout.Height * 0.8;
                     // This uses a quarter of the popover height instead of a half. For a layout
@@ -531,7 +531,7 @@ namespace BelneNor
             scrimsList.Add(scrimPortrait);
             mainLayout.Children.Add(scrimPortrait);
             AbsoluteLayout.SetLayoutFlags(scrimPortrait, Microsoft.Maui.Layouts.AbsoluteLayoutFlags.PositionProportional | Microsoft.Maui.Layouts.AbsoluteLayoutFlags.WidthProportional);
-            AbsoluteLayout.SetLayoutBounds(scrimPortrait, new Rect((double)0, (double)0, (double)1, ribbonLocation.Y));
+            AbsoluteLayout.SetLayoutBounds(scrimPortrait, new Rect(0, 0, 1, ribbonLocation.Y));
 
             // Here the guide spans the full layout width and starts 35% of that width to the left
             // of the layout. For a width of 400, it starts at x -140.
