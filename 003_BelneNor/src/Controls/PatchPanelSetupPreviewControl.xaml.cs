@@ -148,13 +148,13 @@ public partial class PatchPanelSetupPreviewControl : ContentView
     // adds or subtracts ports from the configuration list
     private void AdjustNumberOfPorts(int numberOfPorts, List<double> portConfiguration)
     {
-        var num = portConfiguration.Count;
+        var currentNumberOfPorts = portConfiguration.Count;
 
-        if (num == numberOfPorts) return;
+        if (currentNumberOfPorts == numberOfPorts) return;
 
-        if (num < numberOfPorts)
+        if (currentNumberOfPorts < numberOfPorts)
         {
-            for (var i = 0; i < numberOfPorts -num; i++)
+            for (var i = 0; i < numberOfPorts -currentNumberOfPorts; i++)
             {
                 // New ports take the current distance, in the same unit as the existing ports.
                 // Removal below goes from the end, so existing ports keep their values.
@@ -163,7 +163,7 @@ public partial class PatchPanelSetupPreviewControl : ContentView
         }
         else
         {
-            for (var i = num - 1; i >= numberOfPorts ; i--)
+            for (var i = currentNumberOfPorts - 1; i >= numberOfPorts ; i--)
             {
                 portConfiguration.RemoveAt(i);
 
