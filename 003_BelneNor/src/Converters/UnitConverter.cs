@@ -15,21 +15,21 @@ namespace BelneNor.Converters
             // The parameter names the unit the value is stored in; "inches" in any case means
             // inches, anything else means millimetres. A null parameter or value throws.
             var convertToInch = string.Compare(parameter.ToString(), "inches", StringComparison.OrdinalIgnoreCase) == 0;
-            var           num         = double.Parse(value.ToString());
+            var           measurement         = double.Parse(value.ToString());
 
             // Converts only when the stored unit differs from the display unit.
             if (AppSettings.IsUnitOfMeasureInInches)
             {
                 if (convertToInch is false)
                 {
-                    num = num.MMToInches();
+                    measurement = measurement.MMToInches();
                 }
             }
             else
             {
                 if (convertToInch)
                 {
-                    num = num.InchesToMM();
+                    measurement = measurement.InchesToMM();
                 }
             }
 
@@ -39,7 +39,7 @@ namespace BelneNor.Converters
             var format  = AppSettings.IsUnitOfMeasureInInches ? "{0:0.###}{1}" : "{0:0.##} {1}";
             postFix = " " + postFix;
 
-            return string.Format(format, num, postFix);
+            return string.Format(format, measurement, postFix);
         }
 
 
