@@ -143,14 +143,14 @@ namespace BelneNor.Helpers
         {
             // The loop index moves ahead inside the while loop and ends on the '&', so the for
             // loop's i++ moves past it.
-            int num = query != null ? query.Length : 0;
+            int queryLength = query != null ? query.Length : 0;
 
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < queryLength; i++)
             {
                 var startIndex = i;
                 var equalSign = -1;
 
-                while (i < num)
+                while (i < queryLength)
                 {
                     char c = query[i];
                     // Only the first '=' divides key from value; "a=b=c" gives key "a" and value
@@ -195,7 +195,7 @@ namespace BelneNor.Helpers
 
                 // A trailing '&' adds one final empty entry with a null key, e.g. "a=1&" gives two
                 // entries.
-                if (i == num - 1 && query[i] == '&')
+                if (i == queryLength - 1 && query[i] == '&')
                     Add(null, string.Empty);
             }
         }
