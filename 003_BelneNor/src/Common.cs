@@ -698,10 +698,10 @@ namespace BelneNor
         {
             try
             {
-                using Stream s1 = new MemoryStream();
+                using Stream partsDbStream = new MemoryStream();
                 // The stream is left at its end after writing. SaveFile has to handle the stream
                 // position itself.
-                customDb.SaveToStream(s1);
+                customDb.SaveToStream(partsDbStream);
 
                 var partsDatabaseFile = Path.Combine(AppSettings.DataDirectoryPath, AppConstants.CustomPartsFile);
 
@@ -710,7 +710,7 @@ namespace BelneNor
                 // The old file is deleted before the save. If SaveFile then fails, the file is
                 // gone and the next GetCustomPartsDb creates it again from the embedded default.
                 localFileService.DeleteFile(partsDatabaseFile);
-                localFileService.SaveFile(partsDatabaseFile, s1);
+                localFileService.SaveFile(partsDatabaseFile, partsDbStream);
             }
             catch (Exception ex)
             {
