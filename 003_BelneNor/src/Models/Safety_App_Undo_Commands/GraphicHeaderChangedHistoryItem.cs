@@ -61,9 +61,9 @@ namespace BelneNor.Models.Safety_App_Undo_Commands
             {
                 // The path is used as a manifest resource name and must name a resource embedded
                 // in this assembly.
-                using (Stream str = GetType().GetTypeInfo().Assembly.GetManifestResourceStream(_oldFilePath))
+                using (Stream headerStream = GetType().GetTypeInfo().Assembly.GetManifestResourceStream(_oldFilePath))
                 {
-                    SafetyViewModel.UpdateHeader(_graphicImageEntity, _oldBounds, str, _oldFilePath, _oldMonochrome);
+                    SafetyViewModel.UpdateHeader(_graphicImageEntity, _oldBounds, headerStream, _oldFilePath, _oldMonochrome);
                 }
                 SafetyViewModel.HeaderImageFilePath = _oldFilePath; //set the image header filePath back to the old image header file path
                 SafetyViewModel.HeaderLanguage = _oldCultureCode;  //set the new culture code to the old culture code (before the change)
@@ -122,10 +122,10 @@ namespace BelneNor.Models.Safety_App_Undo_Commands
             ((RichTextProperties)EditorSurface.SelectionPropertiesInstance.RichTextProperties).Value = null;
             EditorSurface.SelectionPropertiesInstance.ApplyChanges(false);
 
-            using (Stream str = GetType().GetTypeInfo().Assembly.GetManifestResourceStream(_newFilePath))
+            using (Stream headerStream = GetType().GetTypeInfo().Assembly.GetManifestResourceStream(_newFilePath))
             {
                 // The bounds captured at creation are used for both undo and redo.
-                SafetyViewModel.UpdateHeader(_graphicImageEntity, _oldBounds, str, _newFilePath, _newMonochrome);
+                SafetyViewModel.UpdateHeader(_graphicImageEntity, _oldBounds, headerStream, _newFilePath, _newMonochrome);
             }
             SafetyViewModel.HeaderImageFilePath = _newFilePath; //set the image header filePath to the new image header file path
             SafetyViewModel.HeaderLanguage = _newCultureCode;  //set the new culture code to the new culture code (used after the change)
