@@ -81,7 +81,7 @@ namespace PE.BarcodeLibrary.Phase2Renderers
 
             // Density is in inches per module. A density of 0.01 gives a narrow bar of 0.96
             // pixels.
-            var bar = density * 96;
+            var bar = density * _wpfDpi;
             var fixedWidthBar = ratio * bar;
 
             var translateX = (double)location.X;
@@ -117,16 +117,16 @@ namespace PE.BarcodeLibrary.Phase2Renderers
                 var textEntity = CreateRichTextParagraph(barcodeValue, hriFont);
                 var textRenderer = RendererFactory.GetRenderer(textEntity.TypeId);
                 var textSize = textRenderer.Measure(textEntity);
-                height = (labelHeight * 96) - textSize.Height;
+                height = (labelHeight * _wpfDpi) - textSize.Height;
             }
             else
             {
-                height = labelEntity.Height * 96;
+                height = labelEntity.Height * _wpfDpi;
             }
 
             // Keeps the bar height positive even when the text is taller than the entity.
-            if (height < (_minimumBarHeight * 96))
-                height = _minimumBarHeight * 96;
+            if (height < (_minimumBarHeight * _wpfDpi))
+                height = _minimumBarHeight * _wpfDpi;
 
             height = BarcodeProperties.AdjustHeight(barcodeObject.BarcodeType, height, bar, xyRatio);
 
@@ -206,7 +206,7 @@ namespace PE.BarcodeLibrary.Phase2Renderers
                 maskString = BarcodeProperties.GetDefaultMask(barcodeObject.BarcodeType, hriLocation, data);
             var hriFont = barcodeObject.GetFont();
 
-            var bar = barcodeObject.Density * 96;
+            var bar = barcodeObject.Density * _wpfDpi;
             var ratio = barcodeObject.Ratio;
             var xyRatio = barcodeObject.XYRatio;
 
@@ -228,15 +228,15 @@ namespace PE.BarcodeLibrary.Phase2Renderers
                 var textEntity = CreateRichTextParagraph(barcodeValue, hriFont);
                 var renderer = RendererFactory.GetRenderer(textEntity.TypeId);
                 var textSize = renderer.Measure(textEntity);
-                height = (labelHeight * 96) - textSize.Height;
+                height = (labelHeight * _wpfDpi) - textSize.Height;
             }
             else
             {
-                height = labelEntity.Height * 96;
+                height = labelEntity.Height * _wpfDpi;
             }
 
-            if (height < (_minimumBarHeight * 96))
-                height = _minimumBarHeight * 96;
+            if (height < (_minimumBarHeight * _wpfDpi))
+                height = _minimumBarHeight * _wpfDpi;
 
             height = BarcodeProperties.AdjustHeight(barcodeObject.BarcodeType, height, bar, xyRatio);
 
@@ -470,7 +470,7 @@ namespace PE.BarcodeLibrary.Phase2Renderers
             if (maskString == string.Empty) maskString = BarcodeProperties.GetDefaultMask(barcodeObject.BarcodeType, hriLocation, barcodeObject.Value);
             if (maskString == string.Empty) maskString = BarcodeLibraryRenderer.GetDefaultMask(barCodeModel);
 
-            var bar = barcodeObject.Density * 96;
+            var bar = barcodeObject.Density * _wpfDpi;
             var fixedWidthBar = barcodeObject.Ratio * bar;
             // A zero height is enough here, because only the horizontal text spaces are measured.
             var height = 0;
