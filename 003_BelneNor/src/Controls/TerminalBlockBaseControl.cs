@@ -14,7 +14,7 @@ public abstract class TerminalBlockBaseControl : Border
     /// Defines the <see cref="Pitch"/> property.
     /// </summary>
     public static readonly BindableProperty PitchProperty =
-        BindableProperty.Create(nameof(Pitch), typeof(double), typeof(TerminalBlockBaseControl), 0.15, BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue)=>
+        BindableProperty.Create(nameof(Pitch), typeof(double), typeof(TerminalBlockBaseControl), _defaultPitch, BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue)=>
         {
             var terminalBlockControl = (TerminalBlockBaseControl)bindable;
             // Size scales linearly with pitch against the fixed reference pitch: with a base of
