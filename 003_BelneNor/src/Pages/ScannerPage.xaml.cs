@@ -161,7 +161,7 @@ public partial class ScannerPage : BaseContentPage
                 resultText = RemoveCheckDigit(e.Results[0]);
                 // Type 1003 keeps its line breaks (the font-type barcodes that also kept them are no
                 // barcode types here). All other types get them flattened to spaces.
-                if (((BarcodeEntity)Entity).BarcodeType != (BarcodeType)1003)
+                if (((BarcodeEntity)Entity).BarcodeType != BarcodeType.Aztec)
                 {
                     resultText = ReplaceCarriageReturnsWithSpace(resultText);
                 }
@@ -210,7 +210,7 @@ public partial class ScannerPage : BaseContentPage
                 }
 
                 resultText = RemoveCheckDigit(result);
-                if (((BarcodeEntity)Entity).BarcodeType != (BarcodeType)1003)
+                if (((BarcodeEntity)Entity).BarcodeType != BarcodeType.Aztec)
                 {
                     resultText = ReplaceCarriageReturnsWithSpace(resultText);
                 }
