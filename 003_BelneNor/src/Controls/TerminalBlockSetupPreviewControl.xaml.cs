@@ -135,13 +135,13 @@ public partial class TerminalBlockSetupPreviewControl : Grid
         {
             if (_defaultPitch == value)
                 return;
-            var temp = _defaultPitch;
+            var previousDefaultPitch = _defaultPitch;
             _defaultPitch = value;
             // Only blocks still holding the old default follow the new one; pitches already edited
             // to other values are kept. Blocks in the hidden orientation's layout are not touched.
             foreach (TerminalBlockBaseControl baseControl in TerminalLayout.Children.Cast<TerminalBlockBaseControl>())
             {
-                if (baseControl.Pitch == temp)
+                if (baseControl.Pitch == previousDefaultPitch)
                 {
                     baseControl.Pitch = _defaultPitch;
                 }
