@@ -834,13 +834,13 @@ public partial class PipemarkerListPage : BaseContentPage
             // A local file service with an unlisted location logs empty event and value strings.
             var eventName = string.Empty;
             var value = string.Empty;
-            var temp = LabelDesignFile.Instance.IsElmCreatedFile;
+            var isElmCreatedFile = LabelDesignFile.Instance.IsElmCreatedFile;
             var extension = Path.GetExtension(filePath).ToLower();
 
             if (fileService is ICloudFileService)
             {
                 eventName = $"Opened from {fileService.StorageProvider}";
-                value = $"Type: {extension}, Source: {fileService.StorageProvider}, Mobile Created = {temp}";
+                value = $"Type: {extension}, Source: {fileService.StorageProvider}, Mobile Created = {isElmCreatedFile}";
             }
             else if (fileService is ILocalFileService)
             {
@@ -848,15 +848,15 @@ public partial class PipemarkerListPage : BaseContentPage
                 {
                     case OpenFromLocation.FromEmail:
                         eventName = "Opened From Email";
-                        value = $"Type: {extension}, Source: Email, Mobile Created = {temp}";
+                        value = $"Type: {extension}, Source: Email, Mobile Created = {isElmCreatedFile}";
                         break;
                     case OpenFromLocation.FromRecent:
                         eventName = "Opened From Recent";
-                        value = $"Type: {extension}, Source: Recent, Mobile Created = {temp}";
+                        value = $"Type: {extension}, Source: Recent, Mobile Created = {isElmCreatedFile}";
                         break;
                     case OpenFromLocation.Local:
                         eventName = "Opened From Local";
-                        value = $"Type: {extension}, Source: Local, Mobile Created = {temp}";
+                        value = $"Type: {extension}, Source: Local, Mobile Created = {isElmCreatedFile}";
                         break;
                 }
             }
