@@ -102,8 +102,8 @@ namespace PE.BarcodeLibrary
             int result = 0;
             foreach (byte value in input.ToByteArray())
             {
-                var temp = value * weight;
-                result += temp / 10 + temp % 10;
+                var product = value * weight;
+                result += product / 10 + product % 10;
                 weight = weight == 2 ? 1 : 2;
             }
             result = result % 10 == 0 ? 0 : (10 - (result % 10)) % 10;
@@ -288,8 +288,8 @@ namespace PE.BarcodeLibrary
 
             for (var i = 1; i < input.Length; i++)
             {
-                int temp = input[i];
-                result += temp * i;
+                int charValue = input[i];
+                result += charValue * i;
             }
             result = result % 103;
             return ((char)result).ToString(CultureInfo.InvariantCulture);
