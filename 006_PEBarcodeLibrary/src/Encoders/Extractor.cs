@@ -406,8 +406,8 @@ namespace PE.BarcodeLibrary.Encoders
                {
                   // The text after '=' is used, so "SYMBOLOGY=Code128 " gives "Code128 " for
                   // Enum.Parse.
-                  var value2 = value.Substring(value.IndexOf('=') + 1);
-                  hibcSymbology = (HibcSymbology)System.Enum.Parse(typeof(HibcSymbology), value2);
+                  var symbologyName = value.Substring(value.IndexOf('=') + 1);
+                  hibcSymbology = (HibcSymbology)System.Enum.Parse(typeof(HibcSymbology), symbologyName);
                   clean = false;
                }
                catch (System.Exception ex)
@@ -421,8 +421,8 @@ namespace PE.BarcodeLibrary.Encoders
                {
                   // Skipping the 7 characters of "CODE128" leaves the table letter, such as A, B
                   // or C, for the Code128Table parse.
-                  var value2 = value.Substring(7);
-                  code128Table = (Code128Table)System.Enum.Parse(typeof(Code128Table), value2);
+                  var tableLetter = value.Substring(7);
+                  code128Table = (Code128Table)System.Enum.Parse(typeof(Code128Table), tableLetter);
                   clean = false;
                }
                catch (System.Exception ex)
@@ -437,8 +437,7 @@ namespace PE.BarcodeLibrary.Encoders
                   // The switch compares exactly, so a match that kept its trailing space, such as
                   // "BARS ", hits no case. It still marks the prefix consumed and leaves both
                   // bearers unchanged.
-                  var value2 = value;
-                  switch (value2)
+                  switch (value)
                   {
                      case "NONE":
                         int25bearer = Bearer.None;
