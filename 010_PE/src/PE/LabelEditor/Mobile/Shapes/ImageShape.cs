@@ -85,9 +85,7 @@ namespace PE.LabelEditor.Mobile.Shapes
             // proportions.
             if (entity?.SizeType == SizingType.AspectFit || LabelEntity.IsMaintainAspectRatio())
                 desiredHandles = HandleType.TopLeft | HandleType.TopRight | HandleType.BottomLeft | HandleType.BottomRight;
-            var rv = base.CreateHandles(handleColor, secondaryColor, desiredHandles);
-
-            return rv;
+            return base.CreateHandles(handleColor, secondaryColor, desiredHandles);
         }
         #endregion
     }
