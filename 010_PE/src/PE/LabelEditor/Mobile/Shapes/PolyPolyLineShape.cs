@@ -57,9 +57,7 @@ namespace PE.LabelEditor.Mobile.Shapes
                 desiredHandles = HandleType.TopLeft | HandleType.TopRight | HandleType.BottomLeft | HandleType.BottomRight;
             }
 
-            var rv = base.CreateHandles(handleColor, secondaryColor, desiredHandles);
-
-            return rv;
+            return base.CreateHandles(handleColor, secondaryColor, desiredHandles);
         }
 
         public override void SetShapeBounds(Rect boundsInScreenDots)
