@@ -144,10 +144,7 @@ namespace PE.LabelEditor.Mobile.Shapes
 
         public override bool OnLabelEntityPropertyChanged(AppChangedPropertiesEventArgs e)
         {
-            var found = base.OnLabelEntityPropertyChanged(e);
-
-
-            return found;
+            return base.OnLabelEntityPropertyChanged(e);
         }
 
         public static double GetDefaultLineHeight(DefaultProperties defaultProperties)
