@@ -13,16 +13,16 @@ namespace CymeNia.LabelEditor.CommandHistory
     /// </summary>
     public class ReverseTextColorChangedEntity
     {
-        private readonly bool _previousBool;
-        private readonly bool _newBool;
+        private readonly bool _previousIsReverseColor;
+        private readonly bool _newIsReverseColor;
 
         public RichTextEntity Text { get; }
 
-        public ReverseTextColorChangedEntity(RichTextEntity labelEntity, bool previousBool, bool newBool)
+        public ReverseTextColorChangedEntity(RichTextEntity labelEntity, bool previousIsReverseColor, bool newIsReverseColor)
         {
             Text = labelEntity;
-            _previousBool = previousBool;
-            _newBool = newBool;
+            _previousIsReverseColor = previousIsReverseColor;
+            _newIsReverseColor = newIsReverseColor;
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace CymeNia.LabelEditor.CommandHistory
         /// </summary>
         public void SetNewReverseTextColor(Color labelColor)
         {
-            Text.IsReverseColor = _newBool;
+            Text.IsReverseColor = _newIsReverseColor;
             if (Text.IsReverseColor)
                 Text.BackColor = labelColor;
             else
@@ -40,7 +40,7 @@ namespace CymeNia.LabelEditor.CommandHistory
 
         public void SetPreviousReverseTextColor(Color labelColor)
         {
-            Text.IsReverseColor = _previousBool;
+            Text.IsReverseColor = _previousIsReverseColor;
             if (Text.IsReverseColor)
                 Text.BackColor = labelColor;
             else
@@ -70,8 +70,8 @@ namespace CymeNia.LabelEditor.CommandHistory
         }
         public IEditorSurface EditorSurface { get; set; }
 
-        public ReverseTextColorChangedHistoryItem(RichTextEntity text, bool previousBool, bool newBool)
-            : this(new[] { new ReverseTextColorChangedEntity(text, previousBool, newBool) })
+        public ReverseTextColorChangedHistoryItem(RichTextEntity text, bool previousIsReverseColor, bool newIsReverseColor)
+            : this(new[] { new ReverseTextColorChangedEntity(text, previousIsReverseColor, newIsReverseColor) })
         { }
 
         public ReverseTextColorChangedHistoryItem(IEnumerable<ReverseTextColorChangedEntity> changedEntities)
