@@ -499,15 +499,15 @@ namespace BelneNor.Helpers
             if (alwaysHaveLinesTopToBottom)
             {
                 //add lines before actual line
-                for (int tempInt = 0; tempInt <= firstUsedLine - 1; tempInt++)
+                for (int lineIndex = 0; lineIndex <= firstUsedLine - 1; lineIndex++)
                 {
-                    tempCollection.Add(zoneContainerEntity.LabelEntities[tempInt]);
+                    tempCollection.Add(zoneContainerEntity.LabelEntities[lineIndex]);
                 }
 
                 // add used and insert in front, so the lines are in the right order.
-                for (int tempInt = lastUsedLine; tempInt >= firstUsedLine; tempInt--)
+                for (int lineIndex = lastUsedLine; lineIndex >= firstUsedLine; lineIndex--)
                 {
-                    tempCollection.Insert(0, zoneContainerEntity.LabelEntities[tempInt]);
+                    tempCollection.Insert(0, zoneContainerEntity.LabelEntities[lineIndex]);
                 }
             }
             else
@@ -515,29 +515,29 @@ namespace BelneNor.Helpers
                 switch (zoneContainerEntity.VerticalAlignment)
                 {
                     case VerticalAlignment.Top:
-                        for (int tempInt = 0; tempInt <= firstUsedLine - 1; tempInt++)
+                        for (int lineIndex = 0; lineIndex <= firstUsedLine - 1; lineIndex++)
                         {
-                            tempCollection.Add(zoneContainerEntity.LabelEntities[tempInt]);
+                            tempCollection.Add(zoneContainerEntity.LabelEntities[lineIndex]);
                         }
 
                         // add used and insert in front, so the lines are in the right order.
-                        for (int tempInt = lastUsedLine; tempInt >= firstUsedLine; tempInt--)
+                        for (int lineIndex = lastUsedLine; lineIndex >= firstUsedLine; lineIndex--)
                         {
-                            tempCollection.Insert(0, zoneContainerEntity.LabelEntities[tempInt]);
+                            tempCollection.Insert(0, zoneContainerEntity.LabelEntities[lineIndex]);
                         }
 
                         break;
                     case VerticalAlignment.Bottom:
                         // add in used
-                        for (int tempInt = 0; tempInt <= lastUsedLine; tempInt++)
+                        for (int lineIndex = 0; lineIndex <= lastUsedLine; lineIndex++)
                         {
-                            tempCollection.Add(zoneContainerEntity.LabelEntities[tempInt]);
+                            tempCollection.Add(zoneContainerEntity.LabelEntities[lineIndex]);
                         }
 
                         // add unused and insert in front, so the lines are in the right order.
-                        for (int tempInt = totalLines; tempInt > lastUsedLine; tempInt--)
+                        for (int lineIndex = totalLines; lineIndex > lastUsedLine; lineIndex--)
                         {
-                            tempCollection.Insert(0, zoneContainerEntity.LabelEntities[tempInt]);
+                            tempCollection.Insert(0, zoneContainerEntity.LabelEntities[lineIndex]);
                         }
 
                         break;
