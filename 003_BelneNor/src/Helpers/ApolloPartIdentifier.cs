@@ -209,13 +209,13 @@ namespace BelneNor.Helpers
             if (arrParts.Length > 4)
             {
                 var colorStr = arrParts[3];
-                var colorStr1 = arrParts[4];
+                var ribbonColorCode = arrParts[4];
                 // The fifth segment is the one looked up, for example "A-B-C-WT-BK" uses "BK".
                 // Both the fourth and fifth segments must be two characters long.
-                if (colorStr.Length == 2 && colorStr1.Length == 2 && colorDictionary.ContainsKey(colorStr1))
+                if (colorStr.Length == 2 && ribbonColorCode.Length == 2 && colorDictionary.ContainsKey(ribbonColorCode))
                 {
                     // Can return null when the colour ID is not found in the database.
-                    ribboncolor = _partsDatabase.GetRibbonColorById(new Guid(colorDictionary[colorStr1]))?.Color;
+                    ribboncolor = _partsDatabase.GetRibbonColorById(new Guid(colorDictionary[ribbonColorCode]))?.Color;
                 }
             }
             return ribboncolor;
