@@ -157,11 +157,11 @@ namespace PE.BarcodeLibrary.Encoders.Composite.Encoders
                         string setting = inputMatcher.Group(1);
                         if (setting != null && setting.Length > 0)
                         {
-                            var in1 = new Extractor();
+                            var extractor = new Extractor();
                             // The input is replaced by the extracted text, so the model is built
                             // from the data without the settings block.
-                            input = in1.Extract(input);
-                            symbology = in1.GetHIBCSymbology();
+                            input = extractor.Extract(input);
+                            symbology = extractor.GetHIBCSymbology();
                         }
                     }
                 }
@@ -186,9 +186,9 @@ namespace PE.BarcodeLibrary.Encoders.Composite.Encoders
                         string setting = inputMatcher.Group(1);
                         if (setting != null && setting.Length > 0)
                         {
-                            var in1 = new Extractor();
-                            input = in1.Extract(input);
-                            symbology = in1.GetHIBCSymbology();
+                            var extractor = new Extractor();
+                            input = extractor.Extract(input);
+                            symbology = extractor.GetHIBCSymbology();
                             // The sections below are cut by group positions, so they are taken
                             // again from the text without the settings block.
                             inputMatcher = Sharpen.Pattern.Compile(pattern).Matcher(input);
