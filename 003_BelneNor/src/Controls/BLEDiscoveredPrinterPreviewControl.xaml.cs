@@ -162,8 +162,8 @@ namespace BelneNor.Controls
             {
                 // Each row is counted as 60 units plus 50 for the rest of the list when non-empty;
                 // for example three printers give 3 × 60 + 50 = 230, and none gives 0.
-                int num = VerticalStackLayoutControl.Children.Count() * 60;
-                return (num <= 0) ? 0 : (num + 50);
+                int rowsHeight = VerticalStackLayoutControl.Children.Count() * 60;
+                return (rowsHeight <= 0) ? 0 : (rowsHeight + 50);
             }
         }
 
