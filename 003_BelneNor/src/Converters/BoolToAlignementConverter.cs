@@ -15,8 +15,8 @@ namespace BelneNor.Converters
 
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			var flag = value is bool boolValue && boolValue;
-			return flag == _isRoundMenuTablet ? LayoutOptions.End : LayoutOptions.Start;
+			var isTrue = value is bool boolValue && boolValue;
+			return isTrue == _isRoundMenuTablet ? LayoutOptions.End : LayoutOptions.Start;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
