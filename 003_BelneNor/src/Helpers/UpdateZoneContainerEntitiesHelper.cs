@@ -696,9 +696,9 @@ namespace BelneNor.Helpers
         {
             // Gap in whole default line heights; rounding to two places first lets 1.996 count as
             // 2. The result is never negative.
-            var num = Math.Round(Math.Abs(richTextEntity.Position.Y - comparePosition) / defaultLineHeight, 2);
+            var lineHeightsInGap = Math.Round(Math.Abs(richTextEntity.Position.Y - comparePosition) / defaultLineHeight, 2);
             // A result too large for int leaves zero.
-            int.TryParse((Math.Floor(num)).ToString(), out int retValue);
+            int.TryParse((Math.Floor(lineHeightsInGap)).ToString(), out int retValue);
             return retValue;
         }
 
