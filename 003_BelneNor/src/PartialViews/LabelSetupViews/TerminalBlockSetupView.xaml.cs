@@ -374,9 +374,9 @@ namespace BelneNor.PartialViews.LabelSetupViews
 
             // A new list is assigned rather than changing the old one in place, so the preview
             // sees a new value and redraws.
-            var list = new List<double>(PreviewControl.TerminalPitchConfiguration);
-            list[_indexOfBlockTapped] = pitch;
-            PreviewControl.TerminalPitchConfiguration = list;
+            var pitchConfiguration = new List<double>(PreviewControl.TerminalPitchConfiguration);
+            pitchConfiguration[_indexOfBlockTapped] = pitch;
+            PreviewControl.TerminalPitchConfiguration = pitchConfiguration;
         }
 
         private async Task OnSeparatorTapped()
