@@ -894,11 +894,11 @@ namespace BelneNor.ViewModels
                 string barcodeTypes = string.Empty;
                 if (barcodeList.Any())
                 {
-                    foreach (var list in barcodeList)
+                    foreach (var barcodeTypeGroup in barcodeList)
                     {
                         // Each barcode type is counted as count then type, for example "2Code128";
                         // the leading separator from the empty start is trimmed when logged.
-                        barcodeTypes = string.Join(';', barcodeTypes, $"{list.Count()}{list.Key}");
+                        barcodeTypes = string.Join(';', barcodeTypes, $"{barcodeTypeGroup.Count()}{barcodeTypeGroup.Key}");
                     }
                     Common.Analytics?.LogEvent("Printing", "Barcode Symbology", barcodeTypes.Trim(';'));
                 }
