@@ -17,9 +17,9 @@ namespace CloudFileProvider.UI.Mobile.Converters
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            string sourse = (string)value;
+            string extension = (string)value;
 
-            switch (sourse.ToLower())
+            switch (extension.ToLower())
             {
                 // An empty extension is treated as a folder.
                 case (""):
