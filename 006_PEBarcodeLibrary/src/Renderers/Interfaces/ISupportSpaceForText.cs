@@ -1,24 +1,26 @@
-using System.Drawing;
-
-
 using PE.BarcodeLibrary.Encoders.Barcodemodel;
 using CymeNia.UDF;
+using System.Drawing;
 using PE.Renderers;
-using PE.BarcodeLibrary.Encoders.Linear;
 
 namespace PE.BarcodeLibrary.Renderers.Interfaces
 {
-    /// <summary>
-    /// Implemented by renderers that can leave gaps in the bars for human-readable text and report
-    /// where those gaps are.
-    /// </summary>
-    public interface ISupportSpaceForText : IBarcodeRenderer
-    {
-        void DrawWithSpaceForText(DrawingContext drawingContext, Brush brush, Pen pen, BarcodeModel barcodeModel, double textOffset, double textHeight, PositionPoint textPosition);
-        /// <summary>
-        /// Must use the same layout rules as DrawWithSpaceForText, so the returned areas match the
-        /// gaps that were drawn.
-        /// </summary>
-        RectangleF[] MeasureSpaceForText(BarcodeModel barcodeModel, double textOffset, double textHeight, PositionPoint textPosition);
-    }
+	/// <summary>
+	/// Defines the additional functionality needed by a barcode 
+	/// renderer if it supports a BarcodeModel with embeded data.
+	/// </summary>
+	public interface ISupportSpaceForText: IBarcodeRenderer
+	{
+		/// <summary>
+		/// Draws the barcode and leaves a gap for the text at the given offset, height and
+		/// position.
+		/// </summary>
+		void DrawWithSpaceForText(DrawingContext drawingContext, Brush brush, Pen pen, BarcodeModel barcodeModel, double textOffset, double textHeight, PositionPoint textPosition);
+
+		/// <summary>
+		/// Returns the rectangles reserved for text, so callers can place text without drawing the
+		/// barcode.
+		/// </summary>
+		RectangleF[] MeasureSpaceForText(BarcodeModel barcodeModel, double textOffset, double textHeight, PositionPoint textPosition);
+	}
 }
