@@ -79,12 +79,12 @@ namespace PE.LabelEditor.Mobile
 			{
 				if (SelectionManager.GetSelectionCountOnLabel(CurrentSelectedLabelNumber, region) != 0)
 				{
-					var sl = new SelectedLabel(CurrentSelectedLabelNumber);
-					selectedLabels.Add(sl);
+					var selectedLabel = new SelectedLabel(CurrentSelectedLabelNumber);
+					selectedLabels.Add(selectedLabel);
 
 					foreach (var entity in SelectionManager.GetSelectedEntitiesOnLabel(CurrentSelectedLabelNumber, region))
 					{
-						sl.SelectedEntities.Add(entity);
+						selectedLabel.SelectedEntities.Add(entity);
 					}
 				}
 			}
@@ -264,11 +264,11 @@ namespace PE.LabelEditor.Mobile
 				//Find if the related changes have done Stack new line or not.
 				// AddRemoveLinesToStackedText to be called only if there is change in Vertical allignment.
 				bool doVertAlignmentCheck = false;
-				var fontProp = (RichTextEntity)allEntities.First();
+				var firstTextLine = (RichTextEntity)allEntities.First();
 				// The vertical-alignment path is taken when AutoFit differs from the first related
 				// line, when the text value changed, or when the new state has no rich-text part.
 				// Empty lines are pulled in only when none of these holds.
-				if (((RichTextProperties)SelectionPropertiesInstance.RichTextProperties).AutoFit == fontProp?.AutoFit)
+				if (((RichTextProperties)SelectionPropertiesInstance.RichTextProperties).AutoFit == firstTextLine?.AutoFit)
 				{
 					if (previousState is CompositeLabelEntityProperties prev &&
 						prev.Get(typeof(RichTextProperties)) is not null)
@@ -296,9 +296,9 @@ namespace PE.LabelEditor.Mobile
 
 				var allEntityLinesToAdd = new List<EntityBase>();
 
-				foreach (var zoneContainerEntity in allEntities)
+				foreach (var textLine in allEntities)
 				{
-					var aStackText = (ZoneContainerEntity)zoneContainerEntity.Parent;
+					var aStackText = (ZoneContainerEntity)textLine.Parent;
 
 					if (!allStackText.Contains(aStackText))
 					{
@@ -364,7 +364,7 @@ namespace PE.LabelEditor.Mobile
 									var bounds = richTextEntity.GetBounds();
 									// Bounds are in inches and scaled by 96 to pixels, e.g. a 2 x
 									// 0.5 inch line fits to 192 x 48.
-									AutoFitEngine.Instance.SingleLineAutoFitTextToBounds(richTextEntity, richTextEntity.Value, new System.Drawing.SizeF((float)(bounds.Width * (float)96.0), (float)(bounds.Height * (float)96.0)), false, false);
+									AutoFitEngine.Instance.SingleLineAutoFitTextToBounds(richTextEntity, richTextEntity.Value, new System.Drawing.SizeF(bounds.Width * 96f, bounds.Height * 96f), false, false);
 								}
 							}
 							else
@@ -639,7 +639,7 @@ namespace PE.LabelEditor.Mobile
 			int labelsPerRow = PartInfo.IsMultiColumn ? PartInfo.ColumnsPerSheet : 1;
 			for (int indx = labelsPerRow - 1; indx < labelNumber; indx = indx + labelsPerRow)
 			{
-				childTop += GetLabelHeight(indx) + (double)LabelSurfaceVerticalSpacing;
+				childTop += GetLabelHeight(indx) + LabelSurfaceVerticalSpacing;
 			}
 			childTop += _topMargin;
 			return childTop;
