@@ -33,9 +33,9 @@ public partial class EditorSurface : ContentView, IEditorSurface
             return false;
 
         // Relations are resolved from the first selected entity only.
-        var rel = Region.GetAllRelatedDataBoundEntites(ActiveRegion.GetEntitiesByLabelNumber(), selectedEntites.First());
+        var relatedEntities = Region.GetAllRelatedDataBoundEntites(ActiveRegion.GetEntitiesByLabelNumber(), selectedEntites.First());
 
-        if (rel.Length > 1)
+        if (relatedEntities.Length > 1)
         {
             if (IsLineMode)
             {
@@ -49,8 +49,8 @@ public partial class EditorSurface : ContentView, IEditorSurface
                 // excluding the text itself, differ from the wiremarked links of its zone.
                 // SequenceEqual is order-sensitive, so the same entities in a different order also
                 // count as linked.
-                var data = rel.Except([richTextEntity]);
-                return !data.SequenceEqual(richTextEntity.ParentZoneContainer.GetWiremarkedLinkedEntities(richTextEntity));
+                var otherRelatedEntities = relatedEntities.Except([richTextEntity]);
+                return !otherRelatedEntities.SequenceEqual(richTextEntity.ParentZoneContainer.GetWiremarkedLinkedEntities(richTextEntity));
             }
             else
             {
@@ -64,8 +64,7 @@ public partial class EditorSurface : ContentView, IEditorSurface
 
     public bool AreSelectedObjectsMirrorLinkedToOtherObjects()
     {
-        bool result = SelectionManager.GetSelectedEntities(ActiveRegion).Any(e => e.HasMirrorLinkedEntitiesKey());
-        return result;
+        return SelectionManager.GetSelectedEntities(ActiveRegion).Any(e => e.HasMirrorLinkedEntitiesKey());
     }
 
     public void ToggleWireMarkMode(IEnumerable<ZoneContainerEntity> allZoneContainerEntities)
@@ -186,8 +185,8 @@ public partial class EditorSurface : ContentView, IEditorSurface
                 // InvalidCastException, and so does a non-rich-text child at the inner loop.
                 foreach (ZoneContainerEntity regionEntity in ActiveRegion.LabelEntities)
                 {
-                    var ot = regionEntity.LabelEntities.FirstOrDefault(e => e.ID == richTextEntity.ID) as RichTextEntity;
-                    if (ot != null)
+                    var matchingText = regionEntity.LabelEntities.FirstOrDefault(e => e.ID == richTextEntity.ID) as RichTextEntity;
+                    if (matchingText != null)
                     {
                         foreach (RichTextEntity currentEntity in regionEntity.LabelEntities)
                         {
