@@ -351,11 +351,10 @@ namespace PE.LabelEditor.Mobile
 
         public RectangleF CreateNewFrameRect(double thicknessInInches)
         {
-            var thickness = thicknessInInches;
             // The frame is inset 0.05 in from the printable edge plus half the stroke, because the
             // stroke is centred on the rectangle path. For example, a 0.02 in stroke gives 0.06 in
             // of padding on each side, so a 2 in wide printable area yields a 1.88 in frame.
-            var padding = 0.05 + thickness / 2;
+            var padding = 0.05 + thicknessInInches / 2;
 
             // get the printable zone on the label (based on whether padding is on) to determine the starting offset
             var lp = new LabelPosition
