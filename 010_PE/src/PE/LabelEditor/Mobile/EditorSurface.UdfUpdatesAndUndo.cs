@@ -624,7 +624,7 @@ public partial class EditorSurface : ContentView, IEditorSurface
             if(IsLineMode || !CanFitToContentForContinuous) return;
 
             int maxWidthOfAllLabelContents = 0;
-            double cIdOfLabelContentShape = 0;
+            double currentLabelWidthInScreenDots = 0;
 
             // default
             foreach(LabelContent labelContent in ActiveRegion.LabelContents)
@@ -719,7 +719,7 @@ public partial class EditorSurface : ContentView, IEditorSurface
                 // If labelContent is the currently selected label then update the underlying label size to the new size.
                 if (labelContent.LabelNumber == CurrentSelectedLabelNumber)
                 {
-                    cIdOfLabelContentShape = (labelContent.OverrideLabelLength.Value / 10000d).InchesToScreenDots();
+                    currentLabelWidthInScreenDots = (labelContent.OverrideLabelLength.Value / 10000d).InchesToScreenDots();
 
                     CurrentSelectedLabel?.UpdateLabelSize((labelContent.OverrideLabelLength.Value / 10000d).InchesToScreenDots(),
                         PartInfo.LabelPagePrintableWidth.InchesToScreenDots());
@@ -733,8 +733,8 @@ public partial class EditorSurface : ContentView, IEditorSurface
             if(Frame != null) UpdateFrame(Frame, FrameWidth.PointsToDots().DotsToInches());
 
             // updating current label details for width and height of label surface
-            if(cIdOfLabelContentShape > 0)
-                CurrentSelectedLabel?.UpdateLabelSize(cIdOfLabelContentShape,
+            if(currentLabelWidthInScreenDots > 0)
+                CurrentSelectedLabel?.UpdateLabelSize(currentLabelWidthInScreenDots,
                     PartInfo.LabelPagePrintableWidth.InchesToScreenDots());
         }
         catch(Exception exception)
