@@ -161,9 +161,9 @@ public partial class TextTabPropertyView : ContentView, IRefreshableView
     /// <summary>
     /// A picker index of -1 means nothing is selected; the percentage is then left as it was.
     /// </summary>
-    private void ExpandCondensePickerIndexChanged(object obj)
+    private void ExpandCondensePickerIndexChanged(object selectedIndex)
     {
-        ExpandCondensePickIndex = (int)obj;
+        ExpandCondensePickIndex = (int)selectedIndex;
 
         if (ExpandCondensePickIndex > -1)
         {
@@ -188,9 +188,9 @@ public partial class TextTabPropertyView : ContentView, IRefreshableView
         }
     }
 
-    private void LineSpacingPickerIndexChanged(object obj)
+    private void LineSpacingPickerIndexChanged(object selectedIndex)
     {
-        LineSpacingPickIndex = (int)obj;
+        LineSpacingPickIndex = (int)selectedIndex;
 
         if (LineSpacingPickIndex > -1)
         {
@@ -228,11 +228,11 @@ public partial class TextTabPropertyView : ContentView, IRefreshableView
         }
     }
 
-    private void TextBoxesPickerIndexChanged(object obj)
+    private void TextBoxesPickerIndexChanged(object selectedIndex)
     {
         // Read before the index changes so the handler gets the value from before this pick.
         var prevValue = TextBoxes;
-        TextBoxesPickIndex = (int)obj;
+        TextBoxesPickIndex = (int)selectedIndex;
         // A negative index means no selection, so the count stays and no event is raised.
         if (TextBoxesPickIndex < 0)
         {
@@ -298,9 +298,9 @@ public partial class TextTabPropertyView : ContentView, IRefreshableView
             FontSizePickIndex = _fontSizeStrings.IndexOf(FontSize);
         }
     }
-    private void FontSizePickerIndexChanged(object obj)
+    private void FontSizePickerIndexChanged(object selectedIndex)
     {
-        FontSizePickIndex = (int)obj;
+        FontSizePickIndex = (int)selectedIndex;
 
         if (FontSizePickIndex > -1)
         {
