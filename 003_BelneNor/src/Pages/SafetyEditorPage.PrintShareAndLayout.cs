@@ -286,14 +286,14 @@ public partial class SafetyEditorPage
             // DistanceOfExpandedControlFromRightEdge to the left edge; then it shrinks. For
             // example, with a layout width of 400, a panel width of 350 and a distance of 80, 400
             // - 350 = 50 is below 80, so the width becomes 320.
-            var width2 = MainLayout.Width - WidthOfPrinterStatusView < DistanceOfExpandedControlFromRightEdge
+            var printerStatusViewWidth = MainLayout.Width - WidthOfPrinterStatusView < DistanceOfExpandedControlFromRightEdge
                 ? MainLayout.Width - DistanceOfExpandedControlFromRightEdge
                 : WidthOfPrinterStatusView;
 
             AbsoluteLayout.SetLayoutFlags(_printerStatusView, AbsoluteLayoutFlags.YProportional | AbsoluteLayoutFlags.HeightProportional);
             // X and width are absolute, while Y and height are proportional, so the panel always
             // fills the full height along the right edge.
-            AbsoluteLayout.SetLayoutBounds(_printerStatusView, new Rect(MainLayout.Width - width2, 0, width2, 1));
+            AbsoluteLayout.SetLayoutBounds(_printerStatusView, new Rect(MainLayout.Width - printerStatusViewWidth, 0, printerStatusViewWidth, 1));
             // An open popup menu is rebuilt so that it is positioned for the new size.
             if (PopupMenu.Content != null)
             {
