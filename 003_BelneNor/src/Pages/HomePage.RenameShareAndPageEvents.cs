@@ -441,7 +441,7 @@ public partial class HomePage : BaseContentPage
 			// Phones cap the visible gallery items at 4 when two columns fit and 9 otherwise. For
 			// example, 12 items with 3 columns gives min(12, 9) / 3 = 3 rows; 3 items with 2
 			// columns gives ceil(3 / 2) = 2 rows.
-			var rows = (int)Math.Ceiling((double)(Math.Min(LabelGallery.Children.Count, (columnsPerRow == 2) ? 4 : 9) / (double)columnsPerRow));
+			var rows = (int)Math.Ceiling(Math.Min(LabelGallery.Children.Count, (columnsPerRow == 2) ? 4 : 9) / (double)columnsPerRow);
 			LabelGalleryGridRow.Height = new GridLength(rows * galleryItemHeight);
 		}
 	}
@@ -530,9 +530,9 @@ public partial class HomePage : BaseContentPage
 
 		if (MainLayout.Children.OfType<FirstTimeVoiceBubbleView>().Any())
 		{
-			var fv = MainLayout.Children.FirstOrDefault(s => s.GetType() == typeof(FirstTimeVoiceBubbleView));
+			var voiceBubble = MainLayout.Children.FirstOrDefault(s => s.GetType() == typeof(FirstTimeVoiceBubbleView));
 			MainLayout.Children.Remove(_firstTimeBubbleScrim);
-			MainLayout.Children.Remove(fv);
+			MainLayout.Children.Remove(voiceBubble);
 			VoiceButton.IsEnabled = true;
 			// The flag is set again so the next hide, unless another rebuild clears it, ends the
 			// coaching.
