@@ -26,25 +26,25 @@ namespace BelneNor.Pages
     {
         private void PositionTabletLabelSetupView()
         {
-            var labelSetupViewView = ((Layout)MainLayout).Children.OfType<PartialViews.LabelSetupViews.LabelSetupViewBase>()
+            var labelSetupView = MainLayout.Children.OfType<PartialViews.LabelSetupViews.LabelSetupViewBase>()
                 .FirstOrDefault();
-            if (labelSetupViewView is not null)
+            if (labelSetupView is not null)
             {
-                var width = labelSetupViewView.GetTabletViewWidth() + 80;
-                AbsoluteLayout.SetLayoutFlags(labelSetupViewView, AbsoluteLayoutFlags.XProportional
+                var width = labelSetupView.GetTabletViewWidth() + 80;
+                AbsoluteLayout.SetLayoutFlags(labelSetupView, AbsoluteLayoutFlags.XProportional
                                                                   | AbsoluteLayoutFlags.HeightProportional);
-                AbsoluteLayout.SetLayoutBounds(labelSetupViewView,
+                AbsoluteLayout.SetLayoutBounds(labelSetupView,
                     new Rect(0, BlueHeader.Bounds.Bottom, width, 1));
             }
         }
 
         private void OnDismissTabletLabelSetupView()
         {
-            var labelSetupViewView = ((Layout)MainLayout).Children.OfType<PartialViews.LabelSetupViews.LabelSetupViewBase>()
+            var labelSetupView = MainLayout.Children.OfType<PartialViews.LabelSetupViews.LabelSetupViewBase>()
                 .FirstOrDefault();
-            if (labelSetupViewView is not null)
+            if (labelSetupView is not null)
             {
-                ((Layout)MainLayout).Children.Remove(labelSetupViewView);
+                MainLayout.Children.Remove(labelSetupView);
                 FullPageDarkScrim.IsVisible = false;
             }
         }
@@ -434,8 +434,8 @@ namespace BelneNor.Pages
 
                 _previewAreaContentPresenter.Content = null;
                 if (_previewAreaContentPresenter is not null &&
-                    ((Layout)MainLayout).Children.Contains(_previewAreaContentPresenter))
-                    ((Layout)MainLayout).Children.Remove(_previewAreaContentPresenter);
+                    MainLayout.Children.Contains(_previewAreaContentPresenter))
+                    MainLayout.Children.Remove(_previewAreaContentPresenter);
 
                 _isEditingText = false;
                 ((Command)UndoCommand).ChangeCanExecute();
@@ -448,11 +448,11 @@ namespace BelneNor.Pages
             //A bit of a hack for Tablet
             if (DeviceInfo.Idiom == DeviceIdiom.Tablet)
             {
-                var contentView = ((Layout)MainLayout).Children.OfType<Frame>()
+                var contentView = MainLayout.Children.OfType<Frame>()
                     .FirstOrDefault((f) => f.StyleId == _bottomSlideViewStyleId);
                 if (contentView is not null)
                 {
-                    ((Layout)MainLayout).Children.Remove(contentView);
+                    MainLayout.Children.Remove(contentView);
                 }
             }
 
@@ -486,8 +486,8 @@ namespace BelneNor.Pages
                 }
 
                 if (_bottomSlideViewContentPresenter is not null &&
-                    ((Layout)MainLayout).Children.Contains(_bottomSlideViewContentPresenter))
-                    ((Layout)MainLayout).Children.Remove(_bottomSlideViewContentPresenter);
+                    MainLayout.Children.Contains(_bottomSlideViewContentPresenter))
+                    MainLayout.Children.Remove(_bottomSlideViewContentPresenter);
             }
         }
 
