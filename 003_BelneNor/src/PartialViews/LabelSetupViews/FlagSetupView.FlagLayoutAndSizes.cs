@@ -24,7 +24,7 @@ namespace BelneNor.PartialViews.LabelSetupViews {
             }
             setupPageItemControl.IsSelected = true;
             var selectedFlagType = (DefaultSettingsCableFlagModel.FlagTypes)setupPageItemControl.Data;
-            ((DefaultSettingsCableFlagModel)(object)_partSelectionViewModel.AppSettingsModel).FlagType = selectedFlagType;
+            ((DefaultSettingsCableFlagModel)_partSelectionViewModel.AppSettingsModel).FlagType = selectedFlagType;
             await _partSelectionViewModel.LoadPartsDatabase();
             // Loading the parts database can change FlagModel, so when the model already reports
             // the selected type, part lookup and clamping are skipped.
