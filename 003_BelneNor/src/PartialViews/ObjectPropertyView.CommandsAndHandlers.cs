@@ -187,10 +187,10 @@ public partial class ObjectPropertyView
             AllowImageMonoEditing = false;
         }
 
-        var shape1 = EditorSurfaceInstance.CurrentSelectedLabel.SelectionGroup?.Shapes?.FirstOrDefault();
+        var firstSelectedShape = EditorSurfaceInstance.CurrentSelectedLabel.SelectionGroup?.Shapes?.FirstOrDefault();
 
-        if (shape1 is ImageShape imageShape1
-                   && imageShape1.LabelEntity is GroupEntity
+        if (firstSelectedShape is ImageShape symbolShape
+                   && symbolShape.LabelEntity is GroupEntity
                    && Common.IsELMLite)
         {
             IsChangeSymbolVisible = true;
