@@ -353,9 +353,9 @@ public partial class LabelSetupView : LabelSetupViewBase
 		
 		if (Model.LabelLength >= 1)
 		{
-			var maxSpecialLenght = Common.GetLabelLengthsDb().PrinterLengths.Max(p => p.MaxLength);
+			var maxLabelLength = Common.GetLabelLengthsDb().PrinterLengths.Max(p => p.MaxLength);
 
-			if (Model.LabelLength + 1 <= maxSpecialLenght)
+			if (Model.LabelLength + 1 <= maxLabelLength)
 			{
 				Model.LabelLength = (Model.LabelLength + GetDelta(1));
 			}
@@ -386,23 +386,23 @@ public partial class LabelSetupView : LabelSetupViewBase
 			? minHeight // minHeight is in inches
 			: Math.Ceiling(minHeight.InchesToMM()).MMToInches(); // minHeight is know in inches but we need it in MM and in 1 MM increment.
 
-		var val = minUoM;
+		var newLength = minUoM;
 
 		if (Model.LabelLength >= 2)
 		{
-			val = Model.LabelLength - GetDelta(1);
+			newLength = Model.LabelLength - GetDelta(1);
 		}
 		else if (Model.LabelLength > 0.5 && Model.LabelLength < 2)
 		{
-			val = Model.LabelLength - GetDelta(0.25);
+			newLength = Model.LabelLength - GetDelta(0.25);
 		}
 
-		if (val < minUoM)
+		if (newLength < minUoM)
 		{
-			val = minUoM; // don't let the length to go less than minimum length required for the current supply
+			newLength = minUoM; // don't let the length to go less than minimum length required for the current supply
 		}
 
-		Model.LabelLength = val;
+		Model.LabelLength = newLength;
 
 		UpdateSizeString();
 
