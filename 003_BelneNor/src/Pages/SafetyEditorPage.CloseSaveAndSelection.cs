@@ -248,9 +248,9 @@ namespace BelneNor.Pages
             ((Command)RedoCommand).ChangeCanExecute();
         }
 
-        private async void OnShapeTapped(ShapeBase arg, PE.LabelEditor.Mobile.Label sender)
+        private async void OnShapeTapped(ShapeBase tappedShape, PE.LabelEditor.Mobile.Label sender)
         {
-            if (arg is null || sender is null) return;
+            if (tappedShape is null || sender is null) return;
 
             // Prevent multiple tap popups otherwise.
             if (Common.CustomNavigation.NavigationStack.LastOrDefault() is PrintOptionsPage)
@@ -259,26 +259,26 @@ namespace BelneNor.Pages
             PE.LabelEditor.Mobile.Label.IsProcessingShapeTapped = true;
             try
             {
-                _currentlySelectedEntity = arg.LabelEntity;
+                _currentlySelectedEntity = tappedShape.LabelEntity;
                 ShowBorderOnCurrentlySelectedEntity();
                 await HideBottomDrawer();
 
                 View previewAreaContent = null;
                 View drawerContent = null;
                 double drawerHeight = 0;
-                var isHeaderVisible = !string.IsNullOrEmpty(arg.LabelEntity.Name) && 
-                                      (arg.LabelEntity.Name.Equals(_safetyViewModel.GraphicHeaderID, StringComparison.OrdinalIgnoreCase) ||
-                                      arg.LabelEntity.Name.Equals(_safetyViewModel.CustomHeaderID, StringComparison.OrdinalIgnoreCase));
+                var isHeaderVisible = !string.IsNullOrEmpty(tappedShape.LabelEntity.Name) && 
+                                      (tappedShape.LabelEntity.Name.Equals(_safetyViewModel.GraphicHeaderID, StringComparison.OrdinalIgnoreCase) ||
+                                      tappedShape.LabelEntity.Name.Equals(_safetyViewModel.CustomHeaderID, StringComparison.OrdinalIgnoreCase));
 
-                if (arg.IsVisible)
+                if (tappedShape.IsVisible)
                 {
-                    if (arg.IsDoubleTapped ||
-                        arg.LabelEntity.HasIsAppDefaultTextKey() ||
-                        IsEmptyText(arg.LabelEntity) ||
-                        arg is TemplateImageShape ||
+                    if (tappedShape.IsDoubleTapped ||
+                        tappedShape.LabelEntity.HasIsAppDefaultTextKey() ||
+                        IsEmptyText(tappedShape.LabelEntity) ||
+                        tappedShape is TemplateImageShape ||
                         isHeaderVisible)
                     {
-                        if (arg is TemplateImageShape || isHeaderVisible)
+                        if (tappedShape is TemplateImageShape || isHeaderVisible)
                         {
                             if (isHeaderVisible)
                             {
@@ -287,7 +287,7 @@ namespace BelneNor.Pages
                             }
                             else
                             {
-                                drawerHeight = CalculateBottomDrawerHeight(arg.LabelEntity);
+                                drawerHeight = CalculateBottomDrawerHeight(tappedShape.LabelEntity);
                                 PreviewAreaDarkScrim.IsVisible = true;
                                 var svgContentView = new PartialViews.NewSvgView(null,
                                     false,
@@ -297,17 +297,17 @@ namespace BelneNor.Pages
                                 drawerContent = svgContentView;
                             }
                         }
-                        else if (arg is not ImageShape)
+                        else if (tappedShape is not ImageShape)
                         {
-                            drawerHeight = CalculateBottomDrawerHeight(arg.LabelEntity);
-                            previewAreaContent = CreatePreviewAreaContent(arg.LabelEntity, InputDataType.Text);
-                            drawerContent = CreateBottomDrawerContent(true, arg.LabelEntity);
+                            drawerHeight = CalculateBottomDrawerHeight(tappedShape.LabelEntity);
+                            previewAreaContent = CreatePreviewAreaContent(tappedShape.LabelEntity, InputDataType.Text);
+                            drawerContent = CreateBottomDrawerContent(true, tappedShape.LabelEntity);
                         }
                     }
                     else
                     {
-                        drawerHeight = CalculateBottomDrawerHeight(arg.LabelEntity);
-                        drawerContent = CreateBottomDrawerContent(false, arg.LabelEntity);
+                        drawerHeight = CalculateBottomDrawerHeight(tappedShape.LabelEntity);
+                        drawerContent = CreateBottomDrawerContent(false, tappedShape.LabelEntity);
                     }
                 }
 
