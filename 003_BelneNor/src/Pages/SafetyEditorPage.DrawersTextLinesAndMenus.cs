@@ -158,7 +158,7 @@ public partial class SafetyEditorPage : BaseContentPage
 	{
 		// Text and polyline drawers, including a group whose first child is a polyline, need the
 		// taller 250 height.
-		if (entity is RichTextEntity || entity is PolyPolyLineEntity || entity is GroupEntity tempEntity && tempEntity.EntityList.FirstOrDefault() is PolyPolyLineEntity)
+		if (entity is RichTextEntity || entity is PolyPolyLineEntity || entity is GroupEntity groupEntity && groupEntity.EntityList.FirstOrDefault() is PolyPolyLineEntity)
 			return 250;
 
 		return DeviceInfo.Platform == DevicePlatform.Android ? 190 : 230;
@@ -168,7 +168,7 @@ public partial class SafetyEditorPage : BaseContentPage
 
 	#region User actions
 
-	private async void TemplateSVG_Selected(object sender, Tuple<Stream, string, bool> tuple)
+	private async void TemplateSVG_Selected(object sender, Tuple<Stream, string, bool> selectedSvg)
 	{
 		var selectedShape = EditorControl.EditorSurfaceInstance.GetCurrentlySelectedShape();
 		if (selectedShape is TemplateImageShape shape && shape.LabelEntity is GroupEntity group)
@@ -179,8 +179,8 @@ public partial class SafetyEditorPage : BaseContentPage
 
 			// The undo item is pushed before UpdateSVG so it records the group and bounds as they
 			// were before the swap.
-			EditorControl.EditorSurfaceInstance.PushUndoItem(new IconChangedHistoryItem(_safetyViewModel, group, shape.BoundsInInches, tuple.Item2, tuple.Item3));
-			_safetyViewModel.UpdateSVG(group, shape.BoundsInInches, tuple.Item1, tuple.Item2, tuple.Item3); // 2nd item is the name
+			EditorControl.EditorSurfaceInstance.PushUndoItem(new IconChangedHistoryItem(_safetyViewModel, group, shape.BoundsInInches, selectedSvg.Item2, selectedSvg.Item3));
+			_safetyViewModel.UpdateSVG(group, shape.BoundsInInches, selectedSvg.Item1, selectedSvg.Item2, selectedSvg.Item3); // 2nd item is the name
 			group.ZOrder = originalZOrder;
 		
 			PreviewAreaDarkScrim.IsVisible = false;
