@@ -232,7 +232,7 @@ public partial class ObjectPropertyView
     }
 
 
-    private void TemplateSVG_Selected(object sender, Tuple<Stream, Stream, string, bool> arg)
+    private void TemplateSVG_Selected(object sender, Tuple<Stream, Stream, string, bool> selectedSvg)
     {
         var editor = EditorSurfaceInstance;
         var imageShape = editor.GetCurrentlySelectedShape() as ImageShape;
@@ -240,7 +240,7 @@ public partial class ObjectPropertyView
 
         // The image is swapped before the undo item is pushed, so the item records the old group
         // entity alongside the shape's new entity.
-        imageShape.UpdateImage(editor.ActiveRegion, imageShape.BoundsInInches, arg.Item1, true);
+        imageShape.UpdateImage(editor.ActiveRegion, imageShape.BoundsInInches, selectedSvg.Item1, true);
 
         // Groups the undo push and the copy updates into one change block, so a single undo
         // reverses the whole symbol swap.
