@@ -25,11 +25,11 @@ namespace BelneNor.PartialViews
         /// Hides the menu first, so it closes even when the argument is not a printer, including
         /// the null passed from ReloadPrinterInformation.
         /// </summary>
-        private async void OnPrinterSelected(object? obj)
+        private async void OnPrinterSelected(object? selectedItem)
         {
             OnHideMenu();
 
-            if (obj is not PrinterInformation printer)
+            if (selectedItem is not PrinterInformation printer)
             {
                 return;
             }
@@ -152,10 +152,10 @@ namespace BelneNor.PartialViews
             }
         }
 
-        private void CopiesDone(string obj)
+        private void CopiesDone(string copiesText)
         {
             // Non-numeric input is ignored and the copy count stays unchanged.
-            if (int.TryParse(obj, out int copies))
+            if (int.TryParse(copiesText, out int copies))
             {
                 SetLabelCopies(copies);
             }
