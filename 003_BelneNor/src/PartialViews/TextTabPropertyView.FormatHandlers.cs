@@ -70,20 +70,20 @@ public partial class TextTabPropertyView : ContentView, IRefreshableView
             
             // Runs for every selected entity whichever branch above was taken, so an item can be
             // added to the list more than once.
-            foreach (var dynamicVariable in _editorSurface.LabelDesign.Regions[0].GetAllMirrorLinkedEntities(entity))
+            foreach (var mirrorLinkedEntity in _editorSurface.LabelDesign.Regions[0].GetAllMirrorLinkedEntities(entity))
             {
-                list.Add(ReverseTextColor(dynamicVariable));
+                list.Add(ReverseTextColor(mirrorLinkedEntity));
             }
 
 
-            HashSet<EntityWithDynamicProperties> dynamicFixedSetMember = entity.GetFixedDataSet().ToHashSet();
+            HashSet<EntityWithDynamicProperties> fixedDataSet = entity.GetFixedDataSet().ToHashSet();
 
-            foreach (var temp in dynamicFixedSetMember)
+            foreach (var fixedSetMember in fixedDataSet)
             {
                 // The fixed data set can include the entity itself, which is skipped here.
-                if (temp != entity)
+                if (fixedSetMember != entity)
                 {
-                    list.Add(ReverseTextColor(temp));
+                    list.Add(ReverseTextColor(fixedSetMember));
                 }
 
             }
