@@ -81,7 +81,7 @@ namespace CymeNia.Printing
 			LabelContent labelContent = m_region.LabelContents.Find(labelNumber);
 			if (labelContent != null)
 				if (labelContent.OverrideLabelLength.HasValue)
-					m_region.Height = (double)labelContent.OverrideLabelLength.Value / (double)10000;
+					m_region.Height = (double)labelContent.OverrideLabelLength.Value / 10000;
 			
 			// Based on the printer, do some adjusting to the m_region's width and height
 			AdjustForPrinter();
@@ -460,7 +460,7 @@ namespace CymeNia.Printing
 
 			while (nPageIndex < m_paginator.PageCount)
 			{
-				pageContext = m_paginator.GetPage((int)nPageIndex);
+				pageContext = m_paginator.GetPage(nPageIndex);
 				nPageIndex += 1;
 
 				if ((pageContext.PrintPageType != DirectPrintPageType.None) || m_renderData.bPrintEmptyPages)
@@ -534,7 +534,7 @@ namespace CymeNia.Printing
 			// bitmap band width <= nRasterLine * 3/8 is best for a side-by-side color label printing,
 			// else, band width <= nRasterLine * 3/4 is fine.
 
-			m_renderData.fBandSize = Math.Min((double) 3, m_renderData.fPageHeight);
+			m_renderData.fBandSize = Math.Min(3, m_renderData.fPageHeight);
 
 			int nBandW;
 			int nBandL;
@@ -562,15 +562,15 @@ namespace CymeNia.Printing
 
 				try
 				{
-					m_renderData.rtb_PrintBand = drawingContextFactory.CreateRenderTargetBitmap((double)nBandW, (double)nBandL, (double)nXUPI_forCRTB, (double)nYUPI_forCRTB);
+					m_renderData.rtb_PrintBand = drawingContextFactory.CreateRenderTargetBitmap(nBandW, nBandL, nXUPI_forCRTB, nYUPI_forCRTB);
 				}
 				catch (Exception)
 				{
-					m_renderData.fBandSize = (int)(m_renderData.fBandSize * (double)3 / (double)4);
+					m_renderData.fBandSize = (int)(m_renderData.fBandSize * 3 / 4);
 
 					// The loop ends when the size hits 0, leaving rtb_PrintBand unset and a band
 					// size of zero for the division below.
-					bResult = (m_renderData.fBandSize == (double)0);
+					bResult = (m_renderData.fBandSize == 0);
 				}
 
 			} while (!bResult);
@@ -578,8 +578,8 @@ namespace CymeNia.Printing
 			// Example: page 7.5 with band 3 gives 2 full bands plus a last band of 1.5, so 3
 			// bands. Page 6 gives 2 bands, and the last band equals the full band size.
 			m_renderData.nNumberOfBands = (int)(m_renderData.fPageHeight / m_renderData.fBandSize);
-			m_renderData.fLastBandSize = m_renderData.fPageHeight - ((double)m_renderData.nNumberOfBands * m_renderData.fBandSize);
-			if (m_renderData.fLastBandSize != (double)0)
+			m_renderData.fLastBandSize = m_renderData.fPageHeight - (m_renderData.nNumberOfBands * m_renderData.fBandSize);
+			if (m_renderData.fLastBandSize != 0)
 				++m_renderData.nNumberOfBands;
 			else
 				m_renderData.fLastBandSize = m_renderData.fBandSize;
