@@ -107,22 +107,22 @@ namespace CymeNia.Printing
                 {
                     // Every page is kept, even a blank one, so page numbers line up with the label
                     // sets.
-                    page.PrintPageType = (int)PrintPageType.AlphaCutPage;
+                    page.PrintPageType = PrintPageType.AlphaCutPage;
                     m_pages.Add(page);
                 }
                 else if (bContainsPrintEntities)
                 {
-                    page.PrintPageType = (int)PrintPageType.AlphaPage;
+                    page.PrintPageType = PrintPageType.AlphaPage;
                     m_pages.Add(page);
                 }
                 else if (bContainsCutEntities)
                 {
-                    page.PrintPageType = (int)PrintPageType.BlankWithCutPage;
+                    page.PrintPageType = PrintPageType.BlankWithCutPage;
                     m_pages.Add(page);
                 }
                 else
                 {
-                    page.PrintPageType = (int)PrintPageType.BlankPage;
+                    page.PrintPageType = PrintPageType.BlankPage;
                     m_pages.Add(page);
                 }
             }
