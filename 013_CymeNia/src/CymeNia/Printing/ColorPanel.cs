@@ -512,7 +512,7 @@ namespace CymeNia.Printing
                 uint nXorResult;
                 // XOR against the current colour (0 or all ones) shows where the bits differ from
                 // it; a byte with no differing bits just extends the run by 8.
-                if ((nXorResult = (uint)(dataPtr[nDataI] ^ nCurrColor)) != 0)
+                if ((nXorResult = dataPtr[nDataI] ^ nCurrColor) != 0)
                 {
                     if ((nXorResult & 0x80) != 0)
                     {
