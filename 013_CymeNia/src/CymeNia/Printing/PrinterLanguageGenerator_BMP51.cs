@@ -56,9 +56,9 @@ namespace CymeNia.Printing
 
         public void PrintPageEnd(DirectRenderData renderData)
         {
-            // Page type 3 skips the end-of-copies command; the job end command still follows in
+            // A cut page skips the end-of-copies command; the job end command still follows in
             // PrintJobEnd.
-            if (renderData.nPrintPageType != 3)  //not last sheeet(with direct-print, we don't know which is the last sheet until all data sent)
+            if (renderData.nPrintPageType != DirectPrintPageType.Cut)  //not last sheeet(with direct-print, we don't know which is the last sheet until all data sent)
             {
                 byte[] BPEndOfCopies = { 27, 69 };
                 renderData.PrintJobOutputStream.Write(BPEndOfCopies, 0, 2);
