@@ -73,8 +73,8 @@ namespace CymeNia.Printing
 
         public void SendEmptyLines(Stream destStream, int nEmptyLineCount)
         {
-            byte[] se = { 27, 90 };
-            destStream.Write(se, 0, se.Length);
+            byte[] emptyLinesCommand = { 27, 90 };
+            destStream.Write(emptyLinesCommand, 0, emptyLinesCommand.Length);
             // The count is written as two bytes, low byte first, so only counts up to 65535 fit.
             // For 300 lines the bytes are 44 then 1.
             destStream.WriteByte((byte)nEmptyLineCount);
@@ -83,8 +83,8 @@ namespace CymeNia.Printing
 
         public void StartRunLengthLine(Stream destStream, int num)
         {
-            byte[] so = { 27, 104 };
-            destStream.Write(so, 0, so.Length);
+            byte[] runLengthLineCommand = { 27, 104 };
+            destStream.Write(runLengthLineCommand, 0, runLengthLineCommand.Length);
             // Run length is written low byte first in two bytes, so values above 65535 lose their
             // upper bits.
             destStream.WriteByte((byte)num);
@@ -93,8 +93,8 @@ namespace CymeNia.Printing
 
         public void StartGraphicsLine(Stream destStream, short nByteCount)
         {
-            byte[] so = { 27, 103 };
-            destStream.Write(so, 0, so.Length);
+            byte[] graphicsLineCommand = { 27, 103 };
+            destStream.Write(graphicsLineCommand, 0, graphicsLineCommand.Length);
             // Byte count follows the command as two bytes, low byte first.
             destStream.WriteByte((byte)nByteCount);
             destStream.WriteByte((byte)(nByteCount >> 8));
