@@ -1574,8 +1574,8 @@ namespace CymeNia.Printing
                 bool bSkipBlackIfZero = (m_options.ColorType == ColorType.MonoColor) && (m_options.RibbonColors == null);
 
 				int[] nColorPanelArray = null;
-				bool bResult2 = GetColorPanelOrder(ref nColorPanelArray);
-				if (bResult2)
+				bool bGotColorPanelOrder = GetColorPanelOrder(ref nColorPanelArray);
+				if (bGotColorPanelOrder)
 				{
 					int nPanelArrayLength = nColorPanelArray.Length;
 					for (int cp = 0; cp < nPanelArrayLength; ++cp)
