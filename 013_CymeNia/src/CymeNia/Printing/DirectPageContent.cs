@@ -137,8 +137,7 @@ namespace CymeNia.Printing
             x += (fSubLabelWidth + fHGap) * nH;
             float y = fTopMargin;
             y += (fSubLabelHeight + fVGap) * nV;
-            PointF offset = new PointF(x, y);
-            return offset;
+            return new PointF(x, y);
         }
         
         private void DrawPageBackground(DirectRenderData renderData)
