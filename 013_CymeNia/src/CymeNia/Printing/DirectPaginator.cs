@@ -72,8 +72,7 @@ namespace CymeNia.Printing
             if (pageNumber < 0 || pageNumber > (m_pages.Count - 1))
                 throw new ArgumentOutOfRangeException("pageNumber");
 
-            DirectPageContent page = m_pages[pageNumber];
-            return page;
+            return m_pages[pageNumber];
         }
 
         private void SetPageCount()
