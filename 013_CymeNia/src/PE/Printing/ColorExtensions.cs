@@ -9,7 +9,6 @@ internal static class ColorExtensions
     /// </summary>
     public static Color ToGdiColor(this Color color)
     {
-        var gdiColor = Color.FromArgb(color.A, color.R, color.G, color.B);
-        return gdiColor;
+        return Color.FromArgb(color.A, color.R, color.G, color.B);
     }
 }
