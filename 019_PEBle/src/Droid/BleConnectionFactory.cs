@@ -18,8 +18,7 @@ namespace PE.Ble.Droid
 
         public PE.Ble.BleDeviceConnection CreateConnection(PrinterInformation printerInformation, PiclBmpService piclBmpService)
         {
-            var bleConnection = new BleDeviceConnection(_context, printerInformation, piclBmpService);
-            return bleConnection;
+            return new BleDeviceConnection(_context, printerInformation, piclBmpService);
         }
     }
 }
