@@ -53,8 +53,7 @@ namespace PE.Ble.Droid
             var receiver = new BluetoothBroadcastReceiver(() =>
             {
                 // when we receive a disconnect (ACTION_ACL_DISCONNECTED) indicate that it came from the peripheral and let the monitor know.
-                var d = remoteDevice;
-                ProfileState connectionState = AndroidBleApi.GetConnectionState(bluetoothManager, d, ProfileType.Gatt);
+                ProfileState connectionState = AndroidBleApi.GetConnectionState(bluetoothManager, remoteDevice, ProfileType.Gatt);
                 if (connectionState == ProfileState.Disconnected)
                 {
                     // let the task know the signal has been lost.
