@@ -261,8 +261,7 @@ namespace PE.Ble
                     return Tuple.Create(printJobGuid, printJobBytes, printOptions);
                 }
             });
-            var currentPrintJobOperation = await RunRequest(() => BleMonitoringEngine.Print(PrinterInfo, getNextPrintJob));
-            return currentPrintJobOperation;
+            return await RunRequest(() => BleMonitoringEngine.Print(PrinterInfo, getNextPrintJob));
         }
 
         public async Task<CutLabelOperation> CutLabel()
