@@ -37,10 +37,10 @@ namespace PE.Ble
         }
 
         byte[] _temporaryBuffer;
-        public byte[] GetNextPiclPacket(out string s)
+        public byte[] GetNextPiclPacket(out string rejectReason)
         {
             byte[] piclBytes = null;
-            s = null;
+            rejectReason = null;
             if (!_foundTheHeader)
             {
                 // After a file-transfer header, all following bytes are passed through raw as
@@ -175,7 +175,7 @@ namespace PE.Ble
             {
                 _inputStream.Write(_temporaryBuffer, 0, remainingDataLength);
             }
-            s = string.Empty;
+            rejectReason = string.Empty;
 
             return piclBytes;
         }
