@@ -234,7 +234,7 @@ namespace PE.MonitoringEngine.Droid
                         {
                             // The first PICL write on a link is preceded by an empty port-open
                             // header (type 0, stream 2).
-                            var segmentHeader = CreateSegmentHeader(0, 2, _sessionId, 0, 0);
+                            var segmentHeader = CreateSegmentHeader(CMD_OPEN, PICL_PORT, _sessionId, 0, 0);
                             outputStream.Write(segmentHeader, 0, segmentHeader.Length);
                             _isPiclPortOpen = true;
                         }
@@ -243,7 +243,7 @@ namespace PE.MonitoringEngine.Droid
                         ushort checksum = CalculateChecksum(bytes, 0, bytes.Length, 0);
                         // Each payload then gets a data header (type 2, stream 2) carrying its
                         // length and checksum.
-                        var outgoingSegmentHeader = CreateSegmentHeader(2, 2, _sessionId, (uint)bytes.Length, checksum);
+                        var outgoingSegmentHeader = CreateSegmentHeader(CMD_WRITE, PICL_PORT, _sessionId, (uint)bytes.Length, checksum);
                         outputStream.Write(outgoingSegmentHeader, 0, outgoingSegmentHeader.Length);
                     }
                     
@@ -269,12 +269,12 @@ namespace PE.MonitoringEngine.Droid
                     if (IsPiclEnabled)
                     {
                         // we can write Document open without a session open if it's BMP Print
-                        var sequence = CreateSegmentHeader(0, 1, 0, 0, 0);
+                        var sequence = CreateSegmentHeader(CMD_OPEN, PRINT_PORT, 0, 0, 0);
                         outputStream.Write(sequence, 0, sequence.Length);
 
                         // write print data, no header supplied so no checksum verification
                         ushort checksum = CalculateChecksum(printData, 0, printData.Length, 0);
-                        var nextSequence = CreateSegmentHeader(2, 1, 0, (uint)printData.Length, checksum);
+                        var nextSequence = CreateSegmentHeader(CMD_WRITE, PRINT_PORT, 0, (uint)printData.Length, checksum);
                         outputStream.Write(nextSequence, 0, nextSequence.Length);
                     }
 
@@ -283,7 +283,7 @@ namespace PE.MonitoringEngine.Droid
                     if (IsPiclEnabled)
                     {
                         // write Document close
-                        var sequenceTerm = CreateSegmentHeader(1, 1, 0, 0, 0);
+                        var sequenceTerm = CreateSegmentHeader(CMD_CLOSE, PRINT_PORT, 0, 0, 0);
                         outputStream.Write(sequenceTerm, 0, sequenceTerm.Length);
                     }
 
