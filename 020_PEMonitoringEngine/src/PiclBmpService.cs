@@ -278,13 +278,11 @@ namespace PE.MonitoringEngine {
 
                 try {
                     if (waitForPreviousSession) {
-                        bool ok = await previousServiceSession.WaitForConnection().ConfigureAwait(false);
-                        return ok;
+                        return await previousServiceSession.WaitForConnection().ConfigureAwait(false);
                     } else {
                         // The previous session is disconnected before the new one starts. A failed
                         // disconnect is only logged, so it never blocks the new connection.
-                        bool ok = await StartNewServiceSession(previousServiceSession, currentServiceSession, showAccessoryPicker);
-                        return ok;
+                        return await StartNewServiceSession(previousServiceSession, currentServiceSession, showAccessoryPicker);
                     }
                 } catch (Exception startPiclServiceException) {
                     ProxyLogger.Instance.Error(typeof(PiclBmpService), startPiclServiceException, "start picl service exception");
