@@ -155,8 +155,7 @@ namespace PE.MonitoringEngine
 				Constants.PICLProperties.SubstrateArea3VerticalOffset,
 				Constants.PICLProperties.SubstrateArea3Shape
 			};
-			PICLProperties piclProperties1 = new PICLProperties(piclProperties);
-			return GenerateGetRequests(piclProperties1);
+			return GenerateGetRequests(new PICLProperties(piclProperties));
 		}
 
 		public IEnumerable<PropertyGetRequest> GetAllJobsGroupRequests()
@@ -503,8 +502,7 @@ namespace PE.MonitoringEngine
 				IsSubscribedToAllCurrentAndNewProperties = true;
 			}
 
-			byte[] responseBytes = BuildJsonPacket(jsonPiclObjectToSend);
-			return responseBytes;
+			return BuildJsonPacket(jsonPiclObjectToSend);
 		}
 
 		/// <summary>
