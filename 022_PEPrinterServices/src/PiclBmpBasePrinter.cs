@@ -53,8 +53,7 @@ namespace PE.PrinterServices
                 }
             }
 
-            var result = GetPartInfoImplementationAfterConnection();
-            return result;
+            return GetPartInfoImplementationAfterConnection();
         }
 
 
