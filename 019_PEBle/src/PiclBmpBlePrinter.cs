@@ -36,7 +36,7 @@ namespace PE.Ble
             var requestResult = request();
             if (requestResult.WasAccepted)
             {
-                // 10-2014 Bug 3569 - It is possible for a Bluetooth printer to be disconnected between the time that it is selected for printing
+                // It is possible for a Bluetooth printer to be disconnected between the time that it is selected for printing
                 // and the time that the print job is attempted.  This scenario will never occur in our current UI flow, however it is a scenario
                 // that we will need to account for in the future.
                 await requestResult.Completed.Task;
