@@ -89,8 +89,8 @@ namespace PE.MonitoringEngine.Droid
 
                         // Use reflection to Create secure Rfcomm socket connected to SPP on printer
                         // Reference: https://stackoverflow.com/questions/13286048/why-bluetoothsocket-connect-throws-java-io-ioexception-read-failed-socket-might
-                        var dev = device.Class;
-                        var createRfcommSocket = Android.Runtime.JNIEnv.GetMethodID(dev.Handle, "createRfcommSocket", "(I)Landroid/bluetooth/BluetoothSocket;");
+                        var deviceClass = device.Class;
+                        var createRfcommSocket = Android.Runtime.JNIEnv.GetMethodID(deviceClass.Handle, "createRfcommSocket", "(I)Landroid/bluetooth/BluetoothSocket;");
                         var socket = Android.Runtime.JNIEnv.CallObjectMethod(device.Handle, createRfcommSocket, new Android.Runtime.JValue(5));
                         // TransferLocalRef hands the JNI local reference to the managed wrapper,
                         // which then owns it and frees it.
