@@ -1042,20 +1042,20 @@ namespace CymeNia.Printing
 
 				for (int nX = 0; nX < m_renderData.nRasterLinePixelCount; nX++)
 				{
-					int bmpLine = 0;
+					int pixelColor = 0;
 					if (byteBmpPixels != null)
-						bmpLine = ((byteBmpPixels[nSrcIndex + 3] << 24) | (byteBmpPixels[nSrcIndex + 2] << 16) | (byteBmpPixels[nSrcIndex + 1] << 8) | (byteBmpPixels[nSrcIndex]));
+						pixelColor = ((byteBmpPixels[nSrcIndex + 3] << 24) | (byteBmpPixels[nSrcIndex + 2] << 16) | (byteBmpPixels[nSrcIndex + 1] << 8) | (byteBmpPixels[nSrcIndex]));
 					else
-						bmpLine = intBmpPixels[nSrcIndex];
+						pixelColor = intBmpPixels[nSrcIndex];
 
 					if (m_renderData.bReversePrint)
 					{
-						if (bmpLine == backClr)
+						if (pixelColor == backClr)
 							cp.SetPixel(nDstLine, dce);
 					}
 					else
 					{
-						if (bmpLine != backClr)
+						if (pixelColor != backClr)
 							cp.SetPixel(nDstLine, dce);
 					}
 					
@@ -1274,13 +1274,13 @@ namespace CymeNia.Printing
 
 				for (int nX = 0; nX < m_renderData.nRasterLinePixelCount; nX++)
 				{
-					int bmpLine = 0;
+					int pixelColor = 0;
 					if (byteBmpPixels != null)
-						bmpLine = ((byteBmpPixels[nSrcIndex + 3] << 24) | (byteBmpPixels[nSrcIndex + 2] << 16) | (byteBmpPixels[nSrcIndex + 1] << 8) | (byteBmpPixels[nSrcIndex]));
+						pixelColor = ((byteBmpPixels[nSrcIndex + 3] << 24) | (byteBmpPixels[nSrcIndex + 2] << 16) | (byteBmpPixels[nSrcIndex + 1] << 8) | (byteBmpPixels[nSrcIndex]));
 					else
-						bmpLine = intBmpPixels[nSrcIndex];
+						pixelColor = intBmpPixels[nSrcIndex];
 
-					if (lastDrawingColor != bmpLine)
+					if (lastDrawingColor != pixelColor)
 					{
 						// This mirrors the CopyPixels variant above but reads straight from the
 						// pixel buffer, stepping by stride.
@@ -1293,7 +1293,7 @@ namespace CymeNia.Printing
 								nLastSolidCtrPtX = nDstLine;
 								nLastSolidCtrPtBit = dce;
 							}
-							nextColorPanel = GetColorPanelForDrawingColor(bmpLine, backClr, out nColorPanelIndex);
+							nextColorPanel = GetColorPanelForDrawingColor(pixelColor, backClr, out nColorPanelIndex);
 
 							bool bClosePrevPanel = false;
 							bool bWriteToCurrent = false;
@@ -1323,13 +1323,13 @@ namespace CymeNia.Printing
 						else
 						{
 							currentColorPanel = nextColorPanel;
-							nextColorPanel = GetColorPanelForDrawingColor(bmpLine, backClr, out nColorPanelIndex);
+							nextColorPanel = GetColorPanelForDrawingColor(pixelColor, backClr, out nColorPanelIndex);
 							if ((nextColorPanel != null) && (nextColorPanel.IsOverPrint()) && (currentColorPanel != null))
 							{
 								currentColorPanel.BeginFill(nDstLine, dce);
 							}
 						}
-						lastDrawingColor = bmpLine;
+						lastDrawingColor = pixelColor;
 					}
 
 					// Write Bit
