@@ -33,8 +33,8 @@ namespace SoltaLin.NurApi.Android
 
         private void AssignBulkInOutEndpoints()
         {
-            int usbInterfaceCount = _usbInterface.EndpointCount;
-            for (int i = 0; i < usbInterfaceCount; i++)
+            int endpointCount = _usbInterface.EndpointCount;
+            for (int i = 0; i < endpointCount; i++)
             {
                 var endpoint = _usbInterface.GetEndpoint(i);
                 // Only bulk endpoints count; if several match, the last one seen in each direction
