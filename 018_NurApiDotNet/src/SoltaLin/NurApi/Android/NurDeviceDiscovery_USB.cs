@@ -52,7 +52,7 @@ namespace SoltaLin.NurApi.Android
         {
             // A vendor id and a product id are matched independently, so any pairing across the
             // two lists passes.
-            return ((UsbManager) _context.GetSystemService(NurUSBTransport.TransportType)).DeviceList.Values.Where(
+            return ((UsbManager) _context.GetSystemService(Context.UsbService)).DeviceList.Values.Where(
                 device => SoltaLinVendorIds.Contains(device.VendorId) && SoltaLinProductIds.Contains(device.ProductId));
         }
 

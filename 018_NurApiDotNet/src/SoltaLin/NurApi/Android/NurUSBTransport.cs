@@ -42,7 +42,7 @@ namespace SoltaLin.NurApi.Android
             _nurUsbDriver = new CdcAcmUSBDriver();
             _readBuffer = new byte[ReadBufferSize];
 
-            _usbManager = _context.GetSystemService(TransportType) as UsbManager;
+            _usbManager = _context.GetSystemService(Context.UsbService) as UsbManager;
             if (_usbManager == null)
                 throw new NurApiException("Unable to get Android UsbManager from system services.");
         }
