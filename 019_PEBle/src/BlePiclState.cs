@@ -123,7 +123,7 @@ namespace PE.Ble {
     /// Maps a wire identifier such as "0006" to its attribute. It is filled once by the static
     /// constructor and only read afterwards.
     /// </summary>
-    private static Dictionary<string, PiclValueAttribute> _propertyKeyToAttritbuteMap;
+    private static Dictionary<string, PiclValueAttribute> _identifierToAttributeMap;
 
    
 
@@ -148,13 +148,13 @@ namespace PE.Ble {
     /// here surfaces as a TypeInitializationException on first use of the class.
     /// </summary>
     static BlePiclState() {
-      _propertyKeyToAttritbuteMap = new Dictionary<string, PiclValueAttribute>();
+      _identifierToAttributeMap = new Dictionary<string, PiclValueAttribute>();
       foreach (PropertyKey propertyKey in Enum.GetValues(typeof(BlePiclState.PropertyKey))) {
         // The field is looked up by name because attributes sit on the enum field, not on the
         // value.
         var field = typeof(BlePiclState.PropertyKey).GetField(Enum.GetName(typeof(BlePiclState.PropertyKey), propertyKey));
         var attribute = (PiclValueAttribute)Attribute.GetCustomAttribute(field, typeof(BlePiclState.PiclValueAttribute));
-        _propertyKeyToAttritbuteMap[attribute.Identifer] = attribute;
+        _identifierToAttributeMap[attribute.Identifer] = attribute;
       }
     }
 
@@ -222,25 +222,25 @@ namespace PE.Ble {
         var propertyValue = property.Value;
 
         // Does the property have a key?
-        if (!_propertyKeyToAttritbuteMap.ContainsKey(id)) {
+        if (!_identifierToAttributeMap.ContainsKey(id)) {
           continue;
         }
                
         // Lookup of the identifier is exact and case-sensitive, so "000a" does not match "000A".
-        var iclAttribute = _propertyKeyToAttritbuteMap[id];          
+        var piclAttribute = _identifierToAttributeMap[id];          
         // Handle property errors
 
         if (property.Status.Equals("Property Not Found", StringComparison.OrdinalIgnoreCase) || property.Status.Equals("Property No Longer Available", StringComparison.OrdinalIgnoreCase))
         {            
           // We didn't find the requested property, remove it if it existed before
-          if (_piclValues.ContainsKey(iclAttribute.PropertyKey)) {
-            _piclValues.Remove(iclAttribute.PropertyKey);
+          if (_piclValues.ContainsKey(piclAttribute.PropertyKey)) {
+            _piclValues.Remove(piclAttribute.PropertyKey);
           }
           continue;
         }
 
-        var propertyType = iclAttribute.PropertyType;
-        var propertyKey = iclAttribute.PropertyKey;
+        var propertyType = piclAttribute.PropertyType;
+        var propertyKey = piclAttribute.PropertyKey;
         // Parsing follows the type declared on the enum attribute. An unparsable value is still
         // stored, as a null-valued entry, so the key exists but reads as the default.
         if (propertyType == typeof(string)) {
