@@ -590,9 +590,9 @@ namespace PE.MonitoringEngine {
             return _currentServiceSession?.GetAnalyticsDirectoryBrowsePacket();
         }
 
-        public byte[] GetDirectoryBrowseCommand(string analyticsFileName)
+        public byte[] GetDirectoryBrowseCommand(string location)
         {
-            return _currentServiceSession?.GetDirectoryBrowseCommand(analyticsFileName);
+            return _currentServiceSession?.GetDirectoryBrowseCommand(location);
         }
 
         /// <summary>

@@ -167,9 +167,9 @@ namespace PE.MonitoringEngine
             return _packetManager?.GetAnalyticsDirectoryBrowsePacket();
         }
 
-        public byte[] GetDirectoryBrowseCommand(string analyticsFileName)
+        public byte[] GetDirectoryBrowseCommand(string location)
         {
-            return _packetManager?.GetDirectoryBrowseCommand(analyticsFileName);
+            return _packetManager?.GetDirectoryBrowseCommand(location);
         }
 
         public byte[] ParseBootPropertiesAndBuildSubscribeRequests(byte[] incomingPacket, bool stripHeader)
