@@ -97,51 +97,51 @@ namespace PE.Ble.Droid
                 {
                     ScanResult result = scanResults[i];
                     if (result == null) continue;
-                    var testName = result.ScanRecord?.DeviceName;
+                    var deviceName = result.ScanRecord?.DeviceName;
                     var isPiclEnabled = false;
                     var isBmp = false;
                     var isMS5 = false;
                     var activeConnections = 0;
-                    if (!string.IsNullOrWhiteSpace(testName))
+                    if (!string.IsNullOrWhiteSpace(deviceName))
                     {
                         string driverName = "";
                         // Names are matched by substring in this order, so a name holding two
                         // model strings takes the first match. Unknown names are skipped.
-                        if(testName.Contains("M511"))
+                        if(deviceName.Contains("M511"))
                         {
                             driverName = "M511";
                             isMS5 = true;
                         }
-                        else if (testName.Contains("M211"))
+                        else if (deviceName.Contains("M211"))
                         {
                             driverName = "M211";
                         }
-                        else if (testName.Contains("MM100BT"))
+                        else if (deviceName.Contains("MM100BT"))
                         {
                             driverName = "MM100BT";
                         }
-                        else if (testName.Contains("M611"))
+                        else if (deviceName.Contains("M611"))
                         {
                             driverName = "M611";
                             isPiclEnabled = true;
                             activeConnections = GetM611NumConnections(result);
                         }
-                        else if (testName.Contains("M710"))
+                        else if (deviceName.Contains("M710"))
                         {
                             driverName = "M710";
                             isBmp = true;
                         }
-                        else if (testName.Contains("M610"))
+                        else if (deviceName.Contains("M610"))
                         {
                             driverName = "M610";
                             isBmp = true;
                         }
-                        else if (testName.Contains("S3700"))
+                        else if (deviceName.Contains("S3700"))
                         {
                             driverName = "S3700";
                             isPiclEnabled = true;
                         }
-                        else if (testName.Contains("i7500"))
+                        else if (deviceName.Contains("i7500"))
                         {
                             driverName = "i7500";
                             isPiclEnabled = true;
@@ -158,8 +158,8 @@ namespace PE.Ble.Droid
                             return;
                         var remoteInformation = new BleGenericPrinterInformation(result.Device.Address)
                         {
-                            Name = testName,
-                            InitialPrinterName = testName,
+                            Name = deviceName,
+                            InitialPrinterName = deviceName,
                             DriverName = driverName,
                             IsPiclEnabled = isPiclEnabled,
                             IsBmpProtocol = isBmp,
