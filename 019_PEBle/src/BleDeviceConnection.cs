@@ -853,7 +853,7 @@ namespace PE.Ble
         /// </summary>
         protected bool WaitForRequestToComplete(BleRequest bleRequest, int timeout = 3000)
         {
-            var forTimeout = timeout / 3000;
+            var extraAttempts = timeout / 3000;
             int taskIndex;
 
             do
@@ -862,7 +862,7 @@ namespace PE.Ble
                 // Index 0 is the request itself. A disconnect or a timeout returns false.
                 taskIndex = Task.WaitAny(tasks, timeout);
                 Task.Delay(3000);
-            }while ((forTimeout-- > 0) && taskIndex == 0 && (!bleRequest.IsOk));
+            }while ((extraAttempts-- > 0) && taskIndex == 0 && (!bleRequest.IsOk));
 
             if (taskIndex == 0)
             {
@@ -1181,11 +1181,11 @@ namespace PE.Ble
             {
                 quote = "\"";
             }
-            var printJobObject = "{\"PropertySetRequests\":[" +
+            var setRequestJson = "{\"PropertySetRequests\":[" +
                 $"{{\"ID\": \"{command}\", \"Value\":{quote}{value}{quote} }}" +
                                  "]}";
 
-            var pclSetPacket = JSONApolloPICLObject.BuildJsonPiclPacket(printJobObject);
+            var pclSetPacket = JSONApolloPICLObject.BuildJsonPiclPacket(setRequestJson);
             bool ok = SendDataToPrinter(APOLLO_SERVICE_PICL_REQUEST_CHARACTERISTIC_UUID,
                                         pclSetPacket);
 
