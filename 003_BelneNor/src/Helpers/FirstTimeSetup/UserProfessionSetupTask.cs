@@ -25,8 +25,8 @@ namespace BelneNor.Helpers.FirstTimeSetup
             elmLiteUserProfessionBasePage.DismissPageCommand = new Command(() =>
             {
                 IsDismissedByUser = true;
-                // A second dismiss would call SetResult again and throw.
-                tcs.SetResult(true);
+                // A second dismiss, before the page is popped, finds the task already completed.
+                tcs.TrySetResult(true);
             });
 
             await Common.CustomNavigation.PushAsync(elmLiteUserProfessionBasePage);
