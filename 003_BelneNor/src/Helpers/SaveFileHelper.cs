@@ -426,9 +426,10 @@ public class SaveFileHelper
                 _askToSaveFileCompletionSource?.TrySetResult(null);
             });
 
-            await Common.CustomNavigation.OpenPopup(popupMessageView, PopupPadding);
-
+            // Created before the popup opens, so a button tap cannot find a missing or old source.
             _askToSaveFileCompletionSource = new TaskCompletionSource<AskToSaveFileResult?>();
+
+            await Common.CustomNavigation.OpenPopup(popupMessageView, PopupPadding);
 
             return await _askToSaveFileCompletionSource.Task;
         }
@@ -477,10 +478,10 @@ public class SaveFileHelper
                 }),
         };
         var view = new SaveLabelPopup(vm);
+        _showSaveLabelViewTaskCompletionSource = new TaskCompletionSource<string>();
         await Common.CustomNavigation.OpenPopup(view, PopupPadding);
         // Focus is set on the main thread after the popup opens, so the text field already exists.
         await MainThread.InvokeOnMainThreadAsync(vm.SetFocusToTextInput);
-        _showSaveLabelViewTaskCompletionSource = new TaskCompletionSource<string>();
         return await _showSaveLabelViewTaskCompletionSource.Task;
     }
 
