@@ -203,14 +203,15 @@ public class TextRenderer
 
         PointF drawingOrigin = new PointF();
 
-        // A position not listed here leaves X at the left edge of the space, which is 0 in its
-        // coordinates.
+        // A position not listed here leaves X at 0, whatever the space's left edge.
         switch (TextPosition)
         {
             case PositionPoint.TopMiddle:
             case PositionPoint.BottomMiddle:
             case PositionPoint.Center:
             case PositionPoint.MiddleLeft:
+            case PositionPoint.AutoText:
+            case PositionPoint.AutoTextTop:
                 drawingOrigin.X = (float)(availableSpace.Left + ((availableSpace.Width - measuredTextSize.Width) / 2.0));
                 break;
             case PositionPoint.TopRight:

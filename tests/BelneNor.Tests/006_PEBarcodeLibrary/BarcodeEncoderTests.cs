@@ -249,6 +249,25 @@ public class BarcodeEncoderTests
     }
 
     /// <summary>
+    /// An EAN-13's digits set between its guards (its default) stand in their groups across the
+    /// bars: the last group under the right quarter, not all at the left edge.
+    /// </summary>
+    [Fact]
+    public void Render_Ean13TextBetweenTheGuards_SpreadsItsGroupsUnderTheBars()
+    {
+        RenderTestServices.Register();
+        BarcodeEntity barcode = MakeCoreEntities.CreateBarcode(RenderTestServices.NewRegion(), new RectangleF(0.25f, 0.25f, 2.5f, 0.6f));
+        barcode.BarcodeType = BarcodeType.EAN13;
+        barcode.Value = "400638133393";
+        barcode.HumanReadableLocation = PositionPoint.AutoText;
+        using SKBitmap drawn = RenderTestServices.Render([barcode], 3, 1);
+
+        Rectangle bars = RenderTestServices.InkBounds(drawn, new RectangleF(0, 0, 288, 60));
+        Rectangle text = RenderTestServices.InkBounds(drawn, new RectangleF(0, 76, 288, 20));
+        Assert.InRange(text.Right, bars.Left + bars.Width * 3 / 4, bars.Right);
+    }
+
+    /// <summary>
     /// A UPC-A at 10 mil, whose 12 point digits are wider than the room between its guards, is
     /// drawn with its digits made smaller until they fit: still there to read under the bars.
     /// </summary>
