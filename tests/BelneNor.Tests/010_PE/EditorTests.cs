@@ -186,4 +186,18 @@ public class EditorTests
 
         Assert.Equal(new[] { rectangle.LabelEntity }, _surface.SelectionPropertiesInstance.GetSelectedEntities());
     }
+
+    /// <summary>A quarter turn of a 4 x 2 image comes back taller than wide; the image given keeps its own bitmap.</summary>
+    [Fact]
+    public void RotateImageReturnsTheTurnedImageAndLeavesTheGivenOne()
+    {
+        var image = new PE.LabelEditor.Renderers.Droid.BitmapImage();
+        image.InitializeFromImage(global::Android.Graphics.Bitmap.CreateBitmap(4, 2, global::Android.Graphics.Bitmap.Config.Argb8888));
+        using var context = new PE.LabelEditor.Renderers.Droid.DroidDrawingContext(1, 1, 96, 96);
+
+        IBitmapImage turned = context.RotateImage(image, 90);
+
+        Assert.True(turned.PixelHeight > turned.PixelWidth, $"{turned.PixelWidth} x {turned.PixelHeight}");
+        Assert.Equal((4, 2), (image.PixelWidth, image.PixelHeight));
+    }
 }

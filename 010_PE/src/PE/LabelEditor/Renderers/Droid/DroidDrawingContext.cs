@@ -505,11 +505,14 @@ namespace PE.LabelEditor.Renderers.Droid
                 matrix.PostRotate((float)rotation, (nativeImage.Width/2), (nativeImage.Height/2));
                 nativeImage = Bitmap.CreateBitmap(nativeImage, 0, 0, nativeImage.Width, nativeImage.Height, matrix, false);
 
-                // Cleanup
-                nativeImage.Recycle();
+                // The rotated copy is returned in an image of its own; the caller's image keeps its
+                // bitmap.
+                var rotatedImage = new BitmapImage();
+                rotatedImage.InitializeFromImage(nativeImage);
+                return rotatedImage;
             }
 
-            // Returns the input image unchanged. The rotated copy is never used.
+            // Without a rotation the input image is returned as it is.
             return image;
         }
 
