@@ -57,11 +57,11 @@ namespace PE.LabelProperties
         }
 
         /// <summary>
-        /// Only the listed property sets are cloned; RichTextDocument is not carried into the copy.
+        /// The listed property sets and the rich text document are cloned into the copy.
         /// </summary>
         public Object Clone()
         {
-            var properties = new CompositeLabelEntityProperties();
+            var properties = new CompositeLabelEntityProperties { RichTextDocument = RichTextDocument?.Clone() };
             foreach (IEntityProperties labelProperty in this.labelEntityProperties)
             {
                 var clonedProperty = (IEntityProperties)labelProperty.Clone();

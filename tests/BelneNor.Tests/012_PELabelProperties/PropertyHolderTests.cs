@@ -81,6 +81,17 @@ public class PropertyHolderTests
     }
 
     [Fact]
+    public void Composite_ItsCloneSetsTheRichTextDocumentAsItDoes()
+    {
+        var composite = new CompositeLabelEntityProperties { RichTextDocument = Text("OLD").Value };
+        RichTextEntity text = Text("NEW");
+
+        ((CompositeLabelEntityProperties)composite.Clone()).ApplyTo(text);
+
+        Assert.Equal("OLD", text.Value.Text);
+    }
+
+    [Fact]
     public void EntityHolder_UnchangedHolderWritesNothing()
     {
         var a = new RectangleEntity { ForeColor = Color.Red };
