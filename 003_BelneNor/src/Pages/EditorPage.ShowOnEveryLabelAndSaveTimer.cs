@@ -285,15 +285,18 @@ public partial class EditorPage : BaseContentPage
         {
             IList<RectangleF> boundsFromPartInfo = LabelDesignFile.Instance.PartInfo.GetPrintableZoneBoundsInInchesForLabelContentRectangleF((uint)CurrentAppType != 0, label); // get the printable zones from the size / orientation
 
-            //check the elements on the label and see if they are completely outside a printable zone
-            //if they are, change their postion to an area that is printable
+            //check the elements on the label and see if a printable zone holds them
+            //if none does, change their postion to an area that is printable
             foreach (EntityBase labelObject in label.LabelEntities.GetNonContainerEntities())
             {
-                // Every zone returned by the sort triggers a reposition and marks the design for a
-                // redraw.
-                foreach (RectangleF rectF in labelObject.SortZonesByClosestCenterToEntityCenter(boundsFromPartInfo))
+                // Zones are tried nearest-centre first; an object that no zone holds is moved once,
+                // into the nearest zone, and marks the design for a redraw. Frames are never moved.
+                IList<RectangleF> zonesNearestFirst = labelObject.SortZonesByClosestCenterToEntityCenter(boundsFromPartInfo).ToList();
+                if (!labelObject.IsFrame()
+                    && zonesNearestFirst.Count > 0
+                    && zonesNearestFirst.All(zone => labelObject.CheckIfEntityHasBoundsError(EditorControlInstance.EditorSurfaceInstance, zone)))
                 {
-                    FixEntityPositionAndRunErrorCheck(labelObject, rectF);
+                    FixEntityPositionAndRunErrorCheck(labelObject, zonesNearestFirst[0]);
                     isOutOfZone = true;
                 }
             }

@@ -162,6 +162,20 @@ public class EditorJobTests
     }
 
     [Fact]
+    public void A_rectangle_that_fits_the_label_turned_in_label_setup_is_left_as_it_is_so_the_first_undo_takes_back_its_resize()
+    {
+        using var phone = PhoneThatHasSeenTheInputTypesHints();
+
+        // the add menu's Shape, a rectangle, its corner handle dragged in; label setup: portrait, then landscape; done; undo
+        var output = phone.Run([.. BlankEditorWithAddMenu, "tap 33", "wait", "tap 19", "wait", "drag 24 -140 -60", "wait",
+            "tap 9", "wait 2000", "tap 15", "wait", "tap 16", "wait", "tap 26", "wait 3000", "tap 3", "wait"]);
+
+        Assert.Contains("Label drawn 120x240", Phone.Screen(output, "tap 26"));
+        Assert.Contains("RectangleShape drawn 95x46", Phone.Screen(output, "tap 26"));
+        Assert.Contains("RectangleShape drawn 235x115", Phone.LastScreen(output));
+    }
+
+    [Fact]
     public void An_ean13_chosen_in_the_barcode_view_draws_from_its_typed_digits_and_letters_typed_for_it_show_the_apps_validation_message()
     {
         using var phone = PhoneThatHasSeenTheInputTypesHints();
