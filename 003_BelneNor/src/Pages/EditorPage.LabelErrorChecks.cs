@@ -462,7 +462,8 @@ public partial class EditorPage : BaseContentPage
         PointF linkedInitialPoint = PointF.Empty;
         EditorSurface editorSurfaceInstance = EditorControlInstance.EditorSurfaceInstance;
         // Linked entities are looked up on the label currently shown on the canvas, not on the
-        // labelContent being fixed; when the loop finds several linked IDs, only the last one is
+        // labelContent being fixed, so one that is not there (another label is shown) is not
+        // resized with the entity; when the loop finds several linked IDs, only the last one is
         // kept and resized.
         LabelContent canvasLabelContent = editorSurfaceInstance.ActiveRegion.LabelContents[editorSurfaceInstance.CurrentSelectedLabelNumber];
         if (entity.HasMirrorLinkedEntitiesKey())
@@ -470,6 +471,10 @@ public partial class EditorPage : BaseContentPage
             foreach (var linkedEntityId in entity.GetMirrorLinkedEntityIds())
             {
                 linkedEntity = canvasLabelContent.LabelEntities.FirstOrDefault(t => t.ID == linkedEntityId);
+                if (linkedEntity == null)
+                {
+                    continue;
+                }
 
                 // linkedInitialPoint is captured before any resize so the undo item for the linked
                 // entity can restore its original position.

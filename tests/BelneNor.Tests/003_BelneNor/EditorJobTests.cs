@@ -176,6 +176,22 @@ public class EditorJobTests
     }
 
     [Fact]
+    public void The_first_label_of_a_cable_flag_with_duplicate_ends_is_fixed_from_the_error_panel_while_the_second_label_is_shown()
+    {
+        using var phone = new Phone();
+
+        // a cable flag with duplicate ends (each text with its linked copy); a second label added from the thumbnails is
+        // shown; the error panel's Fix takes the first label
+        var output = phone.Run([.. Phone.FirstRunAllPresets, "tap \"Cable flag\"", "wait 3000", "tap \"ic_flag_duplicate_ends.png\"",
+            "wait", "tap \"fab_edit.png\"", "wait 3000", "tap \"ic_more_vert\"", "wait 1000", "tap \"Show thumbnails\"", "wait 1000",
+            "tap \"ic_add_box\"", "wait \"Fix all\"", "tap \"Fix\"", "wait 1000"]);
+
+        Assert.Contains("\"1 and 2 are outside of the printable area.\"", output);
+        Assert.DoesNotContain("NullReferenceException", output);
+        Assert.Contains("\"2 is outside of the printable area.\"", Phone.LastScreen(output));
+    }
+
+    [Fact]
     public void An_ean13_chosen_in_the_barcode_view_draws_from_its_typed_digits_and_letters_typed_for_it_show_the_apps_validation_message()
     {
         using var phone = PhoneThatHasSeenTheInputTypesHints();
