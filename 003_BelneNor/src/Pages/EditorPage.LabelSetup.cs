@@ -201,6 +201,8 @@ public partial class EditorPage
                     break;
                 }
             }
+
+            _isLabelSetupPageOpen = true;
         }
         catch (Exception ex)
         {
@@ -211,11 +213,8 @@ public partial class EditorPage
         finally
         {
             // Always clears the busy flag, even on early return or error, so later UI actions are
-            // not blocked. The open flag is set on every path, including the type-specific setups
-            // and the early return.
+            // not blocked.
             _isProcessingSingleUiAction = false;
-
-            _isLabelSetupPageOpen = true;
         }
 	}
 }
