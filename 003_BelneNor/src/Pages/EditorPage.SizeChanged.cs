@@ -54,8 +54,10 @@ public partial class EditorPage : BaseContentPage
                         // The setup is deferred 100 ms and the task is discarded, so the method
                         // goes on before the bubble is rebuilt.
                         _ = Task.Delay(100).ContinueWith(
-                            continuationAction: (task, _) => SetUpFirstTimeAddButtonView(),
-                            state: TaskContinuationOptions.OnlyOnRanToCompletion);
+                            continuationAction: task => SetUpFirstTimeAddButtonView(),
+                            cancellationToken: CancellationToken.None,
+                            continuationOptions: TaskContinuationOptions.OnlyOnRanToCompletion,
+                            scheduler: TaskScheduler.FromCurrentSynchronizationContext());
                     }
                     else
                     {
@@ -72,8 +74,10 @@ public partial class EditorPage : BaseContentPage
                         // This repeats the deferred, unawaited setup used for the add button
                         // bubble.
                         _ = Task.Delay(100).ContinueWith(
-                            continuationAction: (task, _) => SetUpFirstTimeELMLiteAddButtonView(),
-                            state: TaskContinuationOptions.OnlyOnRanToCompletion);
+                            continuationAction: task => SetUpFirstTimeELMLiteAddButtonView(),
+                            cancellationToken: CancellationToken.None,
+                            continuationOptions: TaskContinuationOptions.OnlyOnRanToCompletion,
+                            scheduler: TaskScheduler.FromCurrentSynchronizationContext());
                     }
                     else
                     {
@@ -94,8 +98,10 @@ public partial class EditorPage : BaseContentPage
                         // Unlike the add button bubbles, this delay is awaited, so later overlays
                         // are rebuilt only after this one.
                         await Task.Delay(100).ContinueWith(
-                            continuationAction: (task, _) => SetUpFirstTimeElmLiteLabelEditorArea(),
-                            state: TaskContinuationOptions.OnlyOnRanToCompletion);
+                            continuationAction: task => SetUpFirstTimeElmLiteLabelEditorArea(),
+                            cancellationToken: CancellationToken.None,
+                            continuationOptions: TaskContinuationOptions.OnlyOnRanToCompletion,
+                            scheduler: TaskScheduler.FromCurrentSynchronizationContext());
                     }
                     else
                     {
@@ -112,8 +118,10 @@ public partial class EditorPage : BaseContentPage
                     if (DeviceInfo.Idiom == DeviceIdiom.Tablet && DeviceInfo.Platform == DevicePlatform.iOS)
                     {
                         await Task.Delay(100).ContinueWith(
-                            continuationAction: (task, _) => SetUpFirstTimeElmLiteInsertDrawerArea(),
-                            state: TaskContinuationOptions.OnlyOnRanToCompletion);
+                            continuationAction: task => SetUpFirstTimeElmLiteInsertDrawerArea(),
+                            cancellationToken: CancellationToken.None,
+                            continuationOptions: TaskContinuationOptions.OnlyOnRanToCompletion,
+                            scheduler: TaskScheduler.FromCurrentSynchronizationContext());
                     }
                     else
                     {
@@ -134,8 +142,10 @@ public partial class EditorPage : BaseContentPage
                     if (DeviceInfo.Idiom == DeviceIdiom.Tablet && DeviceInfo.Platform == DevicePlatform.iOS)
                     {
                         await Task.Delay(100).ContinueWith(
-                            continuationAction: (task, _) => FirstTimeCoachingManager.SetUpFirstTimeElmLiteRibbonArea(MainLayout, RibbonFooter, _firstTimeBubbleScrims),
-                            state: TaskContinuationOptions.OnlyOnRanToCompletion);
+                            continuationAction: task => FirstTimeCoachingManager.SetUpFirstTimeElmLiteRibbonArea(MainLayout, RibbonFooter, _firstTimeBubbleScrims),
+                            cancellationToken: CancellationToken.None,
+                            continuationOptions: TaskContinuationOptions.OnlyOnRanToCompletion,
+                            scheduler: TaskScheduler.FromCurrentSynchronizationContext());
                     }
                     else
                     {
@@ -155,8 +165,10 @@ public partial class EditorPage : BaseContentPage
                     if (DeviceInfo.Idiom == DeviceIdiom.Tablet && DeviceInfo.Platform == DevicePlatform.iOS)
                     {
                         await Task.Delay(100).ContinueWith(
-                            continuationAction: (task, _) => FirstTimeCoachingManager.SetUpFirstTimeElmLiteRibbonButtonsArea(MainLayout, RibbonFooter, _firstTimeBubbleScrims),
-                            state: TaskContinuationOptions.OnlyOnRanToCompletion);
+                            continuationAction: task => FirstTimeCoachingManager.SetUpFirstTimeElmLiteRibbonButtonsArea(MainLayout, RibbonFooter, _firstTimeBubbleScrims),
+                            cancellationToken: CancellationToken.None,
+                            continuationOptions: TaskContinuationOptions.OnlyOnRanToCompletion,
+                            scheduler: TaskScheduler.FromCurrentSynchronizationContext());
                     }
                     else
                     {
