@@ -621,7 +621,7 @@ namespace BelneNor.ViewModels
             // up shapes for entities on the current surface.
             _editorControl.DisplayLabel(labelDesignFile.UdfDesign, labelDesignFile.PartInfo);
 
-            var needsFileConversion = CheckIfShouldConvertSafetyFile(labelDesignFile);
+            var needsFileConversion = await CheckIfShouldConvertSafetyFile(labelDesignFile);
 
             // Converted files already had their layout and model set during conversion. Only
             // current-format files read the layout name from the header.
@@ -1419,7 +1419,7 @@ namespace BelneNor.ViewModels
         // In the latter case, we detect which template the .BWS file was saved against by looking at the embedded file name corresponding to the
         // custom property value with the key SafetyTemplateFileNameKey and then determine again which template this corresponds to by comparing with
         // the list of potential Safety templates in AllSafetyLayouts
-        private bool CheckIfShouldConvertSafetyFile(LabelDesignFile labelDesignFile)
+        private async Task<bool> CheckIfShouldConvertSafetyFile(LabelDesignFile labelDesignFile)
         {
             var labelLayoutFileName = labelDesignFile.GetHeaderValue("SafetyTemplateFileNameKey");
             if (labelLayoutFileName == null)
@@ -1464,7 +1464,7 @@ namespace BelneNor.ViewModels
                     }
 
                     // Migrate to a new template, copying existing design
-                    CopyExistingDesignToNewTemplate("M611SuperTemplate2x4.BWT");
+                    await CopyExistingDesignToNewTemplate("M611SuperTemplate2x4.BWT");
 
                     // patch the color for the tape being used (and tape width as provided in the M611 2 x 4, the default for a TDR308-565)
                     if (tonerColor != null)
