@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
@@ -95,8 +96,15 @@ public class BaiduCloudFileService : FileServiceBase, ICloudFileService, IFileSe
     public async Task<bool> FileExists(PathRequest request)
     {
         // Missing files surface as a NotFound FileServiceApiException thrown by the client, not as
-        // null, so this does not return false for them.
-        return await GetFileInfo(request).ConfigureAwait(false) != null;
+        // null, so that exception is what means false here.
+        try
+        {
+            return await GetFileInfo(request).ConfigureAwait(false) != null;
+        }
+        catch (FileServiceApiException ex) when (ex.StatusCode == HttpStatusCode.NotFound)
+        {
+            return false;
+        }
     }
 
     /// <summary>

@@ -1,3 +1,5 @@
+using System.Net;
+using System.Text;
 using System.Text.RegularExpressions;
 using BelneNor.Tests.Full;
 using BelneNor.Tests.Udf;
@@ -110,6 +112,32 @@ public class LabelFilesJobTests
         Assert.True(File.Exists(Path.Combine(phone.UserFiles, "Panel7.bws")));
         Assert.Equal(2, Regex.Matches(output, @"I/Browser: signed in at https://www\.dropbox\.com/oauth2/authorize").Count);
         Assert.Matches(@"^--- BelneNor\.Pages\.FileBrowserPage[^\n]*\n[^\n]*\n[^\n]*\n  ListView 1 items", Phone.LastScreen(output));
+    }
+
+    [Theory]
+    [InlineData("Panel7.bws", true)]
+    [InlineData("Panel8.bws", false)]
+    public async Task BaiduCloudTellsWhetherALabelIsInAFolder(string name, bool exists)
+    {
+        // the cloud's file list of /Site-A, served on this host
+        var free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        var port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        using var cloud = new HttpListener();
+        cloud.Prefixes.Add($"http://127.0.0.1:{port}/");
+        cloud.Start();
+        _ = Task.Run(async () =>
+        {
+            var context = await cloud.GetContextAsync();
+            var body = Encoding.UTF8.GetBytes("""{ "errno": 0, "list": [{ "fs_id": 1, "isdir": 0, "server_filename": "Panel7.bws", "path": "/Site-A/Panel7.bws" }] }""");
+            await context.Response.OutputStream.WriteAsync(body);
+            context.Response.Close();
+        });
+
+        var service = new BelneNor.Baidu.BaiduCloudFileService($"http://127.0.0.1:{port}") { Token = "t" };
+
+        Assert.Equal(exists, await service.FileExists(new CloudFileProvider.ServiceProxy.RequestObjects.PathRequest { Path = "/Site-A/" + name }));
     }
 
     [Fact]
