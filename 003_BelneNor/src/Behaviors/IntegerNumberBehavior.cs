@@ -84,12 +84,13 @@ public class IntegerNumberBehavior : Behavior<Entry>
         // watch regular values
         if (!string.IsNullOrEmpty(e.NewTextValue)) {
             // AllowNegativeNumber only decides whether a lone "-" is kept while typing; negative
-            // values still pass whenever Minimum permits. Anything else must parse and lie within
-            // Minimum..Maximum, or the previous text is restored.
-            if (AllowNegativeNumber && !IsStartOfNegativeNumber(e.NewTextValue) && !IsValidIntegerNumber(e.NewTextValue)) {
+            // values still pass whenever Minimum permits. Anything else must parse and be able to
+            // grow, digit by digit, into a number within Minimum..Maximum, or the previous text is
+            // restored; the whole range is checked when the entry loses focus.
+            if (AllowNegativeNumber && !IsStartOfNegativeNumber(e.NewTextValue) && !IsStartOfValidIntegerNumber(e.NewTextValue)) {
                 ((Entry)sender!).Text = e.OldTextValue; // revert the text as the new input value is invalid
             }
-            else if (!AllowNegativeNumber && !IsValidIntegerNumber(e.NewTextValue)) {
+            else if (!AllowNegativeNumber && !IsStartOfValidIntegerNumber(e.NewTextValue)) {
                 ((Entry)sender!).Text = e.OldTextValue; // revert the text as the new input value is invalid
             }
         }
@@ -139,6 +140,13 @@ public class IntegerNumberBehavior : Behavior<Entry>
     static bool IsStartOfNegativeNumber(string text)
     {
         return text == "-";
+    }
+
+    bool IsStartOfValidIntegerNumber(string text)
+    {
+        // A number typed digit by digit only moves away from zero, so only the bound on its side
+        // of zero is checked. For example, with Minimum 10, "1" is kept on the way to "12".
+        return int.TryParse(text, out int value) && (value < 0 ? value >= Minimum : value <= Maximum);
     }
 
     bool IsValidIntegerNumber(string text)

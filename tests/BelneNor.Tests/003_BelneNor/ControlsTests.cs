@@ -164,6 +164,21 @@ public class ControlsTests
         Assert.Equal(1, Next());
     }
 
+    [Theory]
+    [InlineData("12", "12")]
+    [InlineData("123", "12")]
+    public void IntegerNumberBehavior_KeepsANumberTypedDigitByDigitUpToMaximum_ThoughItStartsBelowMinimum(string typed, string shown)
+    {
+        ControlsTestApp.Start();
+        var entry = new Entry();
+        entry.Behaviors.Add(new BelneNor.Behaviors.IntegerNumberBehavior { Minimum = 10, Maximum = 99 });
+
+        foreach (var digit in typed)
+            entry.Text += digit;
+
+        Assert.Equal(shown, entry.Text);
+    }
+
     [Fact]
     public void PipeContentEntry_ListsTheContentsThatHoldTheTypedText_AndCountsTheMatchesOfAllGroups()
     {
