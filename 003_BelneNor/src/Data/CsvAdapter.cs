@@ -198,9 +198,9 @@ public class CsvAdapter : IUdfDataAdapter
                     if (localCsvAdapter != null && localCsvAdapter.AutoDetectDelimiter == AutoDetectDelimiter && localCsvAdapter.FirstRowIsColumnHeader == FirstRowIsColumnHeader && localCsvAdapter.ExcludeEmptyRows == ExcludeEmptyRows && localCsvAdapter.Delimiter == Delimiter && !FileExists)
                     {
                         dt = scheme.ResultTable;
-                        // The cached table is assumed to be in file order, so it is reversed again
-                        // for descending order.
-                        if (localCsvAdapter.Order == FieldSortOrder.Descending)
+                        // The cached table is in the cached adapter's order, so it is reversed when
+                        // this adapter's order differs.
+                        if (localCsvAdapter.Order != Order)
                         {
 
                             var reverseResult = new UdfDataTable { TableInfo = dt.TableInfo };

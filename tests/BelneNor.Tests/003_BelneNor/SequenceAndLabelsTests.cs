@@ -8,7 +8,7 @@ using Xunit;
 namespace BelneNor.Tests.App;
 
 /// <summary>
-/// The sequence data source the app binds sequence fields to, and the label insertions and
+/// The sequence and spreadsheet data sources the app binds fields to, and the label insertions and
 /// deletions its label-setup models and their undo make.
 /// </summary>
 [Collection(nameof(DI))]
@@ -68,6 +68,28 @@ public class SequenceAndLabelsTests
 
         Assert.Equal(new[] { "P-08/X", "P-09/X", "P-10/X", "P-08/X" }, Rows(readBack));
         Assert.Equal(1000, readBack.Counters.Single().MaxLabels);
+    }
+
+    [Theory]
+    [InlineData(false, FieldSortOrder.Ascending, FieldSortOrder.Descending, "C,B,A")]
+    [InlineData(false, FieldSortOrder.Descending, FieldSortOrder.Descending, "C,B,A")]
+    [InlineData(false, FieldSortOrder.Descending, FieldSortOrder.Ascending, "A,B,C")]
+    public void Spreadsheet_RowsKeptWhileTheFileIsGone_ComeInTheOrderAsked(bool excel, FieldSortOrder keptOrder, FieldSortOrder order, string expected)
+    {
+        // the scheme's rows as its adapter read them from the file, in its order
+        var column = new DataSourceColumnMetadata { Name = "Name", DataType = "System.String" };
+        var sheet = new DataSourceTableMetadata("cables", string.Empty, new List<DataSourceColumnMetadata> { column });
+        var kept = new UdfDataTable { TableInfo = sheet };
+        foreach (var name in keptOrder == FieldSortOrder.Ascending ? new[] { "A", "B", "C" } : new[] { "C", "B", "A" })
+            kept.AddNewRow().SetData(0, new RichTextDocument { Text = name });
+        IUdfDataAdapter Adapter(FieldSortOrder o) => excel ? new BelneNor.Data.ExcelDataReaderAdapter { Order = o } : new BelneNor.Data.CsvAdapter { Order = o };
+        var scheme = new UdfDataScheme(BoundDataTypeGuids.DatabaseData) { DataAdapter = Adapter(keptOrder), TableToUse = sheet };
+        scheme.AddUdfDataColumnInfo(column);
+        scheme.SetResultsTable(kept);
+
+        UdfDataTable table = Adapter(order).GetDataTable(sheet, scheme);
+
+        Assert.Equal(expected.Split(','), table.RowData.Select(row => row.GetData(0).Text));
     }
 
     [Fact]
