@@ -84,9 +84,9 @@ public class ExcelDataReaderAdapter : IUdfDataAdapter
                         && this.FileExists == false) //resultTable is valid
                     {
                         result = scheme.ResultTable;
-                        // The cached rows are reversed only when the cached adapter's order is
-                        // descending; this adapter's own Order is not consulted on this path.
-                        if (adapter.Order == FieldSortOrder.Descending)
+                        // The cached rows are in the cached adapter's order, so they are reversed
+                        // when this adapter's order differs.
+                        if (adapter.Order != this.Order)
                         {
                             UdfDataTable temp = new UdfDataTable
                             {
