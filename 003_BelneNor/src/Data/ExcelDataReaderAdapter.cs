@@ -73,7 +73,7 @@ public class ExcelDataReaderAdapter : IUdfDataAdapter
                     && scheme.TableToUse.Name == tableInfo.Name
                     && !scheme.TableToUse.ColumnNames.Except(tableInfo.ColumnNames).Any()
                     && !tableInfo.ColumnNames.Except(scheme.TableToUse.ColumnNames).Any()
-                    && scheme.Columns.Count() == tableInfo.Columns.Count)
+                    && scheme.TableToUse.Columns.Count == tableInfo.Columns.Count)
                 {
                     var adapter = scheme.DataAdapter as ExcelDataReaderAdapter;
                     // Cached rows are reused only when the cached adapter read the file with the

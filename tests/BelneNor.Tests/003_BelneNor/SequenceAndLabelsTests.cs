@@ -81,7 +81,7 @@ public class SequenceAndLabelsTests
     {
         // the scheme's rows as its adapter read them from the file, in its order
         var column = new DataSourceColumnMetadata { Name = "Name", DataType = "System.String" };
-        var sheet = new DataSourceTableMetadata("cables", string.Empty, new List<DataSourceColumnMetadata> { column });
+        var sheet = new DataSourceTableMetadata("cables", string.Empty, new List<DataSourceColumnMetadata> { column, new() { Name = "Rack", DataType = "System.String" } });
         var kept = new UdfDataTable { TableInfo = sheet };
         foreach (var name in keptOrder == FieldSortOrder.Ascending ? new[] { "A", "B", "C" } : new[] { "C", "B", "A" })
             kept.AddNewRow().SetData(0, new RichTextDocument { Text = name });
