@@ -459,6 +459,13 @@ namespace BelneNor.Data
                 scheme.LayoutManager = layoutManager;
                 scheme.DataPlacement = new DataPlacementInfo { StartLabelNumber = startLabelNumber };
                 scheme.DataAdapter = (IUdfDataAdapter)((ICloneable)adapter).Clone();
+                // The rows kept from the old scheme are in its adapter's order, so they are turned
+                // round when the new adapter asks for the other order.
+                if ((existingScheme.DataAdapter as CsvAdapter)?.Order != (adapter as CsvAdapter)?.Order
+                    || (existingScheme.DataAdapter as ExcelDataReaderAdapter)?.Order != (adapter as ExcelDataReaderAdapter)?.Order)
+                {
+                    scheme.ResultTable.RowData = scheme.ResultTable.RowData.Reverse().ToList();
+                }
                 //Clear the column formats since the file is on a different computer
                 //an the formatting is unlikely to be correct, users can fix it if needed.
                 //It is better than asking them to choose it on their mobile device.

@@ -114,6 +114,31 @@ public class LabelFilesJobTests
         Assert.Matches(@"^--- BelneNor\.Pages\.FileBrowserPage[^\n]*\n[^\n]*\n[^\n]*\n  ListView 1 items", Phone.LastScreen(output));
     }
 
+    [Fact]
+    public void ASpreadsheetLabelWhoseFileIsGoneKeepsItsRowsInTheOrderAsked()
+    {
+        using var phone = App.EditorJobTests.PhoneThatHasSeenTheInputTypesHints();
+        var csv = Path.Combine(Directory.CreateDirectory(phone.UserFiles).FullName, "cables.csv");
+        File.WriteAllText(csv, "Name,Rack\nA1,R1\nA2,R2\nA3,R3\n");
+        // applied with a tap beside the spreadsheet tab, which the object's second tap opens again
+        string[] apply = ["tap \"BoxView\"", "wait 2000", "tap \"RichTextShape\"", "wait 1500", "tap \"RichTextShape\"", "wait \"Order\""];
+
+        // a spreadsheet text box from cables.csv, its rows then made descending, saved as Rack5
+        phone.Run([.. Phone.FirstRun,
+            "tap \"Blank\"", "tap \"fab_add\"", "tap \"Spreadsheet\"", "tap \"Text box\"", "tap \"menu_btn_open\"", "tap \"cables.csv\"",
+            "wait \"A1, A2, A3\"", .. apply, "pick \"Ascending\" Descending", "wait \"A3, A2, A1\"", .. apply,
+            "tap \"ic_more_vert_white\"", "tap \"Save file\"", "wait \"SaveLabelPopup\"", "type \"New label 1.BWS\" Rack5", "tap \"OK\"",
+            "wait \"Changes saved\""]);
+        File.Delete(csv);
+
+        // Rack5 opened again without its file: its rows applied again as they are, then ascending
+        var output = phone.Run(["tap \"Rack5.BWS\"", "wait \"EditorPage\"", "wait 2000", "tap \"RichTextShape\"", "wait 1500",
+            "tap \"RichTextShape\"", "wait \"A3, A2, A1\"", .. apply, "show", "pick \"Descending\" Ascending", .. apply, "show"]);
+
+        Assert.Contains("Label \"A3, A2, A1\"", Phone.Screen(output, "show"));
+        Assert.Contains("Label \"A1, A2, A3\"", Phone.Screen(output, "show", 2));
+    }
+
     [Theory]
     [InlineData("Panel7.bws", true)]
     [InlineData("Panel8.bws", false)]
