@@ -461,8 +461,9 @@ namespace BelneNor.Data
                 scheme.DataAdapter = (IUdfDataAdapter)((ICloneable)adapter).Clone();
                 // The rows kept from the old scheme are in its adapter's order, so they are turned
                 // round when the new adapter asks for the other order.
-                if ((existingScheme.DataAdapter as CsvAdapter)?.Order != (adapter as CsvAdapter)?.Order
-                    || (existingScheme.DataAdapter as ExcelDataReaderAdapter)?.Order != (adapter as ExcelDataReaderAdapter)?.Order)
+                if (scheme.ResultTable != null
+                    && ((existingScheme.DataAdapter as CsvAdapter)?.Order != (adapter as CsvAdapter)?.Order
+                        || (existingScheme.DataAdapter as ExcelDataReaderAdapter)?.Order != (adapter as ExcelDataReaderAdapter)?.Order))
                 {
                     scheme.ResultTable.RowData = scheme.ResultTable.RowData.Reverse().ToList();
                 }
