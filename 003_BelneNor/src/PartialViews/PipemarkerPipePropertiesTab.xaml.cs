@@ -280,10 +280,11 @@ namespace BelneNor.PartialViews
 
         private void CopiesDone(string obj)
         {
-            if (int.TryParse(obj, out int result))
+            if (int.TryParse(obj, out int result) && result >= 1)
             {
                 // Sets both stores directly; the PropertyChanged handlers then see equal values
-                // and do not re-invoke the action. Non-numeric text leaves copies unchanged.
+                // and do not re-invoke the action. Non-numeric text, or a count below the down
+                // button's floor of 1, leaves copies unchanged.
                 PipemarkerViewModel.Copies = result;
                 _setCopiesAction.Invoke(result);   
             }

@@ -47,6 +47,20 @@ public class PipemarkerAndSafetyJobTests
     }
 
     [Fact]
+    public void PipeMarkerCopiesTypedBelowOneAreNotTaken()
+    {
+        using var phone = new Phone();
+
+        // hydrochloric acid on a 2 1/2 - 6 in pipe; 0, 3 and -3 typed into the copies popup in turn; the file saved
+        var output = phone.Run(Then("tap 6", "wait 2000", "tap 7", "wait 1000", "type 7 hydrochloric", "tap 8", "tap 9", "tap 3",
+            "tap 16", "type 1 0", "wait 500", "tap 16", "type 1 3", "wait 500", "tap 16", "type 1 -3", "wait 500",
+            "tap 1", "wait 500", "tap 2", "tap 13", "type 1 Plant pipes", "tap 3", "wait 1000"));
+
+        Assert.Contains("[16] VerticalStackLayout\n      Label \"1\"", Phone.Screen(output, "wait 500"));
+        Assert.Contains("\"NumberOfCopies\":\"3\"", Saved(phone, "Plant pipes.BWS"));
+    }
+
+    [Fact]
     public void SafetyLabelIsMadeFromTheChosenLayoutWithHeaderSymbolAndText()
     {
         using var phone = new Phone();
