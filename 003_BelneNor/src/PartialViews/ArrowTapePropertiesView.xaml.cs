@@ -344,12 +344,13 @@ namespace BelneNor.PartialViews
         }
 
         /// <summary>
-        /// Input that does not parse as an int is ignored and the count is left unchanged. A parsed
-        /// value is written to the view model and to the callback.
+        /// Input that does not parse as an int, or is below the down button's floor of 1, is ignored
+        /// and the count is left unchanged. A value taken is written to the view model and to the
+        /// callback.
         /// </summary>
         private void CopiesDone(string obj)
         {
-            if (int.TryParse(obj, out var copies))
+            if (int.TryParse(obj, out var copies) && copies >= 1)
             {
                 ViewModel.Copies = copies;
                 // The callback is also reached through PipemarkerViewModel_PropertyChanged when

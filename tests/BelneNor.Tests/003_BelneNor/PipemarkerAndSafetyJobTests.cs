@@ -46,17 +46,21 @@ public class PipemarkerAndSafetyJobTests
         Assert.Contains("\"TapeColor\":\"Color [A=255, R=255, G=220, B=0]\"", file); // flammable: yellow
     }
 
-    [Fact]
-    public void PipeMarkerCopiesTypedBelowOneAreNotTaken()
+    [Theory]
+    // hydrochloric acid on a 2 1/2 - 6 in pipe
+    [InlineData(16, new[] { "wait 1000", "type 7 hydrochloric", "tap 8", "tap 9", "tap 3" })]
+    // an arrow tape for flammable fluids
+    [InlineData(25, new[] { "tap 6", "tap 8", "tap 20", "wait 1000" })]
+    public void CopiesTypedBelowOneAreNotTaken(int copies, string[] marker)
     {
         using var phone = new Phone();
 
-        // hydrochloric acid on a 2 1/2 - 6 in pipe; 0, 3 and -3 typed into the copies popup in turn; the file saved
-        var output = phone.Run(Then("tap 6", "wait 2000", "tap 7", "wait 1000", "type 7 hydrochloric", "tap 8", "tap 9", "tap 3",
-            "tap 16", "type 1 0", "wait 500", "tap 16", "type 1 3", "wait 500", "tap 16", "type 1 -3", "wait 500",
-            "tap 1", "wait 500", "tap 2", "tap 13", "type 1 Plant pipes", "tap 3", "wait 1000"));
+        // 0, 3 and -3 typed into the copies popup in turn; the file saved
+        var output = phone.Run(Then(["tap 6", "wait 2000", "tap 7", .. marker,
+            $"tap {copies}", "type 1 0", "wait 500", $"tap {copies}", "type 1 3", "wait 500", $"tap {copies}", "type 1 -3", "wait 500",
+            "tap 1", "wait 500", "tap 2", "tap 13", "type 1 Plant pipes", "tap 3", "wait 1000"]));
 
-        Assert.Contains("[16] VerticalStackLayout\n      Label \"1\"", Phone.Screen(output, "wait 500"));
+        Assert.Contains($"[{copies}] VerticalStackLayout\n      Label \"1\"", Phone.Screen(output, "wait 500"));
         Assert.Contains("\"NumberOfCopies\":\"3\"", Saved(phone, "Plant pipes.BWS"));
     }
 
