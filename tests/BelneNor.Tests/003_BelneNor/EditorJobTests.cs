@@ -192,6 +192,18 @@ public class EditorJobTests
     }
 
     [Fact]
+    public void An_empty_port_of_a_patch_panel_touched_on_the_label_is_framed()
+    {
+        using var phone = new Phone();
+
+        // the patch panel app with 5 ports, vertical; the label touched in its middle, the third port
+        var output = phone.Run([.. Phone.FirstRunAllPresets, "tap 18", "tap 9", "wait 2500", "tap 8", "tap 21", "wait 500",
+            "tap 24", "wait 2500", "tap 14", "wait 1500"]);
+
+        Assert.Contains("SelectedObjectVisual drawn 75x93", Phone.LastScreen(output));
+    }
+
+    [Fact]
     public void An_ean13_chosen_in_the_barcode_view_draws_from_its_typed_digits_and_letters_typed_for_it_show_the_apps_validation_message()
     {
         using var phone = PhoneThatHasSeenTheInputTypesHints();

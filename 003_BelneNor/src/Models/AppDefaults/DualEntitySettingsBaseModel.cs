@@ -424,6 +424,7 @@ public abstract class DualEntitySettingsBaseModel : DefaultSettingsBaseModel
             var selectionVisual = new SelectedObjectVisual();
             selectionVisual.IsDashed = false;
             AbsoluteLayout.SetLayoutBounds(selectionVisual, bounds);
+            ((AbsoluteLayout)editorSurface.CurrentSelectedLabel.Content).Children.Add(selectionVisual);
         }
         catch (Exception ex)
         {
