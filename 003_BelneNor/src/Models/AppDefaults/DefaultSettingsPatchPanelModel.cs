@@ -70,11 +70,11 @@ namespace BelneNor.Models.AppDefaults
                 model = PatchPanelModelAppData.GetAppDataInstance(labelDesignFile.UdfDesign).PatchPanelModels[0];
 
                 DistanceBetweenPortsInInches = model.Distance;
-                // Separator, orientation and port count come from the last used settings rather
-                // than from the stored model; only the distance comes from the file.
-                SeparatorType = AppSettings.LastUsedOrDefaultPatchPanelModelSettings.Separator;
-                Orientation = AppSettings.LastUsedOrDefaultPatchPanelModelSettings.IsVertical ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
-                NumberOfPorts = AppSettings.LastUsedOrDefaultPatchPanelModelSettings.PortConfiguration.Count();
+                // Separator, orientation and port count come from the stored model, as the
+                // distance does.
+                SeparatorType = model.Separator;
+                Orientation = model.IsVertical ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
+                NumberOfPorts = model.PortConfiguration.Count();
                 IsLegacyModelFile = false;
             }
             else
