@@ -112,12 +112,11 @@ namespace BelneNor.Models.AppDefaults
 			
 			var models = TerminalBlockModelAppData.GetAppDataInstance(labelDesignFile.UdfDesign, false).TerminalBlockModels;
 			
-			// The pitch settings come from the last used or default settings, not from the loaded
-			// file, so the values shown in the UI can differ from the file's models.
-			PitchWidth = AppSettings.LastUsedOrDefaultTerminalBlockModelSettings.Width;
-			SeparatorType = AppSettings.LastUsedOrDefaultTerminalBlockModelSettings.Separator;
-			Orientation = AppSettings.LastUsedOrDefaultTerminalBlockModelSettings.IsVertical ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
-			NumberOfPitches = AppSettings.LastUsedOrDefaultTerminalBlockModelSettings.PitchConfiguration.Count();
+			// The pitch settings come from the loaded file's first model.
+			PitchWidth = models[0].Width;
+			SeparatorType = models[0].Separator;
+			Orientation = models[0].IsVertical ? LabelOutputOrientation.Portrait : LabelOutputOrientation.Landscape;
+			NumberOfPitches = models[0].PitchConfiguration.Count();
 
 			var numberOfLabels = models.Count;
 
