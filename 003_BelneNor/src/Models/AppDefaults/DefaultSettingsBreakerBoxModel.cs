@@ -104,12 +104,12 @@ public sealed class DefaultSettingsBreakerBoxModel : DualEntitySettingsBaseModel
 		FitToContent = false;
 		IsLegacyModelFile = false;
 		IList<BreakerBoxModel> breakerBoxModels = BreakerBoxModelAppData.GetAppDataInstance(labelDesignFile.UdfDesign).BreakerBoxModels;
-		BoxWidth = AppSettings.LastUsedOrDefaultBreakerBoxModelSettings.Width;
-		SeparatorType = AppSettings.LastUsedOrDefaultBreakerBoxModelSettings.Separator;
+		BoxWidth = breakerBoxModels[0].Width;
+		SeparatorType = breakerBoxModels[0].Separator;
 		// A vertical breaker model maps to horizontal output orientation and the reverse.
 		// BuildLabel and UpdateDesignForNewLabel use the same mapping, so they must stay in step.
-		base.Orientation = (AppSettings.LastUsedOrDefaultBreakerBoxModelSettings.IsVertical ? LabelOutputOrientation.Landscape : LabelOutputOrientation.Portrait);
-		NumberOfBoxes = AppSettings.LastUsedOrDefaultBreakerBoxModelSettings.PoleConfiguration.Count();
+		base.Orientation = (breakerBoxModels[0].IsVertical ? LabelOutputOrientation.Landscape : LabelOutputOrientation.Portrait);
+		NumberOfBoxes = breakerBoxModels[0].PoleConfiguration.Count();
 		int numberOfLabels = breakerBoxModels.Count;
 		// On die-cut parts each pole is its own label, so the entity lookup is sized by the first
 		// model's pole count rather than by the number of models.
