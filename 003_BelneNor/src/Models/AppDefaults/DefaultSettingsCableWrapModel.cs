@@ -154,10 +154,10 @@ namespace BelneNor.Models.AppDefaults
                 if (ExtraFamilyFiltering(AppDefaultsPartsFilter.GetAppDefaultsParts(ApplicationType), wrapType)
                         .Any(p => p.RelatedParts.Any(rp => rp.YNumber.Equals(yNumber, StringComparison.OrdinalIgnoreCase))))
                 {
-                    WrapType = wrapType;
-                    // YNumber is set after WrapType, so the PreSized branch of the setter still
-                    // sees the previous part number.
+                    // YNumber is set before WrapType, so the PreSized branch of the setter takes
+                    // the orientation of the part given here.
                     YNumber = yNumber;
+                    WrapType = wrapType;
                     return true;
                 }
             }
