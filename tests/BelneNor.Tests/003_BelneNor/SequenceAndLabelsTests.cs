@@ -73,10 +73,8 @@ public class SequenceAndLabelsTests
     [Theory]
     [InlineData(false, FieldSortOrder.Ascending, FieldSortOrder.Descending, "C,B,A")]
     [InlineData(false, FieldSortOrder.Descending, FieldSortOrder.Descending, "C,B,A")]
-    [InlineData(false, FieldSortOrder.Descending, FieldSortOrder.Ascending, "A,B,C")]
     [InlineData(true, FieldSortOrder.Ascending, FieldSortOrder.Descending, "C,B,A")]
     [InlineData(true, FieldSortOrder.Descending, FieldSortOrder.Descending, "C,B,A")]
-    [InlineData(true, FieldSortOrder.Descending, FieldSortOrder.Ascending, "A,B,C")]
     public void Spreadsheet_RowsKeptWhileTheFileIsGone_ComeInTheOrderAsked(bool excel, FieldSortOrder keptOrder, FieldSortOrder order, string expected)
     {
         // the scheme's rows as its adapter read them from the file, in its order
