@@ -22,7 +22,7 @@ public class PartialViewsGraphicsTests
     public void Categories_KeepTheirOwnNames_WhereTheMetadataHasNoNameInTheCulture()
     {
         Assert.Equal(["GHS", "Safety"], Load("de-DE").GetCategories("Monochrome").Values);
-        Assert.Empty(Load("de-DE").GetCategories("Color"));
+        Assert.Equal(["GHS", "Safety"], Load("de-DE").GetCategories("Color").Values);
     }
 
     [Fact]
