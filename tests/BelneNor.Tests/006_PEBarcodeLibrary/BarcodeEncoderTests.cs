@@ -5,6 +5,7 @@ using PE.BarcodeLibrary.Encoders;
 using PE.BarcodeLibrary.Encoders.Barcodemodel;
 using PE.BarcodeLibrary.Encoders.Linear;
 using PE.BarcodeLibrary.Encoders.TwoDimensional;
+using PE.BarcodeLibrary.Droid.Renderers;
 using PE.BarcodeLibrary.Renderers;
 using PE.Renderers;
 using BelneNor.Tests.Renderers;
@@ -204,6 +205,26 @@ public class BarcodeEncoderTests
         var bars = Enumerable.Range(0, 8).Select(i => Enumerable.Range(0, 30).Where(y => bitmap.GetPixel(4 * i, y).Alpha > 0).ToList())
             .Select(ink => (ink.Min(), ink.Max()));
         Assert.Equal([(10, 19), (10, 19), (0, 29), (0, 29), (10, 29), (0, 19), (10, 29), (0, 19)], bars);
+    }
+
+    /// <summary>
+    /// An EAN-13 with a 5-digit add-on, digits below (AutoText) or above (AutoTextTop): the text
+    /// areas measured for it hold no ink of the bars drawn with space for that text.
+    /// </summary>
+    [Theory]
+    [InlineData(PositionPoint.AutoText)]
+    [InlineData(PositionPoint.AutoTextTop)]
+    public void DrawWithSpaceForText_AddonSymbol_LeavesItsMeasuredTextAreasFree(PositionPoint position)
+    {
+        BarcodeModel model = BarcodeEncoder.Encode(BarcodeType.EAN13Ext5, "40063813339312345");
+        var renderer = new LinearWithAddonBarcodeRenderer(1, 1, 30, 0);
+        using var bitmap = new SKBitmap(150, 50);
+        using (var context = new SkiaDrawingContext(bitmap, 96, 96))
+            renderer.DrawWithSpaceForText(context, new SolidColorBrush(Color.Black), null, model, 0, 10, position);
+
+        Assert.All(renderer.MeasureSpaceForText(model, 0, 10, position), area =>
+            Assert.DoesNotContain(Enumerable.Range((int)area.Left, (int)area.Width).SelectMany(x => Enumerable.Range((int)area.Top, (int)area.Height).Select(y => (x, y))),
+                p => bitmap.GetPixel(p.x, p.y).Alpha > 0));
     }
 
     /// <summary>

@@ -134,11 +134,11 @@ namespace PE.BarcodeLibrary.Droid.Renderers
             double offsetYForText =
                 (textPosition == PositionPoint.TopMiddle
                 || textPosition == PositionPoint.TopLeft
-                || textPosition == PositionPoint.TopMiddle
+                || textPosition == PositionPoint.TopRight
                 || textPosition == PositionPoint.AutoTextTop) ?
-                textOffset + (BlockHeight) : 0;
+                0 : textOffset + (BlockHeight);
             // Only TopOver and BottomOver split the text around the guards; the other positions
-            // get one band under the whole main symbol.
+            // get one band above or below the whole main symbol.
             bool textOverOrUnder = (textPosition == PositionPoint.AutoTextTop || textPosition == PositionPoint.AutoText);
 
             double offsetYForAddon =
@@ -146,7 +146,7 @@ namespace PE.BarcodeLibrary.Droid.Renderers
                  || textPosition == PositionPoint.BottomMiddle
                  || textPosition == PositionPoint.BottomLeft
                  || textPosition == PositionPoint.BottomRight) ?
-                 0 : textOffset + (BlockHeight);
+                 textOffset + (BlockHeight) : 0;
                 
             var rectangles = new System.Collections.Generic.List<System.Drawing.RectangleF>();
             var segments = model.MainModel.GetSegments().ToArray();
