@@ -216,7 +216,7 @@ namespace PE.BarcodeLibrary.Renderers
         /// <summary>
         /// Returns the left quiet zone, one area for each run of data segments, and the right quiet
         /// zone, in left-to-right order. For bottom and auto positions the areas sit below the
-        /// bars, at the block height plus the offset.
+        /// bars, at the block height plus the offset in thin widths, as drawing sets it.
         /// </summary>
         public virtual RectangleF[] MeasureSpaceForText(BarcodeModel barcodeModel, double textOffset, double textHeight, PositionPoint textPosition)
         {
@@ -224,7 +224,7 @@ namespace PE.BarcodeLibrary.Renderers
             SegmentRenderer dataSegmentRenderer = new SegmentRenderer(_thinBlockWidth, _wideBlockWidth, _blockHeight);
 
             double quietZone = _thinBlockWidth * _quietZoneSize;
-            double yPosition = (textPosition == PositionPoint.BottomMiddle || textPosition == PositionPoint.AutoText ? textOffset + _blockHeight : 0);
+            double yPosition = (textPosition == PositionPoint.BottomMiddle || textPosition == PositionPoint.AutoText ? textOffset * _thinBlockWidth + _blockHeight : 0);
 
             IList<RectangleF> result = new AList<RectangleF>();
             RectangleF quietZoneArea = new RectangleF(0, (float)yPosition, (float)quietZone, (float)textHeight);

@@ -228,6 +228,23 @@ public class BarcodeEncoderTests
     }
 
     /// <summary>
+    /// The text offset counts in thin widths: text measured below the bars stands as far off them
+    /// as drawing sets the bars below text above (thin width 2, offset 3: 6 dots).
+    /// </summary>
+    [Fact]
+    public void MeasureSpaceForText_TextBelow_StandsOffTheBarsAsFarAsDrawnTextAbove()
+    {
+        BarcodeModel model = BarcodeEncoder.Encode(BarcodeType.EAN13, "400638133393");
+        var renderer = new LinearBarcodeRenderer(2, 2, 30, 0);
+        using var bitmap = new SKBitmap(200, 50);
+        using (var context = new SkiaDrawingContext(bitmap, 96, 96))
+            renderer.DrawWithSpaceForText(context, new SolidColorBrush(Color.Black), null, model, 3, 10, PositionPoint.AutoTextTop);
+
+        int barsTop = Enumerable.Range(0, 200).Max(x => Enumerable.Range(0, 50).FirstOrDefault(y => bitmap.GetPixel(x, y).Alpha > 0));
+        Assert.Equal(30 + barsTop - 10, renderer.MeasureSpaceForText(model, 3, 10, PositionPoint.AutoText)[1].Y);
+    }
+
+    /// <summary>
     /// A type the pickers name alone draws as the type it is named for: Cumtd 128 C pads an odd run
     /// of digits and leaves the check character out of its text as Code 128 C does.
     /// </summary>

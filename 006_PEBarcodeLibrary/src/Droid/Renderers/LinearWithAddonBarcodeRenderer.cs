@@ -136,7 +136,7 @@ namespace PE.BarcodeLibrary.Droid.Renderers
                 || textPosition == PositionPoint.TopLeft
                 || textPosition == PositionPoint.TopRight
                 || textPosition == PositionPoint.AutoTextTop) ?
-                0 : textOffset + (BlockHeight);
+                0 : (textOffset * ThinBlockWidth) + (BlockHeight);
             // Only TopOver and BottomOver split the text around the guards; the other positions
             // get one band above or below the whole main symbol.
             bool textOverOrUnder = (textPosition == PositionPoint.AutoTextTop || textPosition == PositionPoint.AutoText);
@@ -146,7 +146,7 @@ namespace PE.BarcodeLibrary.Droid.Renderers
                  || textPosition == PositionPoint.BottomMiddle
                  || textPosition == PositionPoint.BottomLeft
                  || textPosition == PositionPoint.BottomRight) ?
-                 textOffset + (BlockHeight) : 0;
+                 (textOffset * ThinBlockWidth) + (BlockHeight) : 0;
                 
             var rectangles = new System.Collections.Generic.List<System.Drawing.RectangleF>();
             var segments = model.MainModel.GetSegments().ToArray();
