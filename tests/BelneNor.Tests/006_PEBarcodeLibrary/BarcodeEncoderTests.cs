@@ -228,6 +228,22 @@ public class BarcodeEncoderTests
     }
 
     /// <summary>
+    /// An add-on barcode with its digits above and a text offset: the main symbol's guard bars,
+    /// taller than its data bars, end with them.
+    /// </summary>
+    [Fact]
+    public void DrawWithSpaceForText_AddonSymbolTextAbove_EndsGuardsWithTheDataBars()
+    {
+        BarcodeModel model = BarcodeEncoder.Encode(BarcodeType.EAN13Ext5, "40063813339312345");
+        using var bitmap = new SKBitmap(190, 60);
+        using (var context = new SkiaDrawingContext(bitmap, 96, 96))
+            new LinearWithAddonBarcodeRenderer(2, 2, 30, 0).DrawWithSpaceForText(context, new SolidColorBrush(Color.Black), null, model, 3, 10, PositionPoint.AutoTextTop);
+
+        var bottoms = Enumerable.Range(0, 190).Select(x => Enumerable.Range(0, 60).LastOrDefault(y => bitmap.GetPixel(x, y).Alpha > 0)).Where(y => y > 0);
+        Assert.Single(bottoms.Distinct());
+    }
+
+    /// <summary>
     /// The text offset counts in thin widths: text measured below the bars stands as far off them
     /// as drawing sets the bars below text above (thin width 2, offset 3: 6 dots).
     /// </summary>

@@ -97,9 +97,9 @@ namespace PE.BarcodeLibrary.Droid.Renderers
             {
                 if (segment.GetSegmentType() == SegmentType.Guard)
                 {
-                    // Guards move down by only half the data offset, so their tops stay above the
-                    // shifted data bars.
-                    drawingContext.PushTransform(new PE.Renderers.TranslateTransform(offsetX, offsetY / 2));
+                    // Guards move down by the data offset less half a text height; with their extra
+                    // half text height their bottoms line up with the shifted data bars.
+                    drawingContext.PushTransform(new PE.Renderers.TranslateTransform(offsetX, textOverOrUnder ? 0 : offsetY - textHeight / 2));
                     segmentRenderer.Draw(drawingContext, brush, pen, segment.ToArray());
                     drawingContext.Pop();
                     offsetX += segmentRenderer.Measure(segment).Width;
