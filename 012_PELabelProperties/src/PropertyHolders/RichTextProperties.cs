@@ -695,8 +695,9 @@ namespace PE.LabelProperties.PropertyHolders
                 case PE.UDF.Enumerations.HorizontalAlignment.Left:
                     return TextAlignment.Left;
                 case PE.UDF.Enumerations.HorizontalAlignment.Right:
-                case PE.UDF.Enumerations.HorizontalAlignment.Stretch:
                     return TextAlignment.Right;
+                case PE.UDF.Enumerations.HorizontalAlignment.Stretch:
+                    return TextAlignment.Justify;
                 case PE.UDF.Enumerations.HorizontalAlignment.Center:
                     return TextAlignment.Center;
                 default:

@@ -68,6 +68,19 @@ public class PropertyHolderTests
     }
 
     [Fact]
+    public void Selection_AnEditOfJustifiedTextKeepsItJustified()
+    {
+        RichTextEntity text = Text("ABC");
+        text.Value.TextAlignment = TextAlignment.Justify;
+        SelectionProperties selection = Select(text);
+
+        selection.RichTextProperties.LineSpacing = 12;
+        selection.ApplyChanges();
+
+        Assert.Equal(TextAlignment.Justify, text.Value.TextAlignment);
+    }
+
+    [Fact]
     public void Selection_AVetoedChangeWritesNothing()
     {
         var rectangle = new RectangleEntity { ForeColor = Color.Red };
