@@ -145,7 +145,7 @@ namespace PE.LabelProperties.PropertyHolders
                 if (this.isReverseColor != value)
                 {
                     this.isReverseColor = value;
-                    this.OnPropertyChanged("IsReverseText");
+                    this.OnPropertyChanged("IsReverseColor");
                 }
             }
         }
