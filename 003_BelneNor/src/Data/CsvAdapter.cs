@@ -126,6 +126,11 @@ public class CsvAdapter : IUdfDataAdapter
             var fileService = Common.GetInstance<ILocalFileService>();
             using (var stream = fileService.OpenFile(new PathRequest { Path = FileLocation }).Result)
             {
+                // The columns are split with the delimiter GetDataTable will read the rows with.
+                if (AutoDetectDelimiter)
+                {
+                    Delimiter = DetectDelimiter(stream);
+                }
                 using (var reader = new StreamReader(stream, true))
                 {
                     // CurrentCulture is used here, so culture-dependent reading follows the device

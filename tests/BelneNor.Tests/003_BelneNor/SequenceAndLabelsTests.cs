@@ -94,6 +94,19 @@ public class SequenceAndLabelsTests
     }
 
     [Fact]
+    public void Spreadsheet_DetectedDelimiter_SplitsTheColumnNames()
+    {
+        var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "cables.csv");
+        File.WriteAllText(file, "Name;Rack\nA;1\n");
+        var container = new SimpleInjector.Container();
+        container.Register<CloudFileProvider.ServiceProxy.ILocalFileService, BelneNor.Droid.PlatformDependencies.LocalFileService>();
+        DI.Init(container);
+        var adapter = BelneNor.Data.SerializedDataUtilities.CreateCsvAdapterDefault(file);
+
+        Assert.Equal(new[] { "Name", "Rack" }, adapter.GetTablesInformation(null).Single().ColumnNames);
+    }
+
+    [Fact]
     public void LabelContents_InsertAndDeleteLabel_RenumberTheLabelsAfter()
     {
         var region = new Region();
