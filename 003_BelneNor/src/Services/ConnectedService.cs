@@ -30,17 +30,16 @@ namespace BelneNor.Services
         public static string NoInternetConnectionError = "No Internet Connection.";
 
         /// <summary>
-        /// Network failures and the no-connection case surface as HttpRequestException unchanged;
-        /// JSON failures are logged and rethrown without the inner exception; anything else is
-        /// logged and wrapped.
+        /// Network failures, error statuses and the no-connection case surface as
+        /// HttpRequestException unchanged; JSON failures are logged and rethrown without the inner
+        /// exception; anything else is logged and wrapped.
         /// </summary>
         protected async Task<T> GetAsync<T>(string url, Dictionary<string, string>? queryParams = null, Dictionary<string, string>? headers = null, bool showNoConnectionMessage = false)
         {
             try
             {
                 var result = await GetAsync(url, queryParams, headers, showNoConnectionMessage);
-                // Returns default(T) when the body is empty, and does not look at the HTTP status,
-                // so an error body is parsed like a success.
+                // Returns default(T) when the body is empty.
                 return JsonConvert.DeserializeObject<T>(result);
             }
             catch (JsonSerializationException jsx)
@@ -60,8 +59,8 @@ namespace BelneNor.Services
         }
 
         /// <summary>
-        /// Returns the raw body of any response status; throws HttpRequestException with
-        /// NoInternetConnectionError when the device reports no network access.
+        /// Returns the raw body of a success status; throws HttpRequestException on an error status,
+        /// and with NoInternetConnectionError when the device reports no network access.
         /// </summary>
         protected async Task<string> GetAsync(string url,  Dictionary<string, string>? queryParams = null, Dictionary<string, string>? headers = null, bool showNoConnectionMessage = false)
         {
@@ -97,6 +96,7 @@ namespace BelneNor.Services
                 try
                 {
                     var response = await _httpClient.SendAsync(request);
+                    response.EnsureSuccessStatusCode();
                     return await response.Content.ReadAsStringAsync();
                 }
                 catch(HttpRequestException ex)
@@ -175,6 +175,7 @@ namespace BelneNor.Services
                     var content = new StringContent(stringContent, Encoding.UTF8, "application/json");
                     request.Content = content;
                     var response = await _httpClient.SendAsync(request);
+                    response.EnsureSuccessStatusCode();
                     return await response.Content.ReadAsStringAsync();
                 }
                 catch(HttpRequestException ex)

@@ -73,6 +73,26 @@ public class VoiceAndScanningJobTests
     }
 
     [Fact]
+    public async Task AServerErrorFromTheVoiceServiceComesAsAnHttpError()
+    {
+        Microsoft.Maui.ApplicationModel.AndroidEssentials.Install();
+        var chat = new BelneNor.Full.Services.ChatService(new OneClient(new HttpClient(new ServerError())));
+
+        await Assert.ThrowsAsync<HttpRequestException>(() => chat.GetLabelIntent(new BelneNor.Services.VoiceInput { Transcription = "rack two" }));
+    }
+
+    sealed class OneClient(HttpClient client) : IHttpClientFactory
+    {
+        public HttpClient CreateClient(string name) => client;
+    }
+
+    sealed class ServerError : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            Task.FromResult(new HttpResponseMessage(HttpStatusCode.InternalServerError) { Content = new StringContent("{\"message\":\"down\"}") });
+    }
+
+    [Fact]
     public void ReadersTriggerReadsBarcodesIntoTheTextBeingTyped()
     {
         var reader = new TcpListener(IPAddress.Loopback, 6734); // the phone's own reader service
