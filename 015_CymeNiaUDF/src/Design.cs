@@ -17,7 +17,7 @@ namespace CymeNia.UDF
         /// <summary>
         /// The schema version the UDF files of this program are written in.
         /// </summary>
-        public const int UdfSchemaVersion = 60;
+        public const int UdfSchemaVersion = 61;
 
         private readonly List<UdfDataScheme> m_dataSchemes = new List<UdfDataScheme>();
         private readonly Dictionary<string, IBitmapImage> m_images = new Dictionary<string, IBitmapImage>();

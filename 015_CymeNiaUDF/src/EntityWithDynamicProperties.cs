@@ -374,9 +374,9 @@ namespace CymeNia.UDF
         public override void Deserialize(UdfBinaryReader reader, UdfSerializationContext fileContext)
         {
             base.Deserialize(reader, fileContext);
-            // Counts are single bytes; the order of the six sections (int, string, double, bool,
-            // color, point) must match Serialize exactly or every later field is misread.
-            byte PropertyCount = reader.ReadByte();
+            // Counts are read by ReadCount; the order of the six sections (int, string, double,
+            // bool, color, point) must match Serialize exactly or every later field is misread.
+            int PropertyCount = ReadCount(reader, fileContext);
 
             for (int i = 0; i < PropertyCount; i++)
             {
@@ -386,7 +386,7 @@ namespace CymeNia.UDF
                 // when reading starts.
                 _propIntColl.Add(key, value);
             }
-            PropertyCount = reader.ReadByte();
+            PropertyCount = ReadCount(reader, fileContext);
 
             for (int i = 0; i<PropertyCount; i++)
             {
@@ -394,28 +394,28 @@ namespace CymeNia.UDF
                 string value = reader.ReadString();
                 _propStringColl.Add(key, value);
             }
-            PropertyCount = reader.ReadByte();
+            PropertyCount = ReadCount(reader, fileContext);
             for (int i = 0; i<PropertyCount; i++)
             {
                 string key = reader.ReadString();
                 double value = reader.ReadDouble();
                 _propDoubleColl.Add(key, value);
             }
-            PropertyCount = reader.ReadByte();
+            PropertyCount = ReadCount(reader, fileContext);
             for (int i = 0; i<PropertyCount; i++)
             {
                 string key = reader.ReadString();
                 bool value = reader.ReadBoolean();
                 _propBoolColl.Add(key, value);
             }
-            PropertyCount = reader.ReadByte();
+            PropertyCount = ReadCount(reader, fileContext);
             for (int i = 0; i<PropertyCount; i++)
             {
                 string key = reader.ReadString();
                 Color value = reader.ReadColor();
                 _propColorColl.Add(key, value);
             }
-            PropertyCount = reader.ReadByte();
+            PropertyCount = ReadCount(reader, fileContext);
             for (int i = 0; i<PropertyCount; i++)
             {
                 string key = reader.ReadString();
@@ -428,33 +428,31 @@ namespace CymeNia.UDF
         public override void Serialize(UdfBinaryWriter writer, UdfSerializationContext fileContext)
         {
             base.Serialize(writer, fileContext);
-            // The count is cast to a byte, so a map with 256 entries writes 0 and 300 writes 44,
-            // while all entries are still written; Deserialize then reads the wrong number.
-            writer.Write((byte)_propIntColl.Count);
+            WriteCount(writer, _propIntColl.Count);
             foreach (string key in _propIntColl.Keys)
             {
                 writer.Write(key);
                 writer.Write(_propIntColl[key]);
             }
-            writer.Write((byte)_propStringColl.Count);
+            WriteCount(writer, _propStringColl.Count);
             foreach (string key in _propStringColl.Keys)
             {
                 writer.Write(key);
                 writer.Write(_propStringColl[key]);
             }
-            writer.Write((byte)_propDoubleColl.Count);
+            WriteCount(writer, _propDoubleColl.Count);
             foreach (string key in _propDoubleColl.Keys)
             {
                 writer.Write(key);
                 writer.Write(_propDoubleColl[key]);
             }
-            writer.Write((byte)_propBoolColl.Count);
+            WriteCount(writer, _propBoolColl.Count);
             foreach (string key in _propBoolColl.Keys)
             {
                 writer.Write(key);
                 writer.Write(_propBoolColl[key]);
             }
-            writer.Write((byte)_propColorColl.Count);
+            WriteCount(writer, _propColorColl.Count);
             foreach (string key in _propColorColl.Keys)
             {
                 writer.Write(key);
@@ -462,12 +460,37 @@ namespace CymeNia.UDF
                 // ReadColor and ReadPoint must stay in step with them.
                 writer.Write(_propColorColl[key]);
             }
-            writer.Write((byte)_propPointColl.Count);
+            WriteCount(writer, _propPointColl.Count);
             foreach (string key in _propPointColl.Keys)
             {
                 writer.Write(key);
                 writer.Write(_propPointColl[key]);
             }
+        }
+
+        /// <summary>
+        /// Writes a map's entry count: a single byte below 255, else the byte 255 followed by the
+        /// count as an Int32, so a map of 255 or more entries keeps its full count.
+        /// </summary>
+        private static void WriteCount(UdfBinaryWriter writer, int count)
+        {
+            if (count < byte.MaxValue)
+                writer.Write((byte)count);
+            else
+            {
+                writer.Write(byte.MaxValue);
+                writer.Write(count);
+            }
+        }
+
+        /// <summary>
+        /// Reads a count written by WriteCount. Files before schema 61 hold the count in the byte
+        /// alone, so there the byte 255 means 255 entries.
+        /// </summary>
+        private static int ReadCount(UdfBinaryReader reader, UdfSerializationContext fileContext)
+        {
+            byte count = reader.ReadByte();
+            return count == byte.MaxValue && fileContext.UdfSchemaVersion >= 61 ? reader.ReadInt32() : count;
         }
 
         /// <summary> Updates clean mode presentationstate values based on the label number. </summary>

@@ -165,6 +165,20 @@ public class UdfSerializerTests
     }
 
     [Fact]
+    public void TextWith300Properties_IsReadBackWithAllOfThem()
+    {
+        Sample sample = BuildSample();
+        for (int i = 0; i < 300; i++)
+            sample.Text.SetProperty("Key" + i, i);
+
+        Design read = new UdfSerializer().Deserialize(new MemoryStream(Write(sample.Design, null)), out _);
+
+        var text = (RichTextEntity)read.FirstSide.Find(sample.Text.ID);
+        Assert.Equal(299, text.GetIntProperty("Key299"));
+        Assert.Equal("Cable", text.GetStringProperty("TEMPLATE_PROMPT"));
+    }
+
+    [Fact]
     public void Clone_IsADesignOfItsOwnWithTheSameEntities()
     {
         Sample sample = BuildSample();
