@@ -21,8 +21,8 @@ namespace CymeNia.UDF
                 if (objectCopyStepNumber > 1)
                 {
                     // Example: affected labels 10 to 12 with step 3 start the check at label 7, so
-                    // labels 7 to 12 are filled in.
-                    startingLabelNumber -= (int)objectCopyStepNumber;
+                    // labels 7 to 12 are filled in. The first label is 0, so the start stops there.
+                    startingLabelNumber = Math.Max(0, startingLabelNumber - (int)objectCopyStepNumber);
                 }
 
                 CreateLabelContentsForData(design, startingLabelNumber, endingLabelNumber);

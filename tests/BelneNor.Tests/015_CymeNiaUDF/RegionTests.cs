@@ -161,4 +161,14 @@ public class RegionTests
         Assert.Equal(ZoneId, label1.LabelEntities.OfType<ZoneContainerEntity>().Single().ZoneId);
         Assert.Single(label1.LabelEntities.OfType<LineEntity>());
     }
+
+    [Fact]
+    public void LabelsForDataFromLabel1WithStep2_StartAtLabel0()
+    {
+        Region region = NewRegion();
+
+        region.OwnerDesign.CreateLabelContentsForData(new List<int> { 1 }, 2);
+
+        Assert.Equal(new[] { 0, 1 }, region.LabelContents.Select(c => c.LabelNumber).OrderBy(n => n));
+    }
 }
