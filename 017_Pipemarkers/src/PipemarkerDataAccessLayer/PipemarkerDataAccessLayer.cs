@@ -25,6 +25,8 @@ namespace Pipemarkers.PipemarkerDataAccessLayer
         public PipemarkerDataAccessLayer(PipemarkerStandard standard, Stream pipemarkerData, out string validationError)
             : base(pipemarkerData, out validationError)
         {
+            // A document that could not be read is left to the caller, who gets the error.
+            if (PipemarkerDocument == null) return;
             // This must be set before the colour norms are read, because they are filtered by it.
             _standard = standard;
             string standardXmlString = GetStandardXmlStringFromStandard(standard);

@@ -322,6 +322,8 @@ namespace Pipemarkers.UKStandard
             : base(pipemarkerData, out validationError)
         {
             CustomDataAccess = null;
+            // A document that could not be read is left to the caller, who gets the error.
+            if (PipemarkerDocument == null) return;
             var standardNode = GetStandardNode(PipemarkerDocument, PIPEMARKER_NATIONAL_STANDARD);
             // Basic and safety colours must be loaded before the classifications, because each
             // classification looks up its colours in these lists.

@@ -43,6 +43,14 @@ public class PipemarkerDataAccessTests : IDisposable
     }
 
     [Fact]
+    public void MalformedData_IsReportedAsAnErrorByTheGenericReader()
+    {
+        PipemarkerDataAccessFactory.GetPipemarkerDataAccess(PipemarkerStandard.US, new MemoryStream(System.Text.Encoding.UTF8.GetBytes("<PipemarkerData>")), out string error);
+
+        Assert.NotEqual(string.Empty, error);
+    }
+
+    [Fact]
     public void UkLegendTexts_StartFromTheShippedListAndKeepWhatIsSaved()
     {
         var legends = new LegendTextDataAccess(_folder);
