@@ -53,7 +53,7 @@ namespace Pipemarkers.UsPipemarker
                 {
                     var leftOffset = IncludeLeftArrow ? calcedLeftOffset : 0;
                     // textillä parilliset määrä tilaa kuvista ja suunnista.
-                    var imageCount = Math.Min(ImagePathCollection.Count, 4);
+                    var imageCount = Math.Min(ImagePathCollection?.Count ?? 0, 4);
                     // Left side gets the larger half: 3 images round 1.5 up to 2 on the left and 1
                     // on the right.
                     var evenImageCount = Convert.ToInt32(Math.Round(imageCount / 2.0, MidpointRounding.AwayFromZero));
@@ -386,7 +386,7 @@ namespace Pipemarkers.UsPipemarker
         {
             var imagesBoundingRect = new RectangleF();
 
-            if (this.ImagePathCollection.Count > 0)
+            if (this.ImagePathCollection?.Count > 0)
             {
                 var arrowSize = 0.2 * this.PipemarkerWidth;
 

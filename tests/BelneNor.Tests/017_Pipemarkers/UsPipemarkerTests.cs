@@ -113,6 +113,31 @@ public class UsPipemarkerTests
         Assert.True(left.Position.X + left.Width < right.Position.X);
     }
 
+    [Fact]
+    public void UsMarkerWithLegendAndNoImageCollection_IsBuiltWithItsLegend()
+    {
+        var builder = new PipemarkerBuilderUsStandard
+        {
+            FirstLegendLine = "ACETONE",
+            PipemarkerNamingConvention = PipemarkerEntitiesNames.DeserializePipemarkerEntitiesNames(),
+            PipemarkerWidth = 2.25,
+            PipemarkerHeight = 2.25,
+            PipemarkerLength = 12,
+            TextHeight = 1.25,
+            ImageHeight = 1.5,
+            LeftImageMargin = 0.25,
+            ArrowDirection = ArrowDirection.Right,
+            IncludeRightArrow = true,
+        };
+        Region region = MakeCoreEntities.CreateNewRegion();
+        MakeCoreEntities.SetupDefaultRegion(2.25, 12, region);
+
+        builder.Build(region);
+
+        var legend = region.LabelEntities.GetAllEntities().OfType<RichTextEntity>().Single(e => e.Name == builder.PipemarkerNamingConvention.FirstLegendLine);
+        Assert.Equal("ACETONE", legend.Value.Text);
+    }
+
     /// <summary>An ammonia marker for a high-pressure liquid, its flow arrow at the right end.</summary>
     private static global::Pipemarkers.UsPipemarker.AmmoniaStandard.PipemarkerAmmoniaBuilder NewAmmoniaBuilder() => new()
     {
