@@ -26,7 +26,12 @@ namespace BelneNor.Models
 		public void Undo()
 		{
 			// AddEntity throws if the pair is already full, so other changes must be undone first.
+			// An entity removed from slot 1 goes back on top: the one promoted in its place is taken
+			// out and added again after it.
+			var promoted = _deleteEntity.GetIntProperty("DualEntityVerticalPositionProperty") == 1 ? _dualEntity.Entity1 : null;
+			if (promoted != null) _dualEntity.RemoveEntity(promoted);
 			_dualEntity.AddEntity(_deleteEntity);
+			if (promoted != null) _dualEntity.AddEntity(promoted);
 		}
 	}
 }

@@ -204,6 +204,21 @@ public class EditorJobTests
     }
 
     [Fact]
+    public void The_top_text_of_a_patch_panel_port_holding_two_deleted_and_undone_is_on_top_again()
+    {
+        using var phone = new Phone();
+        var (before, undone) = (Path.Combine(phone.Folder, "before.png"), Path.Combine(phone.Folder, "undone.png"));
+
+        // the third port of 5 takes the texts AAA and BBB; the drawer closed, AAA touched, deleted, the deletion undone
+        phone.Run([.. Phone.FirstRunAllPresets, "tap 18", "tap 9", "wait 2500", "tap 8", "tap 21", "wait 500", "tap 24", "wait 2500",
+            "tap 14", "wait 1500", "tap 42", "wait 1500", "type 45 AAA", "wait", "tap 41", "wait 1500", "tap 45", "wait 1500",
+            "type 46 BBB", "wait", "tap 43", "wait", "tap 40", "wait", $"png 15 {before}", "tap 7", "wait", "tap 3", "wait", $"png 14 {undone}"]);
+
+        var top = new SKRectI(20, 530, 200, 635);
+        Assert.Equal(Dark(before, top), Dark(undone, top));
+    }
+
+    [Fact]
     public void An_ean13_chosen_in_the_barcode_view_draws_from_its_typed_digits_and_letters_typed_for_it_show_the_apps_validation_message()
     {
         using var phone = PhoneThatHasSeenTheInputTypesHints();
