@@ -12,11 +12,13 @@ namespace BelneNor.Models
 	public class DeleteFrameHistoryItem : IHistoryItemEx
 	{
 		private readonly FrameTypes _frameType;
+		private readonly double _frameWidth;
 		public IEditorSurface EditorSurface { get; set; }
 
-		public DeleteFrameHistoryItem(FrameTypes frameType)
+		public DeleteFrameHistoryItem(FrameTypes frameType, double frameWidth)
 		{
 			_frameType = frameType;
+			_frameWidth = frameWidth;
 		}
 
 		public void Redo()
@@ -29,8 +31,9 @@ namespace BelneNor.Models
 
 		public void Undo()
 		{
-			// Undo restores the frame type but not FrameWidth, which redo set to 0.
+			// Undo restores the frame type and then the width, in points, the frame had when deleted.
 			EditorSurface.Frame = _frameType;
+			EditorSurface.FrameWidth = _frameWidth;
 			WeakReferenceMessenger.Default.Send(new FrameUpdatedMessage(_frameType));
 		}
 	}
