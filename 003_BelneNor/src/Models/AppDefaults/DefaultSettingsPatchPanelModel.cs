@@ -431,8 +431,8 @@ namespace BelneNor.Models.AppDefaults
 
             // A legacy file holds no per-port sizes, so the total length is split evenly and
             // rounded to two places; 3.66 inches over 6 ports gives 0.61 each. A file with no rich
-            // text entities has zero ports, and the result of this division is not a number.
-            DistanceBetweenPortsInInches = Math.Round(totalLengthInInches / NumberOfPorts, 2);
+            // text entities has zero ports and takes the default distance.
+            DistanceBetweenPortsInInches = NumberOfPorts > 0 ? Math.Round(totalLengthInInches / NumberOfPorts, 2) : DefaultDistanceBetweenPortsInInches;
             model.Distance = DistanceBetweenPortsInInches;
 
             for (var i = 0; i < NumberOfPorts; i++)
