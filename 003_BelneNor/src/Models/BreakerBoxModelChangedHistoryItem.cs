@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using CymeNia.LabelEditor.CommandHistory;
 using CymeNia.UDF;
 using CymeNia.LabelPartsDB;
@@ -31,17 +32,18 @@ namespace BelneNor.Models
 			// removed; the entity lists have no such guard and must be non-null.
 			if (_data.CreatedLabels != null)
 			{
-				foreach (var labelNumber in _data.CreatedLabels)
+				foreach (var labelNumber in _data.CreatedLabels.Reverse())
 				{
 					// Labels created by the change are deleted first, then deleted ones are
-					// reinserted, mirroring the reverse of redo's order.
+					// reinserted, mirroring the reverse of redo's order. Each list is walked
+					// backwards, as deleting or inserting a label renumbers the ones after it.
 					_data.LabelDesign.FirstSide.LabelContents.DeleteLabel(labelNumber);
 				}
 			}
 
 			if (_data.DeletedLabels != null)
 			{
-				foreach (var labelNumber in _data.DeletedLabels)
+				foreach (var labelNumber in _data.DeletedLabels.Reverse())
 				{
 					_data.LabelDesign.FirstSide.LabelContents.InsertLabel(labelNumber);
 				}

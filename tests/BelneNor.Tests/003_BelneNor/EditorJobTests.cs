@@ -204,6 +204,20 @@ public class EditorJobTests
     }
 
     [Fact]
+    public void A_die_cut_breaker_box_of_3_labels_set_up_for_5_breakers_in_the_editor_and_undone_has_3_labels_again()
+    {
+        using var phone = new Phone();
+
+        // the breaker box app on the die-cut M6-19, 3 breakers; in the editor the thumbnails shown, label setup: 5 breakers; undo
+        var output = phone.Run([.. Phone.FirstRunAllPresets, "tap 18", "tap 6", "wait 2500", "tap 15", "wait 3000", "tap \"M6-19\"",
+            "wait 3000", "tap 8", "tap 8", "tap 8", "wait", "tap 16", "wait 3000", "tap 6", "wait", "tap \"Show thumbnails\"", "wait",
+            "tap 8", "wait 2000", "tap 10", "tap 10", "wait", "tap 16", "wait 3000", "show", "tap 3", "wait 2000"]);
+
+        Assert.Equal(5, Phone.Screen(output, "show").Split("PreviewLabelView").Length - 1);
+        Assert.Equal(3, Phone.LastScreen(output).Split("PreviewLabelView").Length - 1);
+    }
+
+    [Fact]
     public void The_top_text_of_a_patch_panel_port_holding_two_deleted_and_undone_is_on_top_again()
     {
         using var phone = new Phone();
