@@ -460,6 +460,7 @@ public partial class EditorPage : BaseContentPage
 
         EntityBase linkedEntity = null;
         PointF linkedInitialPoint = PointF.Empty;
+        SizeF linkedInitialSize = SizeF.Empty;
         EditorSurface editorSurfaceInstance = EditorControlInstance.EditorSurfaceInstance;
         // Linked entities are looked up on the label currently shown on the canvas, not on the
         // labelContent being fixed, so one that is not there (another label is shown) is not
@@ -476,10 +477,10 @@ public partial class EditorPage : BaseContentPage
                     continue;
                 }
 
-                // linkedInitialPoint is captured before any resize so the undo item for the linked
-                // entity can restore its original position.
+                // linkedInitialPoint and linkedInitialSize are captured before any resize so the undo
+                // item for the linked entity can restore its original position and size.
                 linkedInitialPoint = linkedEntity.Position;
-                var linkedInitialSize = new SizeF((float)linkedEntity.Width, (float)linkedEntity.Height);
+                linkedInitialSize = new SizeF((float)linkedEntity.Width, (float)linkedEntity.Height);
             }
         }
 
@@ -590,11 +591,9 @@ public partial class EditorPage : BaseContentPage
         if (linkedEntity != null)
         {
             initialPoint = linkedEntity.Position;
-            // The linked entity's undo item reuses initialSize, which was taken from the primary
-            // entity, so undo restores the linked entity to the primary entity's original size.
             editorSurfaceInstance.PushUndoItem(new ResizeSelectionHistoryItem(new List<ResizedEntity>
             {
-                new ResizedEntity(linkedEntity, initialSize, new SizeF((float)linkedEntity.Width, (float)linkedEntity.Height), 
+                new ResizedEntity(linkedEntity, linkedInitialSize, new SizeF((float)linkedEntity.Width, (float)linkedEntity.Height), 
                     linkedInitialPoint, linkedEntity.Position)
             }));
 

@@ -1,4 +1,6 @@
 using BelneNor.Tests.Full;
+using BelneNor.Tests.Udf;
+using CymeNia.UDF;
 using SkiaSharp;
 using Xunit;
 
@@ -189,6 +191,33 @@ public class EditorJobTests
         Assert.Contains("\"1 and 2 are outside of the printable area.\"", output);
         Assert.DoesNotContain("NullReferenceException", output);
         Assert.Contains("\"2 is outside of the printable area.\"", Phone.LastScreen(output));
+    }
+
+    [Fact]
+    public void Undoing_the_error_panels_fix_of_a_cable_flag_end_gives_its_shorter_duplicate_end_back_its_own_size()
+    {
+        using var phone = new Phone();
+        phone.Run([.. Phone.FirstRunAllPresets, "tap \"Cable flag\"", "wait 3000", "tap \"ic_flag_duplicate_ends.png\"", "wait",
+            "tap \"fab_edit.png\"", "wait 3000", "tap \"ic_more_vert_white\"", "tap \"Save file\"", "wait \"SaveLabelPopup\"",
+            "type \"New label 1.BWS\" Flag", "tap \"OK\"", "wait \"Changes saved\""]);
+        // the flag with its second end (the one on the label) half as tall as the first (which lies off the label)
+        UdfTestServices.Register();
+        Dictionary<string, string> headers;
+        Design design;
+        using (var stream = File.OpenRead(Path.Combine(phone.UserFiles, "Flag.BWS")))
+            design = new UdfSerializer().Deserialize(stream, out headers);
+        design.FirstSide.LabelEntities.OfType<RichTextEntity>().Single(t => t.GetIntProperty("MirroredEntityFlagSide") == 2).Height /= 2;
+        using (var stream = File.Create(Path.Combine(phone.Folder, "Short.bws")))
+            new UdfSerializer().Serialize(stream, design, headers);
+
+        // a rectangle added shows the error panel for the first end; its Fix, then undo
+        var output = phone.Run("wait 3000", "intent view Short.bws", "wait \"Short.bws\"", "wait 2000", "tap \"fab_add.png\"", "wait 1000",
+            "tap \"Shape\"", "wait 1000", "tap \"ic_rectangle.png\"", "wait \"Fix\"", "tap \"Fix\"", "wait 1000",
+            "tap \"baseline_undo_white_24.png\"", "wait 1000");
+
+        Assert.Contains("RichTextShape drawn 40x80", Phone.Screen(output, "wait 2000"));
+        Assert.Contains("\"1 is outside of the printable area.\"", Phone.LastScreen(output));
+        Assert.Contains("RichTextShape drawn 40x80", Phone.LastScreen(output));
     }
 
     [Fact]
