@@ -378,16 +378,15 @@ public partial class EditorPage : BaseContentPage
                     break;
                 }
 
-                // An entity inside a zone container may only be fitted to that container's zone.
-                // This clears the caller's list in place, so any later entity on the same label
-                // also sees only that zone.
+                // An entity inside a zone container may only be fitted to that container's zone;
+                // the caller's list is left as it is for the other entities and later fixes.
+                IList<RectangleF> entityZoneBoundsInInches = printableZoneBoundsInInches;
                 if (entity.Parent is ZoneContainerEntity parentContainer)
                 {
-                    printableZoneBoundsInInches.Clear();
-                    printableZoneBoundsInInches.Add(parentContainer.ZoneBounds);
+                    entityZoneBoundsInInches = [parentContainer.ZoneBounds];
                 }
 
-                foreach (var zone in entity.SortZonesByClosestCenterToEntityCenter(printableZoneBoundsInInches))
+                foreach (var zone in entity.SortZonesByClosestCenterToEntityCenter(entityZoneBoundsInInches))
                 {
                     var zoneDeflatedBounds = zone.DeflateEntityBounds();
 

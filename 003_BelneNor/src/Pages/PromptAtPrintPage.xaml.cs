@@ -949,17 +949,16 @@ namespace BelneNor.Pages
             var entities = labelContent.LabelEntities.GetNonContainerEntities().Where(e => e.HasError);
             foreach (EntityBase entity in entities)
             {
-                // An entity in a zone container may only be fixed within its parent's zone. This
-                // replaces the caller's list in place, so later entities on the same label also
-                // use only that parent zone.
+                // An entity in a zone container may only be fixed within its parent's zone. The
+                // caller's list is left as it is for the other entities and later fixes.
+                var entityZoneBoundsInInches = printableZoneBoundsInInches;
                 if (entity.Parent is ZoneContainerEntity parent)
                 {
-                    printableZoneBoundsInInches.Clear();
-                    printableZoneBoundsInInches.Add(parent.ZoneBounds);
+                    entityZoneBoundsInInches = [parent.ZoneBounds];
                 }
 
                 // Sorts the ZoneBounds by the ones closest to the center of the entity.
-                var sortedZoneBounds = entity.SortZonesByClosestCenterToEntityCenter(printableZoneBoundsInInches);
+                var sortedZoneBounds = entity.SortZonesByClosestCenterToEntityCenter(entityZoneBoundsInInches);
                 foreach (var zone in sortedZoneBounds)
                 {
                     // Parent entities with children won't be rotated, so only fix the position for these after fixing the bounds

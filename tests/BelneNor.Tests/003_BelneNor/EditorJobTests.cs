@@ -1,3 +1,4 @@
+using System.Drawing;
 using BelneNor.Tests.Full;
 using BelneNor.Tests.Udf;
 using CymeNia.UDF;
@@ -193,19 +194,24 @@ public class EditorJobTests
         Assert.Contains("\"2 is outside of the printable area.\"", Phone.LastScreen(output));
     }
 
+    /// <summary>The design of a cable flag with duplicate ends (M6-1-FP, its two printable zones the 1 x 0.25 in ends at
+    /// the top and bottom of the 3.5 in label) as the app saved it, read back.</summary>
+    static Design CableFlagWithDuplicateEndsSaved(Phone phone, out Dictionary<string, string> headers)
+    {
+        phone.Run([.. Phone.FirstRunAllPresets, "tap \"Cable flag\"", "wait 3000", "tap \"ic_flag_duplicate_ends.png\"", "wait",
+            "tap \"fab_edit.png\"", "wait 3000", "tap \"ic_more_vert_white\"", "tap \"Save file\"", "wait \"SaveLabelPopup\"",
+            "type \"New label 1.BWS\" Flag", "tap \"OK\"", "wait \"Changes saved\""]);
+        UdfTestServices.Register();
+        using var stream = File.OpenRead(Path.Combine(phone.UserFiles, "Flag.BWS"));
+        return new UdfSerializer().Deserialize(stream, out headers);
+    }
+
     [Fact]
     public void Undoing_the_error_panels_fix_of_a_cable_flag_end_gives_its_shorter_duplicate_end_back_its_own_size()
     {
         using var phone = new Phone();
-        phone.Run([.. Phone.FirstRunAllPresets, "tap \"Cable flag\"", "wait 3000", "tap \"ic_flag_duplicate_ends.png\"", "wait",
-            "tap \"fab_edit.png\"", "wait 3000", "tap \"ic_more_vert_white\"", "tap \"Save file\"", "wait \"SaveLabelPopup\"",
-            "type \"New label 1.BWS\" Flag", "tap \"OK\"", "wait \"Changes saved\""]);
         // the flag with its second end (the one on the label) half as tall as the first (which lies off the label)
-        UdfTestServices.Register();
-        Dictionary<string, string> headers;
-        Design design;
-        using (var stream = File.OpenRead(Path.Combine(phone.UserFiles, "Flag.BWS")))
-            design = new UdfSerializer().Deserialize(stream, out headers);
+        var design = CableFlagWithDuplicateEndsSaved(phone, out var headers);
         design.FirstSide.LabelEntities.OfType<RichTextEntity>().Single(t => t.GetIntProperty("MirroredEntityFlagSide") == 2).Height /= 2;
         using (var stream = File.Create(Path.Combine(phone.Folder, "Short.bws")))
             new UdfSerializer().Serialize(stream, design, headers);
@@ -218,6 +224,37 @@ public class EditorJobTests
         Assert.Contains("RichTextShape drawn 40x80", Phone.Screen(output, "wait 2000"));
         Assert.Contains("\"1 is outside of the printable area.\"", Phone.LastScreen(output));
         Assert.Contains("RichTextShape drawn 40x80", Phone.LastScreen(output));
+    }
+
+    [Fact]
+    public void A_rectangle_by_the_bottom_end_of_a_flag_in_text_rows_is_fixed_into_that_end_when_a_row_of_the_top_end_is_fixed_with_it()
+    {
+        using var phone = new Phone();
+        // the flag's texts replaced by a row zone on its top end, its one row too wide, and a rectangle sticking out
+        // to the right of the bottom end
+        var design = CableFlagWithDuplicateEndsSaved(phone, out var headers);
+        Region side = design.FirstSide;
+        foreach (var text in side.LabelEntities.OfType<RichTextEntity>().ToList())
+            side.RemoveLabelEntity(text, [0]);
+        var top = new Guid("2a62d4f5-c7fc-400e-ad6f-236019471547");
+        var zone = (ZoneContainerEntity)EntityFactory.GetLabelObject(UDFGuids.ZoneContainer);
+        (zone.ZoneId, zone.ZoneBounds) = (top, new RectangleF(0, 0, 1, 0.25f));
+        side.AddLabelEntity(zone, 0);
+        var row = MakeCoreEntities.CreateRichText(side, new PointF(0, 0), "WWWWWWWWWWWWWWWWWWWW");
+        (row.AutoFit, row.Width, row.Height) = (false, 1.5, 0.25);
+        side.AddLabelEntity(row, 0, top);
+        side.AddLabelEntity(side.CreateRectangle(new RectangleF(0.5f, 3.3f, 0.8f, 0.15f)), 0);
+        using (var stream = File.Create(Path.Combine(phone.Folder, "Rows.bws")))
+            new UdfSerializer().Serialize(stream, design, headers);
+
+        // the row chosen and made bold shows the error panel; its Fix, then the file saved
+        phone.Run("wait 3000", "intent view Rows.bws", "wait \"Rows.bws\"", "wait 2000", "tap \"StackedTextShape\"", "wait 1000",
+            "tap \"ic_format_bold_black_24dp.png\"", "wait \"Fix\"", "tap \"Fix\"", "wait 1000", "tap \"ic_more_vert_white\"",
+            "tap \"Save file\"", "wait \"Changes saved\"");
+
+        using var saved = File.OpenRead(Path.Combine(phone.UserFiles, "Rows.bws"));
+        var rectangle = new UdfSerializer().Deserialize(saved, out _).FirstSide.LabelEntities.OfType<RectangleEntity>().Single();
+        Assert.True(rectangle.Position.Y > 3.2f, $"the rectangle at {rectangle.Position}");
     }
 
     [Fact]
