@@ -270,9 +270,8 @@ public partial class EditorPage : BaseContentPage
                     }
                 }
 
-                // hasErrors is never reset between labels, so after the first label with an error,
-                // every later label is also added as a row.
-                if(hasErrors)
+                // Only a label with an entity that failed a rule is added as a row.
+                if(labelContent.LabelEntities.GetNonContainerEntities().Any(t => t.HasError))
                 {
                     viewModel.ObjectCollection.Add(new KeyValuePair<string, Func<bool>>(
                         (labelContent.LabelNumber + 1).ToString(),

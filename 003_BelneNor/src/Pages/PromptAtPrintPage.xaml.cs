@@ -713,9 +713,8 @@ namespace BelneNor.Pages
                         }
                     }
 
-                    // hasValidationErrors is never reset between labels. Once one label fails,
-                    // every later label is also listed in the dialog.
-                    if (hasValidationErrors)
+                    // Only a label with an entity that failed a rule is listed in the dialog.
+                    if (labelContent.LabelEntities.GetNonContainerEntities().Any(t => t.HasError))
                     {
                         viewModel.ObjectCollection.Add(new KeyValuePair<string, Func<bool>>((labelContent.LabelNumber + 1).ToString(), () =>
                         {
