@@ -196,14 +196,31 @@ public class EditorJobTests
 
     /// <summary>The design of a cable flag with duplicate ends (M6-1-FP, its two printable zones the 1 x 0.25 in ends at
     /// the top and bottom of the 3.5 in label) as the app saved it, read back.</summary>
-    static Design CableFlagWithDuplicateEndsSaved(Phone phone, out Dictionary<string, string> headers)
+    internal static Design CableFlagWithDuplicateEndsSaved(Phone phone, out Dictionary<string, string> headers, params string[] firstRun)
     {
-        phone.Run([.. Phone.FirstRunAllPresets, "tap \"Cable flag\"", "wait 3000", "tap \"ic_flag_duplicate_ends.png\"", "wait",
+        phone.Run([.. firstRun.Length > 0 ? firstRun : Phone.FirstRunAllPresets, "tap \"Cable flag\"", "wait 3000", "tap \"ic_flag_duplicate_ends.png\"", "wait",
             "tap \"fab_edit.png\"", "wait 3000", "tap \"ic_more_vert_white\"", "tap \"Save file\"", "wait \"SaveLabelPopup\"",
             "type \"New label 1.BWS\" Flag", "tap \"OK\"", "wait \"Changes saved\""]);
         UdfTestServices.Register();
         using var stream = File.OpenRead(Path.Combine(phone.UserFiles, "Flag.BWS"));
         return new UdfSerializer().Deserialize(stream, out headers);
+    }
+
+    /// <summary>The flag's texts replaced by a row zone on its top end, its one row too wide, and a rectangle sticking out
+    /// to the right of the bottom end.</summary>
+    internal static void InTextRowsWithARectangleByTheBottomEnd(Design design)
+    {
+        Region side = design.FirstSide;
+        foreach (var text in side.LabelEntities.OfType<RichTextEntity>().ToList())
+            side.RemoveLabelEntity(text, [0]);
+        var top = new Guid("2a62d4f5-c7fc-400e-ad6f-236019471547");
+        var zone = (ZoneContainerEntity)EntityFactory.GetLabelObject(UDFGuids.ZoneContainer);
+        (zone.ZoneId, zone.ZoneBounds) = (top, new RectangleF(0, 0, 1, 0.25f));
+        side.AddLabelEntity(zone, 0);
+        var row = MakeCoreEntities.CreateRichText(side, new PointF(0, 0), "WWWWWWWWWWWWWWWWWWWW");
+        (row.AutoFit, row.Width, row.Height) = (false, 1.5, 0.25);
+        side.AddLabelEntity(row, 0, top);
+        side.AddLabelEntity(side.CreateRectangle(new RectangleF(0.5f, 3.3f, 0.8f, 0.15f)), 0);
     }
 
     [Fact]
@@ -230,20 +247,8 @@ public class EditorJobTests
     public void A_rectangle_by_the_bottom_end_of_a_flag_in_text_rows_is_fixed_into_that_end_when_a_row_of_the_top_end_is_fixed_with_it()
     {
         using var phone = new Phone();
-        // the flag's texts replaced by a row zone on its top end, its one row too wide, and a rectangle sticking out
-        // to the right of the bottom end
         var design = CableFlagWithDuplicateEndsSaved(phone, out var headers);
-        Region side = design.FirstSide;
-        foreach (var text in side.LabelEntities.OfType<RichTextEntity>().ToList())
-            side.RemoveLabelEntity(text, [0]);
-        var top = new Guid("2a62d4f5-c7fc-400e-ad6f-236019471547");
-        var zone = (ZoneContainerEntity)EntityFactory.GetLabelObject(UDFGuids.ZoneContainer);
-        (zone.ZoneId, zone.ZoneBounds) = (top, new RectangleF(0, 0, 1, 0.25f));
-        side.AddLabelEntity(zone, 0);
-        var row = MakeCoreEntities.CreateRichText(side, new PointF(0, 0), "WWWWWWWWWWWWWWWWWWWW");
-        (row.AutoFit, row.Width, row.Height) = (false, 1.5, 0.25);
-        side.AddLabelEntity(row, 0, top);
-        side.AddLabelEntity(side.CreateRectangle(new RectangleF(0.5f, 3.3f, 0.8f, 0.15f)), 0);
+        InTextRowsWithARectangleByTheBottomEnd(design);
         using (var stream = File.Create(Path.Combine(phone.Folder, "Rows.bws")))
             new UdfSerializer().Serialize(stream, design, headers);
 

@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Text.Json;
+using BelneNor.Tests.App;
 using BelneNor.Tests.Full;
 using BelneNor.Tests.MonitoringEngine;
 using BelneNor.Tests.Udf;
@@ -96,5 +97,27 @@ public class PromptAtPrintJobTests
         Assert.True(Dark(plain.Bitmap, lower: true) > 100);
         // both typed: the page the label of those texts prints
         Assert.Equal(plain.Sent, typed.Sent);
+    }
+
+    [Fact]
+    public void AFlagInTextRowsHandedInThatPromptsAtPrintAndFixedBeforePrintingPrintsTheRectangleByItsBottomEndThere()
+    {
+        using var scope = new StandInPrinterScope();
+        foreach (var (name, value) in new[] { ("Substrate Part Number", "M6-1-FP"), ("Substrate Y Number", "160101"), ("Substrate Width", "1000"), ("Substrate Height", "3500") })
+            scope.Printer.SetByName(name, value);
+        using var phone = PrinterJobTests.PhoneFindingThePrinter();
+        var design = EditorJobTests.CableFlagWithDuplicateEndsSaved(phone, out var headers, [.. PrinterJobTests.SetUpWifiPrinter, .. PrinterJobTests.Done]);
+        EditorJobTests.InTextRowsWithARectangleByTheBottomEnd(design);
+        headers["IsPromptAtPrint"] = "True";
+        using (var stream = File.Create(Path.Combine(phone.Folder, "Rows.bws")))
+            new UdfSerializer().Serialize(stream, design, headers);
+
+        // handed in and printed from its preview: the error panel's Fix, which prints
+        phone.Run("wait 3000", "intent view Rows.bws", "wait \"Rows.bws\"", "tap \"Preview\"", "wait 1500", "tap \"fab_print\"",
+            "wait \"Fix\"", "tap \"Fix\"", "wait 4000");
+
+        Assert.True(scope.Printer.WaitForJobs(1, TimeSpan.FromSeconds(5)));
+        var lower = Dark(Page(scope.Printer.Jobs[0]).Bitmap, lower: true);
+        Assert.True(lower > 1000, $"the rectangle printed by the bottom end ({lower} dark dots in the lower half)");
     }
 }
