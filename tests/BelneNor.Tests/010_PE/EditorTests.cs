@@ -3,6 +3,7 @@ using BelneNor.Tests.LabelPartsDb;
 using CymeNia.Common;
 using CymeNia.LabelPartsDB;
 using CymeNia.UDF;
+using CymeNia.UDF.Databinding;
 using PE.LabelEditor.Mobile;
 using PE.LabelEditor.Mobile.Enums;
 using PE.LabelEditor.Mobile.Shapes;
@@ -199,5 +200,26 @@ public class EditorTests
 
         Assert.True(turned.PixelHeight > turned.PixelWidth, $"{turned.PixelWidth} x {turned.PixelHeight}");
         Assert.Equal((4, 2), (image.PixelWidth, image.PixelHeight));
+    }
+
+    /// <summary>A data column without formats, with no default prototype set, gets a new bound text for each row on the first side.</summary>
+    [Fact]
+    public void AColumnWithoutFormatsAndNoDefaultPrototypeGetsABoundTextForEachRow()
+    {
+        var column = new DataSourceColumnMetadata { Name = "Name", DataType = "System.String" };
+        var sheet = new DataSourceTableMetadata("cables", string.Empty, new List<DataSourceColumnMetadata> { column });
+        var rows = new UdfDataTable { TableInfo = sheet };
+        foreach (var name in new[] { "CABLE 7", "CABLE 8" })
+            rows.AddNewRow().SetData(0, new RichTextDocument { Text = name });
+        var scheme = new UdfDataScheme(BoundDataTypeGuids.DatabaseData) { TableToUse = sheet, LayoutManager = new MobileDataLayoutManager() };
+        scheme.AddUdfDataColumnInfo(column);
+        scheme.SetResultsTable(rows);
+        MobileDataLayoutManager.GetEntitiesCallback = null;
+
+        scheme.ApplyDataSchemeToDesign(_design, new[] { 0, 1 });
+
+        var texts = new[] { 0, 1 }.Select(n => Assert.IsType<RichTextEntity>(_design.Regions[0].LabelContents.Find(n).LabelEntities.Single())).ToArray();
+        Assert.Equal(new[] { "CABLE 7", "CABLE 8" }, texts.Select(t => t.Value.Text));
+        Assert.Equal(new[] { 0, 1 }, texts.Select(t => t.DataRow));
     }
 }

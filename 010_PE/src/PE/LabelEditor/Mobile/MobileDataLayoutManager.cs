@@ -413,8 +413,9 @@ namespace PE.LabelEditor.Mobile
                 }
                 else
                 {
-                    // Reached with a null columnFormat when there is no default prototype.
-                    entity = EntityFactory.GetLabelObject(columnFormat.EntityTypeId);
+                    // Reached with a null columnFormat when there is no default prototype, which
+                    // then falls back to a rich text entity.
+                    entity = EntityFactory.GetLabelObject(columnFormat?.EntityTypeId ?? new Guid("CFBE4EB0-037B-11DE-8C30-0800200C9A66"));
                     entity.Initialize();
                 }
             }
@@ -450,6 +451,8 @@ namespace PE.LabelEditor.Mobile
                     entity.SetRotationAnchorPoint(columnFormat.RotationAnchor);
                 }
             }
+            else if (entity.ParentRegion == null)
+                entity.ParentRegion = design.Regions.First();
 
             return entity;
         }
