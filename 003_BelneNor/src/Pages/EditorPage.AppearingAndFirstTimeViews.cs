@@ -345,7 +345,7 @@ public partial class EditorPage : BaseContentPage
 
     private bool SetUpFirstTimeElmLiteLabelEditorArea()
     {
-        if (EditorControl.X < 0 || EditorControl.Y < 0)
+        if (EditorControl.Width <= 0 || EditorControl.Height <= 0)
         {
             return true;
         }

@@ -1,5 +1,8 @@
 using System.Drawing;
+using BelneNor.Pages;
 using BelneNor.Tests.Full;
+using Microsoft.Maui.ApplicationModel;
+using Maui = Microsoft.Maui.Controls;
 using BelneNor.Tests.Udf;
 using CymeNia.UDF;
 using SkiaSharp;
@@ -372,6 +375,29 @@ public class EditorJobTests
         Assert.Contains("\"The CSV file could not be read.\"", Phone.Screen(excel, "wait 2000", 2));
         Assert.Contains("Label \"CBL-001, CBL-002, CBL-003, CBL-004\"", Phone.Screen(excel, "wait 2000", 3));
         Assert.Equal(4, Phone.LastScreen(excel).Split("PreviewLabelView").Length - 1);
+    }
+
+    /// <summary>The first-time hint over the label editor area (the Lite app's) is set up on a timer that keeps ticking while
+    /// the editor is not laid out: it stands at 0, 0 with no size then, and no scrims or bubble are built there yet.</summary>
+    [Fact]
+    public void The_first_time_hint_over_the_label_editor_area_waits_for_the_editor_to_be_laid_out()
+    {
+        AppResourcesTests.LoadApp();
+        AndroidEssentials.Install();
+        const System.Reflection.BindingFlags own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+        var page = (EditorPage)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(EditorPage));
+        typeof(Maui.ContentPage).GetConstructor(Type.EmptyTypes)!.Invoke(page, null);
+        typeof(EditorPage).GetMethod("InitializeComponent", own)!.Invoke(page, null);
+        typeof(EditorPage).GetField("_firstTimeBubbleScrims", own)!.SetValue(page, new List<Maui.BoxView>());
+        var layout = (Maui.AbsoluteLayout)page.Content;
+        var children = layout.Children.Count;
+        var setUp = typeof(EditorPage).GetMethod("SetUpFirstTimeElmLiteLabelEditorArea", own)!;
+
+        Assert.True((bool)setUp.Invoke(page, null)!);
+        Assert.Equal(children, layout.Children.Count);
+        ((Microsoft.Maui.IView)page.FindByName("EditorControl")).Arrange(new(20, 60, 371, 700));
+        Assert.False((bool)setUp.Invoke(page, null)!);
+        Assert.Equal(children + 5, layout.Children.Count);
     }
 
     /// <summary>A one-sheet Excel workbook (xlsx) of inline strings.</summary>
