@@ -188,6 +188,21 @@ public class EditorTests
         Assert.Equal(new[] { rectangle.LabelEntity }, _surface.SelectionPropertiesInstance.GetSelectedEntities());
     }
 
+    /// <summary>Of three labels, deleting the middle one leaves the label now in its place selected.</summary>
+    [Fact]
+    public void TheLabelInTheDeletedOnesPlaceIsSelectedAmongTheShownLabels()
+    {
+        foreach (int number in new[] { 0, 1, 2 })
+            _surface.ActiveRegion.CreateLabelContent(number);
+        // The labels shown side by side, as ShowLabelsInPrintPreview sets (it needs the main thread).
+        typeof(EditorSurface).GetProperty(nameof(EditorSurface.CurrentDisplayType)).SetValue(_surface, DisplayType.PrintPreview);
+
+        _surface.DeleteLabel(1);
+
+        Assert.Equal(new[] { 1 }, _surface.Children.OfType<LabelSurfaceView>()
+            .Where(v => v.MainSurface.IsSelected).Select(v => v.MainSurface.LabelSurfaceNumber));
+    }
+
     /// <summary>A quarter turn of a 4 x 2 image comes back taller than wide; the image given keeps its own bitmap.</summary>
     [Fact]
     public void RotateImageReturnsTheTurnedImageAndLeavesTheGivenOne()

@@ -611,6 +611,7 @@ namespace PE.LabelEditor.Mobile
 
 					if (labelSurface != null)
 					{
+						labelSurface.MainSurface.SelectLabelSurface();
 						_selectLabelSurfaceOnRealize = false;
 						_labelNumberToSelectOnRealize = 0;
 					}
