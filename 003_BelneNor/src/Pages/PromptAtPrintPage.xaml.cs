@@ -477,19 +477,20 @@ namespace BelneNor.Pages
             await ShowStoreOnPrinterView();
         }
 
-        public void OnPrint(string fileName = null)
+        public void OnPrint(string fileName = null, Action afterPrint = null)
         {
             // Validation errors always block printing and show a dialog. Out-of-zone errors are
             // only shown when the setting is on and the file is not a template; otherwise printing
             // goes straight on.
             var showLabelErrors = AppSettings.CheckForErrorsPrePrinting && !LabelDesignFile.Instance.IsTemplate;
             // The callbacks are nested so the zone check runs only after validation has passed,
-            // and DoPrint runs only after the zone check has passed.
+            // and DoPrint (then afterPrint) runs only after the zone check has passed.
             CheckLabelsForValidationErrors(showErrorDialog: true, finalAction: () =>
             {
                 CheckLabelsForOutOfZoneErrors(showErrorDialog: showLabelErrors, finalAction: () =>
                 {
                     _previewTab.DoPrint(fileName);
+                    afterPrint?.Invoke();
                 });
             });
         }
@@ -516,9 +517,11 @@ namespace BelneNor.Pages
             // sequence triggers printing.
             if (hasValue && lastEntityInLabel == _contentTab.ViewModel.Entity && _printerStatusView.PrintOptions.AutoPrint)
             {
-                OnPrint();
-                // After printing, the fields are cleared (if clear-after-print is on) and
-                // line-mode input starts again at the first prompt.
+                var printed = new TaskCompletionSource();
+                OnPrint(afterPrint: printed.SetResult);
+                // After printing (once an error panel lets it go on), the fields are cleared (if
+                // clear-after-print is on) and line-mode input starts again at the first prompt.
+                await printed.Task;
                 ClearContentFields(null, null);
                 HideKeyboard();
                 await ClosePopups();

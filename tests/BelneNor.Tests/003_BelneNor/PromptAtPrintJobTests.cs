@@ -1,4 +1,6 @@
 using System.Drawing;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.Json;
 using BelneNor.Tests.App;
 using BelneNor.Tests.Full;
@@ -119,5 +121,49 @@ public class PromptAtPrintJobTests
         Assert.True(scope.Printer.WaitForJobs(1, TimeSpan.FromSeconds(5)));
         var lower = Dark(Page(scope.Printer.Jobs[0]).Bitmap, lower: true);
         Assert.True(lower > 1000, $"the rectangle printed by the bottom end ({lower} dark dots in the lower half)");
+    }
+
+    [Fact]
+    public void AScanFillingTheLastPromptWithAutoPrintOnPrintsTheScannedValueOnceTheErrorPanelsFixIsTapped()
+    {
+        var reader = new TcpListener(IPAddress.Loopback, 6734); // the phone's own reader service
+        reader.Start();
+        try
+        {
+            using var scope = new StandInPrinterScope();
+            PrinterJobTests.LoadSupply(scope.Printer);
+            using var phone = PrinterJobTests.PhoneFindingThePrinter();
+            // the printer set up; a blank label with the text CABLE saved as Cable
+            phone.Run([.. PrinterJobTests.SetUpWifiPrinter, .. PrinterJobTests.Done, "tap \"Blank\"", "wait 3000", "tap \"ic_add_white_24dp\"",
+                "wait 1000", "tap \"Text\"", "wait 1000", "type \"Text\" CABLE", "tap \"BoxView\"", "wait 1000", "tap \"ic_more_vert_white\"",
+                "tap \"Save file\"", "wait \"SaveLabelPopup\"", "type \"New label 1.BWS\" Cable", "tap \"OK\"", "wait \"Changes saved\""]);
+            // its text prompted at print, and a bar sticking out past the label's right edge at its top
+            Design design;
+            Dictionary<string, string> headers;
+            using (var stream = File.OpenRead(Path.Combine(phone.UserFiles, "Cable.BWS")))
+                design = new UdfSerializer().Deserialize(stream, out headers);
+            var text = design.FirstSide.LabelEntities.OfType<RichTextEntity>().Single();
+            (text.Value.Text, headers["IsPromptAtPrint"]) = ("", "True");
+            text.SetIsPlaceholder(true);
+            text.SetTemplatePrompt("Prompt 1");
+            design.FirstSide.AddLabelEntity(design.FirstSide.CreateRectangle(new RectangleF(1.3f, 0, 0.4f, 0.05f)), 0);
+            using (var stream = File.Create(Path.Combine(phone.Folder, "Scanned.bws")))
+                new UdfSerializer().Serialize(stream, design, headers);
+            phone.Settings["BELNENOR_ANDROID_MANUFACTURER"] = "SoltaLin";
+            phone.Settings["BELNENOR_NUR_TAGS"] = "ROOM";
+            phone.Settings["BELNENOR_NUR_TRIGGER_MS"] = "3000";
+
+            // handed in, its prompt's input opened: the reader's trigger scans ROOM into it, which prints (auto print is on)
+            // and shows the error panel for the bar; its Fix
+            var output = phone.Run("wait 3000", "intent view Scanned.bws", "wait \"Prompt 1\"", "tap 6", "wait \"Fix\"", "tap \"Fix\"", "wait 2000");
+
+            Assert.True(scope.Printer.WaitForJobs(1, TimeSpan.FromSeconds(5)), output);
+            var lower = Dark(Page(scope.Printer.Jobs[0]).Bitmap, lower: true);
+            Assert.True(lower > 100, $"ROOM printed ({lower} dark dots in the lower half)");
+        }
+        finally
+        {
+            reader.Stop();
+        }
     }
 }
