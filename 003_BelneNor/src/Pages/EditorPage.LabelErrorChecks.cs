@@ -495,7 +495,7 @@ public partial class EditorPage : BaseContentPage
         }
         else
         {
-            if (printableZoneBoundsInInches.Contains(entityBoundsInInches))
+            if (entityBoundsInInches.Width <= printableZoneBoundsInInches.Width && entityBoundsInInches.Height <= printableZoneBoundsInInches.Height)
             {
                 return;
             }

@@ -1,6 +1,8 @@
 using System.Drawing;
 using BelneNor.Pages;
 using BelneNor.Tests.Full;
+using BelneNor.Tests.MonitoringEngine;
+using BelneNor.Tests.Printers;
 using Microsoft.Maui.ApplicationModel;
 using Maui = Microsoft.Maui.Controls;
 using BelneNor.Tests.Udf;
@@ -263,6 +265,37 @@ public class EditorJobTests
         using var saved = File.OpenRead(Path.Combine(phone.UserFiles, "Rows.bws"));
         var rectangle = new UdfSerializer().Deserialize(saved, out _).FirstSide.LabelEntities.OfType<RectangleEntity>().Single();
         Assert.True(rectangle.Position.Y > 3.2f, $"the rectangle at {rectangle.Position}");
+    }
+
+    [Fact]
+    public void A_bar_sticking_out_past_the_labels_right_edge_is_moved_in_by_the_print_error_panels_fix_and_printed_at_its_own_size()
+    {
+        using var scope = new StandInPrinterScope();
+        PrinterJobTests.LoadSupply(scope.Printer);
+        using var phone = PrinterJobTests.PhoneFindingThePrinter();
+        // the printer set up (M6-97, 1.5 x 0.75 in); a blank label with the text CABLE saved as Cable
+        phone.Run([.. PrinterJobTests.SetUpWifiPrinter, .. PrinterJobTests.Done, "tap \"Blank\"", "wait 3000", "tap \"ic_add_white_24dp\"",
+            "wait 1000", "tap \"Text\"", "wait 1000", "type \"Text\" CABLE", "tap \"BoxView\"", "wait 1000", "tap \"ic_more_vert_white\"",
+            "tap \"Save file\"", "wait \"SaveLabelPopup\"", "type \"New label 1.BWS\" Cable", "tap \"OK\"", "wait \"Changes saved\""]);
+        // a bar sticking out past the label's right edge at its top
+        UdfTestServices.Register();
+        Design design;
+        Dictionary<string, string> headers;
+        using (var stream = File.OpenRead(Path.Combine(phone.UserFiles, "Cable.BWS")))
+            design = new UdfSerializer().Deserialize(stream, out headers);
+        design.FirstSide.AddLabelEntity(design.FirstSide.CreateRectangle(new RectangleF(1.3f, 0, 0.4f, 0.05f)), 0);
+        using (var stream = File.Create(Path.Combine(phone.Folder, "Bar.bws")))
+            new UdfSerializer().Serialize(stream, design, headers);
+
+        // handed in and printed: the error panel's Fix
+        var output = phone.Run("wait 3000", "intent view Bar.bws", "wait \"Bar.bws\"", "tap \"fab_print\"", "wait \"Fix\"", "tap \"Fix\"", "wait 4000");
+
+        Assert.True(scope.Printer.WaitForJobs(1, TimeSpan.FromSeconds(5)), output);
+        // the page's top rows (above CABLE): the bar's dots at the right end only
+        var page = PromptAtPrintJobTests.Page(scope.Printer.Jobs[0]).Bitmap;
+        int top(int left, int right) => Enumerable.Range(0, 20).Sum(y => Enumerable.Range(left, right - left).Count(x => page.GetPixel(x, y).Red < 128));
+        Assert.Equal(0, top(0, page.Width / 2));
+        Assert.True(top(page.Width * 3 / 4, page.Width) > 1000, $"the bar at the right end ({top(page.Width * 3 / 4, page.Width)} dark dots)");
     }
 
     [Fact]
