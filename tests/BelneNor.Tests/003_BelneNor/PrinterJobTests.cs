@@ -29,6 +29,11 @@ public class PrinterJobTests
     static readonly string[] BlankLabelWithText = { "tap \"Blank\"", "wait 3000", "tap \"ic_add_white_24dp\"", "wait 1000", "tap \"Text\"",
         "wait 1000", "type \"Text\" A-101", "wait 500" };
 
+    /// <summary>The Blank app, the text CABLE typed on its label, and the label saved as Cable.</summary>
+    internal static readonly string[] BlankLabelWithCableSaved = { "tap \"Blank\"", "wait 3000", "tap \"ic_add_white_24dp\"",
+        "wait 1000", "tap \"Text\"", "wait 1000", "type \"Text\" CABLE", "tap \"BoxView\"", "wait 1000", "tap \"ic_more_vert_white\"",
+        "tap \"Save file\"", "wait \"SaveLabelPopup\"", "type \"New label 1.BWS\" Cable", "tap \"OK\"", "wait \"Changes saved\"" };
+
     internal static Phone PhoneFindingThePrinter()
     {
         var phone = new Phone();

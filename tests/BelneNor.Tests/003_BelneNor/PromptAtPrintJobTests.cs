@@ -134,9 +134,7 @@ public class PromptAtPrintJobTests
             PrinterJobTests.LoadSupply(scope.Printer);
             using var phone = PrinterJobTests.PhoneFindingThePrinter();
             // the printer set up; a blank label with the text CABLE saved as Cable
-            phone.Run([.. PrinterJobTests.SetUpWifiPrinter, .. PrinterJobTests.Done, "tap \"Blank\"", "wait 3000", "tap \"ic_add_white_24dp\"",
-                "wait 1000", "tap \"Text\"", "wait 1000", "type \"Text\" CABLE", "tap \"BoxView\"", "wait 1000", "tap \"ic_more_vert_white\"",
-                "tap \"Save file\"", "wait \"SaveLabelPopup\"", "type \"New label 1.BWS\" Cable", "tap \"OK\"", "wait \"Changes saved\""]);
+            phone.Run([.. PrinterJobTests.SetUpWifiPrinter, .. PrinterJobTests.Done, .. PrinterJobTests.BlankLabelWithCableSaved]);
             // its text prompted at print, and a bar sticking out past the label's right edge at its top
             Design design;
             Dictionary<string, string> headers;
